@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Declares no members.
+/// </summary>
+public class GCManager : MonoBehaviour {
+}

@@ -1,0 +1,71 @@
+using UnityEngine;
+using System.Collections;
+
+/// <summary>
+/// Makes one object bob between its start point and an offset from it, each leg taking half a
+/// second; only one target is tracked at a time.
+/// </summary>
+public class GameobjectMoveUtility : MonoBehaviour
+{
+
+    private float coroutineTime;
+    private GameObject movingObject;
+    private Vector3 destinationPoint;
+
+    // Use this for initialization
+    void Start()
+    {
+        coroutineTime = 0;
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        MoveObjectUpDown(movingObject, destinationPoint);
+    }
+
+    public void NewMover(GameObject o, Vector3 destPoint)
+    {
+        movingObject = o;
+        // The offset is taken from the current local position, so calling twice stacks offsets
+        // rather than repeating one.
+        destinationPoint = o.transform.localPosition + destPoint;
+    }
+    
+    public void MoveObjectUpDown(GameObject o, Vector3 destPoint)
+    {
+        // Runs every frame and starts a new endless bob loop about once a second; earlier loops
+        // are never stopped, so they keep running side by side.
+        if(coroutineTime <= 0)
+        {
+            coroutineTime = 1f;
+            StartCoroutine(StartMove(o, destPoint));
+        }
+        coroutineTime -= Time.deltaTime;        
+    }
+
+    IEnumerator StartMove(GameObject o, Vector3 pointB)
+    {
+        Vector3 pointA = o.transform.localPosition;
+        while (true)
+        {
+            yield return StartCoroutine(MoveObject(o.transform, pointA, pointB, 0.5f));
+            yield return StartCoroutine(MoveObject(o.transform, pointB, pointA, 0.5f));
+        }
+    }
+
+    IEnumerator MoveObject(Transform thisTransform, Vector3 startPos, Vector3 endPos, float time)
+    {
+        float i = 0.0f;
+        float rate = 1.0f / time;
+        // i can overshoot 1 on the last frame; Lerp clamps it, so the object ends exactly on
+        // endPos.
+        while (i < 1.0f)
+        {
+            i += Time.deltaTime * rate;
+            thisTransform.localPosition = Vector3.Lerp(startPos, endPos, i);
+            yield return null;
+        }
+    }
+    
+}

@@ -1,0 +1,1 @@
+class StaticLibraryPlaceholder { } // needed to bug Xcode that needs a second file in the static library
