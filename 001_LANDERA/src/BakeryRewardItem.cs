@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 
-using Zenronix.Hanoi.Cutscene.Meta;
 
 /// <summary>
 /// One row of the reward popup: name, grade, count, train points and critical chance.

@@ -3,7 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using Zenronix.Hanoi.Cutscene.Meta;
+using Cutscene.Meta;
 
 /// <summary>
 /// Bakery screen: one row per oven, state text, NPC animations and bake, cancel, finish and collect

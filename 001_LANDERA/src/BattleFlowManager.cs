@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using EllavioStudio;
 
 /// <summary>
 /// Drives one stage: marches the party in, builds and shows the stage, then opens the result scene

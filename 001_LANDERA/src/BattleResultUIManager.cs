@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using System;
 using LitJson;
-using Assets.scripts.Battle.Global;
 
 public class BattleResultUIManager : MonoBehaviour
 {

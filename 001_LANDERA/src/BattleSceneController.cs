@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using EllavioStudio;
 
 public class BattleSceneController : MonoBehaviour
 {

@@ -2,10 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
-using Hanoi;
-using LANDERA.Framework.Models;
 using LANDERA.Multi;
-using sydatro.rolemat;
 
 /// <summary>
 /// 전투 유닛; 영웅, 몬스터.

@@ -1,8 +1,6 @@
-using DashSupport.Tween;
 using WELROFEN;
 using System.Collections;
 using System.Collections.Generic;
-using UI;
 using UnityEngine;
 
 /// <summary>

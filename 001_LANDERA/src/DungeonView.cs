@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using Hashtable = System.Collections.Hashtable;
 using Toast;
-using Toast.Util;
 
 public class DungeonView : MonoBehaviour
 {

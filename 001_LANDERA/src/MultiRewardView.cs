@@ -1,5 +1,4 @@
 using UnityEngine;
-using HammerAndSickle.Localization;
 
 /// <summary>
 /// One reward row; the New factories pick the prefab variant, and the Set methods return this so

@@ -3,14 +3,10 @@ using System.Collections;
 using System.IO;
 using System.Collections.Generic;
 using Toast.Chameleon;
-using Toast.Chameleon.Collections;
 using System;
 using System.Text;
-using Toast.CodeComplete;
 using Toast.Chameleon.Shell;
 using Debug = UnityEngine.Debug;
-using Toast.Direct;
-using Toast.Format;
 using Toast;
 
 public class NewBehaviourScript : MonoBehaviour {

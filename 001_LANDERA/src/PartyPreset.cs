@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Cute;
 
 /// <summary>編成データ</summary>
 public class PartyPreset

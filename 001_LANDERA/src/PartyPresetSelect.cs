@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Enemy;
 
 /// <summary>
 /// Sliding side panel listing the player's named presets through a recycled scroll of a fixed

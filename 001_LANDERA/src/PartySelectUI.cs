@@ -2,11 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using KyUtilitySpace;
 
-using KyUtil = KyUtility;
-using KyExtension = KyUtilitySpace.KyExtension;
-using DashExtension = DashSpace.DashExtension;
 
 public class PartySelectUI : Popup, CQ.IForceTouch
 {

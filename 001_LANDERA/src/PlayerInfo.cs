@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using System;
-using Framework;
 
 public class PlayerInfo {
 	
@@ -186,7 +185,7 @@ public class PlayerInfo {
 			if(prev != honor)
             {
                 //캐쉬샵이 진행될 때만 업데이트를 한다. 
-                if (Framework.GlobalSceneManager.Shared.CurrentSceneType > Framework.SceneType.LOBBY)
+                if (GlobalSceneManager.Shared.CurrentSceneType > SceneType.LOBBY)
                 {
                     // The long difference is narrowed to int for the analytics call.
                     if (prev > honor)
@@ -283,7 +282,7 @@ public class PlayerInfo {
 				if(OnChangedInfo != null) OnChangedInfo();
 				
 				//캐쉬샵이 진행될 때만 업데이트를 한다. 
-                if (Framework.GlobalSceneManager.Shared.CurrentSceneType > Framework.SceneType.LOBBY)
+                if (GlobalSceneManager.Shared.CurrentSceneType > SceneType.LOBBY)
                 {
                     // Same rule as the currencies: a spend reports the difference, a gain reports
                     // the new count.
@@ -348,7 +347,7 @@ public class PlayerInfo {
 			if(prev != golds){
 				
 				//캐쉬샵이 진행될 때만 업데이트를 한다. 
-				if(Framework.GlobalSceneManager.Shared.CurrentSceneType > Framework.SceneType.LOBBY)
+				if(GlobalSceneManager.Shared.CurrentSceneType > SceneType.LOBBY)
 				{
 					if(prev > golds)
 						EventAnalysisManager.Inst.checkCgpReward("use_gold", (int)(prev - golds));
@@ -368,7 +367,7 @@ public class PlayerInfo {
 			if(prev != Jewels){
 				
 				//캐쉬샵이 진행될 때만 업데이트를 한다. 
-				if(Framework.GlobalSceneManager.Shared.CurrentSceneType > Framework.SceneType.LOBBY)
+				if(GlobalSceneManager.Shared.CurrentSceneType > SceneType.LOBBY)
 				{
 					if(prev > jewels)
 						EventAnalysisManager.Inst.checkCgpReward("use_jewel", (int)(prev - jewels));
@@ -549,7 +548,7 @@ public class PlayerInfo {
 
             if ((int)ChapterDefinition.SelectedEpisodeSeasonType < playableEpisodeSeasonNumber)
             {
-                return Framework.StageDefinition.GetStageList(StageSelectUIManager.chapterID).Count;
+                return StageDefinition.GetStageList(StageSelectUIManager.chapterID).Count;
             }
 
             EpisodeSeasonSet episodeSet = ChapterDefinition.GetEpisodeSeasonSetBySeasonType(ChapterDefinition.SelectedEpisodeSeasonType);
@@ -607,7 +606,7 @@ public class PlayerInfo {
 				if(OnChangedInfo != null) OnChangedInfo();
 				
 				//캐쉬샵이 진행될 때만 업데이트를 한다. 
-				if(Framework.GlobalSceneManager.Shared.CurrentSceneType > Framework.SceneType.LOBBY)
+				if(GlobalSceneManager.Shared.CurrentSceneType > SceneType.LOBBY)
 				{
 					if(prev > dungeonKeys)
 						EventAnalysisManager.Inst.checkCgpReward("use_dungeonkey", prev - dungeonKeys);
@@ -720,7 +719,7 @@ public class PlayerInfo {
 			if(prev != _iron)
 			{
 				//캐쉬샵이 진행될 때만 업데이트를 한다. 
-				if(Framework.GlobalSceneManager.Shared.CurrentSceneType > Framework.SceneType.LOBBY)
+				if(GlobalSceneManager.Shared.CurrentSceneType > SceneType.LOBBY)
 				{
 					if(prev > _iron)
 						EventAnalysisManager.Inst.checkCgpReward("use_iron", (int)(prev - _iron));
@@ -740,7 +739,7 @@ public class PlayerInfo {
 			if(prev != _powder)
 			{
 				//캐쉬샵이 진행될 때만 업데이트를 한다. 
-				if(Framework.GlobalSceneManager.Shared.CurrentSceneType > Framework.SceneType.LOBBY)
+				if(GlobalSceneManager.Shared.CurrentSceneType > SceneType.LOBBY)
 				{
 					if(prev > _powder)
 						EventAnalysisManager.Inst.checkCgpReward("use_powder", (int)(prev - _powder));
@@ -761,7 +760,7 @@ public class PlayerInfo {
 			if(prev != _piece)
 			{
 				//캐쉬샵이 진행될 때만 업데이트를 한다. 
-				if(Framework.GlobalSceneManager.Shared.CurrentSceneType > Framework.SceneType.LOBBY)
+				if(GlobalSceneManager.Shared.CurrentSceneType > SceneType.LOBBY)
 				{
 					if(prev > _piece)
 						EventAnalysisManager.Inst.checkCgpReward("use_piece", (int)(prev - _piece));
@@ -781,7 +780,7 @@ public class PlayerInfo {
 			if(prev != _crystal)
 			{
 				//캐쉬샵이 진행될 때만 업데이트를 한다. 
-				if(Framework.GlobalSceneManager.Shared.CurrentSceneType > Framework.SceneType.LOBBY)
+				if(GlobalSceneManager.Shared.CurrentSceneType > SceneType.LOBBY)
 				{
 					if(prev > _crystal)
 						EventAnalysisManager.Inst.checkCgpReward("use_crystal", (int)(prev - _crystal));
@@ -802,7 +801,7 @@ public class PlayerInfo {
 			if(prev != _hammer)
 			{
 				//캐쉬샵이 진행될 때만 업데이트를 한다. 
-				if(Framework.GlobalSceneManager.Shared.CurrentSceneType > Framework.SceneType.LOBBY)
+				if(GlobalSceneManager.Shared.CurrentSceneType > SceneType.LOBBY)
 				{
 					// Hammer is reported under the weapon reset coupon names, matching its server
 					// key weapon_reset_coupon.
@@ -954,7 +953,7 @@ public class PlayerInfo {
 	public string BakingID { get { return bakingId; } 
 		set 
 		{ bakingId = value;
-			if(Framework.GlobalSceneManager.Shared.CurrentSceneType != SceneType.LOBBY)
+			if(GlobalSceneManager.Shared.CurrentSceneType != SceneType.LOBBY)
 				return;
             
             if (OnBakingChanged != null) OnBakingChanged();

@@ -3,7 +3,6 @@ using System.Collections;
 using System;
 using System.Linq;
 using UnityEngine;
-using CommunicationInternal;
 using Cutscene.Meta;
 
 public class PlayerInfoBar : MonoBehaviour

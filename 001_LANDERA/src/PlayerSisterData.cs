@@ -1,5 +1,4 @@
 using System.Collections;
-using Cute;
 
 public class PlayerSisterData : IKeyDefinitionData
 {

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Cute;
 using System;
 
 public class PlayerTrackingData : IKeyDefinitionData

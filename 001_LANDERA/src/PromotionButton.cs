@@ -1,7 +1,5 @@
 using System.IO;
 
-using Constant;
-using GameCore;
 using UnityEngine;
 using Toast.Analytics;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using TorratixLocalData;
 
 /// <summary>
 /// Opponent snapshot for a PvP match, stored in the local database under kPVP_DATA_KEY so the

@@ -1,5 +1,4 @@
 using UnityEngine;
-using HK.Framework.EventSystem;
 
 /// <summary>
 /// Runs the flow of a PvP battle: it builds the one-wave stage from the stored opponent, moves both

@@ -1,6 +1,4 @@
 using UnityEngine;
-using LootbagLib;
-using LootbagPacket;
 
 /// <summary>
 /// String names of the remote calls used for match networking. Senders and receivers must agree on

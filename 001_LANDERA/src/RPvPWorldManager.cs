@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LANDERA;
-using HKLib.TBAction;
 
 /// <summary>
 /// World manager for PvP: unit layers and z order, unit cleanup, damage growth over long fights and

@@ -1,4 +1,3 @@
-using CMathExt;
 
 /// <summary>
 /// Raid flow: walks heroes and friend heroes in from off screen, starts the stage once the front

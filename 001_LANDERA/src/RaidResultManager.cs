@@ -2,8 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using LANDERA;
+using Multi = LANDERA.Multi;
 using JsonFx.Json;
-using WELROFEN.NetworkEvents;
 using UnityEngine;
 
 /// <summary>

@@ -4,7 +4,6 @@ using Procurios.Public;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using NS.Structure;
 
 /// <summary>
 /// Keeps result-submitting requests that may be lost on a dropped connection, persists them across

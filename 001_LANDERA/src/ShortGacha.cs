@@ -1,5 +1,3 @@
-using Connection;
-using Sw;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;

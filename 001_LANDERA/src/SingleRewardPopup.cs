@@ -1,5 +1,4 @@
 using UnityEngine;
-using HammerAndSickle.Localization;
 
 public class SingleRewardPopup : Popup {
 	private const float _kMIN_LOWER_ARROW_TERM = 128;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using GameDataEditor;
 using LANDERA;
 
 public class SisterRoomController : Popup

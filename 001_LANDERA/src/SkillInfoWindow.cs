@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnitySelector;
 
 public class SkillInfoWindow : MonoBehaviour
 {

@@ -1,17 +1,8 @@
-using MDebug;
-using BattleActionBlock;
-using Coffee.UIEffect;
-using CustomUI;
-using CutsceneService;
 using DG.Tweening;
-using SoulResistanceCommon;
-using SoulResistanceCommon.MonsterTamingSystem;
-using SoulStateMachines;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UILabel = PaperLabel.UILabel;
 
 public class SoulStageManager : BattleStageManager {
     private StageInfoState currentStageInfoState;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UILabel = stdUI.UILabel;
 
 public class TWRoomSelect : Popup
 {

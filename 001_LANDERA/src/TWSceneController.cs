@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Mu;
 using Holoville.HOTween;
 using Holoville.HOTween.Plugins;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using UILabel = stdUI.UILabel;
 using Holoville.HOTween;
 
 public class TWStageManager : BattleStageManager

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using LANDERA.Multi;
 using UnityEngine;
-using LANDERA.Multi.Model;
 
 
 public class TWWorldManager : BattleWorldManager {

@@ -5,7 +5,6 @@ using BestHTTP;
 using Procurios.Public;
 using UnityEngine;
 using Hashtable = System.Collections.Hashtable;
-using ArrayList	= ArrayListU;
 using Toast;
 
 public class TextureCache : MonoBehaviour

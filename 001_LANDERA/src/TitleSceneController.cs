@@ -5,7 +5,6 @@ using System.IO;
 using System.Text;
 using System;
 using uLink;
-using UI;
 
 /// <summary>
 /// Drives the title scene: server settings, login and dynamic data, bundle check, download and

@@ -1,4 +1,3 @@
-using UI;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UI;
 
 /// <summary>
 /// Both buttons close the popup; Help opens the settings popup first.

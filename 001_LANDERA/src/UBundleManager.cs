@@ -7,7 +7,6 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using WELROFEN.Security;
-using LC.Unity.IO;
 
 public class UBundleManager : MonoBehaviour
 {

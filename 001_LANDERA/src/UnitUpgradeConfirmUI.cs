@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections;
-using WELROFEN.NetLib.Protocol.Game;
 
 /// <summary>
 /// Shown after a successful hero promotion. It also offers a paid retry for non-destiny HeroEX

@@ -1,8 +1,5 @@
 using System;
 using System.Collections;
-using Lobby;
-using Soulspire;
-using SoulspireLobby;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using Lobby;
-using SoulspireLobby;
 using UnityEngine;
 
 /// <summary>

@@ -6,7 +6,6 @@ namespace LANDERA
 {
 	namespace Multi
 	{
-		using LANDERA.DebugNet;
 
 		/// <summary>
 		/// Holds the single live owner instance between network instantiation and disconnect, and
