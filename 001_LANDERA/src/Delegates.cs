@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+public delegate void VoidDelegate();
 public delegate void IntDelegate(int n);
 public delegate void IntArrayDelegate(int[] nar);
 public delegate void LongDelegate(long n);

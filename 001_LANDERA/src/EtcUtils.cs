@@ -278,7 +278,7 @@ public static class EtcUtils
                     if(okDelegate != null)
                         okDelegate();
                     break;
-                case PopupResult.Cancel:
+                case PopupResult.CANCEL:
                     break;
             }
         };

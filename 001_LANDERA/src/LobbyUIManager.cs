@@ -301,7 +301,7 @@ public class LobbyUIManager : MonoBehaviour
 
     public void AttendencePopup()
     {
-        if (AttendanceManager.Shared.Type == EventBannerType.None || AttendanceManager.Shared.IsTimeToCheck())
+        if (AttendanceManager.Shared.Type == AttendanceManager.TYPE.UNKNOWN || AttendanceManager.Shared.IsTimeToCheck())
         {
             AttendanceManager.Shared.NetRequest_CheckAttendance(() =>
             {

@@ -2180,7 +2180,7 @@ public class PartySelectUI : Popup, CQ.IForceTouch
         {
             if( _stageDefinition.ID == "STAGE_FOREST_5" &&
                 PlayerCutsceneData.Contains(CutsceneData.ETUTO_IDS.TUTO_SKILL_EQUIP.ToString()) && 
-                !PlayerCutsceneData.Contains(Cutscene.Meta.ECUTSCENE_ON_TRIGGER_IDS.TUTO_LEON_SET.ToString()))
+                !PlayerCutsceneData.Contains(ECUTSCENE_ON_TRIGGER_IDS.TUTO_LEON_SET.ToString()))
             {
                 // The forest 5 tutorial only starts once this hero is in the party. If an
                 // unselected copy is still listed, the tutorial waits.
@@ -2196,20 +2196,20 @@ public class PartySelectUI : Popup, CQ.IForceTouch
                 MuInterval.SetUnique(((int runcount) => 
                 {
                     tk2dUIManager.Instance.InputEnabled = true;
-                    Cutscene.CutsceneManager.Inst.TryPlay_Force(Cutscene.Meta.ECUTSCENE_ON_TRIGGER_IDS.TUTO_LEON_SET.ToString(), OnTutorialEnd, true, false);
+                    CutsceneManager.Inst.TryPlay_Force(ECUTSCENE_ON_TRIGGER_IDS.TUTO_LEON_SET.ToString(), OnTutorialEnd, true, false);
                 }
                 ), 0.5f);
             }
 
             if( _stageDefinition.ID == "STAGE_FOREST_7" &&
                 PlayerCutsceneData.Contains(CutsceneData.ETUTO_IDS.TUTO_WEAPON_1.ToString()) &&
-                !PlayerCutsceneData.ContainsOrCurrent(Cutscene.Meta.ECUTSCENE_ON_TRIGGER_IDS.TUTO_FRIEND.ToString()))
+                !PlayerCutsceneData.ContainsOrCurrent(ECUTSCENE_ON_TRIGGER_IDS.TUTO_FRIEND.ToString()))
             {
                 tk2dUIManager.Instance.InputEnabled = false;
                 MuInterval.SetUnique(((int runcount) => 
                 {
                     tk2dUIManager.Instance.InputEnabled = true;
-                    Cutscene.CutsceneManager.Inst.TryPlay_Force(Cutscene.Meta.ECUTSCENE_ON_TRIGGER_IDS.TUTO_FRIEND.ToString(), OnTutorialEnd, true, false);
+                    CutsceneManager.Inst.TryPlay_Force(ECUTSCENE_ON_TRIGGER_IDS.TUTO_FRIEND.ToString(), OnTutorialEnd, true, false);
                     CheckTutoFeatureLock();
                 }
                 ), 0.5f);
@@ -2223,7 +2223,7 @@ public class PartySelectUI : Popup, CQ.IForceTouch
         {
             if( _stageDefinition.ID == "STAGE_FOREST_5" &&
                PlayerCutsceneData.Contains(CutsceneData.ETUTO_IDS.TUTO_SKILL_EQUIP.ToString()) && 
-               !PlayerCutsceneData.Contains(Cutscene.Meta.ECUTSCENE_ON_TRIGGER_IDS.TUTO_LEON_SET.ToString()))
+               !PlayerCutsceneData.Contains(ECUTSCENE_ON_TRIGGER_IDS.TUTO_LEON_SET.ToString()))
             {
                 // Picking any other hero during this tutorial leaves normal handling in place;
                 // false tells the caller nothing was taken over.
@@ -2234,7 +2234,7 @@ public class PartySelectUI : Popup, CQ.IForceTouch
                 MuInterval.SetUnique(((int runcount) => 
                                      {
                     tk2dUIManager.Instance.InputEnabled = true;
-                    Cutscene.CutsceneManager.Inst.TryPlay_Force(Cutscene.Meta.ECUTSCENE_ON_TRIGGER_IDS.TUTO_LEON_SET.ToString(), OnTutorialEnd, true, false);
+                    CutsceneManager.Inst.TryPlay_Force(ECUTSCENE_ON_TRIGGER_IDS.TUTO_LEON_SET.ToString(), OnTutorialEnd, true, false);
                 }
                 ), 0.5f);
                 

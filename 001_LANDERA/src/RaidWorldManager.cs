@@ -502,7 +502,7 @@ public class RaidWorldManager : BattleWorldManager
     /// </summary>
     void AdvanceMessages(float dt_sec)
     {
-        if (LANDERA.Multi.MultiManager.MultiState != LANDERA.Multi.EMULTI_STATE.PLAYING)
+        if (LANDERA.Multi.MultiManager.MultiState != EMULTI_STATE.PLAYING)
             return;
 
         messageTime += dt_sec;

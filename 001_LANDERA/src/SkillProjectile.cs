@@ -207,7 +207,7 @@ public class SkillProjectile : IScaleAniApplier, IVFXSpawner
 		
 		_moveDistance = 0f;
 
-		if(this.Definition.scalingProjectile == ScalingMethodType.NORMAL)
+		if(this.Definition.scalingProjectile == BodyScalingType.USE_PARENT_SETTING)
 		{
 			if (code_handler is SkillCodeHandler_defaultProjectileFire) {
 				ScalingType = (code_handler as SkillCodeHandler_defaultProjectileFire).ScalingProjectile;

@@ -850,7 +850,7 @@ public class TWLobbyUIManager : Popup
             popup.TitleStr = TextLocaleDefinition.GetCurrentLocaleText("TEXT_MACRO_PENALTY_TITLE");
             popup.OriginMessage = TextLocaleDefinition.GetCurrentLocaleText("TEXT_MACRO_QUIZ_FAIL_DESC") + "\n\n" + TextLocaleDefinition.GetCurrentLocaleText("TEXT_MACRO_PENALTY_REMAIN_TIME");
             popup.CurrentStyle = SimpleMessageBoxPopup.Style.CONFIRM;
-            popup.OnClose += delegate(Popup targetPopup, Popup.PopupResult result)
+            popup.OnClose += delegate(Popup targetPopup, PopupResult result)
             {
                 targetPopup.Exit();
             };

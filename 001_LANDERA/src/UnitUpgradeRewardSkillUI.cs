@@ -90,7 +90,7 @@ public class UnitUpgradeRewardSkillUI : Popup
     {
         skillIcon.SetSprite(passive.Icon);
         // Any type other than Noraml takes the SPECIAL_2 text.
-        desc.text = (passive.Type == PassiveSkillType.Noraml) ?
+        desc.text = (passive.Type == PassiveSkillDefinition.ETYPE.NORMAL) ?
                     TextLocaleDefinition.GetCurrentLocaleText("TEXT_RANKUP_INFO_SPECIAL_1") :
                     TextLocaleDefinition.GetCurrentLocaleText("TEXT_RANKUP_INFO_SPECIAL_2");
 
@@ -233,7 +233,7 @@ public class UnitUpgradeRewardSkillUI : Popup
                 // Only Noraml-type skills for which the lookup reported the ultimate flag go in
                 // this list.
                 if (ultimate == true
-                && passiveSkill.Type == PassiveSkillType.Noraml)
+                && passiveSkill.Type == PassiveSkillDefinition.ETYPE.NORMAL)
                 {
                     normalPassiveList.Add(passiveSkill);
                 }

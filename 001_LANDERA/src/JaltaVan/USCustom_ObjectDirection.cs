@@ -41,7 +41,7 @@ namespace JaltaVan
                     pams.IsInfiniteLoop = true;
                     pams.OnBeforeAdvanceTime += (dt_sec) =>
                     {
-                        vu.Fbx.UpdateSide(_direction == EDIRECTION.ToLeft ? VillageFacedSide.Left : VillageFacedSide.Right);
+                        vu.Fbx.UpdateSide(_direction == EDIRECTION.ToLeft ? VillageFacedSide.FACED_LEFT : VillageFacedSide.FACED_RIGHT);
                     };
                     vu.MoveActor.ResetSequence();
                     vu.MoveActor.Add(pams);
