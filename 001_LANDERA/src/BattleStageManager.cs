@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
 
-public delegate void BattleStageManagerDelegate(BattleStageManager e);
-
 /// <summary>
 /// Drives one battle stage: intro curtain and stage-info labels, wave spawning, boss and
 /// hidden-wave alerts, world rules and the merchant rescue. Construct runs from the constructor, so

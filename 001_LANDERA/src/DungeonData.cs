@@ -5,20 +5,6 @@ using Toast;
 using Toast.Chameleon;
 using UnityEngine;
 
-/// <summary>
-/// Parsed from the server's type string after upper-casing, so the names must stay upper case.
-/// </summary>
-public enum EDUNGEON_TYPE
-{
-    CHAPTER,    //미녀캐릭터
-    ELEMENT,    //속성캐릭터
-    KIND,       //종족캐릭터
-    GOLD,       //골드 상점
-    HONOR,      //명예 상점
-    EVENT,       //이벤트
-    WEAPON
-}
-
 public class DungeonData : IKeyDefinitionData
 {
     /// <summary>

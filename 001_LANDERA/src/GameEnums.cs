@@ -316,6 +316,7 @@ public enum ECUTSCENE_TIMING
 public enum EDUNGEON_TYPE
 {
 	DATE = 0,
+	NORMAL = DATE,
 	WEEKDAY = 1,
 }
 

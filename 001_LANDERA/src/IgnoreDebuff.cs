@@ -1,7 +1,7 @@
 using UnityEngine;
 
 using CodeStage.AntiCheat.ObscuredTypes;
-using PassiveSkillDefinition;
+using static PassiveSkillDefinition;
 
 public class IgnoreDebuff : BaseBuff
 {

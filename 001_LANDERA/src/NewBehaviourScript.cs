@@ -7,7 +7,7 @@ using Toast.Chameleon.Collections;
 using System;
 using System.Text;
 using Toast.CodeComplete;
-using Toast.Chameleon.Shell;
+using static Toast.Chameleon.Shell;
 using Debug = UnityEngine.Debug;
 using Toast.Direct;
 using Toast.Format;

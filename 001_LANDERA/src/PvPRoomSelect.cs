@@ -1,6 +1,5 @@
 using UnityEngine;
 using LANDERA.Multi;
-using ServerError;
 
 
 /// <summary>

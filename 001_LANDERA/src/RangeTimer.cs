@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using PassiveSkillDefinition;
+using static PassiveSkillDefinition;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 public class RangeTimer : BaseBuff

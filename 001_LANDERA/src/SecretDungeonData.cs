@@ -79,8 +79,8 @@ public class SecretDungeonData : DungeonData
 				case "type":
 					string type = (string)h[key];
 					type = type.ToUpper();
-					if (Enum.IsDefined(typeof(DungeonData.EDUNGEON_TYPE), type))
-						data.Type = (DungeonData.EDUNGEON_TYPE)Enum.Parse(typeof(DungeonData.EDUNGEON_TYPE), type);
+					if (Enum.IsDefined(typeof(EDUNGEON_TYPE), type))
+						data.Type = (EDUNGEON_TYPE)Enum.Parse(typeof(EDUNGEON_TYPE), type);
 					break;
 				case "startdate":
 					// A date that fails to parse leaves the field at DateTime.MinValue, since

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 
 using CodeStage.AntiCheat.ObscuredTypes;
 
-public delegate void PassiveBuffInvokeDelegate (BaseBuff buff);
-
 public class UnitBuffManager : MonoBehaviour
 {
 	public event PassiveBuffInvokeDelegate OnPassiveTriger;
