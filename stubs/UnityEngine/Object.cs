@@ -1,42 +1,113 @@
-// Stand-in for Unity's object model (UnityEngine.Object, Component, Behaviour, MonoBehaviour,
-// GameObject, Transform): a first skeleton, filled in by the engine stand-in's part 1.
+// Stand-in for Unity's UnityEngine.Object: the base of every engine object. Keeps its name; a destroyed
+// object compares equal to null and converts to false; Destroy, Instantiate (copies a GameObject with its
+// children and its components' fields), DontDestroyOnLoad and FindObjectOfType(s) work on the objects
+// the frame loop (Engine.cs) keeps.
+using System;
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public class Object
 	{
-		public string name;
-	}
+		internal string _name;
+		internal bool _destroyed;
 
-	public class Component : Object
-	{
-		public GameObject gameObject;
-		public Transform transform;
-	}
+		public virtual string name { get { return _name; } set { _name = value; } }
 
-	public class Behaviour : Component
-	{
-		public bool enabled = true;
-	}
+		public HideFlags hideFlags { get; set; }
 
-	public class MonoBehaviour : Behaviour
-	{
-	}
+		public int GetInstanceID() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
 
-	public class ScriptableObject : Object
-	{
-	}
+		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
-	public sealed class GameObject : Object
-	{
-		public Transform transform;
-	}
+		public override bool Equals(object other)
+		{
+			if (other == null) return this == null;
+			Object o = other as Object;
+			return (object)o != null && this == o;
+		}
 
-	public class Transform : Component
-	{
-	}
+		public override int GetHashCode() { return GetInstanceID(); }
 
-	[System.AttributeUsage(System.AttributeTargets.Field)]
-	public sealed class SerializeField : System.Attribute
-	{
+		public static bool operator ==(Object a, Object b)
+		{
+			bool an = (object)a == null, bn = (object)b == null;
+			if (an && bn) return true;
+			if (bn) return a._destroyed;
+			if (an) return b._destroyed;
+			return ReferenceEquals(a, b);
+		}
+
+		public static bool operator !=(Object a, Object b) { return !(a == b); }
+
+		public static implicit operator bool(Object o) { return o != null; }
+
+		public static void Destroy(Object obj) { Destroy(obj, 0f); }
+
+		public static void Destroy(Object obj, float t)
+		{
+			if (obj == null) return;
+			Engine.QueueDestroy(obj, t);
+		}
+
+		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
+
+		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { Engine.DestroyNow(obj); }
+
+		public static void DontDestroyOnLoad(Object target)
+		{
+			GameObject go = target as GameObject;
+			if ((object)go == null && target is Component) go = ((Component)target).gameObject;
+			if (go == null) return;
+			go.transform.root.gameObject._keep = true;
+		}
+
+		public static Object Instantiate(Object original)
+		{
+			return Engine.Clone(original, null, null);
+		}
+
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
+		{
+			return Engine.Clone(original, position, rotation);
+		}
+
+		public static T Instantiate<T>(T original) where T : Object
+		{
+			return (T)Engine.Clone(original, null, null);
+		}
+
+		internal Object CloneMembers()
+		{
+			Object copy = (Object)MemberwiseClone();
+			copy._destroyed = false;
+			copy._name = _name + "(Clone)";
+			return copy;
+		}
+
+		public static Object FindObjectOfType(Type type)
+		{
+			foreach (Object o in Engine.FindAll(type)) return o;
+			return null;
+		}
+
+		public static T FindObjectOfType<T>() where T : Object
+		{
+			return (T)FindObjectOfType(typeof(T));
+		}
+
+		public static Object[] FindObjectsOfType(Type type)
+		{
+			List<Object> list = new List<Object>();
+			list.AddRange(Engine.FindAll(type));
+			Object[] result = (Object[])Array.CreateInstance(type, list.Count);
+			list.CopyTo(result);
+			return result;
+		}
+
+		public static T[] FindObjectsOfType<T>() where T : Object
+		{
+			return (T[])FindObjectsOfType(typeof(T));
+		}
 	}
 }

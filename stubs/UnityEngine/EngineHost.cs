@@ -1,0 +1,62 @@
+// Not a Unity name: the hook by which a host program or a test does Unity's own part. Frame runs one frame
+// (Start of new behaviours, due Invokes, Update, coroutines, LateUpdate, end of frame, destroys, a
+// requested scene load) and advances Time by a fixed step; SceneBuilder builds a scene Application.LoadLevel
+// asks for; ResourcesRoot is where Resources.Load reads; HostMap sends WWW requests for a host name to a
+// local "127.0.0.1:port"; Build makes a live object holding components, filled as a prefab is; Reset
+// clears everything (for tests).
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+	public static class EngineHost
+	{
+		internal const float DeltaTime = 1f / 30f;
+		static string _resourcesRoot;
+
+		public static Action<string> SceneBuilder;
+
+		public static readonly Dictionary<string, string> HostMap = new Dictionary<string, string>();
+
+		public static string ResourcesRoot
+		{
+			get { return _resourcesRoot ?? (_resourcesRoot = FindResources(Directory.GetCurrentDirectory()) ?? FindResources(AppContext.BaseDirectory)); }
+			set { _resourcesRoot = value; }
+		}
+
+		static string FindResources(string dir)
+		{
+			for (; dir != null; dir = Path.GetDirectoryName(dir))
+			{
+				string path = Path.Combine(dir, "001_LANDERA", "Resources");
+				if (Directory.Exists(path)) return path;
+			}
+			return null;
+		}
+
+		public static void Frame() { Engine.Frame(DeltaTime); }
+
+		public static void Run(int frames)
+		{
+			for (int i = 0; i < frames; i++) Frame();
+		}
+
+		public static GameObject Build(string name, params Type[] components)
+		{
+			GameObject go = Prefabs.Build(name, components);
+			Engine.MakeLive(go);
+			return go;
+		}
+
+		public static void Reset()
+		{
+			Engine.Reset();
+			Resources.Reset();
+			PlayerPrefs.DeleteAll();
+			Time.Reset();
+			Application._loadedLevelName = null;
+			Application._logCallback = null;
+		}
+	}
+}

@@ -1,0 +1,54 @@
+// Stand-in for Unity's MonoBehaviour: the game's scripts. The frame loop (Engine.cs) calls their
+// Awake/OnEnable/Start/Update/LateUpdate/OnDisable/OnDestroy by name; coroutines and Invoke run on it.
+using System.Collections;
+
+namespace UnityEngine
+{
+	public class MonoBehaviour : Behaviour
+	{
+		internal bool _awoken, _started;
+
+		public bool useGUILayout { get; set; }
+
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			return Engine.StartCoroutine(this, routine, null);
+		}
+
+		public Coroutine StartCoroutine(string methodName)
+		{
+			return StartCoroutine(methodName, null);
+		}
+
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			IEnumerator routine = Engine.CallRoutine(this, methodName, value);
+			return routine == null ? null : Engine.StartCoroutine(this, routine, methodName);
+		}
+
+		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, methodName, null); }
+
+		public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, null, routine); }
+
+		public void StopCoroutine(Coroutine routine)
+		{
+			if (routine != null && routine._owner == this) routine.Stop();
+		}
+
+		public void StopAllCoroutines() { Engine.StopCoroutines(this, null, null); }
+
+		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
+
+		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
+
+		public void CancelInvoke() { Engine.CancelInvoke(this, null); }
+
+		public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
+
+		public bool IsInvoking() { return Engine.IsInvoking(this, null); }
+
+		public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
+
+		public static void print(object message) { Debug.Log(message); }
+	}
+}

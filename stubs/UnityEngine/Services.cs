@@ -1,0 +1,157 @@
+// Stand-in for Unity's Input, PlayerPrefs, Random and Debug: no device input here (no key, button or
+// touch is ever down), PlayerPrefs kept in memory, Random from System.Random, Debug written to the console
+// and passed to the handler the game registers with Application.RegisterLogCallback.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	public static class Input
+	{
+		public static bool multiTouchEnabled { get; set; }
+
+		public static Vector3 mousePosition { get { return new Vector3(0f, 0f, 0f); } }
+
+		public static string inputString { get { return string.Empty; } }
+
+		public static int touchCount { get { return 0; } }
+
+		public static bool anyKeyDown { get { return false; } }
+
+		public static IMECompositionMode imeCompositionMode { get; set; }
+
+		public static bool GetKey(KeyCode key) { return false; }
+
+		public static bool GetKeyDown(KeyCode key) { return false; }
+
+		public static bool GetKeyUp(KeyCode key) { return false; }
+
+		public static bool GetMouseButton(int button) { return false; }
+
+		public static bool GetMouseButtonDown(int button) { return false; }
+
+		public static bool GetMouseButtonUp(int button) { return false; }
+
+		public static Touch GetTouch(int index) { throw new ArgumentOutOfRangeException("index", "Index out of bounds."); }
+	}
+
+	public struct Touch
+	{
+		internal int _fingerId;
+		internal Vector2 _position, _deltaPosition;
+		internal float _deltaTime;
+		internal TouchPhase _phase;
+
+		public int fingerId { get { return _fingerId; } }
+
+		public Vector2 position { get { return _position; } }
+
+		public Vector2 deltaPosition { get { return _deltaPosition; } }
+
+		public float deltaTime { get { return _deltaTime; } }
+
+		public TouchPhase phase { get { return _phase; } }
+	}
+
+	public static class PlayerPrefs
+	{
+		internal static readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+		static T Get<T>(string key, T defaultValue)
+		{
+			object v;
+			return _values.TryGetValue(key, out v) && v is T ? (T)v : defaultValue;
+		}
+
+		public static void SetString(string key, string value) { _values[key] = value; }
+
+		public static string GetString(string key) { return Get(key, string.Empty); }
+
+		public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
+
+		public static void SetInt(string key, int value) { _values[key] = value; }
+
+		public static int GetInt(string key) { return Get(key, 0); }
+
+		public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
+
+		public static void SetFloat(string key, float value) { _values[key] = value; }
+
+		public static float GetFloat(string key) { return Get(key, 0f); }
+
+		public static float GetFloat(string key, float defaultValue) { return Get(key, defaultValue); }
+
+		public static bool HasKey(string key) { return _values.ContainsKey(key); }
+
+		public static void DeleteKey(string key) { _values.Remove(key); }
+
+		public static void DeleteAll() { _values.Clear(); }
+
+		public static void Save() { }
+	}
+
+	public static class Random
+	{
+		static System.Random _random = new System.Random();
+
+		public static int Range(int min, int max) { return min >= max ? min : _random.Next(min, max); }
+
+		public static float Range(float min, float max) { return min + (float)_random.NextDouble() * (max - min); }
+
+		public static float RandomRange(float min, float max) { return Range(min, max); }
+
+		public static int RandomRange(int min, int max) { return Range(min, max); }
+
+		public static Vector3 insideUnitSphere
+		{
+			get
+			{
+				while (true)
+				{
+					float x = Range(-1f, 1f), y = Range(-1f, 1f), z = Range(-1f, 1f);
+					if (x * x + y * y + z * z <= 1f) return new Vector3(x, y, z);
+				}
+			}
+		}
+	}
+
+	public static class Debug
+	{
+		[ThreadStatic] static bool _inHandler;
+
+		static void Write(LogType type, object message, string stackTrace)
+		{
+			string text = message == null ? "Null" : Convert.ToString(message, CultureInfo.InvariantCulture);
+			if (type == LogType.Log) Console.Out.WriteLine(text);
+			else Console.Error.WriteLine(type + ": " + text + (stackTrace == null ? string.Empty : "\n" + stackTrace));
+			Application.LogCallback handler = Application._logCallback;
+			if (handler == null || _inHandler) return;
+			_inHandler = true;
+			try
+			{
+				handler(text, stackTrace ?? string.Empty, type);
+			}
+			finally
+			{
+				_inHandler = false;
+			}
+		}
+
+		public static void Log(object message) { Write(LogType.Log, message, null); }
+
+		public static void Log(object message, Object context) { Write(LogType.Log, message, null); }
+
+		public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
+
+		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, null); }
+
+		public static void LogError(object message) { Write(LogType.Error, message, null); }
+
+		public static void LogError(object message, Object context) { Write(LogType.Error, message, null); }
+
+		public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace); }
+
+		public static void LogException(Exception exception, Object context) { LogException(exception); }
+	}
+}
