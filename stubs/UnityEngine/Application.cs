@@ -52,7 +52,9 @@ namespace UnityEngine
 
 		public static string temporaryCachePath { get { return Folder("cache"); } }
 
-		public static string streamingAssetsPath { get { return Path.Combine(Path.GetDirectoryName(EngineHost.ResourcesRoot.TrimEnd('/', '\\')), "StreamingAssets"); } }
+		public static string dataPath { get { return Path.GetDirectoryName(EngineHost.ResourcesRoot.TrimEnd('/', '\\')); } }
+
+		public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 
 		public static void Quit()
 		{
