@@ -1,0 +1,60 @@
+// Stand-in for Unity's Rect, Bounds, Ray, RaycastHit and Physics: the value types compute for real;
+// Physics has no colliders to hit, so a raycast finds nothing.
+namespace UnityEngine
+{
+	public struct Rect
+	{
+		public float x, y, width, height;
+		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+
+		public float xMin { get { return x; } }
+		// Moving the bottom edge keeps the top edge (yMax) where it is.
+		public float yMin { get { return y; } set { height += y - value; y = value; } }
+		public float yMax { get { return y + height; } }
+	}
+
+	// An axis-aligned box: its center and half its size (extents).
+	public struct Bounds
+	{
+		Vector3 _center, _extents;
+		public Bounds(Vector3 center, Vector3 size) { _center = center; _extents = size * 0.5f; }
+
+		public Vector3 center { get { return _center; } set { _center = value; } }
+		public Vector3 extents { get { return _extents; } set { _extents = value; } }
+		public Vector3 size { get { return _extents * 2f; } set { _extents = value * 0.5f; } }
+		public Vector3 min { get { return _center - _extents; } }
+		public Vector3 max { get { return _center + _extents; } }
+
+		public void SetMinMax(Vector3 min, Vector3 max)
+		{
+			_center = (min + max) * 0.5f;
+			_extents = (max - min) * 0.5f;
+		}
+
+		// Grows the box to hold the given point as well.
+		public void Encapsulate(Vector3 point) { SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point)); }
+
+		// Grows the box to hold the given box as well.
+		public void Encapsulate(Bounds b)
+		{
+			SetMinMax(Vector3.Min(min, b.min), Vector3.Max(max, b.max));
+		}
+	}
+
+	public struct Ray
+	{
+		public Vector3 origin, direction;
+		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+	}
+
+	public struct RaycastHit
+	{
+		public Collider collider;
+	}
+
+	public static class Physics
+	{
+		public static bool Raycast(Ray ray, out RaycastHit hit) { hit = new RaycastHit(); return false; }
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit) { hit = new RaycastHit(); return false; }
+	}
+}
