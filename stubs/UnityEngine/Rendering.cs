@@ -3,13 +3,47 @@
 // QualitySettings): they keep what is set and draw nothing.
 namespace UnityEngine
 {
+	// Starts with one blank material (missing art). Reading `material` first gives the renderer a
+	// copy of its shared material of its own, as the engine does.
 	public class Renderer : Component
 	{
+		Material[] _materials = { new Material((Shader)null) };
+		bool _ownsMaterial;
+
 		public bool enabled = true;
 		public Bounds bounds;
-		public Material sharedMaterial;
-		public Material[] sharedMaterials = new Material[0];
-		public Material material;
+
+		public Material sharedMaterial
+		{
+			get { return _materials.Length > 0 ? _materials[0] : null; }
+			set
+			{
+				Material[] m = _materials.Length > 0 ? (Material[])_materials.Clone() : new Material[1];
+				m[0] = value;
+				_materials = m;
+				_ownsMaterial = false;
+			}
+		}
+		// A copy of the list; the materials in it are the renderer's own objects.
+		public Material[] sharedMaterials
+		{
+			get { return (Material[])_materials.Clone(); }
+			set { _materials = (Material[])value.Clone(); _ownsMaterial = false; }
+		}
+		public Material material
+		{
+			get
+			{
+				if (!_ownsMaterial)
+				{
+					Material shared = sharedMaterial;
+					sharedMaterial = shared != null ? new Material(shared) : new Material((Shader)null);
+					_ownsMaterial = true;
+				}
+				return _materials[0];
+			}
+			set { sharedMaterial = value; _ownsMaterial = true; }
+		}
 		public bool castShadows = true;
 		public bool receiveShadows = true;
 		public bool useLightProbes;
@@ -29,7 +63,12 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		public Mesh sharedMesh;
-		public Mesh mesh;
+		// The filter's mesh; a blank one is made when it has none.
+		public Mesh mesh
+		{
+			get { if (sharedMesh == null) sharedMesh = new Mesh(); return sharedMesh; }
+			set { sharedMesh = value; }
+		}
 	}
 
 	public class Mesh : Object
@@ -91,6 +130,16 @@ namespace UnityEngine
 		public Vector2 mainTextureOffset;
 
 		public Material(Shader shader) { this.shader = shader; }
+		internal Material(Material source)
+		{
+			name = source.name;
+			shader = source.shader;
+			color = source.color;
+			mainTexture = source.mainTexture;
+			mainTextureScale = source.mainTextureScale;
+			mainTextureOffset = source.mainTextureOffset;
+			foreach (var p in source._props) _props[p.Key] = p.Value;
+		}
 
 		public void SetFloat(string name, float value) { _props[name] = value; }
 		public float GetFloat(string name) { object v; return _props.TryGetValue(name, out v) && v is float f ? f : 0f; }
