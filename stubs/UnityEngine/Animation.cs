@@ -42,17 +42,33 @@ namespace UnityEngine
 		public bool isPlaying { get { return _playing != null; } }
 		public bool IsPlaying(string name) { return _playing != null && _playing.name == name; }
 
+		// The default clip has a state of its own, like each clip added.
 		public AnimationState this[string name]
 		{
 			get
 			{
-				foreach (AnimationState s in _states) if (s.name == name) return s;
-				return null;
+				AddDefaultClip();
+				return Find(name);
 			}
 		}
 
 		// The states as they stand now, so clips may be added or removed while they are listed.
-		public System.Collections.IEnumerator GetEnumerator() { return _states.ToArray().GetEnumerator(); }
+		public System.Collections.IEnumerator GetEnumerator()
+		{
+			AddDefaultClip();
+			return _states.ToArray().GetEnumerator();
+		}
+
+		void AddDefaultClip()
+		{
+			if (clip != null && Find(clip.name) == null) AddClip(clip, clip.name);
+		}
+
+		AnimationState Find(string name)
+		{
+			foreach (AnimationState s in _states) if (s.name == name) return s;
+			return null;
+		}
 
 		public void AddClip(AnimationClip clip, string newName)
 		{
@@ -66,7 +82,7 @@ namespace UnityEngine
 
 		public void RemoveClip(string clipName)
 		{
-			AnimationState s = this[clipName];
+			AnimationState s = Find(clipName);
 			if (s == null) return;
 			_states.Remove(s);
 			if (_playing == s) _playing = null;
