@@ -53,7 +53,8 @@ namespace UnityEngine
 		static float Wrap(float deg)
 		{
 			deg %= 360f;
-			return deg < 0f ? deg + 360f : deg;
+			if (deg < 0f) deg += 360f;
+			return deg == 0f ? 0f : deg;
 		}
 
 		public static Quaternion operator *(Quaternion a, Quaternion b)
