@@ -1,4 +1,4 @@
-// Stand-in for Unity's Application, Time, Screen, QualitySettings, SystemInfo and Handheld: the app's
+// Stand-in for Unity's Application, Time, Screen, SystemInfo and Handheld: the app's
 // settings and clock. Time is the frame loop's clock (EngineHost.Frame advances it by a fixed step);
 // LoadLevel hands the scene to the host's SceneBuilder at the end of the frame; Quit and OpenURL are
 // logged; the device answers plainly (an Android phone on a local network, 1280x720, English).
@@ -127,11 +127,6 @@ namespace UnityEngine
 	{
 		public const int NeverSleep = -1;
 		public const int SystemSetting = -2;
-	}
-
-	public static class QualitySettings
-	{
-		public static int vSyncCount { get; set; }
 	}
 
 	public static class SystemInfo
