@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using Toast.Chameleon;
 using System;
 using System.Text;
-using Toast.Chameleon.Shell;
+using static Toast.Chameleon.Shell;
 using Debug = UnityEngine.Debug;
 using Toast;
 
