@@ -101,7 +101,7 @@ public class PracticeSkillUI : Popup
     {
         foreach (tk2dUILayoutItem layoutItem in _runeScrollArea.ContentLayoutContainer.layoutItems)
         {
-            JalreDor.ReleasePoolItem(layoutItem.gameObj);
+            KyExtension.ReleasePoolItem(layoutItem.gameObj);
         }
     }
 
