@@ -271,6 +271,11 @@ public static class KyExtension
 		return new Vector2(a.x * b.x, a.y * b.y);
 	}
 
+	public static Vector3 MulEach(this Vector3 a, Vector3 b)
+	{
+		return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
+	}
+
 	public static Vector2 DivEach(this Vector2 a, Vector2 b)
 	{
 		return new Vector2(a.x / b.x, a.y / b.y);
@@ -302,7 +307,7 @@ public static class KyExtension
 	/// </summary>
 	public static float ToDegree(this Vector2 v)
 	{
-		return Mathf.Atan2(v.y, v.x) * Mathf.Rad2Deg;
+		return (float)Math.Atan2(v.y, v.x) * Mathf.Rad2Deg;
 	}
 	#endregion
 

@@ -51,7 +51,7 @@ public static class KyUtil
 		b = temp;
 	}
 
-	public static void SwapList<T>(List<T> list, int i, int j)
+	public static void SwapList<T>(IList<T> list, int i, int j)
 	{
 		T temp = list[i];
 		list[i] = list[j];
@@ -237,7 +237,7 @@ public static class KyUtil
 		Vector2 s = b.p2 - b.p1;
 		float denom = r.x * s.y - r.y * s.x;
 		success = false;
-		if (Mathf.Approximately(denom, 0f)) {
+		if (Mathf.Abs(denom) < 1e-6f) {
 			return Vector2.zero;
 		}
 		Vector2 qp = b.p1 - a.p1;

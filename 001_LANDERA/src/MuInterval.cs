@@ -64,6 +64,11 @@ public class MuInterval : MonoBehaviour
 		return key;
 	}
 
+	public static string SetUnique(VoidDelegate callback, float interval_sec, int run_count = 1, bool use_time_scale = true)
+	{
+		return SetUnique((runcount) => callback(), interval_sec, run_count, use_time_scale);
+	}
+
 	public static void Set(string key, OnMuIntervalDelegate callback, float interval_sec, int run_count = 1, bool use_time_scale = true)
 	{
 		Job job = new Job();

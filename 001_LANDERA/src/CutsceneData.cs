@@ -1,0 +1,1 @@
+using System.Collections; public class CutsceneData : IKeyDefinitionData { public enum ETUTO_IDS { X } public string GetDefinitionKeyName(){return null;} public void DisposeDefinition(){} public void UpdateOutsideLink(){} }

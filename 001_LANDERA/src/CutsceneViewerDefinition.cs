@@ -1,0 +1,1 @@
+public class CutsceneViewerDefinition : IKeyDefinitionData { public string GetDefinitionKeyName(){return null;} public void DisposeDefinition(){} public void UpdateOutsideLink(){} }

@@ -1,0 +1,1 @@
+using UnityEngine; public class SimpleMessageScrollBoxPopup : Popup { public override void Init(){} }

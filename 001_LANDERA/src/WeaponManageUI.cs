@@ -1,0 +1,1 @@
+using UnityEngine; public class WeaponManageUI : Popup { public override void Init(){} }
