@@ -951,7 +951,7 @@ public class BattleResultUIManager : MonoBehaviour
 		}
 
 		var next_stage_id = StageDefinition.GetNextStageID (DataCaches.LastStageId);
-		var isLastStage = CutsceneData.IsLastStage (DataCaches.LastStageId);
+		var isLastStage = StageDefinition.isLastStage(DataCaches.LastStageId);
 
 		if (!string.IsNullOrEmpty (next_stage_id) && BattleWorldManager.CurrentSceneType == SceneType.BATTLE 
 		    && GlobalSettingData.Shared.IsCBT == true && StageSelectUIManager.stageID.ToUpper () == "STAGE_SEA_24" ||

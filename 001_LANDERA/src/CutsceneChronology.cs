@@ -47,8 +47,8 @@ public class CutsceneChronology : MonoBehaviour {
 		
 		if(instance._noChronoloty == false) {
 			instance._textRoot.transform.Reset();
-			instance._txtTime.text = HammerAndSickle.Localization.TextLocaleDefinition.GetCurrentLocaleText(chronologyTimeTxt);
-			instance._txtPlace.text = HammerAndSickle.Localization.TextLocaleDefinition.GetCurrentLocaleText(chronologyPlaceTxt);
+			instance._txtTime.text = TextLocaleDefinition.GetCurrentLocaleText(chronologyTimeTxt);
+			instance._txtPlace.text = TextLocaleDefinition.GetCurrentLocaleText(chronologyPlaceTxt);
 			
 			instance.SetImageAlpha(0.0f);
 			// The text fades by the material's _Alpha float rather than by vertex color.

@@ -1103,7 +1103,7 @@ public class DungeonResultUIManager : MonoBehaviour
         StartCoroutine("Co_CheckUserLevelUp");
 
         var nextStageID = StageDefinition.GetNextStageID(DataCaches.LastStageId);
-        var isLastStage = CutsceneData.IsLastStage(DataCaches.LastStageId);
+        var isLastStage = StageDefinition.isLastStage(DataCaches.LastStageId);
 
         if (Config.IsDebug)
         {

@@ -276,7 +276,7 @@ public class SecretResultUIManager : BattleResultUIManager
         // Lock icons removed here decide which buttons the player can use; the order of checks
         // gives the guardian cutscene priority over stage cutscenes.
         var nextStageID = StageDefinition.GetNextStageID(DataCaches.LastStageId);
-        var isLast = CutsceneData.IsLastStage(DataCaches.LastStageId);
+        var isLast = StageDefinition.isLastStage(DataCaches.LastStageId);
         //---
         // 봉인석은 무조건 연출 체크 후 처리
         //---

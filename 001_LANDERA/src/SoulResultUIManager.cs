@@ -864,7 +864,7 @@ public class SoulResultUIManager : MonoBehaviour
   public void UnlockBtn()
   {
     string nextStageId = StageDefinition.GetNextStageID(DataCaches.LastStageId);
-    bool isLastStage = CutsceneData.IsLastStage(DataCaches.LastStageId);
+    bool isLastStage = StageDefinition.isLastStage(DataCaches.LastStageId);
 
     if (Config.IsDebug)
       Debug.Log(string.Format("[{0}] Next:{1}, IsLast:{2}", DataCaches.LastStageId, nextStageId, isLastStage));
