@@ -14,7 +14,7 @@ namespace Toast.Chameleon
 	{
 		public const int kUNKNOWN = 0, kMAP = 1, kLIST = 2;
 
-		public readonly IntPtr Ptr;
+		IntPtr _ptr;
 		public List<Field> Fields = new List<Field>();
 		public Str Id;
 		public Node Default;
@@ -22,10 +22,18 @@ namespace Toast.Chameleon
 		// Text handed out for the last read that had to make it, kept until the next one.
 		public Str Temp;
 
-		public Node()
+		/// <summary>The record's pointer, made (and made known to Skin) when first handed out.</summary>
+		public IntPtr Ptr
 		{
-			Ptr = Skin.NewHandle();
-			Skin.RegisterNode(this);
+			get
+			{
+				if (_ptr == IntPtr.Zero)
+				{
+					_ptr = Skin.NewHandle();
+					Skin.RegisterNode(this);
+				}
+				return _ptr;
+			}
 		}
 
 		public bool IsMap()
@@ -92,8 +100,7 @@ namespace Toast.Chameleon
 		public static readonly Str Empty = new Str(string.Empty);
 
 		public readonly string S;
-		IntPtr _mem;
-		int _length;
+		Unmanaged _mem;
 
 		public Str(string s)
 		{
@@ -104,20 +111,27 @@ namespace Toast.Chameleon
 		{
 			lock (this)
 			{
-				if (_mem == IntPtr.Zero)
-				{
-					_mem = Marshal.StringToHGlobalAnsi(S);
-					_length = 0;
-					while (Marshal.ReadByte(_mem, _length) != 0) _length++;
-				}
-				length = _length;
-				return _mem;
+				if (_mem == null) _mem = new Unmanaged(S);
+				length = _mem.Length;
+				return _mem.Ptr;
 			}
 		}
 
-		~Str()
+		sealed class Unmanaged
 		{
-			if (_mem != IntPtr.Zero) Marshal.FreeHGlobal(_mem);
+			public readonly IntPtr Ptr;
+			public readonly int Length;
+
+			public Unmanaged(string s)
+			{
+				Ptr = Marshal.StringToHGlobalAnsi(s);
+				while (Marshal.ReadByte(Ptr, Length) != 0) Length++;
+			}
+
+			~Unmanaged()
+			{
+				Marshal.FreeHGlobal(Ptr);
+			}
 		}
 	}
 
