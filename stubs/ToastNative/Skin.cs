@@ -572,9 +572,9 @@ namespace Toast.Chameleon
 
 		/// <summary>
 		/// Replaces the record's fields with those read from path. translatorClass 0 reads JSON text;
-		/// Toast.Export.MIME_BF reads a Blowfish-CBC file, taking its settings from the record's own fields
-		/// (STRING_ARRAY then key and IV in Base64, a VERIFY_* hash that becomes the id in Base64, an
-		/// ENCODING_*). Returns 0 when loaded.
+		/// Toast.Export.MIME_BF reads a Blowfish-CBC file (BlowFishCS's cipher), taking its settings
+		/// from the record's own fields (STRING_ARRAY then key and IV in Base64, a VERIFY_* hash of the
+		/// plain bytes that becomes the id in Base64, an ENCODING_*). Returns 0 when loaded.
 		/// </summary>
 		public static int TCMLoadRecord(IntPtr record, string path, int translatorClass)
 		{
@@ -602,9 +602,12 @@ namespace Toast.Chameleon
 				if (strings.Count < 2) return -1;
 				try
 				{
-					bytes = new Blowfish(Convert.FromBase64String(strings[0])).DecryptCbc(bytes, Convert.FromBase64String(strings[1]));
+					var cipher = new BlowFishCS.BlowFish(Convert.ToHexString(Convert.FromBase64String(strings[0])));
+					cipher.SetSpecificIV(Convert.ToHexString(Convert.FromBase64String(strings[1])));
+					bytes = cipher.Decrypt_CBC(bytes);
 				}
 				catch (FormatException) { return -1; }
+				catch (ArgumentException) { return -1; }
 				if (verify == Toast.Export.VERIFY_CRC32) id = Convert.ToBase64String(Crc32(bytes));
 				else if (verify == Toast.Export.VERIFY_SHA1) id = Convert.ToBase64String(System.Security.Cryptography.SHA1.HashData(bytes));
 			}
