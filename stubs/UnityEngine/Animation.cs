@@ -15,6 +15,7 @@ namespace UnityEngine
 		public void SetCurve(string relativePath, System.Type type, string propertyName, AnimationCurve curve) { }
 	}
 
+	[System.Serializable]
 	public class AnimationState
 	{
 		public AnimationClip clip;
@@ -32,15 +33,15 @@ namespace UnityEngine
 
 	public class Animation : Behaviour, System.Collections.IEnumerable
 	{
-		readonly System.Collections.Generic.List<AnimationState> _states = new System.Collections.Generic.List<AnimationState>();
-		AnimationState _playing;
+		System.Collections.Generic.List<AnimationState> _states = new System.Collections.Generic.List<AnimationState>();
+		string _playing;	// the name of the state playing, or null
 
 		public AnimationClip clip;
 		public WrapMode wrapMode;
 		public AnimationCullingType cullingType;
 
 		public bool isPlaying { get { return _playing != null; } }
-		public bool IsPlaying(string name) { return _playing != null && _playing.name == name; }
+		public bool IsPlaying(string name) { return _playing != null && _playing == name; }
 
 		// The default clip has a state of its own, like each clip added.
 		public AnimationState this[string name]
@@ -85,7 +86,7 @@ namespace UnityEngine
 			AnimationState s = Find(clipName);
 			if (s == null) return;
 			_states.Remove(s);
-			if (_playing == s) _playing = null;
+			if (_playing == clipName) _playing = null;
 		}
 
 		public AnimationClip GetClip(string name)
@@ -105,12 +106,12 @@ namespace UnityEngine
 		{
 			AnimationState s = this[animation];
 			if (s == null) return false;
-			if (_playing != null) _playing.enabled = false;
+			Stop();
 			s.time = 0f;
 			s.normalizedTime = 0f;
 			s.enabled = true;
 			s.weight = 1f;
-			_playing = s;
+			_playing = animation;
 			return true;
 		}
 		public bool Play(string animation, PlayMode mode) { return Play(animation); }
@@ -119,7 +120,7 @@ namespace UnityEngine
 
 		public void Stop()
 		{
-			if (_playing != null) _playing.enabled = false;
+			if (_playing != null) Find(_playing).enabled = false;
 			_playing = null;
 		}
 

@@ -4,11 +4,11 @@
 namespace UnityEngine
 {
 	// Starts with one blank material (missing art). Reading `material` first gives the renderer a
-	// copy of its shared material of its own, as the engine does.
+	// copy of its shared material of its own, as the engine does; a material assigned to `material`
+	// is the renderer's own.
 	public class Renderer : Component
 	{
 		Material[] _materials = { new Material((Shader)null) };
-		bool _ownsMaterial;
 
 		public bool enabled = true;
 		public Bounds bounds;
@@ -21,28 +21,32 @@ namespace UnityEngine
 				Material[] m = _materials.Length > 0 ? (Material[])_materials.Clone() : new Material[1];
 				m[0] = value;
 				_materials = m;
-				_ownsMaterial = false;
 			}
 		}
 		// A copy of the list; the materials in it are the renderer's own objects.
 		public Material[] sharedMaterials
 		{
 			get { return (Material[])_materials.Clone(); }
-			set { _materials = (Material[])value.Clone(); _ownsMaterial = false; }
+			set { _materials = (Material[])value.Clone(); }
 		}
 		public Material material
 		{
 			get
 			{
-				if (!_ownsMaterial)
+				Material shared = sharedMaterial;
+				if (shared == null || shared._owner != this)
 				{
-					Material shared = sharedMaterial;
-					sharedMaterial = shared != null ? new Material(shared) : new Material((Shader)null);
-					_ownsMaterial = true;
+					Material own = shared != null ? new Material(shared) : new Material((Shader)null);
+					own._owner = this;
+					sharedMaterial = own;
 				}
 				return _materials[0];
 			}
-			set { sharedMaterial = value; _ownsMaterial = true; }
+			set
+			{
+				if (value != null) value._owner = this;
+				sharedMaterial = value;
+			}
 		}
 		public bool castShadows = true;
 		public bool receiveShadows = true;
@@ -122,6 +126,7 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		readonly System.Collections.Generic.Dictionary<string, object> _props = new System.Collections.Generic.Dictionary<string, object>();
+		internal Renderer _owner;	// the renderer whose own copy this is
 
 		public Shader shader;
 		public Color color = Color.white;
