@@ -3,8 +3,8 @@
 // one is playing.
 namespace UnityEngine
 {
-	public enum PlayMode { StopSameLayer, StopAll }
-	public enum WrapMode { Default, Once, Loop }
+	public enum PlayMode { StopAll }
+	public enum WrapMode { Once, Loop }
 	public enum AnimationCullingType { AlwaysAnimate }
 	public enum AnimationBlendMode { Blend }
 

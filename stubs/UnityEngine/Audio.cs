@@ -13,6 +13,7 @@ namespace UnityEngine
 		public float volume = 1f;
 		public float pitch = 1f;
 		public float time;
+		public bool playOnAwake = true;
 		public bool isPlaying { get; private set; }
 
 		public void Play() { isPlaying = true; }

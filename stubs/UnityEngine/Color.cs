@@ -31,7 +31,7 @@ namespace UnityEngine
 	public struct Color32
 	{
 		public byte r, g, b, a;
-		public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+		Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
 		// Each channel is clamped to 0..1 and rounded to a byte.
 		public static implicit operator Color32(Color c)

@@ -4,10 +4,10 @@ namespace UnityEngine
 {
 	public class GUIContent
 	{
-		public string text;
-		public Texture image;
+		internal string text;
+		Texture _image;
 		public GUIContent(string text) { this.text = text; }
-		public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
+		public GUIContent(string text, Texture image) { this.text = text; _image = image; }
 	}
 
 	public class GUIStyleState

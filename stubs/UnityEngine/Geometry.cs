@@ -22,7 +22,7 @@ namespace UnityEngine
 		public Vector3 center { get { return _center; } set { _center = value; } }
 		public Vector3 extents { get { return _extents; } set { _extents = value; } }
 		public Vector3 size { get { return _extents * 2f; } set { _extents = value * 0.5f; } }
-		public Vector3 min { get { return _center - _extents; } }
+		internal Vector3 min { get { return _center - _extents; } }
 		public Vector3 max { get { return _center + _extents; } }
 
 		public void SetMinMax(Vector3 min, Vector3 max)
@@ -44,7 +44,7 @@ namespace UnityEngine
 	public struct Ray
 	{
 		public Vector3 origin, direction;
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+		internal Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
 	}
 
 	public struct RaycastHit

@@ -9,13 +9,13 @@ namespace UnityEngine
 		public float m20, m21, m22, m23;
 		public float m30, m31, m32, m33;
 
-		public static Matrix4x4 identity
+		internal static Matrix4x4 identity
 		{
 			get { Matrix4x4 m = new Matrix4x4(); m.m00 = m.m11 = m.m22 = m.m33 = 1f; return m; }
 		}
 
 		// Scale, then rotate, then translate.
-		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+		internal static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
 		{
 			float xx = q.x * q.x, yy = q.y * q.y, zz = q.z * q.z;
 			float xy = q.x * q.y, xz = q.x * q.z, yz = q.y * q.z;
