@@ -24,9 +24,7 @@ namespace UnityEngine
 
 	public static class AudioSettings
 	{
-		static readonly System.Diagnostics.Stopwatch _clock = System.Diagnostics.Stopwatch.StartNew();
-
-		// Seconds since the audio system started, from the machine's clock.
-		public static double dspTime { get { return _clock.Elapsed.TotalSeconds; } }
+		// Seconds of the audio clock: it runs with the frame loop's unscaled time.
+		public static double dspTime { get { return Time.unscaledTime; } }
 	}
 }
