@@ -4,7 +4,7 @@ namespace UnityEngine
 {
 	public class GUIContent
 	{
-		internal string text;
+		public string text;
 		Texture _image;
 		public GUIContent(string text) { this.text = text; }
 		public GUIContent(string text, Texture image) { this.text = text; _image = image; }
