@@ -1,0 +1,19 @@
+// Stand-in for the store's product records (Google Play and App Store) that the payment API hands
+// back: plain fields. The stand-in store has no products, so none is ever handed back.
+public class GoogleProductInfo
+{
+	public string mProductId;
+	public string mType;
+	public string mPrice;
+	public string mPriceAmountMicro;
+	public string mCurrencyCode;
+	public string mTitle;
+	public string mDescription;
+}
+
+public class StoreProductInfo
+{
+	public string mProductIdentifier;
+	public string mPrice;
+	public string mCurrencyIsoCode;
+}

@@ -1,0 +1,35 @@
+// Support for the SDK stand-ins (sign-in, billing, social, ads, analytics): the calls they record,
+// and the answers they give on a later frame through the callback the caller passed.
+using System;
+using System.Collections.Generic;
+
+public static class SdkCalls
+{
+	/// <summary>Every call made to an SDK stand-in, as "Type.Method(args)", in order.</summary>
+	public static readonly List<string> Log = new List<string>();
+
+	static readonly Queue<Action> _answers = new Queue<Action>();
+
+	public static void Record(string call)
+	{
+		Log.Add(call);
+	}
+
+	/// <summary>Queues an SDK answer; it runs on the next frame, as a device SDK answers later.</summary>
+	public static void Answer(Action answer)
+	{
+		_answers.Enqueue(answer);
+	}
+
+	public static int PendingAnswers
+	{
+		get { return _answers.Count; }
+	}
+
+	/// <summary>Runs the answers queued so far; answers queued while they run wait for the next call.</summary>
+	public static void RunAnswers()
+	{
+		for (int n = _answers.Count; n > 0; n--)
+			_answers.Dequeue()();
+	}
+}
