@@ -1,6 +1,5 @@
-// Stand-in for the Android native plugins the game calls: immersive (full-screen) mode, the
-// clipboard (UniPasteBoard; it keeps the text set) and the Twitter client (SPTwitter; nothing is
-// posted). Every call is recorded.
+// Stand-in for the Android native plugins the game calls: immersive (full-screen) mode and the
+// clipboard (UniPasteBoard; it keeps the text set). Every call is recorded.
 public static class ImmersiveMode
 {
 	public static void AddCurrentActivity()

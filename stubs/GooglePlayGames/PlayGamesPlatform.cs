@@ -1,13 +1,15 @@
-// Stand-in for Google Play Games: the platform (sign-in, achievements, leaderboards) and its
-// real-time multiplayer rooms. The service is not reachable here: sign-in answers false, a room
-// never connects, and every call is recorded. Answers come on a later frame.
+// Stand-in for Google Play Games: the platform (sign-in, achievements, leaderboards; Activate makes
+// it Unity's Social.Active) and its real-time multiplayer rooms. The service is not reachable here:
+// sign-in and reports answer false, a room never connects, and every call is recorded. Answers come
+// on a later frame.
 using System;
 using System.Collections.Generic;
 using GooglePlayGames.BasicApi.Multiplayer;
+using UnityEngine.SocialPlatforms;
 
 namespace GooglePlayGames
 {
-	public class PlayGamesPlatform
+	public class PlayGamesPlatform : ISocialPlatform, ILocalUser
 	{
 		public static bool DebugLogEnabled;
 
@@ -31,6 +33,7 @@ namespace GooglePlayGames
 		{
 			SdkCalls.Record("PlayGamesPlatform.Activate()");
 			Activated = true;
+			UnityEngine.Social.Active = Instance;
 			return Instance;
 		}
 
@@ -39,15 +42,41 @@ namespace GooglePlayGames
 			get { return _realTime; }
 		}
 
+		public ILocalUser localUser
+		{
+			get { return this; }
+		}
+
+		public string id
+		{
+			get { return string.Empty; }
+		}
+
+		public bool authenticated
+		{
+			get { return false; }
+		}
+
 		public bool IsAuthenticated()
 		{
 			return false;
 		}
 
+		public void Authenticate(Action<bool> callback)
+		{
+			Authenticate(callback, false);
+		}
+
 		public void Authenticate(Action<bool> callback, bool silent)
 		{
 			SdkCalls.Record("PlayGamesPlatform.Authenticate(" + silent + ")");
-			SdkCalls.Answer(delegate() { callback(false); });
+			AnswerFalse(callback);
+		}
+
+		static void AnswerFalse(Action<bool> callback)
+		{
+			if (callback != null)
+				SdkCalls.Answer(delegate() { callback(false); });
 		}
 
 		public void SignOut()
@@ -60,10 +89,27 @@ namespace GooglePlayGames
 			SdkCalls.Record("PlayGamesPlatform.ShowLeaderboardUI(" + leaderboardId + ")");
 		}
 
+		public void ShowAchievementsUI()
+		{
+			SdkCalls.Record("PlayGamesPlatform.ShowAchievementsUI()");
+		}
+
 		public void IncrementAchievement(string achievementId, int steps, Action<bool> callback)
 		{
 			SdkCalls.Record("PlayGamesPlatform.IncrementAchievement(" + achievementId + ", " + steps + ")");
-			SdkCalls.Answer(delegate() { callback(false); });
+			AnswerFalse(callback);
+		}
+
+		public void ReportProgress(string achievementId, double progress, Action<bool> callback)
+		{
+			SdkCalls.Record("PlayGamesPlatform.ReportProgress(" + achievementId + ", " + progress + ")");
+			AnswerFalse(callback);
+		}
+
+		public void ReportScore(long score, string board, Action<bool> callback)
+		{
+			SdkCalls.Record("PlayGamesPlatform.ReportScore(" + score + ", " + board + ")");
+			AnswerFalse(callback);
 		}
 	}
 }

@@ -2,6 +2,7 @@
 // and the answers they give on a later frame through the callback the caller passed.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 public static class SdkCalls
 {
@@ -9,16 +10,23 @@ public static class SdkCalls
 	public static readonly List<string> Log = new List<string>();
 
 	static readonly Queue<Action> _answers = new Queue<Action>();
+	static SdkAnswerPump _pump;
 
 	public static void Record(string call)
 	{
 		Log.Add(call);
 	}
 
-	/// <summary>Queues an SDK answer; it runs on the next frame, as a device SDK answers later.</summary>
+	/// <summary>Queues an SDK answer; it runs in a later frame's Update, as a device SDK answers later.</summary>
 	public static void Answer(Action answer)
 	{
 		_answers.Enqueue(answer);
+		if (_pump == null)
+		{
+			GameObject go = new GameObject("SdkAnswers");
+			UnityEngine.Object.DontDestroyOnLoad(go);
+			_pump = go.AddComponent<SdkAnswerPump>();
+		}
 	}
 
 	public static int PendingAnswers
