@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using Battlehub.Utils;
 
-using BestHTTP.JSON;
 
 using JsonFx.Json;
 

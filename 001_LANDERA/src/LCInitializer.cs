@@ -1,5 +1,4 @@
 using UnityEngine;
-using HSPCore;
 public class LCInitializer
 {
 	private static LCInitializer _inst;

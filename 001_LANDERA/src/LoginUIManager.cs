@@ -1,5 +1,4 @@
 using System.Collections;
-using U3DS.SocialGraph;
 using UnityEngine;
 
 /// <summary>

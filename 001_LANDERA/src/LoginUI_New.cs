@@ -1,5 +1,4 @@
 using UnityEngine;
-using U3DS.SocialGraph;
 
 /// <summary>
 /// First-login popup; keeps a static handle to the live instance for the duration it exists.

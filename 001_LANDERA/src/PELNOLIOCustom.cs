@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using UnityEngine;
-using HSPCore;
+using static HSPCore;
 using NE.Hsp;
 
 /// <summary>

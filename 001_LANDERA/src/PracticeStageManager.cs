@@ -1,11 +1,9 @@
 using UnityEngine;
 using System.Linq;
-using OnePF;
 using GooglePlayGames.BasicApi;
 using GooglePlayGames.BasicApi.Multiplayer;
 using CodeStage.AntiCheat.ObscuredTypes;
 using CodeStage.AntiCheat.Detectors;
-using CodeStage.AntiCheat.ObscuredTypes.Utils;
 
 
 /// <summary>

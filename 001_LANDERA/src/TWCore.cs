@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using JsonFx.Json;
-using SimpleJSON;
 
 /// <summary>
 /// Reward result for one match, stored under a single fixed key so there is only ever one current

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using BestHTTP;
 using Procurios.Public;
 using UnityEngine;
 using Hashtable = System.Collections.Hashtable;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using JaltaVan;
-using ValueType=JsonFx.Json.ValueType;
 
 namespace JaltaVan
 {	
