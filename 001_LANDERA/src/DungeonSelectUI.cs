@@ -12,7 +12,6 @@ using LitJson;
 
 using uLobby;
 
-using uSequencer;
 
 using UnityEngine.SocialPlatforms;
 

@@ -3,7 +3,6 @@ using BattleActionBlock;
 using Coffee.UIEffect;
 using CustomUI;
 using CutsceneService;
-using DG.Tweening;
 using SoulResistanceCommon;
 using SoulResistanceCommon.MonsterTamingSystem;
 using SoulStateMachines;

@@ -1,4 +1,3 @@
-using Holoville.HOTween.Plugins;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Holoville.HOTween;
-using Holoville.HOTween.Plugins;
 using UILabel = stdUI.UILabel;
 
 public class TWRewardUIManager : Popup

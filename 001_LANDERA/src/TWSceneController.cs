@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using Mu;
-using Holoville.HOTween;
-using Holoville.HOTween.Plugins;
 
 public class TWSceneController : MonoBehaviour {
     public static int uniqueNum = 0;

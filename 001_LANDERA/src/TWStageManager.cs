@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using UILabel = stdUI.UILabel;
-using Holoville.HOTween;
 
 public class TWStageManager : BattleStageManager
 {
