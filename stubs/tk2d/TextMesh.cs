@@ -1,0 +1,82 @@
+// Stand-in for 2D Toolkit's text mesh and font (tk2dTextMesh, tk2dFontData): the text keeps its string,
+// font, colours, scale, anchor and spacing and raises OnChangeText when its string changes; with no
+// glyphs here, a character counts one unit wide and a line one unit high. Nothing is drawn.
+using System;
+using UnityEngine;
+
+public class tk2dFontData : MonoBehaviour
+{
+	public Material materialInst;
+	public tk2dFontData inst;
+}
+
+public class tk2dTextMesh : MonoBehaviour
+{
+	/// <summary>The shared font, set once the fonts are ready (LoadFont).</summary>
+	public static tk2dFontData FontData;
+	public static bool WasLoaded;
+
+	/// <summary>Makes the shared font ready; it is kept across scene loads.</summary>
+	public static void LoadFont()
+	{
+		if (FontData == null)
+		{
+			var go = new GameObject("tk2dFontData");
+			DontDestroyOnLoad(go);
+			FontData = go.AddComponent<tk2dFontData>();
+		}
+		WasLoaded = true;
+	}
+
+	[SerializeField] private string _text = "";
+	public tk2dFontData font;
+	public Color color = Color.white;
+	public Color color2 = Color.white;
+	public bool useGradient;
+	public Vector3 scale = Vector3.one;
+	public TextAnchor anchor = TextAnchor.LowerLeft;
+	public int wordWrapWidth;
+	public float Spacing;
+	public float LineSpacing;
+
+	public event Action OnChangeText;
+
+	public string text
+	{
+		get { return _text; }
+		set
+		{
+			string old = _text;
+			_text = value;
+			if (old != value && OnChangeText != null) OnChangeText();
+		}
+	}
+
+	public string FormattedText
+	{
+		get { return FormatText(_text); }
+	}
+
+	/// <summary>Lines are broken only where the string breaks them: there are no glyph widths to wrap by.</summary>
+	public string FormatText(string unformattedString)
+	{
+		return unformattedString ?? "";
+	}
+
+	public int LineCount
+	{
+		get { return FormattedText.Split('\n').Length; }
+	}
+
+	public Bounds GetEstimatedMeshBoundsForString(string str)
+	{
+		string[] lines = FormatText(str).Split('\n');
+		int longest = 0;
+		foreach (string line in lines) longest = Math.Max(longest, line.Length);
+		return new Bounds(Vector3.zero, new Vector3(longest * Math.Abs(scale.x), lines.Length * Math.Abs(scale.y), 0));
+	}
+
+	public void Commit()
+	{
+	}
+}
