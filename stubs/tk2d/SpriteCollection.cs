@@ -97,6 +97,7 @@ public class tk2dSpriteCollection : MonoBehaviour
 }
 
 /// <summary>Builds a one-sprite collection (its sprite named "unnamed") from a texture for the sprite on the same object.</summary>
+[RequireComponent(typeof(tk2dSprite))]
 public class tk2dSpriteFromTexture : MonoBehaviour
 {
 	public Texture texture;

@@ -1,8 +1,10 @@
 // Stand-in for 2D Toolkit's sprites (tk2dBaseSprite and the sprite kinds built on it): each keeps its
-// collection, sprite id and name, colour, scale, flip and size; nothing is drawn.
+// collection, sprite id and name, colour, scale, flip and size; each comes with the MeshRenderer that
+// would draw it. Nothing is drawn.
 using System;
 using UnityEngine;
 
+[RequireComponent(typeof(MeshRenderer))]
 public class tk2dBaseSprite : MonoBehaviour
 {
 	public enum Anchor

@@ -1,6 +1,7 @@
 // Stand-in for 2D Toolkit's text mesh and font (tk2dTextMesh, tk2dFontData): the text keeps its string,
 // font, colours, scale, anchor and spacing and raises OnChangeText when its string changes; with no
-// glyphs here, a character counts one unit wide and a line one unit high. Nothing is drawn.
+// glyphs here, a character counts one unit wide and a line one unit high, and its MeshRenderer's
+// bounds are set to that size around it. Nothing is drawn.
 using System;
 using UnityEngine;
 
@@ -10,6 +11,7 @@ public class tk2dFontData : MonoBehaviour
 	public tk2dFontData inst;
 }
 
+[RequireComponent(typeof(MeshRenderer))]
 public class tk2dTextMesh : MonoBehaviour
 {
 	/// <summary>The shared font, set once the fonts are ready (LoadFont).</summary>
@@ -48,6 +50,13 @@ public class tk2dTextMesh : MonoBehaviour
 		{
 			string old = _text;
 			_text = value;
+			Renderer r = GetComponent<Renderer>();
+			if (r != null)
+			{
+				Bounds b = GetEstimatedMeshBoundsForString(_text);
+				b.center = transform.position;
+				r.bounds = b;
+			}
 			if (old != value && OnChangeText != null) OnChangeText();
 		}
 	}

@@ -356,6 +356,7 @@ public class tk2dUITextInput : MonoBehaviour
 }
 
 /// <summary>A masking quad of the given size; Build has no mesh to make.</summary>
+[RequireComponent(typeof(MeshRenderer))]
 public class tk2dUIMask : MonoBehaviour
 {
 	public Vector2 size;
