@@ -5,9 +5,9 @@ namespace UnityEngine
 	public class GUIContent
 	{
 		public string text;
-		public Texture image;
+		Texture _image;
 		public GUIContent(string text) { this.text = text; }
-		public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
+		public GUIContent(string text, Texture image) { this.text = text; _image = image; }
 	}
 
 	public class GUIStyleState
