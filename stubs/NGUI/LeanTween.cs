@@ -34,7 +34,7 @@ public class LeanTween : MonoBehaviour
 		{
 			double half = degrees * t * Math.PI / 360;
 			float sin = (float)Math.Sin(half);
-			d.target.transform.localRotation = start * new Quaternion(n.x * sin, n.y * sin, n.z * sin, (float)Math.Cos(half));
+			d.target.transform.localRotation = start * new Quaternion { x = n.x * sin, y = n.y * sin, z = n.z * sin, w = (float)Math.Cos(half) };
 		});
 	}
 

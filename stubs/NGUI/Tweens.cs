@@ -168,7 +168,7 @@ public class TweenTransform : UITweener
 		float x = a.x + (s * b.x - a.x) * t, y = a.y + (s * b.y - a.y) * t;
 		float z = a.z + (s * b.z - a.z) * t, w = a.w + (s * b.w - a.w) * t;
 		float len = (float)System.Math.Sqrt(x * x + y * y + z * z + w * w);
-		return len > 0 ? new Quaternion(x / len, y / len, z / len, w / len) : b;
+		return len > 0 ? new Quaternion { x = x / len, y = y / len, z = z / len, w = w / len } : b;
 	}
 }
 

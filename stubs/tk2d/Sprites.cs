@@ -14,10 +14,10 @@ public class tk2dBaseSprite : MonoBehaviour
 		UpperLeft, UpperCenter, UpperRight,
 	}
 
-	[SerializeField] protected tk2dSpriteCollectionData collection;
-	[SerializeField] protected int _spriteId;
-	[SerializeField] protected Color _color = Color.white;
-	[SerializeField] protected Vector3 _scale = Vector3.one;
+	[SerializeField] private tk2dSpriteCollectionData collection;
+	[SerializeField] private int _spriteId;
+	[SerializeField] private Color _color = Color.white;
+	[SerializeField] private Vector3 _scale = Vector3.one;
 	private string _spriteName;
 
 	/// <summary>Raised after the sprite id or collection changes.</summary>
@@ -131,7 +131,7 @@ public class tk2dBaseSprite : MonoBehaviour
 	{
 	}
 
-	protected void Changed()
+	private void Changed()
 	{
 		if (SpriteChanged != null) SpriteChanged(this);
 	}

@@ -69,8 +69,6 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour
 	public GameObject sendMessageTarget;
 	public string SendMessageOnChangeMethodName = "";
 
-	public event Action<tk2dUIToggleButtonGroup> OnChange;
-
 	public tk2dUIToggleButton[] ToggleBtns
 	{
 		get { return toggleBtns; }
@@ -81,7 +79,7 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour
 		get { return selectedIndex >= 0 && selectedIndex < toggleBtns.Length ? toggleBtns[selectedIndex] : null; }
 	}
 
-	/// <summary>Selecting a button turns it on and the others off, then raises OnChange and the change message.</summary>
+	/// <summary>Selecting a button turns it on and the others off, then sends the change message.</summary>
 	public int SelectedIndex
 	{
 		get { return selectedIndex; }
@@ -90,7 +88,6 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour
 			if (selectedIndex == value) return;
 			selectedIndex = value;
 			SetButtons();
-			if (OnChange != null) OnChange(this);
 			if (sendMessageTarget != null && !string.IsNullOrEmpty(SendMessageOnChangeMethodName))
 			{
 				sendMessageTarget.SendMessage(SendMessageOnChangeMethodName, this, SendMessageOptions.DontRequireReceiver);
@@ -200,11 +197,11 @@ public class tk2dUIScrollbar : MonoBehaviour
 	public string SendMessageOnScrollMethodName = "";
 	[SerializeField] private float _value;
 
-	public event Action<tk2dUIScrollbar> OnScroll;
-	/// <summary>Raised, after OnScroll, when the bar's value is moved.</summary>
+	internal event Action<tk2dUIScrollbar> OnScroll;
+	/// <summary>Raised when the bar's value is moved (not by SetScrollPercentWithoutEvent).</summary>
 	public Action OnScrollToPosition;
 
-	/// <summary>The bar's position, 0 to 1; moving it raises OnScroll, OnScrollToPosition and the scroll message.</summary>
+	/// <summary>The bar's position, 0 to 1; moving it moves its scroll area, raises OnScrollToPosition and sends the scroll message.</summary>
 	public float Value
 	{
 		get { return _value; }
@@ -259,8 +256,7 @@ public class tk2dUIScrollableArea : MonoBehaviour
 		set
 		{
 			contentLength = Math.Max(value, 0);
-			Value = _value;
-			UpdateScrollbars();
+			SetScrollPercentWithoutEvent(_value);
 		}
 	}
 
@@ -270,7 +266,7 @@ public class tk2dUIScrollableArea : MonoBehaviour
 		set
 		{
 			visibleAreaLength = Math.Max(value, 0);
-			UpdateScrollbars();
+			SetScrollPercentWithoutEvent(_value);
 		}
 	}
 
