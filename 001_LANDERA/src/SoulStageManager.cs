@@ -1,3 +1,4 @@
+<<<<<<< HEAD
 using MDebug;
 using BattleActionBlock;
 using Coffee.UIEffect;
@@ -6,11 +7,13 @@ using CutsceneService;
 using SoulResistanceCommon;
 using SoulResistanceCommon.MonsterTamingSystem;
 using SoulStateMachines;
+=======
+using DG.Tweening;
+>>>>>>> gametypes
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UILabel = PaperLabel.UILabel;
 
 public class SoulStageManager : BattleStageManager {
     private StageInfoState currentStageInfoState;

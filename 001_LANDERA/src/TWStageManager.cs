@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using UILabel = stdUI.UILabel;
 
 public class TWStageManager : BattleStageManager
 {

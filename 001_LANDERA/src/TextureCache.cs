@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Procurios.Public;
 using UnityEngine;
 using Hashtable = System.Collections.Hashtable;
-using ArrayList	= ArrayListU;
 using Toast;
 
 public class TextureCache : MonoBehaviour
