@@ -31,7 +31,7 @@ namespace LANDERA
 			//--------------------
 			// members function
 			//--------------------
-			protected override void ReceiveRPC( string data )
+			protected override void ReceiveRPC( string data, NetworkMessageInfo info )
 			{
 				// Static delegates stay null until something subscribes, hence the check.
 				if ( OnReceiveRPC != null )

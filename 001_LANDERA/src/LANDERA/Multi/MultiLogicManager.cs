@@ -14,6 +14,7 @@ using NetworkView = uLink.NetworkView;
 using NetworkPlayer = uLink.NetworkPlayer;
 using NetworkConnectionError = uLink.NetworkConnectionError;
 using RPCMode = uLink.RPCMode;
+using MonoBehaviour = UnityEngine.MonoBehaviour;
 
 namespace LANDERA.Multi
 {
