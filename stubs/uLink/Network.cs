@@ -97,6 +97,7 @@ namespace uLink
 			return NetworkConnectionError.NoError;
 		}
 
+		// No server here sets a password, so the client's is not checked.
 		public static NetworkConnectionError Connect(string host, int remotePort, string password, params object[] loginData)
 		{
 			if (status != NetworkStatus.Disconnected)
@@ -133,19 +134,20 @@ namespace uLink
 				NetworkLoop.Broadcast("uLink_OnFailedToConnect", error, ClientSide);
 				return;
 			}
+			Instantiation[] earlier = server.Instantiated.ToArray();
 			server.Players[player._id] = approval.localData;
 			_connectedTo = server;
 			_player = player;
 			status = NetworkStatus.Connected;
 			NetworkLoop.Broadcast("uLink_OnPlayerConnected", player, ServerSide);
 			NetworkLoop.Broadcast("uLink_OnConnectedToServer", null, ClientSide);
-			foreach (Instantiation inst in server.Instantiated.ToArray())
+			foreach (Instantiation inst in earlier)
 				MakeCopy(inst.Proxy, inst, ClientSide);
 		}
 
 		public static void Disconnect()
 		{
-			if (status == NetworkStatus.Disconnected)
+			if (status != NetworkStatus.Connecting && status != NetworkStatus.Connected)
 				return;
 			status = NetworkStatus.Disconnecting;
 			NetworkLoop.Post(() => EndClient(NetworkDisconnection.Disconnected));
@@ -162,6 +164,8 @@ namespace uLink
 		// The server hears of the player leaving, then the client of its disconnection; the client's copies go.
 		static void EndClient(NetworkDisconnection mode)
 		{
+			if (status == NetworkStatus.Disconnected)
+				return;
 			if (_connectedTo != null && _connectedTo.Players.ContainsKey(_player._id))
 			{
 				NetworkLoop.Broadcast("uLink_OnPlayerDisconnected", _player, ServerSide);
@@ -253,6 +257,8 @@ namespace uLink
 			bool toClient = fromServer && _connectedTo == _server && (mode != RPCMode.Server && (mode != null || target == _player));
 			bool toServer = !fromServer && (mode != null || target == ServerPlayer) || fromServer && (mode == RPCMode.Server || target == ServerPlayer);
 			NetworkLoop.Post(() => {
+				if (!fromServer && (_connectedTo == null || _player != sender))
+					return;
 				foreach (NetworkView view in Views(0))
 				{
 					if (view._viewID == viewID && (toServer && view._side == ServerSide || toClient && view._side == ClientSide))
