@@ -3,9 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using Battlehub.Utils;
 
-using BestHTTP.JSON;
 
 using JsonFx.Json;
 
@@ -13,7 +11,6 @@ using LitJson;
 
 using uLobby;
 
-using uSequencer;
 
 using UnityEngine.SocialPlatforms;
 

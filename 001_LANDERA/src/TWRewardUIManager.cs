@@ -1,9 +1,12 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+<<<<<<< HEAD
+using UILabel = stdUI.UILabel;
+=======
 using Holoville.HOTween;
 using Holoville.HOTween.Plugins;
-using UILabel = stdUI.UILabel;
+>>>>>>> gametypes
 
 public class TWRewardUIManager : Popup
 {

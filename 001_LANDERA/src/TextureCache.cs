@@ -1,11 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using BestHTTP;
 using Procurios.Public;
 using UnityEngine;
 using Hashtable = System.Collections.Hashtable;
-using ArrayList	= ArrayListU;
 using Toast;
 
 public class TextureCache : MonoBehaviour
