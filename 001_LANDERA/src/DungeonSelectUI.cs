@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 
-using BestHTTP.JSON;
 
 using JsonFx.Json;
 
@@ -12,7 +11,6 @@ using LitJson;
 
 using uLobby;
 
-using uSequencer;
 
 using UnityEngine.SocialPlatforms;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Holoville.HOTween;
 
 public class TWStageManager : BattleStageManager
 {
