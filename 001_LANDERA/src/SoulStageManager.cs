@@ -1,15 +1,3 @@
-<<<<<<< HEAD
-using MDebug;
-using BattleActionBlock;
-using Coffee.UIEffect;
-using CustomUI;
-using CutsceneService;
-using SoulResistanceCommon;
-using SoulResistanceCommon.MonsterTamingSystem;
-using SoulStateMachines;
-=======
-using DG.Tweening;
->>>>>>> gametypes
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,12 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-<<<<<<< HEAD
-using UILabel = stdUI.UILabel;
-=======
-using Holoville.HOTween;
-using Holoville.HOTween.Plugins;
->>>>>>> gametypes
 
 public class TWRewardUIManager : Popup
 {

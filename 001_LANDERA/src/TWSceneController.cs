@@ -1,11 +1,5 @@
 using UnityEngine;
 using System;
-<<<<<<< HEAD
-using Mu;
-=======
-using Holoville.HOTween;
-using Holoville.HOTween.Plugins;
->>>>>>> gametypes
 
 public class TWSceneController : MonoBehaviour {
     public static int uniqueNum = 0;
