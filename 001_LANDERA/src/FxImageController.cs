@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using GcMessage = TimingFuncActor.GcMessage;
-using CombineMode = TimingFuncActor.CombineMode;
 
 /// <summary>
 /// A pooled pop-up made of an icon, an over-icon and a text; isPooled stops timing updates while it
