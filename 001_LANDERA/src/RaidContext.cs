@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using DefinitionStatType = DefinitionStatType<BattleUnitDefinition.StatType>;
-using BattleEffectDricCon = BattleEffectDriver<BattleEffectController>;
-using BattleUnitEffectDricCon = BattleEffectDriver<BattleUnitEffectController>;
 
 /// <summary>
 /// Battle context for the raid mode: the player's party fights beside a friend party built from

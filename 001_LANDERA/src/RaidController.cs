@@ -1,8 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using DefinitionStatType = DefinitionStatType<BattleUnitDefinition.StatType>;
-using BattleEffectDricCon = BattleEffectDriver<BattleEffectController>;
-using BattleUnitEffectDricCon = BattleEffectDriver<BattleUnitEffectController>;
 
 /// <summary>
 /// Drives the raid battle: time scaling, the network-timeout pause, per-wave field locks and fever
