@@ -4,6 +4,7 @@ using System.IO;
 using System.Collections.Generic;
 using Procurios.Public;
 using LANDERA;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Step-driven unpacker: each Iterate call advances one state, writing one file per call while in

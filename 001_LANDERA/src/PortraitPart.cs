@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 
 using LANDERA;
+using Debug = UnityEngine.Debug;
 [RequireComponent(typeof(tk2dSprite))]
 public class PortraitPart : MonoBehaviour
 {

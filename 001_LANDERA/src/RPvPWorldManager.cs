@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LANDERA;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// World manager for PvP: unit layers and z order, unit cleanup, damage growth over long fights and

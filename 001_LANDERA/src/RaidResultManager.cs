@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using LANDERA;
+using Debug = UnityEngine.Debug;
 using Multi = LANDERA.Multi;
 using JsonFx.Json;
 using UnityEngine;

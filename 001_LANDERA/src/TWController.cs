@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using LANDERA;
+using Debug = UnityEngine.Debug;
 using LANDERA.Multi;
 
 public class TWController : BattleController

@@ -1,10 +1,10 @@
 using System;
 
-namespace LANDERA.Multi
+namespace LANDERA
 {
 	/// <summary>
-	/// Log output of the multiplayer servers and lobby: Unity's log, with format arguments, and the
-	/// UTC time to put in front of a line.
+	/// The game's log: Unity's log, with format arguments, and the UTC time to put in front of a
+	/// line.
 	/// </summary>
 	public static class Debug
 	{
