@@ -4,6 +4,7 @@ using Procurios.Public;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using GSDefinition = IKeyDefinitionData;
 
 /// <summary>
 /// Keeps result-submitting requests that may be lost on a dropped connection, persists them across
