@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using WELROFEN;
 
 public class InviteManager : MonoBehaviour
 {

@@ -69,7 +69,7 @@ public class PvPEnterance : Popup {
 		pvpImage.GetComponent<Renderer>().enabled = false;
 		// Banner textures load from the dungeon bundle path. If one is missing, its renderer stays
 		// disabled instead of showing a blank sprite.
-		var prev = LANDERA.Resources.Load( string.Format("{0}/{1}", LANDERA.UBundleManager.EBUNDLE_TYPE.Dungeon, "vsai") );
+		var prev = LANDERA.Resources.Load( string.Format("{0}/{1}", UBundleManager.EBUNDLE_TYPE.Dungeon, "vsai") );
 		if( prev != null )
 		{
 			pvpImage.GetComponent<Renderer>().enabled = true;
@@ -82,7 +82,7 @@ public class PvPEnterance : Popup {
 	void SetImageRPvP()
 	{
 		rpvpImage.GetComponent<Renderer>().enabled = false;
-		var prev = LANDERA.Resources.Load( string.Format("{0}/{1}", LANDERA.UBundleManager.EBUNDLE_TYPE.Dungeon, "vsplayer") );
+		var prev = LANDERA.Resources.Load( string.Format("{0}/{1}", UBundleManager.EBUNDLE_TYPE.Dungeon, "vsplayer") );
 		if( prev != null )
 		{
             rpvpImage.GetComponent<Renderer>().enabled = true;
@@ -99,7 +99,7 @@ public class PvPEnterance : Popup {
 		if( pvpWavesImage == null ) return;
 
 		pvpWavesImage.GetComponent<Renderer>().enabled = false;		// 이미지 파일이 없을 경우도 있음.
-		var prev = LANDERA.Resources.Load( string.Format("{0}/{1}", LANDERA.UBundleManager.EBUNDLE_TYPE.Dungeon, "smash") );
+		var prev = LANDERA.Resources.Load( string.Format("{0}/{1}", UBundleManager.EBUNDLE_TYPE.Dungeon, "smash") );
 		if( prev != null )
 		{
 			pvpWavesImage.GetComponent<Renderer>().enabled = true;

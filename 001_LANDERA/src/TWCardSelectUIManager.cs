@@ -202,7 +202,7 @@ public class TWCardSelectUIManager : Popup {
                     TWContext.Shared.guardianUpgradeLevelList[_selectedIndex] = 3;
             }
 
-            if (LANDERA.Multi.MultiManager.MultiState == LANDERA.Multi.EMULTI_STATE.PLAYING)
+            if (LANDERA.Multi.MultiManager.MultiState == EMULTI_STATE.PLAYING)
             {
                 // Peers get the slot index and its new level, sent after the level-4 adjustment so
                 // they receive the same value.

@@ -141,7 +141,7 @@ public class TWFlowManager : BattleFlowManager {
 
                                 // Only in a live multiplayer match is the new party index sent to
                                 // the peer.
-                                if(LANDERA.Multi.MultiManager.MultiState == LANDERA.Multi.EMULTI_STATE.PLAYING) {
+                                if(LANDERA.Multi.MultiManager.MultiState == EMULTI_STATE.PLAYING) {
                                     LANDERA.Multi.MultiManager.SendRPC(LANDERA.Multi.RPCMessage.Build("TW_Party_Start",TWContext.Shared.ownPartyNumber), false);
                                 }
                             }
@@ -179,7 +179,7 @@ public class TWFlowManager : BattleFlowManager {
         }else {
             // The enemy side respawns locally only in campaign or when no multiplayer match is
             // playing. Otherwise its parties come from the peer.
-            if((TWWorldManager.GameType == TWWorldManager.GAME_TYPE.CAMPAIGN) || (LANDERA.Multi.MultiManager.MultiState != LANDERA.Multi.EMULTI_STATE.PLAYING)){
+            if((TWWorldManager.GameType == TWWorldManager.GAME_TYPE.CAMPAIGN) || (LANDERA.Multi.MultiManager.MultiState != EMULTI_STATE.PLAYING)){
                 if(!isEnemySpawning){
                     isEnemySpawning = true;
                     // Upgrades are bought before the respawn delay, so the spending happens at
