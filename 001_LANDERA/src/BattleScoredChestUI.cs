@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// Counter for collected chests. Only the number text is updated; chestItems is never filled here.

@@ -108,7 +108,7 @@ public class CollectionUIManager : Popup
 	
 	void Sort()
 	{
-		DataCaches.AllHeroList.InsertionSort(SimpleSort);
+		EtcUtils.InsertionSort(DataCaches.AllHeroList, SimpleSort);
 		Dictionary<UnitClassType, List<BattleCharacterDefinition>> heroType = DataCaches.CharacterDefByClass;
 		foreach( List<BattleCharacterDefinition> list in heroType.Values ) {
 			list.Sort(SimpleSort);

@@ -303,6 +303,14 @@ public static class KyExtension
 	}
 
 	/// <summary>
+	/// The left bottom corner.
+	/// </summary>
+	public static Vector2 LB(this Rect r)
+	{
+		return new Vector2(r.xMin, r.yMin);
+	}
+
+	/// <summary>
 	/// Angle from +x, counter-clockwise, in degrees.
 	/// </summary>
 	public static float ToDegree(this Vector2 v)
@@ -365,6 +373,11 @@ public static class KyExtension
 				}
 			}
 		}
+	}
+
+	public static T[] ArrayList2Array<T>(this ArrayList list)
+	{
+		return KyUtil.ArrayList2Array<T>(list);
 	}
 
 	public static bool IsNullStr(this string s)

@@ -9,17 +9,25 @@ using System.Collections.Generic;
 /// </summary>
 public class MuInterval : MonoBehaviour
 {
-	class Job
+	/// <summary>
+	/// A scheduled job; FireNow runs it at once as one of its runs.
+	/// </summary>
+	public class Job
 	{
-		public string key;
-		public OnMuIntervalDelegate callback;
-		public float intervalSec;
-		public int runCount;
-		public bool useTimeScale;
-		public float elapsedSec;
-		public int ranCount;
-		public bool nextFrame;
-		public int addedFrame;
+		internal string key;
+		internal OnMuIntervalDelegate callback;
+		internal float intervalSec;
+		internal int runCount;
+		internal bool useTimeScale;
+		internal float elapsedSec;
+		internal int ranCount;
+		internal bool nextFrame;
+		internal int addedFrame;
+
+		public void FireNow()
+		{
+			MuInterval.Shared.Run(this);
+		}
 	}
 
 	const string kUNIQUE_KEY_PREFIX = "__mu_unique_";
@@ -57,19 +65,17 @@ public class MuInterval : MonoBehaviour
 	/// <summary>
 	/// Adds a job under a new key and returns that key.
 	/// </summary>
-	public static string SetUnique(OnMuIntervalDelegate callback, float interval_sec, int run_count = 1, bool use_time_scale = true)
+	public static Job SetUnique(OnMuIntervalDelegate callback, float interval_sec, int run_count = 1, bool use_time_scale = true)
 	{
-		string key = NewUniqueKey();
-		Set(key, callback, interval_sec, run_count, use_time_scale);
-		return key;
+		return Set(NewUniqueKey(), callback, interval_sec, run_count, use_time_scale);
 	}
 
-	public static string SetUnique(VoidDelegate callback, float interval_sec, int run_count = 1, bool use_time_scale = true)
+	public static Job SetUnique(VoidDelegate callback, float interval_sec, int run_count = 1, bool use_time_scale = true)
 	{
 		return SetUnique((runcount) => callback(), interval_sec, run_count, use_time_scale);
 	}
 
-	public static void Set(string key, OnMuIntervalDelegate callback, float interval_sec, int run_count = 1, bool use_time_scale = true)
+	public static Job Set(string key, OnMuIntervalDelegate callback, float interval_sec, int run_count = 1, bool use_time_scale = true)
 	{
 		Job job = new Job();
 		job.key = key;
@@ -78,6 +84,7 @@ public class MuInterval : MonoBehaviour
 		job.runCount = run_count;
 		job.useTimeScale = use_time_scale;
 		Shared.Add(job);
+		return job;
 	}
 
 	public static void Del(string key)
@@ -150,11 +157,22 @@ public class MuInterval : MonoBehaviour
 				continue;
 			}
 			job.elapsedSec -= job.intervalSec;
-			job.ranCount++;
-			if (job.runCount > 0 && job.ranCount >= job.runCount) {
-				_jobs.Remove(job);
-			}
-			job.callback(job.ranCount);
+			Run(job);
 		}
+	}
+
+	/// <summary>
+	/// One run of the job; the last of its runs removes it.
+	/// </summary>
+	void Run(Job job)
+	{
+		if (!_jobs.Contains(job)) {
+			return;
+		}
+		job.ranCount++;
+		if (job.runCount > 0 && job.ranCount >= job.runCount) {
+			_jobs.Remove(job);
+		}
+		job.callback(job.ranCount);
 	}
 }

@@ -373,7 +373,7 @@ public class SkillCodeHandler_defaultProjectileFire : SkillCodeHandler
 
 		// When the props leave projectile scaling unset, the setting is inherited from the skill
 		// definition.
-		if (this.ScalingProjectile == BodyScalingType.NONE)
+		if (this.ScalingProjectile == BodyScalingType.USE_PARENT_SETTING)
 		{
 			this.ScalingProjectile = this.Definition.ScalingHandler;
 		}

@@ -157,7 +157,7 @@ public class SkillHandlerDefinition {
 
 		// When scaling.vfx is absent or resolves to NONE, the VFX follows the handler scaling,
 		// which defaults to TRUE.
-		if (r.scalingVfx == BodyScalingType.NONE) {
+		if (r.scalingVfx == BodyScalingType.USE_PARENT_SETTING) {
 			r.scalingVfx = r.scalingHandler;
 		}
 		

@@ -51,7 +51,7 @@ public class VFXDefinition : IKeyDefinitionData
 		}
 	}
 	public object sfxInline = null;
-	public BodyScalingType scalingVfx = BodyScalingType.NONE;
+	public BodyScalingType scalingVfx = BodyScalingType.USE_PARENT_SETTING;
 
 	public bool isscale = false;
 

@@ -344,7 +344,7 @@ public class VFXObject : MonoBehaviour, IScaleAniApplier
 		transform.SetLocalZ (Definition.zPosition);
 
 		bool bodyScaling = true;
-		if (Definition.scalingVfx == BodyScalingType.NONE)
+		if (Definition.scalingVfx == BodyScalingType.USE_PARENT_SETTING)
 		{
 			// 스포너 설정치 대로
 			bodyScaling = Spawner.GetVFXSpawnUseBodyScaling();
