@@ -27,7 +27,7 @@ public class AlphaTextStream : MonoBehaviour
 		get
 		{
 			if (_lineTemplate == null)
-				_lineTemplate = GetComponentInChildren<AlphaText>(true);
+				_lineTemplate = GetComponentInChildren<AlphaText>();
 			return _lineTemplate;
 		}
 	}

@@ -303,6 +303,18 @@ public static class KyExtension
 	}
 
 	/// <summary>
+	/// The collider's box in its parent's space: its size around its centre, moved by the
+	/// object's local x and y.
+	/// </summary>
+	public static Rect ToRectWithLocalXY(this BoxCollider c)
+	{
+		Vector3 p = c.transform.localPosition;
+		Vector3 center = c.center;
+		Vector3 size = c.size;
+		return new Rect(p.x + center.x - size.x / 2f, p.y + center.y - size.y / 2f, size.x, size.y);
+	}
+
+	/// <summary>
 	/// The left bottom corner.
 	/// </summary>
 	public static Vector2 LB(this Rect r)

@@ -33,7 +33,7 @@ public class StarSetting : MonoBehaviour
 		return Size;
 	}
 
-	public void SetStar(int grade, Anchor anchor)
+	public void SetStar(int grade, Anchor anchor = Anchor.Center)
 	{
 		_count = Mathf.Clamp(grade, 0, _stars.Length);
 		for (int i = 0; i < _stars.Length; i++) {

@@ -57,8 +57,8 @@ namespace JaltaVan
         public override void StopEvent ()
         {
             Animation anim = Anim;
-            if (anim != null && animationClip != null)
-                anim.Stop(animationClip.name);
+            if (anim != null)
+                anim.Stop();
         }
     }
 }
