@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System;
-using uLink;
 
 /// <summary>
 /// Drives the title scene: server settings, login and dynamic data, bundle check, download and

@@ -7,6 +7,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using uLink;
+using MonoBehaviour = UnityEngine.MonoBehaviour;
+using RPC = uLink.RPC;
 
 using Procurios.Public;
 
