@@ -50,6 +50,17 @@ namespace UnityEngine
 			set { _localRotation = TMath.Euler(value); }
 		}
 
+		public Matrix4x4 localToWorldMatrix
+		{
+			get
+			{
+				Matrix4x4 local = Matrix4x4.TRS(_localPosition, _localRotation, _localScale);
+				return (object)_parent == null ? local : _parent.localToWorldMatrix * local;
+			}
+		}
+
+		public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
+
 		public Transform parent
 		{
 			get { return _parent; }

@@ -90,6 +90,16 @@ namespace UnityEngine
 
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
 
+		public Texture2D texture
+		{
+			get
+			{
+				Texture2D t = new Texture2D(2, 2);
+				t.LoadImage(bytes);
+				return t;
+			}
+		}
+
 		public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
 
 		public void Dispose() { }
