@@ -47,9 +47,9 @@ namespace UnityEngine
 
 		public bool active { get; set; }
 
-		public bool done { get; internal set; }
+		public bool done { get; }
 
-		public bool wasCanceled { get; internal set; }
+		public bool wasCanceled { get; }
 
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert = false)
 		{

@@ -13,7 +13,6 @@ namespace UnityEngine
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
 		internal static LogCallback _logCallback;
-		internal static string _loadedLevelName;
 		static string _dataRoot;
 
 		public static bool isPlaying { get { return true; } }
@@ -29,8 +28,6 @@ namespace UnityEngine
 		public static string unityVersion { get { return "5.3.0f1"; } }
 
 		public static int targetFrameRate { get; set; }
-
-		public static string loadedLevelName { get { return _loadedLevelName; } }
 
 		internal static string DataRoot
 		{

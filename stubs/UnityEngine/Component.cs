@@ -18,15 +18,11 @@ namespace UnityEngine
 			set { if ((object)_go == null) _name = value; else _go._name = value; }
 		}
 
-		public string tag { get { return _go.tag; } set { _go.tag = value; } }
-
-		public bool CompareTag(string tag) { return _go.CompareTag(tag); }
+		public bool CompareTag(string tag) { return _go._tag == tag; }
 
 		public Component GetComponent(Type type) { return _go.GetComponent(type); }
 
 		public T GetComponent<T>() { return _go.GetComponent<T>(); }
-
-		public Component GetComponent(string type) { return _go.GetComponent(type); }
 
 		public T[] GetComponents<T>() { return _go.GetComponents<T>(); }
 
@@ -41,21 +37,13 @@ namespace UnityEngine
 		public void SendMessage(string methodName) { _go.SendMessage(methodName); }
 
 		public void SendMessage(string methodName, object value) { _go.SendMessage(methodName, value); }
-
-		public void SendMessage(string methodName, SendMessageOptions options) { _go.SendMessage(methodName, options); }
-
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { _go.SendMessage(methodName, value, options); }
-
-		public void BroadcastMessage(string methodName) { _go.BroadcastMessage(methodName); }
-
-		public void BroadcastMessage(string methodName, object parameter) { _go.BroadcastMessage(methodName, parameter); }
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { _go.BroadcastMessage(methodName, parameter, options); }
 	}
 
 	public class Behaviour : Component
 	{
 		internal bool _enabled = true;
+
+		internal bool isActiveAndEnabled { get { return _enabled && (object)_go != null && _go.activeInHierarchy; } }
 
 		public bool enabled
 		{
@@ -67,20 +55,13 @@ namespace UnityEngine
 				Engine.EnabledChanged(this);
 			}
 		}
-
-		public bool isActiveAndEnabled { get { return _enabled && (object)_go != null && _go.activeInHierarchy; } }
 	}
 
 	public class ScriptableObject : Object
 	{
 		public static T CreateInstance<T>() where T : ScriptableObject
 		{
-			return (T)CreateInstance(typeof(T));
-		}
-
-		public static ScriptableObject CreateInstance(Type type)
-		{
-			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+			T so = (T)Activator.CreateInstance(typeof(T), true);
 			so._name = string.Empty;
 			Engine.CallMessage(so, "Awake");
 			Engine.CallMessage(so, "OnEnable");

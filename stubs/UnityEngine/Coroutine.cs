@@ -29,8 +29,6 @@ namespace UnityEngine
 		internal bool _isDone;
 
 		public bool isDone { get { return _isDone; } }
-
-		public float progress { get { return _isDone ? 1f : 0f; } }
 	}
 
 	public sealed class Coroutine : YieldInstruction

@@ -16,7 +16,7 @@ namespace UnityEngine
 		internal static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
 		internal static readonly List<Coroutine> Coroutines = new List<Coroutine>();
 		static readonly List<InvokeEntry> Invokes = new List<InvokeEntry>();
-		static readonly List<KeyValuePair<Object, float>> PendingDestroy = new List<KeyValuePair<Object, float>>();
+		static readonly List<Object> PendingDestroy = new List<Object>();
 		static readonly Dictionary<string, MethodInfo> Methods = new Dictionary<string, MethodInfo>();
 		internal static string PendingScene;
 		internal static AsyncOperation PendingSceneOp;
@@ -27,7 +27,7 @@ namespace UnityEngine
 		{
 			public MonoBehaviour Owner;
 			public string Method;
-			public float At, Rate;
+			public float At;
 		}
 
 		// ---- messages by name
@@ -230,10 +230,7 @@ namespace UnityEngine
 
 		// ---- destruction
 
-		internal static void QueueDestroy(Object obj, float delay)
-		{
-			PendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
-		}
+		internal static void QueueDestroy(Object obj) { PendingDestroy.Add(obj); }
 
 		internal static void DestroyNow(Object obj)
 		{
@@ -300,7 +297,7 @@ namespace UnityEngine
 		static void Forget(MonoBehaviour mb)
 		{
 			StopCoroutines(mb, null, null);
-			CancelInvoke(mb, null);
+			CancelInvokes(mb);
 		}
 
 		// ---- Instantiate
@@ -332,7 +329,7 @@ namespace UnityEngine
 		{
 			GameObject go = new GameObject(src._name, false);
 			go._activeSelf = src._activeSelf;
-			go.tag = src.tag;
+			go._tag = src._tag;
 			go.layer = src.layer;
 			map[src] = go;
 			map[src._transform] = go._transform;
@@ -490,19 +487,14 @@ namespace UnityEngine
 			}
 		}
 
-		internal static void AddInvoke(MonoBehaviour mb, string methodName, float time, float rate)
+		internal static void AddInvoke(MonoBehaviour mb, string methodName, float time)
 		{
-			Invokes.Add(new InvokeEntry { Owner = mb, Method = methodName, At = Time.time + time, Rate = rate });
+			Invokes.Add(new InvokeEntry { Owner = mb, Method = methodName, At = Time.time + time });
 		}
 
-		internal static void CancelInvoke(MonoBehaviour mb, string methodName)
+		static void CancelInvokes(MonoBehaviour mb)
 		{
-			Invokes.RemoveAll(e => e.Owner == (object)mb && (methodName == null || e.Method == methodName));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour mb, string methodName)
-		{
-			return Invokes.Exists(e => e.Owner == (object)mb && (methodName == null || e.Method == methodName));
+			Invokes.RemoveAll(e => e.Owner == (object)mb);
 		}
 
 		static void RunInvokes()
@@ -510,14 +502,8 @@ namespace UnityEngine
 			foreach (InvokeEntry e in Invokes.ToArray())
 			{
 				if (!Invokes.Contains(e) || Time.time < e.At) continue;
-				if (e.Rate > 0f) e.At += e.Rate;
-				else Invokes.Remove(e);
-				if (e.Owner._destroyed)
-				{
-					Invokes.Remove(e);
-					continue;
-				}
-				CallMessage(e.Owner, e.Method);
+				Invokes.Remove(e);
+				if (!e.Owner._destroyed) CallMessage(e.Owner, e.Method);
 			}
 		}
 
@@ -563,12 +549,9 @@ namespace UnityEngine
 				RunMessage("LateUpdate");
 				_phase = Phase.EndOfFrame;
 				RunCoroutines(true);
-				foreach (KeyValuePair<Object, float> d in PendingDestroy.ToArray())
-				{
-					if (Time.time < d.Value) continue;
-					PendingDestroy.Remove(d);
-					DestroyNow(d.Key);
-				}
+				Object[] doomed = PendingDestroy.ToArray();
+				PendingDestroy.Clear();
+				foreach (Object d in doomed) DestroyNow(d);
 				LoadPendingScene();
 			}
 			finally
@@ -589,7 +572,6 @@ namespace UnityEngine
 			PendingSceneOp = null;
 			foreach (GameObject go in Objects.ToArray())
 				if (!go._destroyed && (object)go._transform._parent == null && !go._keep) DestroyNow(go);
-			Application._loadedLevelName = name;
 			if (EngineHost.SceneBuilder != null) EngineHost.SceneBuilder(name);
 			if (op != null) op._isDone = true;
 		}

@@ -55,7 +55,6 @@ namespace UnityEngine
 			Resources.Reset();
 			PlayerPrefs.DeleteAll();
 			Time.Reset();
-			Application._loadedLevelName = null;
 			Application._logCallback = null;
 		}
 	}

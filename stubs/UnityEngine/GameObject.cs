@@ -14,7 +14,7 @@ namespace UnityEngine
 		internal bool _live;	// in the scene (false for a prefab loaded by Resources, or a copy being built)
 		internal bool _keep;	// DontDestroyOnLoad
 		internal bool _dying;
-		string _tag = "Untagged";
+		internal string _tag = "Untagged";
 
 		public int layer;
 
@@ -41,10 +41,6 @@ namespace UnityEngine
 
 		public Transform transform { get { return _transform; } }
 
-		public string tag { get { return _tag; } set { _tag = value; } }
-
-		public bool CompareTag(string tag) { return _tag == tag; }
-
 		public bool activeSelf { get { return _activeSelf; } }
 
 		public bool activeInHierarchy
@@ -56,8 +52,6 @@ namespace UnityEngine
 				return true;
 			}
 		}
-
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 
 		public void SetActive(bool value)
 		{
@@ -82,7 +76,7 @@ namespace UnityEngine
 			return (T)Engine.AddComponent(this, typeof(T));
 		}
 
-		public Component GetComponent(Type type)
+		internal Component GetComponent(Type type)
 		{
 			foreach (Component c in _components)
 				if (type.IsInstanceOfType(c)) return c;
@@ -94,13 +88,6 @@ namespace UnityEngine
 			foreach (Component c in _components)
 				if (c is T) return (T)(object)c;
 			return default(T);
-		}
-
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in _components)
-				if (c.GetType().Name == type) return c;
-			return null;
 		}
 
 		public T[] GetComponents<T>()
@@ -165,31 +152,6 @@ namespace UnityEngine
 		{
 			if (!Engine.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			List<GameObject> all = new List<GameObject>();
-			Collect(all, false);
-			bool received = false;
-			foreach (GameObject go in all)
-				received |= Engine.Send(go, methodName, parameter);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-		}
-
-		void Collect(List<GameObject> list, bool includeInactive)
-		{
-			if (!includeInactive && !activeInHierarchy) return;
-			list.Add(this);
-			foreach (Transform child in _transform._children)
-				child._go.Collect(list, includeInactive);
 		}
 	}
 }

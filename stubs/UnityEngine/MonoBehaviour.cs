@@ -8,8 +8,6 @@ namespace UnityEngine
 	{
 		internal bool _awoken, _started;
 
-		public bool useGUILayout { get; set; }
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			return Engine.StartCoroutine(this, routine, null);
@@ -37,18 +35,6 @@ namespace UnityEngine
 
 		public void StopAllCoroutines() { Engine.StopCoroutines(this, null, null); }
 
-		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
-
-		public void CancelInvoke() { Engine.CancelInvoke(this, null); }
-
-		public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
-
-		public bool IsInvoking() { return Engine.IsInvoking(this, null); }
-
-		public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
-
-		public static void print(object message) { Debug.Log(message); }
+		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time); }
 	}
 }

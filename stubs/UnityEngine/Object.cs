@@ -16,8 +16,6 @@ namespace UnityEngine
 
 		public HideFlags hideFlags { get; set; }
 
-		public int GetInstanceID() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
-
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
 		public override bool Equals(object other)
@@ -27,7 +25,7 @@ namespace UnityEngine
 			return (object)o != null && this == o;
 		}
 
-		public override int GetHashCode() { return GetInstanceID(); }
+		public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
 
 		public static bool operator ==(Object a, Object b)
 		{
@@ -42,12 +40,10 @@ namespace UnityEngine
 
 		public static implicit operator bool(Object o) { return o != null; }
 
-		public static void Destroy(Object obj) { Destroy(obj, 0f); }
-
-		public static void Destroy(Object obj, float t)
+		public static void Destroy(Object obj)
 		{
 			if (obj == null) return;
-			Engine.QueueDestroy(obj, t);
+			Engine.QueueDestroy(obj);
 		}
 
 		public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
@@ -59,7 +55,7 @@ namespace UnityEngine
 			GameObject go = target as GameObject;
 			if ((object)go == null && target is Component) go = ((Component)target).gameObject;
 			if (go == null) return;
-			go.transform.root.gameObject._keep = true;
+			go._transform.Root._go._keep = true;
 		}
 
 		public static Object Instantiate(Object original)
@@ -70,11 +66,6 @@ namespace UnityEngine
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			return Engine.Clone(original, position, rotation);
-		}
-
-		public static T Instantiate<T>(T original) where T : Object
-		{
-			return (T)Engine.Clone(original, null, null);
 		}
 
 		internal Object CloneMembers()

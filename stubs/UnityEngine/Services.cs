@@ -38,20 +38,15 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		internal int _fingerId;
-		internal Vector2 _position, _deltaPosition;
-		internal float _deltaTime;
-		internal TouchPhase _phase;
+		public int fingerId { get; }
 
-		public int fingerId { get { return _fingerId; } }
+		public Vector2 position { get; }
 
-		public Vector2 position { get { return _position; } }
+		public Vector2 deltaPosition { get; }
 
-		public Vector2 deltaPosition { get { return _deltaPosition; } }
+		public float deltaTime { get; }
 
-		public float deltaTime { get { return _deltaTime; } }
-
-		public TouchPhase phase { get { return _phase; } }
+		public TouchPhase phase { get; }
 	}
 
 	public static class PlayerPrefs
@@ -72,23 +67,15 @@ namespace UnityEngine
 
 		public static void SetInt(string key, int value) { _values[key] = value; }
 
-		public static int GetInt(string key) { return Get(key, 0); }
-
 		public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
 
 		public static void SetFloat(string key, float value) { _values[key] = value; }
 
-		public static float GetFloat(string key) { return Get(key, 0f); }
-
 		public static float GetFloat(string key, float defaultValue) { return Get(key, defaultValue); }
-
-		public static bool HasKey(string key) { return _values.ContainsKey(key); }
 
 		public static void DeleteKey(string key) { _values.Remove(key); }
 
 		public static void DeleteAll() { _values.Clear(); }
-
-		public static void Save() { }
 	}
 
 	public static class Random
@@ -100,8 +87,6 @@ namespace UnityEngine
 		public static float Range(float min, float max) { return min + (float)_random.NextDouble() * (max - min); }
 
 		public static float RandomRange(float min, float max) { return Range(min, max); }
-
-		public static int RandomRange(int min, int max) { return Range(min, max); }
 
 		public static Vector3 insideUnitSphere
 		{
@@ -140,18 +125,12 @@ namespace UnityEngine
 
 		public static void Log(object message) { Write(LogType.Log, message, null); }
 
-		public static void Log(object message, Object context) { Write(LogType.Log, message, null); }
-
 		public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
 
 		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, null); }
 
 		public static void LogError(object message) { Write(LogType.Error, message, null); }
 
-		public static void LogError(object message, Object context) { Write(LogType.Error, message, null); }
-
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace); }
-
-		public static void LogException(Exception exception, Object context) { LogException(exception); }
 	}
 }

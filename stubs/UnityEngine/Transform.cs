@@ -38,18 +38,6 @@ namespace UnityEngine
 			get { return (object)_parent == null ? _localScale : TMath.Scale(_parent.lossyScale, _localScale); }
 		}
 
-		public Vector3 eulerAngles
-		{
-			get { return TMath.ToEuler(rotation); }
-			set { rotation = TMath.Euler(value); }
-		}
-
-		public Vector3 localEulerAngles
-		{
-			get { return TMath.ToEuler(_localRotation); }
-			set { _localRotation = TMath.Euler(value); }
-		}
-
 		public Matrix4x4 localToWorldMatrix
 		{
 			get
@@ -64,10 +52,10 @@ namespace UnityEngine
 		public Transform parent
 		{
 			get { return _parent; }
-			set { SetParent(value, true); }
+			set { SetParent(value); }
 		}
 
-		public Transform root
+		internal Transform Root
 		{
 			get
 			{
@@ -77,9 +65,7 @@ namespace UnityEngine
 			}
 		}
 
-		public void SetParent(Transform parent) { SetParent(parent, true); }
-
-		public void SetParent(Transform parent, bool worldPositionStays)
+		public void SetParent(Transform parent)
 		{
 			if ((object)parent == (object)_parent) return;
 			for (Transform p = parent; (object)p != null; p = p._parent)
@@ -90,13 +76,10 @@ namespace UnityEngine
 			if ((object)_parent != null) _parent._children.Remove(this);
 			_parent = parent;
 			if ((object)parent != null) parent._children.Add(this);
-			if (worldPositionStays)
-			{
-				position = pos;
-				rotation = rot;
-				Vector3 ps = (object)parent == null ? new Vector3(1f, 1f, 1f) : parent.lossyScale;
-				_localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
-			}
+			position = pos;
+			rotation = rot;
+			Vector3 ps = (object)parent == null ? new Vector3(1f, 1f, 1f) : parent.lossyScale;
+			_localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
 			if (wasActive != _go.activeInHierarchy) Engine.HierarchyActiveChanged(_go, !wasActive);
 		}
 
@@ -128,18 +111,6 @@ namespace UnityEngine
 
 		public Transform FindChild(string name) { return Find(name); }
 
-		public bool IsChildOf(Transform parent)
-		{
-			for (Transform t = this; (object)t != null; t = t._parent)
-				if ((object)t == (object)parent) return true;
-			return false;
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform c in _children.ToArray()) c.SetParent(null, true);
-		}
-
 		public IEnumerator GetEnumerator() { return _children.ToArray().GetEnumerator(); }
 
 		public Vector3 TransformPoint(Vector3 p)
@@ -155,34 +126,13 @@ namespace UnityEngine
 			return new Vector3(Div(v.x, _localScale.x), Div(v.y, _localScale.y), Div(v.z, _localScale.z));
 		}
 
-		public Vector3 TransformDirection(Vector3 d) { return TMath.Rotate(rotation, d); }
+		public void Translate(Vector3 translation) { position = TMath.Add(position, TMath.Rotate(rotation, translation)); }
 
-		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
+		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 
-		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
+		public void Rotate(Vector3 eulerAngles) { _localRotation = TMath.Mul(_localRotation, TMath.Euler(eulerAngles)); }
 
-		public void Translate(Vector3 translation, Space relativeTo)
-		{
-			if (relativeTo == Space.Self) translation = TMath.Rotate(rotation, translation);
-			position = TMath.Add(position, translation);
-		}
-
-		public void Rotate(Vector3 eulerAngles) { Rotate(eulerAngles, Space.Self); }
-
-		public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self); }
-
-		public void Rotate(Vector3 eulerAngles, Space relativeTo)
-		{
-			Quaternion q = TMath.Euler(eulerAngles);
-			if (relativeTo == Space.Self) _localRotation = TMath.Mul(_localRotation, q);
-			else rotation = TMath.Mul(q, rotation);
-		}
-	}
-
-	public enum Space
-	{
-		World,
-		Self
+		public void Rotate(Vector3 axis, float angle) { _localRotation = TMath.Mul(_localRotation, TMath.AngleAxis(axis, angle)); }
 	}
 
 	// Vector and quaternion arithmetic the Transform needs, on the fields alone.
@@ -218,6 +168,14 @@ namespace UnityEngine
 			return new Vector3(r.x, r.y, r.z);
 		}
 
+		internal static Quaternion AngleAxis(Vector3 axis, float angle)
+		{
+			double len = System.Math.Sqrt(axis.x * axis.x + axis.y * axis.y + axis.z * axis.z);
+			if (len == 0.0) return Q(0f, 0f, 0f, 1f);
+			double half = angle * System.Math.PI / 360.0, s = System.Math.Sin(half) / len;
+			return Q((float)(axis.x * s), (float)(axis.y * s), (float)(axis.z * s), (float)System.Math.Cos(half));
+		}
+
 		// Rotation about z, then x, then y (degrees), as Unity orders Euler angles.
 		internal static Quaternion Euler(Vector3 e)
 		{
@@ -226,24 +184,6 @@ namespace UnityEngine
 			Quaternion qy = Q(0f, (float)System.Math.Sin(e.y * rad), 0f, (float)System.Math.Cos(e.y * rad));
 			Quaternion qz = Q(0f, 0f, (float)System.Math.Sin(e.z * rad), (float)System.Math.Cos(e.z * rad));
 			return Mul(Mul(qy, qx), qz);
-		}
-
-		internal static Vector3 ToEuler(Quaternion q)
-		{
-			const double deg = 180.0 / System.Math.PI;
-			double sx = 2.0 * (q.w * q.x - q.y * q.z);
-			sx = sx > 1.0 ? 1.0 : sx < -1.0 ? -1.0 : sx;
-			double x = System.Math.Asin(sx);
-			double y = System.Math.Atan2(2.0 * (q.w * q.y + q.x * q.z), 1.0 - 2.0 * (q.x * q.x + q.y * q.y));
-			double z = System.Math.Atan2(2.0 * (q.w * q.z + q.x * q.y), 1.0 - 2.0 * (q.x * q.x + q.z * q.z));
-			return new Vector3(Deg(x * deg), Deg(y * deg), Deg(z * deg));
-		}
-
-		static float Deg(double a)
-		{
-			a %= 360.0;
-			if (a < 0) a += 360.0;
-			return (float)a;
 		}
 	}
 }
