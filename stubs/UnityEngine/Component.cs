@@ -37,6 +37,10 @@ namespace UnityEngine
 		public void SendMessage(string methodName) { _go.SendMessage(methodName); }
 
 		public void SendMessage(string methodName, object value) { _go.SendMessage(methodName, value); }
+
+		public void SendMessage(string methodName, SendMessageOptions options) { _go.SendMessage(methodName, options); }
+
+		public void SendMessage(string methodName, object value, SendMessageOptions options) { _go.SendMessage(methodName, value, options); }
 	}
 
 	public class Behaviour : Component
