@@ -442,6 +442,30 @@ public static class KyExtension
 		return sb.ToString();
 	}
 
+	/// <summary>
+	/// Puts the items in a random order, in place.
+	/// </summary>
+	public static void Shuffle<T>(this IList<T> list)
+	{
+		for (int i = list.Count - 1; i > 0; i--) {
+			int j = UnityEngine.Random.Range(0, i + 1);
+			T temp = list[i];
+			list[i] = list[j];
+			list[j] = temp;
+		}
+	}
+
+	/// <summary>
+	/// An item picked at random; the default value for an empty list.
+	/// </summary>
+	public static T GetRandom<T>(this IList<T> list)
+	{
+		if (list.Count == 0) {
+			return default(T);
+		}
+		return list[UnityEngine.Random.Range(0, list.Count)];
+	}
+
 	public static int IndexOf<T>(IEnumerable<T> list, T item)
 	{
 		int index = 0;

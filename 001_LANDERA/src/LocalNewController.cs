@@ -485,7 +485,7 @@ public class LocalNewController
 
                     if (null == passiveToCheck)
                         continue;
-                    if (valid == false || passiveToCheck.Type != PassiveSkillDefinition.ETYPE.ORDINARY)
+                    if (valid == false || passiveToCheck.Type != PassiveSkillDefinition.ETYPE.NORMAL)
                         continue;
                     if (PassiveSkillDefinition.PassiveUnlockData.Inst.IsUnlocked(passiveToCheck.Id))
                     {
