@@ -6,6 +6,7 @@ using UnityEngine;
 using JsonFx.Json;
 using LANDERA;
 using LANDERA.Multi;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Singleton that owns the action-block bar: spawns pooled blocks, lays them out by slot index,

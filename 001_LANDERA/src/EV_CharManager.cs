@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 public class EV_CharManager : MonoBehaviour {
 	public GameObject Button;

@@ -3,6 +3,7 @@ using UnityEngine;
 
 using LANDERA;
 using Debug = UnityEngine.Debug;
+using Resources = UnityEngine.Resources;
 [RequireComponent(typeof(tk2dSprite))]
 public class PortraitPart : MonoBehaviour
 {

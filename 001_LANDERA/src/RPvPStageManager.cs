@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using LANDERA;
 using Debug = UnityEngine.Debug;
+using Resources = LANDERA.Resources;
 
 
 

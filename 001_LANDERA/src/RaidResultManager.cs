@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using LANDERA;
 using Debug = UnityEngine.Debug;
+using Resources = LANDERA.Resources;
 using Multi = LANDERA.Multi;
 using JsonFx.Json;
 using UnityEngine;

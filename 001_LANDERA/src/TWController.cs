@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using LANDERA;
 using Debug = UnityEngine.Debug;
+using Resources = LANDERA.Resources;
 using LANDERA.Multi;
 
 public class TWController : BattleController

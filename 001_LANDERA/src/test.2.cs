@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using LANDERA;
 using LANDERA.Multi;
+using Debug = UnityEngine.Debug;
 
 public class test : MonoBehaviour
 {

@@ -134,3 +134,24 @@ namespace UnityEngine
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().FullName + ": " + exception.Message, exception.StackTrace); }
 	}
 }
+
+namespace UnityEngine
+{
+	// Layers are named in the project's settings, which are not here: the built-in "Default" is 0,
+	// and each other name gets the next free number from 8 on, the first time it is asked for.
+	public struct LayerMask
+	{
+		static readonly System.Collections.Generic.Dictionary<string, int> _layers = new System.Collections.Generic.Dictionary<string, int> { { "Default", 0 } };
+
+		public static int NameToLayer(string layerName)
+		{
+			int layer;
+			if (!_layers.TryGetValue(layerName, out layer))
+			{
+				layer = 8 + _layers.Count - 1;
+				_layers[layerName] = layer;
+			}
+			return layer;
+		}
+	}
+}

@@ -1,5 +1,5 @@
 // Stand-in for the shortcut properties of Unity's Component and GameObject (renderer, collider, camera,
-// animation, audio, rigidbody): each is the first component of that kind on the object, or null.
+// animation, audio, rigidbody, particleSystem): each is the first component of that kind on the object, or null.
 namespace UnityEngine
 {
 	public partial class Component
@@ -15,6 +15,8 @@ namespace UnityEngine
 		public AudioSource audio { get { return _go.GetComponent<AudioSource>(); } }
 
 		public Rigidbody rigidbody { get { return _go.GetComponent<Rigidbody>(); } }
+
+		public ParticleSystem particleSystem { get { return _go.GetComponent<ParticleSystem>(); } }
 	}
 
 	public sealed partial class GameObject

@@ -1,7 +1,6 @@
 namespace Cutscene.Meta
 {
     using System.Collections;
-    using Mm.Cutscene;
     using uLink;
     using Random = UnityEngine.Random;
 

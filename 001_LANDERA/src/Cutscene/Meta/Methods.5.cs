@@ -1,8 +1,5 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using System.Xml.Serialization;
-using EvdaZa.DataTable;
-using UnityEngine.Events;
 namespace Cutscene.Meta
 {
     public partial class Methods

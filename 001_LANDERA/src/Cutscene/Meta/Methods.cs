@@ -351,7 +351,7 @@ namespace Cutscene.Meta
             {
                 ShopCategoryGoods result = null;
 
-                foreach (ShopCategoryGoods g in ShopCategoryDefinition.GetGoods(ShopCategories.Category.SHOP_CAT_GACHA))
+                foreach (ShopCategoryGoods g in ShopCategoryDefinition.GetGoods(Category.SHOP_CAT_GACHA))
                 {
                     if (g.Keyname == "GACHA_CHA_C")
                     {
