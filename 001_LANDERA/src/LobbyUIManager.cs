@@ -401,7 +401,7 @@ public class LobbyUIManager : MonoBehaviour
                             {
                                 Hashtable param = NetHelper.PlayerIdParam;
                                 NetCommunicator.NewRequest("refill_heart", param, "RefillHeart"
-                                    , delegate (NetCommunicator.Response res)
+                                    , null, delegate (NetCommunicator.Response res)
                                     {
                                         if (res.IsSucceed == true)
                                         {
@@ -445,7 +445,7 @@ public class LobbyUIManager : MonoBehaviour
             delegate()
             {
                 NetCommunicator.NewRequest("get_simpleplayerinfo", NetHelper.PlayerIdParam, "RefreshInfo",
-                delegate(NetCommunicator.Response res)
+                null, delegate(NetCommunicator.Response res)
                 {
                     if (GoogleAuthenticated == false)
                     {
@@ -862,7 +862,7 @@ public class LobbyUIManager : MonoBehaviour
                     Hashtable param = NetHelper.PlayerIdParam;
 
                     NetCommunicator.NewRequest("set_tutorial", param, "Tutorial_End",
-                    delegate(NetCommunicator.Response res)
+                    null, delegate(NetCommunicator.Response res)
                     {
                         p2.Exit();
                     }).Call(true);
@@ -1108,7 +1108,7 @@ public class LobbyUIManager : MonoBehaviour
         NetCommunicator.NewRequest("get_breadpurchase_status", NetHelper.PlayerIdParam, "get_breadpurchase_status", null).Call(true);
 
         NetCommunicator.NewRequest("get_oven_remaintime", NetHelper.PlayerIdParam, "get_oven_remain_time",
-            delegate (NetCommunicator.Response res)
+            null, delegate (NetCommunicator.Response res)
             {
                 if (res.IsSucceed == true)
                 {
@@ -1329,7 +1329,7 @@ public class LobbyUIManager : MonoBehaviour
         resCount = 0;
 
         NetCommunicator.NewRequest("get_dungeon", NetHelper.PlayerIdParam, "get_dungeon",
-        delegate (NetCommunicator.Response res)
+        null, delegate (NetCommunicator.Response res)
         {
             if (res.IsSucceed == true)
             {
@@ -1338,7 +1338,7 @@ public class LobbyUIManager : MonoBehaviour
         }).Call(true);
 
         NetCommunicator.NewRequest("get_playable_dungeon", NetHelper.PlayerIdParam, "get_playable_dungeon",
-        delegate (NetCommunicator.Response res1)
+        null, delegate (NetCommunicator.Response res1)
         {
             if (res1.IsSucceed == true)
             {
@@ -1354,7 +1354,7 @@ public class LobbyUIManager : MonoBehaviour
             resCount = 0;
 
             NetCommunicator.NewRequest("get_dungeon", NetHelper.PlayerIdParam, "get_dungeon",
-            delegate (NetCommunicator.Response res)
+            null, delegate (NetCommunicator.Response res)
             {
                 if (res.IsSucceed == true)
                 {
@@ -1364,7 +1364,7 @@ public class LobbyUIManager : MonoBehaviour
             }).Call(true);
 
             NetCommunicator.NewRequest("get_playable_dungeon", NetHelper.PlayerIdParam, "get_playable_dungeon",
-            delegate (NetCommunicator.Response res1)
+            null, delegate (NetCommunicator.Response res1)
             {
                 if (res1.IsSucceed == true)
                 {
@@ -1404,7 +1404,7 @@ public class LobbyUIManager : MonoBehaviour
         resCount = 0;
 
         NetCommunicator.NewRequest("get_raid", NetHelper.PlayerIdParam, "get_raid",
-        delegate (NetCommunicator.Response res)
+        null, delegate (NetCommunicator.Response res)
         {
             if (res.IsSucceed == true)
             {
@@ -1413,7 +1413,7 @@ public class LobbyUIManager : MonoBehaviour
         }).Call(true);
 
         NetCommunicator.NewRequest("get_playable_dungeon", NetHelper.PlayerIdParam, "get_playable_dungeon",
-        delegate (NetCommunicator.Response res1)
+        null, delegate (NetCommunicator.Response res1)
         {
             if (res1.IsSucceed == true)
             {
@@ -1538,7 +1538,7 @@ public class LobbyUIManager : MonoBehaviour
     void OpenGipsyPopup()
     {
         NetCommunicator.NewRequest("get_playergypsishop", NetHelper.PlayerIdParam, "get_player_gipsy",
-        delegate (NetCommunicator.Response res)
+        null, delegate (NetCommunicator.Response res)
         {
             if (res.IsSucceed == true)
             {
@@ -1566,7 +1566,7 @@ public class LobbyUIManager : MonoBehaviour
             return;
 
         NetCommunicator.NewRequest("get_playergypsishop", NetHelper.PlayerIdParam, "get_player_gipsy",
-        delegate (NetCommunicator.Response res)
+        null, delegate (NetCommunicator.Response res)
         {
             if (res.IsSucceed == true)
             {
@@ -1645,7 +1645,7 @@ public class LobbyUIManager : MonoBehaviour
 
         NetCommunicator.NewRequest("get_playable_subscenario", NetHelper.PlayerIdParam, "get_playable_soul", null).Call(true);
         NetCommunicator.NewRequest("get_fos_target", param, "get_soul_list",
-        delegate (NetCommunicator.Response res)
+        null, delegate (NetCommunicator.Response res)
         {
             if (res.IsSucceed == true)
             {
@@ -1665,7 +1665,7 @@ public class LobbyUIManager : MonoBehaviour
 
         NetCommunicator.NewRequest("get_playable_subscenario", NetHelper.PlayerIdParam, "get_playable_soul", null).Call(true);
         NetCommunicator.NewRequest("get_fos_target", param, "get_soul_list",
-        delegate (NetCommunicator.Response res)
+        null, delegate (NetCommunicator.Response res)
         {
             if (res.IsSucceed == true)
             {
@@ -1728,7 +1728,7 @@ public class LobbyUIManager : MonoBehaviour
             }
 
             NetCommunicator.NewRequest("get_pvp_playerinfo", NetHelper.PlayerIdParam, "getpvpplayerinfo"
-                , delegate (NetCommunicator.Response res)
+                , null, delegate (NetCommunicator.Response res)
                 {
                     if (res.IsSucceed == true)
                     {
@@ -1760,7 +1760,7 @@ public class LobbyUIManager : MonoBehaviour
             }
 
             NetCommunicator.NewRequest("get_pvp_playerinfo", NetHelper.PlayerIdParam, "getpvpplayerinfo"
-                , delegate (NetCommunicator.Response res)
+                , null, delegate (NetCommunicator.Response res)
                 {
                     if (res.IsSucceed == true)
                     {
@@ -2962,7 +2962,7 @@ public class LobbyUIManager : MonoBehaviour
     public void OpenMailPopup()
     {
         NetCommunicator.NewRequest("get_playermailall", NetHelper.PlayerIdParam, "get_mails",
-            delegate (NetCommunicator.Response res)
+            null, delegate (NetCommunicator.Response res)
             {
                 if (res.IsSucceed == true)
                 {
@@ -3262,7 +3262,7 @@ public class LobbyUIManager : MonoBehaviour
         _onSecretData += onSecretData;
 
         NetCommunicator.NewRequest("get_guardian", NetHelper.PlayerIdParam, "get_secret",
-        delegate (NetCommunicator.Response res)
+        null, delegate (NetCommunicator.Response res)
         {
             if (res.IsSucceed == true)
             {
@@ -3280,7 +3280,7 @@ public class LobbyUIManager : MonoBehaviour
         }).Call(true);
 
         NetCommunicator.NewRequest("get_playable_dungeon", NetHelper.PlayerIdParam, "get_playable_secret",
-        delegate (NetCommunicator.Response res1)
+        null, delegate (NetCommunicator.Response res1)
         {
             if (res1.IsSucceed == true)
             {
@@ -3328,7 +3328,7 @@ public class LobbyUIManager : MonoBehaviour
         param["cutscene_id"] = cutsceneID;
 
         NetCommunicator.NewRequest("set_playercutscene", param, "set_player_cutscene",
-        delegate (NetCommunicator.Response r)
+        null, delegate (NetCommunicator.Response r)
         {
             if (r.IsSucceed == true)
             {
