@@ -380,7 +380,7 @@ public class HeroSelectUI : Popup
                     
                     // The exit button is turned off while the purchase request is in flight.
                     PopupUIManager.Shared.ExitButtonEnable = false;
-                    NetCommunicator             request = NetCommunicator.NewRequest("buy_choice_gacha", hash, "BuyChoiceGacha", null, this.HandleResponseBuy);
+                    NetCommunicator.Request             request = NetCommunicator.NewRequest("buy_choice_gacha", hash, "BuyChoiceGacha", null, this.HandleResponseBuy);
                     request.Call();
                     
                     PlayerDataTracker.Shared.UpdatePlayerTrackingList(
@@ -436,7 +436,7 @@ public class HeroSelectUI : Popup
                     hash.Add("mailid", _mailData.ID);
                     hash.Add("targetid", _selectedChar.keyname);
 
-                    NetCommunicator             request = NetCommunicator.NewRequest("receive_mail", hash, "receive_mail_choice", null, this.HandleResponseMailReward);
+                    NetCommunicator.Request             request = NetCommunicator.NewRequest("receive_mail", hash, "receive_mail_choice", null, this.HandleResponseMailReward);
                     request.Call();
                     
                     PlayerDataTracker.Shared.UpdatePlayerTrackingList(

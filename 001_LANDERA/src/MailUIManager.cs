@@ -149,7 +149,7 @@ public class MailUIManager : Popup
 
     void RequestAll()
     {
-        NetCommunicator comm = NetCommunicator.NewRequest("receive_mail_all_fin",  NetHelper.PlayerIdParam, "receive_mail", null,
+        NetCommunicator.Request comm = NetCommunicator.NewRequest("receive_mail_all_fin",  NetHelper.PlayerIdParam, "receive_mail", null,
                                                           (NetCommunicator.Response res) => {
                                                               if (res.IsSucceed)
                                                               {
@@ -274,7 +274,7 @@ public class MailUIManager : Popup
 			var mailidparam = NetHelper.PlayerIdParam;
 			mailidparam.Add("mailid",data.ID);
 			
-            NetCommunicator comm = NetCommunicator.NewRequest("receive_mail", mailidparam, "receive_mail", null,
+            NetCommunicator.Request comm = NetCommunicator.NewRequest("receive_mail", mailidparam, "receive_mail", null,
                                 (NetCommunicator.Response res) => 
                                 {
                                     if( res.IsSucceed )
@@ -401,7 +401,7 @@ public class MailUIManager : Popup
 			var mailidparam = NetHelper.PlayerIdParam;
 			mailidparam.Add("mailid",data.ID);
 			
-            NetCommunicator comm = NetCommunicator.NewRequest("receive_mail", mailidparam, "receive_mail", null,
+            NetCommunicator.Request comm = NetCommunicator.NewRequest("receive_mail", mailidparam, "receive_mail", null,
                 (NetCommunicator.Response res) =>
                 {
                     if (res.IsSucceed)
@@ -444,7 +444,7 @@ public class MailUIManager : Popup
             var mailidparam = NetHelper.PlayerIdParam;
             mailidparam.Add("mailid", data.ID);
 
-            NetCommunicator comm = NetCommunicator.NewRequest("receive_mail", mailidparam, "receive_mail", null,
+            NetCommunicator.Request comm = NetCommunicator.NewRequest("receive_mail", mailidparam, "receive_mail", null,
                 (NetCommunicator.Response res) =>
                 {
                     if (res.IsSucceed)
@@ -487,7 +487,7 @@ public class MailUIManager : Popup
 			System.Collections.Hashtable mailidparam = NetHelper.PlayerIdParam;
 			mailidparam.Add("mailid",data.ID);
 			
-            NetCommunicator comm = NetCommunicator.NewRequest("receive_mail", mailidparam, "receive_mail", null,
+            NetCommunicator.Request comm = NetCommunicator.NewRequest("receive_mail", mailidparam, "receive_mail", null,
                                 (NetCommunicator.Response res) =>
                                 {
                                     if( res.IsSucceed )

@@ -139,7 +139,7 @@ public class RemodelUI : Popup
 			// Only sent when paying with points; without the key the request is a gold conversion.
 			hash.Add("point", true);
 		}
-		NetCommunicator net = NetCommunicator.NewRequest("weapon_convert", hash, "EnchantWeapon", null, res =>
+		NetCommunicator.Request net = NetCommunicator.NewRequest("weapon_convert", hash, "EnchantWeapon", null, res =>
 		{
 			if (res.IsSucceed)
 			{

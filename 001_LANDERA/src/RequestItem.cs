@@ -71,7 +71,7 @@ public class RequestItem : MonoBehaviour {
                 null,
                 new NetCommunicator.ResponseDelegate(OnResponse)
             )
-            .Call(isShowPopupOnError: true);
+            .Call(true);
     }
 
     /// <summary>
@@ -95,7 +95,7 @@ public class RequestItem : MonoBehaviour {
                 null,
                 new NetCommunicator.ResponseDelegate(OnResponse)
             )
-            .Call(isShowPopupOnError: true);
+            .Call(true);
 
         // The full friend list is requested right after the accept call and is not chained to its
         // response, so the two requests go out together and the order of their replies is not
@@ -109,7 +109,7 @@ public class RequestItem : MonoBehaviour {
                 null,
                 null
                 )
-            .Call(isShowPopupOnError: true);
+            .Call(true);
 
     }
 

@@ -70,7 +70,7 @@ public class SendRequestItem : MonoBehaviour {
                 null,
                 new NetCommunicator.ResponseDelegate(OnResponse)
             )
-            .Call(isShowPopupOnError: true);
+            .Call(true);
     }
 
     void OnResponse(NetCommunicator.Response res)

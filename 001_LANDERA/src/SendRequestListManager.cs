@@ -199,7 +199,7 @@ public class SendRequestListManager : MonoBehaviour
                 null,
                 new NetCommunicator.ResponseDelegate(OnResponseSearch)
             )
-            .Call(isShowPopupOnError: true);
+            .Call(true);
     }
 
     void OnResponseSearch(NetCommunicator.Response res)

@@ -143,7 +143,7 @@ public class WeaponOptionResetUI : Popup
 		System.Collections.Hashtable sendData = NetHelper.PlayerIdParam;
 		sendData["weaponid"] = Def.GetDefinitionKeyName();
 
-		NetCommunicator comm = NetCommunicator.NewRequest("weapon_converttype_reset",
+		NetCommunicator.Request comm = NetCommunicator.NewRequest("weapon_converttype_reset",
 			sendData,
 			"WeaponConvertReset",
 			null,
