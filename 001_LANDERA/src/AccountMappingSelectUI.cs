@@ -48,7 +48,7 @@ public class AccountMappingSelectUI : Popup {
 
     private void tk2dEvent_Confirm()
     {
-        this.ServerError.CreateErrorPopup(TextLocaleDefinition.GetCurrentLocaleText("TEXT_DATALOAD_TITLE"), TextLocaleDefinition.GetCurrentLocaleText("TEXT_DATALOAD_POPUP_DESC"), TextLocaleDefinition.GetCurrentLocaleText("TEXT_CHOOSE"), TextLocaleDefinition.GetCurrentLocaleText("TEXT_BUTTON_CANCEL"),
+        ServerError.CreateErrorPopup(TextLocaleDefinition.GetCurrentLocaleText("TEXT_DATALOAD_TITLE"), TextLocaleDefinition.GetCurrentLocaleText("TEXT_DATALOAD_POPUP_DESC"), TextLocaleDefinition.GetCurrentLocaleText("TEXT_CHOOSE"), TextLocaleDefinition.GetCurrentLocaleText("TEXT_BUTTON_CANCEL"),
             SimpleMessageBoxPopup.Style.OK_CANCEL, delegate()
             {
                 // Index 0 deletes the current account. If the current account has the higher

@@ -107,7 +107,7 @@ public class AttendanceEventItem : MonoBehaviour
     private void UpdateContents()
     {
         // 무료 뽑기 스크롤
-        if (_definition.RewardType == AttendanceEventData.REWARD_TYPE.GACHA_ITEM)
+        if (_definition.RewardType == AttendanceEventData.REWARD_TYPE.GACHA_HERO)
         {
             // Every RewardType other than the GACHA_ITEM, GACHA_WEAPON, HERO and WEAPON types gets
             // its icon, text or star grade from UpdateContents; any other type leaves only the day

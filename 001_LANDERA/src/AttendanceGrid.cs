@@ -34,7 +34,7 @@ public class AttendanceGrid : MonoBehaviour {
 	{
 		// Reset each time because only some reward types turn it back on.
 		_rewardValueTxt.gameObject.SetActive(false);
-		if(data.RewardType == AttendanceData.REWARD_TYPE.CHARACTOR)
+		if(data.RewardType == AttendanceData.REWARD_TYPE.GACHA_HERO)
 		{
 			_rewardIcon.SetSprite("ui_icon_soldier_01");
 		}
@@ -117,7 +117,7 @@ public class AttendanceGrid : MonoBehaviour {
 			{
 				_rewardValueTxt.gameObject.SetActive(true);
 				_rewardIcon.scale = new Vector3(0.6f, 0.6f, 1);
-				if(data.RewardType == AttendanceData.REWARD_TYPE.CHARACTOR )
+				if(data.RewardType == AttendanceData.REWARD_TYPE.GACHA_HERO )
 				{
 					_rewardIcon.SetSprite("ui_item_mini_scroll" );
 					_rewardValueTxt.text = TextLocaleDefinition.GetCurrentLocaleText("TEXT_GACHA_CHA_C_NAME");

@@ -61,7 +61,7 @@ public class CouponUI : Popup {
         // Only success shows a popup here; failure gives no message in this handler.
         NetCommunicator.NewRequest("check_coupon", dic, "GetCoupon", null, (NetCommunicator.Response res) => { 
             if(res.IsSucceed){
-                this.ServerError.CreateErrorPopup(TextLocaleDefinition.GetCurrentLocaleText("TEXT_COUPON_SUCCESS_TITLE"), TextLocaleDefinition.GetCurrentLocaleText("TEXT_COUPON_SUCCESS_DESC"),TextLocaleDefinition.GetCurrentLocaleText("TEXT_BUTTON_CHECK_LONG"),
+                ServerError.CreateErrorPopup(TextLocaleDefinition.GetCurrentLocaleText("TEXT_COUPON_SUCCESS_TITLE"), TextLocaleDefinition.GetCurrentLocaleText("TEXT_COUPON_SUCCESS_DESC"),TextLocaleDefinition.GetCurrentLocaleText("TEXT_BUTTON_CHECK_LONG"),
                     TextLocaleDefinition.GetCurrentLocaleText("TEXT_BUTTON_CANCEL_LONG"), SimpleMessageBoxPopup.Style.CONFIRM);
             }
         }).Call();
