@@ -66,7 +66,7 @@ public class ChatInputController : MonoBehaviour
 		_selectedTapType = eType;
 		
 		LCKeyboard.Open(GetMaxLength(),
-			(eType == ChatInput.ETYPE.Channel ? LCKeyboard.EKEYBOARD_TYPE.NumberOnly : LCKeyboard.EKEYBOARD_TYPE.Default));
+			(eType == ChatInput.ETYPE.Channel ? LCKeyboard.EKEYBOARD_TYPE.Number : LCKeyboard.EKEYBOARD_TYPE.Text));
 		
 		StartCoroutine("TouchScreenKeyboardLoop");
 	}

@@ -43,7 +43,7 @@ public class ChatScrollController : tk2dUIBaseDemoController
 		case ChatTab.ETYPE.Channel:
 			break;
 		case ChatTab.ETYPE.Whisper:
-			if( def.ActionType == ECHAT_ACTION.None )
+			if( def.ActionType == ECHAT_ACTION.Normal )
 				return;
 			break;
 		}
