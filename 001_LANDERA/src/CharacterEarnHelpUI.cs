@@ -36,7 +36,11 @@ public class CharacterEarnHelpUI : Popup
     GACHA,
     GACHA_GOLDEN,
     QUEST,
-    EVENT
+    EVENT,
+    CONTRACT,
+    CONTRACT_MOTHER,
+    GachaDisplayOnly,
+    GachFriend
   }
 
   public override void Init()
