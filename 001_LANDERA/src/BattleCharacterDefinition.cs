@@ -44,6 +44,7 @@ public class BattleCharacterDefinition : IKeyDefinitionData
 	public UnitGender gender;
 	public string portrait;
 	public string aniPrefix;
+	public string attackAnimationType;
 	public string fixedWeaponID;
 
 	// protected properties

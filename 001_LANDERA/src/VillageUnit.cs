@@ -122,6 +122,8 @@ public class VillageUnit : CollideObject
 			this.hasWeapon = value;
 		}
 	}
+
+	public string AttackAnimationType { get; set; }
 	
 	public BoxCollider BodyCollider
 	{
