@@ -42,7 +42,7 @@ public class CollectionHTGManager : Popup
     public void Set(BattleCharacterDefinition after)
     {
         BattleCharacterDefinition before = null;
-        List<BattleCharacterDefinition> bList = LocalDatabase.Shared.GetDefinitions<BattleCharacterDefinition>();
+        BattleCharacterDefinition[] bList = LocalDatabase.Shared.GetDefinitions<BattleCharacterDefinition>();
         // Scans every definition; if several upgrade into the hero, the last one found wins.
         foreach (BattleCharacterDefinition b in bList)
         {
