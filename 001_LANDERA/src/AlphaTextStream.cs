@@ -34,8 +34,9 @@ public class AlphaTextStream : MonoBehaviour
 
 	/// <summary>
 	/// Replaces the text; show_all shows it at once, and on_finished runs once all of it is shown.
+	/// speed scales the typing rate (2 streams twice as fast).
 	/// </summary>
-	public void SetText(string text, bool show_all = false, VoidDelegate on_finished = null)
+	public void SetText(string text, bool show_all = false, VoidDelegate on_finished = null, float speed = 1f)
 	{
 		Clear();
 		_onFinished = on_finished;
@@ -62,7 +63,7 @@ public class AlphaTextStream : MonoBehaviour
 			y -= lineText.GetHeight();
 
 			_lines.Add(lineText);
-			_lineDurations.Add(line.Length / kCHARS_PER_SEC);
+			_lineDurations.Add(line.Length / (kCHARS_PER_SEC * speed));
 			_linePauses.Add(pauses * kPAUSE_SEC);
 		}
 

@@ -15,12 +15,12 @@ public class DailyQuestIcon : MonoBehaviour
     {
         // Subscribed in Start and removed in OnDestroy so the static event never holds a destroyed
         // icon.
-        QuestEventManager.OnUpdateDailyQuest += this.SetIcon;
+        QuestEventManager.OnUpdatePlayerPeriodQuest += this.SetIcon;
     }
 
     private void OnDestroy()
     {
-        QuestEventManager.OnUpdateDailyQuest -= this.SetIcon;
+        QuestEventManager.OnUpdatePlayerPeriodQuest -= this.SetIcon;
     }
     #endregion
 

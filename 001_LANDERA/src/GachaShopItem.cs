@@ -121,10 +121,10 @@ public class GachaShopItem : MonoBehaviour
 		// shopEventType.
 		if (data.EventText != null && data.EventText != string.Empty)
 		{
-			Dictionary<string, ShopCategoryEventDefinition>.ValueCollection.Enumerator enumerator = LocalDatabase.Shared.GetDefinitionTable<ShopCategoryEventDefinition>().Values.GetEnumerator();
+			Dictionary<string, IKeyDefinitionData>.ValueCollection.Enumerator enumerator = LocalDatabase.Shared.GetDefinitionTable<ShopCategoryEventDefinition>().Values.GetEnumerator();
 			while (enumerator.MoveNext())
 			{
-				ShopCategoryEventDefinition current = enumerator.Current;
+				ShopCategoryEventDefinition current = (ShopCategoryEventDefinition)enumerator.Current;
 				if (current.ShopCategory != data.Category.CategoryType)
 				{
 					continue;
