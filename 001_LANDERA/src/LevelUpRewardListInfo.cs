@@ -110,7 +110,7 @@ public class LevelUpRewardListInfo : MonoBehaviour {
 		else if(rewardInfo._type == MailData.EITEM_TYPE.ITEM_IRON)
 		{
 		}
-		else if(rewardInfo._type == MailData.EITEM_TYPE.ITEM_KEY)
+		else if(rewardInfo._type == MailData.EITEM_TYPE.ITEM_JEWEL)
 		{
 			spriteName = "ui_icon_crystal_01(x1)";
 		}

@@ -39,7 +39,9 @@ public class MailData : IKeyDefinitionData
 		ITEM_ABILITY_BUFF,
 		ITEM_RING,
 		ITEM_GACHA_RING,
-		ITEM_COSTUME
+		ITEM_COSTUME,
+		ITEM_NONE,
+		UNKNOWN
 	}
 
 	public enum EMAIL_TYPE
