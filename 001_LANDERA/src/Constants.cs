@@ -708,6 +708,8 @@ public enum PopupType {
 	ChatReportPopup,
 	
 	RingOptionInfoUI,
+
+	Win_Battle,
 }
 
 // TextLocal의 값을 flag 형식으로 관리하기 위해 많은 언어를 추가

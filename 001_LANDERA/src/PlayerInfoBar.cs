@@ -382,7 +382,7 @@ public class PlayerInfoBar : MonoBehaviour
 
 					if (Linked != null)
 					{
-						GameObject go = PopupUIManager.Shared.CreatePopup(PopupType.GameoverHelpUI, false);
+						GameObject go = PopupUIManager.Shared.CreatePopup(PopupType.GameoverHelpUI, false).gameObject;
 						go.GetComponent<GameoverHelpUI>().SetData(Linked);
 					}
 				}
@@ -726,7 +726,7 @@ public class PlayerInfoBar : MonoBehaviour
 		// confirm or limit popups, so those stay beneath the shop.
 		if
 		(
-			topPopupType != PopupType.None                    &&
+			topPopupType != PopupType.Unknown                 &&
 			topPopupType != PopupType.Shop                    &&
 			topPopupType != PopupType.UnitUpgradeConfirmUI    &&
 			topPopupType != PopupType.UnitGachaConfirmUI      &&
@@ -1124,7 +1124,7 @@ public class PlayerInfoBar : MonoBehaviour
 	{
 		AudioManager.Shared.Play("SND_RESOURCES_BUTTON");
 
-		GameObject go = PopupUIManager.Shared.CreatePopup(PopupType.UserInfoUI, false);
+		GameObject go = PopupUIManager.Shared.CreatePopup(PopupType.UserInfoUI, false).gameObject;
 		UserInfoUIManager User_Info_UI = go.GetComponent<UserInfoUIManager>();
 	}
 

@@ -27,7 +27,7 @@ public class WeaponResetEarnHelpUI : Popup
 
             LobbyUIManager.Shared.MoveGrid(state, () =>
             {
-                GameObject popupObj = PopupUIManager.Shared.CreatePopup(PopupType.Shop);
+                GameObject popupObj = PopupUIManager.Shared.CreatePopup(PopupType.Shop).gameObject;
                 ShopUIManager shop = popupObj.GetComponent<ShopUIManager>();
 
                 shop.ChangeTab(Category.SHOP_CAT_ITEM);
