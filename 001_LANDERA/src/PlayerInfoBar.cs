@@ -1140,7 +1140,7 @@ public class PlayerInfoBar : MonoBehaviour
 
 	void BtnAttendance()
 	{
-		if (AttendanceManager.Shared.Type == AttendanceManager.AttendanceType.NONE || AttendanceManager.Shared.IsTimeToCheck())
+		if (AttendanceManager.Shared.Type == AttendanceManager.TYPE.UNKNOWN || AttendanceManager.Shared.IsTimeToCheck())
 		{
 			AttendanceManager.Shared.NetRequest_CheckAttendance
 			(delegate ()
@@ -1243,7 +1243,7 @@ public class PlayerInfoBar : MonoBehaviour
 
 	public void BtnEventItemShop()
 	{
-		if (EventItemShopManager.Shared.CurrEventItemInfo.Type == EventItemInfo.TYPE.CHOICE)
+		if (EventItemShopManager.Shared.CurrEventItemInfo.Type == EventItemInfo.TYPE.SHOP)
 		{
 			PopupUIManager.Shared.CreatePopup(PopupType.EventChoiceShopUI, true);
 		}
