@@ -396,7 +396,7 @@ public class RequestRecovery : MonoBehaviour
             return;
 
         // A reward type of None means the reply carried no reward.
-        if (result.rewardType != EREWARD_TYPE.None)
+        if (result.rewardType != EREWARD_TYPE.NONE)
             _rewards.Add(new RewardInfo { Type = result.rewardType, Value = result.val.ToString() });
     }
 

@@ -301,7 +301,7 @@ public class RuneUIController : Popup
 					PassiveSkillDefinition.FindValidPassive(passiveSkillDefinition, ref def, ref isOwn);
 					if (def != null)
 					{
-						if (isOwn && passiveSkillDefinition.Type == PassiveSkillDefinition.ETYPE.SPECIAL)
+						if (isOwn && passiveSkillDefinition.Type == PassiveSkillDefinition.ETYPE.NORMAL)
 						{
 							tk2dUILayout tk2dUILayout;
 							// Pooled rows are reused by position. A row is grabbed from the pool
