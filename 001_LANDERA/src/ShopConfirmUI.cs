@@ -71,7 +71,7 @@ public class ShopConfirmUI : Popup
 		if (BtnCancel != null)
 		{
 			BtnCancel.OnClick += btn_cancel_OnClickHandler;
-			BtnCancel.ActiveButton();
+			BtnCancel.ActiveButton(null);
 		}
 		
 		if( _helperLayer != null ) {

@@ -32,7 +32,7 @@ public class ShopGetConfirmUI : Popup {
 		if (BtnOk != null)
 		{
 			BtnOk.OnClick += btn_ok_OnClickHandler;
-			BtnOk.ActiveButton();
+			BtnOk.ActiveButton(null);
 		}
 	}
 	

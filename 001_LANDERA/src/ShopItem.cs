@@ -1397,7 +1397,7 @@ public class ShopItem : MonoBehaviour
 
 				EventAnalysisManager.Inst.SendEvent( EventAnalysisManager.EEVENT_ID.Shop_Buy, EventAnalysisManager.EPARAM_TYPE.Shop, _data.Keyname);
 				// Check and Get CGP Reward (BuyAll)
-				EventAnalysisManager.Inst.checkCgpReward("iap_all");
+				EventAnalysisManager.Inst.checkCgpReward("iap_all", 1);
 				// Check and Get CGP Reward (Money and Item)
 				if (_data.RewardType == GoodsType.GOLD)
 				{

@@ -153,7 +153,7 @@ public class UserLevelupInfoUIManager : Popup
 	private void SetFace()
 	{
 		BattleUnitDefinition leaderUnit = LocalDatabase.Shared.GetDefinition<BattleUnitDefinition>(PlayerInfo.Shared.MascotUnitID);
-		Texture2D tex = leaderUnit.GetUnitFaceTexture();
+		string tex = leaderUnit.GetUnitFaceTexture();
 		_sprFace.SetSprite(tex);
 	}
 }
