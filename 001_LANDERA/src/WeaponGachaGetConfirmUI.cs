@@ -123,7 +123,7 @@ public class WeaponGachaGetConfirmUI : Popup
 
         if (_data != null)
         {
-            if (_data.SaleType == ShopSaleType.STATIC)
+            if (_data.SaleType == ShopSaleType.NONE)
             {
                 _title.text = TextLocaleDefinition.GetCurrentLocaleText(_data.Name);
             }
@@ -218,7 +218,7 @@ public class WeaponGachaGetConfirmUI : Popup
 
         if (_data != null)
         {
-            if (_data.SaleType == ShopSaleType.STATIC)
+            if (_data.SaleType == ShopSaleType.NONE)
             {
                 _title.text = TextLocaleDefinition.GetCurrentLocaleText(_data.Name);
             }
@@ -300,7 +300,7 @@ public class WeaponGachaGetConfirmUI : Popup
 
         if (_data != null)
         {
-            if (_data.SaleType == ShopSaleType.STATIC)
+            if (_data.SaleType == ShopSaleType.NONE)
             {
                 _title.text = TextLocaleDefinition.GetCurrentLocaleText(_data.Name);
             }

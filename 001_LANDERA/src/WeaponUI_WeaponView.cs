@@ -502,7 +502,7 @@ public class WeaponUI_WeaponView : MonoBehaviour
 			component.Set(this, Def);
 			return;
 		}
-		DialogueManager dm = PopupUIManager.Shared.CreatePopup(PopupType.Dialogue, IsTopLayer: true).GetComponent<DialogueManager>();
+		DialogueManager dm = PopupUIManager.Shared.CreatePopup(PopupType.Dialogue, is_front: true).GetComponent<DialogueManager>();
 		string text = ((!Def.weaponDefinition.IsLegendary()) ? "DIALOGUES_WEAPON_YET_EXCEED" : "DIALOGUES_WEAPON_NOTYET_BUTGET");
 		dm.Play(text, delegate
 		{
@@ -524,7 +524,7 @@ public class WeaponUI_WeaponView : MonoBehaviour
 		// Grade 6 legendaries get the "max" message. Every other locked weapon gets the general
 		// not-yet message.
 		text = ((!(Def.weaponDefinition.IsLegendary() && Def.weaponDefinition.grade == 6)) ? "DIALOGUES_WEAPON_NOTYET_EXCEED" : "DIALOGUES_WEAPON_NOTYET_BUTGET_MAX");
-		DialogueManager dm = PopupUIManager.Shared.CreatePopup(PopupType.Dialogue, IsTopLayer: true).GetComponent<DialogueManager>();
+		DialogueManager dm = PopupUIManager.Shared.CreatePopup(PopupType.Dialogue, is_front: true).GetComponent<DialogueManager>();
 		dm.Play(text, delegate
 		{
 			dm.Exit();
