@@ -12,7 +12,7 @@ public static partial class PassiveSkillHandler
     /// Runs every handler of the status-effect definition named by key. Empty keys, unknown keys
     /// and definitions with no Handler are ignored without any error.
     /// </summary>
-    public static void InvokeOtherAddstate(string key,BattleUnit owner,BattleUnit target,int level,long userId=-1,bool isCritical=false,float criticalPower=0.0f,float additiveVamp=0.0f)
+    public static void InvokeOtherAddstate(string key,BattleUnit owner,BattleUnit target=null,int level=1,long userId=-1,bool isCritical=false,float criticalPower=0.0f,float additiveVamp=0.0f)
     {
         if (string.IsNullOrEmpty (key))
             return;

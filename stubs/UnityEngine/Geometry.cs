@@ -11,6 +11,8 @@ namespace UnityEngine
 		// Moving the bottom edge keeps the top edge (yMax) where it is.
 		public float yMin { get { return y; } set { height += y - value; y = value; } }
 		public float yMax { get { return y + height; } }
+		public float xMax { get { return x + width; } }
+		public Vector2 center { get { return new Vector2(x + width * 0.5f, y + height * 0.5f); } }
 	}
 
 	// An axis-aligned box: its center and half its size (extents).
