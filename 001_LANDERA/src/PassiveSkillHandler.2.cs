@@ -8,7 +8,7 @@ public static partial class PassiveSkillHandler {
     /// is also added to BattleWorldManager.Shared.addbuffs. A null function returns at once, and so
     /// does a null or dead owner.
     /// </summary>
-    public static void HandleOnFirePassive(PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveFunction function, BattleUnit owner, int level, bool isWR = false)
+    public static void HandleOnFirePassive(PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveFunction function, BattleUnit owner, int level = 1, bool isWR = false)
     {
         if (function == null) {
             return;
@@ -169,7 +169,7 @@ public static partial class PassiveSkillHandler {
                     // When valueTarget is NONE, effectRatio stays at whatever the constructor set
                     // from EffectValue. Any other value scales EffectValue by the base stat at the
                     // moment of casting.
-                    if( function.valueTarget != PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillValueTarget.NONE )
+                    if( function.valueTarget != PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillValueTarget.UNKNOWN )
                     {
                         manipulate.effectRatio = GetBaseStat(owner, target, function.valueTarget, function.isOwner) * function.EffectValue;
                     }

@@ -141,7 +141,7 @@ public static partial class PassiveSkillHandler
 				statBuff.isAntiResist = function.isAntiResist;
 				statBuff.isStackable = function.isStackable;
 				statBuff.stringValue = function.StringValue;
-				statBuff.activeCount = (float)function.active_time;
+				statBuff.activeCount = function.active_time;
 				// activeCount is copied only on the single-target path. Group stat buffs keep the
 				// StatBuff default.
 				statBuff.hashcode = function.hashcode;
@@ -217,7 +217,7 @@ public static partial class PassiveSkillHandler
 				// When valueTarget is UNDEFINED, the constructor's effectRatio is left unchanged.
 				// Otherwise effectRatio becomes the base stat times EffectValue. For example, a
 				// stat of 1000 times 0.05 gives 50.
-				if (function.valueTarget != PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillValueTarget.UNDEFINED)
+				if (function.valueTarget != PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillValueTarget.UNKNOWN)
 				{
 					damageManipulateBuff.effectRatio = PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, function.isOwner) * function.EffectValue;
 				}
@@ -230,7 +230,7 @@ public static partial class PassiveSkillHandler
 				damageManipulateBuff.bufftype = function.bufftype;
 				// activeTime and delayTime are passed through unchanged. Any counting or delay
 				// behaviour belongs to DamageManipulateBuff.
-				damageManipulateBuff.activeTime = (float)function.active_time;
+				damageManipulateBuff.activeTime = function.active_time;
 				damageManipulateBuff.isResistable = function.isResistable;
 				damageManipulateBuff.isAntiResist = function.isAntiResist;
 				damageManipulateBuff.isStackable = function.isStackable;
@@ -271,7 +271,7 @@ public static partial class PassiveSkillHandler
 						BattleUnit battleUnit2 = enumerator2.Current;
 						string stuniqueID4 = function.keyId + function.label;
 						DamageManipulateBuff damageManipulateBuff2 = new DamageManipulateBuff(function.EffectValue, function.Duration, stuniqueID4);
-						if (function.valueTarget != PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillValueTarget.UNDEFINED)
+						if (function.valueTarget != PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillValueTarget.UNKNOWN)
 						{
 							damageManipulateBuff2.effectRatio = PassiveSkillHandler.GetBaseStat(owner, battleUnit2, function.valueTarget, function.isOwner) * function.EffectValue;
 						}
@@ -282,7 +282,7 @@ public static partial class PassiveSkillHandler
 						}
 						damageManipulateBuff2.bufficon = function.Bufficon;
 						damageManipulateBuff2.bufftype = function.bufftype;
-						damageManipulateBuff2.activeTime = (float)function.active_time;
+						damageManipulateBuff2.activeTime = function.active_time;
 						damageManipulateBuff2.isResistable = function.isResistable;
 						damageManipulateBuff2.isAntiResist = function.isAntiResist;
 						damageManipulateBuff2.isStackable = function.isStackable;
@@ -662,7 +662,7 @@ public static partial class PassiveSkillHandler
 					{
 						// The decrement happens before the follow-up skill runs, so a timer set to
 						// 1 triggers once and is then removed.
-						timer.activeTime -= 1f;
+						timer.activeTime -= 1;
 					}
 					// isOwner chooses who casts the follow-up: the owner, or the struck unit
 					// acting on itself.
@@ -697,7 +697,7 @@ public static partial class PassiveSkillHandler
 				{
 					if (timer2.activeTime != -1f)
 					{
-						timer2.activeTime -= 1f;
+						timer2.activeTime -= 1;
 					}
 					// On the group path, the timer is decremented only once per hit, not once per
 					// group member.
@@ -1293,7 +1293,7 @@ public static partial class PassiveSkillHandler
 				timerBuff.isResistable = function.isResistable;
 				// active_time becomes the number of CHECK_BUFF charges. A value of -1 makes the
 				// timer unlimited.
-				timerBuff.activeTime = (float)function.active_time;
+				timerBuff.activeTime = function.active_time;
 				timerBuff.isAntiResist = function.isAntiResist;
 				timerBuff.hashcode = function.hashcode;
 				target.BuffManager.ApplyNewBuff(timerBuff, false);
@@ -1316,7 +1316,7 @@ public static partial class PassiveSkillHandler
 						timerBuff2.bufficon = function.Bufficon;
 						timerBuff2.bufftype = function.bufftype;
 						timerBuff2.isResistable = function.isResistable;
-						timerBuff2.activeTime = (float)function.active_time;
+						timerBuff2.activeTime = function.active_time;
 						timerBuff2.isAntiResist = function.isAntiResist;
 						timerBuff2.hashcode = function.hashcode;
 						target7.BuffManager.ApplyNewBuff(timerBuff2, false);
@@ -1340,7 +1340,7 @@ public static partial class PassiveSkillHandler
 				timerBuff3.bufftype = function.bufftype;
 				timerBuff3.isResistable = function.isResistable;
 				// TIMER_ONCE always has a single charge, regardless of active_time.
-				timerBuff3.activeTime = 1f;
+				timerBuff3.activeTime = 1;
 				timerBuff3.isAntiResist = function.isAntiResist;
 				timerBuff3.hashcode = function.hashcode;
 				target.BuffManager.ApplyNewBuff(timerBuff3, false);
@@ -1363,7 +1363,7 @@ public static partial class PassiveSkillHandler
 						timerBuff4.bufficon = function.Bufficon;
 						timerBuff4.bufftype = function.bufftype;
 						timerBuff4.isResistable = function.isResistable;
-						timerBuff4.activeTime = 1f;
+						timerBuff4.activeTime = 1;
 						timerBuff4.isAntiResist = function.isAntiResist;
 						timerBuff4.hashcode = function.hashcode;
 						target8.BuffManager.ApplyNewBuff(timerBuff4, false);
@@ -1387,7 +1387,7 @@ public static partial class PassiveSkillHandler
 				chainTimerBuff.bufftype = function.bufftype;
 				chainTimerBuff.isResistable = function.isResistable;
 				chainTimerBuff.isAntiResist = function.isAntiResist;
-				chainTimerBuff.activeTime = (float)function.active_time;
+				chainTimerBuff.activeTime = function.active_time;
 				chainTimerBuff.stringValue = function.StringValue;
 				chainTimerBuff.delayTime = function.delayTime;
 				// effectFrom is carried over so the chained skill knows which side it is applied
@@ -1428,7 +1428,7 @@ public static partial class PassiveSkillHandler
 						chainTimerBuff2.bufftype = function.bufftype;
 						chainTimerBuff2.isResistable = function.isResistable;
 						chainTimerBuff2.isAntiResist = function.isAntiResist;
-						chainTimerBuff2.activeTime = (float)function.active_time;
+						chainTimerBuff2.activeTime = function.active_time;
 						chainTimerBuff2.stringValue = function.StringValue;
 						chainTimerBuff2.delayTime = function.delayTime;
 						chainTimerBuff2.effectFrom = function.effectFrom;
@@ -1465,7 +1465,7 @@ public static partial class PassiveSkillHandler
 				buffTimerBuff.bufftype = function.bufftype;
 				buffTimerBuff.isResistable = function.isResistable;
 				buffTimerBuff.isAntiResist = function.isAntiResist;
-				buffTimerBuff.activeTime = (float)function.active_time;
+				buffTimerBuff.activeTime = function.active_time;
 				buffTimerBuff.stringValue = function.StringValue;
 				buffTimerBuff.delayTime = function.delayTime;
 				// BuffTimer and DebuffTimer share one buff type. isBuff is the only field that
@@ -1499,7 +1499,7 @@ public static partial class PassiveSkillHandler
 						buffTimerBuff2.bufftype = function.bufftype;
 						buffTimerBuff2.isResistable = function.isResistable;
 						buffTimerBuff2.isAntiResist = function.isAntiResist;
-						buffTimerBuff2.activeTime = (float)function.active_time;
+						buffTimerBuff2.activeTime = function.active_time;
 						buffTimerBuff2.stringValue = function.StringValue;
 						buffTimerBuff2.delayTime = function.delayTime;
 						if (function.Id == PassiveSkillID.BuffTimer)
@@ -1532,7 +1532,7 @@ public static partial class PassiveSkillHandler
 				enemyBuffTimerBuff.bufftype = function.bufftype;
 				enemyBuffTimerBuff.isResistable = function.isResistable;
 				enemyBuffTimerBuff.isAntiResist = function.isAntiResist;
-				enemyBuffTimerBuff.activeTime = (float)function.active_time;
+				enemyBuffTimerBuff.activeTime = function.active_time;
 				enemyBuffTimerBuff.stringValue = function.StringValue;
 				enemyBuffTimerBuff.delayTime = function.delayTime;
 				// The enemy variants likewise differ only by isBuff.
@@ -1565,7 +1565,7 @@ public static partial class PassiveSkillHandler
 						enemyBuffTimerBuff2.bufftype = function.bufftype;
 						enemyBuffTimerBuff2.isResistable = function.isResistable;
 						enemyBuffTimerBuff2.isAntiResist = function.isAntiResist;
-						enemyBuffTimerBuff2.activeTime = (float)function.active_time;
+						enemyBuffTimerBuff2.activeTime = function.active_time;
 						enemyBuffTimerBuff2.stringValue = function.StringValue;
 						enemyBuffTimerBuff2.delayTime = function.delayTime;
 						if (function.Id == PassiveSkillID.EnemyBuffTimer)
@@ -1599,7 +1599,7 @@ public static partial class PassiveSkillHandler
 				attackTimerBuff.bufftype = function.bufftype;
 				attackTimerBuff.isResistable = function.isResistable;
 				attackTimerBuff.isAntiResist = function.isAntiResist;
-				attackTimerBuff.activeTime = (float)function.active_time;
+				attackTimerBuff.activeTime = function.active_time;
 				attackTimerBuff.stringValue = function.StringValue;
 				// inRange and outRange are copied only on the single-target path.
 				attackTimerBuff.inRange = function.inRange;
@@ -1643,7 +1643,7 @@ public static partial class PassiveSkillHandler
 						attackTimerBuff2.bufftype = function.bufftype;
 						attackTimerBuff2.isResistable = function.isResistable;
 						attackTimerBuff2.isAntiResist = function.isAntiResist;
-						attackTimerBuff2.activeTime = (float)function.active_time;
+						attackTimerBuff2.activeTime = function.active_time;
 						attackTimerBuff2.stringValue = function.StringValue;
 						attackTimerBuff2.delayTime = function.delayTime;
 						attackTimerBuff2.isOwner = function.isOwner;
@@ -1680,7 +1680,7 @@ public static partial class PassiveSkillHandler
 				healTimerBuff.bufftype = function.bufftype;
 				healTimerBuff.isResistable = function.isResistable;
 				healTimerBuff.isAntiResist = function.isAntiResist;
-				healTimerBuff.activeTime = (float)function.active_time;
+				healTimerBuff.activeTime = function.active_time;
 				healTimerBuff.stringValue = function.StringValue;
 				healTimerBuff.delayTime = function.delayTime;
 				target.BuffManager.ApplyNewBuff(healTimerBuff, false);
@@ -1704,7 +1704,7 @@ public static partial class PassiveSkillHandler
 						healTimerBuff2.bufftype = function.bufftype;
 						healTimerBuff2.isResistable = function.isResistable;
 						healTimerBuff2.isAntiResist = function.isAntiResist;
-						healTimerBuff2.activeTime = (float)function.active_time;
+						healTimerBuff2.activeTime = function.active_time;
 						healTimerBuff2.stringValue = function.StringValue;
 						healTimerBuff2.delayTime = function.delayTime;
 						target13.BuffManager.ApplyNewBuff(healTimerBuff2, false);
@@ -1728,7 +1728,7 @@ public static partial class PassiveSkillHandler
 				sisTimerBuff.bufftype = function.bufftype;
 				sisTimerBuff.isResistable = function.isResistable;
 				sisTimerBuff.isAntiResist = function.isAntiResist;
-				sisTimerBuff.activeTime = (float)function.active_time;
+				sisTimerBuff.activeTime = function.active_time;
 				sisTimerBuff.stringValue = function.StringValue;
 				sisTimerBuff.delayTime = function.delayTime;
 				sisTimerBuff.effectFrom = function.effectFrom;
@@ -1753,7 +1753,7 @@ public static partial class PassiveSkillHandler
 						sisTimerBuff2.bufftype = function.bufftype;
 						sisTimerBuff2.isResistable = function.isResistable;
 						sisTimerBuff2.isAntiResist = function.isAntiResist;
-						sisTimerBuff2.activeTime = (float)function.active_time;
+						sisTimerBuff2.activeTime = function.active_time;
 						sisTimerBuff2.stringValue = function.StringValue;
 						sisTimerBuff2.delayTime = function.delayTime;
 						sisTimerBuff2.effectFrom = function.effectFrom;
@@ -2317,7 +2317,7 @@ public static partial class PassiveSkillHandler
 				string stuniqueID33 = function.keyId + function.label;
 				ApplyBuff applyBuff = new ApplyBuff(function.EffectValue, function.Duration, stuniqueID33);
 				// activateCount is a float copy of active_time.
-				applyBuff.activateCount = (float)function.active_time;
+				applyBuff.activateCount = function.active_time;
 				// ApplyBuff stores the struck unit as its target even on the group path. The buff
 				// is held by the group member, but it points at the unit that was hit.
 				applyBuff.target = target;
@@ -2344,7 +2344,7 @@ public static partial class PassiveSkillHandler
 						BattleUnit target21 = enumerator36.Current;
 						string stuniqueID34 = function.keyId + function.label;
 						ApplyBuff applyBuff2 = new ApplyBuff(function.EffectValue, function.Duration, stuniqueID34);
-						applyBuff2.activateCount = (float)function.active_time;
+						applyBuff2.activateCount = function.active_time;
 						applyBuff2.target = target;
 						applyBuff2.level = level;
 						applyBuff2.stringvalue = function.StringValue;
@@ -2659,11 +2659,11 @@ public static partial class PassiveSkillHandler
 				// charge.
 				if (function.Id == PassiveSkillID.StatTimer)
 				{
-					statTimerBuff.activeTime = (float)function.active_time;
+					statTimerBuff.activeTime = function.active_time;
 				}
 				else
 				{
-					statTimerBuff.activeTime = 1f;
+					statTimerBuff.activeTime = 1;
 				}
 				statTimerBuff.stringValue = function.StringValue;
 				statTimerBuff.valueLess = function.valueLess;
@@ -2694,11 +2694,11 @@ public static partial class PassiveSkillHandler
 						statTimerBuff2.isAntiResist = function.isAntiResist;
 						if (function.Id == PassiveSkillID.StatTimer)
 						{
-							statTimerBuff2.activeTime = (float)function.active_time;
+							statTimerBuff2.activeTime = function.active_time;
 						}
 						else
 						{
-							statTimerBuff2.activeTime = 1f;
+							statTimerBuff2.activeTime = 1;
 						}
 						statTimerBuff2.stringValue = function.StringValue;
 						statTimerBuff2.valueLess = function.valueLess;

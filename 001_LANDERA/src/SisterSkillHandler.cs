@@ -450,7 +450,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			// Per-unit effects are mirrored by the unit's side. They are scaled by body width when
 			// the definition asks for scaling. The -300 z moves them toward the camera so they
 			// draw in front of the unit.
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -549,7 +549,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -588,7 +588,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -630,7 +630,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -668,7 +668,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -706,7 +706,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -738,7 +738,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -771,7 +771,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -804,7 +804,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -835,7 +835,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -886,7 +886,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -925,7 +925,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -957,7 +957,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -999,7 +999,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -1040,7 +1040,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -1072,7 +1072,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -1113,7 +1113,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
@@ -1149,7 +1149,7 @@ public class SisterSkillHandler : MonoBehaviour {
             {
                 continue;
             }
-            if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL)
+            if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET)
             {
                 VFXObject vfx = null;
                 if (!vfxdef.isscale)
@@ -1192,7 +1192,7 @@ public class SisterSkillHandler : MonoBehaviour {
 			if (!BattleWorldManager.Shared.Units.Contains(u)) {
 				continue;
 			}
-			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.SKILL) {
+			if (vfxdef != null && sdef.VfxTarget == SisterSkillDefinition.SisterSkillHandlerDefinition.SisterSkillVFXTarget.TARGET) {
 				VFXObject vfx = null;
 				if (!vfxdef.isscale) {
 					vfx = VFXObject.NewGlobalPositionVFX(vfxdef, BattleWorldManager.Shared.GetDirectionValue(u.ArmySide), Vector2.zero, u.transform);
