@@ -43,7 +43,8 @@ public class AdditionalPatternDefinition : IKeyDefinitionData
 		ResistDebuff,
 		Substitute,
         ChangeSkill,
-		DmgManipulate
+		DmgManipulate,
+		SET_CHARGE_COUNT
 	}
 	
 	public enum PatternTarget

@@ -413,7 +413,7 @@ public class BattleActionSequentialPatternRunner : BattleActionPatternRunner
 				bool nonAni = false;
 				foreach( AdditionalPatternDefinition.AdditionalPatternHandler p in pattern.Definition.handler ) {
 					aniname = null;
-					if( p.patternEffect == AdditionalPatternDefinition.AdditionalPatternEffect.SET_CHARGE_COUNT ) {
+					if( p.patternEffect == AdditionalPatternDefinition.PatternEffect.SET_CHARGE_COUNT ) {
 						nonAni = true;
 					}
 				}
