@@ -666,7 +666,7 @@ public class BattleContext
 		//여왕벌 스킬 사용횟수 로깅
 		if (GlobalSceneManager.Shared.CurrentSceneType != SceneType.Practice)
         {
-			PlayerDataTracker.Shared.UpdateData(PlayerTrackingType.USE_SKILL, PlayerInfo.Shared.SelectedSister);
+			PlayerDataTracker.Shared.UpdateData(PlayerTrackingType.USE_SKILL, PlayerInfo.Shared.SelectedSister, 1);
 		}
 			
 		CurrentFeverState = FeverState.FEVER;

@@ -21,7 +21,7 @@ public class SpriteButtonController : ButtonBaseController
 		}
 	}
 
-	public override void ActiveButton (ButtonBaseDelegate func)
+	public override void ActiveButton (ButtonBaseDelegate func = null)
 	{
 		base.ActiveButton (func);
 		this.sprButton.SetSprite(this.normalSpriteId);
