@@ -1278,7 +1278,7 @@ public class BattleResultUIManager : MonoBehaviour
 		{
 			LobbyUIManager.Shared.ForceMoveGrid(LobbyUIManager.LobbyState.StageSelect);
 
-			string nextId = StageDefinition.GetNextScenarioStageID(StageSelectUIManager.stageID);
+			string nextId = StageDefinition.GetNextScenarioStageID(global::StageSelectUIManager.stageID);
 
 			StageSelectUIManager StageSelectUIManager = PopupUIManager.Shared.CreatePopup(PopupType.StageSelect).
 				GetComponent<StageSelectUIManager>();
@@ -1294,7 +1294,7 @@ public class BattleResultUIManager : MonoBehaviour
 		{
 			LobbyUIManager.Shared.ForceMoveGrid(LobbyUIManager.LobbyState.StageSelect);
 
-			string tempID = StageSelectUIManager.stageID;
+			string tempID = global::StageSelectUIManager.stageID;
 
 			StageSelectUIManager StageSelectUIManager = PopupUIManager.Shared.CreatePopup(PopupType.StageSelect).
 				GetComponent<StageSelectUIManager>();

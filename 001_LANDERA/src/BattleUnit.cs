@@ -2160,7 +2160,7 @@ public class BattleUnit : CollideObject {
 	}
 
 	#region States
-	public void MoveTo( float posx, BattleUnitDelegate callback ) {
+	public void MoveTo( float posx, BattleUnitDelegate callback = null ) {
 		MoveRun();
 		MoveManager.MoveToDest( posx, ()=> {
 			ActionManager.UpdateIdleMove();
