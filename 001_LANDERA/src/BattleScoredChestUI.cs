@@ -37,7 +37,7 @@ public class BattleScoredChestUI : MonoBehaviour
 
 	public void AddItem( BattleChestType chest_type )
 	{
-		if ( chest_type == BattleChestType.NONE ) return;
+		if ( chest_type == BattleChestType.UNKNOWN ) return;
 
 		// NONE was filtered out above, so only real chests raise the count.
 		num++;

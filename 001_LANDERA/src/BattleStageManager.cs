@@ -1020,8 +1020,8 @@ public class BattleStageManager
 				}
 				// When every hero is down, all foes become invulnerable.
 				if(heroCount == 0) {
-					foreach(BattleUnit u in BattleWorldManager.Shared.GetUnits(BattleArmySide.RIGHT_SIDE, true)) {
-						u.isUnbeatable = true;
+					foreach(BattleUnit foe in BattleWorldManager.Shared.GetUnits(BattleArmySide.RIGHT_SIDE, true)) {
+						foe.isUnbeatable = true;
 					}
 				}
 			}
@@ -1206,9 +1206,9 @@ public class BattleStageManager
 			// The merchants are placed 300 and 450 units past the camera's right edge, pulled back
 			// 7.5 units per stage power point. Example: power 20 pulls them back 150 units.
 			BattleController.Shared.villageUnits[0].transform.localPosition = 
-				new Vector3((ScreenHelper.Shared.CameraScreenRight + 300f) - BattleController.Shared._battleStageManager.Definition.power *7.5f, -152f, 200f);
+				new Vector3((ScreenHelper.Shared.CameraScreenRight + 300f) - BattleController.Shared.StageDefinition.power *7.5f, -152f, 200f);
 			BattleController.Shared.villageUnits[1].transform.localPosition = 
-				new Vector3((ScreenHelper.Shared.CameraScreenRight + 450f)- BattleController.Shared._battleStageManager.Definition.power *7.5f, -152f, 200f);
+				new Vector3((ScreenHelper.Shared.CameraScreenRight + 450f)- BattleController.Shared.StageDefinition.power *7.5f, -152f, 200f);
 		}
 
         CheckWorldRuleWave(dt_sec);
