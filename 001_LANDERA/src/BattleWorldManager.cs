@@ -128,7 +128,7 @@ public class BattleWorldManager : MonoBehaviour, ISceneSharedObject
         if (stage != null) {
             // Stage conditions only set flags here; stage types not handled in this switch are
             // ignored.
-            for (int i = 0; i < stage.stageConditionTypes.Length; ++i) {
+            for (int i = 0; i < stage.stageConditionTypes.Count; ++i) {
                 StageConditionType type = stage.stageConditionTypes[i];
                 switch (type) {
                     case StageConditionType.NO_SISTER: {
@@ -145,7 +145,7 @@ public class BattleWorldManager : MonoBehaviour, ISceneSharedObject
 
         foreach (var unit in PlayerInfo.Shared.party)
         {
-            var result = unit.GetResult(false);
+            unit.GetResult(false);
         }
     }
 

@@ -51,6 +51,7 @@ public enum SkillTargetingMethod {
 	DEAD,
 	FIXBALL,
 	ADDSTATE_TARGET,
+	RANDOM,
 }
 
 

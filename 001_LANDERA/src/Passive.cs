@@ -1702,7 +1702,7 @@ public class Passive
             {
                 // With nobody dead, the lowest-HP ally is healed by MaxHP × EffectValue. For
                 // example, 1000 × 0.3 = 300.
-                BattleUnit member = BattleWorldManager.Shared.GetMinHpUnit(owner.ArmySide);
+                BattleUnit member = BattleWorldManager.Shared.GetMinHpUnit(owner.ArmySide, false);
                 member.CurrentHp += (member.MaxHP * function.EffectValue);
                 if (def != null)
                 {
