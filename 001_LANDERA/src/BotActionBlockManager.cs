@@ -121,7 +121,7 @@ public class BotActionBlockManager : ActionBlockManager
 		
 		// The unit's index in ownUnits is its block subtype. Blocks of that subtype turn gray so
 		// they no longer fire skills.
-		int subtypeIndex = ownUnits.IndexOf(u);
+		int subtypeIndex = System.Array.IndexOf(ownUnits, u);
 
 		if( subtypeIndex == -1)
 			return;
@@ -227,7 +227,7 @@ public class BotActionBlockManager : ActionBlockManager
 		get {
 			return (BattleController.Shared.CurrentState == BattleController.State.RUNNING)
 			&& (BattleFlowManager.Shared.StageManager.CurrentRunState == BattleStageManager.RunState.RUNNING)
-			&& (BattleUiManager.Shared.CurrentVisState == BattleUiManager.VisState.NORMAL)
+			&& (BattleUiManager.Shared.CurrentVisState == BattleUiManager.VisState.SHOWED)
 			&& ( isGameOver == false);
 		}
 	}

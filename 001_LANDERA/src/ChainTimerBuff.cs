@@ -50,7 +50,7 @@ public class ChainTimerBuff : BaseBuff {
 	{
 		foreach(int p in powerList)
 		{
-			if(skillpower.IndexOf(p) != -1)
+			if(System.Array.IndexOf(skillpower, p) != -1)
 			{
 				return true;
 			}

@@ -347,7 +347,7 @@ public static partial class PassiveSkillHandler {
             case PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillID.BlockGen:
                 // In RPvP, an owner listed among the enemies makes no blocks, so the enemy side
                 // never adds to the local block queue.
-                if ( BattleWorldManager.CurrentSceneType == SceneType.RPvP && RPvPContext.Shared.GetEnemies().IndexOf(owner) != -1 ) {
+                if ( BattleWorldManager.CurrentSceneType == SceneType.RPvP && System.Array.IndexOf(RPvPContext.Shared.GetEnemies(), owner) != -1 ) {
                     break;
                 }
 
