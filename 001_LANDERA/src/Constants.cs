@@ -73,6 +73,7 @@ public enum SkillInvokeType {
 	PASSIVE,
 	MANUAL,
 	ANI_CANCEL,
+	AUTO_BA_AND_NORMAL,
 }
 
 public enum SkillReachPosType {
@@ -134,6 +135,7 @@ public enum SkillHandlerStrengthType {
 	BASIC,
 	MIDDLE,
 	MAX,
+	ALL,
 }
 
 /// <summary>

@@ -98,7 +98,7 @@ public class SkillCodeHandler_defaultProjectileFire : SkillCodeHandler
 	public List<PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveFunction> onHits;
 	public List<PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveFunction> onHeals;
 	public List<PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveFunction> onFires;
-	protected SkillInvokeType _currentInvokeType = SkillInvokeType.UnKnown;
+	protected SkillInvokeType _currentInvokeType = SkillInvokeType.UNKNOWN;
 
 	// target vfx
 	protected List<VFXDefinition> targetVFXs = new List<VFXDefinition>();

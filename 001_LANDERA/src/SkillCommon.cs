@@ -6,7 +6,7 @@ public static class SkillCommon
 	/// Lists the invoke types treated as primary actions; any other type, including AB_HERO_SKILL,
 	/// returns false.
 	/// </summary>
-	public static bool IsPrimaryAction(SkillInvokeType type)
+	public static bool IsPrimaryAction(this SkillInvokeType type)
 	{
 		switch(type)
 		{
