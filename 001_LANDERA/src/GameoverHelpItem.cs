@@ -196,7 +196,7 @@ public class GameoverHelpItem : MonoBehaviour
         {
             tk2dUIManager.Instance.InputEnabled = true;
 
-            GameObject go = PopupUIManager.Shared.CreatePopup(PopupType.StageSelect, false);
+            GameObject go = PopupUIManager.Shared.CreatePopup(PopupType.StageSelect, false).gameObject;
             StageSelectUIManager stageScript = go.GetComponent<StageSelectUIManager>();
 
             // Goes to an easier stage, starting from the last stage played.
@@ -213,7 +213,7 @@ public class GameoverHelpItem : MonoBehaviour
         LobbyUIManager.Shared.MoveGrid(LobbyUIManager.LobbyState.Party
         , delegate()
         {
-            GameObject popup = PopupUIManager.Shared.CreatePopup(PopupType.Party, false);
+            GameObject popup = PopupUIManager.Shared.CreatePopup(PopupType.Party, false).gameObject;
             PartyManageUIManager party = popup.GetComponent<PartyManageUIManager>();
             // The unit detail opens after a 0.5 second delay, and input comes back only then, so
             // it stays off during that wait.
@@ -235,7 +235,7 @@ public class GameoverHelpItem : MonoBehaviour
         {
             tk2dUIManager.Instance.InputEnabled = true;
 
-            GameObject popup = PopupUIManager.Shared.CreatePopup(PopupType.WeaponManageUI, false);
+            GameObject popup = PopupUIManager.Shared.CreatePopup(PopupType.WeaponManageUI, false).gameObject;
             WeaponManageUI wpScript = popup.GetComponent<WeaponManageUI>();
         });
     }
@@ -262,7 +262,7 @@ public class GameoverHelpItem : MonoBehaviour
         {
             tk2dUIManager.Instance.InputEnabled = true;
 
-            GameObject popup = PopupUIManager.Shared.CreatePopup(PopupType.Rune, false);
+            GameObject popup = PopupUIManager.Shared.CreatePopup(PopupType.Rune, false).gameObject;
             RuneUIController skillScr = popup.GetComponent<RuneUIController>();
         });
     }

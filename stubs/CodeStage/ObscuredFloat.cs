@@ -47,6 +47,11 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 			return Value.GetHashCode();
 		}
 
+		public int CompareTo(ObscuredFloat other)
+		{
+			return Value.CompareTo(other.Value);
+		}
+
 		public override string ToString()
 		{
 			return Value.ToString();
