@@ -356,7 +356,7 @@ public class SisterRoomController : Popup
         var dialog = PopupUIManager.Shared.CreatePopup(PopupType.Dialogue).GetComponent<DialogueManager>();
 
         dialog.SetTitle("TEXT_DIALOGUES_TITLE_1");
-        dialog.PlayWithMenues(DialogueCategoryData.GetDefultDialogue(_clickedSSD.Id), _clickedSSD.Id, onStart: () =>
+        dialog.PlayWithMenues(DialogueCategoryData.GetDefultDialogue(_clickedSSD.Id), _clickedSSD.Id, onFinished: () =>
         {
             NewLabel.SetActive(LocalNewController.Shared.IsNew_Sister(_clickedSSD.Id));
         });

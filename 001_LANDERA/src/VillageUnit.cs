@@ -537,7 +537,7 @@ public class VillageUnit : CollideObject
 		return u;
 	}
 	
-	public static VillageUnit New(BattleCharacterDefinition char_def, BattleWeaponDefinition weapon_def, Transform parent, Vector3 position, string go_name = null)
+	public static VillageUnit New(BattleCharacterDefinition char_def, BattleWeaponDefinition weapon_def, Transform parent, Vector3 position = default(Vector3), string go_name = null)
 	{
 		VillageUnit u = NewBaseGameObject(parent, position, go_name);
 		u.CharDefinition = char_def;
@@ -568,6 +568,11 @@ public class VillageUnit : CollideObject
 		u.SetWeapon(weapon_category_name, weapon_texture_name);
 		
 		return u;
+	}
+	
+	public static VillageUnit New(string ani_prefab_name, string skin_texture_name, Transform parent, Vector3 localPosition)
+	{
+		return New(ani_prefab_name, skin_texture_name, null, null, parent, localPosition);
 	}
 	
 	void Awake()
