@@ -414,6 +414,16 @@ public static class KyExtension
 		return true;
 	}
 
+	/// <summary>
+	/// Adds each item the list does not hold yet.
+	/// </summary>
+	public static void AddRangeUnique<T>(this List<T> list, IEnumerable<T> items)
+	{
+		foreach (T item in items) {
+			list.AddUnique(item);
+		}
+	}
+
 	public static void SwapList<T>(this List<T> list, int i, int j)
 	{
 		KyUtil.SwapList(list, i, j);

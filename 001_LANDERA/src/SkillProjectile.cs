@@ -505,7 +505,7 @@ public class SkillProjectile : IScaleAniApplier, IVFXSpawner
 
 		// Attached projectiles keep the local offset that Setup gave them. Only free projectiles
 		// are placed at pos, in tmProjectileGroup space.
-		if(definition.attach == AttachTarget.NONE){
+		if(definition.attach == AttachTarget.LAYER){
 			this.Position = pos;
 		}
 
