@@ -424,6 +424,16 @@ public static class KyExtension
 		}
 	}
 
+	/// <summary>
+	/// Removes and returns the first item, the list used as a queue.
+	/// </summary>
+	public static T Dequeue<T>(this List<T> list)
+	{
+		T item = list[0];
+		list.RemoveAt(0);
+		return item;
+	}
+
 	public static void SwapList<T>(this List<T> list, int i, int j)
 	{
 		KyUtil.SwapList(list, i, j);
