@@ -10,6 +10,7 @@ public class AddStatItemDefinition : IKeyDefinitionData
 		ATK,
 		DEF,
 		UTIL,
+		COMM,
 	}
 
     private string _id = null;
