@@ -1147,7 +1147,7 @@ public class UnitTrainUIManager : Popup
                     popup.SetTitle(TextLocaleDefinition.GetCurrentLocaleText("TEXT_REWARD_GOLD_TITLE"))
                     .SetUpperLabel(string.Empty)
                     .SetDesc(string.Format(TextLocaleDefinition.GetCurrentLocaleText("TEXT_REWARD_GOLD_DESC")))
-                    .SetImage(imageName)
+                    .SetImage(imageName, Vector2.one)
                     .SetLowerLabel(gold, EtcUtils.GetRewardTextStyle27(EREWARD_TYPE.GOLD));
                 }
 			}

@@ -298,7 +298,7 @@ public class UnitUpgradeConfirmUI : Popup
                 if (_definition.character.grade >= GlobalSettingData.Shared.BroadCastLimitForPromotion)
                 {
                     ChatCommunicator.Broadcast_LinkedText_Hero(_definition.character.keyname,
-                        "TEXT_BROADCAST_BY_PROMOTION", isUsePopupManager: false);
+                        "TEXT_BROADCAST_BY_PROMOTION", false);
                 }
 
                 PlayerInfoBar.Shared.SetLeader();

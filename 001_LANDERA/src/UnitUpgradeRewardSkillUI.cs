@@ -225,7 +225,7 @@ public class UnitUpgradeRewardSkillUI : Popup
                 PassiveSkillDefinition passive = null;
                 bool ultimate = false;
 
-                PassiveSkillDefinition.FindValidPassive(passiveSkill, out passive, out ultimate);
+                PassiveSkillDefinition.FindValidPassive(passiveSkill, ref passive, ref ultimate);
 
                 if (passive == null)    // Validate한 패시브가 없어도 패스
                     continue;
@@ -266,7 +266,7 @@ public class UnitUpgradeRewardSkillUI : Popup
                 PassiveSkillDefinition passive = null;
                 bool ultimate = false;
 
-                PassiveSkillDefinition.FindValidPassive(passiveSkill, out passive, out ultimate);
+                PassiveSkillDefinition.FindValidPassive(passiveSkill, ref passive, ref ultimate);
 
                 if (passive == null)    // Validate한 패시브가 없어도 패스
                     continue;
