@@ -114,6 +114,7 @@ public class BattleStageDefinition : IKeyDefinitionData
 	private string id;
 	private string name;
 	private int priority;
+	public int power;
 	private string weaponChestType;
 	private string heroChestType;
 
@@ -254,6 +255,7 @@ public class BattleStageDefinition : IKeyDefinitionData
 			case "id":					d.ID = h[k] as string;	break;
 			case "name":				d.Name = h[k] as string;	break;
 			case "priority":			d.Priority = (int)(float)h[k];	break;
+			case "power":				d.power = (int)(float)h[k];	break;
 			case "weapon_chest_type":	d.WeaponChestResourceID = h[k] as string;	break;
 			case "hero_chest_type":		d.HeroChestResourceID = h[k] as string;	break;
 			case "rune_chest_type":		d.runeChestResourceID = h[k] as string;	break;
