@@ -704,6 +704,7 @@ public class PassiveSkillDefinition : IKeyDefinitionData
 			public PassiveSkillTarget effectTarget = PassiveSkillTarget.TARGET;
 			public PassiveSkillValueTarget valueTarget;
 			public PassiveSkillValueTarget statTarget;
+			public PassiveSkillTarget targetstat;
 
 			public bool isOwner;
 
@@ -999,6 +1000,8 @@ public class PassiveSkillDefinition : IKeyDefinitionData
 			ADDSTATE_KEY,
 			SUMMONER,
 			SUMMONED_CREATURES,
+			STAT_TARGET,
+			OWNER,
 		}
 
 		public enum PassiveSkillValueTarget
@@ -1115,6 +1118,11 @@ public class PassiveSkillDefinition : IKeyDefinitionData
 							case "stat.target":
 								if(Enum.IsDefined(typeof(PassiveSkillValueTarget), (string)passiveparam[passiveparamKey])) {
 									newPassiveFunc.statTarget = (PassiveSkillValueTarget)Enum.Parse(typeof(PassiveSkillValueTarget), (string)passiveparam[passiveparamKey]);
+								}
+								break;
+							case "target.stat":
+								if(Enum.IsDefined(typeof(PassiveSkillTarget), (string)passiveparam[passiveparamKey])) {
+									newPassiveFunc.targetstat = (PassiveSkillTarget)Enum.Parse(typeof(PassiveSkillTarget), (string)passiveparam[passiveparamKey]);
 								}
 								break;
 							case "is.owner":

@@ -930,7 +930,7 @@ public static partial class PassiveSkillHandler {
 
                                 // The enemy is re-picked with targetstat when the delayed job
                                 // runs, not when the skill was cast. No enemy means no addstate.
-                                var enemy = GetTargets(owner, function.targetstat, false);
+                                var enemy = GetTargets(owner, function.targetstat);
                                 if (enemy == null || enemy.Count == 0) {
                                     return;        
                                 }
@@ -945,7 +945,7 @@ public static partial class PassiveSkillHandler {
                             {
                                 // By default the passive named by StringValue is applied to the
                                 // target, with the owner as its source.
-                                target.BuffManager.ApplyPassiveEffect(PassiveSkillDefinition.PassiveSkill.Get(function.StringValue), owner);
+                                InvokeOtherAddstate(function.StringValue, target, null, level);
                             }
                          });
                     });
@@ -965,7 +965,7 @@ public static partial class PassiveSkillHandler {
                             if( function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.STAT_TARGET ) 
                             {
 
-                                var enemy = GetTargets(owner, function.targetstat, false);
+                                var enemy = GetTargets(owner, function.targetstat);
                                 if (enemy == null || enemy.Count == 0) {
                                     return;        
                                 }
@@ -978,7 +978,7 @@ public static partial class PassiveSkillHandler {
                             }
                             else
                             {
-                                target.BuffManager.ApplyPassiveEffect(PassiveSkillDefinition.PassiveSkill.Get(function.StringValue), owner);
+                                InvokeOtherAddstate(function.StringValue, target, null, level);
                             }
                          });
                     });
@@ -997,7 +997,7 @@ public static partial class PassiveSkillHandler {
                             if( function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.STAT_TARGET ) 
                             {
 
-                                var enemy = GetTargets(owner, function.targetstat, false);
+                                var enemy = GetTargets(owner, function.targetstat);
                                 if (enemy == null || enemy.Count == 0) {
                                     return;        
                                 }
@@ -1010,7 +1010,7 @@ public static partial class PassiveSkillHandler {
                             }
                             else
                             {
-                                target.BuffManager.ApplyPassiveEffect(PassiveSkillDefinition.PassiveSkill.Get(function.StringValue), owner);
+                                InvokeOtherAddstate(function.StringValue, target, null, level);
                             }
                          });
                     });
@@ -1062,7 +1062,7 @@ public static partial class PassiveSkillHandler {
                             if( function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.STAT_TARGET ) 
                             {
 
-                                var enemy = GetTargets(owner, function.targetstat, false);
+                                var enemy = GetTargets(owner, function.targetstat);
                                 if (enemy == null || enemy.Count == 0) {
                                     return;        
                                 }
@@ -1075,7 +1075,7 @@ public static partial class PassiveSkillHandler {
                             }
                             else
                             {
-                                target.BuffManager.ApplyPassiveEffect(PassiveSkillDefinition.PassiveSkill.Get(function.StringValue), owner);
+                                InvokeOtherAddstate(function.StringValue, target, null, level);
                             }
                          });
                     });
