@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+
+/// <summary>
+/// The start: plays Unity's part. Starts the stand-in game server on 127.0.0.1, sends the game's
+/// server host names there, loads the first scene and runs the frames, printing the game's log.
+/// Usage: Host [--frames N]
+/// </summary>
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		int frames = 3000;
+		for (int i = 0; i + 1 < args.Length; i += 2)
+		{
+			if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
+		}
+
+		int port = FreePort();
+		GameServer server = new GameServer(port, Path.Combine(AppContext.BaseDirectory, "data"));
+		server.Start();
+		Console.WriteLine("[host] game server on 127.0.0.1:{0}", port);
+
+		EngineHost.HostMap["cdn.example"] = "127.0.0.1:" + port;
+		EngineHost.HostMap["game.example"] = "127.0.0.1:" + port;
+		EngineHost.SceneBuilder = Scenes.Build;
+
+		Application.LoadLevel("Logo");
+		for (int i = 0; i < frames && Scenes.Current != "UI_Home"; ++i)
+		{
+			EngineHost.Frame();
+		}
+		EngineHost.Run(30);
+
+		Console.WriteLine("[host] stopped in scene {0}", Scenes.Current);
+		server.Stop();
+		return Scenes.Current == "UI_Home" ? 0 : 1;
+	}
+
+	static int FreePort()
+	{
+		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+}
