@@ -51,6 +51,7 @@ public enum SkillTargetingMethod {
 	DEAD,
 	FIXBALL,
 	ADDSTATE_TARGET,
+	RANDOM,
 }
 
 
@@ -72,6 +73,7 @@ public enum SkillInvokeType {
 	PASSIVE,
 	MANUAL,
 	ANI_CANCEL,
+	AUTO_BA_AND_NORMAL,
 }
 
 public enum SkillReachPosType {
@@ -133,6 +135,7 @@ public enum SkillHandlerStrengthType {
 	BASIC,
 	MIDDLE,
 	MAX,
+	ALL,
 }
 
 /// <summary>

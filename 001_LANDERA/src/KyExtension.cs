@@ -414,6 +414,26 @@ public static class KyExtension
 		return true;
 	}
 
+	/// <summary>
+	/// Adds each item the list does not hold yet.
+	/// </summary>
+	public static void AddRangeUnique<T>(this List<T> list, IEnumerable<T> items)
+	{
+		foreach (T item in items) {
+			list.AddUnique(item);
+		}
+	}
+
+	/// <summary>
+	/// Removes and returns the first item, the list used as a queue.
+	/// </summary>
+	public static T Dequeue<T>(this List<T> list)
+	{
+		T item = list[0];
+		list.RemoveAt(0);
+		return item;
+	}
+
 	public static void SwapList<T>(this List<T> list, int i, int j)
 	{
 		KyUtil.SwapList(list, i, j);

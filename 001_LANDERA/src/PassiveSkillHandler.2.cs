@@ -8,7 +8,7 @@ public static partial class PassiveSkillHandler {
     /// is also added to BattleWorldManager.Shared.addbuffs. A null function returns at once, and so
     /// does a null or dead owner.
     /// </summary>
-    public static void HandleOnFirePassive(PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveFunction function, BattleUnit owner, int level, bool isWR = false)
+    public static void HandleOnFirePassive(PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveFunction function, BattleUnit owner, int level = 1, bool isWR = false)
     {
         if (function == null) {
             return;
@@ -169,7 +169,7 @@ public static partial class PassiveSkillHandler {
                     // When valueTarget is NONE, effectRatio stays at whatever the constructor set
                     // from EffectValue. Any other value scales EffectValue by the base stat at the
                     // moment of casting.
-                    if( function.valueTarget != PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillValueTarget.NONE )
+                    if( function.valueTarget != PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillValueTarget.UNKNOWN )
                     {
                         manipulate.effectRatio = GetBaseStat(owner, target, function.valueTarget, function.isOwner) * function.EffectValue;
                     }
@@ -347,7 +347,7 @@ public static partial class PassiveSkillHandler {
             case PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillID.BlockGen:
                 // In RPvP, an owner listed among the enemies makes no blocks, so the enemy side
                 // never adds to the local block queue.
-                if ( BattleWorldManager.CurrentSceneType == SceneType.RPvP && RPvPContext.Shared.GetEnemies().IndexOf(owner) != -1 ) {
+                if ( BattleWorldManager.CurrentSceneType == SceneType.RPvP && System.Array.IndexOf(RPvPContext.Shared.GetEnemies(), owner) != -1 ) {
                     break;
                 }
 
@@ -930,7 +930,7 @@ public static partial class PassiveSkillHandler {
 
                                 // The enemy is re-picked with targetstat when the delayed job
                                 // runs, not when the skill was cast. No enemy means no addstate.
-                                var enemy = GetTargets(owner, function.targetstat, false);
+                                var enemy = GetTargets(owner, function.targetstat);
                                 if (enemy == null || enemy.Count == 0) {
                                     return;        
                                 }
@@ -945,7 +945,7 @@ public static partial class PassiveSkillHandler {
                             {
                                 // By default the passive named by StringValue is applied to the
                                 // target, with the owner as its source.
-                                target.BuffManager.ApplyPassiveEffect(PassiveSkillDefinition.PassiveSkill.Get(function.StringValue), owner);
+                                InvokeOtherAddstate(function.StringValue, target, null, level);
                             }
                          });
                     });
@@ -965,7 +965,7 @@ public static partial class PassiveSkillHandler {
                             if( function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.STAT_TARGET ) 
                             {
 
-                                var enemy = GetTargets(owner, function.targetstat, false);
+                                var enemy = GetTargets(owner, function.targetstat);
                                 if (enemy == null || enemy.Count == 0) {
                                     return;        
                                 }
@@ -978,7 +978,7 @@ public static partial class PassiveSkillHandler {
                             }
                             else
                             {
-                                target.BuffManager.ApplyPassiveEffect(PassiveSkillDefinition.PassiveSkill.Get(function.StringValue), owner);
+                                InvokeOtherAddstate(function.StringValue, target, null, level);
                             }
                          });
                     });
@@ -997,7 +997,7 @@ public static partial class PassiveSkillHandler {
                             if( function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.STAT_TARGET ) 
                             {
 
-                                var enemy = GetTargets(owner, function.targetstat, false);
+                                var enemy = GetTargets(owner, function.targetstat);
                                 if (enemy == null || enemy.Count == 0) {
                                     return;        
                                 }
@@ -1010,7 +1010,7 @@ public static partial class PassiveSkillHandler {
                             }
                             else
                             {
-                                target.BuffManager.ApplyPassiveEffect(PassiveSkillDefinition.PassiveSkill.Get(function.StringValue), owner);
+                                InvokeOtherAddstate(function.StringValue, target, null, level);
                             }
                          });
                     });
@@ -1062,7 +1062,7 @@ public static partial class PassiveSkillHandler {
                             if( function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.STAT_TARGET ) 
                             {
 
-                                var enemy = GetTargets(owner, function.targetstat, false);
+                                var enemy = GetTargets(owner, function.targetstat);
                                 if (enemy == null || enemy.Count == 0) {
                                     return;        
                                 }
@@ -1075,7 +1075,7 @@ public static partial class PassiveSkillHandler {
                             }
                             else
                             {
-                                target.BuffManager.ApplyPassiveEffect(PassiveSkillDefinition.PassiveSkill.Get(function.StringValue), owner);
+                                InvokeOtherAddstate(function.StringValue, target, null, level);
                             }
                          });
                     });
