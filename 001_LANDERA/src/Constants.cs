@@ -839,7 +839,8 @@ public enum SceneType {
 	Practice,
 	Soul,
 	TW,
-	Secret
+	Secret,
+	FRAME
 }
 
 /// <summary>

@@ -134,7 +134,7 @@ public class Dialogue : MonoBehaviour
 	private void ResizeToScreen()
 	{
 		SceneType type = GlobalSceneManager.Shared.CurrentSceneType;
-		if (type == SceneType.LOBBY || type == SceneType.TITLE || type == SceneType.NONE)
+		if (type == SceneType.LOBBY || type == SceneType.TITLE || type == SceneType.UNKNOWN)
 		{
 			// In lobby, title and no-scene, the talk box is moved down by the screen margin
 			// instead of the whole popup being scaled.

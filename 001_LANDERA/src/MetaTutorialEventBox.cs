@@ -148,7 +148,7 @@ public class MetaTutorialEventBox : Popup
 		}
 	}
 
-	public void SetEventBox(Renderer target, TutorialTouchGuide.ETYPE type, bool onBlind = true, Renderer targetVisibleArea = null, float marginTop = 0f, float marginBottom = 0f, float marginLeft = 0f, float marginRight = 0f, bool onCollider = true)
+	public void SetEventBox(Renderer target, TutorialTouchGuide.ETYPE type = TutorialTouchGuide.ETYPE.TOUCH_FINGER_DOWN, bool onBlind = true, Renderer targetVisibleArea = null, float marginTop = 0f, float marginBottom = 0f, float marginLeft = 0f, float marginRight = 0f, bool onCollider = true)
 	{
 		_target = target;
 		// With no visible area given, the window hugs the target itself.

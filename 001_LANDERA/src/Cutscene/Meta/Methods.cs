@@ -252,7 +252,7 @@ namespace Cutscene.Meta
         }
 
         #region NetworkSet
-        private void NetRequest_SetPlayerCutscene(string cutsceneID, VoidDelegate onSucceed, bool useShotLoading = true)
+        private void NetRequest_SetPlayerCutscene(string cutsceneID, VoidDelegate onSucceed = null, bool useShotLoading = true)
         {
             // The game-start tutorial is never reported to the server here; the call returns
             // before any request, so onSucceed never runs and a caller passing OnFinished would
@@ -528,7 +528,7 @@ namespace Cutscene.Meta
         {
             // Only the CUSTOM and FRIEND party categories continue; in any other category this
             // step does nothing and leaves the tutorial waiting.
-            if (!(PartySelectUI.Shared.CurrentCategoryType == PartySelectUI.CategoryType.CUSTOM || PartySelectUI.Shared.CurrentCategoryType == PartySelectUI.CategoryType.FRIEND))
+            if (!(PartySelectUI.Shared.CurrentCategoryType == PartySelectUI.CategoryType.ALL || PartySelectUI.Shared.CurrentCategoryType == PartySelectUI.CategoryType.FRIEND))
                 return;
 
             // With fewer than three owned units a full party cannot be made, so the step returns
