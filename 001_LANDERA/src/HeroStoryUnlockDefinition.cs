@@ -4,7 +4,7 @@ using System.Collections;
 public class HeroStoryUnlockDefinition : IKeyDefinitionData
 {
 	public string ID;
-	public PlayerTrackingType Type = PlayerTrackingType.UNKNOWN;
+	public PlayerTrackingType Type = PlayerTrackingType.NONE;
 	public string Target;
 	public string Value;
 
@@ -35,7 +35,7 @@ public class HeroStoryUnlockDefinition : IKeyDefinitionData
 	{
 		// Type stays UNKNOWN when the remote type string was empty or not a defined
 		// PlayerTrackingType name.
-		if (this.Type == PlayerTrackingType.UNKNOWN)
+		if (this.Type == PlayerTrackingType.NONE)
 		{
 			Debug.LogError("unknown type");
 			return false;

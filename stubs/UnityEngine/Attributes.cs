@@ -22,7 +22,7 @@ namespace UnityEngine
 		public RequireComponent(Type requiredComponent) { _types = new Type[] { requiredComponent }; }
 	}
 
-	[AttributeUsage(AttributeTargets.Class)]
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Method)]
 	public sealed class ExecuteInEditMode : Attribute
 	{
 	}
