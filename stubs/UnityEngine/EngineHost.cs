@@ -1,8 +1,8 @@
 // Not a Unity name: the hook by which a host program or a test does Unity's own part. Frame runs one frame
 // (Start of new behaviours, due Invokes, Update, coroutines, LateUpdate, end of frame, destroys, a
 // requested scene load) and advances Time by a fixed step; SceneBuilder builds a scene Application.LoadLevel
-// asks for; ResourcesRoot is where Resources.Load reads; HostMap sends WWW requests for a host name to a
-// local "127.0.0.1:port"; Build makes a live object holding components, filled as a prefab is; Reset
+// asks for; BuildScenes names the scenes by build index (for LoadLevel by number); ResourcesRoot is
+// where Resources.Load reads; HostMap sends WWW requests for a host name to a local "127.0.0.1:port"; Build makes a live object holding components, filled as a prefab is; Reset
 // clears everything (for tests).
 using System;
 using System.Collections.Generic;
@@ -16,6 +16,8 @@ namespace UnityEngine
 		static string _resourcesRoot;
 
 		public static Action<string> SceneBuilder;
+
+		public static readonly List<string> BuildScenes = new List<string>();
 
 		public static readonly Dictionary<string, string> HostMap = new Dictionary<string, string>();
 
