@@ -1,7 +1,8 @@
 // Stand-in for Unity's Application, Time, Screen, SystemInfo and Handheld: the app's
 // settings and clock. Time is the frame loop's clock (EngineHost.Frame advances it by a fixed step);
 // LoadLevel hands the scene (by name, or by index in the host's EngineHost.BuildScenes) to the host's
-// SceneBuilder at the end of the frame; Quit and OpenURL are logged; the device answers plainly (an Android phone on a local network, 1280x720, English).
+// SceneBuilder at the end of the frame; Quit and OpenURL are logged; the device answers plainly (an
+// Android phone on a local network, 1280x720, English).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -2,8 +2,8 @@
 // (Start of new behaviours, due Invokes, Update, coroutines, LateUpdate, end of frame, destroys, a
 // requested scene load) and advances Time by a fixed step; SceneBuilder builds a scene Application.LoadLevel
 // asks for; BuildScenes names the scenes by build index (for LoadLevel by number); ResourcesRoot is
-// where Resources.Load reads; HostMap sends WWW requests for a host name to a local "127.0.0.1:port"; Build makes a live object holding components, filled as a prefab is; Reset
-// clears everything (for tests).
+// where Resources.Load reads; HostMap sends WWW requests for a host name to a local "127.0.0.1:port";
+// Build makes a live object holding components, filled as a prefab is; Reset clears everything (for tests).
 using System;
 using System.Collections.Generic;
 using System.IO;
