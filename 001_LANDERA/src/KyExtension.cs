@@ -243,6 +243,24 @@ public static class KyExtension
 			}
 		}
 	}
+
+	static Dictionary<ParticleSystem, Vector2> _particleStart = new Dictionary<ParticleSystem, Vector2>();
+
+	/// <summary>
+	/// One particle system's start size and speed set to the values it had at its first fix times
+	/// its world x scale, so a pooled effect fixed on every grab is not scaled again and again.
+	/// </summary>
+	public static void FixScaling(this ParticleSystem ps)
+	{
+		Vector2 start;
+		if (!_particleStart.TryGetValue(ps, out start)) {
+			start = new Vector2(ps.startSize, ps.startSpeed);
+			_particleStart[ps] = start;
+		}
+		float scale = Mathf.Abs(ps.transform.lossyScale.x);
+		ps.startSize = start.x * scale;
+		ps.startSpeed = start.y * scale;
+	}
 	#endregion
 
 	#region Vector
@@ -320,6 +338,14 @@ public static class KyExtension
 	public static Vector2 LB(this Rect r)
 	{
 		return new Vector2(r.xMin, r.yMin);
+	}
+
+	/// <summary>
+	/// Position and size multiplied by s on each axis, e.g. a 0..1 texture rect to pixels.
+	/// </summary>
+	public static Rect Scale(this Rect r, Vector2 s)
+	{
+		return new Rect(r.x * s.x, r.y * s.y, r.width * s.x, r.height * s.y);
 	}
 
 	/// <summary>

@@ -207,7 +207,7 @@ public class VFXObject : MonoBehaviour, IScaleAniApplier
 
 		var pgo = new GameObject (string.Format ("VFX_{0}", def.prefab));
 		// 생성할 패브릭 정보
-		GameObject prefab = ResourceManager.GetPrefabByPath(GetPrefabPath(def));
+		GameObject prefab = ResourceManager.GetPrefabByPath(GetPrefabPath(def)) as GameObject;
 
 		GameObject go = GameObject.Instantiate(prefab) as GameObject;
 		go.transform.parent = pgo.transform;
