@@ -155,6 +155,8 @@ namespace UnityEngine
 		public void SetTextureScale(string name, Vector2 value) { _props[name + "/scale"] = value; }
 		public void SetTextureOffset(string name, Vector2 value) { _props[name + "/offset"] = value; }
 		public void SetMatrix(string name, Matrix4x4 value) { _props[name] = value; }
+		// The main texture and colour are always there; any other property once it has been set.
+		public bool HasProperty(string name) { return name == "_MainTex" || name == "_Color" || _props.ContainsKey(name); }
 	}
 
 	public enum FilterMode { Point }
