@@ -40,6 +40,7 @@ public class tk2dTextMesh : MonoBehaviour
 	public int wordWrapWidth;
 	public float Spacing;
 	public float LineSpacing;
+	public bool formatting;
 
 	public event Action OnChangeText;
 
@@ -70,6 +71,11 @@ public class tk2dTextMesh : MonoBehaviour
 	public string FormatText(string unformattedString)
 	{
 		return unformattedString ?? "";
+	}
+
+	/// <summary>Formats the text again after its settings changed; with no glyphs nothing changes.</summary>
+	public void FormatText()
+	{
 	}
 
 	public int LineCount
