@@ -307,7 +307,7 @@ public static class Config
     /// <summary>
     /// Starts empty. Bits are set only by the language keys in LoadSetting.
     /// </summary>
-    private static TextLocalType _enableLanguage = TextLocalType.None;
+    private static TextLocalType _enableLanguage = 0;
     /// <summary>
     /// True only when every bit of type is present in the mask. A value that combines several
     /// languages needs all of them enabled.

@@ -415,7 +415,7 @@ public class TutorialManager {
         dm.SetBookMark(TextLocaleDefinition.GetCurrentLocaleText("TEXT_TUTORIAL_1"));
         // This event goes out when the dialogue opens, not when it closes, so it is sent even if
         // the player never finishes the dialogue.
-        AdXTracking.SendAdXEvent("YOUR_ADX_APP_ID","YOUR_ADX_CLIENT_ID","HalfTutorial");
+        AdXTracking.SendAdXEvent("YOUR_ADX_APP_ID","YOUR_ADX_CLIENT_ID","HalfTutorial", string.Empty, string.Empty);
         
     }
     
@@ -518,7 +518,7 @@ public class TutorialManager {
             
             ActionBlockManager.Shared.AddInitialBlocks();
         });
-        AdXTracking.SendAdXEvent("YOUR_ADX_APP_ID","YOUR_ADX_CLIENT_ID","HalfTutorial");
+        AdXTracking.SendAdXEvent("YOUR_ADX_APP_ID","YOUR_ADX_CLIENT_ID","HalfTutorial", string.Empty, string.Empty);
     }
     
     /// <summary>
@@ -1089,7 +1089,7 @@ public class TutorialManager {
         });
         dm.SetBookMark(TextLocaleDefinition.GetCurrentLocaleText("TEXT_TUTORIAL_6"));
         // This is sent when the last dialogue of this tutorial opens.
-        AdXTracking.SendAdXEvent("YOUR_ADX_APP_ID","YOUR_ADX_CLIENT_ID","EndTutorial");
+        AdXTracking.SendAdXEvent("YOUR_ADX_APP_ID","YOUR_ADX_CLIENT_ID","EndTutorial", string.Empty, string.Empty);
     }
     
     /// <summary>
