@@ -464,7 +464,7 @@ public class PlayerInfo {
 		get{return _playableEpisodeSeasonNumber;}
 		set{
 			_playableEpisodeSeasonNumber = value;
-			if(ChapterDefinition.SelectedEpisodeSeasonType == EpisodeSeasonType.NONE)
+			if(ChapterDefinition.SelectedEpisodeSeasonType == EpisodeSeasonType.NOTDEFINED)
 				ChapterDefinition.SelectedEpisodeSeasonType = (EpisodeSeasonType)value;
 		}
 	}

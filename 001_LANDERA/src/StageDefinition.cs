@@ -252,7 +252,7 @@ public class StageDefinition : IKeyDefinitionData
         // value of 0 or past the end throws.
         def = null;
         if (season == EpisodeSeasonType.MAX
-            || season == EpisodeSeasonType.NONE
+            || season == EpisodeSeasonType.NOTDEFINED
             || type == ESUB_CHAPTER_TYPE.NONE)
         { // 초기화 실패
             return false;
@@ -265,7 +265,7 @@ public class StageDefinition : IKeyDefinitionData
         if (PlayerInfo.Shared.playableEpisodeSeasonNumber > (int)season)
         { // 현재 진행한 시즌이상임
             // 전 챕터, 스테이지 클리어 상태로 가정
-            if (type == ESUB_CHAPTER_TYPE.BASIC)
+            if (type == ESUB_CHAPTER_TYPE.NORMAL)
             {
                 string chapterID = set.NormalOrderedList[chapterPriority - 1].GetDefinitionKeyName();
                 List<StageDefinition> stages = StageDefinition.GetStageList(chapterID);
@@ -288,7 +288,7 @@ public class StageDefinition : IKeyDefinitionData
         }
         else
         { // 현재 진행 시즌임
-            if (type == ESUB_CHAPTER_TYPE.BASIC)
+            if (type == ESUB_CHAPTER_TYPE.NORMAL)
             {
                 // Once hard mode is open for this season, every normal chapter counts as cleared.
                 if (PlayerInfo.Shared.IsOpenHardMode(season))
