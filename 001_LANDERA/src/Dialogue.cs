@@ -207,7 +207,7 @@ public class Dialogue : MonoBehaviour
 		ShowDialogue();
 	}
 	
-	public void Play(DialogueData data, VoidDelegate onFinished)
+	public void Play(DialogueData data, VoidDelegate onFinished = null)
 	{
 		if (data == null)
 		{
