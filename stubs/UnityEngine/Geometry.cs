@@ -8,10 +8,10 @@ namespace UnityEngine
 		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 
 		public float xMin { get { return x; } }
-		public float xMax { get { return x + width; } }
 		// Moving the bottom edge keeps the top edge (yMax) where it is.
 		public float yMin { get { return y; } set { height += y - value; y = value; } }
 		public float yMax { get { return y + height; } }
+		public float xMax { get { return x + width; } }
 	}
 
 	// An axis-aligned box: its center and half its size (extents).
