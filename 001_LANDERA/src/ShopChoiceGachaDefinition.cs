@@ -132,11 +132,11 @@ public class ShopChoiceGachaDefinition : IKeyDefinitionData
 					break;
 
 				case "type":
-					string type = h[s] as string;
+					string typeStr = h[s] as string;
 					// Unknown type names leave RewardType at its default.
-					if( Enum.IsDefined( typeof(GoodsType), type ) )
+					if( Enum.IsDefined( typeof(GoodsType), typeStr ) )
 					{
-						choiceGachaDef.RewardType = (GoodsType)Enum.Parse( typeof(GoodsType), type );
+						choiceGachaDef.RewardType = (GoodsType)Enum.Parse( typeof(GoodsType), typeStr );
 					}
 					break;
 

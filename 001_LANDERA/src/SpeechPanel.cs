@@ -36,7 +36,7 @@ public class SpeechPanel : MonoBehaviour
         if (text.Contains("\n"))
             longText = true;
 
-        if (bufficon != PassiveSkillDefinition.BuffIcon.NONE)
+        if (bufficon != PassiveSkillDefinition.BuffIcon.UNKNOWN)
         {
             _bg.SetSprite("ui_ingame_script_bg_01");
 
