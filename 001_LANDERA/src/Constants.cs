@@ -133,6 +133,7 @@ public enum SkillHandlerStrengthType {
 	BASIC,
 	MIDDLE,
 	MAX,
+	ALL,
 }
 
 /// <summary>

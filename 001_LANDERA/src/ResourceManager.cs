@@ -906,7 +906,7 @@ public class ResourceManager : MonoBehaviour, ISceneSharedObject
                 lcLogNCrash.sendInfo(slot.keyname);
             }
 
-            var hdefs = sdef.GetSkillHandlerDefinitions();
+            var hdefs = sdef.GetSkillHandlerDefinitions(SkillHandlerStrengthType.ALL);
             foreach (var hDef in hdefs)
             {
                 int poolRate = 1;
@@ -1000,7 +1000,7 @@ public class ResourceManager : MonoBehaviour, ISceneSharedObject
             return;
         }
 
-        var hdefs = sdef.GetSkillHandlerDefinitions();
+        var hdefs = sdef.GetSkillHandlerDefinitions(SkillHandlerStrengthType.ALL);
         foreach (var hDef in hdefs)
         {
             int poolRate = 1;
@@ -1251,7 +1251,7 @@ public class ResourceManager : MonoBehaviour, ISceneSharedObject
         {
             CharacterSkillDefinition sdef = CharacterSkillDefinition.Get(slot.keyname);
 
-            var hdefs = sdef.GetSkillHandlerDefinitions();
+            var hdefs = sdef.GetSkillHandlerDefinitions(SkillHandlerStrengthType.ALL);
             foreach (var hDef in hdefs)
             {
                 hDef.Cache();
