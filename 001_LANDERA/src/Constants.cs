@@ -842,7 +842,8 @@ public enum SceneType {
 	Practice,
 	Soul,
 	TW,
-	Secret
+	Secret,
+	FRAME
 }
 
 /// <summary>
