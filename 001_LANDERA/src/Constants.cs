@@ -844,7 +844,8 @@ public enum SceneType {
 	Practice,
 	Soul,
 	TW,
-	Secret
+	Secret,
+	FRAME
 }
 
 /// <summary>
