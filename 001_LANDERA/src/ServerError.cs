@@ -350,7 +350,7 @@ public class ServerError
     /// <summary>
     /// 에러 팝업창 생성 스크롤
     /// </summary>
-    public static SimpleMessageScrollBoxPopup CreateErrorPopup_Scroll(string title, string message, string confirm, string cancel, SimpleMessageScrollBoxPopup.Style style, VoidDelegate on_confirm)
+    public static SimpleMessageScrollBoxPopup CreateErrorPopup_Scroll(string title, string message, string confirm, string cancel, SimpleMessageScrollBoxPopup.Style style, VoidDelegate on_confirm = null)
     {
         SimpleMessageScrollBoxPopup simpleError = PopupUIManager.Shared.CreatePopup(PopupType.CommonMessage_Scroll, true).GetComponent<SimpleMessageScrollBoxPopup>();
 
