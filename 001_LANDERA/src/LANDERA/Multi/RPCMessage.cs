@@ -28,7 +28,7 @@ namespace LANDERA.Multi
             JsonData = JSON.JsonEncode(hashtable, false);
         }
 
-        public static RPCMessage Build(string methodName, object[] args)
+        public static RPCMessage Build(string methodName, params object[] args)
         {
             ArrayList argList = new ArrayList();
             foreach (var arg in args)
