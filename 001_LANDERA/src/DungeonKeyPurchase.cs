@@ -143,7 +143,7 @@ public class DungeonKeyPurchase : Popup
 		// Request
 		initialized = false;
 
-		NetCommunicator communicator = NetCommunicator.NewRequest
+		NetCommunicator.Request communicator = NetCommunicator.NewRequest
 		(
 
 			"get_keypurchase_status",
@@ -226,7 +226,7 @@ public class DungeonKeyPurchase : Popup
 			return;
 		}
 		
-		NetCommunicator communicator = NetCommunicator.NewRequest
+		NetCommunicator.Request communicator = NetCommunicator.NewRequest
 		(
 
 			"refill_dungeonkey",

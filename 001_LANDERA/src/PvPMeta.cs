@@ -273,7 +273,7 @@ public class PvPMeta : Popup
 			PlayerInfo.Shared.IsApplyBuff = false;
 		///////////////////////
 		
-        NetCommunicator com = NetCommunicator.NewRequest
+        NetCommunicator.Request com = NetCommunicator.NewRequest
 		(
             "pvpplay", owner, "pvpplay"
             , null
@@ -314,7 +314,7 @@ public class PvPMeta : Popup
 	{
 		if (false == CheckGoToBattle()) return;
 		
-		NetCommunicator com = NetCommunicator.NewRequest
+		NetCommunicator.Request com = NetCommunicator.NewRequest
 		(
 			"pvpmatching", NetHelper.PlayerIdParam, "pvpmatching"
 			, null
@@ -392,7 +392,7 @@ public class PvPMeta : Popup
 		PvPFriendRankingData.RemoveAll();
 	
         Hashtable owner = NetHelper.PlayerIdParam;
-        NetCommunicator com1 = NetCommunicator.NewRequest
+        NetCommunicator.Request com1 = NetCommunicator.NewRequest
         (
             "pvpranking_friend", owner, string.Empty
             , null
@@ -400,7 +400,7 @@ public class PvPMeta : Popup
         );
         com1.Call(false);
 
-        NetCommunicator com2 = NetCommunicator.NewRequest
+        NetCommunicator.Request com2 = NetCommunicator.NewRequest
         (
             "get_settle_remaintime", owner, string.Empty
             , null
@@ -419,7 +419,7 @@ public class PvPMeta : Popup
         owner["offset"] = PvPRankingData.Count;
         owner.Add("country", EtcUtils.GetCountryCode());
         
-		NetCommunicator com = NetCommunicator.NewRequest
+		NetCommunicator.Request com = NetCommunicator.NewRequest
         (
             "pvpranking", owner, "pvpranking"
             , null
@@ -589,7 +589,7 @@ public class PvPMeta : Popup
         owner["enemyname"] = _selectedEnemy.Name;
 
 
-        NetCommunicator com = NetCommunicator.NewRequest
+        NetCommunicator.Request com = NetCommunicator.NewRequest
         (
             "pvprefresh", owner, "pvprefresh"
             , null

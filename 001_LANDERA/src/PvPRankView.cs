@@ -425,7 +425,7 @@ public class PvPRankView : MonoBehaviour
         Hashtable paramTable = NetHelper.PlayerIdParam;
         paramTable.Add("friendname", _name.Text);
 
-        NetCommunicator communicator = NetCommunicator.NewRequest("get_friendinfo", paramTable,
+        NetCommunicator.Request communicator = NetCommunicator.NewRequest("get_friendinfo", paramTable,
                 "friendShowInfo", null, OnResponseShowInfo);
 
         communicator.Call();
