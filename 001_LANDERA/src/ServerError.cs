@@ -312,7 +312,7 @@ public class ServerError
     /// <summary>
     /// 에러 팝업창 생성
     /// </summary>
-    public static SimpleMessageBoxPopup CreateErrorPopup(string title, string message, string confirm, string cancel, SimpleMessageBoxPopup.Style style, VoidDelegate on_confirm, VoidDelegate on_cancel = null)
+    public static SimpleMessageBoxPopup CreateErrorPopup(string title, string message, string confirm, string cancel, SimpleMessageBoxPopup.Style style, VoidDelegate on_confirm = null, VoidDelegate on_cancel = null)
     {
 
         SimpleMessageBoxPopup simpleError = PopupUIManager.Shared.CreatePopup(PopupType.CommonMessage, true).GetComponent<SimpleMessageBoxPopup>();
