@@ -537,7 +537,7 @@ public class VillageUnit : CollideObject
 		return u;
 	}
 	
-	public static VillageUnit New(BattleCharacterDefinition char_def, BattleWeaponDefinition weapon_def, Transform parent, Vector3 position, string go_name = null)
+	public static VillageUnit New(BattleCharacterDefinition char_def, BattleWeaponDefinition weapon_def, Transform parent, Vector3 position = default(Vector3), string go_name = null)
 	{
 		VillageUnit u = NewBaseGameObject(parent, position, go_name);
 		u.CharDefinition = char_def;
