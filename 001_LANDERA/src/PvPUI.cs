@@ -335,7 +335,7 @@ public class PvPUI : Popup
         {
             _mySis.Dispose();
         }
-        _mySis = VillageUnit.New("PC/PC@SISTER", "NPC/" + sister.FbxTexture, _mySiststerParent.transform, Vector3.zero);
+        _mySis = VillageUnit.New("PC/PC@SISTER", "NPC/" + sister.FbxTexture, null, null, _mySiststerParent.transform, Vector3.zero);
         var n = LocalDatabase.Shared.GetDefinition<NpcDefinition>(sister.Id);
         _mySis.Parts = n.parts;
         _mySis.Fbx.Play("fly_idle", null, null, false);
@@ -400,7 +400,7 @@ public class PvPUI : Popup
         {
             _friendSis.Dispose();
         }
-        _friendSis = VillageUnit.New("PC/PC@SISTER", "NPC/" + sister.FbxTexture, _friendSiststerParent.transform, Vector3.zero);
+        _friendSis = VillageUnit.New("PC/PC@SISTER", "NPC/" + sister.FbxTexture, null, null, _friendSiststerParent.transform, Vector3.zero);
         var n = LocalDatabase.Shared.GetDefinition<NpcDefinition>(sister.Id);
         _friendSis.Parts = n.parts;
         _friendSis.Fbx.Play("fly_idle", null, null, false);

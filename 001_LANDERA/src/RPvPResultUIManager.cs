@@ -123,7 +123,7 @@ public class RPvPResultUIManager : Popup {
 			_mySis.Dispose();
 		}
 
-		_mySis = VillageUnit.New("PC/PC@SISTER", "NPC/" + mySist.FbxTexture, _mySiststerParent.transform, Vector3.zero);
+		_mySis = VillageUnit.New("PC/PC@SISTER", "NPC/" + mySist.FbxTexture, null, null, _mySiststerParent.transform, Vector3.zero);
 		var npc = LocalDatabase.Shared.GetDefinition<NpcDefinition>(mySist.Id);
 
 		_mySis.Parts = npc.parts;
@@ -177,7 +177,7 @@ public class RPvPResultUIManager : Popup {
 			_friendSis.Dispose();
 		}
 
-		_friendSis = VillageUnit.New("PC/PC@SISTER", "NPC/" + friendSis.FbxTexture, _friendSiststerParent.transform, Vector3.zero);
+		_friendSis = VillageUnit.New("PC/PC@SISTER", "NPC/" + friendSis.FbxTexture, null, null, _friendSiststerParent.transform, Vector3.zero);
 		var npc = LocalDatabase.Shared.GetDefinition<NpcDefinition>(friendSis.Id);
 
 		_friendSis.Parts = npc.parts;
