@@ -1333,7 +1333,7 @@ public class DungeonResultUIManager : MonoBehaviour
                             PlayerCutsceneData.Add(cutsceneId);
                             MATBinding.MeasureEvent("FINISH : " + cutsceneId);
                         }
-                    }).Call(isVisibleProgress: false);
+                    }).Call(use_shot_loading: false);
 
                     return;
                 }
@@ -1357,7 +1357,7 @@ public class DungeonResultUIManager : MonoBehaviour
                             PlayerCutsceneData.Add(cutsceneId);
                             MATBinding.MeasureEvent("FINISH : " + cutsceneId);
                         }
-                    }).Call(isVisibleProgress: false);
+                    }).Call(use_shot_loading: false);
 
                     return;
                 }
