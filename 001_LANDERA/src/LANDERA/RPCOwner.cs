@@ -46,7 +46,7 @@ namespace LANDERA
 			{
 				base.uLink_OnNetworkInstantiate( info );
 				if ( Config.ShouldLogNet )
-					Debug.LogError( $"[{ID}:{SessionID}] {GetName()}.uLink_OnNetworkInstantiate" );
+					Debug.LogError( $"[{SessionID}] {GetName()}.uLink_OnNetworkInstantiate" );
 
 				// The instance becomes reachable only after the base handler has run, and before
 				// listeners are told.
@@ -63,7 +63,7 @@ namespace LANDERA
 			{
 				base.uLink_OnDisconnectedFromServer( mode );
 				if ( Config.ShouldLogNet )
-					Debug.LogError( $"[{ID}:{SessionID}] {GetName()}.uLink_OnDisconnectedFromServer" );
+					Debug.LogError( $"[{SessionID}] {GetName()}.uLink_OnDisconnectedFromServer" );
 
 				// Cleared before listeners run, so handlers see Inst as null.
 				_inst	= null;
