@@ -151,7 +151,7 @@ public class PracticeStageManager : BattleStageManager {
     private void InitBg(string theme_name) {
         var path = string.Format("BG/BG_{0}", theme_name.ToUpper());
         
-        var objBG = Instantiate(Resources.Load(path)) as GameObject;
+        var objBG = MonoBehaviour.Instantiate(Resources.Load(path)) as GameObject;
         
         objBG.transform.parent = PracticeWorldManager.Shared.tmLayerBg;
         objBG.transform.Reset();

@@ -142,7 +142,7 @@ public class PvPStageManager : BattleStageManager
 	private void InitBg(string theme_name)
 	{
 		var prefab_path = string.Format("BG/BG_{0}", theme_name.ToUpper());
-		var bg = Instantiate(Resources.Load(prefab_path)) as GameObject;
+		var bg = MonoBehaviour.Instantiate(Resources.Load(prefab_path)) as GameObject;
 		bg.transform.parent = PvPWorldManager.Shared.tmLayerBg;
 		bg.transform.Reset();
 

@@ -355,7 +355,7 @@ public class SoulStageManager : BattleStageManager {
         string short_path = string.Format("BG/BG_{0}", theme_name.ToUpper());
         
 
-        GameObject bg_go = Instantiate(Resources.Load(short_path)) as GameObject;
+        GameObject bg_go = MonoBehaviour.Instantiate(Resources.Load(short_path)) as GameObject;
         bg_go.transform.parent = BattleWorldManager.Shared.tmLayerBg;
         bg_go.transform.Reset();
 
