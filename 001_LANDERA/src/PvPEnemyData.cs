@@ -107,9 +107,9 @@ public class PvPEnemyData {
 							ArrayList jsonAddStat = t[key] as ArrayList;
 							foreach( Hashtable addStat in jsonAddStat )
 							{
-								AddStatData data = AddStatData.ParseRemote(addStat);
+								AddStatData addStatData = AddStatData.ParseRemote(addStat);
 								//LocalDatabase에 넣어주는것. 
-								LocalDatabase.Shared.UpdateDefinition<AddStatData>(data.GetDefinitionKeyName(), data);
+								LocalDatabase.Shared.UpdateDefinition<AddStatData>(addStatData.GetDefinitionKeyName(), addStatData);
 							}
 						}
 						break;
