@@ -1028,6 +1028,7 @@ public class PlayerInfo {
     public List<BattleUnitDefinition> party = new List<BattleUnitDefinition>();
     public BattleUnitDefinition friendLeader;
     public int partyPresetMax;
+    public enum PartyModeEnum { PVP = 1 }
     public List<PartyPreset> _partyPreset = new List<PartyPreset>();
     public List<PartyPreset> namedPreset = new List<PartyPreset>();
     /// <summary>PVP/MMR 웨이브별 프리셋</summary>
