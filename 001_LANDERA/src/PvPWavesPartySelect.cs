@@ -71,6 +71,8 @@ public class PvPWavesPartySelect : Popup
     private tk2dSlicedSprite _btnOrderU;
     [SerializeField]
     private tk2dSlicedSprite _btnOrderD;
+    [SerializeField]
+    private tk2dSlicedSprite bgSprite;
     private bool _isAscendeingOrder = true;
     
     private List<BattleUnitDefinition> _unitList = new List<BattleUnitDefinition>();
@@ -953,7 +955,7 @@ public class PvPWavesPartySelect : Popup
             {
                 for (int i = 0; i < _presetMgr.PresetList.Count; ++i)
                 {
-                    BattleUnitDefinition[] unitDefArr = _presetMgr.GetPartyList(i);
+                    BattleUnitDefinition[] unitDefArr = _presetMgr.GetPartyList(i).ToArray();
 
                     foreach (BattleUnitDefinition unitDef in unitDefArr)
                     {
@@ -1160,7 +1162,7 @@ public class PvPWavesPartySelect : Popup
             }
             else
             {
-                _weaponDescription.SetNonWeapon();
+                _weaponDescription.SetNonWeapon(true);
             }
 
             _weaponDescription.Activate(true);
@@ -1193,7 +1195,7 @@ public class PvPWavesPartySelect : Popup
             }
             else
             {
-                _ringDescription.SetNonRing();
+                _ringDescription.SetNonRing(true);
             }
 
             _ringDescription.Activate(true);
@@ -1256,7 +1258,7 @@ public class PvPWavesPartySelect : Popup
     {
         foreach (var item in _itemList)
         {
-            GameObjectPoolManager.ReleaseItem(item.gameObject);
+            item.gameObject.ReleasePoolItem();
         }
     }
     #endregion // Member - Function
