@@ -191,7 +191,7 @@ public class RaidResultManager : Popup
         {
             var unit = VillageUnit.New(party[i], _myUnitsParent[i].transform, Vector3.zero);
             _myStarts[i].SetStar(party[i].character.grade, StarSetting.Anchor.Center);
-            unit.Fbx.Play("idle", loopIndefinitely: true);
+            unit.Fbx.Play("idle", use_fade: true);
         }
 
         // 자매 스킬 보여주기
@@ -202,7 +202,7 @@ public class RaidResultManager : Popup
             _mySiststerParent.transform, Vector3.zero);
         var npcDef = LocalDatabase.Shared.GetDefinition<NpcDefinition>(sisterSkillDefinition.Id);
         sisterUnit.Parts = npcDef.parts;
-        sisterUnit.Fbx.Play("fly_idle", loopIndefinitely: false);
+        sisterUnit.Fbx.Play("fly_idle", use_fade: false);
 
         _myName.Text = PlayerInfo.Shared.NickName;
         _myDamageValue.text = string.Format("{0:N0}", Multi.MultiManager.Datas.myDealAmount);
@@ -217,7 +217,7 @@ public class RaidResultManager : Popup
         {
             var friendUnit = VillageUnit.New(friendParty[i], _friendUnitsParent[i].transform, Vector3.zero);
             _friendStarts[i].SetStar(friendParty[i].character.grade, StarSetting.Anchor.Center);
-            friendUnit.Fbx.Play("idle", loopIndefinitely: true);
+            friendUnit.Fbx.Play("idle", use_fade: true);
         }
 
         // 자매 스킬 보여주기
@@ -229,7 +229,7 @@ public class RaidResultManager : Popup
             _friendSiststerParent.transform, Vector3.zero);
         var npcDef1 = LocalDatabase.Shared.GetDefinition<NpcDefinition>(friendsisterSkillDefinition.Id);
         friendsisterUnit.Parts = npcDef1.parts;
-        friendsisterUnit.Fbx.Play("fly_idle", loopIndefinitely: false);
+        friendsisterUnit.Fbx.Play("fly_idle", use_fade: false);
 
         _friendName.Text = RaidData.Get().nickname;
 
