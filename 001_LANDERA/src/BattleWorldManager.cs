@@ -20,6 +20,7 @@ public class BattleWorldManager : MonoBehaviour, ISceneSharedObject
 		UNKNOWN,
 		RUNNING,
 		PAUSE,
+		STOP,
 	}
 	public event FloatDelegate OnAdvanceTime;
 
