@@ -513,7 +513,7 @@ public class SoulResultUIManager : MonoBehaviour
       // On failure the panel previews what clearing would give. A stage still NEW shows the
       // first-clear reward; any other status shows the repeat-clear reward.
       var stage = LocalDatabase.Shared.GetDefinition<StageDefinition>(SoulSelectUI.stageID);
-      if (PlayableSubscenario.GetValue(stage.ChapterID)[stage.Priority - 1].Status == PlayableSubscenario.StageStatus.NEW)
+      if (PlayableSubscenario.GetValue(stage.ChapterID)[stage.Priority - 1].Status == PlayableSubscenario.StageStatus.OPEN)
       {
 
         switch (stage.FirstClearRewardType)

@@ -274,7 +274,7 @@ public class SoulSelectUI : Popup
 		if (_selectedPlayableSubscenario.Status == PlayableSubscenario.StageStatus.CLEAR) {
 			_btnStart.SetActive(false);
 			_btnRetry.SetActive(true);
-		} else if (_selectedPlayableSubscenario.Status == PlayableSubscenario.StageStatus.OPENED || _selectedPlayableSubscenario.Status == PlayableSubscenario.StageStatus.REOPEN) {
+		} else if (_selectedPlayableSubscenario.Status == PlayableSubscenario.StageStatus.OPEN || _selectedPlayableSubscenario.Status == PlayableSubscenario.StageStatus.REOPEN) {
 			_btnStart.SetActive(true);
 			_btnRetry.SetActive(false);
 		} else {

@@ -57,7 +57,7 @@ public class SoulSelectView : MonoBehaviour
 				_sprReset.SetActive (true);
 			else if(playableSubscenario.Status == PlayableSubscenario.StageStatus.REOPEN)
 				_sprRestart.SetActive (true);
-			else if(playableSubscenario.Status == PlayableSubscenario.StageStatus.OPENED && playableSubscenario.IsEvent) 
+			else if(playableSubscenario.Status == PlayableSubscenario.StageStatus.OPEN && playableSubscenario.IsEvent) 
 				_sprEvent.SetActive (true);
 		}
 		// The event layer follows IsEvent for every status, including locked floors.
