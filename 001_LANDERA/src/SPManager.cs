@@ -136,7 +136,7 @@ public class SPManager : MonoBehaviour
 		if( BattleWorldManager.CurrentSceneType == SceneType.RPvP || BattleWorldManager.CurrentSceneType == SceneType.TW )
 		{
 			// In RPvP/TW, units of the other party get no SP from passive invokes.
-			if(BattleContext.Shared.GetAnotherParty().IndexOf(unit) == -1)
+			if(System.Array.IndexOf(BattleContext.Shared.GetAnotherParty(), unit) == -1)
 			unit.ActionManager.OnPassiveInvoke += PassiveGetSP;
 		}
 		else
