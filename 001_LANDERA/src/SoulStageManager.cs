@@ -169,14 +169,14 @@ public class SoulStageManager : BattleStageManager {
 
                     BattleCharacterDefinition charDef = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(spawnEvent.SpawnID);
 
-                    if (!spawnEvent.normalPassiveKey.IsNullOrEmpty()) {
+                    if (!spawnEvent.normalPassiveKey.IsNullStr()) {
                         enemy_unit.unitDefinition.normalPassiveKey = spawnEvent.normalPassiveKey;
 
                         enemy_unit.SpManager = enemy_unit.gameObject.AddComponent<SPManager>();
                         enemy_unit.SetupSPManager(enemy_unit.unitDefinition);
                     }
 
-                    if (!spawnEvent.statID.IsNullOrEmpty()) {
+                    if (!spawnEvent.statID.IsNullStr()) {
                         enemy_unit.CharacterDefinition.StatId = spawnEvent.statID;
                     }
 
@@ -732,14 +732,14 @@ public class SoulStageManager : BattleStageManager {
 
         BattleCharacterDefinition charDef = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(e.SpawnID);
 
-        if (!e.normalPassiveKey.IsNullOrEmpty()) {
+        if (!e.normalPassiveKey.IsNullStr()) {
             u.unitDefinition.normalPassiveKey = e.normalPassiveKey;
 
             u.SpManager = u.gameObject.AddComponent<SPManager>();
             u.SetupSPManager(u.unitDefinition);
         }
 
-        if (!e.statID.IsNullOrEmpty()) {
+        if (!e.statID.IsNullStr()) {
             u.CharacterDefinition.StatId = e.statID;
         }
 
