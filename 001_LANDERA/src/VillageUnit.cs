@@ -570,6 +570,11 @@ public class VillageUnit : CollideObject
 		return u;
 	}
 	
+	public static VillageUnit New(string ani_prefab_name, string skin_texture_name, Transform parent, Vector3 localPosition)
+	{
+		return New(ani_prefab_name, skin_texture_name, null, null, parent, localPosition);
+	}
+	
 	void Awake()
 	{
 		this.collisionType = LcCollisionType.VILLAGE_UNIT_CHARACTER;
