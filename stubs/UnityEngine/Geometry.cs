@@ -8,8 +8,6 @@ namespace UnityEngine
 		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 
 		public float xMin { get { return x; } }
-		public float xMax { get { return x + width; } }
-		public Vector2 center { get { return new Vector2(x + width * 0.5f, y + height * 0.5f); } }
 		// Moving the bottom edge keeps the top edge (yMax) where it is.
 		public float yMin { get { return y; } set { height += y - value; y = value; } }
 		public float yMax { get { return y + height; } }
