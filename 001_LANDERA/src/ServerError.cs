@@ -312,7 +312,7 @@ public class ServerError
     /// <summary>
     /// 에러 팝업창 생성
     /// </summary>
-    public static SimpleMessageBoxPopup CreateErrorPopup(string title, string message, string confirm, string cancel, SimpleMessageBoxPopup.Style style, VoidDelegate on_confirm = null, VoidDelegate on_cancel = null)
+    public static SimpleMessageBoxPopup CreateErrorPopup(string title, string message, string confirm, string cancel, SimpleMessageBoxPopup.Style style, VoidDelegate on_confirm, VoidDelegate on_cancel = null)
     {
 
         SimpleMessageBoxPopup simpleError = PopupUIManager.Shared.CreatePopup(PopupType.CommonMessage, true).GetComponent<SimpleMessageBoxPopup>();
@@ -385,7 +385,7 @@ public class ServerError
     /// <summary>
     /// 에러 팝업창 생성 확장형
     /// </summary>
-    public static void CreateErrorPopup(string title, string message, string confirm, string cancel, SimpleMessageBoxPopup.Style style, ErrorHandler confirm_handler = ErrorHandler.None, ErrorHandler cancel_handler = ErrorHandler.None, List<string> refresh_list = null)
+    public static void CreateErrorPopup(string title, string message, string confirm, string cancel, SimpleMessageBoxPopup.Style style = SimpleMessageBoxPopup.Style.ERROR, ErrorHandler confirm_handler = ErrorHandler.None, ErrorHandler cancel_handler = ErrorHandler.None, List<string> refresh_list = null)
     {
 
         SimpleMessageBoxPopup simpleError = PopupUIManager.Shared.CreatePopup(PopupType.CommonMessage, true).GetComponent<SimpleMessageBoxPopup>();
