@@ -179,7 +179,7 @@ public class TWFlowManager : BattleFlowManager {
         }else {
             // The enemy side respawns locally only in campaign or when no multiplayer match is
             // playing. Otherwise its parties come from the peer.
-            if((TWWorldManager.GameType == TWWorldManager.GAME_TYPE.CAMPAIGN) || (LANDERA.Multi.MultiManager.MultiState != EMULTI_STATE.PLAYING)){
+            if((TWWorldManager.GameType == EMULTI_GAMETYPE.UNKNOWN) || (LANDERA.Multi.MultiManager.MultiState != EMULTI_STATE.PLAYING)){
                 if(!isEnemySpawning){
                     isEnemySpawning = true;
                     // Upgrades are bought before the respawn delay, so the spending happens at
