@@ -175,7 +175,7 @@ public class TWGuardianSelectUIManager : Popup
 
         VillageUnit unit = VillageUnit.New(bud, _unitParents, Vector3.zero, null);
 
-        VillageUnitModifier[] mods = unit.GetModifiers();
+        VillageUnitModifier[] mods = unit.GetModifiers().ToArray();
         foreach (VillageUnitModifier m in mods)
         {
             if (m.GetType() == typeof(VillageUnitTranscendenceModifier))
