@@ -10,7 +10,7 @@ public static class Scenes
 {
 	public static readonly Dictionary<string, Type[]> Roots = new Dictionary<string, Type[]>
 	{
-		{ "Logo", new[] { typeof(GlobalInitializer), typeof(LSHSPController) } },
+		{ "Logo", new[] { typeof(GlobalInitializer), typeof(LSHSPController), typeof(NetCommunicator), typeof(LogoSceneController) } },
 		{ GlobalSceneManager.kLOADER_SCENE_NAME, new[] { typeof(LoaderSceneController) } },
 		{ "title", new[] { typeof(TitleSceneController) } },
 		{ "UI_Home", new[] { typeof(LobbyUIManager) } },

@@ -933,7 +933,6 @@ public class LocalDatabase
 		dataFieldDefinitionTable.Add( "dungeon", typeof(DungeonData) );
 		dataFieldDefinitionTable.Add( "raid", typeof(RaidListData) );
 		dataFieldDefinitionTable.Add( "secret", typeof(SecretDungeonData) );
-		dataFieldDefinitionTable.Add( "playable_dungeon", typeof(PlayerDungeonData) );
 		dataFieldDefinitionTable.Add( "dungeondone", typeof(DungeonResultData));
 		dataFieldDefinitionTable.Add( "raiddone", typeof(RaidResult));
 		dataFieldDefinitionTable.Add( "subscenariodone", typeof (SoulResultData));

@@ -538,6 +538,7 @@ namespace UnityEngine
 
 		internal static void Frame(float deltaTime)
 		{
+			WWW.AwaitInFlight();
 			Time.Advance(deltaTime);
 			_phase = Phase.Frame;
 			try

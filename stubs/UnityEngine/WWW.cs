@@ -1,5 +1,7 @@
 // Stand-in for Unity's WWW and WWWForm: a real HTTP request sent through HttpClient in the background (the
-// frame loop polls isDone), or a file read for file:// URLs. A request only goes to a host named in
+// frame loop polls isDone), or a file read for file:// URLs. As on a fast local network, a request is done by
+// the next frame: the frame loop waits for the requests still in flight (at most 30 s) before it steps, so a
+// run does not depend on how fast the machine is. A request only goes to a host named in
 // EngineHost.HostMap (sent to the mapped 127.0.0.1:port instead) or to this machine; any other address
 // the code names fails with an error and is never reached.
 using System;
@@ -15,6 +17,7 @@ namespace UnityEngine
 	public partial class WWW : IDisposable
 	{
 		static readonly HttpClient _client = new HttpClient();
+		static readonly List<Task> _inFlight = new List<Task>();
 
 		readonly string _url;
 		readonly Task _task;
@@ -31,6 +34,18 @@ namespace UnityEngine
 		{
 			_url = url;
 			_task = Task.Run(() => Send(url, postData, headers));
+			lock (_inFlight) _inFlight.Add(_task);
+		}
+
+		internal static void AwaitInFlight()
+		{
+			Task[] tasks;
+			lock (_inFlight)
+			{
+				tasks = _inFlight.ToArray();
+				_inFlight.Clear();
+			}
+			if (tasks.Length > 0) Task.WaitAll(tasks, TimeSpan.FromSeconds(30));
 		}
 
 		async Task Send(string url, byte[] postData, Dictionary<string, string> headers)
