@@ -33,6 +33,15 @@ public static class Scenes
 	{
 		Console.WriteLine("[host] scene loaded: {0}", name);
 		Loaded.Add(name);
+		BuildCamera();
 		EngineHost.Build(name, Roots[name]);
+	}
+
+	/// <summary>Every scene's main camera: a tk2d camera whose UIScreenHelper fits the UI to the screen.</summary>
+	static void BuildCamera()
+	{
+		GameObject camera = EngineHost.Build("Main Camera", typeof(Camera), typeof(tk2dCamera));
+		camera.tag = "MainCamera";
+		camera.AddComponent<UIScreenHelper>();
 	}
 }

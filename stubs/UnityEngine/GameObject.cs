@@ -18,6 +18,8 @@ namespace UnityEngine
 
 		public int layer;
 
+		public string tag { get { return _tag; } set { _tag = value; } }
+
 		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name) : this(name, true) { }
