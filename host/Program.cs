@@ -32,12 +32,28 @@ public static class Program
 		for (int i = 0; i < frames && Scenes.Current != "UI_Home"; ++i)
 		{
 			EngineHost.Frame();
+			PressGuestLogin();
 		}
 		EngineHost.Run(30);
 
 		Console.WriteLine("[host] stopped in scene {0}", Scenes.Current);
 		server.Stop();
 		return Scenes.Current == "UI_Home" ? 0 : 1;
+	}
+
+	/// <summary>
+	/// A first-time guest gets the login popup: the player presses its guest button (the item that
+	/// sends GuestLogin).
+	/// </summary>
+	static void PressGuestLogin()
+	{
+		LoginUI_New popup = UnityEngine.Object.FindObjectOfType<LoginUI_New>();
+		if (popup == null) return;
+		foreach (tk2dUIItem item in popup.GetComponentsInChildren<tk2dUIItem>())
+		{
+			if (item.SendMessageOnClickMethodName == "GuestLogin" && item.SimulateClick())
+				Console.WriteLine("[host] pressed {0}.{1}", popup.GetType().Name, item.SendMessageOnClickMethodName);
+		}
 	}
 
 	static int FreePort()
