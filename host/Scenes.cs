@@ -12,8 +12,8 @@ public static class Scenes
 	{
 		{ "Logo", new[] { typeof(GlobalInitializer), typeof(LSHSPController), typeof(NetCommunicator), typeof(LogoSceneController) } },
 		{ GlobalSceneManager.kLOADER_SCENE_NAME, new[] { typeof(LoaderSceneController) } },
-		{ "title", new[] { typeof(TitleSceneController) } },
-		{ "UI_Home", new[] { typeof(LobbyUIManager) } },
+		{ "title", new[] { typeof(SceneSharedObjectManager), typeof(ResourceManager), typeof(TitleSceneController) } },
+		{ "UI_Home", new[] { typeof(SceneSharedObjectManager), typeof(ResourceManager), typeof(LobbyUIManager) } },
 		{ "battle", new[] { typeof(BattleSceneController) } },
 		{ "pvp", new[] { typeof(PvPSceneController) } },
 		{ "rpvp", new[] { typeof(RPvPSceneController) } },
