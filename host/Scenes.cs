@@ -3,24 +3,25 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The scenes, as the engine would load them: one root object holding the game's controller for
-/// that scene (scene files themselves are engine assets and are not written).
+/// The scenes, as the engine would load them (scene files themselves are engine assets and are not
+/// written): each scene has its main camera and one root object holding the game's objects for that
+/// scene, given in the prefab text form (a component type a line; "child: Type" for a child's).
 /// </summary>
 public static class Scenes
 {
-	public static readonly Dictionary<string, Type[]> Roots = new Dictionary<string, Type[]>
+	public static readonly Dictionary<string, string[]> Roots = new Dictionary<string, string[]>
 	{
-		{ "Logo", new[] { typeof(GlobalInitializer), typeof(LSHSPController), typeof(NetCommunicator), typeof(LogoSceneController) } },
-		{ GlobalSceneManager.kLOADER_SCENE_NAME, new[] { typeof(LoaderSceneController) } },
-		{ "title", new[] { typeof(SceneSharedObjectManager), typeof(ResourceManager), typeof(TitleSceneController) } },
-		{ "UI_Home", new[] { typeof(SceneSharedObjectManager), typeof(ResourceManager), typeof(LobbyUIManager) } },
-		{ "battle", new[] { typeof(BattleSceneController) } },
-		{ "pvp", new[] { typeof(PvPSceneController) } },
-		{ "rpvp", new[] { typeof(RPvPSceneController) } },
-		{ "Raid", new[] { typeof(RaidSceneController) } },
-		{ "Practice", new[] { typeof(PracticeSceneController) } },
-		{ "Soul", new[] { typeof(SoulSceneController) } },
-		{ "threewaves", new[] { typeof(TWSceneController) } },
+		{ "Logo", new[] { "GlobalInitializer", "LSHSPController", "NetCommunicator", "LogoSceneController" } },
+		{ GlobalSceneManager.kLOADER_SCENE_NAME, new[] { "LoaderSceneController" } },
+		{ "title", new[] { "SceneSharedObjectManager", "ResourceManager", "TitleSceneController", "tmBG: MeshRenderer", "tapToStart: BoxCollider" } },
+		{ "UI_Home", new[] { "SceneSharedObjectManager", "ResourceManager", "LobbyUIManager" } },
+		{ "battle", new[] { "BattleSceneController" } },
+		{ "pvp", new[] { "PvPSceneController" } },
+		{ "rpvp", new[] { "RPvPSceneController" } },
+		{ "Raid", new[] { "RaidSceneController" } },
+		{ "Practice", new[] { "PracticeSceneController" } },
+		{ "Soul", new[] { "SoulSceneController" } },
+		{ "threewaves", new[] { "TWSceneController" } },
 	};
 
 	/// <summary>The scenes built so far, in order; the last one is the current scene.</summary>
@@ -28,7 +29,7 @@ public static class Scenes
 
 	public static string Current { get { return Loaded.Count > 0 ? Loaded[Loaded.Count - 1] : null; } }
 
-	/// <summary>The engine's scene builder: makes the named scene's root object.</summary>
+	/// <summary>The engine's scene builder: makes the named scene's camera and root object.</summary>
 	public static void Build(string name)
 	{
 		Console.WriteLine("[host] scene loaded: {0}", name);

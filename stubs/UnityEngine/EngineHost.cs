@@ -3,7 +3,8 @@
 // requested scene load) and advances Time by a fixed step; SceneBuilder builds a scene Application.LoadLevel
 // asks for; BuildScenes names the scenes by build index (for LoadLevel by number); ResourcesRoot is
 // where Resources.Load reads; HostMap sends WWW requests for a host name to a local "127.0.0.1:port";
-// Build makes a live object holding components, filled as a prefab is; Reset clears everything (for tests).
+// Build makes a live object holding components, filled as a prefab is (or from the lines of a prefab
+// text, see Resources); Reset clears everything (for tests).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,6 +48,13 @@ namespace UnityEngine
 		public static GameObject Build(string name, params Type[] components)
 		{
 			GameObject go = Prefabs.Build(name, components);
+			Engine.MakeLive(go);
+			return go;
+		}
+
+		public static GameObject Build(string name, string[] prefabLines)
+		{
+			GameObject go = Resources.PrefabFromLines(name, prefabLines, name);
 			Engine.MakeLive(go);
 			return go;
 		}
