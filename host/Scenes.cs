@@ -14,7 +14,10 @@ public static class Scenes
 		{ "Logo", new[] { "GlobalInitializer", "LSHSPController", "NetCommunicator", "LogoSceneController" } },
 		{ GlobalSceneManager.kLOADER_SCENE_NAME, new[] { "LoaderSceneController" } },
 		{ "title", new[] { "SceneSharedObjectManager", "ResourceManager", "TitleSceneController", "tmBG: MeshRenderer", "tapToStart: BoxCollider" } },
-		{ "UI_Home", new[] { "SceneSharedObjectManager", "ResourceManager", "LobbyUIManager" } },
+		{ "UI_Home", new[] {
+			"SceneSharedObjectManager", "ResourceManager", "PlayerInfoBar", "BakeryManager", "QuestUIController", "LobbyUIManager",
+			"btnGroup: TweenPosition", "btnStage: TweenPosition", "setting: TweenPosition", "startBtn: TweenPosition", "townBtn: TweenPosition",
+			"positions2/2_btn_Rune/Ani_RuneBook: tk2dUISpriteAnimator", "positions2/2_btn_Rune/fx_RUNE: Animation" } },
 		{ "battle", new[] { "BattleSceneController" } },
 		{ "pvp", new[] { "PvPSceneController" } },
 		{ "rpvp", new[] { "RPvPSceneController" } },
