@@ -17,7 +17,9 @@ public static class Scenes
 		{ "UI_Home", new[] {
 			"SceneSharedObjectManager", "ResourceManager", "PlayerInfoBar", "BakeryManager", "QuestUIController", "LobbyUIManager",
 			"btnGroup: TweenPosition", "btnStage: TweenPosition", "setting: TweenPosition", "startBtn: TweenPosition", "townBtn: TweenPosition",
-			"positions2/2_btn_Rune/Ani_RuneBook: tk2dUISpriteAnimator", "positions2/2_btn_Rune/fx_RUNE: Animation" } },
+			"positions2/2_btn_Rune/Ani_RuneBook: tk2dUISpriteAnimator", "positions2/2_btn_Rune/fx_RUNE: Animation",
+			"Quest_Guide: SimpleTargetFinder _key=Quest_Guide _target=Quest_Guide",
+			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide" } },
 		{ "battle", new[] { "BattleSceneController" } },
 		{ "pvp", new[] { "PvPSceneController" } },
 		{ "rpvp", new[] { "RPvPSceneController" } },
