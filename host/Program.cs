@@ -29,14 +29,15 @@ public static class Program
 		EngineHost.SceneBuilder = Scenes.Build;
 
 		Application.LoadLevel("Logo");
-		for (int i = 0; i < frames && Scenes.Current != "UI_Home"; ++i)
+		int frame = 0;
+		for (; frame < frames && Scenes.Current != "UI_Home"; ++frame)
 		{
 			EngineHost.Frame();
 			PressGuestLogin();
 		}
 		EngineHost.Run(30);
 
-		Console.WriteLine("[host] stopped in scene {0}", Scenes.Current);
+		Console.WriteLine("[host] stopped in scene {0} ({1} frames, then 30 more)", Scenes.Current, frame);
 		server.Stop();
 		return Scenes.Current == "UI_Home" ? 0 : 1;
 	}
