@@ -5,7 +5,8 @@ using UnityEngine;
 /// <summary>
 /// The scenes, as the engine would load them (scene files themselves are engine assets and are not
 /// written): each scene has its main camera and one root object holding the game's objects for that
-/// scene, given in the prefab text form (a component type a line; "child: Type" for a child's).
+/// scene, given in the prefab text form (a component type a line; "child: Type" for a child's; words
+/// "field=value" to wire a field).
 /// </summary>
 public static class Scenes
 {
