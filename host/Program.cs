@@ -19,6 +19,21 @@ public static class Program
 			if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
 		}
 
+		GameServer server = StartServer();
+		int frame = Boot(frames);
+		EngineHost.Run(30);
+
+		Console.WriteLine("[host] stopped in scene {0} ({1} frames, then 30 more)", Scenes.Current, frame);
+		server.Stop();
+		return Scenes.Current == "UI_Home" ? 0 : 1;
+	}
+
+	/// <summary>
+	/// Starts the stand-in game server on a free 127.0.0.1 port, sends the game's server host names
+	/// there and registers the scenes with the engine.
+	/// </summary>
+	public static GameServer StartServer()
+	{
 		int port = FreePort();
 		GameServer server = new GameServer(port, Path.Combine(AppContext.BaseDirectory, "data"));
 		server.Start();
@@ -27,7 +42,15 @@ public static class Program
 		EngineHost.HostMap["cdn.example"] = "127.0.0.1:" + port;
 		EngineHost.HostMap["game.example"] = "127.0.0.1:" + port;
 		EngineHost.SceneBuilder = Scenes.Build;
+		return server;
+	}
 
+	/// <summary>
+	/// Loads the first scene and runs frames until the lobby scene is reached or the frames run out;
+	/// returns the frames run.
+	/// </summary>
+	public static int Boot(int frames)
+	{
 		Application.LoadLevel("Logo");
 		int frame = 0;
 		for (; frame < frames && Scenes.Current != "UI_Home"; ++frame)
@@ -35,11 +58,7 @@ public static class Program
 			EngineHost.Frame();
 			PressGuestLogin();
 		}
-		EngineHost.Run(30);
-
-		Console.WriteLine("[host] stopped in scene {0} ({1} frames, then 30 more)", Scenes.Current, frame);
-		server.Stop();
-		return Scenes.Current == "UI_Home" ? 0 : 1;
+		return frame;
 	}
 
 	/// <summary>
