@@ -7,7 +7,8 @@ using UnityEngine;
 
 public class tk2dFontData : MonoBehaviour
 {
-	public Material materialInst;
+	/// <summary>A built font's material and its page texture (blank placeholders: no glyphs here).</summary>
+	public Material materialInst = new Material((Shader)null) { mainTexture = new Texture2D(1, 1) };
 	public tk2dFontData inst;
 }
 
@@ -31,7 +32,8 @@ public class tk2dTextMesh : MonoBehaviour
 	}
 
 	[SerializeField] private string _text = "";
-	public tk2dFontData font;
+	/// <summary>A text mesh of a view has its font set: the shared font once it is ready.</summary>
+	public tk2dFontData font = FontData;
 	public Color color = Color.white;
 	public Color color2 = Color.white;
 	public bool useGradient;
