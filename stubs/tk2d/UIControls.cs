@@ -79,13 +79,16 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour
 		get { return selectedIndex >= 0 && selectedIndex < toggleBtns.Length ? toggleBtns[selectedIndex] : null; }
 	}
 
-	/// <summary>Selecting a button turns it on and the others off, then sends the change message.</summary>
+	/// <summary>
+	/// Selecting a button turns it on and the others off, then sends the change message; choosing the
+	/// button already selected and on changes nothing.
+	/// </summary>
 	public int SelectedIndex
 	{
 		get { return selectedIndex; }
 		set
 		{
-			if (selectedIndex == value) return;
+			if (selectedIndex == value && SelectedToggleButton != null && SelectedToggleButton.IsOn) return;
 			selectedIndex = value;
 			SetButtons();
 			if (sendMessageTarget != null && !string.IsNullOrEmpty(SendMessageOnChangeMethodName))
@@ -100,7 +103,10 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour
 		Setup();
 	}
 
-	/// <summary>Replaces the group's buttons; the selection is kept where it was.</summary>
+	/// <summary>
+	/// Replaces the group's buttons, all off: the new set's button is chosen (and announced) when
+	/// SelectedIndex is next set.
+	/// </summary>
 	public void AddNewToggleButtons(tk2dUIToggleButton[] newToggleButtons)
 	{
 		foreach (tk2dUIToggleButton btn in toggleBtns)
@@ -108,7 +114,14 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour
 			if (btn != null && btn.group == this) btn.group = null;
 		}
 		toggleBtns = newToggleButtons ?? new tk2dUIToggleButton[0];
-		Setup();
+		foreach (tk2dUIToggleButton btn in toggleBtns)
+		{
+			if (btn != null)
+			{
+				btn.group = this;
+				btn.IsOn = false;
+			}
+		}
 	}
 
 	internal void ButtonClicked(tk2dUIToggleButton btn)
