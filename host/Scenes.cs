@@ -24,7 +24,9 @@ public static class Scenes
 			"Quest_Guide: SimpleTargetFinder _key=Quest_Guide _target=Quest_Guide",
 			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide" } },
 		{ "battle", new[] { "BattleSceneController" } },
-		{ "pvp", new[] { "PvPSceneController" } },
+		{ "pvp", new[] {
+			"SceneSharedObjectManager", "ResourceManager", "PvPSceneController", "PvPWorldManager",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText" } },
 		{ "rpvp", new[] { "RPvPSceneController" } },
 		{ "Raid", new[] { "RaidSceneController" } },
 		{ "Practice", new[] { "PracticeSceneController" } },
