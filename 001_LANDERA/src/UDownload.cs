@@ -8,7 +8,7 @@ using System.IO;
 /// Queue fetches one file; the validator says whether it came right and the complete callback then
 /// reads it from the slot. QueueList fetches a list (UDownloadList) and then each file on it into
 /// TemporaryCachePath, asking the entry's finder for the go-ahead first and calling the loader after
-/// each file. A transfer that makes no progress for kTIMEOUT_SEC is cancelled; a cancelled or
+/// each file; when the list is done its own transfer is back in the slot for the complete callback. A transfer that makes no progress for kTIMEOUT_SEC is cancelled; a cancelled or
 /// failed file of a list and a cancelled single file are tried again until Cancel is called.
 /// </summary>
 public static class UDownload
@@ -47,6 +47,7 @@ public static class UDownload
 		public Entry _entry;
 		public WWW _www;
 		public UDownloadList.Item _item;
+		public WWW _list;
 		public State _state = State.Idle;
 		public int _retries;
 
@@ -141,6 +142,7 @@ public static class UDownload
 		job._entry = entry;
 		job._items = null;
 		job._item = null;
+		job._list = null;
 		job._confirm = null;
 		Fetch(job, entry._url);
 	}
@@ -218,7 +220,7 @@ public static class UDownload
 	static void OnListDone(int index, Job job)
 	{
 		job._items = new Queue<UDownloadList.Item>(UDownloadList.Parse(job._www.text));
-		job._www.Dispose();
+		job._list = job._www;
 		job._www = null;
 		NextItem(index, job);
 	}
@@ -228,6 +230,7 @@ public static class UDownload
 		if (job._items.Count == 0)
 		{
 			job._item = null;
+			job._www = job._list;
 			job._state = State.Done;
 			Finish(index, job);
 			return;
