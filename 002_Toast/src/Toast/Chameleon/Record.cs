@@ -33,20 +33,17 @@ namespace Toast.Chameleon
         }
 
         /// <summary>
-        /// Count is read on every pass while fields are removed in the same loop, so removals can
-        /// shift later fields down past the index and leave them in place. Fields whose type reads
-        /// as 0 are skipped.
+        /// Removes the fields from the last to the first, by position, so a removal never shifts a
+        /// field that is still to be visited. Fields whose type reads as 0 are skipped.
         /// </summary>
         public void RemoveAll()
         {
-            for (int i = 0; i < this.Count; ++i)
+            for (int i = this.Count - 1; i >= 0; --i)
             {
                 if (this.GetType(i) == 0)
                     continue;
 
-                // Removal goes by name, so with duplicate names the first field carrying that name
-                // goes, which need not be field i.
-                this.Remove(this.GetName(i));
+                this.RemoveAt(i);
             }
         }
 
@@ -919,9 +916,8 @@ namespace Toast.Chameleon
             int otype = 12;
             Skin.TCMValue val = Skin.NULL;
             val.p = record._record;
-            // The query runs against the argument record and not this one, with index -5, and the
-            // position comes back in val.i.
-            Skin.TCMGetField (record._record, null, -5, ref otype, ref val);
+            // Index -5 asks this record for the position of the argument, which comes back in val.i.
+            Skin.TCMGetField (_record, null, -5, ref otype, ref val);
 
             return val.i;
         }
