@@ -1787,7 +1787,8 @@ public class LobbyUIManager : MonoBehaviour
         {
             if (!CutsceneManager.Inst.TryPlay(string.Empty, ECUTSCENE_TIMING.INTRO_AFTER, OnEnd, true))
             {
-                CutsceneManager.Inst.TryPlay_Force("TUTO_GAME_START_1", OnEnd, true);
+                if (!CutsceneManager.Inst.TryPlay_Force("TUTO_GAME_START_1", OnEnd, true))
+                    OnEnd();
             }
         }
         else
