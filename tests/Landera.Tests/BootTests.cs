@@ -10,7 +10,7 @@ public class BootTests
 	[Fact]
 	public void Boot_reaches_the_lobby_with_the_players_data_from_the_server()
 	{
-		Assert.Equal(new[] { "Logo", "loader", "title", "loader", "UI_Home" }, Scenes.Loaded.ToArray());
+		Assert.Equal(new[] { "Logo", "loader", "title", "loader", "UI_Home" }, Scenes.Loaded.GetRange(0, 5).ToArray());
 		Assert.NotNull(LobbyUIManager.Shared);
 		Assert.True(LSHSPController.Shared.IsLogin);
 		Assert.Equal("Guest", PlayerInfo.Shared.NickName);

@@ -64,7 +64,7 @@ public class CoreTests
 	[Fact]
 	public void Restart_to_the_title_purges_the_data_downloads_again_and_signs_in_to_the_lobby()
 	{
-		KeepingSceneRecord(Restart_to_the_title);
+		Restart_to_the_title();
 	}
 
 	void Restart_to_the_title()
@@ -133,7 +133,7 @@ public class CoreTests
 	[Fact]
 	public void A_server_error_answer_shows_its_box_and_OK_refetches_the_named_data_then_runs_its_handler()
 	{
-		KeepingSceneRecord(Server_error_answer);
+		Server_error_answer();
 	}
 
 	void Server_error_answer()
@@ -192,7 +192,7 @@ public class CoreTests
 	[Fact]
 	public void With_no_cutscene_data_the_lobby_counts_the_tutorials_done_and_runs_its_entry_popups()
 	{
-		KeepingSceneRecord(Lobby_entry_without_cutscene_data);
+		Lobby_entry_without_cutscene_data();
 	}
 
 	void Lobby_entry_without_cutscene_data()
@@ -260,25 +260,6 @@ public class CoreTests
 				LocalDatabase.Shared.RemoveDefinition<CutsceneData>("RAID_UNLOCK");
 				CutsceneData.UpdateData();
 			}
-		}
-	}
-
-	/// <summary>
-	/// Runs a test that loads scenes and then drops the scenes it added from the host's record, so
-	/// the boot test, which reads the record from the start, holds in whatever order the tests run.
-	/// Each such test ends in the lobby, as the record did before it.
-	/// </summary>
-	static void KeepingSceneRecord(Action test)
-	{
-		int loaded = Scenes.Loaded.Count;
-		try
-		{
-			test();
-		}
-		finally
-		{
-			if (Scenes.Current == "UI_Home" && Scenes.Loaded.Count > loaded)
-				Scenes.Loaded.RemoveRange(loaded, Scenes.Loaded.Count - loaded);
 		}
 	}
 }
