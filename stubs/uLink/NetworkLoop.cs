@@ -1,7 +1,8 @@
 // Not a uLink name: the in-process "wire" behind the uLink and uLobby stand-ins. Listeners is the address
-// table ("host:port" to a listening server or peer); Post queues a delivery for the next frame (a hidden
-// object's Update runs the queue); Broadcast sends a uLink_On... message to the live MonoBehaviours of one
-// side (the other side's network copies are skipped); Invoke calls an [RPC] method with its arguments.
+// table ("host:port" to a listening server or peer; a host name in EngineHost.HostMap is this machine);
+// Post queues a delivery for the next frame (a hidden object's Update runs the queue); Broadcast sends a
+// uLink_On... message to the live MonoBehaviours of one side (the other side's network copies are skipped);
+// Invoke calls an [RPC] method with its arguments.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -15,9 +16,12 @@ namespace uLink
 		static List<Action> _queue = new List<Action>();
 		static NetworkLoop _inst;
 
+		// A host name the host program sends to this machine (EngineHost.HostMap) is this machine; the port is kept.
 		internal static string Key(string host, int port)
 		{
 			host = host.ToLowerInvariant();
+			string mapped;
+			if (EngineHost.HostMap.TryGetValue(host, out mapped)) host = mapped.Split(':')[0];
 			return (host == "localhost" ? "127.0.0.1" : host) + ":" + port;
 		}
 
