@@ -27,11 +27,19 @@ public static class Scenes
 		{ "pvp", new[] {
 			"SceneSharedObjectManager", "ResourceManager", "PvPSceneController", "PvPWorldManager",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText" } },
-		{ "rpvp", new[] { "RPvPSceneController" } },
-		{ "Raid", new[] { "RaidSceneController" } },
+		{ "rpvp", new[] {
+			"SceneSharedObjectManager", "ResourceManager", "RPvPSceneController", "RPvPWorldManager",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText" } },
+		{ "Raid", new[] {
+			"SceneSharedObjectManager", "ResourceManager", "RaidSceneController", "RaidWorldManager",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText" } },
 		{ "Practice", new[] { "PracticeSceneController" } },
-		{ "Soul", new[] { "SoulSceneController" } },
-		{ "threewaves", new[] { "TWSceneController" } },
+		{ "Soul", new[] {
+			"SceneSharedObjectManager", "ResourceManager", "SoulSceneController", "SoulWorldManager",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText" } },
+		{ "threewaves", new[] {
+			"SceneSharedObjectManager", "ResourceManager", "TWSceneController", "TWWorldManager",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText" } },
 	};
 
 	/// <summary>The scenes built so far, in order; the last one is the current scene.</summary>
