@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[Collection("game")]
+public class ModesTests
+{
+	readonly Game _game;
+
+	public ModesTests(Game game) { _game = game; }
+
+	/// <summary>The popup of that type now open, or null.</summary>
+	static T Open<T>() where T : Popup
+	{
+		foreach (T popup in UnityEngine.Object.FindObjectsOfType<T>())
+			if (popup.gameObject.activeInHierarchy) return popup;
+		return null;
+	}
+
+	/// <summary>The player presses the view's button that sends this message; false when none is shown.</summary>
+	static bool Press(Component view, string message)
+	{
+		foreach (tk2dUIItem item in view.GetComponentsInChildren<tk2dUIItem>())
+			if (item.SendMessageOnClickMethodName == message && item.gameObject.activeInHierarchy) return item.SimulateClick();
+		return false;
+	}
+
+	/// <summary>The player closes every popup, the last opened first.</summary>
+	static void CloseAll()
+	{
+		PopupUIManager.Shared.AllExitPopup();
+		EngineHost.Run(10);
+	}
+
+	/// <summary>The lobby's button sends its event; the frames run until the popup of that type opens.</summary>
+	static T FromLobby<T>(string lobbyEvent) where T : Popup
+	{
+		Game.ToLobby();
+		CloseAll();
+		LobbyUIManager.Shared.SendMessage(lobbyEvent);
+		Assert.True(Game.RunUntil(() => Open<T>() != null), typeof(T).Name + " not opened");
+		// A screen may hold input back a moment (a tutorial it looks for first).
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled));
+		return Open<T>();
+	}
+
+	[Fact]
+	public void PvP_matches_two_opponents_and_fights_the_chosen_one_in_the_pvp_scene()
+	{
+		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+		entrance.SendMessage("Btn_PvP");
+		Assert.True(Game.RunUntil(() => PvPMeta.Shared != null));
+		Assert.Equal(ELEAGUE_TYPE.BRONZE, PvPPlayerInfo.Shared.League);
+		Assert.Equal(5, PlayerInfo.Shared.PvPTicketCount);
+
+		PvPMeta.Shared.BtnRequestMatch();
+		Assert.True(Game.RunUntil(() => PvPEnemyData.List.Count == 2));
+		PvPEnemyInfo[] shown = PvPMeta.Shared.GetComponentsInChildren<PvPEnemyInfo>();
+		Assert.Equal(2, shown.Length);
+		Assert.True(shown[0].GetComponent<tk2dUIToggleButton>().IsOn);
+
+		PvPMeta.Shared.BtnPlay();
+		PartySelectUI party = Open<PartySelectUI>();
+		Assert.True(Press(party, "BtnStart"));
+		Assert.True(Game.RunUntil(() => Scenes.Current == "pvp", 300));
+		Assert.Equal("Rival", PvPData.Get().Name);
+		Assert.Single(PvPData.Get().EnemyParty);
+
+		// Back in the lobby after a PvP fight, the PvP screen opens again.
+		Game.ToLobby();
+		Assert.True(Game.RunUntil(() => Open<PvPMeta>() != null));
+		CloseAll();
+	}
+
+	static GameObject _lobbyServer;
+
+	static void StartLobbyServer()
+	{
+		if (_lobbyServer != null) return;
+		EngineHost.HostMap[Config.McdfUrl] = "127.0.0.1";
+		LANDERA.Multi.ServerSetting.uLinkPort = Config.McdfPort;
+		_lobbyServer = EngineHost.Build("MultiLobbyServer", new[] { "LANDERA.Multi.ServerSetting", "LANDERA.Multi.LoadBalancer", "LANDERA.Multi.MultiLobby _proxyPrefab=@Multi/MultiLobbyProxy _ownerPrefab=@Multi/MultiLobbyServer" });
+		UnityEngine.Object.DontDestroyOnLoad(_lobbyServer);
+		EngineHost.Run(5);
+	}
+
+	[Fact]
+	public void Raid_looks_for_a_partner_through_the_lobby_server_then_plays_with_a_bot_in_the_raid_scene()
+	{
+		StartLobbyServer();
+		object lobbyAnswer = null;
+		LANDERA.Multi.NetworkError heard = e => lobbyAnswer = e;
+		LANDERA.Multi.MultiLobbyProxyRPC.OnResponseServerError += heard;
+		try
+		{
+			DungeonMeta raids = FromLobby<DungeonMeta>("tk2dEvent_RaidSelect");
+			Assert.True(Press(raids.GetComponentInChildren<DungeonView>(), "OnPlay"));
+			DungeonSelectUI stages = Open<DungeonSelectUI>();
+			Assert.Equal("STAGE_RAID_GOLEM_1", DungeonSelectUI.stageID);
+			Assert.True(Press(stages, "OnPlay"));
+			Assert.True(Press(Open<PartySelectUI>(), "BtnStart"));
+			Assert.True(Game.RunUntil(() => RaidUI.Shared != null));
+
+			// A random partner: the game asks the lobby server for a game server; none is registered.
+			RaidUI.Shared.SendMessage("ButtonRandom");
+			Assert.True(Game.RunUntil(() => lobbyAnswer != null));
+			Assert.Equal(LANDERA.Multi.ENETWORK_ERROR_CODE.SERVER_IS_FULL, lobbyAnswer);
+			Assert.Equal(RaidUI.WaitingPhase.FindingFriend, RaidUI.Shared.CurrentPhase);
+
+			// Nobody joins in 20 seconds: the server sends a bot partner, ready at once.
+			Assert.True(Game.RunUntil(() => RaidUI.Shared.CurrentPhase == RaidUI.WaitingPhase.Connected, 700));
+			Assert.True(RaidUI.IsBotPlay);
+			Assert.StartsWith("Helper_", RaidData.Get().visualNickname);
+			Assert.Equal(3, RaidData.Get().party.Count);
+
+			RaidUI.Shared.SendMessage("ButtonPlay");
+			Assert.True(Game.RunUntil(() => Scenes.Current == "Raid", 300));
+		}
+		finally
+		{
+			LANDERA.Multi.MultiLobbyProxyRPC.OnResponseServerError -= heard;
+		}
+		Game.ToLobby();
+		CloseAll();
+	}
+
+	[Fact]
+	public void Soul_takes_a_fresh_party_of_three_and_locks_it_until_midnight_in_the_soul_scene()
+	{
+		SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
+		Assert.Equal("STAGE_SUBSCENARIO_SOUL_REGION_1", SoulSelectUI.stageID);
+		Assert.Equal("Wanderer", SoulSelectUI.nickName);
+
+		Assert.True(Press(soul, "BtnPlay"));
+		PartySelectUI party = Open<PartySelectUI>();
+		EngineHost.Run(2);
+		Assert.False(Press(party, "BtnStart"));
+		foreach (PartySelectUIUnitInfo hero in party.GetComponentsInChildren<PartySelectUIUnitInfo>())
+			if (hero._unitDefinition != null) hero.SendMessage("BtnSelected");
+		Assert.True(Press(party, "BtnStart"));
+		Assert.True(Game.RunUntil(() => Scenes.Current == "Soul", 300));
+
+		DateTime midnight = DateTime.UtcNow.Date.AddDays(1);
+		List<BattleUnitDefinition> heroes = PlayerInfo.Shared.partyPreset[4].GetPartyList();
+		Assert.Equal(3, heroes.Count);
+		Assert.All(heroes, hero => Assert.Equal(midnight, hero.lockDate));
+		Game.ToLobby();
+		CloseAll();
+	}
+}
