@@ -126,6 +126,39 @@ public class ModesTests
 	}
 
 	[Fact]
+	public void RealTimePvP_asks_the_lobby_server_for_a_game_server_and_waits_while_none_is_registered()
+	{
+		StartLobbyServer();
+		object lobbyAnswer = null;
+		LANDERA.Multi.NetworkError heard = e => lobbyAnswer = e;
+		LANDERA.Multi.MultiLobbyProxyRPC.OnResponseServerError += heard;
+		try
+		{
+			PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+			entrance.SendMessage("Btn_RPvP");
+			Assert.True(Press(Open<PartySelectUI>(), "BtnStart"));
+			Assert.True(Game.RunUntil(() => PvPUI.Shared != null && Open<PvPUI>() != null));
+
+			PvPUI.Shared.SendMessage("ButtonRandom");
+			Assert.True(Game.RunUntil(() => lobbyAnswer != null));
+			Assert.Equal(LANDERA.Multi.ENETWORK_ERROR_CODE.SERVER_IS_FULL, lobbyAnswer);
+			EngineHost.Run(60);
+			Assert.Equal(PvPUI.WaitingPhase.ConnectingGoogle, PvPUI.Shared.CurrentPhase);
+			Assert.Equal(uLink.NetworkStatus.Connected, uLink.Network.status);
+			Assert.Equal("UI_Home", Scenes.Current);
+
+			// The player gives up: the room is left and the connection closed.
+			PvPUI.Shared.Exit();
+			Assert.True(Game.RunUntil(() => uLink.Network.status == uLink.NetworkStatus.Disconnected));
+		}
+		finally
+		{
+			LANDERA.Multi.MultiLobbyProxyRPC.OnResponseServerError -= heard;
+		}
+		CloseAll();
+	}
+
+	[Fact]
 	public void Soul_takes_a_fresh_party_of_three_and_locks_it_until_midnight_in_the_soul_scene()
 	{
 		SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
