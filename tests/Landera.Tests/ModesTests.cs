@@ -159,6 +159,31 @@ public class ModesTests
 	}
 
 	[Fact]
+	public void ThreeWaves_takes_a_character_once_across_its_teams_and_starts_only_with_nine_heroes()
+	{
+		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+		entrance.Btn_RPvPWaves();
+		Assert.True(Game.RunUntil(() => Open<PvPWavesPartySelect>() != null));
+		PvPWavesPartySelect teams = Open<PvPWavesPartySelect>();
+		EngineHost.Run(2);
+		Assert.False(Press(teams, "BtnStart"));
+
+		// The player's three heroes are all knights: once one joins a team, the other knights lock.
+		List<PvPWavesUIItemUnitInfo> knights = new List<PvPWavesUIItemUnitInfo>();
+		foreach (PvPWavesUIItemUnitInfo hero in teams.GetComponentsInChildren<PvPWavesUIItemUnitInfo>())
+			if (hero._unitDefinition != null) knights.Add(hero);
+		Assert.Equal(3, knights.Count);
+		knights[0].SendMessage("BtnSelected");
+		teams.GetComponentInChildren<StageHeroIconMgr>().OnBtnJoinClick();
+		Assert.Equal(1, teams._presetMgr.GetPartyIDListCountByTeamIdx(0));
+		Assert.True(knights[0].IsPreset);
+		Assert.True(knights[1].transform.Find("_sprLockLayer").gameObject.activeSelf);
+		Assert.True(knights[2].transform.Find("_sprLockLayer").gameObject.activeSelf);
+		Assert.False(Press(teams, "BtnStart"));
+		CloseAll();
+	}
+
+	[Fact]
 	public void Soul_takes_a_fresh_party_of_three_and_locks_it_until_midnight_in_the_soul_scene()
 	{
 		SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
