@@ -1,7 +1,7 @@
 // Stand-in for Unity's Java bridge (AndroidJavaObject, AndroidJavaClass, AndroidJavaRunnable) and on-screen
 // keyboard (TouchScreenKeyboard). There is no Java VM here: a call does nothing and answers plainly (a
 // Java object asked for is another empty stand-in, a string is empty, anything else its default); the
-// keyboard keeps the text and state set on it.
+// keyboard keeps the text and state set on it, and closes done when a host or test types on it.
 using System;
 
 namespace UnityEngine
@@ -47,13 +47,24 @@ namespace UnityEngine
 
 		public bool active { get; set; }
 
-		public bool done { get; }
+		public bool done { get; private set; }
 
 		public bool wasCanceled { get; }
 
+		// The keyboard last opened: the one a host or test types on (EngineHost.TypeOnKeyboard).
+		internal static TouchScreenKeyboard _shown;
+
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert = false)
 		{
-			return new TouchScreenKeyboard { text = text, active = true };
+			return _shown = new TouchScreenKeyboard { text = text, active = true };
+		}
+
+		// The player types the text and presses the keyboard's done key: it closes, done.
+		internal void Type(string typed)
+		{
+			text = typed;
+			done = true;
+			active = false;
 		}
 	}
 }

@@ -4,7 +4,8 @@
 // asks for; BuildScenes names the scenes by build index (for LoadLevel by number); ResourcesRoot is
 // where Resources.Load reads; HostMap sends WWW requests for a host name to a local "127.0.0.1:port";
 // Build makes a live object holding components, filled as a prefab is (or from the lines of a prefab
-// text, see Resources); Reset clears everything (for tests).
+// text, see Resources); TypeOnKeyboard types on the on-screen keyboard shown and presses done; Reset clears
+// everything (for tests).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,6 +44,15 @@ namespace UnityEngine
 		public static void Run(int frames)
 		{
 			for (int i = 0; i < frames; i++) Frame();
+		}
+
+		/// <summary>The player types on the on-screen keyboard now shown and presses done; false when none is shown.</summary>
+		public static bool TypeOnKeyboard(string text)
+		{
+			TouchScreenKeyboard shown = TouchScreenKeyboard._shown;
+			if (shown == null || !shown.active) return false;
+			shown.Type(text);
+			return true;
 		}
 
 		public static GameObject Build(string name, params Type[] components)
