@@ -201,6 +201,9 @@ namespace uLink
 			view._side = side;
 			view._owner = inst.Owner;
 			view.initialData = inst.Data.Length == 0 ? null : new BitStream(inst.Data);
+			// A server is a program of its own: the client's scene loads leave its network objects alone.
+			if (side == ServerSide)
+				Object.DontDestroyOnLoad(view.gameObject);
 			_views.Add(view);
 			view.gameObject.SendMessage("uLink_OnNetworkInstantiate", new NetworkMessageInfo(inst.Owner, view), SendMessageOptions.DontRequireReceiver);
 		}
