@@ -20,6 +20,7 @@ public static class Scenes
 			"btnGroup: TweenPosition", "btnStage: TweenPosition", "setting: TweenPosition", "startBtn: TweenPosition", "townBtn: TweenPosition",
 			"positions2/2_btn_Rune/Ani_RuneBook: tk2dUISpriteAnimator", "positions2/2_btn_Rune/fx_RUNE: Animation",
 			"party: LobbyPartyGroup lobby=.",
+			"chatManager/toggleBtn: tk2dUIToggleButton sendMessageTarget=chatManager SendMessageOnToggleMethodName=OnToggle",
 			"blackCurtainAnim: BoxCollider", "blackCurtainAnim: TweenAlpha _enabled=false eventReceiver=. callWhenFinished=EndStartAnim",
 			"Quest_Guide: SimpleTargetFinder _key=Quest_Guide _target=Quest_Guide",
 			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide" } },
