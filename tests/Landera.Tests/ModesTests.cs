@@ -184,6 +184,42 @@ public class ModesTests
 	}
 
 	[Fact]
+	public void Chat_without_a_lobby_server_tells_the_player_it_is_connecting_and_tries_again()
+	{
+		Game.ToLobby();
+		CloseAll();
+		// The lobby tried the chat server when it opened; none answers.
+		Assert.Equal(uLobby.LobbyConnectionStatus.Disconnected, uLobby.Lobby.connectionStatus);
+
+		ChatManager chat = LobbyUIManager.Shared.ChatManager;
+		Assert.True(chat.toggleBtn.uiItem.SimulateClick());
+		ChatPopup window = Open<ChatPopup>();
+		Assert.NotNull(window);
+		EngineHost.Run(2);
+		ChatInput message = window.GetComponentsInChildren<ChatInput>()[0];
+		Assert.True(message.UIItem.SimulateClick());
+		EngineHost.Run(5);
+		int attempts = 0;
+		Action<uLobby.LobbyConnectionError> failed = e => attempts++;
+		uLobby.Lobby.OnFailedToConnect += failed;
+		Assert.True(EngineHost.TypeOnKeyboard("hello"));
+		EngineHost.Run(5);
+		uLobby.Lobby.OnFailedToConnect -= failed;
+
+		ChatDefinition last = ChatCommunicator.ChannelEntries[ChatCommunicator.ChannelEntries.Count - 1];
+		Assert.Equal(ECHAT_ACTION.Notice, last.ActionType);
+		Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_ERROR_CHAT_CONNECTING"), last.GetFullMsg());
+		Assert.DoesNotContain(ChatCommunicator.ChannelEntries, entry => entry.GetFullMsg() == "hello");
+		// The game tried the chat server again, which still does not answer.
+		Assert.Equal(1, attempts);
+		Assert.Equal(uLobby.LobbyConnectionStatus.Disconnected, uLobby.Lobby.connectionStatus);
+
+		window.Exit();
+		Assert.False(chat.toggleBtn.IsOn);
+		CloseAll();
+	}
+
+	[Fact]
 	public void Soul_takes_a_fresh_party_of_three_and_locks_it_until_midnight_in_the_soul_scene()
 	{
 		SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
