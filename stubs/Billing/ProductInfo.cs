@@ -1,5 +1,5 @@
 // Stand-in for the store's product records (Google Play and App Store) that the payment API hands
-// back: plain fields. The stand-in store has no products, so none is ever handed back.
+// back: plain fields. The stand-in store hands back only the products a test lists (HSPPayment.TestProducts).
 public class GoogleProductInfo
 {
 	public string mProductId;

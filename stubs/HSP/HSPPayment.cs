@@ -1,5 +1,6 @@
 // Stand-in for the sign-in platform's (HSP) payment and item delivery. No store is reachable here:
-// product lists come back empty and every purchase answers unpaid. Only a test may make a purchase
+// product lists come back empty (a test may list products in HSPPayment.TestProducts) and every
+// purchase answers unpaid. Only a test may make a purchase
 // answer paid, by setting HSPPayment.TestPurchasePaid itself; a paid product is then handed over once
 // by the next item delivery.
 using System.Collections.Generic;
@@ -49,10 +50,14 @@ public static class HSPPayment
 		});
 	}
 
+	/// <summary>Set by a test only: the store's products (none otherwise). Listing a product buys nothing.</summary>
+	public static readonly List<GoogleProductInfo> TestProducts = new List<GoogleProductInfo>();
+
 	public static void LoadGoogleIabProductInfos(List<string> productIds, HSPGoogleProductInfoCB callback)
 	{
 		SdkCalls.Record("HSPPayment.LoadGoogleIabProductInfos(" + string.Join(",", productIds) + ")");
-		SdkCalls.Answer(delegate() { callback.onProductInfos(new List<GoogleProductInfo>()); });
+		List<GoogleProductInfo> found = TestProducts.FindAll(p => productIds.Contains(p.mProductId));
+		SdkCalls.Answer(delegate() { callback.onProductInfos(found); });
 	}
 
 	public static void LoadProductInfos(HSPProductInfosCB callback)
