@@ -1,0 +1,160 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The lobby's service screens, reached the way a player reaches them: the lobby button's event, the
+/// screen it opens, the requests it sends and what the game does with the answers.
+/// </summary>
+[Collection("game")]
+public class LobbyTests
+{
+	readonly Game _game;
+
+	public LobbyTests(Game game) { _game = game; }
+
+	// ---- Shop
+
+	[Fact]
+	public void Shop_opens_with_the_servers_goods()
+	{
+		Game.ToLobby();
+		OpenShop();
+
+		ShopItem gold = ShopTile("GOLD_1000");
+		Assert.NotNull(gold);
+		Assert.Equal("10", Field<tk2dTextMesh>(gold, "txtCost").text);
+
+		CloseAll();
+	}
+
+	[Fact]
+	public void Shop_buys_gold_for_jewels_as_the_server_answers_and_refuses_without_the_jewels()
+	{
+		Game.ToLobby();
+		try
+		{
+			OpenShop();
+			PlayerInfo.Shared.Jewels = 5;
+			Assert.True(Press(ShopTile("GOLD_1000").gameObject, "tk2dEvent_BuyItem"));
+			Assert.Equal(PopupType.ShopConfirm, Top);
+			Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
+			Assert.True(PopupType.CommonMessage == Top, Top.ToString());
+			EngineHost.Run(30);
+			Assert.Equal(1000, PlayerInfo.Shared.Golds);
+			CloseAll();
+
+			PlayerInfo.Shared.Jewels = 50;
+			OpenShop();
+			Assert.True(Press(ShopTile("GOLD_1000").gameObject, "tk2dEvent_BuyItem"));
+			Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.Golds == 2000));
+			Assert.Equal(40, PlayerInfo.Shared.Jewels);
+			Assert.Equal(PopupType.Shop, Top);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	[Fact]
+	public void Shop_in_app_purchase_answers_unpaid_and_grants_nothing()
+	{
+		Game.ToLobby();
+		HSPPayment.TestProducts.Add(new GoogleProductInfo { mProductId = "a_jewel_100", mType = "inapp", mPrice = "0.99", mPriceAmountMicro = "990000", mCurrencyCode = "USD" });
+		try
+		{
+			OpenShop();
+			Assert.True(Game.RunUntil(() => ShopTileAfterRefresh("JEWEL_100") != null, 60));
+			ShopItem jewel = ShopTile("JEWEL_100");
+			Assert.Equal("USD 0.99", Field<tk2dTextMesh>(jewel, "txtCostIAP").text);
+
+			int calls = SdkCalls.Log.Count;
+			Assert.True(Press(jewel.gameObject, "tk2dEvent_BuyItem"));
+			Assert.Contains("HSPPayment.Purchase(a_jewel_100)", SdkCalls.Log.Skip(calls));
+			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 60));
+			EngineHost.Run(30);
+			Assert.Equal(50, PlayerInfo.Shared.Jewels);
+			Assert.DoesNotContain(SdkCalls.Log.Skip(calls), c => c.StartsWith("HSPItemDelivery"));
+		}
+		finally
+		{
+			HSPPayment.TestProducts.Clear();
+			CloseAll();
+		}
+	}
+
+	static void OpenShop()
+	{
+		Lobby("tk2dEvent_Shop");
+		Assert.True(Game.RunUntil(() => Top == PopupType.Shop, 300));
+		EngineHost.Run(5);
+	}
+
+	/// <summary>The shop lists the jewel goods again once the store's prices arrive (the player reopens it).</summary>
+	static ShopItem ShopTileAfterRefresh(string id)
+	{
+		if (ShopTile(id) == null && ShopUIManager.Shared != null) ShopUIManager.Shared.RefreshItemList(Category.SHOP_CAT_JEWEL);
+		return ShopTile(id);
+	}
+
+	// ---- helpers
+
+	/// <summary>Sends a lobby button's event, as the button does.</summary>
+	static void Lobby(string buttonEvent)
+	{
+		LobbyUIManager.Shared.SendMessage(buttonEvent);
+	}
+
+	/// <summary>Presses the button under the object that sends the given method, as a player does.</summary>
+	static bool Press(GameObject root, string method)
+	{
+		foreach (tk2dUIItem item in root.GetComponentsInChildren<tk2dUIItem>())
+			if (item.SendMessageOnClickMethodName == method && item.SimulateClick()) return true;
+		return false;
+	}
+
+	static T Field<T>(object target, string name)
+	{
+		for (Type t = target.GetType(); t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			if (f != null) return (T)f.GetValue(target);
+		}
+		throw new MissingFieldException(target.GetType().Name, name);
+	}
+
+	static T Popup<T>() where T : Component
+	{
+		return UnityEngine.Object.FindObjectOfType<T>();
+	}
+
+	/// <summary>Closes the open popups, as the player's back button does, and lets the lobby settle.</summary>
+	static void CloseAll()
+	{
+		PopupUIManager.Shared.AllExitPopup();
+		EngineHost.Run(30);
+	}
+
+	/// <summary>Reads the player's data from the server again, as the game does on its lobby refresh, so a test that changed it leaves the server's values.</summary>
+	static void RefreshPlayerInfo()
+	{
+		bool done = false;
+		NetCommunicator.NewRequest("get_playerinfo", NetHelper.PlayerIdParam, "get_playerinfo", null, delegate(NetCommunicator.Response res) { done = true; }).Call(true);
+		Assert.True(Game.RunUntil(() => done, 300));
+	}
+
+	static PopupType Top { get { return PopupUIManager.Shared.GetTopActivePopupType(); } }
+
+	/// <summary>The shop's listed tile for the goods of that id, or null.</summary>
+	static ShopItem ShopTile(string id)
+	{
+		return UnityEngine.Object.FindObjectsOfType<ShopItem>().FirstOrDefault(
+			i => i.gameObject.activeInHierarchy && i.IsSucceedInit && Field<ShopCategoryGoods>(i, "_data").Keyname == id);
+	}
+}
