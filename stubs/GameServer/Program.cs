@@ -4,6 +4,7 @@
 //   data/cdn/<path>          files served by URL path, whatever the Host header says
 //   data/defs/<action>.json  definition tables: the answer to that action, and <action>.data on the CDN
 //   data/actions/<action>.json the answer fields of every other action
+//   data/actions/<action>/<param>=<value>.json the answer when the request's parameter has that value
 //   data/cipher.json         the AES key/IV strings the client encrypts requests and decrypts answers with
 // Usage: GameServer --port 18080 [--data DIR]
 using System;
@@ -156,7 +157,7 @@ public class GameServer
 		{
 			string name = (string)action["action"];
 			JsonObject answer = new JsonObject { ["action"] = name, ["id"] = (string)action["id"] };
-			JsonObject fields = LoadAnswer(name);
+			JsonObject fields = LoadAnswer(name, action["params"] as JsonObject);
 			if (fields == null)
 			{
 				// An action this server has no file for: a logic error the client shows nothing for.
@@ -177,8 +178,21 @@ public class GameServer
 		return Encrypt(new JsonObject { ["actions"] = answers }.ToJsonString());
 	}
 
-	JsonObject LoadAnswer(string action)
+	/// <summary>
+	/// The answer file of the action: data/actions/&lt;action&gt;/&lt;param&gt;=&lt;value&gt;.json when the request names that
+	/// parameter value (an answer about one thing, such as one mail), else &lt;action&gt;.json.
+	/// </summary>
+	JsonObject LoadAnswer(string action, JsonObject parameters)
 	{
+		if (parameters != null)
+		{
+			foreach (KeyValuePair<string, JsonNode> p in parameters)
+			{
+				if (!(p.Value is JsonValue)) continue;
+				string file = Path.Combine(_data, "actions", action, p.Key + "=" + p.Value.ToString() + ".json");
+				if (File.Exists(file)) return JsonNode.Parse(File.ReadAllText(file)).AsObject();
+			}
+		}
 		foreach (string dir in new[] { "actions", "defs" })
 		{
 			string file = Path.Combine(_data, dir, action + ".json");
