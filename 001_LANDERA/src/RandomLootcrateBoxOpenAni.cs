@@ -67,10 +67,9 @@ public class RandomLootcrateBoxOpenAni : Popup {
 				.SetUpperLabel(TextLocaleDefinition.GetCurrentLocaleText(breadDefinition.name))
 				.SetStar(breadDefinition.grade);
 		}
-		else if (_resultData.ItemType == MailData.EITEM_TYPE.ITEM_NONE)
+		else if (_resultData.ItemType == MailData.EITEM_TYPE.ITEM_JEWEL)
 		{
-			// ITEM_NONE is shown as jewels, with Amount as the count and the texture picked by
-			// Amount.
+			// Jewels are shown with Amount as the count and the texture picked by Amount.
 			EREWARD_TYPE rtype = EREWARD_TYPE.JEWEL;
 			// Amount is cast to int. A value outside int range is not guarded.
 			string textureName = EtcUtils.GetSingleRewardTextureName(rtype, (int)_resultData.Amount);
