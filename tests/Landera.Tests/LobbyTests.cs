@@ -103,6 +103,67 @@ public class LobbyTests
 		return ShopTile(id);
 	}
 
+	// ---- Mail
+
+	[Fact]
+	public void Mail_lists_the_servers_mails_and_receives_one()
+	{
+		Game.ToLobby();
+		try
+		{
+			OpenMail();
+			Assert.Equal(new[] { "MAIL_GOLD", "MAIL_LOOTCRATE" }, MailViews().Select(v => MailOf(v).ID).OrderBy(id => id).ToArray());
+			MailView gold = MailViews().First(v => MailOf(v).ID == "MAIL_GOLD");
+			Assert.Equal("500", Field<tk2dTextMesh>(gold, "_itemAmount").text);
+
+			Assert.True(Press(gold.gameObject, "OnClick"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.MultiReward));
+			Assert.Equal(1500, PlayerInfo.Shared.Golds);
+			Assert.Null(LocalDatabase.Shared.GetDefinition<MailData>("MAIL_GOLD"));
+			Assert.Equal(new[] { "MAIL_LOOTCRATE" }, MailViews().Select(v => MailOf(v).ID).ToArray());
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	[Fact]
+	public void Mail_loot_crate_of_jewels_shows_the_jewels_received()
+	{
+		Game.ToLobby();
+		try
+		{
+			OpenMail();
+			Assert.True(Press(MailViews().First(v => MailOf(v).ID == "MAIL_LOOTCRATE").gameObject, "OnClick"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.SingleReward, 120));
+			Assert.Equal("30", Field<tk2dTextMesh>(Popup<SingleRewardPopup>(), "_lowerText").text);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	static void OpenMail()
+	{
+		Lobby("tk2dEvent_MailSelect");
+		Assert.True(Game.RunUntil(() => Top == PopupType.MailUI, 300));
+		EngineHost.Run(5);
+	}
+
+	static MailView[] MailViews()
+	{
+		return UnityEngine.Object.FindObjectsOfType<MailView>().Where(v => v.gameObject.activeInHierarchy && MailOf(v) != null).ToArray();
+	}
+
+	static MailData MailOf(MailView view)
+	{
+		return Field<MailData>(view, "<Data>k__BackingField");
+	}
+
 	// ---- helpers
 
 	/// <summary>Sends a lobby button's event, as the button does.</summary>
