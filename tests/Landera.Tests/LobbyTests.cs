@@ -164,6 +164,99 @@ public class LobbyTests
 		return Field<MailData>(view, "<Data>k__BackingField");
 	}
 
+	// ---- Gypsy
+
+	[Fact]
+	public void Gypsy_opens_with_the_servers_goods_and_sells_one_for_gold()
+	{
+		Game.ToLobby();
+		try
+		{
+			Lobby("tk2dEvent_Gipsy");
+			Assert.True(Game.RunUntil(() => Top == PopupType.Gipsy, 300));
+			GipsyView[] views = UnityEngine.Object.FindObjectsOfType<GipsyView>().Where(v => v.Data != null).ToArray();
+			Assert.Equal(new[] { "GYPSI_HONOR", "GYPSI_TICKET" }, views.Select(v => v.Data.ID).OrderBy(id => id).ToArray());
+
+			GipsyView honor = views.First(v => v.Data.ID == "GYPSI_HONOR");
+			Assert.True(Press(honor.gameObject, "BuyItem"));
+			Assert.Equal(PopupType.GipsyConfirmUI, Top);
+			Assert.True(Press(Popup<GipsyConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.Golds == 800));
+			Assert.True(honor.Data.IsSold);
+			Assert.Equal(PopupType.Gipsy, Top);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	// ---- Settings
+
+	[Fact]
+	public void Settings_coupon_is_answered_by_the_server_and_an_unknown_code_gives_nothing()
+	{
+		Game.ToLobby();
+		try
+		{
+			EnterCoupon("nocode");
+			EngineHost.Run(60);
+			Assert.Equal(PopupType.Setting, Top);
+			Assert.Equal(50, PlayerInfo.Shared.Jewels);
+
+			EnterCoupon("welcome");
+			Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage));
+			Assert.Equal(60, PlayerInfo.Shared.Jewels);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	[Fact]
+	public void Settings_account_mapping_fails_and_the_player_stays_a_guest()
+	{
+		Game.ToLobby();
+		try
+		{
+			DetailSettingUIManager settings = OpenSettings();
+			int calls = SdkCalls.Log.Count;
+			Assert.True(Press(settings.gameObject, "BtnGooglePlus"));
+			Assert.True(Game.RunUntil(() => SdkCalls.Log.Skip(calls).Any(c => c.StartsWith("HSPCore.RequestMappingToAccount(GOOGLE")), 120));
+			EngineHost.Run(30);
+			Assert.False(LSHSPController.Shared.isGoogleAccount);
+			Assert.Equal(HSPCore.HSPLoginType.GUEST, HSPCore.GetInstance().GetLoginType());
+			Assert.False(ShotLoading.Shared.actived);
+			Assert.Equal(PopupType.Setting, Top);
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
+	static DetailSettingUIManager OpenSettings()
+	{
+		Lobby("OpenSetting");
+		Assert.True(Game.RunUntil(() => Top == PopupType.Setting, 120));
+		return Popup<DetailSettingUIManager>();
+	}
+
+	/// <summary>Opens the coupon popup from the settings, types the code and confirms it.</summary>
+	static void EnterCoupon(string code)
+	{
+		if (Top != PopupType.Setting) OpenSettings();
+		Assert.True(Press(Popup<DetailSettingUIManager>().gameObject, "BtnCoupon"));
+		Assert.Equal(PopupType.CouponUI, Top);
+		CouponUI coupon = Popup<CouponUI>();
+		Field<tk2dUITextInput>(coupon, "textInput").Text = code;
+		EngineHost.Run(2);
+		Assert.True(Press(coupon.gameObject, "Btn_Confirm"));
+	}
+
 	// ---- helpers
 
 	/// <summary>Sends a lobby button's event, as the button does.</summary>
