@@ -257,6 +257,44 @@ public class LobbyTests
 		Assert.True(Press(coupon.gameObject, "Btn_Confirm"));
 	}
 
+	// ---- Friends and bakery
+
+	[Fact]
+	public void Friends_open_with_the_players_invitation_from_the_server()
+	{
+		Game.ToLobby();
+		try
+		{
+			Lobby("tk2dEvent_Friend");
+			Assert.True(Game.RunUntil(() => Top == PopupType.Friend, 300));
+			InviteManager invite = Popup<InviteManager>();
+			Assert.True(Game.RunUntil(() => Field<tk2dTextMesh>(invite, "Mycode").text == "GUEST0001", 120));
+			Assert.StartsWith("2/", Field<tk2dTextMesh>(invite, "txtprogress").text);
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
+	[Fact]
+	public void Bakery_opens_with_the_ovens_and_the_oven_state_from_the_server()
+	{
+		Game.ToLobby();
+		try
+		{
+			Lobby("tk2dEvent_Bakery");
+			Assert.True(Game.RunUntil(() => Top == PopupType.Bakery, 300));
+			BakeryItem[] ovens = UnityEngine.Object.FindObjectsOfType<BakeryItem>().Where(i => i.gameObject.activeInHierarchy && i.Data != null).ToArray();
+			Assert.Equal(new[] { "OVEN_1", "OVEN_2" }, ovens.Select(i => i.Data.id).OrderBy(id => id).ToArray());
+			Assert.Equal(string.Empty, PlayerInfo.Shared.BakingID);
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
 	// ---- helpers
 
 	/// <summary>Sends a lobby button's event, as the button does.</summary>
