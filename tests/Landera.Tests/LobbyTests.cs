@@ -69,8 +69,11 @@ public class LobbyTests
 		HSPPayment.TestProducts.Add(new GoogleProductInfo { mProductId = "a_jewel_100", mType = "inapp", mPrice = "0.99", mPriceAmountMicro = "990000", mCurrencyCode = "USD" });
 		try
 		{
+			// The store's prices arrive after the shop opens; the player opens it again to see them.
 			OpenShop();
-			Assert.True(Game.RunUntil(() => ShopTileAfterRefresh("JEWEL_100") != null, 60));
+			Assert.True(Game.RunUntil(() => Googlepriceinfo.GetProductInfoByItemid("a_jewel_100") != null, 60));
+			CloseAll();
+			OpenShop();
 			ShopItem jewel = ShopTile("JEWEL_100");
 			Assert.Equal("USD 0.99", Field<tk2dTextMesh>(jewel, "txtCostIAP").text);
 
@@ -94,13 +97,6 @@ public class LobbyTests
 		Lobby("tk2dEvent_Shop");
 		Assert.True(Game.RunUntil(() => Top == PopupType.Shop, 300));
 		EngineHost.Run(5);
-	}
-
-	/// <summary>The shop lists the jewel goods again once the store's prices arrive (the player reopens it).</summary>
-	static ShopItem ShopTileAfterRefresh(string id)
-	{
-		if (ShopTile(id) == null && ShopUIManager.Shared != null) ShopUIManager.Shared.RefreshItemList(Category.SHOP_CAT_JEWEL);
-		return ShopTile(id);
 	}
 
 	// ---- Mail
