@@ -7,9 +7,20 @@ using UnityEngine;
 
 public class tk2dFontData : MonoBehaviour
 {
-	/// <summary>A built font's material and its page texture (blank placeholders: no glyphs here).</summary>
-	public Material materialInst = new Material((Shader)null) { mainTexture = new Texture2D(1, 1) };
-	public tk2dFontData inst;
+	public Material materialInst;
+
+	/// <summary>
+	/// The font for this platform: the font itself, its material instance (a blank page texture) made on
+	/// first use.
+	/// </summary>
+	public tk2dFontData inst
+	{
+		get
+		{
+			if (materialInst == null) materialInst = new Material((Shader)null) { mainTexture = new Texture2D(1, 1) };
+			return this;
+		}
+	}
 }
 
 [RequireComponent(typeof(MeshRenderer))]
