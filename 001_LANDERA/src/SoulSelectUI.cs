@@ -403,11 +403,9 @@ public class SoulSelectUI : Popup
 				if(data.ContainsKey("rules"))
 				{
 					ArrayList rules = data ["rules"] as ArrayList;
+					WorldRuleDefinition.wrProbData = new List<int>();
 					foreach(float ru in rules)
 					{
-						// The list is recreated on every pass, so only the last rule from the
-						// server is kept.
-						WorldRuleDefinition.wrProbData = new List<int>();
 						WorldRuleDefinition.wrProbData.AddUnique((int)ru);
 					}
 				}

@@ -234,6 +234,8 @@ public class ModesTests
 			if (hero._unitDefinition != null) hero.SendMessage("BtnSelected");
 		Assert.True(Press(party, "BtnStart"));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "Soul", 300));
+		// The world rules the server rolled for this fight, all of them in force.
+		Assert.Equal(new List<int> { 0, 1 }, WorldRuleDefinition.wrProbData);
 
 		DateTime midnight = DateTime.UtcNow.Date.AddDays(1);
 		List<BattleUnitDefinition> heroes = PlayerInfo.Shared.partyPreset[4].GetPartyList();
