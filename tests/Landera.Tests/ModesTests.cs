@@ -220,7 +220,7 @@ public class ModesTests
 	}
 
 	[Fact]
-	public void Soul_takes_a_fresh_party_of_three_and_locks_it_until_midnight_in_the_soul_scene()
+	public void Soul_takes_a_fresh_party_of_three_locks_it_until_midnight_and_keeps_every_rolled_world_rule()
 	{
 		SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
 		Assert.Equal("STAGE_SUBSCENARIO_SOUL_REGION_1", SoulSelectUI.stageID);
