@@ -126,6 +126,19 @@ public class ModesTests
 	}
 
 	[Fact]
+	public void Only_the_raids_the_server_lists_as_playable_are_shown()
+	{
+		// Two raids are defined; the player's playable list names one.
+		Assert.Equal(2, LocalDatabase.Shared.GetDefinitions<RaidListData>().Length);
+		DungeonMeta raids = FromLobby<DungeonMeta>("tk2dEvent_RaidSelect");
+		DungeonView card = Assert.Single(raids.GetComponentsInChildren<DungeonView>());
+		Assert.Equal("Golem Raid", card.transform.Find("_titleText").GetComponent<tk2dTextMesh>().text);
+		Assert.True(card.transform.Find("_playLayer").gameObject.activeSelf);
+		Assert.False(card.transform.Find("_locked").gameObject.activeSelf);
+		CloseAll();
+	}
+
+	[Fact]
 	public void RealTimePvP_asks_the_lobby_server_for_a_game_server_and_waits_while_none_is_registered()
 	{
 		StartLobbyServer();
