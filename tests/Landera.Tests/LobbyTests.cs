@@ -294,20 +294,20 @@ public class LobbyTests
 	// ---- helpers
 
 	/// <summary>Sends a lobby button's event, as the button does.</summary>
-	static void Lobby(string buttonEvent)
+	internal static void Lobby(string buttonEvent)
 	{
 		LobbyUIManager.Shared.SendMessage(buttonEvent);
 	}
 
 	/// <summary>Presses the button under the object that sends the given method, as a player does.</summary>
-	static bool Press(GameObject root, string method)
+	internal static bool Press(GameObject root, string method)
 	{
 		foreach (tk2dUIItem item in root.GetComponentsInChildren<tk2dUIItem>())
 			if (item.SendMessageOnClickMethodName == method && item.SimulateClick()) return true;
 		return false;
 	}
 
-	static T Field<T>(object target, string name)
+	internal static T Field<T>(object target, string name)
 	{
 		for (Type t = target.GetType(); t != null; t = t.BaseType)
 		{
@@ -317,27 +317,27 @@ public class LobbyTests
 		throw new MissingFieldException(target.GetType().Name, name);
 	}
 
-	static T Popup<T>() where T : Component
+	internal static T Popup<T>() where T : Component
 	{
 		return UnityEngine.Object.FindObjectOfType<T>();
 	}
 
 	/// <summary>Closes the open popups, as the player's back button does, and lets the lobby settle.</summary>
-	static void CloseAll()
+	internal static void CloseAll()
 	{
 		PopupUIManager.Shared.AllExitPopup();
 		EngineHost.Run(30);
 	}
 
 	/// <summary>Reads the player's data from the server again, as the game does on its lobby refresh, so a test that changed it leaves the server's values.</summary>
-	static void RefreshPlayerInfo()
+	internal static void RefreshPlayerInfo()
 	{
 		bool done = false;
 		NetCommunicator.NewRequest("get_playerinfo", NetHelper.PlayerIdParam, "get_playerinfo", null, delegate(NetCommunicator.Response res) { done = true; }).Call(true);
 		Assert.True(Game.RunUntil(() => done, 300));
 	}
 
-	static PopupType Top { get { return PopupUIManager.Shared.GetTopActivePopupType(); } }
+	internal static PopupType Top { get { return PopupUIManager.Shared.GetTopActivePopupType(); } }
 
 	/// <summary>The shop's listed tile for the goods of that id, or null.</summary>
 	static ShopItem ShopTile(string id)
