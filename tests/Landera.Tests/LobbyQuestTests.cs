@@ -1,0 +1,217 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static LobbyTests;
+
+/// <summary>
+/// The lobby's quests, the daily attendance and the shop's draws, reached the way a player reaches
+/// them: the lobby's quest icons and quest NPCs, the lobby's entry popups and the info bar's
+/// attendance button, the shop's draw goods; the requests they send and what the game does with
+/// the answers.
+/// </summary>
+[Collection("game")]
+public class LobbyQuestTests
+{
+	readonly Game _game;
+
+	public LobbyQuestTests(Game game) { _game = game; }
+
+	// ---- Period (daily and weekly) quests
+
+	[Fact]
+	public void Period_quests_open_from_the_lobby_icon_and_a_reached_goal_is_claimed_for_its_reward()
+	{
+		Game.ToLobby();
+		try
+		{
+			GameObject icon = PeriodIcon();
+			Assert.True(icon.transform.Find("_hasRewardIcon").gameObject.activeSelf);
+			Assert.False(icon.transform.Find("_progressIcon").gameObject.activeSelf);
+
+			OpenPeriodQuests(0);
+			QuestReviewItem stages = Row("Clear stages"), bread = Row("Bake bread");
+			Assert.Equal(2, Rows().Length);
+			Assert.Equal("1/3", Field<tk2dTextMesh>(stages, "_txtProgress").text);
+			Assert.False(Field<GameObject>(stages, "_getRewardLayer").activeSelf);
+			Assert.Equal("1/1", Field<tk2dTextMesh>(bread, "_txtProgress").text);
+			Assert.True(Field<GameObject>(bread, "_getRewardLayer").activeSelf);
+			Assert.Equal("10", Field<tk2dTextMesh>(bread, "_rewardNumber").text);
+
+			Assert.True(Press(bread.gameObject, "OnClickRequestReward"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.SingleReward, 300));
+			Assert.Equal("10", Field<tk2dTextMesh>(Popup<SingleRewardPopup>(), "_lowerText").text);
+			Assert.Equal(60, PlayerInfo.Shared.Jewels);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	[Fact]
+	public void Period_quest_tabs_list_each_grade_and_a_claim_the_server_refuses_shows_the_fail_message()
+	{
+		Game.ToLobby();
+		try
+		{
+			QuestReview review = OpenPeriodQuests(1);
+			QuestReviewItem weekly = Assert.Single(Rows());
+			Assert.Equal("Play five times", Field<tk2dTextMesh>(weekly, "_txtTitle").text);
+			Assert.True(Field<GameObject>(weekly, "_completeLayer").activeSelf);
+			Assert.False(Field<GameObject>(weekly, "_getRewardLayer").activeSelf);
+
+			ChooseTab(review, 0);
+			Assert.Equal(2, Rows().Length);
+			QuestReviewItem bread = Row("Bake bread");
+			long jewels = PlayerInfo.Shared.Jewels;
+			using (CoreServer server = new CoreServer())
+			{
+				server.Answer = action => action == "periodquest_success" ? new Hashtable { { "periodquest_success", new Hashtable { { "suceess", false } } } } : null;
+				string url = Config.ServerUrl;
+				Config.ServerUrl = server.Url;
+				try
+				{
+					Assert.True(Press(bread.gameObject, "OnClickRequestReward"));
+					Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 300));
+				}
+				finally
+				{
+					Config.ServerUrl = url;
+				}
+			}
+			Assert.Equal("Quest failed", CoreServer.OpenMessageBox().TitleStr);
+			Assert.True(Field<GameObject>(bread, "_getRewardLayer").activeSelf);
+			Assert.False(LocalDatabase.Shared.GetDefinition<PlayerPeriodQuestData>("DQ_BAKE_BREAD").IsCleared);
+			Assert.Equal(jewels, PlayerInfo.Shared.Jewels);
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
+	static GameObject PeriodIcon()
+	{
+		return UnityEngine.Object.FindObjectOfType<PeriodQuestIcon>().gameObject;
+	}
+
+	/// <summary>Presses the lobby's period quest icon and the list's tab (0 daily, 1 weekly).</summary>
+	static QuestReview OpenPeriodQuests(int tab)
+	{
+		Assert.True(PeriodIcon().GetComponent<tk2dUIItem>().SimulateClick());
+		Assert.True(Game.RunUntil(() => Top == PopupType.QuestReview, 300));
+		QuestReview review = Popup<QuestReview>();
+		ChooseTab(review, tab);
+		return review;
+	}
+
+	static void ChooseTab(QuestReview review, int tab)
+	{
+		Assert.True(Field<tk2dUIToggleButtonGroup>(review, "_questTypeToggleGroup").ToggleBtns[tab].uiItem.SimulateClick());
+		EngineHost.Run(2);
+	}
+
+	static QuestReviewItem[] Rows()
+	{
+		return UnityEngine.Object.FindObjectsOfType<QuestReviewItem>().Where(i => i.gameObject.activeInHierarchy).ToArray();
+	}
+
+	static QuestReviewItem Row(string title)
+	{
+		return Rows().Single(i => Field<tk2dTextMesh>(i, "_txtTitle").text == title);
+	}
+
+	// ---- The quest givers' quests
+
+	[Fact]
+	public void A_lobby_quest_icon_opens_the_quest_with_the_servers_data_and_accepting_it_sets_it_waiting()
+	{
+		Game.ToLobby();
+		try
+		{
+			LobbyQuestIcon icon = QuestIcon("Q_SHOP_1");
+			Assert.True(icon.ReadyIcon.gameObject.activeSelf);
+			Assert.True(Field<UITweener>(NPCManager.Shared.GetNPC("NPC_SHOP").QuestIcon, "readyIcon").gameObject.activeSelf);
+
+			Assert.True(icon.GetComponent<tk2dUIItem>().SimulateClick());
+			Assert.True(Game.RunUntil(() => Top == PopupType.Quest, 300));
+			// The lobby scrolls to the quest giver before the popup takes input.
+			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 300));
+			QuestDialogue quest = Popup<QuestDialogue>();
+			Assert.Equal("The merchant's errand", quest.txtQuestName.text);
+			Assert.Equal("Hunt 5 monsters", quest.txtQuestGoalType.text);
+			Assert.Equal("0/5", quest.txtProgress.text);
+			Assert.Equal("200", quest.txtReward.text);
+
+			Assert.True(Press(quest.gameObject, "tk2dEvent_Accept"));
+			Assert.True(Game.RunUntil(() => icon.WaitIcon.gameObject.activeSelf, 300));
+			Assert.True(LocalDatabase.Shared.GetDefinition<QuestEventData>("Q_SHOP_1").isAccepted);
+			Assert.True(Field<GameObject>(quest, "shotcutBtn").activeSelf);
+			Assert.False(Field<GameObject>(quest, "acceptBtn").activeSelf);
+			Assert.True(Press(quest.gameObject, "tk2dEvent_Exit"));
+			EngineHost.Run(30);
+			Assert.Equal(PopupType.Unknown, Top);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshQuests();
+		}
+	}
+
+	[Fact]
+	public void A_quest_givers_clear_badge_clears_the_reached_quest_for_its_reward()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(QuestEventManager.Inst.IsClear("Q_BREAD_1"));
+			Assert.True(QuestIcon("Q_BREAD_1").ClearIcon.gameObject.activeSelf);
+			VillageUnit baker = NPCManager.Shared.GetNPC("NPC_BREAD");
+			NPCQuestIcon badge = baker.QuestIcon;
+			Assert.True(Field<UITweener>(badge, "clearIcon").gameObject.activeSelf);
+
+			Assert.True(badge.GetComponent<tk2dUIItem>().SimulateClick());
+			Assert.True(Game.RunUntil(() => Top == PopupType.SingleReward, 600));
+			Assert.Equal("5", Field<tk2dTextMesh>(Popup<SingleRewardPopup>(), "_lowerText").text);
+			Assert.Equal(55, PlayerInfo.Shared.Jewels);
+			Assert.Null(baker.QuestIcon);
+			Assert.False(QuestEventManager.Inst.IsClear("Q_BREAD_1"));
+			Assert.Equal(new[] { "Q_SHOP_1" }, UnityEngine.Object.FindObjectsOfType<LobbyQuestIcon>().Where(i => i.gameObject.activeSelf).Select(i => i.QuestData.ID).ToArray());
+		}
+		finally
+		{
+			CloseAll();
+			RefreshQuests();
+		}
+	}
+
+	static LobbyQuestIcon QuestIcon(string id)
+	{
+		return UnityEngine.Object.FindObjectsOfType<LobbyQuestIcon>().Single(i => i.gameObject.activeSelf && i.QuestData != null && i.QuestData.ID == id);
+	}
+
+	/// <summary>The player's data and quest progress read from the server again, as the game does on its refreshes, so the lobby shows the server's quests.</summary>
+	static void RefreshQuests()
+	{
+		RefreshPlayerInfo();
+		bool done = false;
+		PlayerDataTracker.Shared.OnUpdate += Done;
+		try
+		{
+			PlayerDataTracker.Shared.UpdatePlayerTrackingList(PlayerTrackingType.QUEST);
+			Assert.True(Game.RunUntil(() => done, 300));
+		}
+		finally
+		{
+			PlayerDataTracker.Shared.OnUpdate -= Done;
+		}
+		EngineHost.Run(5);
+
+		void Done() { done = true; }
+	}
+}
