@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 using static LobbyTests;
@@ -213,5 +214,75 @@ public class LobbyQuestTests
 		EngineHost.Run(5);
 
 		void Done() { done = true; }
+	}
+
+	// ---- Attendance
+
+	[Fact]
+	public void Attendance_calendar_opens_at_the_first_lobby_of_a_day_with_the_players_day_and_reopens_from_the_info_bar()
+	{
+		Game.ToLobby();
+		string url = Config.ServerUrl;
+		try
+		{
+			// The last check was yesterday; today the server counts the third day, not attended yet.
+			PlayerPrefs.SetString("check_attendance", DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));
+			int checks = 0;
+			using (CoreServer server = new CoreServer())
+			{
+				server.Answer = action =>
+				{
+					if (action != "check_attendance") return StandIn(action);
+					Interlocked.Increment(ref checks);
+					return new Hashtable { { "attendance_type", "NORMAL" }, { "attendance", new Hashtable { { "already_attendance", false }, { "cumulation_day", 3f } } } };
+				};
+				Config.ServerUrl = server.Url;
+				int loaded = Scenes.Loaded.Count;
+				GlobalSceneManager.Shared.CurrentSceneType = SceneType.LOBBY;
+				Assert.True(Game.RunUntil(() => Scenes.Loaded.Count > loaded && LobbyUIManager.Shared != null && Top == PopupType.AttendanceManagerUI, 1200));
+				Assert.Equal(1, checks);
+				AssertCalendar(3);
+				// Today's reward goes to the mailbox.
+				Assert.True(PlayerInfo.Shared.HasNewMail);
+				Assert.True(Press(Popup<AttendanceManagerUI>().gameObject, "Exit"));
+				EngineHost.Run(30);
+				Assert.NotEqual(PopupType.AttendanceManagerUI, Top);
+
+				// Checked once a day: the info bar's button shows the same calendar without asking again.
+				PlayerInfoBar.Shared.SendMessage("BtnAttendance");
+				Assert.True(Game.RunUntil(() => Top == PopupType.AttendanceManagerUI, 300));
+				AssertCalendar(3);
+				Assert.Equal(1, checks);
+			}
+		}
+		finally
+		{
+			Config.ServerUrl = url;
+			CloseAll();
+			AttendanceManager.Shared.NetRequest_CheckAttendance();
+			Assert.True(Game.RunUntil(() => AttendanceManager.Shared.Cumulated == 1, 300));
+			RefreshPlayerInfo();
+		}
+	}
+
+	/// <summary>The calendar shows the day count and one cell a day with the server's rewards, the days before today checked.</summary>
+	static void AssertCalendar(int day)
+	{
+		AttendanceManagerUI calendar = Popup<AttendanceManagerUI>();
+		Assert.Equal(day.ToString(), Field<tk2dTextMesh>(calendar, "_textAttencanceDay").text);
+		AttendanceGrid[] cells = calendar.GetComponentsInChildren<AttendanceGrid>().Where(c => c.transform.parent == Field<Transform>(calendar, "_gridRoot")).ToArray();
+		Assert.Equal(new[] { "500", "5", "10", "1000", "50", "20", "" }, cells.Select(c => Field<tk2dTextMesh>(c, "_rewardValue").text).ToArray());
+		Assert.Equal(Enumerable.Range(1, 7).Select(d => d < day).ToArray(), cells.Select(c => Field<GameObject>(c, "_checkedLayer").activeSelf).ToArray());
+	}
+
+	/// <summary>The stand-in server's answer of an action, from its data files, for a test's own server.</summary>
+	static Hashtable StandIn(string action)
+	{
+		foreach (string dir in new[] { "actions", "defs" })
+		{
+			string file = Path.Combine(AppContext.BaseDirectory, "data", dir, action + ".json");
+			if (File.Exists(file)) return (Hashtable)Procurios.Public.JSON.JsonDecode(File.ReadAllText(file));
+		}
+		return null;
 	}
 }
