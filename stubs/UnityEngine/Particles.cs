@@ -1,5 +1,6 @@
-// Stand-in for Unity's ParticleSystem and the older ParticleEmitter: nothing is emitted; Play and
-// Stop record whether the system is playing.
+// Stand-in for Unity's ParticleSystem and the older ParticleEmitter: nothing is emitted; a played
+// system runs one cycle of Unity's default duration (5 seconds of game time), as the one-shot effects
+// the game waits for do, and is then done; Stop ends it at once.
 namespace UnityEngine
 {
 	public class ParticleSystem : Component
@@ -9,11 +10,14 @@ namespace UnityEngine
 		public float startRotation;
 		public float playbackSpeed = 1f;
 		public float time;
-		public bool isPlaying { get; private set; }
+		const float kDURATION = 5f;
+		float _end = float.NegativeInfinity;
 
-		public void Play() { isPlaying = true; }
-		public void Play(bool withChildren) { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
+		public bool isPlaying { get { return Time.time < _end; } }
+
+		public void Play() { _end = Time.time + kDURATION; }
+		public void Play(bool withChildren) { Play(); }
+		public void Stop() { _end = float.NegativeInfinity; }
 		public void Clear() { }
 	}
 
