@@ -216,6 +216,173 @@ public class LobbyQuestTests
 		void Done() { done = true; }
 	}
 
+	// ---- Draws (gacha) in the shop
+
+	[Fact]
+	public void Hero_draw_from_the_shop_is_paid_in_jewels_and_shows_each_drawn_hero()
+	{
+		Game.ToLobby();
+		int heroes = PlayerInfo.Shared.ownUnits.Count;
+		try
+		{
+			OpenShop();
+			GachaShopItem tile = DrawTile("GACHA_CHA_JEWEL_3");
+			Assert.Equal("30", tile.cost.text);
+			Assert.Equal("Three heroes", tile.itemName.text);
+			Buy(tile);
+			Assert.Equal(20, PlayerInfo.Shared.Jewels);
+			Assert.Equal(heroes + 3, PlayerInfo.Shared.ownUnits.Count);
+
+			// Each hero comes out of the short draw scene the player taps, the last one with the plain confirm.
+			foreach (string left in new[] { "2 left", "1 left", null })
+			{
+				Assert.True(Game.RunUntil(() => Top == PopupType.ShortGacha_A, 300));
+				Assert.True(Press(Popup<ShortGacha>().gameObject, "onPress"));
+				Assert.True(Game.RunUntil(() => Top == PopupType.UnitGachaConfirmUI, 600));
+				GachaGetConfirmUI hero = Popup<GachaGetConfirmUI>();
+				Assert.Equal("Knight", Field<tk2dTextMesh>(hero, "_name").text);
+				Assert.Equal("Three heroes", Field<tk2dTextMesh>(hero, "_title").text);
+				if (left != null)
+				{
+					Assert.Equal(left, Field<tk2dTextMesh>(hero, "timeleft").text);
+					Assert.True(Press(hero.gameObject, "tk2dEvent_Conseq_Confirm"));
+				}
+				else
+					Assert.True(Press(hero.gameObject, "tk2dEvent_Confirm"));
+			}
+			EngineHost.Run(30);
+			Assert.Equal(PopupType.Shop, Top);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshOwned();
+		}
+	}
+
+	[Fact]
+	public void Weapon_ten_draw_from_the_shop_shows_ten_weapons_then_the_bonus_one()
+	{
+		Game.ToLobby();
+		int weapons = PlayerInfo.Shared.ownWeapons.Count;
+		try
+		{
+			OpenShop();
+			Buy(DrawTile("GACHA_WEP_REPEAT10"));
+			Assert.Equal(10, PlayerInfo.Shared.Jewels);
+			Assert.Equal(weapons + 11, PlayerInfo.Shared.ownWeapons.Count);
+
+			// Each weapon comes out of its box; the tenth offers the bonus weapon.
+			WeaponGachaGetConfirmUI shown = null;
+			for (int draw = 1; draw <= 10; draw++)
+			{
+				shown = NextWeapon(shown);
+				Assert.Equal("Short Sword", Field<tk2dTextMesh>(shown, "_name").text);
+				if (draw < 10)
+				{
+					Assert.Equal((10 - draw) + " left", Field<tk2dTextMesh>(shown, "timeleft").text);
+					Assert.True(Press(shown.gameObject, "tk2dEvent_Conseq_Confirm"));
+				}
+			}
+			Assert.True(Press(shown.gameObject, "tk2dEvent_Bonus_Confirm"));
+			Assert.Equal("Bonus weapon", Field<tk2dTextMesh>(shown, "_title").text);
+			Assert.True(Press(shown.gameObject, "Exit"));
+			EngineHost.Run(30);
+			Assert.Null(Popup<WeaponGachaGetConfirmUI>());
+			Assert.Equal(PopupType.Shop, Top);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshOwned();
+		}
+	}
+
+	[Fact]
+	public void A_draw_the_player_cannot_pay_for_or_has_no_room_for_is_refused_before_anything_is_sent()
+	{
+		Game.ToLobby();
+		string url = Config.ServerUrl;
+		int heroMax = PlayerInfo.Shared.HeroMaxCount;
+		try
+		{
+			OpenShop();
+			int draws = 0;
+			using (CoreServer server = new CoreServer())
+			{
+				server.Answer = action =>
+				{
+					if (action == "buy_gacha") Interlocked.Increment(ref draws);
+					return StandIn(action);
+				};
+				Config.ServerUrl = server.Url;
+
+				PlayerInfo.Shared.Jewels = 29;
+				Buy(DrawTile("GACHA_CHA_JEWEL_3"));
+				Assert.Equal("Not enough jewels", CoreServer.OpenMessageBox().TitleStr);
+				CloseAll();
+				OpenShop();
+
+				// Three heroes more than the player may hold: the offer to expand comes first.
+				PlayerInfo.Shared.Jewels = 50;
+				PlayerInfo.Shared.HeroMaxCount = PlayerInfo.Shared.ownUnits.Count + 2;
+				Buy(DrawTile("GACHA_CHA_JEWEL_3"));
+				Assert.True(Game.RunUntil(() => Top == PopupType.ConseqMaxLimitUI, 60));
+				Assert.Equal("Too many heroes", Field<tk2dTextMesh>(Popup<ConseqMaxLimitUI>(), "_txtTitle").text);
+
+				EngineHost.Run(30);
+				Assert.Equal(0, draws);
+				Assert.Equal(50, PlayerInfo.Shared.Jewels);
+			}
+		}
+		finally
+		{
+			Config.ServerUrl = url;
+			PlayerInfo.Shared.HeroMaxCount = heroMax;
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	static void OpenShop()
+	{
+		Lobby("tk2dEvent_Shop");
+		Assert.True(Game.RunUntil(() => Top == PopupType.Shop, 300));
+		EngineHost.Run(5);
+	}
+
+	static GachaShopItem DrawTile(string id)
+	{
+		return UnityEngine.Object.FindObjectsOfType<GachaShopItem>().Single(i => i.gameObject.activeInHierarchy && i.data != null && i.data.Keyname == id);
+	}
+
+	/// <summary>Presses the draw tile and confirms the purchase, as the player does.</summary>
+	static void Buy(GachaShopItem tile)
+	{
+		Assert.True(Press(tile.gameObject, "BuyItem"));
+		Assert.Equal(PopupType.ShopConfirm, Top);
+		Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
+		EngineHost.Run(30);
+	}
+
+	/// <summary>The weapon result that opens after the one shown (a new popup each draw).</summary>
+	static WeaponGachaGetConfirmUI NextWeapon(WeaponGachaGetConfirmUI shown)
+	{
+		WeaponGachaGetConfirmUI next = null;
+		Assert.True(Game.RunUntil(() => (next = Popup<WeaponGachaGetConfirmUI>()) != null && next != shown && next.gameObject.activeInHierarchy, 300));
+		return next;
+	}
+
+	/// <summary>The player's data, heroes and weapons read from the server again, as the game does at login.</summary>
+	static void RefreshOwned()
+	{
+		RefreshPlayerInfo();
+		int left = 2;
+		NetCommunicator.NewRequest("get_playercharall", NetHelper.PlayerIdParam, "playerdata", null, res => left--).Call(true);
+		NetCommunicator.NewRequest("get_playerweaponall", NetHelper.PlayerIdParam, "playerdata", null, res => left--).Call(true);
+		Assert.True(Game.RunUntil(() => left == 0, 300));
+	}
+
 	// ---- Attendance
 
 	[Fact]
