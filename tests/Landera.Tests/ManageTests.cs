@@ -1,0 +1,107 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The roster and equipment screens reached from the lobby: heroes, forge, runes, wardrobe,
+/// collections, library, cutscene review, the sister room and the lobby's own moves.
+/// </summary>
+[Collection("game")]
+public class ManageTests
+{
+	readonly Game _game;
+
+	public ManageTests(Game game) { _game = game; }
+
+	/// <summary>Back in the lobby with no screen open.</summary>
+	static void AtLobby()
+	{
+		Game.ToLobby();
+		PopupUIManager.Shared.AllExitPopup();
+		Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && !LobbyUIManager.Shared.IsMove, 300));
+	}
+
+	/// <summary>Presses a button of the screen: the item sends its click message to the target, as the view's button does.</summary>
+	static void Press(Component target, string method)
+	{
+		GameObject button = new GameObject("button");
+		tk2dUIItem item = button.AddComponent<tk2dUIItem>();
+		item.sendMessageTarget = target.gameObject;
+		item.SendMessageOnClickMethodName = method;
+		Assert.True(item.SimulateClick(), method + " takes no input");
+		Object.Destroy(button);
+	}
+
+	/// <summary>Runs frames until the screen of that type is on top; returns its controller.</summary>
+	static T Opened<T>(PopupType type) where T : Component
+	{
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == type), type + " is not on top");
+		EngineHost.Run(5);
+		return PopupUIManager.Shared.PopupPool[type].GetComponent<T>();
+	}
+
+	static T[] Shown<T>(Component screen) where T : Component
+	{
+		return screen.GetComponentsInChildren<T>().Where(c => c.gameObject.activeInHierarchy).ToArray();
+	}
+
+	[Fact]
+	public void UnitManage_lists_the_owned_heroes()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
+		PartyManageUIManager party = Opened<PartyManageUIManager>(PopupType.Party);
+
+		string[] keys = Shown<PartyLayoutItem>(party).Where(i => i.UnitDefinition != null).Select(i => i.UnitDefinition.key).ToArray();
+		Assert.Equal(new[] { "u_1", "u_2" }, keys.OrderBy(k => k).ToArray());
+		Assert.EndsWith("2/50", party.GetComponentsInChildren<tk2dTextMesh>(true).First(t => t.name == "txtOwnUnitCount").text);
+	}
+
+	[Fact]
+	public void WeaponManage_lists_the_heroes_and_their_weapons()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
+		WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+
+		Assert.Equal(new[] { "u_1", "u_2" }, Shown<WeaponUI_UnitView>(forge).Select(v => v.Def.key).OrderBy(k => k).ToArray());
+		Assert.Equal(new[] { "w_1", "w_2" }, Shown<WeaponUI_WeaponView>(forge).Where(v => !v.IsIncrease).Select(v => v.Def.keyname).OrderBy(k => k).ToArray());
+		Assert.Equal("2/50", forge.GetComponentsInChildren<tk2dTextMesh>(true).First(t => t.name == "_txtItemCount").text);
+	}
+
+	[Fact]
+	public void Rune_lists_the_heroes_who_learn_runes_and_their_class_runes()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_Rune");
+		RuneUIController book = Opened<RuneUIController>(PopupType.Rune);
+
+		// Only heroes above grade 2 learn runes: the grade 3 knight, not the grade 1 one.
+		Assert.Equal(new[] { "u_2" }, Shown<Rune_UnitView>(book).Select(v => v.Def.key).ToArray());
+		Assert.Equal(new[] { "WA_NORMAL_BASH_1" }, Shown<Rune_ItemView>(book).Select(v => v.Def.Id).ToArray());
+	}
+
+	[Fact]
+	public void Dictionary_shows_every_hero_and_unlocks_the_collected_ones()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_Dictionary");
+		CollectionUIManager collection = Opened<CollectionUIManager>(PopupType.CollectionUI);
+
+		CollectionUnitButton[] units = Shown<CollectionUnitButton>(collection);
+		Assert.Equal(new[] { "cha_knight", "cha_knight_3" }, units.Select(u => u.CharDefinition.keyname).OrderBy(k => k).ToArray());
+		Assert.EndsWith("1/2", collection.txtUnitCount.text);
+	}
+
+	[Fact]
+	public void WeaponDictionary_shows_the_hero_weapons_and_unlocks_the_collected_ones()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_WeaponDictionary");
+		WeaponCollectionUIManager collection = Opened<WeaponCollectionUIManager>(PopupType.WeaponCollectionUI);
+
+		Assert.Equal(new[] { "wpn_sword_01" }, collection.collectedWeaponIDList.ToArray());
+		Assert.Equal(new[] { "wpn_sword_01" }, Shown<WeaponCollectionButton>(collection).Select(b => b.Definition.keyname).ToArray());
+	}
+}
