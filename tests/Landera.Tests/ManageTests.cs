@@ -104,4 +104,49 @@ public class ManageTests
 		Assert.Equal(new[] { "wpn_sword_01" }, collection.collectedWeaponIDList.ToArray());
 		Assert.Equal(new[] { "wpn_sword_01" }, Shown<WeaponCollectionButton>(collection).Select(b => b.Definition.keyname).ToArray());
 	}
+
+	[Fact]
+	public void Library_lists_its_books_and_a_book_opens_its_collection()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_Library");
+		LibraryUIController library = Opened<LibraryUIController>(PopupType.Library);
+
+		LibraryUIItem[] books = Shown<LibraryUIItem>(library);
+		Assert.Equal(3, books.Length);
+		Press(books[0], "tk2dEvent_OnClick");
+		Opened<CollectionUIManager>(PopupType.CollectionUI);
+	}
+
+	[Fact]
+	public void CutsceneReview_lists_the_chapters_and_a_chapter_opens_its_cutscenes()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_CutsceneReview");
+		CutsceneCollectionUI review = Opened<CutsceneCollectionUI>(PopupType.CutsceneCollectionUI);
+
+		CutsceneCollectionItem[] chapters = Shown<CutsceneCollectionItem>(review);
+		Assert.Single(chapters);
+		Press(chapters[0], "tk2dEvent_OnClick");
+		Assert.True(Game.RunUntil(() => Shown<CutsceneCollectionInnerItem>(review).Length == 1, 300));
+		Assert.Equal("viewer_ep1_ch1", Shown<CutsceneCollectionInnerItem>(review)[0].Def.ID);
+	}
+
+	[Fact]
+	public void SisterRoom_shows_the_goddesses_and_another_one_joins()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_SisterRoom");
+		SisterRoomController room = Opened<SisterRoomController>(PopupType.SisterRoom);
+
+		Dictionary<string, SisterView> views = Shown<SisterView>(room).ToDictionary(v => v.Def.Id);
+		Assert.Equal(SisterView.ETYPE.Selected, views["SIS_SPRING"].Type);
+		Assert.Equal(SisterView.ETYPE.Unlocked, views["SIS_SUMMER"].Type);
+
+		Press(views["SIS_SUMMER"], "OnClick");
+		Press(room.GetComponentInChildren<SisterViewController>(), "SendSetSister");
+		Assert.True(Game.RunUntil(() => views["SIS_SUMMER"].Type == SisterView.ETYPE.Selected, 300));
+		Assert.Equal(SisterView.ETYPE.Unlocked, views["SIS_SPRING"].Type);
+		Assert.Equal("ps_2", PlayerInfo.Shared.partyPreset[PlayerInfo.Shared.PresetIndex].SisterID);
+	}
 }
