@@ -149,4 +149,25 @@ public class ManageTests
 		Assert.Equal(SisterView.ETYPE.Unlocked, views["SIS_SPRING"].Type);
 		Assert.Equal("ps_2", PlayerInfo.Shared.partyPreset[PlayerInfo.Shared.PresetIndex].SisterID);
 	}
+
+	[Fact]
+	public void CostumeManage_lists_the_costumes_and_a_hero_wears_one()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_CostumeManage");
+		CostumeManageUI wardrobe = Opened<CostumeManageUI>(PopupType.CostumeManageUI);
+
+		CostumeInfo[] costumes = Shown<CostumeInfo>(wardrobe);
+		Assert.Equal(new[] { "c_1" }, costumes.Select(c => c.Definition.ID).ToArray());
+		Press(costumes[0], "OnClick");
+
+		// Only the heroes the costume fits are offered.
+		CostumeWearableCharItem[] heroes = Shown<CostumeWearableCharItem>(wardrobe).Where(h => h.Definition != null).ToArray();
+		Assert.Equal(new[] { "u_1" }, heroes.Select(h => h.Definition.key).ToArray());
+		Press(heroes[0], "OnClick");
+		Press(wardrobe, "tk2dEvent_Eqiup");
+
+		Assert.True(Game.RunUntil(() => heroes[0].IsWearing, 300));
+		Assert.Equal("c_1", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_1").costumeKey);
+	}
 }
