@@ -19,7 +19,7 @@ public class ManageTests
 	{
 		Game.ToLobby();
 		PopupUIManager.Shared.AllExitPopup();
-		Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && !LobbyUIManager.Shared.IsMove, 300));
+		Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && !LobbyUIManager.Shared.IsMove && tk2dUIManager.Instance.InputEnabled, 300), "the lobby takes no input");
 	}
 
 	/// <summary>Presses a button of the screen: the item sends its click message to the target, as the view's button does.</summary>
@@ -56,6 +56,34 @@ public class ManageTests
 		string[] keys = Shown<PartyLayoutItem>(party).Where(i => i.UnitDefinition != null).Select(i => i.UnitDefinition.key).ToArray();
 		Assert.Equal(new[] { "u_1", "u_2" }, keys.OrderBy(k => k).ToArray());
 		Assert.EndsWith("2/50", party.GetComponentsInChildren<tk2dTextMesh>(true).First(t => t.name == "txtOwnUnitCount").text);
+	}
+
+	/// <summary>The hero list, then the detail of one hero (the tile pressed).</summary>
+	static UnitInfo OpenHeroDetail(string unitKey)
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
+		PartyManageUIManager party = Opened<PartyManageUIManager>(PopupType.Party);
+		Press(Shown<PartyLayoutItem>(party).First(i => i.UnitDefinition != null && i.UnitDefinition.key == unitKey), "OnClick");
+		return Opened<UnitInfo>(PopupType.UnitInfo);
+	}
+
+	static string Text(Component screen, string name)
+	{
+		return screen.GetComponentsInChildren<tk2dTextMesh>(true).First(t => t.name == name).text;
+	}
+
+	[Fact]
+	public void A_hero_detail_shows_the_hero_and_refuses_an_upgrade_before_max_level_and_training()
+	{
+		UnitInfo detail = OpenHeroDetail("u_2");
+		Assert.Equal("Veteran Knight", Text(detail, "txtUnitName"));
+		Assert.Equal("0/100", Text(detail, "txtExp"));
+
+		// Level 1 of 40 and training 0 of 5: the game explains instead of opening the upgrade.
+		Press(detail, "tk2dEvent_Upgrade");
+		Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage);
+		Assert.False(PopupUIManager.Shared.PopupPool.ContainsKey(PopupType.UnitUpgradeUI) && PopupUIManager.Shared.PopupPool[PopupType.UnitUpgradeUI] != null);
 	}
 
 	[Fact]
@@ -128,7 +156,7 @@ public class ManageTests
 		CutsceneCollectionItem[] chapters = Shown<CutsceneCollectionItem>(review);
 		Assert.Single(chapters);
 		Press(chapters[0], "tk2dEvent_OnClick");
-		Assert.True(Game.RunUntil(() => Shown<CutsceneCollectionInnerItem>(review).Length == 1, 300));
+		Assert.True(Game.RunUntil(() => Shown<CutsceneCollectionInnerItem>(review).Length == 1 && tk2dUIManager.Instance.InputEnabled, 300));
 		Assert.Equal("viewer_ep1_ch1", Shown<CutsceneCollectionInnerItem>(review)[0].Def.ID);
 	}
 
