@@ -99,6 +99,25 @@ public class ManageTests
 	}
 
 	[Fact]
+	public void WeaponManage_equips_the_opened_weapon_on_the_picked_hero()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
+		WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+
+		Press(Shown<WeaponUI_UnitView>(forge).First(v => v.Def.key == "u_2"), "OnSelect");
+		WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_1");
+		Assert.True(sword.IsEquipable);
+		Press(sword, "OnSelect");
+		Assert.True(sword.IsOn);
+		Press(sword, "OnEquip");
+
+		// The server moves the sword to the veteran knight; the forge shows the new holder.
+		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == "u_2").weaponKey == "w_1", 300));
+		Assert.Equal("u_2", sword.OwnedUnitDef.key);
+	}
+
+	[Fact]
 	public void Rune_lists_the_heroes_who_learn_runes_and_their_class_runes()
 	{
 		AtLobby();
