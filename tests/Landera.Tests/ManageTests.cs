@@ -118,6 +118,24 @@ public class ManageTests
 	}
 
 	[Fact]
+	public void WeaponManage_ring_tab_lists_the_rings_and_appraises_one()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
+		WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+		Press(forge, "tk2dEvent_Ring");
+
+		WeaponUI_RingView ring = Shown<WeaponUI_RingView>(forge).Single(v => !v.IsIncrease);
+		Assert.Equal("r_1", ring.Def.keyname);
+		Assert.False(ring.Def.IsAppraise);
+		Press(ring, "OnSelect");
+		Press(ring, "OnAppraise");
+
+		Assert.True(Game.RunUntil(() => ring.Def.IsAppraise, 300));
+		Assert.True(PlayerInfo.Shared.ownRings.Single(r => r.keyname == "r_1").IsAppraise);
+	}
+
+	[Fact]
 	public void Rune_lists_the_heroes_who_learn_runes_and_their_class_runes()
 	{
 		AtLobby();
