@@ -16,8 +16,8 @@ public static class Scenes
 		{ GlobalSceneManager.kLOADER_SCENE_NAME, new[] { "LoaderSceneController" } },
 		{ "title", new[] { "SceneSharedObjectManager", "ResourceManager", "TitleSceneController", "tmBG: MeshRenderer", "tapToStart: BoxCollider" } },
 		{ "UI_Home", new[] {
-			"SceneSharedObjectManager", "ResourceManager", "PlayerInfoBar", "BakeryManager", "QuestUIController", "LobbyUIManager",
-			"btnGroup: TweenPosition", "btnStage: TweenPosition", "setting: TweenPosition", "startBtn: TweenPosition", "townBtn: TweenPosition",
+			"SceneSharedObjectManager", "ResourceManager", "BakeryManager", "QuestUIController", "LobbyUIManager",
+			"playerInfoBar: PlayerInfoBar", "btnGroup: TweenPosition", "btnStage: TweenPosition", "setting: TweenPosition", "startBtn: TweenPosition", "townBtn: TweenPosition",
 			"positions2/2_btn_Rune/Ani_RuneBook: tk2dUISpriteAnimator", "positions2/2_btn_Rune/fx_RUNE: Animation",
 			"Quest_Guide: SimpleTargetFinder _key=Quest_Guide _target=Quest_Guide",
 			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide" } },
