@@ -17,7 +17,8 @@ public static class Scenes
 		{ "title", new[] { "SceneSharedObjectManager", "ResourceManager", "TitleSceneController", "tmBG: MeshRenderer", "tapToStart: BoxCollider" } },
 		{ "UI_Home", new[] {
 			"SceneSharedObjectManager", "ResourceManager", "BakeryManager", "QuestUIController", "LobbyUIManager",
-			"playerInfoBar: PlayerInfoBar", "btnGroup: TweenPosition", "btnStage: TweenPosition", "setting: TweenPosition", "startBtn: TweenPosition", "townBtn: TweenPosition",
+			"playerInfoBar: PlayerInfoBar", "playerInfoBar/btnGroup: TweenPosition", "playerInfoBar/btnStage: TweenPosition", "playerInfoBar/setting: TweenPosition",
+			"playerInfoBar/startBtn: TweenPosition", "playerInfoBar/townBtn: TweenPosition",
 			"positions2/2_btn_Rune/Ani_RuneBook: tk2dUISpriteAnimator", "positions2/2_btn_Rune/fx_RUNE: Animation",
 			"Quest_Guide: SimpleTargetFinder _key=Quest_Guide _target=Quest_Guide",
 			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide" } },
