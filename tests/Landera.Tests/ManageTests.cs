@@ -8,11 +8,19 @@ using Xunit;
 /// collections, library, cutscene review, the sister room and the lobby's own moves.
 /// </summary>
 [Collection("game")]
-public class ManageTests
+public class ManageTests : System.IDisposable
 {
 	readonly Game _game;
 
 	public ManageTests(Game game) { _game = game; }
+
+	/// <summary>Each test closes what it opened: the screens are closed and the lobby left idle.</summary>
+	public void Dispose()
+	{
+		if (PopupUIManager.Shared == null) return;
+		PopupUIManager.Shared.AllExitPopup();
+		Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
+	}
 
 	/// <summary>Back in the lobby with no screen open.</summary>
 	static void AtLobby()
