@@ -243,4 +243,30 @@ public class ManageTests : System.IDisposable
 		Assert.True(Game.RunUntil(() => heroes[0].IsWearing, 300));
 		Assert.Equal("c_1", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_1").costumeKey);
 	}
+
+	[Fact]
+	public void Alliance_and_town_buttons_move_the_lobby_street_to_the_rune_and_party_places()
+	{
+		AtLobby();
+		Transform[] places = LobbyUIManager.Shared.Positions;
+		Transform rune = places[(int)LobbyUIManager.LobbyState.Rune], party = places[(int)LobbyUIManager.LobbyState.Party];
+		Vector3 runeAt = rune.localPosition, partyAt = party.localPosition;
+		// Where the scene lays the two places out along the street; the street eases in and stops within a step.
+		rune.localPosition = new Vector3(-600f, 0f, 0f);
+		party.localPosition = new Vector3(300f, 0f, 0f);
+		try
+		{
+			Press(LobbyUIManager.Shared, "tk2dEvent_Alience");
+			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && Mathf.Abs(LobbyUIManager.Shared.CastleObject.position.x - 600f) < 5f, 600));
+			Press(LobbyUIManager.Shared, "tk2dEvent_GoToTown");
+			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && Mathf.Abs(LobbyUIManager.Shared.CastleObject.position.x + 300f) < 5f, 600));
+		}
+		finally
+		{
+			rune.localPosition = runeAt;
+			party.localPosition = partyAt;
+			LobbyUIManager.Shared.MoveGrid(LobbyUIManager.LobbyState.Party, null);
+			Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 600);
+		}
+	}
 }
