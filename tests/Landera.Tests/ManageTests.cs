@@ -95,6 +95,30 @@ public class ManageTests : System.IDisposable
 	}
 
 	[Fact]
+	public void Preset_editor_adds_a_hero_to_a_named_party_and_saves_it_after_the_short_party_warning()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
+		PartyManageUIManager party = Opened<PartyManageUIManager>(PopupType.Party);
+		Press(party, "OnOpenPreset");
+		PresetEditorUI editor = Opened<PresetEditorUI>(PopupType.PresetEditorUI);
+
+		PresetEditorPresetItem teamA = Shown<PresetEditorPresetItem>(editor).Single(p => p.PresetDef != null);
+		Assert.Equal("Team A", teamA.PresetDef.Name);
+		Assert.Contains("u_1", teamA.PresetDef.PartyIDList);
+
+		Press(Shown<PresetEditorUnitItem>(editor).First(u => u.UnitDef != null && u.UnitDef.key == "u_2"), "BtnSelect");
+		Assert.Contains("u_2", teamA.PresetDef.PartyIDList);
+		Assert.True(teamA.PresetDef.IsChangePreset);
+
+		// Two heroes of three: the editor asks before it saves.
+		Press(editor, "BtnConfirm");
+		Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).ForceOK();
+		Assert.True(Game.RunUntil(() => !teamA.PresetDef.IsChangePreset, 300));
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() != PopupType.PresetEditorUI, 60));
+	}
+
+	[Fact]
 	public void WeaponManage_lists_the_heroes_and_their_weapons()
 	{
 		AtLobby();
