@@ -95,6 +95,29 @@ public class ManageTests : System.IDisposable
 	}
 
 	[Fact]
+	public void Training_feeds_a_bread_to_the_hero_and_the_hero_reaches_the_next_step()
+	{
+		UnitInfo detail = OpenHeroDetail("u_2");
+		Press(detail, "tk2dEvent_Trainning");
+		UnitTrainUIManager training = Opened<UnitTrainUIManager>(PopupType.UnitTraining);
+		Assert.Equal("0/50", training.txtExp.text);
+
+		WeaponItem_UnitTrain bread = Shown<WeaponItem_UnitTrain>(training).Single(b => b.breadDefinition != null);
+		Assert.Equal("b_1", bread.breadDefinition.keyname);
+		Press(bread, "tk2dEvent_Select");
+		// The bread's 60 points fill the first step (50); a grade 1 bread costs a grade 3 hero 100 gold.
+		Assert.Equal("60/50", training.txtExp.text);
+		Assert.Equal("100", training.txtTrainCost.text);
+
+		Press(training, "tk2dEvent_StartTraining");
+		TrainConfirmUI result = Opened<TrainConfirmUI>(PopupType.TrainConfirmUI);
+		Assert.Equal(1, PlayerInfo.Shared.ownUnits.First(u => u.key == "u_2").trainingStep);
+		Assert.DoesNotContain(PlayerInfo.Shared.ownBreads, b => b.keyname == "b_1");
+		Press(result, "tk2dEvent_Confirm");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.UnitTraining, 120));
+	}
+
+	[Fact]
 	public void Preset_editor_adds_a_hero_to_a_named_party_and_saves_it_after_the_short_party_warning()
 	{
 		AtLobby();
