@@ -118,6 +118,30 @@ public class ManageTests : System.IDisposable
 	}
 
 	[Fact]
+	public void Add_stat_refuses_an_empty_slot_then_feeds_a_stat_stone_to_the_hero()
+	{
+		UnitInfo detail = OpenHeroDetail("u_2");
+		Press(detail, "tk2dEvent_OverStat");
+		UnitOverStatUI addStat = Opened<UnitOverStatUI>(PopupType.UnitOverStatUI);
+		Assert.Equal("0/30", Text(addStat.GetComponentsInChildren<OverStatProgressControl>().First(c => c.name == "_statAtk"), "_txtValue"));
+
+		// Nothing in the slots: the game asks for a stone instead of sending anything.
+		Press(addStat, "tk2dEvent_Use");
+		Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).ForceOK();
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.UnitOverStatUI, 60));
+
+		UnitOverStatUIItem stone = Shown<UnitOverStatUIItem>(addStat).Single();
+		Press(stone, "tk2dEvent_Select");
+		Press(addStat, "tk2dEvent_Use");
+		// The server raises the knight's attack by the stone's 3 points; the bars show it once the screen is idle again.
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && PlayerInfo.Shared.ownUnits.First(u => u.key == "u_2").AddStatKey == "ast_u_2", 600));
+		Assert.Equal("3/30", Text(addStat.GetComponentsInChildren<OverStatProgressControl>().First(c => c.name == "_statAtk"), "_txtValue"));
+		// The stone is used up.
+		Assert.Null(LocalDatabase.Shared.GetDefinition<AddStatItemData>("as_1"));
+		Assert.DoesNotContain(Shown<UnitOverStatUIItem>(addStat), i => i.ItemData != null && i.ItemData.GetDefinitionKeyName() == "as_1");
+	}
+
+	[Fact]
 	public void Preset_editor_adds_a_hero_to_a_named_party_and_saves_it_after_the_short_party_warning()
 	{
 		AtLobby();
