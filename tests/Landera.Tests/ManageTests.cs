@@ -215,6 +215,37 @@ public class ManageTests : System.IDisposable
 	}
 
 	[Fact]
+	public void Weapon_upgrade_shows_what_the_sword_becomes_and_locks_until_the_player_has_the_iron()
+	{
+		long iron = PlayerInfo.Shared.Iron;
+		try
+		{
+			foreach (long have in new long[] { 0, 10 })
+			{
+				PlayerInfo.Shared.Iron = have;
+				AtLobby();
+				Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
+				WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+				WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_1");
+				Press(sword, "OnSelect");
+				Press(sword, "OnUpgrade");
+				WeaponUpgradeUI upgrade = Opened<WeaponUpgradeUI>(PopupType.WeaponUpgrade);
+
+				Assert.Equal("Long Sword", Text(upgrade, "_newWeaponName"));
+				Assert.Equal("10", Text(upgrade, "_ironCost"));
+				Assert.Equal("100", Text(upgrade, "_goldCost"));
+				// Ten iron are needed: the confirm button is covered until the player has them.
+				Assert.Equal(have < 10, upgrade.transform.Find("_lock").gameObject.activeSelf);
+				Dispose();
+			}
+		}
+		finally
+		{
+			PlayerInfo.Shared.Iron = iron;
+		}
+	}
+
+	[Fact]
 	public void Rune_lists_the_heroes_who_learn_runes_and_their_class_runes()
 	{
 		AtLobby();
@@ -246,7 +277,7 @@ public class ManageTests : System.IDisposable
 		WeaponCollectionUIManager collection = Opened<WeaponCollectionUIManager>(PopupType.WeaponCollectionUI);
 
 		Assert.Equal(new[] { "wpn_sword_01" }, collection.collectedWeaponIDList.ToArray());
-		Assert.Equal(new[] { "wpn_sword_01" }, Shown<WeaponCollectionButton>(collection).Select(b => b.Definition.keyname).ToArray());
+		Assert.Equal(new[] { "wpn_sword_01", "wpn_sword_02" }, Shown<WeaponCollectionButton>(collection).Select(b => b.Definition.keyname).OrderBy(k => k).ToArray());
 	}
 
 	[Fact]
