@@ -246,6 +246,31 @@ public class ManageTests : System.IDisposable
 	}
 
 	[Fact]
+	public void Option_convert_cost_grows_with_each_convert_to_its_cap_and_only_a_capped_slot_offers_the_reset()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
+		WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+		WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_2");
+		Press(sword, "OnSelect");
+		Press(sword, "OnRemodel");
+		RemodelUI remodel = Opened<RemodelUI>(PopupType.RemodelUI);
+
+		// Slot 1 was converted 3 times: 100 + 3 x 50 = 250, capped at 200. Slot 2 never: 100.
+		Transform slot1 = remodel.transform.Find("_remodelInfo1"), slot2 = remodel.transform.Find("_remodelInfo2");
+		Assert.Equal("200", Text(slot1, "_cost"));
+		Assert.Equal("100", Text(slot2, "_cost"));
+		Assert.True(slot1.Find("_weaponConvertCostReset").gameObject.activeSelf);
+		Assert.False(slot2.Find("_weaponConvertCostReset").gameObject.activeSelf);
+
+		Press(slot1.GetComponent<RemodelUIView>(), "OnReset");
+		WeaponInitUI reset = Opened<WeaponInitUI>(PopupType.WeaponInitUI);
+		Assert.Equal("200", Text(reset, "_before"));
+		Assert.Equal("100", Text(reset, "_after"));
+		Assert.Equal("20", Text(reset, "_cost"));
+	}
+
+	[Fact]
 	public void Rune_lists_the_heroes_who_learn_runes_and_their_class_runes()
 	{
 		AtLobby();
