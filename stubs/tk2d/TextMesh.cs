@@ -8,7 +8,16 @@ using UnityEngine;
 public class tk2dFontData : MonoBehaviour
 {
 	public Material materialInst;
-	public tk2dFontData inst;
+
+	/// <summary>The font ready for use: itself, with its material instance made (a blank material).</summary>
+	public tk2dFontData inst
+	{
+		get
+		{
+			if (materialInst == null) materialInst = new Material((Shader)null);
+			return this;
+		}
+	}
 }
 
 [RequireComponent(typeof(MeshRenderer))]
