@@ -32,9 +32,11 @@ namespace UnityEngine
 
 		// ---- messages by name
 
-		static MethodInfo FindMethod(Type type, string name, bool oneArg)
+		// A method taking one parameter is chosen only when the value sent fits it (a button sends itself, so an
+		// overload taking another type is passed over for the one taking nothing).
+		static MethodInfo FindMethod(Type type, string name, bool oneArg, object value = null)
 		{
-			string key = type.AssemblyQualifiedName + ":" + name + (oneArg ? ":1" : ":0");
+			string key = type.AssemblyQualifiedName + ":" + name + (oneArg ? ":1" : ":0") + (value == null ? "" : ":" + value.GetType().FullName);
 			MethodInfo found;
 			if (Methods.TryGetValue(key, out found)) return found;
 			for (Type t = type; t != null && found == null; t = t.BaseType)
@@ -44,7 +46,7 @@ namespace UnityEngine
 					if (m.Name != name || m.IsGenericMethodDefinition) continue;
 					int n = m.GetParameters().Length;
 					if (n == 0 && found == null) found = m;
-					if (n == 1 && oneArg)
+					if (n == 1 && oneArg && (value == null || m.GetParameters()[0].ParameterType.IsInstanceOfType(value)))
 					{
 						found = m;
 						break;
@@ -90,7 +92,7 @@ namespace UnityEngine
 			foreach (Component c in go._components.ToArray())
 			{
 				if (!(c is MonoBehaviour) || c._destroyed) continue;
-				MethodInfo m = FindMethod(c.GetType(), name, true);
+				MethodInfo m = FindMethod(c.GetType(), name, true, value);
 				if (m == null) continue;
 				received = true;
 				Call(c, m, value);
@@ -438,7 +440,7 @@ namespace UnityEngine
 
 		internal static IEnumerator CallRoutine(MonoBehaviour mb, string methodName, object value)
 		{
-			MethodInfo m = FindMethod(mb.GetType(), methodName, value != null);
+			MethodInfo m = FindMethod(mb.GetType(), methodName, value != null, value);
 			if (m == null)
 			{
 				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
