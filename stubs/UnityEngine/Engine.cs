@@ -1,5 +1,5 @@
 // Stand-in for Unity's player loop: keeps the live objects and behaviours, calls their messages by name,
-// steps coroutines and Invokes, destroys, copies (Instantiate) and loads scenes. EngineHost drives it.
+// steps coroutines, Invokes and the physics triggers (Triggers), destroys, copies (Instantiate) and loads scenes. EngineHost drives it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -547,6 +547,7 @@ namespace UnityEngine
 			{
 				RunStarts();
 				RunInvokes();
+				Triggers.Step();
 				RunMessage("Update");
 				RunCoroutines(false);
 				RunMessage("LateUpdate");
@@ -587,6 +588,7 @@ namespace UnityEngine
 			Behaviours.Clear();
 			Coroutines.Clear();
 			Invokes.Clear();
+			Triggers.Reset();
 			PendingDestroy.Clear();
 			PendingScene = null;
 			PendingSceneOp = null;
