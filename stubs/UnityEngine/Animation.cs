@@ -1,6 +1,6 @@
 // Stand-in for Unity's legacy Animation component, AnimationState and AnimationClip: nothing is
 // animated; the component keeps a state for each clip added, and Play/CrossFade/Stop record which
-// one is playing.
+// one is playing. A model's clips are named in its prefab text: "clips=name:seconds,name:seconds".
 namespace UnityEngine
 {
 	public enum PlayMode { StopAll }
@@ -60,8 +60,25 @@ namespace UnityEngine
 			return _states.ToArray().GetEnumerator();
 		}
 
+		// The clips of the model the component sits on, as its prefab text names them; each gets its
+		// state the first time the states are asked for.
+		[SerializeField] string clips;
+
 		void AddDefaultClip()
 		{
+			if (clips != null)
+			{
+				string named = clips;
+				clips = null;
+				foreach (string entry in named.Split(','))
+				{
+					string[] parts = entry.Split(':');
+					AnimationClip c = new AnimationClip();
+					c.name = parts[0];
+					c.length = float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture);
+					AddClip(c, c.name);
+				}
+			}
 			if (clip != null && Find(clip.name) == null) AddClip(clip, clip.name);
 		}
 
