@@ -8,7 +8,8 @@ namespace UnityEngine
 	// is the renderer's own.
 	public class Renderer : Component
 	{
-		Material[] _materials = { new Material((Shader)null) };
+		// A renderer of a view has its material, and a material its shader.
+		Material[] _materials = { new Material(Shader.Find("Diffuse")) };
 
 		public bool enabled = true;
 		public Bounds bounds;
@@ -36,7 +37,7 @@ namespace UnityEngine
 				Material shared = sharedMaterial;
 				if (shared == null || shared._owner != this)
 				{
-					Material own = shared != null ? new Material(shared) : new Material((Shader)null);
+					Material own = shared != null ? new Material(shared) : new Material(Shader.Find("Diffuse"));
 					own._owner = this;
 					sharedMaterial = own;
 				}
