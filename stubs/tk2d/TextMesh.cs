@@ -40,7 +40,8 @@ public class tk2dTextMesh : MonoBehaviour
 	}
 
 	[SerializeField] private string _text = "";
-	public tk2dFontData font;
+	/// <summary>A text mesh of a view has its font set: the shared font once it is ready.</summary>
+	public tk2dFontData font = FontData;
 	public Color color = Color.white;
 	public Color color2 = Color.white;
 	public bool useGradient;
