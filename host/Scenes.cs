@@ -19,15 +19,35 @@ public static class Scenes
 			"SceneSharedObjectManager", "ResourceManager", "PlayerInfoBar", "BakeryManager", "QuestUIController", "LobbyUIManager",
 			"btnGroup: TweenPosition", "btnStage: TweenPosition", "setting: TweenPosition", "startBtn: TweenPosition", "townBtn: TweenPosition",
 			"positions2/2_btn_Rune/Ani_RuneBook: tk2dUISpriteAnimator", "positions2/2_btn_Rune/fx_RUNE: Animation",
+			"party: LobbyPartyGroup lobby=.",
+			"blackCurtainAnim: BoxCollider", "blackCurtainAnim: TweenAlpha _enabled=false eventReceiver=. callWhenFinished=EndStartAnim",
 			"Quest_Guide: SimpleTargetFinder _key=Quest_Guide _target=Quest_Guide",
 			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide" } },
-		{ "battle", new[] { "BattleSceneController" } },
+		{ "battle", new[] {
+			"SceneSharedObjectManager", "ResourceManager", "BattleSceneController", "BattleWorldManager", "SisterSkillHandler",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
+			"BattleUI: BattleUiManager", "BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI", "BattleUI/tmTopUI/EnemyInfo: EnemyInfoUIController go_buffs=BattleUI/tmTopUI/EnemyInfo/ATK,BattleUI/tmTopUI/EnemyInfo/DEF,BattleUI/tmTopUI/EnemyInfo/SPD",
+			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
+			"BattleUI/tmTopUI/EnemyInfo/ATK: Transform", "BattleUI/tmTopUI/EnemyInfo/DEF: Transform", "BattleUI/tmTopUI/EnemyInfo/SPD: Transform",
+			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite",
+			"BattleResult: BattleResultUIManager", "BattleResult/stageStateTxtHelper: tk2dTextBoxHelper",
+			"BattleResult/resultUnits0: ResultUnitInfo unit=-", "BattleResult/resultUnits1: ResultUnitInfo unit=-", "BattleResult/resultUnits2: ResultUnitInfo unit=-",
+			"BattleResult/bg: tk2dUIItem sendMessageTarget=BattleResult SendMessageOnClickMethodName=BGClickEvent",
+			"BattleResult/btnLobby: tk2dUIItem sendMessageTarget=BattleResult SendMessageOnClickMethodName=tk2dEvent_GoToLobby",
+			"BattleResult/btnNextStage: tk2dUIItem sendMessageTarget=BattleResult SendMessageOnClickMethodName=tk2dEvent_NextStage",
+			"BattleResult/btnRestart: tk2dUIItem sendMessageTarget=BattleResult SendMessageOnClickMethodName=tk2dEvent_Restart" } },
 		{ "pvp", new[] { "PvPSceneController" } },
 		{ "rpvp", new[] { "RPvPSceneController" } },
 		{ "Raid", new[] { "RaidSceneController" } },
 		{ "Practice", new[] { "PracticeSceneController" } },
 		{ "Soul", new[] { "SoulSceneController" } },
 		{ "threewaves", new[] { "TWSceneController" } },
+	};
+
+	/// <summary>The game's components on a scene's main camera, besides every scene's camera parts.</summary>
+	public static readonly Dictionary<string, Type[]> CameraParts = new Dictionary<string, Type[]>
+	{
+		{ "battle", new[] { typeof(ScreenHelper), typeof(MovingCamera) } },
 	};
 
 	/// <summary>The scenes built so far, in order; the last one is the current scene.</summary>
@@ -40,15 +60,21 @@ public static class Scenes
 	{
 		Console.WriteLine("[host] scene loaded: {0}", name);
 		Loaded.Add(name);
-		BuildCamera();
+		BuildCamera(name);
 		EngineHost.Build(name, Roots[name]);
 	}
 
-	/// <summary>Every scene's main camera: a tk2d camera whose UIScreenHelper fits the UI to the screen.</summary>
-	static void BuildCamera()
+	/// <summary>
+	/// Every scene's main camera: a tk2d camera whose UIScreenHelper fits the UI to the screen, and the
+	/// scene's own camera parts.
+	/// </summary>
+	static void BuildCamera(string name)
 	{
 		GameObject camera = EngineHost.Build("Main Camera", typeof(Camera), typeof(tk2dCamera));
 		camera.tag = "MainCamera";
 		camera.AddComponent<UIScreenHelper>();
+		Type[] parts;
+		if (CameraParts.TryGetValue(name, out parts))
+			foreach (Type part in parts) camera.AddComponent(part);
 	}
 }
