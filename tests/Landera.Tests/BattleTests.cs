@@ -40,27 +40,80 @@ public class BattleTests
 		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
 	}
 
+	/// <summary>Runs the battle to its result; the party must have beaten both waves.</summary>
+	static void WinBattle(SceneType mode)
+	{
+		Assert.Equal(mode, GlobalSceneManager.Shared.CurrentSceneType);
+		Assert.True(Game.RunUntil(() => BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RESULT, 3000));
+		Assert.Equal(2, BattleFlowManager.Shared.StageManager.CurrentWave.No);
+		Assert.All(BattleWorldManager.Shared.GetUnits(BattleArmySide.RIGHT_SIDE, false), u => Assert.False(u.IsAlive));
+		Assert.True(BattleResultData.Get().isSucceed);
+	}
+
+	static void BackToLobby<T>() where T : Component
+	{
+		Press<T>("BGClickEvent");
+		Press<T>("tk2dEvent_GoToLobby");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
+	}
+
+	[Fact]
+	public void Dungeon_floor_is_played_with_a_key_in_the_battle_scene_and_its_reward_shown()
+	{
+		Game.ToLobby();
+		LobbyUIManager.Shared.tk2dEvent_DungeonSelect();
+		Assert.True(Game.RunUntil(() => DungeonMeta.Shared != null, 60));
+		Press<DungeonView>("OnPlay");
+		EngineHost.Run(5);
+		Assert.Equal("stage_dungeon_1_1", DungeonSelectUI.stageID);
+		Press<DungeonSelectUI>("OnPlay");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
+		Press<PartySelectUI>("BtnStart");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+
+		WinBattle(SceneType.Dungeon);
+		Assert.Equal(100, DungeonResultData.Get().Gold);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<BattleResultUIManager>());
+		Assert.True(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>().gameObject.activeSelf);
+		BackToLobby<DungeonResultUIManager>();
+	}
+
+	[Fact]
+	public void Secret_dungeon_floor_is_played_with_a_map_in_the_battle_scene_and_its_result_shown()
+	{
+		Game.ToLobby();
+		LobbyUIManager.Shared.tk2dEvent_SecretSelect();
+		Assert.True(Game.RunUntil(() => SecretDungeonUI.Shared != null, 60));
+		Press<SecretDungeonView>("OnPlay");
+		EngineHost.Run(5);
+		Assert.Equal("stage_secret_1_1", SecretDungeonSelectUI.stageID);
+		Press<SecretDungeonSelectUI>("OnPlay");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
+		Press<PartySelectUI>("BtnStart");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+
+		WinBattle(SceneType.Secret);
+		var result = UnityEngine.Object.FindObjectOfType<SecretResultUIManager>();
+		Assert.True(result.gameObject.activeSelf);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>());
+		BackToLobby<SecretResultUIManager>();
+	}
+
 	[Fact]
 	public void Stage_battle_is_won_over_its_waves_rewarded_by_the_server_and_back_to_the_lobby()
 	{
 		StartStageBattle();
 
-		Assert.True(Game.RunUntil(() => BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RESULT, 3000));
-		var stage = BattleFlowManager.Shared.StageManager;
-		Assert.Equal(2, stage.CurrentWave.No);
+		WinBattle(SceneType.BATTLE);
 		Assert.Equal(new[] { "boss_slime", "mon_slime" }, BattleWorldManager.Shared.GetUnits(BattleArmySide.RIGHT_SIDE, false).Select(u => u.CharacterDefinition.keyname).OrderBy(k => k).ToArray());
-		Assert.All(BattleWorldManager.Shared.GetUnits(BattleArmySide.RIGHT_SIDE, false), u => Assert.False(u.IsAlive));
 		Assert.Equal(3, BattleContext.Shared.GetHeroes().Count(h => h.IsAlive));
-		Assert.True(BattleResultData.Get().isSucceed);
-
 		var result = UnityEngine.Object.FindObjectOfType<BattleResultUIManager>();
 		Assert.True(result.gameObject.activeSelf);
 		Press<BattleResultUIManager>("BGClickEvent");
 		Assert.Equal("Stage Clear", result.txtStageState.text);
 		Assert.Equal("60", result.txtEarnGoldValue.text);
 
-		Press<BattleResultUIManager>("tk2dEvent_GoToLobby");
-		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
+		BackToLobby<BattleResultUIManager>();
 		Assert.Equal(new[] { "loader", "battle", "loader", "UI_Home" }, Scenes.Loaded.Skip(Scenes.Loaded.Count - 4).ToArray());
 	}
 }
