@@ -1,5 +1,5 @@
 // Stand-in for Unity's Rect, Bounds, Ray, RaycastHit and Physics: the value types compute for real;
-// Physics has no colliders to hit, so a raycast finds nothing.
+// a raycast hits the colliders' boxes (see Triggers).
 namespace UnityEngine
 {
 	public struct Rect
@@ -56,7 +56,40 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public static bool Raycast(Ray ray, out RaycastHit hit) { hit = new RaycastHit(); return false; }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit) { hit = new RaycastHit(); return false; }
+		// The nearest collider box (as the trigger step sees it) the ray enters, from its origin on.
+		public static bool Raycast(Ray ray, out RaycastHit hit)
+		{
+			hit = new RaycastHit();
+			float nearest = float.MaxValue;
+			foreach (Collider c in Triggers.Colliders())
+			{
+				Bounds b = Triggers.WorldBox(c);
+				float enter = 0f, exit = float.MaxValue;
+				bool miss = false;
+				for (int axis = 0; axis < 3 && !miss; axis++)
+				{
+					float o = At(ray.origin, axis), d = At(ray.direction, axis), min = At(b.min, axis), max = At(b.max, axis);
+					if (Mathf.Abs(d) < 1e-6f)
+					{
+						miss = o < min || o > max;
+						continue;
+					}
+					float t1 = (min - o) / d, t2 = (max - o) / d;
+					enter = Mathf.Max(enter, Mathf.Min(t1, t2));
+					exit = Mathf.Min(exit, Mathf.Max(t1, t2));
+					miss = exit < enter;
+				}
+				if (!miss && enter < nearest)
+				{
+					nearest = enter;
+					hit.collider = c;
+				}
+			}
+			return hit.collider != null;
+		}
+
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit) { return Raycast(new Ray(origin, direction), out hit); }
+
+		static float At(Vector3 v, int axis) { return axis == 0 ? v.x : axis == 1 ? v.y : v.z; }
 	}
 }

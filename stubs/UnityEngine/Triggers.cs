@@ -4,7 +4,8 @@
 // OnTriggerStay on the next ones and OnTriggerExit when they part, sent to the scripts of both objects with
 // the other collider. A pair whose collider is disabled, inactive or destroyed is dropped without a message.
 // A box collider's box is its center and size scaled by its object's scale and moved to its position
-// (rotation is not applied); another collider's box is its bounds. No other physics runs.
+// (rotation is not applied); another collider's box is its bounds. Physics.Raycast hits the same boxes.
+// No other physics runs.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -13,7 +14,8 @@ namespace UnityEngine
 	{
 		static readonly HashSet<KeyValuePair<Collider, Collider>> _touching = new HashSet<KeyValuePair<Collider, Collider>>();
 
-		internal static void Step()
+		/// <summary>The enabled colliders on active objects.</summary>
+		internal static List<Collider> Colliders()
 		{
 			List<Collider> colliders = new List<Collider>();
 			foreach (GameObject go in Engine.Objects)
@@ -25,6 +27,12 @@ namespace UnityEngine
 					if (col != null && col.enabled && !col._destroyed) colliders.Add(col);
 				}
 			}
+			return colliders;
+		}
+
+		internal static void Step()
+		{
+			List<Collider> colliders = Colliders();
 
 			HashSet<KeyValuePair<Collider, Collider>> now = new HashSet<KeyValuePair<Collider, Collider>>();
 			for (int i = 0; i < colliders.Count; i++)
@@ -72,7 +80,7 @@ namespace UnityEngine
 			return null;
 		}
 
-		static Bounds WorldBox(Collider c)
+		internal static Bounds WorldBox(Collider c)
 		{
 			BoxCollider box = c as BoxCollider;
 			if (box == null) return c.bounds;
