@@ -4,7 +4,7 @@
 // asks for; BuildScenes names the scenes by build index (for LoadLevel by number); ResourcesRoot is
 // where Resources.Load reads; HostMap sends WWW requests for a host name to a local "127.0.0.1:port";
 // Build makes a live object holding components, filled as a prefab is (or from the lines of a prefab
-// text, see Resources); Reset clears everything (for tests).
+// text, see Resources); Mouse moves and presses the mouse; Reset clears everything (for tests).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,6 +40,13 @@ namespace UnityEngine
 
 		public static void Frame() { Engine.Frame(DeltaTime); }
 
+		/// <summary>Moves the mouse to a screen point (pixels) and holds its left button down or lets it go.</summary>
+		public static void Mouse(Vector2 screenPosition, bool down)
+		{
+			Input._mousePosition = new Vector3(screenPosition.x, screenPosition.y, 0f);
+			Input._mouseDown = down;
+		}
+
 		public static void Run(int frames)
 		{
 			for (int i = 0; i < frames; i++) Frame();
@@ -65,6 +72,7 @@ namespace UnityEngine
 			Resources.Reset();
 			PlayerPrefs.DeleteAll();
 			Time.Reset();
+			Mouse(Vector2.zero, false);
 			Application._logCallback = null;
 		}
 	}

@@ -1,5 +1,5 @@
-// Stand-in for Unity's Input, PlayerPrefs, Random and Debug: no device input here (no key, button or
-// touch is ever down), PlayerPrefs kept in memory, Random from System.Random, Debug written to the console
+// Stand-in for Unity's Input, PlayerPrefs, Random and Debug: no device input here (no key or touch is
+// ever down; the mouse is where a host or a test puts it), PlayerPrefs kept in memory, Random from System.Random, Debug written to the console
 // and passed to the handler the game registers with Application.RegisterLogCallback.
 using System;
 using System.Collections.Generic;
@@ -11,7 +11,11 @@ namespace UnityEngine
 	{
 		public static bool multiTouchEnabled { get; set; }
 
-		public static Vector3 mousePosition { get { return new Vector3(0f, 0f, 0f); } }
+		// The mouse as a host or a test moves and presses it (EngineHost.Mouse).
+		internal static Vector3 _mousePosition;
+		internal static bool _mouseDown;
+
+		public static Vector3 mousePosition { get { return _mousePosition; } }
 
 		public static string inputString { get { return string.Empty; } }
 
@@ -27,7 +31,7 @@ namespace UnityEngine
 
 		public static bool GetKeyUp(KeyCode key) { return false; }
 
-		public static bool GetMouseButton(int button) { return false; }
+		public static bool GetMouseButton(int button) { return button == 0 && _mouseDown; }
 
 		public static bool GetMouseButtonDown(int button) { return false; }
 
