@@ -24,9 +24,10 @@ public static class Scenes
 			"Quest_Guide: SimpleTargetFinder _key=Quest_Guide _target=Quest_Guide",
 			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide" } },
 		{ "battle", new[] {
-			"SceneSharedObjectManager", "ResourceManager", "BattleSceneController", "BattleWorldManager", "SisterSkillHandler",
+			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
-			"BattleUI: BattleUiManager", "BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI", "BattleUI/tmTopUI/EnemyInfo: EnemyInfoUIController go_buffs=BattleUI/tmTopUI/EnemyInfo/ATK,BattleUI/tmTopUI/EnemyInfo/DEF,BattleUI/tmTopUI/EnemyInfo/SPD",
+			"BattleUI: BattleUiManager", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
+			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI", "BattleUI/tmTopUI/EnemyInfo: EnemyInfoUIController go_buffs=BattleUI/tmTopUI/EnemyInfo/ATK,BattleUI/tmTopUI/EnemyInfo/DEF,BattleUI/tmTopUI/EnemyInfo/SPD",
 			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
 			"BattleUI/tmTopUI/EnemyInfo/ATK: Transform", "BattleUI/tmTopUI/EnemyInfo/DEF: Transform", "BattleUI/tmTopUI/EnemyInfo/SPD: Transform",
 			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite",
@@ -46,7 +47,13 @@ public static class Scenes
 		{ "pvp", new[] { "PvPSceneController" } },
 		{ "rpvp", new[] { "RPvPSceneController" } },
 		{ "Raid", new[] { "RaidSceneController" } },
-		{ "Practice", new[] { "PracticeSceneController" } },
+		{ "Practice", new[] {
+			"SceneSharedObjectManager", "PracticeSceneController", "PracticeWorldManager", "ResourceManager", "SisterSkillHandler",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
+			"BattleUI: BattleUiManager", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
+			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI", "BattleUI/tmTopUI/DPSMeters: DPSMeters",
+			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
+			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
 		{ "Soul", new[] { "SoulSceneController" } },
 		{ "threewaves", new[] { "TWSceneController" } },
 	};
@@ -54,7 +61,8 @@ public static class Scenes
 	/// <summary>The game's components on a scene's main camera, besides every scene's camera parts.</summary>
 	public static readonly Dictionary<string, Type[]> CameraParts = new Dictionary<string, Type[]>
 	{
-		{ "battle", new[] { typeof(ScreenHelper), typeof(MovingCamera) } },
+		{ "battle", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
+		{ "Practice", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
 	};
 
 	/// <summary>The scenes built so far, in order; the last one is the current scene.</summary>
@@ -67,21 +75,30 @@ public static class Scenes
 	{
 		Console.WriteLine("[host] scene loaded: {0}", name);
 		Loaded.Add(name);
-		BuildCamera(name);
+		GameObject camera = BuildCamera();
 		EngineHost.Build(name, Roots[name]);
+		AddCameraParts(name, camera);
 	}
 
-	/// <summary>
-	/// Every scene's main camera: a tk2d camera whose UIScreenHelper fits the UI to the screen, and the
-	/// scene's own camera parts.
-	/// </summary>
-	static void BuildCamera(string name)
+	/// <summary>Every scene's main camera: a tk2d camera whose UIScreenHelper fits the UI to the screen.</summary>
+	static GameObject BuildCamera()
 	{
 		GameObject camera = EngineHost.Build("Main Camera", typeof(Camera), typeof(tk2dCamera));
 		camera.tag = "MainCamera";
 		camera.AddComponent<UIScreenHelper>();
+		return camera;
+	}
+
+	/// <summary>
+	/// The scene's own parts of its main camera, added after the scene's objects (so they run after
+	/// them each frame); a battle's camera stands back from the world, so the UI layers in front of
+	/// it are in view.
+	/// </summary>
+	static void AddCameraParts(string name, GameObject camera)
+	{
 		Type[] parts;
-		if (CameraParts.TryGetValue(name, out parts))
-			foreach (Type part in parts) camera.AddComponent(part);
+		if (!CameraParts.TryGetValue(name, out parts)) return;
+		camera.transform.position = new Vector3(0f, 0f, -5000f);
+		foreach (Type part in parts) camera.AddComponent(part);
 	}
 }
