@@ -24,6 +24,30 @@ public class BattleTests
 		Assert.Fail("no " + typeof(T).Name + " item sends " + method);
 	}
 
+	/// <summary>Taps a battle button as a finger would: the mouse pressed and let go over its collider.</summary>
+	static void Tap(Component button)
+	{
+		BoxCollider box = button.GetComponent<BoxCollider>();
+		Camera camera = Camera.main;
+		Vector3 local = button.transform.position + Vector3.Scale(box.center, button.transform.lossyScale) - camera.transform.position;
+		float halfHeight = camera.orthographicSize, halfWidth = halfHeight * camera.aspect;
+		Vector2 screen = new Vector2((local.x / halfWidth + 1f) * 0.5f * Screen.width, (local.y / halfHeight + 1f) * 0.5f * Screen.height);
+		EngineHost.Mouse(screen, true);
+		EngineHost.Frame();
+		EngineHost.Mouse(screen, false);
+		EngineHost.Frame();
+	}
+
+	/// <summary>The pause button, its quit button and the confirmation's OK: back to the lobby.</summary>
+	static void QuitBattle()
+	{
+		Tap(BattleUiManager.Shared.btnPause);
+		Assert.Equal(BattleController.State.PAUSE, BattleController.Shared.CurrentState);
+		Tap(UnityEngine.Object.FindObjectOfType<BattlePauseUI>().btnQuit);
+		Tap(UnityEngine.Object.FindObjectOfType<SimpleMessageBoxPopup>().BtnOk);
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
+	}
+
 	/// <summary>From the lobby to the battle scene of the first stage: season, stage, party, start.</summary>
 	static void StartStageBattle()
 	{
@@ -97,6 +121,84 @@ public class BattleTests
 		Assert.True(result.gameObject.activeSelf);
 		Assert.Null(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>());
 		BackToLobby<SecretResultUIManager>();
+	}
+
+	[Fact]
+	public void Practice_heroes_strike_the_wooden_dummy_until_the_player_quits_to_the_lobby()
+	{
+		Game.ToLobby();
+		LobbyUIManager.Shared.gameObject.SendMessage("tk2dEvent_Practice_Temp");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
+		Assert.Equal(PartySelectUI.UIType.PRACTICE, PartySelectUI.Shared._type);
+		Press<PartySelectUI>("BtnStart");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "Practice", 600));
+
+		Assert.True(Game.RunUntil(() => PracticeController.Shared.scarecrow != null && PracticeController.Shared.scarecrow.CurrentHp < PracticeController.Shared.scarecrow.MaxHP, 900));
+		var dummy = PracticeController.Shared.scarecrow;
+		Assert.Equal("NPC_WOODENDUMMY", dummy.CharacterDefinition.keyname);
+		Assert.Equal(999999f, dummy.MaxHP);
+		Assert.True(dummy.IsAlive);
+		Assert.Equal(3, BattleContext.Shared.GetHeroes().Count(h => h.IsAlive));
+
+		QuitBattle();
+		Assert.Equal(new[] { "loader", "Practice", "loader", "UI_Home" }, Scenes.Loaded.Skip(Scenes.Loaded.Count - 4).ToArray());
+	}
+
+	[Fact]
+	public void Stage_battle_skill_blocks_chain_up_to_three_of_a_hero_and_the_pause_menu_leaves_without_a_result()
+	{
+		StartStageBattle();
+		Func<ActionBlock[]> bar = () => UnityEngine.Object.FindObjectsOfType<ActionBlock>()
+			.Where(b => b.CurrentBlockType == ActionBlockType.HERO_SKILL && b.CurrentMoveState == ActionBlock.MoveState.STOPPED)
+			.OrderBy(b => b.transform.position.x).ToArray();
+		Assert.True(Game.RunUntil(() => BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RUNNING && bar().Length >= 4, 900));
+
+		ActionBlock[] blocks = bar();
+		int chain = 1;
+		while (chain < 3 && blocks[chain].SubtypeIndex == blocks[0].SubtypeIndex) chain++;
+		var invoked = new System.Collections.Generic.List<int[]>();
+		ActionBlockManager.Shared.OnSkillActionInvoke += (type, hero, level) => invoked.Add(new[] { (int)type, hero, level });
+		Tap(blocks[0]);
+		Assert.Equal(new[] { (int)SkillInvokeType.AB_HERO_SKILL, blocks[0].SubtypeIndex, chain }, Assert.Single(invoked));
+
+		QuitBattle();
+		Assert.NotEqual(BattleController.State.RESULT, BattleController.Shared == null ? BattleController.State.UNKNOWN : BattleController.Shared.CurrentState);
+	}
+
+	[Fact]
+	public void Floors_needing_more_keys_or_maps_than_held_offer_keys_or_say_so_instead_of_a_party()
+	{
+		Game.ToLobby();
+		LobbyUIManager.Shared.tk2dEvent_DungeonSelect();
+		Assert.True(Game.RunUntil(() => DungeonMeta.Shared != null, 60));
+		Press<DungeonView>("OnPlay");
+		EngineHost.Run(5);
+		UnityEngine.Object.FindObjectsOfType<DungeonSelectView>().Single(v => v.StageDef.ID == "stage_dungeon_1_2").GetComponent<tk2dUIItem>().SimulateClick();
+		Assert.Equal("stage_dungeon_1_2", DungeonSelectUI.stageID);
+		Assert.True(PlayerInfo.Shared.DungeonKeys < 9);
+		Press<DungeonSelectUI>("OnPlay");
+		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<DungeonKeyPurchase>() != null, 60));
+		Assert.Null(PartySelectUI.Shared);
+		Press<DungeonKeyPurchase>("Exit");
+		Press<DungeonSelectUI>("Exit");
+		Press<DungeonMeta>("Exit");
+		EngineHost.Run(5);
+
+		LobbyUIManager.Shared.tk2dEvent_SecretSelect();
+		Assert.True(Game.RunUntil(() => SecretDungeonUI.Shared != null, 60));
+		Press<SecretDungeonView>("OnPlay");
+		EngineHost.Run(5);
+		UnityEngine.Object.FindObjectsOfType<SecretDungeonSelectView>().Single(v => v.StageDef.ID == "stage_secret_1_2").GetComponent<tk2dUIItem>().SimulateClick();
+		Assert.Equal("stage_secret_1_2", SecretDungeonSelectUI.stageID);
+		Assert.True(PlayerInfo.Shared.SecretMapCount < 9);
+		Press<SecretDungeonSelectUI>("OnPlay");
+		var message = UnityEngine.Object.FindObjectOfType<SimpleMessageBoxPopup>();
+		Assert.True(message != null && message.gameObject.activeSelf);
+		Assert.Null(PartySelectUI.Shared);
+		message.Exit();
+		Press<SecretDungeonSelectUI>("Exit");
+		Press<SecretDungeonUI>("Exit");
+		EngineHost.Run(5);
 	}
 
 	[Fact]
