@@ -9,7 +9,7 @@ public class tk2dFontData : MonoBehaviour
 {
 	public Material materialInst;
 
-	/// <summary>The font ready for use: itself, with its material instance made (a blank material).</summary>
+	/// <summary>The font for this platform: the font itself, its material instance made on first use.</summary>
 	public tk2dFontData inst
 	{
 		get
