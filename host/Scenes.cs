@@ -35,7 +35,7 @@ public static class Scenes
 		{ "battle", new[] {
 			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
-			"BattleUI: BattleUiManager", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
+			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
 			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI", "BattleUI/tmTopUI/EnemyInfo: EnemyInfoUIController go_buffs=BattleUI/tmTopUI/EnemyInfo/ATK,BattleUI/tmTopUI/EnemyInfo/DEF,BattleUI/tmTopUI/EnemyInfo/SPD",
 			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
 			"BattleUI/tmTopUI/EnemyInfo/ATK: Transform", "BattleUI/tmTopUI/EnemyInfo/DEF: Transform", "BattleUI/tmTopUI/EnemyInfo/SPD: Transform",
@@ -59,7 +59,7 @@ public static class Scenes
 		{ "Practice", new[] {
 			"SceneSharedObjectManager", "PracticeSceneController", "PracticeWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
-			"BattleUI: BattleUiManager", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
+			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
 			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI", "BattleUI/tmTopUI/DPSMeters: DPSMeters",
 			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
 			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
