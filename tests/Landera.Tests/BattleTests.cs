@@ -103,6 +103,34 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void Dungeon_floor_lost_offers_a_paid_continue_then_reports_the_defeat()
+	{
+		Game.ToLobby();
+		LobbyUIManager.Shared.tk2dEvent_DungeonSelect();
+		Assert.True(Game.RunUntil(() => DungeonMeta.Shared != null, 60));
+		Press<DungeonView>("OnPlay");
+		EngineHost.Run(5);
+		UnityEngine.Object.FindObjectsOfType<DungeonSelectView>().Single(v => v.StageDef.ID == "stage_dungeon_1_3").GetComponent<tk2dUIItem>().SimulateClick();
+		Press<DungeonSelectUI>("OnPlay");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
+		Press<PartySelectUI>("BtnStart");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+
+		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
+		Assert.Equal(0, BattleContext.Shared.LiveHeroCount);
+		var offer = UnityEngine.Object.FindObjectOfType<ContinueUI>();
+		Assert.Equal("10", offer.price.text);
+		Assert.NotEqual(BattleController.State.RESULT, BattleController.Shared.CurrentState);
+		Tap(offer.BtnCancel);
+
+		Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
+		Assert.False(BattleResultData.Get().isSucceed);
+		Assert.Equal(0, DungeonResultData.Get().Gold);
+		Assert.True(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>().gameObject.activeSelf);
+		BackToLobby<DungeonResultUIManager>();
+	}
+
+	[Fact]
 	public void Secret_dungeon_floor_is_played_with_a_map_in_the_battle_scene_and_its_result_shown()
 	{
 		Game.ToLobby();
