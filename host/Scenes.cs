@@ -20,15 +20,59 @@ public static class Scenes
 			"playerInfoBar: PlayerInfoBar", "playerInfoBar/btnGroup: TweenPosition", "playerInfoBar/btnStage: TweenPosition", "playerInfoBar/setting: TweenPosition",
 			"playerInfoBar/startBtn: TweenPosition", "playerInfoBar/townBtn: TweenPosition",
 			"positions2/2_btn_Rune/Ani_RuneBook: tk2dUISpriteAnimator", "positions2/2_btn_Rune/fx_RUNE: Animation",
+			"party: LobbyPartyGroup lobby=.",
+			"blackCurtainAnim: BoxCollider", "blackCurtainAnim: TweenAlpha _enabled=false eventReceiver=. callWhenFinished=EndStartAnim",
 			"Quest_Guide: SimpleTargetFinder _key=Quest_Guide _target=Quest_Guide",
+			"_questIconList0/readyIcon: TweenScale", "_questIconList0/waitIcon: TweenScale", "_questIconList0/clearIcon: TweenScale",
+			"_questIconList0: LobbyQuestIcon readyIcon=_questIconList0/readyIcon waitIcon=_questIconList0/waitIcon clearIcon=_questIconList0/clearIcon", "_questIconList0: tk2dUIItem sendMessageTarget=_questIconList0 SendMessageOnClickMethodName=tk2dEvent_Click",
+			"_questIconList1/readyIcon: TweenScale", "_questIconList1/waitIcon: TweenScale", "_questIconList1/clearIcon: TweenScale",
+			"_questIconList1: LobbyQuestIcon readyIcon=_questIconList1/readyIcon waitIcon=_questIconList1/waitIcon clearIcon=_questIconList1/clearIcon", "_questIconList1: tk2dUIItem sendMessageTarget=_questIconList1 SendMessageOnClickMethodName=tk2dEvent_Click",
+			"_questIconList2/readyIcon: TweenScale", "_questIconList2/waitIcon: TweenScale", "_questIconList2/clearIcon: TweenScale",
+			"_questIconList2: LobbyQuestIcon readyIcon=_questIconList2/readyIcon waitIcon=_questIconList2/waitIcon clearIcon=_questIconList2/clearIcon", "_questIconList2: tk2dUIItem sendMessageTarget=_questIconList2 SendMessageOnClickMethodName=tk2dEvent_Click",
+			"questPeriod/_progressIcon: TweenScale", "questPeriod/_hasRewardIcon: TweenScale",
+			"questPeriod: PeriodQuestIcon _progressIcon=questPeriod/_progressIcon _hasRewardIcon=questPeriod/_hasRewardIcon",
+			"questPeriod: tk2dUIItem sendMessageTarget=questPeriod SendMessageOnClickMethodName=OnClickDailyQuest",
 			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide" } },
-		{ "battle", new[] { "BattleSceneController" } },
+		{ "battle", new[] {
+			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
+			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
+			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI", "BattleUI/tmTopUI/EnemyInfo: EnemyInfoUIController go_buffs=BattleUI/tmTopUI/EnemyInfo/ATK,BattleUI/tmTopUI/EnemyInfo/DEF,BattleUI/tmTopUI/EnemyInfo/SPD",
+			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
+			"BattleUI/tmTopUI/EnemyInfo/ATK: Transform", "BattleUI/tmTopUI/EnemyInfo/DEF: Transform", "BattleUI/tmTopUI/EnemyInfo/SPD: Transform",
+			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite",
+			"Result: BattleResultUIController",
+			"Result/_battle/resultUnits0: ResultUnitInfo unit=-", "Result/_battle/resultUnits1: ResultUnitInfo unit=-", "Result/_battle/resultUnits2: ResultUnitInfo unit=-",
+			"Result/_battle/bg: tk2dUIItem sendMessageTarget=Result/_battle SendMessageOnClickMethodName=BGClickEvent",
+			"Result/_battle/btnLobby: tk2dUIItem sendMessageTarget=Result/_battle SendMessageOnClickMethodName=tk2dEvent_GoToLobby",
+			"Result/_battle/btnNextStage: tk2dUIItem sendMessageTarget=Result/_battle SendMessageOnClickMethodName=tk2dEvent_NextStage",
+			"Result/_battle/btnRestart: tk2dUIItem sendMessageTarget=Result/_battle SendMessageOnClickMethodName=tk2dEvent_Restart",
+			"Result/_dungeon: DungeonResultUIManager _unit=-",
+			"Result/_dungeon/resultUnits0: ResultUnitInfo unit=-", "Result/_dungeon/resultUnits1: ResultUnitInfo unit=-", "Result/_dungeon/resultUnits2: ResultUnitInfo unit=-",
+			"Result/_dungeon/bg: tk2dUIItem sendMessageTarget=Result/_dungeon SendMessageOnClickMethodName=BGClickEvent",
+			"Result/_dungeon/btnLobby: tk2dUIItem sendMessageTarget=Result/_dungeon SendMessageOnClickMethodName=tk2dEvent_GoToLobby",
+			"Result/_secret/resultUnits0: ResultUnitInfo unit=-", "Result/_secret/resultUnits1: ResultUnitInfo unit=-", "Result/_secret/resultUnits2: ResultUnitInfo unit=-",
+			"Result/_secret/bg: tk2dUIItem sendMessageTarget=Result/_secret SendMessageOnClickMethodName=BGClickEvent",
+			"Result/_secret/btnLobby: tk2dUIItem sendMessageTarget=Result/_secret SendMessageOnClickMethodName=tk2dEvent_GoToLobby" } },
 		{ "pvp", new[] { "PvPSceneController" } },
 		{ "rpvp", new[] { "RPvPSceneController" } },
 		{ "Raid", new[] { "RaidSceneController" } },
-		{ "Practice", new[] { "PracticeSceneController" } },
+		{ "Practice", new[] {
+			"SceneSharedObjectManager", "PracticeSceneController", "PracticeWorldManager", "ResourceManager", "SisterSkillHandler",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
+			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
+			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI", "BattleUI/tmTopUI/DPSMeters: DPSMeters",
+			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
+			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
 		{ "Soul", new[] { "SoulSceneController" } },
 		{ "threewaves", new[] { "TWSceneController" } },
+	};
+
+	/// <summary>The game's components on a scene's main camera, besides every scene's camera parts.</summary>
+	public static readonly Dictionary<string, Type[]> CameraParts = new Dictionary<string, Type[]>
+	{
+		{ "battle", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
+		{ "Practice", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
 	};
 
 	/// <summary>The scenes built so far, in order; the last one is the current scene.</summary>
@@ -41,15 +85,30 @@ public static class Scenes
 	{
 		Console.WriteLine("[host] scene loaded: {0}", name);
 		Loaded.Add(name);
-		BuildCamera();
+		GameObject camera = BuildCamera();
 		EngineHost.Build(name, Roots[name]);
+		AddCameraParts(name, camera);
 	}
 
 	/// <summary>Every scene's main camera: a tk2d camera whose UIScreenHelper fits the UI to the screen.</summary>
-	static void BuildCamera()
+	static GameObject BuildCamera()
 	{
 		GameObject camera = EngineHost.Build("Main Camera", typeof(Camera), typeof(tk2dCamera));
 		camera.tag = "MainCamera";
 		camera.AddComponent<UIScreenHelper>();
+		return camera;
+	}
+
+	/// <summary>
+	/// The scene's own parts of its main camera, added after the scene's objects (so they run after
+	/// them each frame); a battle's camera stands back from the world, so the UI layers in front of
+	/// it are in view.
+	/// </summary>
+	static void AddCameraParts(string name, GameObject camera)
+	{
+		Type[] parts;
+		if (!CameraParts.TryGetValue(name, out parts)) return;
+		camera.transform.position = new Vector3(0f, 0f, -5000f);
+		foreach (Type part in parts) camera.AddComponent(part);
 	}
 }

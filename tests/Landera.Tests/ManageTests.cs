@@ -61,9 +61,12 @@ public class ManageTests : System.IDisposable
 		Press(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
 		PartyManageUIManager party = Opened<PartyManageUIManager>(PopupType.Party);
 
-		string[] keys = Shown<PartyLayoutItem>(party).Where(i => i.UnitDefinition != null).Select(i => i.UnitDefinition.key).ToArray();
-		Assert.Equal(new[] { "u_1", "u_2" }, keys.OrderBy(k => k).ToArray());
-		Assert.EndsWith("2/50", party.GetComponentsInChildren<tk2dTextMesh>(true).First(t => t.name == "txtOwnUnitCount").text);
+		// Every hero the server lists (the knights and the veteran knight among them), and their count.
+		string[] keys = Shown<PartyLayoutItem>(party).Where(i => i.UnitDefinition != null).Select(i => i.UnitDefinition.key).OrderBy(k => k).ToArray();
+		Assert.Equal(PlayerInfo.Shared.ownUnits.Select(u => u.key).OrderBy(k => k).ToArray(), keys);
+		Assert.Contains("u_1", keys);
+		Assert.Contains("u_31", keys);
+		Assert.EndsWith(keys.Length + "/50", party.GetComponentsInChildren<tk2dTextMesh>(true).First(t => t.name == "txtOwnUnitCount").text);
 	}
 
 	/// <summary>The hero list, then the detail of one hero (the tile pressed).</summary>
@@ -84,7 +87,7 @@ public class ManageTests : System.IDisposable
 	[Fact]
 	public void A_hero_detail_shows_the_hero_and_refuses_an_upgrade_before_max_level_and_training()
 	{
-		UnitInfo detail = OpenHeroDetail("u_2");
+		UnitInfo detail = OpenHeroDetail("u_31");
 		Assert.Equal("Veteran Knight", Text(detail, "txtUnitName"));
 		Assert.Equal("0/100", Text(detail, "txtExp"));
 
@@ -97,7 +100,7 @@ public class ManageTests : System.IDisposable
 	[Fact]
 	public void Training_feeds_a_bread_to_the_hero_and_the_hero_reaches_the_next_step()
 	{
-		UnitInfo detail = OpenHeroDetail("u_2");
+		UnitInfo detail = OpenHeroDetail("u_31");
 		Press(detail, "tk2dEvent_Trainning");
 		UnitTrainUIManager training = Opened<UnitTrainUIManager>(PopupType.UnitTraining);
 		Assert.Equal("0/50", training.txtExp.text);
@@ -111,7 +114,7 @@ public class ManageTests : System.IDisposable
 
 		Press(training, "tk2dEvent_StartTraining");
 		TrainConfirmUI result = Opened<TrainConfirmUI>(PopupType.TrainConfirmUI);
-		Assert.Equal(1, PlayerInfo.Shared.ownUnits.First(u => u.key == "u_2").trainingStep);
+		Assert.Equal(1, PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").trainingStep);
 		Assert.DoesNotContain(PlayerInfo.Shared.ownBreads, b => b.keyname == "b_1");
 		Press(result, "tk2dEvent_Confirm");
 		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.UnitTraining, 120));
@@ -120,7 +123,7 @@ public class ManageTests : System.IDisposable
 	[Fact]
 	public void Add_stat_refuses_an_empty_slot_then_feeds_a_stat_stone_to_the_hero()
 	{
-		UnitInfo detail = OpenHeroDetail("u_2");
+		UnitInfo detail = OpenHeroDetail("u_31");
 		Press(detail, "tk2dEvent_OverStat");
 		UnitOverStatUI addStat = Opened<UnitOverStatUI>(PopupType.UnitOverStatUI);
 		Assert.Equal("0/30", Text(addStat.GetComponentsInChildren<OverStatProgressControl>().First(c => c.name == "_statAtk"), "_txtValue"));
@@ -134,7 +137,7 @@ public class ManageTests : System.IDisposable
 		Press(stone, "tk2dEvent_Select");
 		Press(addStat, "tk2dEvent_Use");
 		// The server raises the knight's attack by the stone's 3 points; the bars show it once the screen is idle again.
-		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && PlayerInfo.Shared.ownUnits.First(u => u.key == "u_2").AddStatKey == "ast_u_2", 600));
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").AddStatKey == "ast_u_31", 600));
 		Assert.Equal("3/30", Text(addStat.GetComponentsInChildren<OverStatProgressControl>().First(c => c.name == "_statAtk"), "_txtValue"));
 		// The stone is used up.
 		Assert.Null(LocalDatabase.Shared.GetDefinition<AddStatItemData>("as_1"));
@@ -154,8 +157,8 @@ public class ManageTests : System.IDisposable
 		Assert.Equal("Team A", teamA.PresetDef.Name);
 		Assert.Contains("u_1", teamA.PresetDef.PartyIDList);
 
-		Press(Shown<PresetEditorUnitItem>(editor).First(u => u.UnitDef != null && u.UnitDef.key == "u_2"), "BtnSelect");
-		Assert.Contains("u_2", teamA.PresetDef.PartyIDList);
+		Press(Shown<PresetEditorUnitItem>(editor).First(u => u.UnitDef != null && u.UnitDef.key == "u_31"), "BtnSelect");
+		Assert.Contains("u_31", teamA.PresetDef.PartyIDList);
 		Assert.True(teamA.PresetDef.IsChangePreset);
 
 		// Two heroes of three: the editor asks before it saves.
@@ -172,9 +175,11 @@ public class ManageTests : System.IDisposable
 		Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
 		WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
 
-		Assert.Equal(new[] { "u_1", "u_2" }, Shown<WeaponUI_UnitView>(forge).Select(v => v.Def.key).OrderBy(k => k).ToArray());
-		Assert.Equal(new[] { "w_1", "w_2" }, Shown<WeaponUI_WeaponView>(forge).Where(v => !v.IsIncrease).Select(v => v.Def.keyname).OrderBy(k => k).ToArray());
-		Assert.Equal("2/50", forge.GetComponentsInChildren<tk2dTextMesh>(true).First(t => t.name == "_txtItemCount").text);
+		Assert.Equal(PlayerInfo.Shared.ownUnits.Select(u => u.key).OrderBy(k => k).ToArray(), Shown<WeaponUI_UnitView>(forge).Select(v => v.Def.key).OrderBy(k => k).ToArray());
+		string[] weapons = Shown<WeaponUI_WeaponView>(forge).Where(v => !v.IsIncrease).Select(v => v.Def.keyname).OrderBy(k => k).ToArray();
+		Assert.Equal(PlayerInfo.Shared.ownWeapons.Select(w => w.keyname).OrderBy(k => k).ToArray(), weapons);
+		Assert.Contains("w_31", weapons);
+		Assert.Equal(weapons.Length + "/50", forge.GetComponentsInChildren<tk2dTextMesh>(true).First(t => t.name == "_txtItemCount").text);
 	}
 
 	[Fact]
@@ -184,7 +189,7 @@ public class ManageTests : System.IDisposable
 		Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
 		WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
 
-		Press(Shown<WeaponUI_UnitView>(forge).First(v => v.Def.key == "u_2"), "OnSelect");
+		Press(Shown<WeaponUI_UnitView>(forge).First(v => v.Def.key == "u_31"), "OnSelect");
 		WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_1");
 		Assert.True(sword.IsEquipable);
 		Press(sword, "OnSelect");
@@ -192,8 +197,8 @@ public class ManageTests : System.IDisposable
 		Press(sword, "OnEquip");
 
 		// The server moves the sword to the veteran knight; the forge shows the new holder.
-		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == "u_2").weaponKey == "w_1", 300));
-		Assert.Equal("u_2", sword.OwnedUnitDef.key);
+		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").weaponKey == "w_1", 300));
+		Assert.Equal("u_31", sword.OwnedUnitDef.key);
 	}
 
 	[Fact]
@@ -251,7 +256,7 @@ public class ManageTests : System.IDisposable
 		AtLobby();
 		Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
 		WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
-		WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_2");
+		WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_31");
 		Press(sword, "OnSelect");
 		Press(sword, "OnRemodel");
 		RemodelUI remodel = Opened<RemodelUI>(PopupType.RemodelUI);
@@ -278,7 +283,7 @@ public class ManageTests : System.IDisposable
 		RuneUIController book = Opened<RuneUIController>(PopupType.Rune);
 
 		// Only heroes above grade 2 learn runes: the grade 3 knight, not the grade 1 one.
-		Assert.Equal(new[] { "u_2" }, Shown<Rune_UnitView>(book).Select(v => v.Def.key).ToArray());
+		Assert.Equal(new[] { "u_31" }, Shown<Rune_UnitView>(book).Select(v => v.Def.key).ToArray());
 		Assert.Equal(new[] { "WA_NORMAL_BASH_1" }, Shown<Rune_ItemView>(book).Select(v => v.Def.Id).ToArray());
 	}
 
@@ -361,13 +366,14 @@ public class ManageTests : System.IDisposable
 		Assert.Equal(new[] { "c_1" }, costumes.Select(c => c.Definition.ID).ToArray());
 		Press(costumes[0], "OnClick");
 
-		// Only the heroes the costume fits are offered.
+		// Only the heroes the costume fits are offered: the knights, not the veteran knight.
 		CostumeWearableCharItem[] heroes = Shown<CostumeWearableCharItem>(wardrobe).Where(h => h.Definition != null).ToArray();
-		Assert.Equal(new[] { "u_1" }, heroes.Select(h => h.Definition.key).ToArray());
-		Press(heroes[0], "OnClick");
+		Assert.Equal(PlayerInfo.Shared.ownUnits.Where(u => u.characterKey == "cha_knight").Select(u => u.key).OrderBy(k => k).ToArray(), heroes.Select(h => h.Definition.key).OrderBy(k => k).ToArray());
+		CostumeWearableCharItem knight = heroes.Single(h => h.Definition.key == "u_1");
+		Press(knight, "OnClick");
 		Press(wardrobe, "tk2dEvent_Eqiup");
 
-		Assert.True(Game.RunUntil(() => heroes[0].IsWearing, 300));
+		Assert.True(Game.RunUntil(() => knight.IsWearing, 300));
 		Assert.Equal("c_1", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_1").costumeKey);
 	}
 

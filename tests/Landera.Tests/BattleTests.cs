@@ -1,0 +1,249 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The battle jobs from the lobby: stage select, the party, the battle scene run over frames, the
+/// result the server answers, and back to the lobby.
+/// </summary>
+[Collection("game")]
+public class BattleTests
+{
+	readonly Game _game;
+
+	public BattleTests(Game game) { _game = game; }
+
+	/// <summary>Presses the first item of a T (that matches) whose click sends the method, as a player taps it.</summary>
+	static void Press<T>(string method, Func<T, bool> which = null) where T : Component
+	{
+		foreach (T owner in UnityEngine.Object.FindObjectsOfType<T>())
+			if (which == null || which(owner))
+				foreach (tk2dUIItem item in owner.GetComponentsInChildren<tk2dUIItem>())
+					if (item.SendMessageOnClickMethodName == method && item.SimulateClick()) return;
+		Assert.Fail("no " + typeof(T).Name + " item sends " + method);
+	}
+
+	/// <summary>Taps a battle button as a finger would: the mouse pressed and let go over its collider.</summary>
+	static void Tap(Component button)
+	{
+		BoxCollider box = button.GetComponent<BoxCollider>();
+		Camera camera = Camera.main;
+		Vector3 local = button.transform.position + Vector3.Scale(box.center, button.transform.lossyScale) - camera.transform.position;
+		float halfHeight = camera.orthographicSize, halfWidth = halfHeight * camera.aspect;
+		Vector2 screen = new Vector2((local.x / halfWidth + 1f) * 0.5f * Screen.width, (local.y / halfHeight + 1f) * 0.5f * Screen.height);
+		EngineHost.Mouse(screen, true);
+		EngineHost.Frame();
+		EngineHost.Mouse(screen, false);
+		EngineHost.Frame();
+	}
+
+	/// <summary>The pause button, its quit button and the confirmation's OK: back to the lobby.</summary>
+	static void QuitBattle()
+	{
+		Tap(BattleUiManager.Shared.btnPause);
+		Assert.Equal(BattleController.State.PAUSE, BattleController.Shared.CurrentState);
+		Tap(UnityEngine.Object.FindObjectOfType<BattlePauseUI>().btnQuit);
+		Tap(UnityEngine.Object.FindObjectOfType<SimpleMessageBoxPopup>().BtnOk);
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
+	}
+
+	/// <summary>From the lobby to the battle scene of the first stage: season, stage, party, start.</summary>
+	static void StartStageBattle()
+	{
+		Game.ToLobby();
+		LobbyUIManager.Shared.tk2dEvent_StageSelect();
+		EngineHost.Run(5);
+		Press<EpisodeSeasonSelectItem>("OnStartBtnClick", i => i.transform.parent.name == "content");
+		EngineHost.Run(5);
+		Assert.NotNull(StageSelectUIManager.Shared);
+		Assert.Equal("stage_1_1", StageSelectUIManager.stageID);
+		Press<StageSelectUIManager>("BtnPlay");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
+		Press<PartySelectUI>("BtnStart");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+	}
+
+	/// <summary>Runs the battle to its result; the party must have beaten both waves.</summary>
+	static void WinBattle(SceneType mode)
+	{
+		Assert.Equal(mode, GlobalSceneManager.Shared.CurrentSceneType);
+		Assert.True(Game.RunUntil(() => BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RESULT, 3000));
+		Assert.Equal(2, BattleFlowManager.Shared.StageManager.CurrentWave.No);
+		Assert.All(BattleWorldManager.Shared.GetUnits(BattleArmySide.RIGHT_SIDE, false), u => Assert.False(u.IsAlive));
+		Assert.True(BattleResultData.Get().isSucceed);
+	}
+
+	static void BackToLobby<T>() where T : Component
+	{
+		Press<T>("BGClickEvent");
+		Press<T>("tk2dEvent_GoToLobby");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
+	}
+
+	[Fact]
+	public void Dungeon_floor_is_played_with_a_key_in_the_battle_scene_and_its_reward_shown()
+	{
+		Game.ToLobby();
+		LobbyUIManager.Shared.tk2dEvent_DungeonSelect();
+		Assert.True(Game.RunUntil(() => DungeonMeta.Shared != null, 60));
+		Press<DungeonView>("OnPlay");
+		EngineHost.Run(5);
+		Assert.Equal("stage_dungeon_1_1", DungeonSelectUI.stageID);
+		Press<DungeonSelectUI>("OnPlay");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
+		Press<PartySelectUI>("BtnStart");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+
+		WinBattle(SceneType.Dungeon);
+		Assert.Equal(100, DungeonResultData.Get().Gold);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<BattleResultUIManager>());
+		Assert.True(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>().gameObject.activeSelf);
+		BackToLobby<DungeonResultUIManager>();
+	}
+
+	[Fact]
+	public void Dungeon_floor_lost_offers_a_paid_continue_then_reports_the_defeat()
+	{
+		Game.ToLobby();
+		LobbyUIManager.Shared.tk2dEvent_DungeonSelect();
+		Assert.True(Game.RunUntil(() => DungeonMeta.Shared != null, 60));
+		Press<DungeonView>("OnPlay");
+		EngineHost.Run(5);
+		UnityEngine.Object.FindObjectsOfType<DungeonSelectView>().Single(v => v.StageDef.ID == "stage_dungeon_1_3").GetComponent<tk2dUIItem>().SimulateClick();
+		Press<DungeonSelectUI>("OnPlay");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
+		Press<PartySelectUI>("BtnStart");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+
+		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
+		Assert.Equal(0, BattleContext.Shared.LiveHeroCount);
+		var offer = UnityEngine.Object.FindObjectOfType<ContinueUI>();
+		Assert.Equal("10", offer.price.text);
+		Assert.NotEqual(BattleController.State.RESULT, BattleController.Shared.CurrentState);
+		Tap(offer.BtnCancel);
+
+		Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
+		Assert.False(BattleResultData.Get().isSucceed);
+		Assert.Equal(0, DungeonResultData.Get().Gold);
+		Assert.True(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>().gameObject.activeSelf);
+		BackToLobby<DungeonResultUIManager>();
+	}
+
+	[Fact]
+	public void Secret_dungeon_floor_is_played_with_a_map_in_the_battle_scene_and_its_result_shown()
+	{
+		Game.ToLobby();
+		LobbyUIManager.Shared.tk2dEvent_SecretSelect();
+		Assert.True(Game.RunUntil(() => SecretDungeonUI.Shared != null, 60));
+		Press<SecretDungeonView>("OnPlay");
+		EngineHost.Run(5);
+		Assert.Equal("stage_secret_1_1", SecretDungeonSelectUI.stageID);
+		Press<SecretDungeonSelectUI>("OnPlay");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
+		Press<PartySelectUI>("BtnStart");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+
+		WinBattle(SceneType.Secret);
+		var result = UnityEngine.Object.FindObjectOfType<SecretResultUIManager>();
+		Assert.True(result.gameObject.activeSelf);
+		Assert.Null(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>());
+		BackToLobby<SecretResultUIManager>();
+	}
+
+	[Fact]
+	public void Practice_heroes_strike_the_wooden_dummy_until_the_player_quits_to_the_lobby()
+	{
+		Game.ToLobby();
+		LobbyUIManager.Shared.gameObject.SendMessage("tk2dEvent_Practice_Temp");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
+		Assert.Equal(PartySelectUI.UIType.PRACTICE, PartySelectUI.Shared._type);
+		Press<PartySelectUI>("BtnStart");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "Practice", 600));
+
+		Assert.True(Game.RunUntil(() => PracticeController.Shared.scarecrow != null && PracticeController.Shared.scarecrow.CurrentHp < PracticeController.Shared.scarecrow.MaxHP, 900));
+		var dummy = PracticeController.Shared.scarecrow;
+		Assert.Equal("NPC_WOODENDUMMY", dummy.CharacterDefinition.keyname);
+		Assert.Equal(999999f, dummy.MaxHP);
+		Assert.True(dummy.IsAlive);
+		Assert.Equal(3, BattleContext.Shared.GetHeroes().Count(h => h.IsAlive));
+
+		QuitBattle();
+		Assert.Equal(new[] { "loader", "Practice", "loader", "UI_Home" }, Scenes.Loaded.Skip(Scenes.Loaded.Count - 4).ToArray());
+	}
+
+	[Fact]
+	public void Stage_battle_skill_blocks_chain_up_to_three_of_a_hero_and_the_pause_menu_leaves_without_a_result()
+	{
+		StartStageBattle();
+		Func<ActionBlock[]> bar = () => UnityEngine.Object.FindObjectsOfType<ActionBlock>()
+			.Where(b => b.CurrentBlockType == ActionBlockType.HERO_SKILL && b.CurrentMoveState == ActionBlock.MoveState.STOPPED)
+			.OrderBy(b => b.transform.position.x).ToArray();
+		Assert.True(Game.RunUntil(() => BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RUNNING && bar().Length >= 4, 900));
+
+		ActionBlock[] blocks = bar();
+		int chain = 1;
+		while (chain < 3 && blocks[chain].SubtypeIndex == blocks[0].SubtypeIndex) chain++;
+		var invoked = new System.Collections.Generic.List<int[]>();
+		ActionBlockManager.Shared.OnSkillActionInvoke += (type, hero, level) => invoked.Add(new[] { (int)type, hero, level });
+		Tap(blocks[0]);
+		Assert.Equal(new[] { (int)SkillInvokeType.AB_HERO_SKILL, blocks[0].SubtypeIndex, chain }, Assert.Single(invoked));
+
+		QuitBattle();
+		Assert.NotEqual(BattleController.State.RESULT, BattleController.Shared == null ? BattleController.State.UNKNOWN : BattleController.Shared.CurrentState);
+	}
+
+	[Fact]
+	public void Floors_needing_more_keys_or_maps_than_held_offer_keys_or_say_so_instead_of_a_party()
+	{
+		Game.ToLobby();
+		LobbyUIManager.Shared.tk2dEvent_DungeonSelect();
+		Assert.True(Game.RunUntil(() => DungeonMeta.Shared != null, 60));
+		Press<DungeonView>("OnPlay");
+		EngineHost.Run(5);
+		UnityEngine.Object.FindObjectsOfType<DungeonSelectView>().Single(v => v.StageDef.ID == "stage_dungeon_1_2").GetComponent<tk2dUIItem>().SimulateClick();
+		Assert.Equal("stage_dungeon_1_2", DungeonSelectUI.stageID);
+		Assert.True(PlayerInfo.Shared.DungeonKeys < 9);
+		Press<DungeonSelectUI>("OnPlay");
+		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<DungeonKeyPurchase>() != null, 60));
+		Assert.Null(PartySelectUI.Shared);
+		Press<DungeonKeyPurchase>("Exit");
+		Press<DungeonSelectUI>("Exit");
+		Press<DungeonMeta>("Exit");
+		EngineHost.Run(5);
+
+		LobbyUIManager.Shared.tk2dEvent_SecretSelect();
+		Assert.True(Game.RunUntil(() => SecretDungeonUI.Shared != null, 60));
+		Press<SecretDungeonView>("OnPlay");
+		EngineHost.Run(5);
+		UnityEngine.Object.FindObjectsOfType<SecretDungeonSelectView>().Single(v => v.StageDef.ID == "stage_secret_1_2").GetComponent<tk2dUIItem>().SimulateClick();
+		Assert.Equal("stage_secret_1_2", SecretDungeonSelectUI.stageID);
+		Assert.True(PlayerInfo.Shared.SecretMapCount < 9);
+		Press<SecretDungeonSelectUI>("OnPlay");
+		var message = UnityEngine.Object.FindObjectOfType<SimpleMessageBoxPopup>();
+		Assert.True(message != null && message.gameObject.activeSelf);
+		Assert.Null(PartySelectUI.Shared);
+		message.Exit();
+		Press<SecretDungeonSelectUI>("Exit");
+		Press<SecretDungeonUI>("Exit");
+		EngineHost.Run(5);
+	}
+
+	[Fact]
+	public void Stage_battle_is_won_over_its_waves_rewarded_by_the_server_and_back_to_the_lobby()
+	{
+		StartStageBattle();
+
+		WinBattle(SceneType.BATTLE);
+		Assert.Equal(new[] { "boss_slime", "mon_slime" }, BattleWorldManager.Shared.GetUnits(BattleArmySide.RIGHT_SIDE, false).Select(u => u.CharacterDefinition.keyname).OrderBy(k => k).ToArray());
+		Assert.Equal(3, BattleContext.Shared.GetHeroes().Count(h => h.IsAlive));
+		var result = UnityEngine.Object.FindObjectOfType<BattleResultUIManager>();
+		Assert.True(result.gameObject.activeSelf);
+		Press<BattleResultUIManager>("BGClickEvent");
+		Assert.Equal("Stage Clear", result.txtStageState.text);
+		Assert.Equal("60", result.txtEarnGoldValue.text);
+
+		BackToLobby<BattleResultUIManager>();
+		Assert.Equal(new[] { "loader", "battle", "loader", "UI_Home" }, Scenes.Loaded.Skip(Scenes.Loaded.Count - 4).ToArray());
+	}
+}

@@ -1,0 +1,455 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+using static LobbyTests;
+
+/// <summary>
+/// The lobby's quests, the daily attendance and the shop's draws, reached the way a player reaches
+/// them: the lobby's quest icons and quest NPCs, the lobby's entry popups and the info bar's
+/// attendance button, the shop's draw goods; the requests they send and what the game does with
+/// the answers.
+/// </summary>
+[Collection("game")]
+public class LobbyQuestTests
+{
+	readonly Game _game;
+
+	public LobbyQuestTests(Game game) { _game = game; }
+
+	// ---- Period (daily and weekly) quests
+
+	[Fact]
+	public void Period_quests_open_from_the_lobby_icon_and_a_reached_goal_is_claimed_for_its_reward()
+	{
+		Game.ToLobby();
+		try
+		{
+			GameObject icon = PeriodIcon();
+			Assert.True(icon.transform.Find("_hasRewardIcon").gameObject.activeSelf);
+			Assert.False(icon.transform.Find("_progressIcon").gameObject.activeSelf);
+
+			OpenPeriodQuests(0);
+			QuestReviewItem stages = Row("Clear stages"), bread = Row("Bake bread");
+			Assert.Equal(2, Rows().Length);
+			Assert.Equal("1/3", Field<tk2dTextMesh>(stages, "_txtProgress").text);
+			Assert.False(Field<GameObject>(stages, "_getRewardLayer").activeSelf);
+			Assert.Equal("1/1", Field<tk2dTextMesh>(bread, "_txtProgress").text);
+			Assert.True(Field<GameObject>(bread, "_getRewardLayer").activeSelf);
+			Assert.Equal("10", Field<tk2dTextMesh>(bread, "_rewardNumber").text);
+
+			Assert.True(Press(bread.gameObject, "OnClickRequestReward"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.SingleReward, 300));
+			Assert.Equal("10", Field<tk2dTextMesh>(Popup<SingleRewardPopup>(), "_lowerText").text);
+			Assert.Equal(60, PlayerInfo.Shared.Jewels);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	[Fact]
+	public void Period_quest_tabs_list_each_grade_and_a_claim_the_server_refuses_shows_the_fail_message()
+	{
+		Game.ToLobby();
+		try
+		{
+			QuestReview review = OpenPeriodQuests(1);
+			QuestReviewItem weekly = Assert.Single(Rows());
+			Assert.Equal("Play five times", Field<tk2dTextMesh>(weekly, "_txtTitle").text);
+			Assert.True(Field<GameObject>(weekly, "_completeLayer").activeSelf);
+			Assert.False(Field<GameObject>(weekly, "_getRewardLayer").activeSelf);
+
+			ChooseTab(review, 0);
+			Assert.Equal(2, Rows().Length);
+			QuestReviewItem bread = Row("Bake bread");
+			long jewels = PlayerInfo.Shared.Jewels;
+			using (CoreServer server = new CoreServer())
+			{
+				server.Answer = action => action == "periodquest_success" ? new Hashtable { { "periodquest_success", new Hashtable { { "suceess", false } } } } : null;
+				string url = Config.ServerUrl;
+				Config.ServerUrl = server.Url;
+				try
+				{
+					Assert.True(Press(bread.gameObject, "OnClickRequestReward"));
+					Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 300));
+				}
+				finally
+				{
+					Config.ServerUrl = url;
+				}
+			}
+			Assert.Equal("Quest failed", CoreServer.OpenMessageBox().TitleStr);
+			Assert.True(Field<GameObject>(bread, "_getRewardLayer").activeSelf);
+			Assert.False(LocalDatabase.Shared.GetDefinition<PlayerPeriodQuestData>("DQ_BAKE_BREAD").IsCleared);
+			Assert.Equal(jewels, PlayerInfo.Shared.Jewels);
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
+	static GameObject PeriodIcon()
+	{
+		return UnityEngine.Object.FindObjectOfType<PeriodQuestIcon>().gameObject;
+	}
+
+	/// <summary>Presses the lobby's period quest icon and the list's tab (0 daily, 1 weekly).</summary>
+	static QuestReview OpenPeriodQuests(int tab)
+	{
+		Assert.True(PeriodIcon().GetComponent<tk2dUIItem>().SimulateClick());
+		Assert.True(Game.RunUntil(() => Top == PopupType.QuestReview, 300));
+		QuestReview review = Popup<QuestReview>();
+		ChooseTab(review, tab);
+		return review;
+	}
+
+	static void ChooseTab(QuestReview review, int tab)
+	{
+		Assert.True(Field<tk2dUIToggleButtonGroup>(review, "_questTypeToggleGroup").ToggleBtns[tab].uiItem.SimulateClick());
+		EngineHost.Run(2);
+	}
+
+	static QuestReviewItem[] Rows()
+	{
+		return UnityEngine.Object.FindObjectsOfType<QuestReviewItem>().Where(i => i.gameObject.activeInHierarchy).ToArray();
+	}
+
+	static QuestReviewItem Row(string title)
+	{
+		return Rows().Single(i => Field<tk2dTextMesh>(i, "_txtTitle").text == title);
+	}
+
+	// ---- The quest givers' quests
+
+	[Fact]
+	public void A_lobby_quest_icon_opens_the_quest_with_the_servers_data_and_accepting_it_sets_it_waiting()
+	{
+		Game.ToLobby();
+		try
+		{
+			LobbyQuestIcon icon = QuestIcon("Q_SHOP_1");
+			Assert.True(icon.ReadyIcon.gameObject.activeSelf);
+			Assert.True(Field<UITweener>(NPCManager.Shared.GetNPC("NPC_SHOP").QuestIcon, "readyIcon").gameObject.activeSelf);
+
+			Assert.True(icon.GetComponent<tk2dUIItem>().SimulateClick());
+			Assert.True(Game.RunUntil(() => Top == PopupType.Quest, 300));
+			// The lobby scrolls to the quest giver before the popup takes input.
+			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 300));
+			QuestDialogue quest = Popup<QuestDialogue>();
+			Assert.Equal("The merchant's errand", quest.txtQuestName.text);
+			Assert.Equal("Hunt 5 monsters", quest.txtQuestGoalType.text);
+			Assert.Equal("0/5", quest.txtProgress.text);
+			Assert.Equal("200", quest.txtReward.text);
+
+			Assert.True(Press(quest.gameObject, "tk2dEvent_Accept"));
+			Assert.True(Game.RunUntil(() => icon.WaitIcon.gameObject.activeSelf, 300));
+			Assert.True(LocalDatabase.Shared.GetDefinition<QuestEventData>("Q_SHOP_1").isAccepted);
+			Assert.True(Field<GameObject>(quest, "shotcutBtn").activeSelf);
+			Assert.False(Field<GameObject>(quest, "acceptBtn").activeSelf);
+			Assert.True(Press(quest.gameObject, "tk2dEvent_Exit"));
+			EngineHost.Run(30);
+			Assert.Equal(PopupType.Unknown, Top);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshQuests();
+		}
+	}
+
+	[Fact]
+	public void A_quest_givers_clear_badge_clears_the_reached_quest_for_its_reward()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(QuestEventManager.Inst.IsClear("Q_BREAD_1"));
+			Assert.True(QuestIcon("Q_BREAD_1").ClearIcon.gameObject.activeSelf);
+			VillageUnit baker = NPCManager.Shared.GetNPC("NPC_BREAD");
+			NPCQuestIcon badge = baker.QuestIcon;
+			Assert.True(Field<UITweener>(badge, "clearIcon").gameObject.activeSelf);
+
+			Assert.True(badge.GetComponent<tk2dUIItem>().SimulateClick());
+			Assert.True(Game.RunUntil(() => Top == PopupType.SingleReward, 600));
+			Assert.Equal("5", Field<tk2dTextMesh>(Popup<SingleRewardPopup>(), "_lowerText").text);
+			Assert.Equal(55, PlayerInfo.Shared.Jewels);
+			Assert.Null(baker.QuestIcon);
+			Assert.False(QuestEventManager.Inst.IsClear("Q_BREAD_1"));
+			Assert.Equal(new[] { "Q_SHOP_1" }, UnityEngine.Object.FindObjectsOfType<LobbyQuestIcon>().Where(i => i.gameObject.activeSelf).Select(i => i.QuestData.ID).ToArray());
+		}
+		finally
+		{
+			CloseAll();
+			RefreshQuests();
+		}
+	}
+
+	static LobbyQuestIcon QuestIcon(string id)
+	{
+		return UnityEngine.Object.FindObjectsOfType<LobbyQuestIcon>().Single(i => i.gameObject.activeSelf && i.QuestData != null && i.QuestData.ID == id);
+	}
+
+	/// <summary>The player's data and quest progress read from the server again, as the game does on its refreshes, so the lobby shows the server's quests.</summary>
+	static void RefreshQuests()
+	{
+		RefreshPlayerInfo();
+		bool done = false;
+		PlayerDataTracker.Shared.OnUpdate += Done;
+		try
+		{
+			PlayerDataTracker.Shared.UpdatePlayerTrackingList(PlayerTrackingType.QUEST);
+			Assert.True(Game.RunUntil(() => done, 300));
+		}
+		finally
+		{
+			PlayerDataTracker.Shared.OnUpdate -= Done;
+		}
+		EngineHost.Run(5);
+
+		void Done() { done = true; }
+	}
+
+	// ---- Draws (gacha) in the shop
+
+	[Fact]
+	public void Hero_draw_from_the_shop_is_paid_in_jewels_and_shows_each_drawn_hero()
+	{
+		Game.ToLobby();
+		int heroes = PlayerInfo.Shared.ownUnits.Count;
+		try
+		{
+			OpenShop();
+			GachaShopItem tile = DrawTile("GACHA_CHA_JEWEL_3");
+			Assert.Equal("30", tile.cost.text);
+			Assert.Equal("Three heroes", tile.itemName.text);
+			Buy(tile);
+			Assert.Equal(20, PlayerInfo.Shared.Jewels);
+			Assert.Equal(heroes + 3, PlayerInfo.Shared.ownUnits.Count);
+
+			// Each hero comes out of the short draw scene the player taps, the last one with the plain confirm.
+			foreach (string left in new[] { "2 left", "1 left", null })
+			{
+				Assert.True(Game.RunUntil(() => Top == PopupType.ShortGacha_A, 300));
+				Assert.True(Press(Popup<ShortGacha>().gameObject, "onPress"));
+				Assert.True(Game.RunUntil(() => Top == PopupType.UnitGachaConfirmUI, 600));
+				GachaGetConfirmUI hero = Popup<GachaGetConfirmUI>();
+				Assert.Equal("Knight", Field<tk2dTextMesh>(hero, "_name").text);
+				Assert.Equal("Three heroes", Field<tk2dTextMesh>(hero, "_title").text);
+				if (left != null)
+				{
+					Assert.Equal(left, Field<tk2dTextMesh>(hero, "timeleft").text);
+					Assert.True(Press(hero.gameObject, "tk2dEvent_Conseq_Confirm"));
+				}
+				else
+					Assert.True(Press(hero.gameObject, "tk2dEvent_Confirm"));
+			}
+			EngineHost.Run(30);
+			Assert.Equal(PopupType.Shop, Top);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshOwned();
+		}
+	}
+
+	[Fact]
+	public void Weapon_ten_draw_from_the_shop_shows_ten_weapons_then_the_bonus_one()
+	{
+		Game.ToLobby();
+		int weapons = PlayerInfo.Shared.ownWeapons.Count;
+		try
+		{
+			OpenShop();
+			Buy(DrawTile("GACHA_WEP_REPEAT10"));
+			Assert.Equal(10, PlayerInfo.Shared.Jewels);
+			Assert.Equal(weapons + 11, PlayerInfo.Shared.ownWeapons.Count);
+
+			// Each weapon comes out of its box; the tenth offers the bonus weapon.
+			WeaponGachaGetConfirmUI shown = null;
+			for (int draw = 1; draw <= 10; draw++)
+			{
+				shown = NextWeapon(shown);
+				Assert.Equal("Short Sword", Field<tk2dTextMesh>(shown, "_name").text);
+				if (draw < 10)
+				{
+					Assert.Equal((10 - draw) + " left", Field<tk2dTextMesh>(shown, "timeleft").text);
+					Assert.True(Press(shown.gameObject, "tk2dEvent_Conseq_Confirm"));
+				}
+			}
+			Assert.True(Press(shown.gameObject, "tk2dEvent_Bonus_Confirm"));
+			Assert.Equal("Bonus weapon", Field<tk2dTextMesh>(shown, "_title").text);
+			Assert.True(Press(shown.gameObject, "Exit"));
+			EngineHost.Run(30);
+			Assert.Null(Popup<WeaponGachaGetConfirmUI>());
+			Assert.Equal(PopupType.Shop, Top);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshOwned();
+		}
+	}
+
+	[Fact]
+	public void A_draw_the_player_cannot_pay_for_or_has_no_room_for_is_refused_before_anything_is_sent()
+	{
+		Game.ToLobby();
+		string url = Config.ServerUrl;
+		int heroMax = PlayerInfo.Shared.HeroMaxCount;
+		try
+		{
+			OpenShop();
+			int draws = 0;
+			using (CoreServer server = new CoreServer())
+			{
+				server.Answer = action =>
+				{
+					if (action == "buy_gacha") Interlocked.Increment(ref draws);
+					return StandIn(action);
+				};
+				Config.ServerUrl = server.Url;
+
+				PlayerInfo.Shared.Jewels = 29;
+				Buy(DrawTile("GACHA_CHA_JEWEL_3"));
+				Assert.Equal("Not enough jewels", CoreServer.OpenMessageBox().TitleStr);
+				CloseAll();
+				OpenShop();
+
+				// Three heroes more than the player may hold: the offer to expand comes first.
+				PlayerInfo.Shared.Jewels = 50;
+				PlayerInfo.Shared.HeroMaxCount = PlayerInfo.Shared.ownUnits.Count + 2;
+				Buy(DrawTile("GACHA_CHA_JEWEL_3"));
+				Assert.True(Game.RunUntil(() => Top == PopupType.ConseqMaxLimitUI, 60));
+				Assert.Equal("Too many heroes", Field<tk2dTextMesh>(Popup<ConseqMaxLimitUI>(), "_txtTitle").text);
+
+				EngineHost.Run(30);
+				Assert.Equal(0, draws);
+				Assert.Equal(50, PlayerInfo.Shared.Jewels);
+			}
+		}
+		finally
+		{
+			Config.ServerUrl = url;
+			PlayerInfo.Shared.HeroMaxCount = heroMax;
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	static void OpenShop()
+	{
+		Lobby("tk2dEvent_Shop");
+		Assert.True(Game.RunUntil(() => Top == PopupType.Shop, 300));
+		EngineHost.Run(5);
+	}
+
+	static GachaShopItem DrawTile(string id)
+	{
+		return UnityEngine.Object.FindObjectsOfType<GachaShopItem>().Single(i => i.gameObject.activeInHierarchy && i.data != null && i.data.Keyname == id);
+	}
+
+	/// <summary>Presses the draw tile and confirms the purchase, as the player does.</summary>
+	static void Buy(GachaShopItem tile)
+	{
+		Assert.True(Press(tile.gameObject, "BuyItem"));
+		Assert.Equal(PopupType.ShopConfirm, Top);
+		Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
+		EngineHost.Run(30);
+	}
+
+	/// <summary>The weapon result that opens after the one shown (a new popup each draw).</summary>
+	static WeaponGachaGetConfirmUI NextWeapon(WeaponGachaGetConfirmUI shown)
+	{
+		WeaponGachaGetConfirmUI next = null;
+		Assert.True(Game.RunUntil(() => (next = Popup<WeaponGachaGetConfirmUI>()) != null && next != shown && next.gameObject.activeInHierarchy, 300));
+		return next;
+	}
+
+	/// <summary>The player's data, heroes and weapons read from the server again, as the game does at login.</summary>
+	static void RefreshOwned()
+	{
+		RefreshPlayerInfo();
+		int left = 2;
+		NetCommunicator.NewRequest("get_playercharall", NetHelper.PlayerIdParam, "playerdata", null, res => left--).Call(true);
+		NetCommunicator.NewRequest("get_playerweaponall", NetHelper.PlayerIdParam, "playerdata", null, res => left--).Call(true);
+		Assert.True(Game.RunUntil(() => left == 0, 300));
+	}
+
+	// ---- Attendance
+
+	[Fact]
+	public void Attendance_calendar_opens_at_the_first_lobby_of_a_day_with_the_players_day_and_reopens_from_the_info_bar()
+	{
+		Game.ToLobby();
+		string url = Config.ServerUrl;
+		try
+		{
+			// The last check was yesterday; today the server counts the third day, not attended yet.
+			PlayerPrefs.SetString("check_attendance", DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));
+			int checks = 0;
+			using (CoreServer server = new CoreServer())
+			{
+				server.Answer = action =>
+				{
+					if (action != "check_attendance") return StandIn(action);
+					Interlocked.Increment(ref checks);
+					return new Hashtable { { "attendance_type", "NORMAL" }, { "attendance", new Hashtable { { "already_attendance", false }, { "cumulation_day", 3f } } } };
+				};
+				Config.ServerUrl = server.Url;
+				int loaded = Scenes.Loaded.Count;
+				GlobalSceneManager.Shared.CurrentSceneType = SceneType.LOBBY;
+				Assert.True(Game.RunUntil(() => Scenes.Loaded.Count > loaded && LobbyUIManager.Shared != null && Top == PopupType.AttendanceManagerUI, 1200));
+				Assert.Equal(1, checks);
+				AssertCalendar(3);
+				// Today's reward goes to the mailbox.
+				Assert.True(PlayerInfo.Shared.HasNewMail);
+				Assert.True(Press(Popup<AttendanceManagerUI>().gameObject, "Exit"));
+				EngineHost.Run(30);
+				Assert.NotEqual(PopupType.AttendanceManagerUI, Top);
+
+				// Checked once a day: the info bar's button shows the same calendar without asking again.
+				PlayerInfoBar.Shared.SendMessage("BtnAttendance");
+				Assert.True(Game.RunUntil(() => Top == PopupType.AttendanceManagerUI, 300));
+				AssertCalendar(3);
+				Assert.Equal(1, checks);
+			}
+		}
+		finally
+		{
+			Config.ServerUrl = url;
+			CloseAll();
+			AttendanceManager.Shared.NetRequest_CheckAttendance();
+			Assert.True(Game.RunUntil(() => AttendanceManager.Shared.Cumulated == 1, 300));
+			RefreshPlayerInfo();
+		}
+	}
+
+	/// <summary>The calendar shows the day count and one cell a day with the server's rewards, the days before today checked.</summary>
+	static void AssertCalendar(int day)
+	{
+		AttendanceManagerUI calendar = Popup<AttendanceManagerUI>();
+		Assert.Equal(day.ToString(), Field<tk2dTextMesh>(calendar, "_textAttencanceDay").text);
+		AttendanceGrid[] cells = calendar.GetComponentsInChildren<AttendanceGrid>().Where(c => c.transform.parent == Field<Transform>(calendar, "_gridRoot")).ToArray();
+		Assert.Equal(new[] { "500", "5", "10", "1000", "50", "20", "" }, cells.Select(c => Field<tk2dTextMesh>(c, "_rewardValue").text).ToArray());
+		Assert.Equal(Enumerable.Range(1, 7).Select(d => d < day).ToArray(), cells.Select(c => Field<GameObject>(c, "_checkedLayer").activeSelf).ToArray());
+	}
+
+	/// <summary>The stand-in server's answer of an action, from its data files, for a test's own server.</summary>
+	static Hashtable StandIn(string action)
+	{
+		foreach (string dir in new[] { "actions", "defs" })
+		{
+			string file = Path.Combine(AppContext.BaseDirectory, "data", dir, action + ".json");
+			if (File.Exists(file)) return (Hashtable)Procurios.Public.JSON.JsonDecode(File.ReadAllText(file));
+		}
+		return null;
+	}
+}
