@@ -44,7 +44,7 @@ public class ManageTests : System.IDisposable
 	/// <summary>Runs frames until the screen of that type is on top; returns its controller.</summary>
 	static T Opened<T>(PopupType type) where T : Component
 	{
-		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == type), type + " is not on top");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == type), type + " is not on top but " + PopupUIManager.Shared.GetTopActivePopupType());
 		EngineHost.Run(5);
 		return PopupUIManager.Shared.PopupPool[type].GetComponent<T>();
 	}
@@ -285,6 +285,27 @@ public class ManageTests : System.IDisposable
 		// Only heroes above grade 2 learn runes: the grade 3 knight, not the grade 1 one.
 		Assert.Equal(new[] { "u_31" }, Shown<Rune_UnitView>(book).Select(v => v.Def.key).ToArray());
 		Assert.Equal(new[] { "WA_NORMAL_BASH_1" }, Shown<Rune_ItemView>(book).Select(v => v.Def.Id).ToArray());
+	}
+
+	[Fact]
+	public void Rune_learned_by_the_veteran_knight_plays_the_lesson_and_confirms_the_rune()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_Rune");
+		RuneUIController book = Opened<RuneUIController>(PopupType.Rune);
+		Rune_ItemView bash = Shown<Rune_ItemView>(book).Single(v => v.Def.Id == "WA_NORMAL_BASH_1");
+		Press(bash, "OnToggle");
+		// The rune's card slides open before it can be learned; the player waits for it.
+		Assert.True(bash.IsOn);
+		EngineHost.Run(60);
+		Press(bash, "OnEquip");
+
+		// The server teaches the rune; the rune master's lesson plays in the lobby, then the rune is confirmed.
+		LearnRuneConfirmUI learned = Opened<LearnRuneConfirmUI>(PopupType.LearnRuneConfirmUI);
+		Assert.Equal("WA_NORMAL_BASH_1", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").normalPassiveKey);
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 120));
+		Press(learned, "tk2dEvent_Confirm");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.Rune, 120));
 	}
 
 	[Fact]
