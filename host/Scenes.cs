@@ -16,8 +16,9 @@ public static class Scenes
 		{ GlobalSceneManager.kLOADER_SCENE_NAME, new[] { "LoaderSceneController" } },
 		{ "title", new[] { "SceneSharedObjectManager", "ResourceManager", "TitleSceneController", "tmBG: MeshRenderer", "tapToStart: BoxCollider" } },
 		{ "UI_Home", new[] {
-			"SceneSharedObjectManager", "ResourceManager", "PlayerInfoBar", "BakeryManager", "QuestUIController", "LobbyUIManager",
-			"btnGroup: TweenPosition", "btnStage: TweenPosition", "setting: TweenPosition", "startBtn: TweenPosition", "townBtn: TweenPosition",
+			"SceneSharedObjectManager", "ResourceManager", "BakeryManager", "QuestUIController", "LobbyUIManager",
+			"playerInfoBar: PlayerInfoBar", "playerInfoBar/btnGroup: TweenPosition", "playerInfoBar/btnStage: TweenPosition", "playerInfoBar/setting: TweenPosition",
+			"playerInfoBar/startBtn: TweenPosition", "playerInfoBar/townBtn: TweenPosition",
 			"positions2/2_btn_Rune/Ani_RuneBook: tk2dUISpriteAnimator", "positions2/2_btn_Rune/fx_RUNE: Animation",
 			"party: LobbyPartyGroup lobby=.",
 			"chatManager/toggleBtn: tk2dUIToggleButton sendMessageTarget=chatManager SendMessageOnToggleMethodName=OnToggle",
@@ -33,23 +34,81 @@ public static class Scenes
 			"questPeriod: PeriodQuestIcon _progressIcon=questPeriod/_progressIcon _hasRewardIcon=questPeriod/_hasRewardIcon",
 			"questPeriod: tk2dUIItem sendMessageTarget=questPeriod SendMessageOnClickMethodName=OnClickDailyQuest",
 			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide" } },
-		{ "battle", new[] { "BattleSceneController" } },
+		{ "battle", new[] {
+			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
+			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
+			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI", "BattleUI/tmTopUI/EnemyInfo: EnemyInfoUIController go_buffs=BattleUI/tmTopUI/EnemyInfo/ATK,BattleUI/tmTopUI/EnemyInfo/DEF,BattleUI/tmTopUI/EnemyInfo/SPD",
+			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
+			"BattleUI/tmTopUI/EnemyInfo/ATK: Transform", "BattleUI/tmTopUI/EnemyInfo/DEF: Transform", "BattleUI/tmTopUI/EnemyInfo/SPD: Transform",
+			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite",
+			"Result: BattleResultUIController",
+			"Result/_battle/resultUnits0: ResultUnitInfo unit=-", "Result/_battle/resultUnits1: ResultUnitInfo unit=-", "Result/_battle/resultUnits2: ResultUnitInfo unit=-",
+			"Result/_battle/bg: tk2dUIItem sendMessageTarget=Result/_battle SendMessageOnClickMethodName=BGClickEvent",
+			"Result/_battle/btnLobby: tk2dUIItem sendMessageTarget=Result/_battle SendMessageOnClickMethodName=tk2dEvent_GoToLobby",
+			"Result/_battle/btnNextStage: tk2dUIItem sendMessageTarget=Result/_battle SendMessageOnClickMethodName=tk2dEvent_NextStage",
+			"Result/_battle/btnRestart: tk2dUIItem sendMessageTarget=Result/_battle SendMessageOnClickMethodName=tk2dEvent_Restart",
+			"Result/_dungeon: DungeonResultUIManager _unit=-",
+			"Result/_dungeon/resultUnits0: ResultUnitInfo unit=-", "Result/_dungeon/resultUnits1: ResultUnitInfo unit=-", "Result/_dungeon/resultUnits2: ResultUnitInfo unit=-",
+			"Result/_dungeon/bg: tk2dUIItem sendMessageTarget=Result/_dungeon SendMessageOnClickMethodName=BGClickEvent",
+			"Result/_dungeon/btnLobby: tk2dUIItem sendMessageTarget=Result/_dungeon SendMessageOnClickMethodName=tk2dEvent_GoToLobby",
+			"Result/_secret/resultUnits0: ResultUnitInfo unit=-", "Result/_secret/resultUnits1: ResultUnitInfo unit=-", "Result/_secret/resultUnits2: ResultUnitInfo unit=-",
+			"Result/_secret/bg: tk2dUIItem sendMessageTarget=Result/_secret SendMessageOnClickMethodName=BGClickEvent",
+			"Result/_secret/btnLobby: tk2dUIItem sendMessageTarget=Result/_secret SendMessageOnClickMethodName=tk2dEvent_GoToLobby" } },
 		{ "pvp", new[] {
-			"SceneSharedObjectManager", "ResourceManager", "PvPSceneController", "PvPWorldManager",
-			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText" } },
+			"SceneSharedObjectManager", "PvPSceneController", "PvPWorldManager", "ResourceManager", "SisterSkillHandler",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
+			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
+			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI",
+			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
+			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
 		{ "rpvp", new[] {
-			"SceneSharedObjectManager", "ResourceManager", "RPvPSceneController", "RPvPWorldManager",
-			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText" } },
+			"SceneSharedObjectManager", "RPvPSceneController", "RPvPWorldManager", "ResourceManager", "SisterSkillHandler",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
+			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
+			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI",
+			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
+			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
 		{ "Raid", new[] {
-			"SceneSharedObjectManager", "ResourceManager", "RaidSceneController", "RaidWorldManager",
-			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText" } },
-		{ "Practice", new[] { "PracticeSceneController" } },
+			"SceneSharedObjectManager", "RaidSceneController", "RaidWorldManager", "ResourceManager", "SisterSkillHandler",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
+			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
+			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI",
+			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
+			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
+		{ "Practice", new[] {
+			"SceneSharedObjectManager", "PracticeSceneController", "PracticeWorldManager", "ResourceManager", "SisterSkillHandler",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
+			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
+			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI", "BattleUI/tmTopUI/DPSMeters: DPSMeters",
+			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
+			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
 		{ "Soul", new[] {
-			"SceneSharedObjectManager", "ResourceManager", "SoulSceneController", "SoulWorldManager",
-			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText" } },
+			"SceneSharedObjectManager", "SoulSceneController", "SoulWorldManager", "ResourceManager", "SisterSkillHandler",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
+			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
+			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI",
+			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
+			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
 		{ "threewaves", new[] {
-			"SceneSharedObjectManager", "ResourceManager", "TWSceneController", "TWWorldManager",
-			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText" } },
+			"SceneSharedObjectManager", "TWSceneController", "TWWorldManager", "ResourceManager", "SisterSkillHandler",
+			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
+			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
+			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI",
+			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
+			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
+	};
+
+	/// <summary>The game's components on a scene's main camera, besides every scene's camera parts.</summary>
+	public static readonly Dictionary<string, Type[]> CameraParts = new Dictionary<string, Type[]>
+	{
+		{ "battle", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
+		{ "Practice", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
+		{ "pvp", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
+		{ "rpvp", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
+		{ "Raid", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
+		{ "Soul", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
+		{ "threewaves", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
 	};
 
 	/// <summary>The scenes built so far, in order; the last one is the current scene.</summary>
@@ -62,15 +121,30 @@ public static class Scenes
 	{
 		Console.WriteLine("[host] scene loaded: {0}", name);
 		Loaded.Add(name);
-		BuildCamera();
+		GameObject camera = BuildCamera();
 		EngineHost.Build(name, Roots[name]);
+		AddCameraParts(name, camera);
 	}
 
 	/// <summary>Every scene's main camera: a tk2d camera whose UIScreenHelper fits the UI to the screen.</summary>
-	static void BuildCamera()
+	static GameObject BuildCamera()
 	{
 		GameObject camera = EngineHost.Build("Main Camera", typeof(Camera), typeof(tk2dCamera));
 		camera.tag = "MainCamera";
 		camera.AddComponent<UIScreenHelper>();
+		return camera;
+	}
+
+	/// <summary>
+	/// The scene's own parts of its main camera, added after the scene's objects (so they run after
+	/// them each frame); a battle's camera stands back from the world, so the UI layers in front of
+	/// it are in view.
+	/// </summary>
+	static void AddCameraParts(string name, GameObject camera)
+	{
+		Type[] parts;
+		if (!CameraParts.TryGetValue(name, out parts)) return;
+		camera.transform.position = new Vector3(0f, 0f, -5000f);
+		foreach (Type part in parts) camera.AddComponent(part);
 	}
 }

@@ -181,17 +181,17 @@ public class ModesTests
 		EngineHost.Run(2);
 		Assert.False(Press(teams, "BtnStart"));
 
-		// The player's three heroes are all knights: once one joins a team, the other knights lock.
-		List<PvPWavesUIItemUnitInfo> knights = new List<PvPWavesUIItemUnitInfo>();
+		// Once a knight joins a team, the player's other knights lock; a hero of another character does not.
+		List<PvPWavesUIItemUnitInfo> knights = new List<PvPWavesUIItemUnitInfo>(), others = new List<PvPWavesUIItemUnitInfo>();
 		foreach (PvPWavesUIItemUnitInfo hero in teams.GetComponentsInChildren<PvPWavesUIItemUnitInfo>())
-			if (hero._unitDefinition != null) knights.Add(hero);
-		Assert.Equal(3, knights.Count);
+			if (hero._unitDefinition != null) (hero._unitDefinition.characterKey == "cha_knight" ? knights : others).Add(hero);
+		Assert.True(knights.Count >= 2 && others.Count >= 1);
 		knights[0].SendMessage("BtnSelected");
 		teams.GetComponentInChildren<StageHeroIconMgr>().OnBtnJoinClick();
 		Assert.Equal(1, teams._presetMgr.GetPartyIDListCountByTeamIdx(0));
 		Assert.True(knights[0].IsPreset);
-		Assert.True(knights[1].transform.Find("_sprLockLayer").gameObject.activeSelf);
-		Assert.True(knights[2].transform.Find("_sprLockLayer").gameObject.activeSelf);
+		Assert.All(knights.GetRange(1, knights.Count - 1), knight => Assert.True(knight.transform.Find("_sprLockLayer").gameObject.activeSelf));
+		Assert.All(others, hero => Assert.False(hero.transform.Find("_sprLockLayer").gameObject.activeSelf));
 		Assert.False(Press(teams, "BtnStart"));
 		CloseAll();
 	}

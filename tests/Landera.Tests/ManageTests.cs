@@ -1,0 +1,426 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The roster and equipment screens reached from the lobby: heroes, forge, runes, wardrobe,
+/// collections, library, cutscene review, the sister room and the lobby's own moves.
+/// </summary>
+[Collection("game")]
+public class ManageTests : System.IDisposable
+{
+	readonly Game _game;
+
+	public ManageTests(Game game) { _game = game; }
+
+	/// <summary>Each test closes what it opened: the screens are closed and the lobby left idle.</summary>
+	public void Dispose()
+	{
+		if (PopupUIManager.Shared == null) return;
+		PopupUIManager.Shared.AllExitPopup();
+		Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
+	}
+
+	/// <summary>Back in the lobby with no screen open.</summary>
+	static void AtLobby()
+	{
+		Game.ToLobby();
+		PopupUIManager.Shared.AllExitPopup();
+		Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && !LobbyUIManager.Shared.IsMove && tk2dUIManager.Instance.InputEnabled, 300), "the lobby takes no input");
+	}
+
+	/// <summary>Presses a button of the screen: the item sends its click message to the target, as the view's button does.</summary>
+	static void Press(Component target, string method)
+	{
+		GameObject button = new GameObject("button");
+		tk2dUIItem item = button.AddComponent<tk2dUIItem>();
+		item.sendMessageTarget = target.gameObject;
+		item.SendMessageOnClickMethodName = method;
+		Assert.True(item.SimulateClick(), method + " takes no input");
+		Object.Destroy(button);
+	}
+
+	/// <summary>Runs frames until the screen of that type is on top; returns its controller.</summary>
+	static T Opened<T>(PopupType type) where T : Component
+	{
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == type), type + " is not on top but " + PopupUIManager.Shared.GetTopActivePopupType());
+		EngineHost.Run(5);
+		return PopupUIManager.Shared.PopupPool[type].GetComponent<T>();
+	}
+
+	static T[] Shown<T>(Component screen) where T : Component
+	{
+		return screen.GetComponentsInChildren<T>().Where(c => c.gameObject.activeInHierarchy).ToArray();
+	}
+
+	[Fact]
+	public void UnitManage_lists_the_owned_heroes()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
+		PartyManageUIManager party = Opened<PartyManageUIManager>(PopupType.Party);
+
+		// Every hero the server lists (the knights and the veteran knight among them), and their count.
+		string[] keys = Shown<PartyLayoutItem>(party).Where(i => i.UnitDefinition != null).Select(i => i.UnitDefinition.key).OrderBy(k => k).ToArray();
+		Assert.Equal(PlayerInfo.Shared.ownUnits.Select(u => u.key).OrderBy(k => k).ToArray(), keys);
+		Assert.Contains("u_1", keys);
+		Assert.Contains("u_31", keys);
+		Assert.EndsWith(keys.Length + "/50", party.GetComponentsInChildren<tk2dTextMesh>(true).First(t => t.name == "txtOwnUnitCount").text);
+	}
+
+	/// <summary>The hero list, then the detail of one hero (the tile pressed).</summary>
+	static UnitInfo OpenHeroDetail(string unitKey)
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
+		PartyManageUIManager party = Opened<PartyManageUIManager>(PopupType.Party);
+		Press(Shown<PartyLayoutItem>(party).First(i => i.UnitDefinition != null && i.UnitDefinition.key == unitKey), "OnClick");
+		return Opened<UnitInfo>(PopupType.UnitInfo);
+	}
+
+	static string Text(Component screen, string name)
+	{
+		return screen.GetComponentsInChildren<tk2dTextMesh>(true).First(t => t.name == name).text;
+	}
+
+	[Fact]
+	public void A_hero_detail_shows_the_hero_and_refuses_an_upgrade_before_max_level_and_training()
+	{
+		UnitInfo detail = OpenHeroDetail("u_31");
+		Assert.Equal("Veteran Knight", Text(detail, "txtUnitName"));
+		Assert.Equal("0/100", Text(detail, "txtExp"));
+
+		// Level 1 of 40 and training 0 of 5: the game explains instead of opening the upgrade.
+		Press(detail, "tk2dEvent_Upgrade");
+		Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage);
+		Assert.False(PopupUIManager.Shared.PopupPool.ContainsKey(PopupType.UnitUpgradeUI) && PopupUIManager.Shared.PopupPool[PopupType.UnitUpgradeUI] != null);
+	}
+
+	[Fact]
+	public void Training_feeds_a_bread_to_the_hero_and_the_hero_reaches_the_next_step()
+	{
+		UnitInfo detail = OpenHeroDetail("u_31");
+		Press(detail, "tk2dEvent_Trainning");
+		UnitTrainUIManager training = Opened<UnitTrainUIManager>(PopupType.UnitTraining);
+		Assert.Equal("0/50", training.txtExp.text);
+
+		WeaponItem_UnitTrain bread = Shown<WeaponItem_UnitTrain>(training).Single(b => b.breadDefinition != null);
+		Assert.Equal("b_1", bread.breadDefinition.keyname);
+		Press(bread, "tk2dEvent_Select");
+		// The bread's 60 points fill the first step (50); a grade 1 bread costs a grade 3 hero 100 gold.
+		Assert.Equal("60/50", training.txtExp.text);
+		Assert.Equal("100", training.txtTrainCost.text);
+
+		Press(training, "tk2dEvent_StartTraining");
+		TrainConfirmUI result = Opened<TrainConfirmUI>(PopupType.TrainConfirmUI);
+		Assert.Equal(1, PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").trainingStep);
+		Assert.DoesNotContain(PlayerInfo.Shared.ownBreads, b => b.keyname == "b_1");
+		Press(result, "tk2dEvent_Confirm");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.UnitTraining, 120));
+	}
+
+	[Fact]
+	public void Add_stat_refuses_an_empty_slot_then_feeds_a_stat_stone_to_the_hero()
+	{
+		UnitInfo detail = OpenHeroDetail("u_31");
+		Press(detail, "tk2dEvent_OverStat");
+		UnitOverStatUI addStat = Opened<UnitOverStatUI>(PopupType.UnitOverStatUI);
+		Assert.Equal("0/30", Text(addStat.GetComponentsInChildren<OverStatProgressControl>().First(c => c.name == "_statAtk"), "_txtValue"));
+
+		// Nothing in the slots: the game asks for a stone instead of sending anything.
+		Press(addStat, "tk2dEvent_Use");
+		Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).ForceOK();
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.UnitOverStatUI, 60));
+
+		UnitOverStatUIItem stone = Shown<UnitOverStatUIItem>(addStat).Single();
+		Press(stone, "tk2dEvent_Select");
+		Press(addStat, "tk2dEvent_Use");
+		// The server raises the knight's attack by the stone's 3 points; the bars show it once the screen is idle again.
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").AddStatKey == "ast_u_31", 600));
+		Assert.Equal("3/30", Text(addStat.GetComponentsInChildren<OverStatProgressControl>().First(c => c.name == "_statAtk"), "_txtValue"));
+		// The stone is used up.
+		Assert.Null(LocalDatabase.Shared.GetDefinition<AddStatItemData>("as_1"));
+		Assert.DoesNotContain(Shown<UnitOverStatUIItem>(addStat), i => i.ItemData != null && i.ItemData.GetDefinitionKeyName() == "as_1");
+	}
+
+	[Fact]
+	public void Preset_editor_adds_a_hero_to_a_named_party_and_saves_it_after_the_short_party_warning()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
+		PartyManageUIManager party = Opened<PartyManageUIManager>(PopupType.Party);
+		Press(party, "OnOpenPreset");
+		PresetEditorUI editor = Opened<PresetEditorUI>(PopupType.PresetEditorUI);
+
+		PresetEditorPresetItem teamA = Shown<PresetEditorPresetItem>(editor).Single(p => p.PresetDef != null);
+		Assert.Equal("Team A", teamA.PresetDef.Name);
+		Assert.Contains("u_1", teamA.PresetDef.PartyIDList);
+
+		Press(Shown<PresetEditorUnitItem>(editor).First(u => u.UnitDef != null && u.UnitDef.key == "u_31"), "BtnSelect");
+		Assert.Contains("u_31", teamA.PresetDef.PartyIDList);
+		Assert.True(teamA.PresetDef.IsChangePreset);
+
+		// Two heroes of three: the editor asks before it saves.
+		Press(editor, "BtnConfirm");
+		Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).ForceOK();
+		Assert.True(Game.RunUntil(() => !teamA.PresetDef.IsChangePreset, 300));
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() != PopupType.PresetEditorUI, 60));
+	}
+
+	[Fact]
+	public void WeaponManage_lists_the_heroes_and_their_weapons()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
+		WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+
+		Assert.Equal(PlayerInfo.Shared.ownUnits.Select(u => u.key).OrderBy(k => k).ToArray(), Shown<WeaponUI_UnitView>(forge).Select(v => v.Def.key).OrderBy(k => k).ToArray());
+		string[] weapons = Shown<WeaponUI_WeaponView>(forge).Where(v => !v.IsIncrease).Select(v => v.Def.keyname).OrderBy(k => k).ToArray();
+		Assert.Equal(PlayerInfo.Shared.ownWeapons.Select(w => w.keyname).OrderBy(k => k).ToArray(), weapons);
+		Assert.Contains("w_31", weapons);
+		Assert.Equal(weapons.Length + "/50", forge.GetComponentsInChildren<tk2dTextMesh>(true).First(t => t.name == "_txtItemCount").text);
+	}
+
+	[Fact]
+	public void WeaponManage_equips_the_opened_weapon_on_the_picked_hero()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
+		WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+
+		Press(Shown<WeaponUI_UnitView>(forge).First(v => v.Def.key == "u_31"), "OnSelect");
+		WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_1");
+		Assert.True(sword.IsEquipable);
+		Press(sword, "OnSelect");
+		Assert.True(sword.IsOn);
+		Press(sword, "OnEquip");
+
+		// The server moves the sword to the veteran knight; the forge shows the new holder.
+		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").weaponKey == "w_1", 300));
+		Assert.Equal("u_31", sword.OwnedUnitDef.key);
+	}
+
+	[Fact]
+	public void WeaponManage_ring_tab_lists_the_rings_and_appraises_one()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
+		WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+		Press(forge, "tk2dEvent_Ring");
+
+		WeaponUI_RingView ring = Shown<WeaponUI_RingView>(forge).Single(v => !v.IsIncrease);
+		Assert.Equal("r_1", ring.Def.keyname);
+		Assert.False(ring.Def.IsAppraise);
+		Press(ring, "OnSelect");
+		Press(ring, "OnAppraise");
+
+		Assert.True(Game.RunUntil(() => ring.Def.IsAppraise, 300));
+		Assert.True(PlayerInfo.Shared.ownRings.Single(r => r.keyname == "r_1").IsAppraise);
+	}
+
+	[Fact]
+	public void Weapon_upgrade_shows_what_the_sword_becomes_and_locks_until_the_player_has_the_iron()
+	{
+		long iron = PlayerInfo.Shared.Iron;
+		try
+		{
+			foreach (long have in new long[] { 0, 10 })
+			{
+				PlayerInfo.Shared.Iron = have;
+				AtLobby();
+				Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
+				WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+				WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_1");
+				Press(sword, "OnSelect");
+				Press(sword, "OnUpgrade");
+				WeaponUpgradeUI upgrade = Opened<WeaponUpgradeUI>(PopupType.WeaponUpgrade);
+
+				Assert.Equal("Long Sword", Text(upgrade, "_newWeaponName"));
+				Assert.Equal("10", Text(upgrade, "_ironCost"));
+				Assert.Equal("100", Text(upgrade, "_goldCost"));
+				// Ten iron are needed: the confirm button is covered until the player has them.
+				Assert.Equal(have < 10, upgrade.transform.Find("_lock").gameObject.activeSelf);
+				Dispose();
+			}
+		}
+		finally
+		{
+			PlayerInfo.Shared.Iron = iron;
+		}
+	}
+
+	[Fact]
+	public void Option_convert_cost_grows_with_each_convert_to_its_cap_and_only_a_capped_slot_offers_the_reset()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
+		WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+		WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_31");
+		Press(sword, "OnSelect");
+		Press(sword, "OnRemodel");
+		RemodelUI remodel = Opened<RemodelUI>(PopupType.RemodelUI);
+
+		// Slot 1 was converted 3 times: 100 + 3 x 50 = 250, capped at 200. Slot 2 never: 100.
+		Transform slot1 = remodel.transform.Find("_remodelInfo1"), slot2 = remodel.transform.Find("_remodelInfo2");
+		Assert.Equal("200", Text(slot1, "_cost"));
+		Assert.Equal("100", Text(slot2, "_cost"));
+		Assert.True(slot1.Find("_weaponConvertCostReset").gameObject.activeSelf);
+		Assert.False(slot2.Find("_weaponConvertCostReset").gameObject.activeSelf);
+
+		Press(slot1.GetComponent<RemodelUIView>(), "OnReset");
+		WeaponInitUI reset = Opened<WeaponInitUI>(PopupType.WeaponInitUI);
+		Assert.Equal("200", Text(reset, "_before"));
+		Assert.Equal("100", Text(reset, "_after"));
+		Assert.Equal("20", Text(reset, "_cost"));
+	}
+
+	[Fact]
+	public void Rune_lists_the_heroes_who_learn_runes_and_their_class_runes()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_Rune");
+		RuneUIController book = Opened<RuneUIController>(PopupType.Rune);
+
+		// Only heroes above grade 2 learn runes: the grade 3 knight, not the grade 1 one.
+		Assert.Equal(new[] { "u_31" }, Shown<Rune_UnitView>(book).Select(v => v.Def.key).ToArray());
+		Assert.Equal(new[] { "WA_NORMAL_BASH_1" }, Shown<Rune_ItemView>(book).Select(v => v.Def.Id).ToArray());
+	}
+
+	[Fact]
+	public void Rune_learned_by_the_veteran_knight_plays_the_lesson_and_confirms_the_rune()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_Rune");
+		RuneUIController book = Opened<RuneUIController>(PopupType.Rune);
+		Rune_ItemView bash = Shown<Rune_ItemView>(book).Single(v => v.Def.Id == "WA_NORMAL_BASH_1");
+		Press(bash, "OnToggle");
+		// The rune's card slides open before it can be learned; the player waits for it.
+		Assert.True(bash.IsOn);
+		EngineHost.Run(60);
+		Press(bash, "OnEquip");
+
+		// The server teaches the rune; the rune master's lesson plays in the lobby, then the rune is confirmed.
+		LearnRuneConfirmUI learned = Opened<LearnRuneConfirmUI>(PopupType.LearnRuneConfirmUI);
+		Assert.Equal("WA_NORMAL_BASH_1", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").normalPassiveKey);
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 120));
+		Press(learned, "tk2dEvent_Confirm");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.Rune, 120));
+	}
+
+	[Fact]
+	public void Dictionary_shows_every_hero_and_unlocks_the_collected_ones()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_Dictionary");
+		CollectionUIManager collection = Opened<CollectionUIManager>(PopupType.CollectionUI);
+
+		CollectionUnitButton[] units = Shown<CollectionUnitButton>(collection);
+		Assert.Equal(new[] { "cha_knight", "cha_knight_3" }, units.Select(u => u.CharDefinition.keyname).OrderBy(k => k).ToArray());
+		Assert.EndsWith("1/2", collection.txtUnitCount.text);
+	}
+
+	[Fact]
+	public void WeaponDictionary_shows_the_hero_weapons_and_unlocks_the_collected_ones()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_WeaponDictionary");
+		WeaponCollectionUIManager collection = Opened<WeaponCollectionUIManager>(PopupType.WeaponCollectionUI);
+
+		Assert.Equal(new[] { "wpn_sword_01" }, collection.collectedWeaponIDList.ToArray());
+		Assert.Equal(new[] { "wpn_sword_01", "wpn_sword_02" }, Shown<WeaponCollectionButton>(collection).Select(b => b.Definition.keyname).OrderBy(k => k).ToArray());
+	}
+
+	[Fact]
+	public void Library_lists_its_books_and_a_book_opens_its_collection()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_Library");
+		LibraryUIController library = Opened<LibraryUIController>(PopupType.Library);
+
+		LibraryUIItem[] books = Shown<LibraryUIItem>(library);
+		Assert.Equal(3, books.Length);
+		Press(books[0], "tk2dEvent_OnClick");
+		Opened<CollectionUIManager>(PopupType.CollectionUI);
+	}
+
+	[Fact]
+	public void CutsceneReview_lists_the_chapters_and_a_chapter_opens_its_cutscenes()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_CutsceneReview");
+		CutsceneCollectionUI review = Opened<CutsceneCollectionUI>(PopupType.CutsceneCollectionUI);
+
+		CutsceneCollectionItem[] chapters = Shown<CutsceneCollectionItem>(review);
+		Assert.Single(chapters);
+		Press(chapters[0], "tk2dEvent_OnClick");
+		Assert.True(Game.RunUntil(() => Shown<CutsceneCollectionInnerItem>(review).Length == 1 && tk2dUIManager.Instance.InputEnabled, 300));
+		Assert.Equal("viewer_ep1_ch1", Shown<CutsceneCollectionInnerItem>(review)[0].Def.ID);
+	}
+
+	[Fact]
+	public void SisterRoom_shows_the_goddesses_and_another_one_joins()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_SisterRoom");
+		SisterRoomController room = Opened<SisterRoomController>(PopupType.SisterRoom);
+
+		Dictionary<string, SisterView> views = Shown<SisterView>(room).ToDictionary(v => v.Def.Id);
+		Assert.Equal(SisterView.ETYPE.Selected, views["SIS_SPRING"].Type);
+		Assert.Equal(SisterView.ETYPE.Unlocked, views["SIS_SUMMER"].Type);
+
+		Press(views["SIS_SUMMER"], "OnClick");
+		Press(room.GetComponentInChildren<SisterViewController>(), "SendSetSister");
+		Assert.True(Game.RunUntil(() => views["SIS_SUMMER"].Type == SisterView.ETYPE.Selected, 300));
+		Assert.Equal(SisterView.ETYPE.Unlocked, views["SIS_SPRING"].Type);
+		Assert.Equal("ps_2", PlayerInfo.Shared.partyPreset[PlayerInfo.Shared.PresetIndex].SisterID);
+	}
+
+	[Fact]
+	public void CostumeManage_lists_the_costumes_and_a_hero_wears_one()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_CostumeManage");
+		CostumeManageUI wardrobe = Opened<CostumeManageUI>(PopupType.CostumeManageUI);
+
+		CostumeInfo[] costumes = Shown<CostumeInfo>(wardrobe);
+		Assert.Equal(new[] { "c_1" }, costumes.Select(c => c.Definition.ID).ToArray());
+		Press(costumes[0], "OnClick");
+
+		// Only the heroes the costume fits are offered: the knights, not the veteran knight.
+		CostumeWearableCharItem[] heroes = Shown<CostumeWearableCharItem>(wardrobe).Where(h => h.Definition != null).ToArray();
+		Assert.Equal(PlayerInfo.Shared.ownUnits.Where(u => u.characterKey == "cha_knight").Select(u => u.key).OrderBy(k => k).ToArray(), heroes.Select(h => h.Definition.key).OrderBy(k => k).ToArray());
+		CostumeWearableCharItem knight = heroes.Single(h => h.Definition.key == "u_1");
+		Press(knight, "OnClick");
+		Press(wardrobe, "tk2dEvent_Eqiup");
+
+		Assert.True(Game.RunUntil(() => knight.IsWearing, 300));
+		Assert.Equal("c_1", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_1").costumeKey);
+	}
+
+	[Fact]
+	public void Alliance_and_town_buttons_move_the_lobby_street_to_the_rune_and_party_places()
+	{
+		AtLobby();
+		Transform[] places = LobbyUIManager.Shared.Positions;
+		Transform rune = places[(int)LobbyUIManager.LobbyState.Rune], party = places[(int)LobbyUIManager.LobbyState.Party];
+		Vector3 runeAt = rune.localPosition, partyAt = party.localPosition;
+		// Where the scene lays the two places out along the street; the street eases in and stops within a step.
+		rune.localPosition = new Vector3(-600f, 0f, 0f);
+		party.localPosition = new Vector3(300f, 0f, 0f);
+		try
+		{
+			Press(LobbyUIManager.Shared, "tk2dEvent_Alience");
+			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && Mathf.Abs(LobbyUIManager.Shared.CastleObject.position.x - 600f) < 5f, 600));
+			Press(LobbyUIManager.Shared, "tk2dEvent_GoToTown");
+			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && Mathf.Abs(LobbyUIManager.Shared.CastleObject.position.x + 300f) < 5f, 600));
+		}
+		finally
+		{
+			rune.localPosition = runeAt;
+			party.localPosition = partyAt;
+			LobbyUIManager.Shared.MoveGrid(LobbyUIManager.LobbyState.Party, null);
+			Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 600);
+		}
+	}
+}
