@@ -58,7 +58,7 @@ public static class Scenes
 		{ "pvp", new[] {
 			"SceneSharedObjectManager", "PvPSceneController", "PvPWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
-			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
+			"BattleUI: BattleUiManager", "BattleUI/BotActionBlockManager: BotActionBlockManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
 			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI",
 			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
 			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
@@ -72,7 +72,7 @@ public static class Scenes
 		{ "Raid", new[] {
 			"SceneSharedObjectManager", "RaidSceneController", "RaidWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
-			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
+			"BattleUI: BattleUiManager", "BattleUI/BotActionBlockManager: BotActionBlockManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
 			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI",
 			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
 			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
