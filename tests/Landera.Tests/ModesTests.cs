@@ -65,7 +65,10 @@ public class ModesTests
 		Assert.True(Press(party, "BtnStart"));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "pvp", 300));
 		Assert.Equal("Rival", PvPData.Get().Name);
-		Assert.Single(PvPData.Get().EnemyParty);
+		Assert.Equal(3, PvPData.Get().EnemyParty.Count);
+		// The fight begins against the opponent's three heroes.
+		Assert.True(Game.RunUntil(() => PvPController.Shared != null && PvPController.Shared.CurrentState == BattleController.State.RUNNING, 600));
+		Assert.Equal(3, PvPContext.Shared.GetEnemies().Length);
 
 		// Back in the lobby after a PvP fight, the PvP screen opens again.
 		Game.ToLobby();
@@ -116,6 +119,8 @@ public class ModesTests
 
 			RaidUI.Shared.SendMessage("ButtonPlay");
 			Assert.True(Game.RunUntil(() => Scenes.Current == "Raid", 300));
+			// The raid begins with the player's party and the partner's.
+			Assert.True(Game.RunUntil(() => RaidController.Shared != null && RaidController.Shared.CurrentState == BattleController.State.RUNNING, 600));
 		}
 		finally
 		{
@@ -243,10 +248,12 @@ public class ModesTests
 		PartySelectUI party = Open<PartySelectUI>();
 		EngineHost.Run(2);
 		Assert.False(Press(party, "BtnStart"));
+		int picked = 0;
 		foreach (PartySelectUIUnitInfo hero in party.GetComponentsInChildren<PartySelectUIUnitInfo>())
-			if (hero._unitDefinition != null) hero.SendMessage("BtnSelected");
+			if (hero._unitDefinition != null && picked++ < 3) hero.SendMessage("BtnSelected");
 		Assert.True(Press(party, "BtnStart"));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "Soul", 300));
+		Assert.True(Game.RunUntil(() => SoulController.Shared != null && SoulController.Shared.CurrentState == BattleController.State.RUNNING, 600));
 		// The world rules the server rolled for this fight, all of them in force.
 		Assert.Equal(new List<int> { 0, 1 }, WorldRuleDefinition.wrProbData);
 
