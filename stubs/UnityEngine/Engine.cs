@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -426,13 +427,14 @@ namespace UnityEngine
 				foreach (Component c in g._components)
 					if (c is MonoBehaviour) Behaviours.Add((MonoBehaviour)c);
 			}
+			List<MonoBehaviour> waking = new List<MonoBehaviour>();
 			foreach (GameObject g in all)
+				foreach (Component c in g._components)
+					if (c is MonoBehaviour) waking.Add((MonoBehaviour)c);
+			int order;
+			foreach (MonoBehaviour mb in waking.OrderBy(b => EngineHost.ExecutionOrder.TryGetValue(b.GetType(), out order) ? order : 0))
 			{
-				foreach (Component c in g._components.ToArray())
-				{
-					MonoBehaviour mb = c as MonoBehaviour;
-					if (mb != null && !mb._destroyed && !mb._awoken && g.activeInHierarchy) Activate(mb);
-				}
+				if (!mb._destroyed && !mb._awoken && mb.gameObject.activeInHierarchy) Activate(mb);
 			}
 		}
 

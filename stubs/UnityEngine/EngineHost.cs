@@ -5,7 +5,9 @@
 // where Resources.Load reads; HostMap sends WWW requests for a host name to a local "127.0.0.1:port";
 // Build makes a live object holding components, filled as a prefab is (or from the lines of a prefab
 // text, see Resources); Mouse moves and presses the mouse; TypeOnKeyboard types on the on-screen keyboard
-// shown and presses done; Reset clears everything (for tests).
+// shown and presses done; ExecutionOrder is the project's script execution order (scripts with a lower
+// number wake first when a scene or prefab is loaded; unlisted ones count 0); Reset clears everything
+// (for tests).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,6 +24,8 @@ namespace UnityEngine
 		public static readonly List<string> BuildScenes = new List<string>();
 
 		public static readonly Dictionary<string, string> HostMap = new Dictionary<string, string>();
+
+		public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
 
 		public static string ResourcesRoot
 		{

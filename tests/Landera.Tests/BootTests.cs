@@ -15,5 +15,6 @@ public class BootTests
 		Assert.True(LSHSPController.Shared.IsLogin);
 		Assert.Equal("Guest", PlayerInfo.Shared.NickName);
 		Assert.Equal(1000, PlayerInfo.Shared.Golds);
+		Assert.DoesNotContain("Exception:", _game.BootLog);
 	}
 }
