@@ -129,7 +129,13 @@ namespace UnityEngine
 		readonly System.Collections.Generic.Dictionary<string, object> _props = new System.Collections.Generic.Dictionary<string, object>();
 		internal Renderer _owner;	// the renderer whose own copy this is
 
-		public Shader shader;
+		Shader _shader;
+		// A material left without a shader (a missing one set) renders with the engine's error shader.
+		public Shader shader
+		{
+			get { return _shader; }
+			set { _shader = value ?? Shader.Find("Hidden/InternalErrorShader"); }
+		}
 		public Color color = Color.white;
 		public Texture mainTexture;
 		public Vector2 mainTextureScale = Vector2.one;
