@@ -70,8 +70,18 @@ public class ModesTests
 		Assert.True(Game.RunUntil(() => PvPController.Shared != null && PvPController.Shared.CurrentState == BattleController.State.RUNNING, 600));
 		Assert.Equal(3, PvPContext.Shared.GetEnemies().Length);
 
-		// Back in the lobby after a PvP fight, the PvP screen opens again.
-		Game.ToLobby();
+		// The opponent's stronger heroes win; the server's answer to the loss ends the run.
+		Assert.True(Game.RunUntil(() => Open<PvPWin10>() != null, 3000));
+		PvPWin10 end = Open<PvPWin10>();
+		Assert.True(BattleResultReadyScene.isFailed);
+		Assert.False(PvPResultData.Get().IsWin);
+		Assert.Equal(95, PvPResultData.Get().CurrentRating);
+		Assert.Equal("-5", end.transform.Find("score").GetComponent<tk2dTextMesh>().text);
+		Assert.Equal("BRONZE", end.transform.Find("leagueText").GetComponent<tk2dTextMesh>().text);
+
+		// Confirming goes home; back in the lobby after a PvP fight, the PvP screen opens again.
+		Assert.True(Press(end, "Exit"));
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
 		Assert.True(Game.RunUntil(() => Open<PvPMeta>() != null));
 		CloseAll();
 	}
@@ -121,12 +131,23 @@ public class ModesTests
 			Assert.True(Game.RunUntil(() => Scenes.Current == "Raid", 300));
 			// The raid begins with the player's party and the partner's.
 			Assert.True(Game.RunUntil(() => RaidController.Shared != null && RaidController.Shared.CurrentState == BattleController.State.RUNNING, 600));
+
+			// The boss falls; the result shows the clear and the chest the server gave.
+			Assert.True(Game.RunUntil(() => RaidController.Shared.CurrentState == BattleController.State.RESULT, 3000));
+			BattleUnit boss = Assert.Single(BattleWorldManager.Shared.GetUnits(BattleArmySide.RIGHT_SIDE, false));
+			Assert.False(boss.IsAlive);
+			Assert.False(BattleResultReadyScene.isFailed);
+			RaidResultManager result = UnityEngine.Object.FindObjectOfType<RaidResultManager>();
+			Assert.True(result.gameObject.activeInHierarchy);
+			Assert.Equal(100, Assert.Single(RaidResult.Get().myReward).goldAmount);
+			Assert.True(Game.RunUntil(() => Press(result, "ButtonConfirm"), 300));
+			Assert.Equal("STAGE CLEAR", result.transform.Find("_txtStageClear").GetComponent<tk2dTextMesh>().text);
+			Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
 		}
 		finally
 		{
 			LANDERA.Multi.MultiLobbyProxyRPC.OnResponseServerError -= heard;
 		}
-		Game.ToLobby();
 		CloseAll();
 	}
 
@@ -261,7 +282,15 @@ public class ModesTests
 		List<BattleUnitDefinition> heroes = PlayerInfo.Shared.partyPreset[4].GetPartyList();
 		Assert.Equal(3, heroes.Count);
 		Assert.All(heroes, hero => Assert.Equal(midnight, hero.lockDate));
-		Game.ToLobby();
+
+		// The ghosts fall; the result shows the clear and the gold the server gave, then home.
+		Assert.True(Game.RunUntil(() => SoulController.Shared.CurrentState == BattleController.State.RESULT, 3000));
+		Assert.False(BattleResultReadyScene.isFailed);
+		SoulResultUIManager result = UnityEngine.Object.FindObjectOfType<SoulResultUIManager>();
+		Assert.True(result.gameObject.activeInHierarchy);
+		Assert.True(Game.RunUntil(() => result.txtStageState.text == "Stage Clear" && result.transform.Find("_rewardNum").GetComponent<tk2dTextMesh>().text == "200", 300));
+		Assert.True(Press(result, "tk2dEvent_GoToLobby"));
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
 		CloseAll();
 	}
 }
