@@ -6,6 +6,8 @@
 //   data/actions/<action>.json the answer fields of every other action
 //   data/actions/<action>/<param>=<value>.json the answer when the request's parameter has that value
 //   data/cipher.json         the AES key/IV strings the client encrypts requests and decrypts answers with
+// One placeholder rule: a string value "$request.<param>" in an answer file is replaced by that parameter of
+// the request, as the request sent it (a number stays a number), so an answer names what the player picked.
 // Usage: GameServer --port 18080 [--data DIR]
 using System;
 using System.Collections.Generic;
@@ -190,15 +192,34 @@ public class GameServer
 			{
 				if (!(p.Value is JsonValue)) continue;
 				string file = Path.Combine(_data, "actions", action, p.Key + "=" + p.Value.ToString() + ".json");
-				if (File.Exists(file)) return JsonNode.Parse(File.ReadAllText(file)).AsObject();
+				if (File.Exists(file)) return Fill(JsonNode.Parse(File.ReadAllText(file)), parameters).AsObject();
 			}
 		}
 		foreach (string dir in new[] { "actions", "defs" })
 		{
 			string file = Path.Combine(_data, dir, action + ".json");
-			if (File.Exists(file)) return JsonNode.Parse(File.ReadAllText(file)).AsObject();
+			if (File.Exists(file)) return Fill(JsonNode.Parse(File.ReadAllText(file)), parameters).AsObject();
 		}
 		return null;
+	}
+
+	/// <summary>The placeholder rule: "$request.&lt;param&gt;" takes the request's value of that parameter.</summary>
+	static JsonNode Fill(JsonNode node, JsonObject parameters)
+	{
+		if (node is JsonObject obj)
+			foreach (string key in obj.Select(p => p.Key).ToList()) Replace(obj[key], parameters, v => obj[key] = v);
+		else if (node is JsonArray arr)
+			for (int i = 0; i < arr.Count; i++) { int at = i; Replace(arr[i], parameters, v => arr[at] = v); }
+		return node;
+	}
+
+	static void Replace(JsonNode node, JsonObject parameters, Action<JsonNode> set)
+	{
+		if (node is JsonValue v && v.TryGetValue(out string s) && s.StartsWith("$request.", StringComparison.Ordinal)
+			&& parameters != null && parameters.TryGetPropertyValue(s.Substring(9), out JsonNode value))
+			set(value?.DeepClone());
+		else
+			Fill(node, parameters);
 	}
 
 	/// <summary>
