@@ -932,9 +932,7 @@ public class ActionBlockManager : MonoBehaviour
 				// passive, guardian and unknown blocks never chain.
 				while (next_idx < stoppeds.Count && group.Count < 3)
 				{
-					// Indexes activeBlocks with a position taken from stoppeds, so it only picks
-					// the next stopped block while stoppeds lines up with activeBlocks.
-					var second = this.activeBlocks[next_idx];
+					var second = stoppeds[next_idx];
 					if (second.CurrentBlockType == first.CurrentBlockType &&
 						second.SubtypeIndex == first.SubtypeIndex &&
 						second.CurrentMoveState == ActionBlock.MoveState.STOPPED &&

@@ -182,8 +182,11 @@ public class BattleTests
 		Assert.True(Game.RunUntil(() => BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RUNNING && bar().Length >= 4, 900));
 
 		ActionBlock[] blocks = bar();
-		int chain = 1;
-		while (chain < 3 && blocks[chain].SubtypeIndex == blocks[0].SubtypeIndex) chain++;
+		ActionBlock[] stopped = UnityEngine.Object.FindObjectsOfType<ActionBlock>()
+			.Where(b => b.CurrentMoveState == ActionBlock.MoveState.STOPPED).OrderBy(b => b.transform.position.x).ToArray();
+		int at = Array.IndexOf(stopped, blocks[0]), chain = 1;
+		while (chain < 3 && at + chain < stopped.Length && stopped[at + chain].CurrentBlockType == blocks[0].CurrentBlockType
+			&& stopped[at + chain].SubtypeIndex == blocks[0].SubtypeIndex && stopped[at + chain].IsGray == blocks[0].IsGray) chain++;
 		var invoked = new System.Collections.Generic.List<int[]>();
 		ActionBlockManager.Shared.OnSkillActionInvoke += (type, hero, level) => invoked.Add(new[] { (int)type, hero, level });
 		Tap(blocks[0]);
