@@ -30,15 +30,10 @@ public class ManageTests : System.IDisposable
 		Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && !LobbyUIManager.Shared.IsMove && tk2dUIManager.Instance.InputEnabled, 300), "the lobby takes no input");
 	}
 
-	/// <summary>Presses a button of the screen: the item sends its click message to the target, as the view's button does.</summary>
+	/// <summary>Presses the view's button that sends that click (or toggle) message to the target, as a player does.</summary>
 	static void Press(Component target, string method)
 	{
-		GameObject button = new GameObject("button");
-		tk2dUIItem item = button.AddComponent<tk2dUIItem>();
-		item.sendMessageTarget = target.gameObject;
-		item.SendMessageOnClickMethodName = method;
-		Assert.True(item.SimulateClick(), method + " takes no input");
-		Object.Destroy(button);
+		Assert.True(GearTests.Press(target, method), method + " takes no input");
 	}
 
 	/// <summary>Runs frames until the screen of that type is on top; returns its controller.</summary>
@@ -107,7 +102,7 @@ public class ManageTests : System.IDisposable
 
 		WeaponItem_UnitTrain bread = Shown<WeaponItem_UnitTrain>(training).Single(b => b.breadDefinition != null);
 		Assert.Equal("b_1", bread.breadDefinition.keyname);
-		Press(bread, "tk2dEvent_Select");
+		Press(bread, "tk2dEvent_BGBtn");
 		// The bread's 60 points fill the first step (50); a grade 1 bread costs a grade 3 hero 100 gold.
 		Assert.Equal("60/50", training.txtExp.text);
 		Assert.Equal("100", training.txtTrainCost.text);
@@ -134,7 +129,7 @@ public class ManageTests : System.IDisposable
 		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.UnitOverStatUI, 60));
 
 		UnitOverStatUIItem stone = Shown<UnitOverStatUIItem>(addStat).Single();
-		Press(stone, "tk2dEvent_Select");
+		Press(stone, "tk2dEvent_BGBtn");
 		Press(addStat, "tk2dEvent_Use");
 		// The server raises the knight's attack by the stone's 3 points; the bars show it once the screen is idle again.
 		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").AddStatKey == "ast_u_31", 600));
