@@ -35,4 +35,128 @@ public class GearTests : System.IDisposable
 		}
 		return item.SimulateClick();
 	}
+
+	/// <summary>Back in the lobby with no screen open.</summary>
+	static void AtLobby()
+	{
+		Game.ToLobby();
+		PopupUIManager.Shared.AllExitPopup();
+		Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && !LobbyUIManager.Shared.IsMove && tk2dUIManager.Instance.InputEnabled, 300), "the lobby takes no input");
+	}
+
+	static void Click(Component target, string method)
+	{
+		Assert.True(Press(target, method), method + " is no item shown or takes no input");
+	}
+
+	/// <summary>Runs frames until the screen of that type is on top; returns its controller.</summary>
+	static T Opened<T>(PopupType type) where T : Component
+	{
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == type), type + " is not on top but " + PopupUIManager.Shared.GetTopActivePopupType());
+		EngineHost.Run(5);
+		return PopupUIManager.Shared.PopupPool[type].GetComponent<T>();
+	}
+
+	static T[] Shown<T>(Component screen) where T : Component
+	{
+		return screen.GetComponentsInChildren<T>().Where(c => c.gameObject.activeInHierarchy).ToArray();
+	}
+
+	static string Text(Component screen, string name)
+	{
+		return screen.GetComponentsInChildren<tk2dTextMesh>(true).First(t => t.name == name).text;
+	}
+
+	static UnitInfo OpenHeroDetail(string unitKey)
+	{
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
+		PartyManageUIManager party = Opened<PartyManageUIManager>(PopupType.Party);
+		Click(Shown<PartyLayoutItem>(party).First(i => i.UnitDefinition != null && i.UnitDefinition.key == unitKey), "OnClick");
+		return Opened<UnitInfo>(PopupType.UnitInfo);
+	}
+
+	static WeaponManageUI OpenForge()
+	{
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
+		return Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+	}
+
+	// ---- Heroes
+
+	[Fact]
+	public void Training_a_grade_one_knight_shows_no_step_to_train_and_the_veteran_knight_two()
+	{
+		// Grade 1 heroes have no training step the game prices; a grade 3 hero trains two steps.
+		UnitInfo detail = OpenHeroDetail("u_1");
+		Click(detail, "tk2dEvent_Trainning");
+		UnitTrainUIManager training = Opened<UnitTrainUIManager>(PopupType.UnitTraining);
+		Assert.EndsWith("0/0", training.txtTrainingStep.text);
+		Assert.Equal("MAX", training.txtLevelMax.text);
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 60));
+		Dispose();
+
+		detail = OpenHeroDetail("u_31");
+		Click(detail, "tk2dEvent_Trainning");
+		training = Opened<UnitTrainUIManager>(PopupType.UnitTraining);
+		Assert.EndsWith("/2", training.txtTrainingStep.text);
+	}
+
+	// ---- Weapons
+
+	[Fact]
+	public void Weapon_lock_locks_the_unlocked_sword_and_unlocks_the_locked_one_on_their_tiles()
+	{
+		WeaponManageUI forge = OpenForge();
+		foreach (string key in new[] { "w_31", "w_1" })
+		{
+			WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == key);
+			bool before = sword.IsLock;
+			Click(sword, "tk2dEvent_OnSellLock");
+			Assert.True(Game.RunUntil(() => sword.IsLock != before, 300), key);
+			Assert.Equal(before ? "OFF" : "ON", Text(sword, "_sellLockText"));
+			Assert.Equal(!before, PlayerInfo.Shared.ownWeapons.First(w => w.keyname == key).SellLock);
+		}
+	}
+
+	// ---- Rings
+
+	[Fact]
+	public void Ring_is_equipped_on_the_picked_hero_then_on_another()
+	{
+		WeaponManageUI forge = OpenForge();
+		Click(forge, "tk2dEvent_Ring");
+		foreach (string hero in new[] { "u_31", "u_1" })
+		{
+			Click(Shown<WeaponUI_UnitView>(forge).First(v => v.Def.key == hero), "OnSelect");
+			WeaponUI_RingView ring = Shown<WeaponUI_RingView>(forge).Single(v => !v.IsIncrease);
+			if (!ring.IsOn) Click(ring, "OnSelect");
+			if (!ring.Def.IsAppraise)
+			{
+				// An unappraised ring is not worn: nothing is sent; the player appraises it first.
+				Click(ring, "OnEquip");
+				EngineHost.Run(30);
+				Assert.NotEqual("r_1", PlayerInfo.Shared.ownUnits.First(u => u.key == hero).ringKey);
+				Click(ring, "OnAppraise");
+				Assert.True(Game.RunUntil(() => ring.IsEquipable, 300));
+			}
+			Click(ring, "OnEquip");
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == hero).ringKey == "r_1", 300), hero);
+		}
+	}
+
+	// ---- Costumes
+
+	[Fact]
+	public void Costume_lock_locks_the_picked_costume()
+	{
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_CostumeManage");
+		CostumeManageUI wardrobe = Opened<CostumeManageUI>(PopupType.CostumeManageUI);
+		CostumeInfo costume = Shown<CostumeInfo>(wardrobe).Single(c => c.Definition.ID == "c_1");
+		Click(costume, "OnClick");
+		Click(wardrobe, "OnClickLock");
+		Assert.True(Game.RunUntil(() => LocalDatabase.Shared.GetDefinition<OwnedCostumeDefinition>("c_1").SellLock, 300));
+	}
 }
