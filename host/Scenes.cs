@@ -33,7 +33,16 @@ public static class Scenes
 			"questPeriod/_progressIcon: TweenScale", "questPeriod/_hasRewardIcon: TweenScale",
 			"questPeriod: PeriodQuestIcon _progressIcon=questPeriod/_progressIcon _hasRewardIcon=questPeriod/_hasRewardIcon",
 			"questPeriod: tk2dUIItem sendMessageTarget=questPeriod SendMessageOnClickMethodName=OnClickDailyQuest",
-			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide" } },
+			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide",
+			"positions0: Transform _localPosition=-1100,0,0", "positions1: Transform _localPosition=-800,0,0", "positions2: Transform _localPosition=-500,0,0",
+			"positions3: Transform _localPosition=-200,0,0", "positions4: Transform _localPosition=100,0,0", "positions5: Transform _localPosition=400,0,0",
+			"positions6: Transform _localPosition=1850,0,0", "positions7: Transform _localPosition=2150,0,0", "positions8: Transform _localPosition=2450,0,0",
+			"positions9: Transform _localPosition=700,0,0", "positions10: Transform _localPosition=-200,0,0",
+			"playerInfoBar/startBtn: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_GoToBattle",
+			"playerInfoBar/townBtn: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_GoToTown",
+			"playerInfoBar/btnGroup/btnAlience: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Alience",
+			"playerInfoBar/setting: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=OpenSetting",
+			"positions4/btnForge: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_WeaponManage" } },
 		{ "battle", new[] {
 			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
@@ -121,6 +130,8 @@ public static class Scenes
 		{ "Raid", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
 		{ "Soul", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
 		{ "threewaves", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
+		{ "title", new[] { typeof(CameraTouchHelper) } },
+		{ "UI_Home", new[] { typeof(CameraTouchHelper) } },
 	};
 
 	/// <summary>The scenes built so far, in order; the last one is the current scene.</summary>
@@ -156,7 +167,7 @@ public static class Scenes
 	{
 		Type[] parts;
 		if (!CameraParts.TryGetValue(name, out parts)) return;
-		camera.transform.position = new Vector3(0f, 0f, -5000f);
+		if (Array.IndexOf(parts, typeof(MovingCamera)) >= 0) camera.transform.position = new Vector3(0f, 0f, -5000f);
 		foreach (Type part in parts) camera.AddComponent(part);
 	}
 }

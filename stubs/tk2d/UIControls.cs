@@ -348,19 +348,98 @@ public class tk2dUIScrollableArea : MonoBehaviour
 
 public class tk2dUITextInput : MonoBehaviour
 {
+	/// <summary>The item a tap on the field presses: it opens the on-screen keyboard.</summary>
+	public tk2dUIItem selectionBtn;
+	public tk2dTextMesh inputLabel;
 	public string emptyDisplayText = "";
 	public tk2dTextMesh emptyDisplayLabel;
+	public GameObject unSelectedStateGO;
+	public GameObject selectedStateGO;
+	public int maxCharacterLength = 30;
+	public bool isPasswordField;
+	public string passwordChar = "*";
+	public string SendMessageOnTextChangeMethodName = "";
 	[SerializeField] private string text = "";
 
-	/// <summary>The typed text; the empty label shows only while it is empty.</summary>
+	public event Action<tk2dUITextInput> OnTextChange;
+
+	private TouchScreenKeyboard keyboard;
+	private bool isSelected;
+
+	/// <summary>The field's change message goes to its item's target.</summary>
+	public GameObject SendMessageTarget
+	{
+		get { return selectionBtn != null ? selectionBtn.sendMessageTarget : null; }
+		set { if (selectionBtn != null) selectionBtn.sendMessageTarget = value; }
+	}
+
+	public bool IsFocus { get { return isSelected; } }
+
+	/// <summary>The typed text (cut to maxCharacterLength); the empty label shows only while it is empty.</summary>
 	public string Text
 	{
 		get { return text; }
 		set
 		{
 			text = value ?? "";
+			if (text.Length > maxCharacterLength) text = text.Substring(0, maxCharacterLength);
+			if (inputLabel != null) inputLabel.text = isPasswordField ? new string(passwordChar.Length > 0 ? passwordChar[0] : '*', text.Length) : text;
 			if (emptyDisplayLabel != null) emptyDisplayLabel.gameObject.SetActive(text.Length == 0);
 		}
+	}
+
+	private void OnEnable()
+	{
+		if (selectionBtn != null) selectionBtn.OnClick += InputSelected;
+	}
+
+	private void OnDisable()
+	{
+		if (selectionBtn != null) selectionBtn.OnClick -= InputSelected;
+		InputDeselected();
+	}
+
+	public void SetFocus()
+	{
+		if (!isSelected) InputSelected();
+	}
+
+	/// <summary>A tap on the field: it takes the focus and opens the on-screen keyboard with its text.</summary>
+	private void InputSelected()
+	{
+		isSelected = true;
+		SetState();
+		keyboard = TouchScreenKeyboard.Open(text, TouchScreenKeyboardType.Default, false, false, isPasswordField);
+	}
+
+	private void InputDeselected()
+	{
+		isSelected = false;
+		SetState();
+		if (keyboard != null && !keyboard.done) keyboard.active = false;
+		keyboard = null;
+	}
+
+	/// <summary>Each frame the field takes what the keyboard holds, raising its change event and message; done closes it.</summary>
+	private void Update()
+	{
+		if (keyboard == null) return;
+		if (keyboard.text != text)
+		{
+			Text = keyboard.text;
+			if (OnTextChange != null) OnTextChange(this);
+			if (SendMessageTarget != null && SendMessageOnTextChangeMethodName.Length > 0)
+			{
+				SendMessageTarget.SendMessage(SendMessageOnTextChangeMethodName, this, SendMessageOptions.RequireReceiver);
+			}
+		}
+		if (keyboard.done || !keyboard.active) InputDeselected();
+	}
+
+	private void SetState()
+	{
+		tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(unSelectedStateGO, !isSelected);
+		tk2dUIBaseItemControl.ChangeGameObjectActiveStateWithNullCheck(selectedStateGO, isSelected);
 	}
 }
 

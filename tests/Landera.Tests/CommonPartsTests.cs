@@ -1,0 +1,144 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The parts every screen rests on, used as a player uses them from the lobby: typing on the
+/// on-screen keyboard, tapping a message box, the lobby street, answers that name what was picked.
+/// </summary>
+[Collection("game")]
+public class CommonPartsTests : IDisposable
+{
+	readonly Game _game;
+
+	public CommonPartsTests(Game game) { _game = game; }
+
+	public void Dispose()
+	{
+		if (PopupUIManager.Shared == null) return;
+		PopupUIManager.Shared.AllExitPopup();
+		Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
+	}
+
+	static PopupType Top { get { return PopupUIManager.Shared.GetTopActivePopupType(); } }
+
+	static void AtLobby()
+	{
+		Game.ToLobby();
+		PopupUIManager.Shared.AllExitPopup();
+		Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && !LobbyUIManager.Shared.IsMove && tk2dUIManager.Instance.InputEnabled, 300));
+	}
+
+	/// <summary>Presses the first active item under the object whose click sends the method.</summary>
+	static void Press(Component owner, string method)
+	{
+		foreach (tk2dUIItem item in owner.GetComponentsInChildren<tk2dUIItem>())
+			if (item.SendMessageOnClickMethodName == method && item.SimulateClick()) return;
+		Assert.Fail("no item of " + owner.name + " sends " + method);
+	}
+
+	static T Opened<T>(PopupType type) where T : Component
+	{
+		Assert.True(Game.RunUntil(() => Top == type, 300), type + " is not on top but " + Top);
+		EngineHost.Run(5);
+		return PopupUIManager.Shared.PopupPool[type].GetComponent<T>();
+	}
+
+	/// <summary>Taps a touch button as a finger would: the mouse pressed and let go over its collider.</summary>
+	static void Tap(Component button)
+	{
+		BoxCollider box = button.GetComponent<BoxCollider>();
+		Camera camera = Camera.main;
+		Vector3 local = button.transform.position + Vector3.Scale(box.center, button.transform.lossyScale) - camera.transform.position;
+		float halfHeight = camera.orthographicSize, halfWidth = halfHeight * camera.aspect;
+		Vector2 screen = new Vector2((local.x / halfWidth + 1f) * 0.5f * Screen.width, (local.y / halfHeight + 1f) * 0.5f * Screen.height);
+		EngineHost.Mouse(screen, true);
+		EngineHost.Frame();
+		EngineHost.Mouse(screen, false);
+		EngineHost.Frame();
+	}
+
+	[Fact]
+	public void Coupon_code_is_typed_on_the_keyboard_and_the_message_box_ok_is_tapped()
+	{
+		AtLobby();
+		try
+		{
+			Press(PlayerInfoBar.Shared, "OpenSetting");
+			Press(Opened<DetailSettingUIManager>(PopupType.Setting), "BtnCoupon");
+			CouponUI coupon = Opened<CouponUI>(PopupType.CouponUI);
+			Assert.False(EngineHost.TypeOnKeyboard("welcome"));
+
+			// The confirm button shows only once a code is typed; the code is sent upper case.
+			Assert.False(coupon.transform.Find("_btn_confirm").gameObject.activeSelf);
+			tk2dUITextInput input = coupon.transform.Find("textInput").GetComponent<tk2dUITextInput>();
+			Assert.True(input.selectionBtn.SimulateClick());
+			Assert.True(EngineHost.TypeOnKeyboard("welcome"));
+			EngineHost.Run(2);
+			Assert.Equal("WELCOME", input.Text);
+			Assert.True(coupon.transform.Find("_btn_confirm").gameObject.activeSelf);
+			Press(coupon, "Btn_Confirm");
+
+			Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage));
+			Assert.Equal(60, PlayerInfo.Shared.Jewels);
+			SimpleMessageBoxPopup box = PopupUIManager.Shared.PopupPool[PopupType.CommonMessage].GetComponent<SimpleMessageBoxPopup>();
+			Tap(box.BtnSingleOk);
+			Assert.True(Game.RunUntil(() => Top != PopupType.CommonMessage, 60));
+		}
+		finally
+		{
+			LobbyTests.CloseAll();
+			LobbyTests.RefreshPlayerInfo();
+		}
+	}
+
+	[Fact]
+	public void Lobby_street_buttons_move_the_street_to_their_places()
+	{
+		AtLobby();
+		LobbyUIManager lobby = LobbyUIManager.Shared;
+		// The street stops within a few units of a place (it eases in and stops under one unit a frame).
+		Action<string, LobbyUIManager.LobbyState> press = (method, state) =>
+		{
+			Press(PlayerInfoBar.Shared, method);
+			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 300));
+			float place = -lobby.Positions[(int)state].localPosition.x;
+			Assert.True(Math.Abs(place - lobby.CastleObject.position.x) < 5f, method + ": the street is at " + lobby.CastleObject.position.x + ", not at " + place);
+		};
+
+		press("tk2dEvent_GoToTown", LobbyUIManager.LobbyState.Party);
+		Assert.Equal(PlayerInfoBar.BtnGroupStatus.Town, PlayerInfoBar.Shared.EnableDirectBtnGroup);
+		press("tk2dEvent_GoToBattle", LobbyUIManager.LobbyState.PVP);
+		Assert.Equal(PlayerInfoBar.BtnGroupStatus.Stage, PlayerInfoBar.Shared.EnableDirectBtnGroup);
+		press("tk2dEvent_Alience", LobbyUIManager.LobbyState.Rune);
+		Assert.Equal(PlayerInfoBar.BtnGroupStatus.Town, PlayerInfoBar.Shared.EnableDirectBtnGroup);
+		press("tk2dEvent_GoToTown", LobbyUIManager.LobbyState.Party);
+	}
+
+	[Fact]
+	public void Equipping_a_weapon_answers_that_the_picked_hero_holds_it()
+	{
+		AtLobby();
+		try
+		{
+			Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
+			WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+
+			Press(forge.GetComponentsInChildren<WeaponUI_UnitView>().First(v => v.Def != null && v.Def.key == "u_12"), "OnSelect");
+			WeaponUI_WeaponView sword = forge.GetComponentsInChildren<WeaponUI_WeaponView>().First(v => !v.IsIncrease && v.Def != null && v.Def.keyname == "w_21");
+			Press(sword, "OnSelect");
+			Press(sword, "OnEquip");
+
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == "u_12").weaponKey == "w_21", 300));
+			Assert.Equal("cha_knight", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_12").character.GetDefinitionKeyName());
+		}
+		finally
+		{
+			// The player's heroes as the server holds them, for the tests that follow.
+			bool done = false;
+			NetCommunicator.NewRequest("get_playercharall", NetHelper.PlayerIdParam, "get_playercharall", null, delegate(NetCommunicator.Response res) { done = true; }).Call(true);
+			Assert.True(Game.RunUntil(() => done, 300));
+		}
+	}
+}
