@@ -34,7 +34,15 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (_dataRoot == null) _dataRoot = Path.Combine(Path.GetTempPath(), "landera-" + Environment.ProcessId);
+				// As on a device: one folder for each user of this machine and each install of the app (its
+				// data path), kept from one start to the next.
+				if (_dataRoot == null)
+				{
+					string user = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+					if (string.IsNullOrEmpty(user)) user = Path.Combine(Path.GetTempPath(), "landera-" + Environment.UserName);
+					byte[] install = System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(Path.GetFullPath(dataPath)));
+					_dataRoot = Path.Combine(user, "Landera", Convert.ToHexString(install, 0, 6).ToLowerInvariant());
+				}
 				return _dataRoot;
 			}
 		}

@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -139,6 +141,25 @@ public class CommonPartsTests : IDisposable
 			bool done = false;
 			NetCommunicator.NewRequest("get_playercharall", NetHelper.PlayerIdParam, "get_playercharall", null, delegate(NetCommunicator.Response res) { done = true; }).Call(true);
 			Assert.True(Game.RunUntil(() => done, 300));
+		}
+	}
+
+	[Fact]
+	public void A_second_start_in_a_new_process_downloads_no_data_sheet_again()
+	{
+		// This process's boot has filled the app's data folder; the host starts as a new process.
+		ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" --frames 3000")
+		{
+			WorkingDirectory = AppContext.BaseDirectory, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
+		};
+		using (Process host = Process.Start(start))
+		{
+			System.Threading.Tasks.Task<string> errors = host.StandardError.ReadToEndAsync();
+			string output = host.StandardOutput.ReadToEnd();
+			Assert.True(host.WaitForExit(120000));
+			Assert.True(host.ExitCode == 0, output + errors.Result);
+			Assert.Contains("sha1.json 200", output);
+			Assert.DoesNotContain(".data 200", output);
 		}
 	}
 }
