@@ -94,7 +94,7 @@ public class LobbyTests
 
 	static void OpenShop()
 	{
-		Lobby("tk2dEvent_Shop");
+		Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Shop"));
 		Assert.True(Game.RunUntil(() => Top == PopupType.Shop, 300));
 		EngineHost.Run(5);
 	}
@@ -145,7 +145,7 @@ public class LobbyTests
 
 	static void OpenMail()
 	{
-		Lobby("tk2dEvent_MailSelect");
+		Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_MailSelect"));
 		Assert.True(Game.RunUntil(() => Top == PopupType.MailUI, 300));
 		EngineHost.Run(5);
 	}
@@ -168,7 +168,7 @@ public class LobbyTests
 		Game.ToLobby();
 		try
 		{
-			Lobby("tk2dEvent_Gipsy");
+			Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Gipsy"));
 			Assert.True(Game.RunUntil(() => Top == PopupType.Gipsy, 300));
 			GipsyView[] views = UnityEngine.Object.FindObjectsOfType<GipsyView>().Where(v => v.Data != null).ToArray();
 			Assert.Equal(new[] { "GYPSI_HONOR", "GYPSI_TICKET" }, views.Select(v => v.Data.ID).OrderBy(id => id).ToArray());

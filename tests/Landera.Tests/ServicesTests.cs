@@ -130,6 +130,37 @@ public class ServicesTests
 		Assert.True(Press(Popup<UserInfoUIManager>().gameObject, "BuyDungeonKey"));
 	}
 
+	// ---- Mail
+
+	[Fact]
+	public void Mail_receive_all_takes_the_plain_mails_and_then_has_nothing_to_receive()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_MailSelect"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.MailUI, 300));
+			MailUIManager mail = Popup<MailUIManager>();
+			Assert.True(Press(mail.gameObject, "OnAcceptAll"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.MultiReward));
+			Assert.Equal(1500, PlayerInfo.Shared.Golds);
+			Assert.Equal(new[] { "MAIL_LOOTCRATE" }, LocalDatabase.Shared.GetDefinitions<MailData>().Select(m => m.ID).ToArray());
+
+			// Only the loot crate is left, which is received one by one: receiving all sends nothing.
+			PopupUIManager.Shared.ExitPopup();
+			Assert.Equal(PopupType.MailUI, Top);
+			Assert.True(Press(mail.gameObject, "OnAcceptAll"));
+			EngineHost.Run(60);
+			Assert.Equal(PopupType.MailUI, Top);
+			Assert.Equal(1500, PlayerInfo.Shared.Golds);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
 	// ---- helpers
 
 	/// <summary>The title of the message box on top.</summary>
