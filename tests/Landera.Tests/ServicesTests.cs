@@ -130,6 +130,57 @@ public class ServicesTests
 		Assert.True(Press(Popup<UserInfoUIManager>().gameObject, "BuyDungeonKey"));
 	}
 
+	// ---- Inventory expansion
+
+	[Fact]
+	public void Hero_slots_are_expanded_for_jewels_from_a_draw_with_no_room_and_refused_without_the_jewels()
+	{
+		Game.ToLobby();
+		int heroMax = PlayerInfo.Shared.HeroMaxCount;
+		try
+		{
+			// Jewels enough for the draw (30) but not for the expansion (40).
+			PlayerInfo.Shared.Jewels = 35;
+			PlayerInfo.Shared.HeroMaxCount = PlayerInfo.Shared.ownUnits.Count + 2;
+			OfferExpansion();
+			PopIncreaseInventory confirm = Popup<PopIncreaseInventory>();
+			Assert.Equal("40", confirm.txtPrice.text);
+			Assert.True(Press(confirm.gameObject, "btn_ok_OnClickHandler"));
+			Assert.Equal("Not enough jewels", MessageTitle());
+			EngineHost.Run(30);
+			Assert.Equal(PlayerInfo.Shared.ownUnits.Count + 2, PlayerInfo.Shared.HeroMaxCount);
+			CloseAll();
+
+			PlayerInfo.Shared.Jewels = 50;
+			OfferExpansion();
+			Assert.True(Press(Popup<PopIncreaseInventory>().gameObject, "btn_ok_OnClickHandler"));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.HeroMaxCount == 55));
+			Assert.Equal(10, PlayerInfo.Shared.Jewels);
+			Assert.Equal(PopupType.CommonMessage, Top);
+			Assert.Equal("More hero slots", MessageTitle());
+		}
+		finally
+		{
+			PlayerInfo.Shared.HeroMaxCount = heroMax;
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	/// <summary>Draws three heroes from the shop with no room for them and presses the expand offer.</summary>
+	static void OfferExpansion()
+	{
+		Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Shop"));
+		Assert.True(Game.RunUntil(() => Top == PopupType.Shop, 300));
+		EngineHost.Run(5);
+		GachaShopItem tile = UnityEngine.Object.FindObjectsOfType<GachaShopItem>().Single(i => i.gameObject.activeInHierarchy && i.data != null && i.data.Keyname == "GACHA_CHA_JEWEL_3");
+		Assert.True(Press(tile.gameObject, "BuyItem"));
+		Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
+		Assert.True(Game.RunUntil(() => Top == PopupType.ConseqMaxLimitUI, 60));
+		Assert.True(Press(Popup<ConseqMaxLimitUI>().gameObject, "Expand"));
+		Assert.Equal(PopupType.IncreaseInventory, Top);
+	}
+
 	// ---- Mail
 
 	[Fact]
