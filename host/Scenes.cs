@@ -58,7 +58,8 @@ public static class Scenes
 			"playerInfoBar/townBtn: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_GoToTown",
 			"playerInfoBar/btnGroup/btnAlience: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Alience",
 			"playerInfoBar/setting: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=OpenSetting",
-			"positions4/btnForge: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_WeaponManage" } },
+			"positions4/btnForge: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_WeaponManage",
+			"btnUnitManage: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_UnitManage", "btnWeaponManage_Ring: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_WeaponManage_Ring", "btnCostumeManage: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_CostumeManage", "btnDictionary: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Dictionary", "btnWeaponDictionary: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_WeaponDictionary", "btnLibrary: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Library", "btnCutsceneReview: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_CutsceneReview", "btnRune: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Rune", "btnSisterRoom: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_SisterRoom" } },
 		{ "battle", new[] {
 			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
