@@ -24,6 +24,35 @@ public class StoryTests
 		Assert.Fail("no item of " + root.name + " sends " + method);
 	}
 
+	/// <summary>Taps a battle button as a finger would: the mouse pressed and let go over its collider.</summary>
+	static void Tap(Component button)
+	{
+		BoxCollider box = button.GetComponent<BoxCollider>();
+		Camera camera = Camera.main;
+		Vector3 local = button.transform.position + Vector3.Scale(box.center, button.transform.lossyScale) - camera.transform.position;
+		float halfHeight = camera.orthographicSize, halfWidth = halfHeight * camera.aspect;
+		Vector2 screen = new Vector2((local.x / halfWidth + 1f) * 0.5f * Screen.width, (local.y / halfHeight + 1f) * 0.5f * Screen.height);
+		EngineHost.Mouse(screen, true);
+		EngineHost.Frame();
+		EngineHost.Mouse(screen, false);
+		EngineHost.Frame();
+	}
+
+	/// <summary>From the lobby's dungeon button to the battle scene of the floor, with the party as it stands.</summary>
+	static void StartDungeonFloor(string stageID)
+	{
+		Game.ToLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_DungeonSelect");
+		Assert.True(Game.RunUntil(() => DungeonMeta.Shared != null, 60));
+		Press(UnityEngine.Object.FindObjectOfType<DungeonView>(), "OnPlay");
+		EngineHost.Run(5);
+		UnityEngine.Object.FindObjectsOfType<DungeonSelectView>().Single(v => v.StageDef.ID == stageID).GetComponent<tk2dUIItem>().SimulateClick();
+		Press(UnityEngine.Object.FindObjectOfType<DungeonSelectUI>(), "OnPlay");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
+		Press(PartySelectUI.Shared, "BtnStart");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+	}
+
 	static PopupType Top { get { return PopupUIManager.Shared.GetTopActivePopupType(); } }
 
 	/// <summary>The cutscenes the player has seen, as the client keeps them (to put them back after a test).</summary>
@@ -71,5 +100,49 @@ public class StoryTests
 			PopupUIManager.Shared.AllExitPopup();
 			Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
 		}
+	}
+
+	[Fact]
+	public void Lost_fight_continue_is_bought_with_jewels_and_offers_jewels_to_one_short_of_them()
+	{
+		StartDungeonFloor("stage_dungeon_1_3");
+		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
+		ContinueUI offer = UnityEngine.Object.FindObjectOfType<ContinueUI>();
+		Assert.Equal(0, BattleContext.Shared.LiveHeroCount);
+		long jewels = PlayerInfo.Shared.Jewels;
+		try
+		{
+			// A player holding fewer jewels than the continue costs is offered jewels instead of the continue.
+			PlayerInfo.Shared.Jewels = 5;
+			EngineHost.Run(2);
+			Assert.True(offer.BtnBuy.activeSelf);
+			Press(offer, "btn_buy");
+			Assert.True(Game.RunUntil(() => Top == PopupType.ShopConfirmBattleUI, 60));
+			ShopConfirmUI shop = PopupUIManager.Shared.PopupPool[PopupType.ShopConfirmBattleUI].GetComponent<ShopConfirmUI>();
+			Tap(shop.BtnCancel);
+			Assert.True(Game.RunUntil(() => Top == PopupType.ContinueUI, 60));
+		}
+		finally
+		{
+			PlayerInfo.Shared.Jewels = jewels;
+		}
+
+		// With the jewels in hand, OK buys the continue: the server takes the price and the heroes rise.
+		EngineHost.Run(2);
+		Assert.False(offer.BtnBuy.activeSelf);
+		Tap(offer.BtnOk);
+		Assert.True(Game.RunUntil(() => BattleContext.Shared.LiveHeroCount == 3, 120));
+		Assert.Equal(jewels - 10, PlayerInfo.Shared.Jewels);
+		Assert.False(BattleSceneController.isPause);
+
+		// The floor is still too strong: the second offer is declined and the defeat reported.
+		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
+		Tap(UnityEngine.Object.FindObjectOfType<ContinueUI>().BtnCancel);
+		Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
+		Assert.False(BattleResultData.Get().isSucceed);
+		DungeonResultUIManager result = UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>();
+		Press(result, "BGClickEvent");
+		Press(result, "tk2dEvent_GoToLobby");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
 	}
 }
