@@ -33,6 +33,8 @@ public static class Scenes
 			"questPeriod/_progressIcon: TweenScale", "questPeriod/_hasRewardIcon: TweenScale",
 			"questPeriod: PeriodQuestIcon _progressIcon=questPeriod/_progressIcon _hasRewardIcon=questPeriod/_hasRewardIcon",
 			"questPeriod: tk2dUIItem sendMessageTarget=questPeriod SendMessageOnClickMethodName=OnClickDailyQuest",
+			"btnFriend: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Friend", "btnSetting: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=OpenSetting",
+			"btnBakery: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Bakery", "btnSisterRoom: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_SisterRoom",
 			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide" } },
 		{ "battle", new[] {
 			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",
@@ -121,6 +123,7 @@ public static class Scenes
 		{ "Raid", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
 		{ "Soul", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
 		{ "threewaves", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
+		{ "UI_Home", new[] { typeof(CameraTouchHelper) } },
 	};
 
 	/// <summary>The scenes built so far, in order; the last one is the current scene.</summary>
