@@ -100,6 +100,69 @@ public class SocialTests
 		EngineHost.Run(2);
 	}
 
+	// ---- Settings
+
+	[Fact]
+	public void Settings_music_turned_off_and_a_detail_switch_are_kept_and_shown_on_reopening()
+	{
+		Game.ToLobby();
+		try
+		{
+			DetailSettingUIManager settings = OpenSettings();
+			tk2dUIScrollbar music = Field<tk2dUIScrollbar>(settings, "scrollBarBGM");
+			Assert.Equal(1f, music.Value);
+			// The music bar dragged to the end and let go: the music stops and stays off.
+			music.Value = 0f;
+			Assert.True(Tap(music.gameObject, "OnBGMVolumeSet"));
+			Assert.False(GlobalSettingData.Shared.UseBGM);
+			Assert.Null(AudioManager.Shared.GetBGM());
+
+			// The power saving switch of the detail tab.
+			Assert.True(Tap(settings.gameObject, "BtnDetailSettingTap"));
+			DetailSettingItem saving = DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING");
+			Assert.False(saving.IsSelected);
+			Assert.True(Tap(saving.gameObject, "BtnItem"));
+			Assert.True(saving.IsSelected);
+
+			Assert.True(Tap(settings.gameObject, "Exit"));
+			Assert.True(Game.RunUntil(() => Top != PopupType.Setting, 60));
+			settings = OpenSettings();
+			Assert.Equal(0f, Field<tk2dUIScrollbar>(settings, "scrollBarBGM").Value);
+			Assert.True(DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING").IsSelected);
+			Assert.True(Field<tk2dUIToggleButton>(DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING"), "btn_toggle").IsOn);
+
+			// Back on: the lobby's theme plays again.
+			music = Field<tk2dUIScrollbar>(settings, "scrollBarBGM");
+			music.Value = 1f;
+			Assert.True(Tap(music.gameObject, "OnBGMVolumeSet"));
+			Assert.True(GlobalSettingData.Shared.UseBGM);
+			Assert.True(Tap(settings.gameObject, "BtnDetailSettingTap"));
+			Assert.True(Tap(DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING").gameObject, "BtnItem"));
+		}
+		finally
+		{
+			CloseAll();
+			PlayerPrefs.DeleteKey("bgm.volume");
+			PlayerPrefs.DeleteKey(DetailSettingUIManager.kSAVE_POWER);
+			AudioManager.Shared.BGMVolume = 1f;
+			GlobalSettingData.Shared.UseBGM = true;
+		}
+	}
+
+	static DetailSettingUIManager OpenSettings()
+	{
+		Assert.True(Tap(LobbyUIManager.Shared.gameObject, "OpenSetting"));
+		Assert.True(Game.RunUntil(() => Top == PopupType.Setting, 120));
+		return Popup<DetailSettingUIManager>();
+	}
+
+	/// <summary>The detail tab's row showing that option's text.</summary>
+	static DetailSettingItem DetailRow(DetailSettingUIManager settings, string textId)
+	{
+		string text = TextLocaleDefinition.GetCurrentLocaleText(textId);
+		return settings.GetComponentsInChildren<DetailSettingItem>().Single(i => Field<tk2dTextMesh>(i, "txt_Detail").text == text && Field<GameObject>(i, "go_DetailOption").activeSelf);
+	}
+
 	// ---- helpers
 
 	/// <summary>Presses the item under the object that sends the method once the screen takes input again (after a request's loading cover), as a player waits to.</summary>
