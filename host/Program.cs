@@ -13,6 +13,7 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
+		if (Array.IndexOf(args, "--server") >= 0) return ServerMode.Run(args);
 		int frames = 3000;
 		for (int i = 0; i + 1 < args.Length; i += 2)
 		{

@@ -109,6 +109,11 @@ public static class Scenes
 			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI",
 			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
 			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
+		// The server build's scenes (host --server): the lobby server and a game server of real-time matches.
+		{ "MultiLobbyServer", new[] {
+			"LANDERA.Multi.ServerRegistryManager _type=Multi", "LANDERA.Multi.ServerSetting", "LANDERA.Multi.LoadBalancer",
+			"LANDERA.Multi.MultiLobby _proxyPrefab=@Multi/MultiLobbyProxy _ownerPrefab=@Multi/MultiLobbyServer" } },
+		{ "MultiGameServer", new[] { "LANDERA.Multi.ServerSetting", "LANDERA.Multi.MultiLogicManager _proxyPrefab=@Multi/RPCProxy _serverPrefab=@Multi/RPCServer" } },
 	};
 
 	/// <summary>The game's components on a scene's main camera, besides every scene's camera parts.</summary>

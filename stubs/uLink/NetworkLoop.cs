@@ -1,6 +1,7 @@
-// Not a uLink name: the in-process "wire" behind the uLink and uLobby stand-ins. Listeners is the address
-// table ("host:port" to a listening server or peer; a host name in EngineHost.HostMap is this machine);
-// Post queues a delivery for the next frame (a hidden object's Update runs the queue); Broadcast sends a
+// Not a uLink name: the frame-loop side of the uLink and uLobby stand-ins. Listeners is the in-process address
+// table of P2P peers ("host:port"; a host name in EngineHost.HostMap is this machine);
+// Post queues a delivery for the next frame (a hidden object's Update runs the queue; PostFromThread does
+// the same from a link's reading thread); Broadcast sends a
 // uLink_On... message to the live MonoBehaviours of one side (the other side's network copies are skipped);
 // Invoke calls an [RPC] method with its arguments.
 using System;
@@ -14,6 +15,7 @@ namespace uLink
 	{
 		internal static readonly Dictionary<string, object> Listeners = new Dictionary<string, object>();
 		static List<Action> _queue = new List<Action>();
+		static readonly List<Action> _inbox = new List<Action>();
 		static NetworkLoop _inst;
 
 		// A host name the host program sends to this machine (EngineHost.HostMap) is this machine; the port is kept.
@@ -36,10 +38,21 @@ namespace uLink
 			}
 		}
 
+		internal static void PostFromThread(Action action)
+		{
+			lock (_inbox)
+				_inbox.Add(action);
+		}
+
 		void Update()
 		{
 			List<Action> due = _queue;
 			_queue = new List<Action>();
+			lock (_inbox)
+			{
+				due.AddRange(_inbox);
+				_inbox.Clear();
+			}
 			foreach (Action action in due)
 			{
 				try

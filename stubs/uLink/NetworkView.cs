@@ -1,6 +1,6 @@
 // Stand-in for uLink's scripting types: MonoBehaviour (with networkView), NetworkView (a network object's
 // copy, sending RPCs), NetworkPlayer, NetworkMessageInfo, NetworkPlayerApproval, the data read from a login
-// or an instantiation (BitStream) and the RPC attribute. Values travel by reference, never serialized.
+// or an instantiation (BitStream) and the RPC attribute. Values travel as their values over the link (Wire.cs).
 using System;
 using UnityEngine;
 

@@ -92,6 +92,8 @@ public class ModesTests
 	{
 		if (_lobbyServer != null) return;
 		EngineHost.HostMap[Config.McdfUrl] = "127.0.0.1";
+		// A port free on this machine, where other programs may listen on the usual one.
+		Config.McdfPort = MultiTests.FreePort();
 		LANDERA.Multi.ServerSetting.uLinkPort = Config.McdfPort;
 		_lobbyServer = EngineHost.Build("MultiLobbyServer", new[] { "LANDERA.Multi.ServerSetting", "LANDERA.Multi.LoadBalancer", "LANDERA.Multi.MultiLobby _proxyPrefab=@Multi/MultiLobbyProxy _ownerPrefab=@Multi/MultiLobbyServer" });
 		UnityEngine.Object.DontDestroyOnLoad(_lobbyServer);

@@ -69,6 +69,8 @@ public class MultiLogicManager : MonoBehaviour
 		SessionManager.Inst.OnSessionDestroyed = OnSessionDestroyed;
 		MatchMaker.Inst.OnSucceed = OnSucceedMatch;
 		MatchMaker.Inst.OnFailed = OnFailedMatch;
+		Lobby.OnConnected += OnConnected;
+		Lobby.OnDisconnected += OnDisconnected;
 
 		// Settings are loaded after the session and match callbacks are wired, and the settings
 		// web service is only queried when a URL is configured.

@@ -183,6 +183,25 @@ namespace LANDERA.Multi
 			return string.Format("{0}:{1}", endPoint.Address, endPoint.Port);
 		}
 
+		private void OnServerAdded(IPEndPoint endPoint, string data)
+		{
+			ServerRegistryInfo info = GetNewServerRegistryInfo();
+			info.Init(Procurios.Public.JSON.JsonDecode(data) as Hashtable);
+			KeyServerInfoPair[GetKey(endPoint)] = info;
+		}
+
+		private void OnServerDataUpdated(IPEndPoint endPoint, string data)
+		{
+			ServerRegistryInfo info;
+			if (KeyServerInfoPair.TryGetValue(GetKey(endPoint), out info))
+				info.Update(Procurios.Public.JSON.JsonDecode(data) as Hashtable);
+		}
+
+		private void OnServerRemoved(IPEndPoint endPoint)
+		{
+			KeyServerInfoPair.Remove(GetKey(endPoint));
+		}
+
 		#region MonoBehaviour_Methodss
 		
 		private void Awake()
@@ -195,6 +214,17 @@ namespace LANDERA.Multi
 
 			// HTTP responses report this registry summary.
 			HttpServer.OnResponse = GetServerRegistryInfo;
+
+			P2PController.OnServerAdded += OnServerAdded;
+			P2PController.OnServerDataUpdated += OnServerDataUpdated;
+			P2PController.OnServerRemoved += OnServerRemoved;
+		}
+
+		private void OnDestroy()
+		{
+			P2PController.OnServerAdded -= OnServerAdded;
+			P2PController.OnServerDataUpdated -= OnServerDataUpdated;
+			P2PController.OnServerRemoved -= OnServerRemoved;
 		}
 		
 		private void Update()
