@@ -759,8 +759,10 @@ public class WeaponManageUI : Popup
 		if (_inputMode != VIEW_INPUT_MODE.SellCost || _markedWeapons.Count != 1)
 			return;
 		WeaponUI_WeaponView view = _weaponViews.Find(v => !v.IsIncrease && v.Def == _markedWeapons[0]);
+		// The tile's icon is taken while the forge is shown: opening the popup hides it.
+		tk2dSprite icon = view == null ? null : view.GetComponentInChildren<tk2dSprite>();
 		WeaponSellUI popup = PopupUIManager.Shared.CreatePopup(PopupType.WeaponSellUI, true).GetComponent<WeaponSellUI>();
-		popup.SetWeapon(_markedWeapons[0], view == null ? null : view.GetComponentInChildren<tk2dSprite>(), Refresh);
+		popup.SetWeapon(_markedWeapons[0], icon, Refresh);
 	}
 
 	private void tk2dEvent_Exit()

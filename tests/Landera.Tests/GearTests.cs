@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -83,6 +84,53 @@ public class GearTests : System.IDisposable
 		return Opened<WeaponManageUI>(PopupType.WeaponManageUI);
 	}
 
+	// ---- Party and presets
+
+	static int Members(PartyPreset preset)
+	{
+		return preset.PartyIDList.Count(k => !string.IsNullOrEmpty(k));
+	}
+
+	[Fact]
+	public void A_fourth_hero_in_a_named_party_shows_the_party_full_notice()
+	{
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
+		PartyManageUIManager party = Opened<PartyManageUIManager>(PopupType.Party);
+		Click(party, "OnOpenPreset");
+		PresetEditorUI editor = Opened<PresetEditorUI>(PopupType.PresetEditorUI);
+		PresetEditorPresetItem teamA = Shown<PresetEditorPresetItem>(editor).Single(p => p.PresetDef != null);
+
+		// The player presses heroes not yet in the party until one is refused; the ones added are taken out again.
+		List<string> added = new List<string>();
+		bool refused = false;
+		try
+		{
+			foreach (PresetEditorUnitItem hero in Shown<PresetEditorUnitItem>(editor).Where(u => u.UnitDef != null && !teamA.PresetDef.PartyIDList.Contains(u.UnitDef.key)).ToArray())
+			{
+				int before = Members(teamA.PresetDef);
+				Click(hero, "BtnSelect");
+				if (Members(teamA.PresetDef) == before)
+				{
+					refused = true;
+					Assert.Equal(3, before);
+					SimpleNotice notice = Object.FindObjectOfType<SimpleNotice>();
+					Assert.NotNull(notice);
+					Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_PARTY_SELECT_FULL"), notice.GetComponentInChildren<tk2dTextMesh>().text);
+					break;
+				}
+				added.Add(hero.UnitDef.key);
+			}
+		}
+		finally
+		{
+			foreach (string key in added)
+				Click(Shown<PresetEditorUnitItem>(editor).First(u => u.UnitDef != null && u.UnitDef.key == key), "BtnSelect");
+		}
+		Assert.True(refused);
+		Assert.Equal("The party is full.", TextLocaleDefinition.GetCurrentLocaleText("TEXT_PARTY_SELECT_FULL"));
+	}
+
 	// ---- Heroes
 
 	[Fact]
@@ -118,6 +166,34 @@ public class GearTests : System.IDisposable
 			Assert.Equal(before ? "OFF" : "ON", Text(sword, "_sellLockText"));
 			Assert.Equal(!before, PlayerInfo.Shared.ownWeapons.First(w => w.keyname == key).SellLock);
 		}
+	}
+
+	[Fact]
+	public void Weapon_sell_refuses_a_locked_sword_and_sells_the_picked_spare_for_its_gold()
+	{
+		WeaponManageUI forge = OpenForge();
+		Click(forge, "tk2dEvent_SetMode_Sell");
+
+		// A locked sword is not picked for sale, so the sell button opens nothing.
+		WeaponUI_WeaponView locked = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_21");
+		Assert.True(locked.IsLock);
+		Click(locked, "OnSelect");
+		Assert.False(locked.IsOn);
+		Click(forge, "tk2dEvent_Sell");
+		EngineHost.Run(5);
+		Assert.Equal(PopupType.WeaponManageUI, PopupUIManager.Shared.GetTopActivePopupType());
+
+		WeaponUI_WeaponView spare = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_41");
+		Click(spare, "OnSelect");
+		Assert.True(spare.IsOn);
+		Click(forge, "tk2dEvent_Sell");
+		WeaponSellUI sell = Opened<WeaponSellUI>(PopupType.WeaponSellUI);
+		// A grade 1 sword sells for the sheet's 100 gold.
+		Assert.Equal("100", sell.txtReward.text);
+		Click(sell, "tk2dEvent_Sell");
+
+		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownWeapons.All(w => w.keyname != "w_41"), 300));
+		Assert.DoesNotContain(Shown<WeaponUI_WeaponView>(forge), v => !v.IsIncrease && v.Def.keyname == "w_41");
 	}
 
 	// ---- Rings
