@@ -162,4 +162,14 @@ public class CommonPartsTests : IDisposable
 			Assert.DoesNotContain(".data 200", output);
 		}
 	}
+
+	[Fact]
+	public void Boot_unpacks_the_skin_bundles_and_the_knights_skin_loads()
+	{
+		Assert.DoesNotContain("Not exist:", _game.BootLog);
+		Assert.True(File.Exists(Path.Combine(UDownload.TemporaryCachePath, "SKIN", "cha_knight")));
+		Texture2D skin = LANDERA.Resources.Load<Texture2D>("SKIN/cha_knight");
+		Assert.NotNull(skin);
+		Assert.Equal("cha_knight", skin.name);
+	}
 }

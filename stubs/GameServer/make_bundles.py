@@ -1,0 +1,33 @@
+# Writes the blank placeholder bundles the patch lists name (CDN_Resources/BundleMap.txt and the Bundle job's
+# files) as the engine stand-in reads asset bundles: zip archives of named assets.
+import io, json, os, sys, zipfile
+root = sys.argv[1]
+def zipped(entries):
+    buf = io.BytesIO()
+    with zipfile.ZipFile(buf, 'w', zipfile.ZIP_STORED) as z:
+        for name, data in entries:
+            z.writestr(zipfile.ZipInfo(name, (1980, 1, 1, 0, 0, 0)), data)
+    return buf.getvalue()
+# the skins the jobs load by path under SKIN/: the file is the path with '/' as '_', the asset its last part
+skins = ["cha_knight", "cos_knight_01", "mon_slime", "NPC/npc_bread", "NPC/npc_pandora", "NPC/npc_rune", "NPC/npc_shop",
+         "NPC/npc_sisroom", "NPC/npc_weapon", "NPC/SC@sis_dog", "NPC/sis_dog", "NPC/sis_spring", "NPC/sis_summer",
+         "NPC/texture_npc_shop", "NPC/texture_npc_woodendummy"]
+collections = ["BOWcollection", "GUNcollection", "HAMMERcollection", "ORBcollection", "STAFFcolldection", "SWORDcolldection"]
+# bundle type -> bundle name -> {file in Download/<type>/: its bytes (itself a bundle of one asset)}
+bundles = {
+    "SKIN": {"SKIN_unit": {s.replace("/", "_"): zipped([(s.split("/")[-1] + ".png", b"")]) for s in skins}},
+    "SPCollection": {"SPCollection_weapon": {c + "_" + c: zipped([(c + ".prefab", b"tk2dSpriteCollectionData\n")]) for c in collections}},
+}
+os.makedirs(os.path.join(root, "CDN_Resources"), exist_ok=True)
+bundle_map, bundle_list = {}, []
+for btype, named in bundles.items():
+    for bname, files in named.items():
+        inner = zipped([(f + ".bytes", data) for f, data in files.items()])
+        bundle_map.setdefault(btype, {})[bname] = dict({"bundle.size": len(inner)}, **{f: len(d) for f, d in files.items()})
+        with open(os.path.join(root, "CDN_Resources", bname + ".txt"), "wb") as out:
+            out.write(zipped([(bname + ".bytes", inner)]))
+        bundle_list.append("CDN_Resources/%s.txt\tUnity" % bname)
+with open(os.path.join(root, "CDN_Resources", "BundleMap.txt"), "wb") as out:
+    out.write(zipped([("BundleMap.txt", json.dumps(bundle_map, indent=1, sort_keys=True).encode())]))
+with open(os.path.join(root, "Bundle.mul"), "w") as out: out.write("\n".join(bundle_list) + "\n")
+with open(os.path.join(root, "BundleMap.mul"), "w") as out: out.write("CDN_Resources/BundleMap.txt\tUnity\n")
