@@ -42,6 +42,8 @@ public static class Program
 
 		EngineHost.HostMap["cdn.example"] = "127.0.0.1:" + port;
 		EngineHost.HostMap["game.example"] = "127.0.0.1:" + port;
+		// The crash report collector's fixed address: the stand-in server takes the reports.
+		EngineHost.HostMap["api-logncrash.cloud.toast.com"] = "127.0.0.1:" + port;
 		EngineHost.SceneBuilder = Scenes.Build;
 		// The project's script execution order: the lobby reads the player info bar in its Awake.
 		EngineHost.ExecutionOrder[typeof(PlayerInfoBar)] = -100;

@@ -6,6 +6,7 @@
 //   data/actions/<action>.json the answer fields of every other action
 //   data/actions/<action>/<param>=<value>.json the answer when the request's parameter has that value
 //   data/cipher.json         the AES key/IV strings the client encrypts requests and decrypts answers with
+//   POST .../log               a crash or log report (the LogNCrash collector): taken, one line printed
 // One placeholder rule: a string value "$request.<param>" in an answer file is replaced by that parameter of
 // the request, as the request sent it (a number stays a number), so an answer names what the player picked.
 // Usage: GameServer --port 18080 [--data DIR]
@@ -84,6 +85,25 @@ public class GameServer
 	{
 		string method = ctx.Request.Method;
 		string path = ctx.Request.Path.Value ?? "/";
+		if (method == "POST" && path.EndsWith("/log", StringComparison.Ordinal))
+		{
+			// A crash and log report (the LogNCrash collector): taken and printed as one line.
+			string report;
+			using (StreamReader r = new StreamReader(ctx.Request.Body, Encoding.UTF8)) report = await r.ReadToEndAsync();
+			string line;
+			try
+			{
+				JsonObject log = JsonNode.Parse(report).AsObject();
+				line = (string)log["logLevel"] + " " + ((string)log["body"] ?? "").Replace('\n', ' ');
+			}
+			catch (Exception)
+			{
+				line = report.Length + " bytes";
+			}
+			Console.WriteLine("{0} {1} {2}", method, path, line);
+			await Write(ctx, 200, Encoding.UTF8.GetBytes("{\"header\":{\"isSuccessful\":true}}"));
+			return;
+		}
 		if (path.StartsWith("/game/action", StringComparison.Ordinal))
 		{
 			string body;

@@ -172,4 +172,10 @@ public class CommonPartsTests : IDisposable
 		Assert.NotNull(skin);
 		Assert.Equal("cha_knight", skin.name);
 	}
+
+	[Fact]
+	public void Crash_reports_reach_the_stand_in_server()
+	{
+		Assert.Contains("POST /v2/log INFO LogNCrash Init", _game.BootLog);
+	}
 }
