@@ -212,6 +212,51 @@ public class ServicesTests
 		}
 	}
 
+	// ---- VIP
+
+	[Fact]
+	public void VIP_screen_shows_the_levels_of_the_servers_sheet_and_gives_a_reached_levels_reward_once()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Press(Bar, "tk2dEvent_VIP"));
+			Assert.Equal(PopupType.VIPUI, Top);
+			VIPUI vip = Popup<VIPUI>();
+			Assert.Equal("0", Field<tk2dTextMesh>(vip, "txtCurrentVipLevel").text);
+			Assert.Equal("0/100", Field<tk2dTextMesh>(vip, "txtExp").text);
+			Assert.Equal(new[] { "Stage exp +5%" }, BenefitRows(vip));
+			Assert.Equal("10", Field<VIPRewardItem[]>(vip, "rewardItems")[0].txtDesc.text);
+			// Level 1 is not reached: its reward is locked.
+			Assert.False(Press(vip.gameObject, "tk2dEvent_GetReward"));
+
+			Assert.True(Press(vip.gameObject, "tk2dEvent_NextLevel"));
+			Assert.Equal("VIP 2 benefits", Field<tk2dTextMesh>(vip, "txtBenefit").text);
+			Assert.Equal(new[] { "Stage exp +10%", "Shop gold +5%" }, BenefitRows(vip));
+			Assert.Equal("5000", Field<VIPRewardItem[]>(vip, "rewardItems")[1].txtDesc.text);
+			Assert.True(Press(vip.gameObject, "tk2dEvent_PrevLevel"));
+			Assert.Equal("VIP 1 benefits", Field<tk2dTextMesh>(vip, "txtBenefit").text);
+
+			// The player reaches VIP 1: its reward is claimed once.
+			PlayerInfo.Shared.VIPLevel = 1;
+			Assert.True(Press(vip.gameObject, "tk2dEvent_GetReward"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage));
+			Assert.Contains(1, PlayerInfo.Shared.vipRecievedRewardList);
+			Assert.False(Field<GameObject>(vip, "goRewardBtn").activeSelf);
+		}
+		finally
+		{
+			PlayerInfo.Shared.VIPLevel = 0;
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	static string[] BenefitRows(VIPUI vip)
+	{
+		return vip.GetComponentsInChildren<VIPBenefitDescItem>().Where(d => d.gameObject.activeSelf).Select(d => d.txtDesc.text).ToArray();
+	}
+
 	// ---- helpers
 
 	/// <summary>The title of the message box on top.</summary>
