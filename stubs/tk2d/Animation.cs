@@ -36,9 +36,14 @@ public class tk2dSpriteAnimator : MonoBehaviour
 	public float MotionSpeed = 1;
 	public Action<tk2dSpriteAnimator, tk2dSpriteAnimationClip> AnimationCompleted;
 
+	/// <summary>The clip played last, or the library's default clip before any was played.</summary>
 	public tk2dSpriteAnimationClip CurrentClip
 	{
-		get { return currentClip; }
+		get
+		{
+			if (currentClip == null && library != null && defaultClipId >= 0 && defaultClipId < library.clips.Length) return library.clips[defaultClipId];
+			return currentClip;
+		}
 	}
 
 	/// <summary>Plays the current clip from its start, or the library's default clip when none was played yet.</summary>

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -255,6 +257,91 @@ public class ServicesTests
 	static string[] BenefitRows(VIPUI vip)
 	{
 		return vip.GetComponentsInChildren<VIPBenefitDescItem>().Where(d => d.gameObject.activeSelf).Select(d => d.txtDesc.text).ToArray();
+	}
+
+	// ---- Attendance
+
+	[Fact]
+	public void Event_attendance_shows_the_servers_event_with_todays_mark_on_today_only()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Press(Bar, "BtnAttendanceEvent"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.AttendanceEventUI, 300));
+			AttendanceEventUI calendar = Popup<AttendanceEventUI>();
+			Assert.Equal("Spring attendance event", Field<tk2dTextMesh>(calendar, "_txtTitle").text);
+			EngineHost.Run(30);
+			AttendanceEventItem[] days = Field<AttendanceEventItem[]>(calendar, "_items").Take(7).ToArray();
+			Assert.Equal(Enumerable.Range(1, 7).Select(d => "Day " + d).ToArray(), days.Select(d => Field<tk2dTextMesh>(d, "_txtDay").text).ToArray());
+			Assert.Equal("20", Field<tk2dTextMesh>(days[1], "_txtDescriptionNumeric").text);
+			// Day 2 is today: days 1 and 2 are checked, the mark shows on them only, and only day 1 is done.
+			Assert.Equal(new[] { true, true, false, false, false, false, false }, days.Select(d => d.IsChecked).ToArray());
+			Assert.Equal(new[] { true, true, false, false, false, false, false }, days.Select(d => Field<tk2dSpriteAnimator>(d, "_aniCheck").gameObject.activeSelf).ToArray());
+			Assert.Equal(new[] { true, false, false, false, false, false, false }, days.Select(d => d.IsAchieved).ToArray());
+			Assert.True(Press(calendar.gameObject, "Exit"));
+			Assert.NotEqual(PopupType.AttendanceEventUI, Top);
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
+	[Fact]
+	public void New_and_returning_players_see_their_own_calendars_with_todays_mark_on_today_only()
+	{
+		Game.ToLobby();
+		string url = Config.ServerUrl;
+		try
+		{
+			using (CoreServer server = new CoreServer())
+			{
+				string type = "NEWBIE";
+				server.Answer = action => action != "check_attendance" ? StandIn(action)
+					: new Hashtable { { "attendance_type", type }, { "attendance", new Hashtable { { "already_attendance", false }, { "cumulation_day", 3f } } } };
+				Config.ServerUrl = server.Url;
+
+				AttendanceItem[] days = OpenCalendar(PopupType.AttendanceUINewUser);
+				Assert.Equal(new[] { "2000", "10", "30", "100", "5000", "50" }, days.Take(6).Select(d => Field<tk2dTextMesh>(d, "_txtDescriptionNumeric").text).ToArray());
+				Assert.Equal(new[] { true, true, true, false, false, false, false }, days.Select(d => d.IsChecked).ToArray());
+				Assert.Equal(new[] { true, true, true, false, false, false, false }, days.Select(d => Field<tk2dSpriteAnimator>(d, "_aniCheck").gameObject.activeSelf).ToArray());
+				Assert.Equal(new[] { true, true, false, false, false, false, false }, days.Select(d => d.IsAchieved).ToArray());
+				CloseAll();
+
+				type = "RETURN";
+				days = OpenCalendar(PopupType.AttendanceUIReturnUser);
+				Assert.Equal(new[] { "20", "3000", "20" }, days.Take(3).Select(d => Field<tk2dTextMesh>(d, "_txtDescriptionNumeric").text).ToArray());
+				Assert.Equal(new[] { true, true, true, false, false, false, false }, days.Select(d => d.IsChecked).ToArray());
+			}
+		}
+		finally
+		{
+			Config.ServerUrl = url;
+			CloseAll();
+			AttendanceManager.Shared.NetRequest_CheckAttendance();
+			Assert.True(Game.RunUntil(() => AttendanceManager.Shared.Type == AttendanceManager.TYPE.NORMAL && AttendanceManager.Shared.OrderedDataList.Count == 7, 300));
+		}
+	}
+
+	/// <summary>The info bar's attendance button on a new day: the server is asked and the player's calendar opens.</summary>
+	static AttendanceItem[] OpenCalendar(PopupType calendar)
+	{
+		PlayerPrefs.SetString("check_attendance", DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));
+		Assert.True(Press(Bar, "BtnAttendance"));
+		Assert.True(Game.RunUntil(() => Top == calendar, 300));
+		return Field<AttendanceItem[]>(Popup<AttendanceUI>(), "_items");
+	}
+
+	/// <summary>The stand-in server's answer of an action, from its data files, for a test's own server.</summary>
+	static Hashtable StandIn(string action)
+	{
+		foreach (string dir in new[] { "actions", "defs" })
+		{
+			string file = Path.Combine(AppContext.BaseDirectory, "data", dir, action + ".json");
+			if (File.Exists(file)) return (Hashtable)Procurios.Public.JSON.JsonDecode(File.ReadAllText(file));
+		}
+		return null;
 	}
 
 	// ---- helpers
