@@ -53,6 +53,30 @@ public class StoryTests
 		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
 	}
 
+	/// <summary>From the lobby's stage button to the battle scene of the first stage: season, stage, party, start.</summary>
+	static void StartStageBattle()
+	{
+		Game.ToLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_StageSelect");
+		EngineHost.Run(5);
+		Press(UnityEngine.Object.FindObjectsOfType<EpisodeSeasonSelectItem>().First(i => i.transform.parent.name == "content"), "OnStartBtnClick");
+		EngineHost.Run(5);
+		Assert.Equal("stage_1_1", StageSelectUIManager.stageID);
+		Press(StageSelectUIManager.Shared, "BtnPlay");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
+		Press(PartySelectUI.Shared, "BtnStart");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+	}
+
+	/// <summary>The pause button, its quit button and the confirmation's OK: back to the lobby.</summary>
+	static void QuitBattle()
+	{
+		Tap(BattleUiManager.Shared.btnPause);
+		Tap(UnityEngine.Object.FindObjectOfType<BattlePauseUI>().btnQuit);
+		Tap(UnityEngine.Object.FindObjectOfType<SimpleMessageBoxPopup>().BtnOk);
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
+	}
+
 	static PopupType Top { get { return PopupUIManager.Shared.GetTopActivePopupType(); } }
 
 	/// <summary>The cutscenes the player has seen, as the client keeps them (to put them back after a test).</summary>
@@ -144,5 +168,29 @@ public class StoryTests
 		Press(result, "BGClickEvent");
 		Press(result, "tk2dEvent_GoToLobby");
 		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
+	}
+
+	[Fact]
+	public void Auto_turned_on_in_a_cleared_stage_lets_the_heroes_use_their_skills_unpressed()
+	{
+		StartStageBattle();
+		AutoButton auto = UnityEngine.Object.FindObjectOfType<AutoButton>();
+		// The player's country group opens auto and the stage is cleared once: the button stays.
+		Assert.NotNull(auto);
+		int skills = 0;
+		ActionBlockManager.Shared.OnSkillActionInvoke += (a, b, c) => skills++;
+		try
+		{
+			Assert.True(Game.RunUntil(() => BattleWorldManager.Shared.CurrentRunState == BattleWorldManager.RunState.RUNNING, 600));
+			Press(auto, "tk2dEvent_OnActiveAuto");
+			Assert.True(UserHelper.IsAutoMode);
+			Assert.True(Game.RunUntil(() => skills > 0, 1500), "no skill is used " + ActionBlockManager.Shared.GetActiveBlockGroups().Count + " " + BattleWorldManager.Shared.CurrentRunState + " " + BattleController.Shared.CurrentState);
+		}
+		finally
+		{
+			Press(auto, "tk2dEvent_OnDeactiveAuto");
+		}
+		Assert.False(UserHelper.IsAutoMode);
+		QuitBattle();
 	}
 }
