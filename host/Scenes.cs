@@ -33,7 +33,9 @@ public static class Scenes
 			"questPeriod/_progressIcon: TweenScale", "questPeriod/_hasRewardIcon: TweenScale",
 			"questPeriod: PeriodQuestIcon _progressIcon=questPeriod/_progressIcon _hasRewardIcon=questPeriod/_hasRewardIcon",
 			"questPeriod: tk2dUIItem sendMessageTarget=questPeriod SendMessageOnClickMethodName=OnClickDailyQuest",
-			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide" } },
+			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide",
+			"btnPvP: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_PVPSelect",
+			"btnSoul: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Soul" } },
 		{ "battle", new[] {
 			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",

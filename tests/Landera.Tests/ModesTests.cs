@@ -48,19 +48,19 @@ public class ModesTests
 	[Fact]
 	public void PvP_matches_two_opponents_and_fights_the_chosen_one_in_the_pvp_scene()
 	{
-		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
-		entrance.SendMessage("Btn_PvP");
+		PvPEnterance entrance = ArenaTests.FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+		Assert.True(Press(entrance, "Btn_PvP"));
 		Assert.True(Game.RunUntil(() => PvPMeta.Shared != null));
 		Assert.Equal(ELEAGUE_TYPE.BRONZE, PvPPlayerInfo.Shared.League);
 		Assert.Equal(5, PlayerInfo.Shared.PvPTicketCount);
 
-		PvPMeta.Shared.BtnRequestMatch();
+		ArenaTests.Match(PvPMeta.Shared);
 		Assert.True(Game.RunUntil(() => PvPEnemyData.List.Count == 2));
 		PvPEnemyInfo[] shown = PvPMeta.Shared.GetComponentsInChildren<PvPEnemyInfo>();
 		Assert.Equal(2, shown.Length);
 		Assert.True(shown[0].GetComponent<tk2dUIToggleButton>().IsOn);
 
-		PvPMeta.Shared.BtnPlay();
+		Assert.True(Press(PvPMeta.Shared, "BtnPlay"));
 		PartySelectUI party = Open<PartySelectUI>();
 		Assert.True(Press(party, "BtnStart"));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "pvp", 300));
@@ -173,12 +173,12 @@ public class ModesTests
 		LANDERA.Multi.MultiLobbyProxyRPC.OnResponseServerError += heard;
 		try
 		{
-			PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
-			entrance.SendMessage("Btn_RPvP");
+			PvPEnterance entrance = ArenaTests.FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+			Assert.True(Press(entrance, "Btn_RPvP"));
 			Assert.True(Press(Open<PartySelectUI>(), "BtnStart"));
 			Assert.True(Game.RunUntil(() => PvPUI.Shared != null && Open<PvPUI>() != null));
 
-			PvPUI.Shared.SendMessage("ButtonRandom");
+			Assert.True(Press(PvPUI.Shared, "ButtonRandom"));
 			Assert.True(Game.RunUntil(() => lobbyAnswer != null));
 			Assert.Equal(LANDERA.Multi.ENETWORK_ERROR_CODE.SERVER_IS_FULL, lobbyAnswer);
 			EngineHost.Run(60);
@@ -187,7 +187,7 @@ public class ModesTests
 			Assert.Equal("UI_Home", Scenes.Current);
 
 			// The player gives up: the room is left and the connection closed.
-			PvPUI.Shared.Exit();
+			Assert.True(Press(PvPUI.Shared, "Exit"));
 			Assert.True(Game.RunUntil(() => uLink.Network.status == uLink.NetworkStatus.Disconnected));
 		}
 		finally
@@ -200,8 +200,8 @@ public class ModesTests
 	[Fact]
 	public void ThreeWaves_takes_a_character_once_across_its_teams_and_starts_only_with_nine_heroes()
 	{
-		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
-		entrance.Btn_RPvPWaves();
+		PvPEnterance entrance = ArenaTests.FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+		Assert.True(Press(entrance, "Btn_RPvPWaves"));
 		Assert.True(Game.RunUntil(() => Open<PvPWavesPartySelect>() != null));
 		PvPWavesPartySelect teams = Open<PvPWavesPartySelect>();
 		EngineHost.Run(2);
@@ -212,8 +212,8 @@ public class ModesTests
 		foreach (PvPWavesUIItemUnitInfo hero in teams.GetComponentsInChildren<PvPWavesUIItemUnitInfo>())
 			if (hero._unitDefinition != null) (hero._unitDefinition.characterKey == "cha_knight" ? knights : others).Add(hero);
 		Assert.True(knights.Count >= 2 && others.Count >= 1);
-		knights[0].SendMessage("BtnSelected");
-		teams.GetComponentInChildren<StageHeroIconMgr>().OnBtnJoinClick();
+		Assert.True(knights[0].GetComponent<tk2dUIItem>().SimulateClick());
+		Assert.True(Press(teams.GetComponentInChildren<StageHeroIconMgr>(), "OnBtnJoinClick"));
 		Assert.Equal(1, teams._presetMgr.GetPartyIDListCountByTeamIdx(0));
 		Assert.True(knights[0].IsPreset);
 		Assert.All(knights.GetRange(1, knights.Count - 1), knight => Assert.True(knight.transform.Find("_sprLockLayer").gameObject.activeSelf));
@@ -261,7 +261,7 @@ public class ModesTests
 	[Fact]
 	public void Soul_takes_a_fresh_party_of_three_locks_it_until_midnight_and_keeps_every_rolled_world_rule()
 	{
-		SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
+		SoulSelectUI soul = ArenaTests.FromLobby<SoulSelectUI>("tk2dEvent_Soul");
 		Assert.Equal("STAGE_SUBSCENARIO_SOUL_REGION_1", SoulSelectUI.stageID);
 		Assert.Equal("Wanderer", SoulSelectUI.nickName);
 
@@ -271,7 +271,7 @@ public class ModesTests
 		Assert.False(Press(party, "BtnStart"));
 		int picked = 0;
 		foreach (PartySelectUIUnitInfo hero in party.GetComponentsInChildren<PartySelectUIUnitInfo>())
-			if (hero._unitDefinition != null && picked++ < 3) hero.SendMessage("BtnSelected");
+			if (hero._unitDefinition != null && picked++ < 3) Assert.True(hero.GetComponent<tk2dUIItem>().SimulateClick());
 		Assert.True(Press(party, "BtnStart"));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "Soul", 300));
 		Assert.True(Game.RunUntil(() => SoulController.Shared != null && SoulController.Shared.CurrentState == BattleController.State.RUNNING, 600));

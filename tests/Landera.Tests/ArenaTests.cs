@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// PvP arena, rankings, three-waves and soul, reached from the lobby by pressing its buttons and the
+/// screens' items, as a player does.
+/// </summary>
+[Collection("game")]
+public class ArenaTests
+{
+	readonly Game _game;
+
+	public ArenaTests(Game game) { _game = game; }
+
+	/// <summary>The popup of that type now open, or null.</summary>
+	internal static T Open<T>() where T : Component
+	{
+		foreach (T popup in UnityEngine.Object.FindObjectsOfType<T>())
+			if (popup.gameObject.activeInHierarchy) return popup;
+		return null;
+	}
+
+	/// <summary>The player presses the item under the view that sends this message; false when none is shown.</summary>
+	internal static bool Press(Component view, string message)
+	{
+		foreach (tk2dUIItem item in view.GetComponentsInChildren<tk2dUIItem>())
+			if (item.SendMessageOnClickMethodName == message && item.gameObject.activeInHierarchy) return item.SimulateClick();
+		return false;
+	}
+
+	/// <summary>The player presses the named item under the view.</summary>
+	internal static bool PressItem(Component view, string path)
+	{
+		Transform t = view.transform.Find(path);
+		return t != null && t.GetComponent<tk2dUIItem>().SimulateClick();
+	}
+
+	internal static void CloseAll()
+	{
+		PopupUIManager.Shared.AllExitPopup();
+		EngineHost.Run(10);
+	}
+
+	/// <summary>In the lobby, the player presses the lobby button that sends this event; the frames run until the popup opens.</summary>
+	internal static T FromLobby<T>(string lobbyEvent) where T : Component
+	{
+		Game.ToLobby();
+		CloseAll();
+		Assert.True(Press(LobbyUIManager.Shared, lobbyEvent), lobbyEvent + " not pressed");
+		Assert.True(Game.RunUntil(() => Open<T>() != null), typeof(T).Name + " not opened");
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled));
+		return Open<T>();
+	}
+
+	/// <summary>The player taps the hero's skill block on the battle's bar, at the block's place on the screen.</summary>
+	static void Tap(Component block)
+	{
+		BoxCollider box = block.GetComponent<BoxCollider>();
+		Camera camera = Camera.main;
+		Vector3 local = block.transform.position + Vector3.Scale(box.center, block.transform.lossyScale) - camera.transform.position;
+		float halfHeight = camera.orthographicSize, halfWidth = halfHeight * camera.aspect;
+		Vector2 screen = new Vector2((local.x / halfWidth + 1f) * 0.5f * Screen.width, (local.y / halfHeight + 1f) * 0.5f * Screen.height);
+		EngineHost.Mouse(screen, true);
+		EngineHost.Frame();
+		EngineHost.Mouse(screen, false);
+		EngineHost.Frame();
+	}
+
+	/// <summary>The player fights: taps each skill block as it stops on the bar, until the condition holds.</summary>
+	static bool Fight(Func<bool> done, int frames)
+	{
+		return Game.RunUntil(() =>
+		{
+			if (done()) return true;
+			foreach (ActionBlock block in UnityEngine.Object.FindObjectsOfType<ActionBlock>())
+				if (block.CurrentBlockType == ActionBlockType.HERO_SKILL && block.CurrentMoveState == ActionBlock.MoveState.STOPPED && block.gameObject.activeInHierarchy)
+				{
+					Tap(block);
+					break;
+				}
+			return done();
+		}, frames);
+	}
+
+	/// <summary>The player asks for opponents, unless the PvP screen still lists the last match's two.</summary>
+	internal static void Match(PvPMeta arena)
+	{
+		if (arena.transform.Find("_btnReady").gameObject.activeInHierarchy) Assert.True(Press(arena, "BtnRequestMatch"));
+		Assert.True(Game.RunUntil(() => PvPEnemyData.List.Count == 2 && arena.transform.Find("enemy1").gameObject.activeSelf));
+	}
+
+	static string Text(Component view, string path)
+	{
+		return view.transform.Find(path).GetComponent<tk2dTextMesh>().text;
+	}
+
+	[Fact]
+	public void PvP_the_player_picks_the_second_opponent_and_beats_it()
+	{
+		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+		Assert.True(Press(entrance, "Btn_PvP"));
+		Assert.True(Game.RunUntil(() => Open<PvPMeta>() != null));
+		PvPMeta arena = Open<PvPMeta>();
+		Match(arena);
+
+		// A tap on the second opponent picks it and turns the first off.
+		Assert.True(PressItem(arena, "enemy1"));
+		Assert.False(arena.transform.Find("enemy0").GetComponent<tk2dUIToggleButton>().IsOn);
+		Assert.True(arena.transform.Find("enemy1").GetComponent<tk2dUIToggleButton>().IsOn);
+
+		Assert.True(Press(arena, "BtnPlay"));
+		Assert.True(Press(Open<PartySelectUI>(), "BtnStart"));
+		Assert.True(Game.RunUntil(() => Scenes.Current == "pvp", 300));
+		Assert.Equal("Challenger", PvPData.Get().Name);
+
+		// The player's heroes beat the weaker opponent; the server's answer to the win moves the rating.
+		Assert.True(Fight(() => Open<PVPResult>() != null, 3000));
+		PVPResult result = Open<PVPResult>();
+		Assert.False(BattleResultReadyScene.isFailed);
+		Assert.True(PvPResultData.Get().IsWin);
+		Assert.Equal(110, PvPResultData.Get().CurrentRating);
+		Assert.True(Game.RunUntil(() => Text(result, "rating") == "+10", 300));
+
+		Assert.True(Game.RunUntil(() => Press(result, "OnNext"), 300));
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
+		Assert.True(Game.RunUntil(() => Open<PvPMeta>() != null));
+		CloseAll();
+	}
+}
