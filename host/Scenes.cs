@@ -35,6 +35,7 @@ public static class Scenes
 			"questPeriod: tk2dUIItem sendMessageTarget=questPeriod SendMessageOnClickMethodName=OnClickDailyQuest",
 			"btnFriend: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Friend", "btnSetting: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=OpenSetting",
 			"btnBakery: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Bakery", "btnSisterRoom: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_SisterRoom",
+			"btnShop: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Shop",
 			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide" } },
 		{ "battle", new[] {
 			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",

@@ -163,6 +163,55 @@ public class SocialTests
 		return settings.GetComponentsInChildren<DetailSettingItem>().Single(i => Field<tk2dTextMesh>(i, "txt_Detail").text == text && Field<GameObject>(i, "go_DetailOption").activeSelf);
 	}
 
+	// ---- Nickname
+
+	[Fact]
+	public void Nickname_bought_in_the_shop_is_refused_empty_and_changed_to_the_typed_name()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Tap(LobbyUIManager.Shared.gameObject, "tk2dEvent_Shop"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.Shop, 300));
+			ShopItem item = null;
+			Assert.True(Game.RunUntil(() => (item = UnityEngine.Object.FindObjectsOfType<ShopItem>().FirstOrDefault(i => i.gameObject.activeInHierarchy && Field<ShopCategoryGoods>(i, "_data") != null && Field<ShopCategoryGoods>(i, "_data").Keyname == "NAME_CHANGE")) != null, 60));
+			Assert.True(Tap(item.gameObject, "tk2dEvent_BuyItem"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.NickNameChangeUI, 60));
+			NickNameChangeUI change = Popup<NickNameChangeUI>();
+
+			// Nothing typed: the confirm button stays locked.
+			EngineHost.Run(2);
+			Assert.False(Press(change.gameObject, "Btn_Confirm"));
+			Assert.True(Field<GameObject>(change, "_lock_confirm").activeSelf);
+
+			// A name longer than the box takes is cut to its start.
+			DynamicTextInput box = Field<DynamicTextInput>(change, "textInput");
+			TypeIn(box, new string('a', box.maxCharacterLength + 5));
+			Assert.Equal(new string('a', box.maxCharacterLength), box.Text);
+			TypeIn(box, "Aria");
+			Assert.Equal("Aria", box.Text);
+			Assert.True(Tap(change.gameObject, "Btn_Confirm"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.NickNameConfirmUI, 120));
+			Assert.Equal("Aria", Field<DynamicText>(Popup<NickNameConfirmUI>(), "NickName").Text);
+			Assert.Equal("Aria", PlayerInfo.Shared.NickName);
+			Assert.Equal(40, PlayerInfo.Shared.Jewels);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	/// <summary>Taps the text box, clears what it holds and types the text on the keyboard it opens, then presses done.</summary>
+	static void TypeIn(DynamicTextInput box, string text)
+	{
+		Assert.True(Game.RunUntil(() => box.selectionBtn.SimulateClick(), 60));
+		EngineHost.Run(1);
+		Assert.True(EngineHost.TypeOnKeyboard(text));
+		EngineHost.Run(3);
+	}
+
 	// ---- helpers
 
 	/// <summary>Presses the item under the object that sends the method once the screen takes input again (after a request's loading cover), as a player waits to.</summary>
