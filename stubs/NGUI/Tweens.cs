@@ -1,7 +1,10 @@
 // Stand-in for NGUI's tweens (UITweener and TweenPosition, TweenAlpha, TweenScale, TweenRotation,
 // TweenTransform): a tween moves its factor from 0 to 1 (or back) over `duration` seconds of the
 // engine's frames after `delay`, applies it to its value (linearly), and when it ends turns itself
-// off and raises onFinished and the callWhenFinished message to eventReceiver.
+// off and raises onFinished and the callWhenFinished message to eventReceiver. As NGUI's tweens, one that
+// ignores the time scale (the default) runs on the game's RealTime clock, which that read starts.
+using System;
+using System.Reflection;
 using UnityEngine;
 
 public class UITweener : MonoBehaviour
@@ -14,6 +17,7 @@ public class UITweener : MonoBehaviour
 	public string callWhenFinished;
 	public float delay;
 	public float duration = 1;
+	public bool ignoreTimeScale = true;
 
 	private float factor;
 	private float direction = 1;
@@ -29,7 +33,7 @@ public class UITweener : MonoBehaviour
 
 	protected void Update()
 	{
-		float delta = Time.deltaTime;
+		float delta = ignoreTimeScale ? RealTimeDelta() : Time.deltaTime;
 		if (!started)
 		{
 			started = true;
@@ -58,6 +62,24 @@ public class UITweener : MonoBehaviour
 		{
 			Sample(factor, false);
 		}
+	}
+
+	static PropertyInfo _realTimeDelta;
+
+	/// <summary>The game's RealTime.deltaTime (NGUI's real-time clock, a class of the game's own here), found by name.</summary>
+	static float RealTimeDelta()
+	{
+		if (_realTimeDelta == null)
+		{
+			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type t = a.GetType("RealTime");
+				PropertyInfo p = t == null ? null : t.GetProperty("deltaTime", BindingFlags.Public | BindingFlags.Static);
+				if (p != null && typeof(MonoBehaviour).IsAssignableFrom(t)) { _realTimeDelta = p; break; }
+			}
+			if (_realTimeDelta == null) return Time.deltaTime;
+		}
+		return (float)_realTimeDelta.GetValue(null);
 	}
 
 	public void Sample(float factor, bool isFinished)

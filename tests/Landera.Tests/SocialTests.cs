@@ -212,6 +212,71 @@ public class SocialTests
 		EngineHost.Run(3);
 	}
 
+	// ---- Bakery
+
+	[Fact]
+	public void Bakery_bakes_waits_and_collects_a_bread_and_refuses_a_speed_up_without_the_jewels()
+	{
+		Game.ToLobby();
+		int breads = PlayerInfo.Shared.ownBreads.Count;
+		try
+		{
+			Assert.True(Tap(LobbyUIManager.Shared.gameObject, "tk2dEvent_Bakery"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.Bakery, 300));
+			BakeryItem oven = Oven("OVEN_1");
+			Assert.True(Tap(oven.gameObject, "tk2dEvent_OnBake"));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.BakingID == "OVEN_1", 120));
+			Assert.True(Field<GameObject>(oven, "_goIng").activeSelf);
+			Assert.Equal(EBAKERY_ITEM_STATE.LOCK, Oven("OVEN_2").State);
+
+			// The speed-up costs a jewel for the minute left; with none it is refused.
+			PlayerInfo.Shared.Jewels = 0;
+			Assert.True(Tap(oven.gameObject, "tk2dEvent_OnImmadiate"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.BakeryConfim, 60));
+			BakeryConfirmManager confirm = Popup<BakeryConfirmManager>();
+			EngineHost.Run(2);
+			Assert.Equal(1, confirm.CurrPrice);
+			Assert.True(Tap(confirm.gameObject, "BtnImmediate"));
+			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+			Assert.Equal("Not enough jewels", CoreServer.OpenMessageBox().TitleStr);
+			Tap(CoreServer.OpenMessageBox().BtnCancel);
+			Assert.True(Tap(confirm.gameObject, "Exit"));
+			Assert.Equal("OVEN_1", PlayerInfo.Shared.BakingID);
+
+			// The oven's timer runs down to done; the bread is collected.
+			float left = PlayerInfo.Shared.bakingRemainTime;
+			EngineHost.Run(30);
+			Assert.InRange(PlayerInfo.Shared.bakingRemainTime, left - 1.5f, left - 0.5f);
+			Assert.True(Game.RunUntil(() => Field<GameObject>(oven, "_goDone").activeSelf, 2400));
+			Assert.True(Tap(oven.gameObject, "tk2dEvent_OnFinish"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.BakeryRewardConfirm, 120));
+			BakeryRewardItem bread = Assert.Single(Popup<BakeryRewardConfirmManager>().GetComponentsInChildren<BakeryRewardItem>());
+			Assert.Equal("Butter roll", Field<tk2dTextMesh>(bread, "_fontName").text);
+			Assert.Equal("X1", Field<tk2dTextMesh>(bread, "_fontNum").text);
+			Assert.Equal(breads + 1, PlayerInfo.Shared.ownBreads.Count);
+			Assert.True(string.IsNullOrEmpty(PlayerInfo.Shared.BakingID));
+			// The baker's words close it, back to the ovens ready to bake.
+			Assert.True(Tap(Popup<BakeryRewardConfirmManager>().gameObject, "Exit"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.Bakery, 120));
+			Assert.Equal(EBAKERY_ITEM_STATE.READY, Oven("OVEN_1").State);
+		}
+		finally
+		{
+			CloseAll();
+			PlayerInfo.Shared.BakingID = "";
+			PlayerInfo.Shared.bakingRemainTime = 0;
+			bool done = false;
+			NetCommunicator.NewRequest("get_playerbreadall", NetHelper.PlayerIdParam, "playerdata", null, res => done = true).Call(true);
+			Assert.True(Game.RunUntil(() => done, 300));
+			RefreshPlayerInfo();
+		}
+	}
+
+	static BakeryItem Oven(string id)
+	{
+		return UnityEngine.Object.FindObjectsOfType<BakeryItem>().Single(i => i.gameObject.activeInHierarchy && i.Data != null && i.Data.id == id);
+	}
+
 	// ---- helpers
 
 	/// <summary>Presses the item under the object that sends the method once the screen takes input again (after a request's loading cover), as a player waits to.</summary>
