@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
@@ -7,25 +9,82 @@ using UnityEngine;
 /// <summary>
 /// The start: plays Unity's part. Starts the stand-in game server on 127.0.0.1, sends the game's
 /// server host names there, loads the first scene and runs the frames, printing the game's log.
-/// Usage: Host [--frames N]
+/// Usage: Host [--frames N] [--guest N] [--lobby 127.0.0.1:PORT] [--press MESSAGE | --type TEXT]... [--stay SECONDS]
 /// </summary>
 public static class Program
 {
 	public static int Main(string[] args)
 	{
 		int frames = 3000;
+		List<string[]> steps = new List<string[]>();
+		double stay = 0;
 		for (int i = 0; i + 1 < args.Length; i += 2)
 		{
 			if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
+			else if (args[i] == "--guest") HSPCore.Guest = int.Parse(args[i + 1]);
+			else if (args[i] == "--lobby") EngineHost.HostMap["chat.example"] = args[i + 1];
+			else if (args[i] == "--press" || args[i] == "--type") steps.Add(new[] { args[i], args[i + 1] });
+			else if (args[i] == "--stay") stay = double.Parse(args[i + 1], System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		GameServer server = StartServer();
+		ChatCommunicator.OnReceiveChat += def => Console.WriteLine("[host] chat: {0}", def.GetFullMsg());
 		int frame = Boot(frames);
 		EngineHost.Run(30);
+		bool played = Scenes.Current == "UI_Home" && Play(steps, stay);
 
 		Console.WriteLine("[host] stopped in scene {0} ({1} frames, then 30 more)", Scenes.Current, frame);
 		server.Stop();
-		return Scenes.Current == "UI_Home" ? 0 : 1;
+		return Scenes.Current == "UI_Home" && played ? 0 : 1;
+	}
+
+	/// <summary>
+	/// What a player does in the lobby, in order, at 30 frames a second: --press MESSAGE presses the item
+	/// shown that sends that message (its click message, its toggle's message, or, for an item that only
+	/// raises events, its object's name) once it shows; --type TEXT types on the on-screen keyboard once it
+	/// is open. Then the frames run on for the seconds to stay. False when a step waited 30 s in vain.
+	/// </summary>
+	static bool Play(List<string[]> steps, double stay)
+	{
+		foreach (string[] step in steps)
+		{
+			DateTime until = DateTime.UtcNow.AddSeconds(30);
+			while (!(step[0] == "--press" ? Press(step[1]) : EngineHost.TypeOnKeyboard(step[1])))
+			{
+				if (DateTime.UtcNow > until)
+				{
+					Console.WriteLine("[host] gave up: {0} {1}", step[0], step[1]);
+					return false;
+				}
+				PlayFrame();
+			}
+			Console.WriteLine("[host] {0} {1}", step[0] == "--press" ? "pressed" : "typed", step[1]);
+			PlayFrame();
+		}
+		for (DateTime end = DateTime.UtcNow.AddSeconds(stay); DateTime.UtcNow < end; )
+			PlayFrame();
+		return true;
+	}
+
+	static void PlayFrame()
+	{
+		EngineHost.Frame();
+		Thread.Sleep(33);
+	}
+
+	static bool Press(string message)
+	{
+		List<tk2dUIItem> items = new List<tk2dUIItem>();
+		foreach (tk2dUIItem item in UnityEngine.Object.FindObjectsOfType<tk2dUIItem>())
+			if (item.SendMessageOnClickMethodName == message || string.IsNullOrEmpty(item.SendMessageOnClickMethodName) && item.gameObject.name == message)
+				items.Add(item);
+		foreach (tk2dUIToggleButton toggle in UnityEngine.Object.FindObjectsOfType<tk2dUIToggleButton>())
+			if (toggle.SendMessageOnToggleMethodName == message && toggle.uiItem != null)
+				items.Add(toggle.uiItem);
+		foreach (tk2dUIItem item in items)
+			if (item.gameObject.activeInHierarchy && item.SimulateClick())
+				return true;
+		return false;
 	}
 
 	/// <summary>

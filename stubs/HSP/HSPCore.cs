@@ -1,6 +1,6 @@
 // Stand-in for the sign-in platform's (HSP) core: one instance made by CreateInstance, login and
 // logout, the member number and login type. Login answers as the guest of this machine: a fixed
-// member number derived from the machine's name. Other providers (Google, Facebook, ...) and account
+// member number derived from the machine's name (another guest's, when HSPCore.Guest names one). Other providers (Google, Facebook, ...) and account
 // mapping are not available here and answer failure. Every answer comes on a later frame.
 using System;
 using System.Text;
@@ -106,13 +106,18 @@ public class HSPCore
 		get { return instance != null && instance._loggedIn; }
 	}
 
-	/// <summary>The guest member number of this machine: the same on every run, made from the machine's name.</summary>
+	/// <summary>Not an HSP name: which guest of this machine signs in (0, the first; another number, another
+	/// guest, so a second client on this machine is a second player). A host or test sets it before login.</summary>
+	public static int Guest;
+
+	/// <summary>The guest member number of this machine: the same on every run, made from the machine's name
+	/// (and the guest's number when it is not the first).</summary>
 	public static long GuestMemberNo
 	{
 		get
 		{
 			ulong hash = 14695981039346656037UL;
-			foreach (byte b in Encoding.UTF8.GetBytes(Environment.MachineName))
+			foreach (byte b in Encoding.UTF8.GetBytes(Environment.MachineName + (Guest == 0 ? string.Empty : "#" + Guest)))
 			{
 				hash ^= b;
 				hash *= 1099511628211UL;
