@@ -42,6 +42,8 @@ public static class Program
 
 		EngineHost.HostMap["cdn.example"] = "127.0.0.1:" + port;
 		EngineHost.HostMap["game.example"] = "127.0.0.1:" + port;
+		// The lobby server of real-time matches runs on this machine (host --server lobby).
+		EngineHost.HostMap["multi.example"] = "127.0.0.1";
 		EngineHost.SceneBuilder = Scenes.Build;
 		// The project's script execution order: the lobby reads the player info bar in its Awake.
 		EngineHost.ExecutionOrder[typeof(PlayerInfoBar)] = -100;

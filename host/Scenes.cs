@@ -33,7 +33,8 @@ public static class Scenes
 			"questPeriod/_progressIcon: TweenScale", "questPeriod/_hasRewardIcon: TweenScale",
 			"questPeriod: PeriodQuestIcon _progressIcon=questPeriod/_progressIcon _hasRewardIcon=questPeriod/_hasRewardIcon",
 			"questPeriod: tk2dUIItem sendMessageTarget=questPeriod SendMessageOnClickMethodName=OnClickDailyQuest",
-			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide" } },
+			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide",
+			"btnPvP: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_PVPSelect", "btnRaid: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_RaidSelect" } },
 		{ "battle", new[] {
 			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
@@ -68,7 +69,8 @@ public static class Scenes
 			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
 			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI",
 			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
-			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
+			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite",
+			"RPvPResult: RPvPResultUIManager", "RPvPResult/btnConfirm: tk2dUIItem sendMessageTarget=RPvPResult SendMessageOnClickMethodName=Btn_Confirm" } },
 		{ "Raid", new[] {
 			"SceneSharedObjectManager", "RaidSceneController", "RaidWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
