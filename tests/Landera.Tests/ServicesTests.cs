@@ -54,6 +54,7 @@ public class ServicesTests
 		try
 		{
 			PlayerInfo.Shared.HeartsCount = 4;
+			PlayerInfo.Shared.RemainTimeSec = GlobalSettingData.Shared.HeartRemainTime;
 			Assert.True(Press(Bar, "OpenShop_Heart"));
 			Assert.Equal(PopupType.ShopConfirm, Top);
 			Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
@@ -81,6 +82,7 @@ public class ServicesTests
 			CloseAll();
 
 			PlayerInfo.Shared.HeartsCount = 4;
+			PlayerInfo.Shared.RemainTimeSec = GlobalSettingData.Shared.HeartRemainTime;
 			PlayerInfo.Shared.Jewels = 5;
 			Assert.True(Press(Bar, "OpenShop_Heart"));
 			Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
