@@ -183,7 +183,7 @@ public class GearTests : System.IDisposable
 		EngineHost.Run(5);
 		Assert.Equal(PopupType.WeaponManageUI, PopupUIManager.Shared.GetTopActivePopupType());
 
-		WeaponUI_WeaponView spare = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_41");
+		WeaponUI_WeaponView spare = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_51");
 		Click(spare, "OnSelect");
 		Assert.True(spare.IsOn);
 		Click(forge, "tk2dEvent_Sell");
@@ -192,8 +192,8 @@ public class GearTests : System.IDisposable
 		Assert.Equal("100", sell.txtReward.text);
 		Click(sell, "tk2dEvent_Sell");
 
-		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownWeapons.All(w => w.keyname != "w_41"), 300));
-		Assert.DoesNotContain(Shown<WeaponUI_WeaponView>(forge), v => !v.IsIncrease && v.Def.keyname == "w_41");
+		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownWeapons.All(w => w.keyname != "w_51"), 300));
+		Assert.DoesNotContain(Shown<WeaponUI_WeaponView>(forge), v => !v.IsIncrease && v.Def.keyname == "w_51");
 	}
 
 	// ---- Rings
