@@ -235,4 +235,20 @@ public class GearTests : System.IDisposable
 		Click(wardrobe, "OnClickLock");
 		Assert.True(Game.RunUntil(() => LocalDatabase.Shared.GetDefinition<OwnedCostumeDefinition>("c_1").SellLock, 300));
 	}
+	// ---- Collections
+
+	[Fact]
+	public void Dictionary_opens_the_detail_of_the_pressed_hero_with_the_hero_it_grades_up_to()
+	{
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_Dictionary");
+		CollectionUIManager collection = Opened<CollectionUIManager>(PopupType.CollectionUI);
+		CollectionUnitButton knight = Shown<CollectionUnitButton>(collection).Single(u => u.CharDefinition.keyname == "cha_knight");
+		Click(knight, "tk2dEvent_OpenDetail");
+		CollectionDetail detail = Opened<CollectionDetail>(PopupType.CollectionDetailUI);
+		Assert.Equal("Knight", Text(detail, "_unitName"));
+		// The knight's grade-up leads to the veteran knight.
+		Assert.Equal("Veteran Knight", Text(detail, "_nextUnitName"));
+	}
+
 }
