@@ -251,4 +251,19 @@ public class GearTests : System.IDisposable
 		Assert.Equal("Veteran Knight", Text(detail, "_nextUnitName"));
 	}
 
+	[Fact]
+	public void Weapon_dictionary_opens_the_detail_of_the_pressed_weapon()
+	{
+		foreach (string key in new[] { "wpn_sword_01", "wpn_sword_02" })
+		{
+			AtLobby();
+			Click(LobbyUIManager.Shared, "tk2dEvent_WeaponDictionary");
+			WeaponCollectionUIManager collection = Opened<WeaponCollectionUIManager>(PopupType.WeaponCollectionUI);
+			WeaponCollectionButton sword = Shown<WeaponCollectionButton>(collection).Single(b => b.Definition.keyname == key);
+			Click(sword, "tk2dEvent_OpenDetail");
+			WeaponCollectionDetailUI detail = Opened<WeaponCollectionDetailUI>(PopupType.WeaponCollectionDetailUI);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(sword.Definition.name), Text(detail, "_txtWeaponName"));
+		}
+	}
+
 }
