@@ -151,6 +151,20 @@ public class GearTests : System.IDisposable
 		Assert.EndsWith("/2", training.txtTrainingStep.text);
 	}
 
+	[Fact]
+	public void Hero_lock_locks_the_unlocked_veteran_knight_and_unlocks_a_locked_knight()
+	{
+		foreach (string key in new[] { "u_31", "u_11" })
+		{
+			UnitInfo detail = OpenHeroDetail(key);
+			bool before = PlayerInfo.Shared.ownUnits.First(u => u.key == key).sellLock;
+			Assert.Equal(before, detail.IsLock);
+			Click(detail, "tk2dEvent_Lock");
+			Assert.True(Game.RunUntil(() => detail.IsLock != before, 300), key);
+			Assert.Equal(!before, PlayerInfo.Shared.ownUnits.First(u => u.key == key).sellLock);
+		}
+	}
+
 	// ---- Weapons
 
 	[Fact]
