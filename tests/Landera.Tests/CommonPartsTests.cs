@@ -85,6 +85,8 @@ public class CommonPartsTests : IDisposable
 			Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage));
 			Assert.Equal(60, PlayerInfo.Shared.Jewels);
 			SimpleMessageBoxPopup box = PopupUIManager.Shared.PopupPool[PopupType.CommonMessage].GetComponent<SimpleMessageBoxPopup>();
+			Assert.Equal("Coupon used", box.TitleStr);
+			Assert.DoesNotContain(TextLocaleDefinition.NO_DATA_TEXT, box.GetComponentsInChildren<tk2dTextMesh>().Select(t => t.text));
 			Tap(box.BtnSingleOk);
 			Assert.True(Game.RunUntil(() => Top != PopupType.CommonMessage, 60));
 		}
@@ -177,5 +179,13 @@ public class CommonPartsTests : IDisposable
 	public void Crash_reports_reach_the_stand_in_server()
 	{
 		Assert.Contains("POST /v2/log INFO LogNCrash Init", _game.BootLog);
+	}
+
+	[Fact]
+	public void The_lobby_shows_its_texts()
+	{
+		AtLobby();
+		Assert.DoesNotContain(TextLocaleDefinition.NO_DATA_TEXT, UnityEngine.Object.FindObjectsOfType<tk2dTextMesh>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.text));
+		Assert.DoesNotContain(TextLocaleDefinition.NO_DATA_TEXT, UnityEngine.Object.FindObjectsOfType<DynamicText>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.Text));
 	}
 }
