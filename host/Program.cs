@@ -49,7 +49,8 @@ public static class Program
 	}
 
 	/// <summary>
-	/// Loads the first scene and runs frames until the lobby scene is reached or the frames run out;
+	/// Loads the first scene and runs frames until the lobby scene is reached or the frames run out,
+	/// pressing the login popup's guest button and closing the login notices as the player does;
 	/// returns the frames run.
 	/// </summary>
 	public static int Boot(int frames)
@@ -60,8 +61,30 @@ public static class Program
 		{
 			EngineHost.Frame();
 			PressGuestLogin();
+			CloseNotices();
 		}
 		return frame;
+	}
+
+	/// <summary>
+	/// The notices shown at login: the player presses the image notice's OK item and closes the text
+	/// notice with the phone's back button.
+	/// </summary>
+	public static void CloseNotices()
+	{
+		ImageNoticeBox image = UnityEngine.Object.FindObjectOfType<ImageNoticeBox>();
+		if (image != null)
+		{
+			foreach (tk2dUIItem item in image.GetComponentsInChildren<tk2dUIItem>())
+			{
+				if (item.SendMessageOnClickMethodName == "tk2dEvent_Ok" && item.SimulateClick())
+					Console.WriteLine("[host] pressed {0}.{1}", image.GetType().Name, item.SendMessageOnClickMethodName);
+			}
+		}
+		SimpleMessageScrollBoxPopup text = UnityEngine.Object.FindObjectOfType<SimpleMessageScrollBoxPopup>();
+		if (text == null) return;
+		EngineHost.PressKey(KeyCode.Escape);
+		Console.WriteLine("[host] pressed the back button on {0}", text.GetType().Name);
 	}
 
 	/// <summary>

@@ -4,7 +4,7 @@
 // asks for; BuildScenes names the scenes by build index (for LoadLevel by number); ResourcesRoot is
 // where Resources.Load reads; HostMap sends WWW requests for a host name to a local "127.0.0.1:port";
 // Build makes a live object holding components, filled as a prefab is (or from the lines of a prefab
-// text, see Resources); Mouse moves and presses the mouse; TypeOnKeyboard types on the on-screen keyboard
+// text, see Resources); Mouse moves and presses the mouse; PressKey presses a key for a frame; TypeOnKeyboard types on the on-screen keyboard
 // shown and presses done; ExecutionOrder is the project's script execution order (scripts with a lower
 // number wake first when a scene or prefab is loaded; unlisted ones count 0); Reset clears everything
 // (for tests).
@@ -50,6 +50,14 @@ namespace UnityEngine
 		{
 			Input._mousePosition = new Vector3(screenPosition.x, screenPosition.y, 0f);
 			Input._mouseDown = down;
+		}
+
+		/// <summary>Presses a key (Escape is the phone's back button): down for one frame, then let go.</summary>
+		public static void PressKey(KeyCode key)
+		{
+			Input._keyDown = key;
+			try { Frame(); }
+			finally { Input._keyDown = null; }
 		}
 
 		public static void Run(int frames)

@@ -1,5 +1,5 @@
-// Stand-in for Unity's Input, PlayerPrefs, Random and Debug: no device input here (no key or touch is
-// ever down; the mouse is where a host or a test puts it), PlayerPrefs kept in memory, Random from System.Random, Debug written to the console
+// Stand-in for Unity's Input, PlayerPrefs, Random and Debug: no device input here (no touch is ever
+// down; a key is down only for the frame a host or a test presses it in; the mouse is where a host or a test puts it), PlayerPrefs kept in memory, Random from System.Random, Debug written to the console
 // and passed to the handler the game registers with Application.RegisterLogCallback.
 using System;
 using System.Collections.Generic;
@@ -14,6 +14,8 @@ namespace UnityEngine
 		// The mouse as a host or a test moves and presses it (EngineHost.Mouse).
 		internal static Vector3 _mousePosition;
 		internal static bool _mouseDown;
+		// The key a host or a test presses for one frame (EngineHost.PressKey), e.g. the phone's back button.
+		internal static KeyCode? _keyDown;
 
 		public static Vector3 mousePosition { get { return _mousePosition; } }
 
@@ -27,7 +29,7 @@ namespace UnityEngine
 
 		public static bool GetKey(KeyCode key) { return false; }
 
-		public static bool GetKeyDown(KeyCode key) { return false; }
+		public static bool GetKeyDown(KeyCode key) { return _keyDown == key; }
 
 		public static bool GetKeyUp(KeyCode key) { return false; }
 

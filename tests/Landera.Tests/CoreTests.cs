@@ -82,7 +82,8 @@ public class CoreTests
 			Assert.Empty(LocalDatabase.Shared.GetDefinitionRecords(typeof(StageDefinition)));
 			Assert.False(LocalDatabase.Shared.IsServerLogged);
 
-			Assert.True(Game.RunUntil(() => Scenes.Loaded.Count >= loaded + 4 && Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
+			// The login notices open again; the player closes them.
+			Assert.True(Game.RunUntil(() => { Program.CloseNotices(); return Scenes.Loaded.Count >= loaded + 4 && Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null; }, 3000));
 			Assert.Equal(new[] { "loader", "title", "loader", "UI_Home" }, Scenes.Loaded.GetRange(loaded, 4).ToArray());
 			Assert.Null(CoreServer.OpenMessageBox());
 			Assert.True(LocalDatabase.Shared.IsServerLogged);

@@ -19,6 +19,21 @@ public class ServicesTests
 
 	static GameObject Bar { get { return PlayerInfoBar.Shared.gameObject; } }
 
+	// ---- Notices
+
+	[Fact]
+	public void Login_notices_open_in_turn_and_the_boot_goes_on_to_the_lobby_when_the_player_closes_them()
+	{
+		Assert.Equal(new[] { "Maintenance", "Spring event" }, NoticeDefinition.NoticeList.Select(n => n.TxtTitle).ToArray());
+		Assert.Equal("http://cdn.example/notice/event.png", NoticeDefinition.NoticeList[1].ImageUrl);
+		string log = _game.BootLog;
+		int text = log.IndexOf("[host] pressed the back button on SimpleMessageScrollBoxPopup");
+		int image = log.IndexOf("[host] pressed ImageNoticeBox.tk2dEvent_Ok");
+		int lobby = log.IndexOf("[host] scene loaded: UI_Home");
+		Assert.True(text >= 0 && image > text && lobby > image, log);
+		Assert.False(RemoteDataLoader.Shared.HasNotice);
+	}
+
 	// ---- Profile
 
 	[Fact]
