@@ -2,7 +2,8 @@
 // (USTimelineContainer, each naming the object it affects), their timelines (USTimelineEvent) hold
 // events (USEventBase). Playing runs the events in time order over the engine's frames: each fires at
 // its FireTime, is processed every frame with the time since it fired, and ends once that time is past
-// its Duration.
+// its Duration. The library's message event (USSendMessageEvent) sends a message
+// to the object its timeline affects, as a cutscene's timeline calls its controller.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -198,5 +199,27 @@ public class USequencerFriendlyNameAttribute : Attribute
 	public USequencerFriendlyNameAttribute(string friendlyName)
 	{
 		_friendlyName = friendlyName;
+	}
+}
+
+/// <summary>
+/// The library's message event: when it fires it sends its message (with its text, when it has one) to the
+/// object its timeline affects.
+/// </summary>
+public class USSendMessageEvent : USEventBase
+{
+	public string action;
+	public string parameter;
+
+	public override void FireEvent()
+	{
+		GameObject target = AffectedObject;
+		if (target == null || string.IsNullOrEmpty(action)) return;
+		if (string.IsNullOrEmpty(parameter)) target.SendMessage(action);
+		else target.SendMessage(action, parameter);
+	}
+
+	public override void ProcessEvent(float runningTime)
+	{
 	}
 }

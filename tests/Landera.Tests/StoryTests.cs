@@ -160,6 +160,12 @@ public class StoryTests
 		Assert.False(BattleSceneController.isPause);
 
 		// The floor is still too strong: the second offer is declined and the defeat reported.
+		LoseFloorToLobby();
+	}
+
+	/// <summary>The party falls on the floor: the continue declined, the defeat shown, back to the lobby.</summary>
+	static void LoseFloorToLobby()
+	{
 		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
 		Tap(UnityEngine.Object.FindObjectOfType<ContinueUI>().BtnCancel);
 		Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
@@ -192,5 +198,36 @@ public class StoryTests
 		}
 		Assert.False(UserHelper.IsAutoMode);
 		QuitBattle();
+	}
+
+	[Fact]
+	public void Opening_cutscene_plays_at_the_first_start_and_is_recorded_by_the_server()
+	{
+		// The new player's first start (the boot) plays the opening in the title scene before the lobby.
+		Assert.Contains("set_playercutscene", _game.BootLog);
+		Assert.True(PlayerCutsceneData.Contains("SQ_00"));
+		Assert.Contains("not found : TUTO_GAME_START_1", _game.BootLog);
+	}
+
+	[Fact]
+	public void Floor_intro_cutscene_plays_before_the_fight_then_the_fight_runs()
+	{
+		List<string> seen = Seen;
+		// A player who has not fought the third floor yet.
+		Seen = seen.Where(id => id != "SQ_01").ToList();
+		try
+		{
+			StartDungeonFloor("stage_dungeon_1_3");
+			Assert.True(Game.RunUntil(() => Top == PopupType.SQ_01, 120), "no intro but " + Top);
+			Assert.True(BattleSceneController.isPause);
+			Assert.True(Game.RunUntil(() => PlayerCutsceneData.Contains("SQ_01") && !BattleSceneController.isPause, 600));
+			Assert.NotEqual(PopupType.SQ_01, Top);
+			Assert.True(Game.RunUntil(() => BattleWorldManager.Shared.CurrentRunState == BattleWorldManager.RunState.RUNNING, 600));
+		}
+		finally
+		{
+			Seen = seen.Union(new[] { "SQ_01" }).ToList();
+		}
+		LoseFloorToLobby();
 	}
 }
