@@ -35,7 +35,8 @@ public static class Scenes
 			"questPeriod: tk2dUIItem sendMessageTarget=questPeriod SendMessageOnClickMethodName=OnClickDailyQuest",
 			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide",
 			"btnPvP: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_PVPSelect",
-			"btnSoul: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Soul" } },
+			"btnSoul: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Soul",
+			"TopRankerStatue: TopRankerStatue", "TopRankerStatue: tk2dUIItem sendMessageTarget=TopRankerStatue SendMessageOnClickMethodName=tk2dEvent_ShowRanker" } },
 		{ "battle", new[] {
 			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",

@@ -128,4 +128,46 @@ public class ArenaTests
 		Assert.True(Game.RunUntil(() => Open<PvPMeta>() != null));
 		CloseAll();
 	}
+
+	[Fact]
+	public void Rankings_list_the_seasons_and_the_friends_ranks_the_server_sends()
+	{
+		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+		Assert.True(Press(entrance, "Btn_PvP"));
+		Assert.True(Game.RunUntil(() => Open<PvPMeta>() != null));
+		Assert.True(Press(Open<PvPMeta>(), "OnRank"));
+		Assert.True(Game.RunUntil(() => Open<PvPRank>() != null));
+		PvPRank ranks = Open<PvPRank>();
+
+		// The season's ranks in the server's order; the player, not among them, has no rank.
+		Transform total = ranks.transform.Find("total");
+		string[] names = Array.ConvertAll(total.Find("scroll/content").GetComponentsInChildren<PvPRankView>(), v => v.transform.Find("_name").GetComponent<DynamicText>().Text);
+		Assert.Equal(new[] { "Champion", "Challenger", "Rival" }, names);
+		Assert.Equal("-", Text(total.Find("mine"), "_rankText"));
+		// A day and more left to the settling shows the days.
+		Assert.True(Game.RunUntil(() => Text(ranks, "_remainTime") == "1 day(s) left", 10));
+
+		// The friends' tab: the player is second of the two.
+		Assert.True(PressItem(ranks, "tabs/friends"));
+		Transform friends = ranks.transform.Find("friends");
+		Assert.True(friends.gameObject.activeSelf);
+		Assert.False(total.gameObject.activeSelf);
+		Assert.Equal("02", Text(friends.Find("mine"), "_rankText"));
+		CloseAll();
+	}
+
+	[Fact]
+	public void The_lobby_statue_of_last_seasons_first_opens_the_top_rankers()
+	{
+		Game.ToLobby();
+		CloseAll();
+		TopRankerStatue statue = LobbyUIManager.Shared.GetComponentInChildren<TopRankerStatue>();
+		Assert.Equal("Champion", statue.transform.Find("_name").GetComponent<DynamicText>().Text);
+		Assert.True(statue.GetComponent<tk2dUIItem>().SimulateClick());
+		Assert.True(Game.RunUntil(() => Open<TopRankerPopup>() != null));
+		TopRankerView[] rows = Open<TopRankerPopup>().GetComponentsInChildren<TopRankerView>();
+		Assert.Equal(new[] { "Champion", "Duelmaster", "Ironwall" }, Array.ConvertAll(rows, r => r.transform.Find("_nickName").GetComponent<DynamicText>().Text));
+		Assert.Equal("2nd", Text(rows[1], "_rank"));
+		CloseAll();
+	}
 }
