@@ -170,4 +170,62 @@ public class ArenaTests
 		Assert.Equal("2nd", Text(rows[1], "_rank"));
 		CloseAll();
 	}
+
+	/// <summary>The player taps a hero of the party list; a lock layer shown over the hero catches the tap, as on the screen.</summary>
+	internal static bool TapHero(Component hero)
+	{
+		Transform lockLayer = hero.transform.Find("_sprLockLayer");
+		if (lockLayer != null && lockLayer.gameObject.activeInHierarchy) return lockLayer.GetComponent<tk2dUIItem>().SimulateClick();
+		return hero.GetComponent<tk2dUIItem>().SimulateClick();
+	}
+
+	[Fact]
+	public void Soul_a_used_heros_lock_catches_the_tap_until_its_reset_frees_it()
+	{
+		SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
+		Assert.True(Press(soul, "BtnPlay"));
+		PartySelectUI party = Open<PartySelectUI>();
+		EngineHost.Run(2);
+		PartySelectUIUnitInfo used = Array.Find(party.GetComponentsInChildren<PartySelectUIUnitInfo>(), h => h._unitDefinition != null && h._unitDefinition.key == "u_47");
+		Assert.True(used.transform.Find("_sprLockLayer").gameObject.activeSelf);
+		Assert.Equal("Used today", Text(used, "_txtLockTitle"));
+
+		// The tap lands on the lock: the hero is not taken.
+		Assert.True(TapHero(used));
+		Assert.DoesNotContain("u_47", party._preset.PartyIDList);
+		Assert.False(used.GetComponent<tk2dUIToggleButton>().IsOn);
+
+		// The hero's reset, paid in jewels, frees it; then a tap takes it.
+		Assert.True(Press(used, "BtnReset"));
+		Assert.True(Game.RunUntil(() => Open<SoulUnitReset>() != null));
+		Assert.True(Press(Open<SoulUnitReset>(), "BtnBuy"));
+		Assert.True(Game.RunUntil(() => Open<SoulUnitReset>() == null));
+		Assert.False(used.transform.Find("_sprLockLayer").gameObject.activeSelf);
+		Assert.True(used._unitDefinition.lockDate < DateTime.UtcNow);
+		Assert.True(TapHero(used));
+		Assert.Contains("u_47", party._preset.PartyIDList);
+		Assert.True(used.GetComponent<tk2dUIToggleButton>().IsOn);
+		CloseAll();
+	}
+
+	[Fact]
+	public void Soul_a_cleared_floor_is_reopened_by_its_reset()
+	{
+		SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
+		SoulSelectView[] floors = soul.GetComponentsInChildren<SoulSelectView>();
+		Assert.True(floors[1].GetComponent<tk2dUIItem>().SimulateClick());
+		Assert.Equal("STAGE_SUBSCENARIO_SOUL_REGION_2", SoulSelectUI.stageID);
+		// A cleared floor offers its reset in place of the start.
+		Assert.False(Press(soul, "BtnPlay"));
+		Assert.True(Press(soul, "OnReset"));
+		Assert.True(Game.RunUntil(() => Open<SoulReset>() != null));
+		Assert.Equal("50", Text(Open<SoulReset>(), "txtPriceValue"));
+
+		Assert.True(Press(Open<SoulReset>(), "tk2dEvent_BtnOK"));
+		Assert.True(Game.RunUntil(() => Open<SoulReset>() == null));
+		Assert.Equal(1, PlayableSubscenario.GetValue(SoulSelectUI.chapterID)[1].ReopenCount);
+		Assert.True(soul.transform.Find("_btnStart").gameObject.activeSelf);
+		CloseAll();
+	}
 }
+

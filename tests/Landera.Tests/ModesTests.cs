@@ -92,6 +92,8 @@ public class ModesTests
 	{
 		if (_lobbyServer != null) return;
 		EngineHost.HostMap[Config.McdfUrl] = "127.0.0.1";
+		// A port free on this machine, where other programs may listen on the usual one.
+		Config.McdfPort = MultiTests.FreePort();
 		LANDERA.Multi.ServerSetting.uLinkPort = Config.McdfPort;
 		_lobbyServer = EngineHost.Build("MultiLobbyServer", new[] { "LANDERA.Multi.ServerSetting", "LANDERA.Multi.LoadBalancer", "LANDERA.Multi.MultiLobby _proxyPrefab=@Multi/MultiLobbyProxy _ownerPrefab=@Multi/MultiLobbyServer" });
 		UnityEngine.Object.DontDestroyOnLoad(_lobbyServer);
@@ -271,7 +273,7 @@ public class ModesTests
 		Assert.False(Press(party, "BtnStart"));
 		int picked = 0;
 		foreach (PartySelectUIUnitInfo hero in party.GetComponentsInChildren<PartySelectUIUnitInfo>())
-			if (hero._unitDefinition != null && picked++ < 3) Assert.True(hero.GetComponent<tk2dUIItem>().SimulateClick());
+			if (hero._unitDefinition != null && !hero.transform.Find("_sprLockLayer").gameObject.activeSelf && picked++ < 3) Assert.True(ArenaTests.TapHero(hero));
 		Assert.True(Press(party, "BtnStart"));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "Soul", 300));
 		Assert.True(Game.RunUntil(() => SoulController.Shared != null && SoulController.Shared.CurrentState == BattleController.State.RUNNING, 600));

@@ -1,0 +1,357 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static LobbyTests;
+
+/// <summary>
+/// The lobby's services reached from the player info bar: each job pressed through the items of the
+/// bar and of the screens it opens, as a player does, with the server's answers and the player's data.
+/// </summary>
+[Collection("game")]
+public class ServicesTests
+{
+	readonly Game _game;
+
+	public ServicesTests(Game game) { _game = game; }
+
+	static GameObject Bar { get { return PlayerInfoBar.Shared.gameObject; } }
+
+	// ---- Profile
+
+	[Fact]
+	public void Profile_opens_from_the_info_bar_with_the_players_data()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Press(Bar, "BtnUserInfo"));
+			Assert.Equal(PopupType.UserInfoUI, Top);
+			UserInfoUIManager info = Popup<UserInfoUIManager>();
+			Assert.Equal("LV1", Field<tk2dTextMesh>(info, "_fontLevel").text);
+			Assert.Equal(PlayerInfo.Shared.Golds.ToString(), Field<tk2dTextMesh>(info, "txtGold").text);
+			Assert.Equal("30/30", Field<tk2dTextMesh>(info, "txtHeartCount").text);
+			Assert.False(PlayerInfoBar.Shared.resourceBar.gameObject.activeSelf);
+
+			Assert.True(Press(info.gameObject, "Exit"));
+			Assert.NotEqual(PopupType.UserInfoUI, Top);
+			Assert.True(PlayerInfoBar.Shared.resourceBar.gameObject.activeSelf);
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
+	// ---- Refills
+
+	[Fact]
+	public void Heart_refill_fills_the_hearts_for_jewels()
+	{
+		Game.ToLobby();
+		try
+		{
+			PlayerInfo.Shared.HeartsCount = 4;
+			Assert.True(Press(Bar, "OpenShop_Heart"));
+			Assert.Equal(PopupType.ShopConfirm, Top);
+			Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.HeartsCount == 30));
+			Assert.Equal(40, PlayerInfo.Shared.Jewels);
+			Assert.Equal(PopupType.CommonMessage, Top);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	[Fact]
+	public void Heart_refill_is_refused_when_the_hearts_are_full_or_the_jewels_too_few()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Press(Bar, "OpenShop_Heart"));
+			Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
+			Assert.Equal(PopupType.CommonMessage, Top);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_MEAT_REFILL_MAX_TITLE"), MessageTitle());
+			CloseAll();
+
+			PlayerInfo.Shared.HeartsCount = 4;
+			PlayerInfo.Shared.Jewels = 5;
+			Assert.True(Press(Bar, "OpenShop_Heart"));
+			Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOJEWEL_NAME"), MessageTitle());
+			EngineHost.Run(30);
+			Assert.Equal(4, PlayerInfo.Shared.HeartsCount);
+			Assert.Equal(5, PlayerInfo.Shared.Jewels);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	[Fact]
+	public void Dungeon_key_refill_buys_keys_for_jewels_and_is_refused_with_full_keys()
+	{
+		Game.ToLobby();
+		try
+		{
+			OpenKeyPurchase();
+			Assert.True(Game.RunUntil(() => Popup<DungeonKeyPurchase>() != null, 120));
+			DungeonKeyPurchase keys = Popup<DungeonKeyPurchase>();
+			Assert.Equal("2", Field<tk2dTextMesh>(keys, "txtRemainCntNum").text);
+			Assert.True(Press(keys.gameObject, "OnBtnConfirm"));
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_KEY_REFILL_MAX_TITLE"), MessageTitle());
+			CloseAll();
+
+			PlayerInfo.Shared.DungeonKeys = 0;
+			OpenKeyPurchase();
+			Assert.True(Game.RunUntil(() => Popup<DungeonKeyPurchase>() != null, 120));
+			Assert.True(Press(Popup<DungeonKeyPurchase>().gameObject, "OnBtnConfirm"));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.DungeonKeys == 5));
+			Assert.Equal(40, PlayerInfo.Shared.Jewels);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_KEY_REFILL_BUY_FIN_TITLE"), MessageTitle());
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	/// <summary>The key purchase, from the profile's key button (the bar shows keys only beside the dungeons).</summary>
+	static void OpenKeyPurchase()
+	{
+		Assert.True(Press(Bar, "BtnUserInfo"));
+		Assert.True(Press(Popup<UserInfoUIManager>().gameObject, "BuyDungeonKey"));
+	}
+
+	// ---- Inventory expansion
+
+	[Fact]
+	public void Hero_slots_are_expanded_for_jewels_from_a_draw_with_no_room_and_refused_without_the_jewels()
+	{
+		Game.ToLobby();
+		int heroMax = PlayerInfo.Shared.HeroMaxCount;
+		try
+		{
+			// Jewels enough for the draw (30) but not for the expansion (40).
+			PlayerInfo.Shared.Jewels = 35;
+			PlayerInfo.Shared.HeroMaxCount = PlayerInfo.Shared.ownUnits.Count + 2;
+			OfferExpansion();
+			PopIncreaseInventory confirm = Popup<PopIncreaseInventory>();
+			Assert.Equal("40", confirm.txtPrice.text);
+			Assert.True(Press(confirm.gameObject, "btn_ok_OnClickHandler"));
+			Assert.Equal("Not enough jewels", MessageTitle());
+			EngineHost.Run(30);
+			Assert.Equal(PlayerInfo.Shared.ownUnits.Count + 2, PlayerInfo.Shared.HeroMaxCount);
+			CloseAll();
+
+			PlayerInfo.Shared.Jewels = 50;
+			OfferExpansion();
+			Assert.True(Press(Popup<PopIncreaseInventory>().gameObject, "btn_ok_OnClickHandler"));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.HeroMaxCount == 55));
+			Assert.Equal(10, PlayerInfo.Shared.Jewels);
+			Assert.Equal(PopupType.CommonMessage, Top);
+			Assert.Equal("More hero slots", MessageTitle());
+		}
+		finally
+		{
+			PlayerInfo.Shared.HeroMaxCount = heroMax;
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	/// <summary>Draws three heroes from the shop with no room for them and presses the expand offer.</summary>
+	static void OfferExpansion()
+	{
+		Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Shop"));
+		Assert.True(Game.RunUntil(() => Top == PopupType.Shop, 300));
+		EngineHost.Run(5);
+		GachaShopItem tile = UnityEngine.Object.FindObjectsOfType<GachaShopItem>().Single(i => i.gameObject.activeInHierarchy && i.data != null && i.data.Keyname == "GACHA_CHA_JEWEL_3");
+		Assert.True(Press(tile.gameObject, "BuyItem"));
+		Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
+		Assert.True(Game.RunUntil(() => Top == PopupType.ConseqMaxLimitUI, 60));
+		Assert.True(Press(Popup<ConseqMaxLimitUI>().gameObject, "Expand"));
+		Assert.Equal(PopupType.IncreaseInventory, Top);
+	}
+
+	// ---- Mail
+
+	[Fact]
+	public void Mail_receive_all_takes_the_plain_mails_and_then_has_nothing_to_receive()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_MailSelect"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.MailUI, 300));
+			MailUIManager mail = Popup<MailUIManager>();
+			Assert.True(Press(mail.gameObject, "OnAcceptAll"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.MultiReward));
+			Assert.Equal(1500, PlayerInfo.Shared.Golds);
+			Assert.Equal(new[] { "MAIL_LOOTCRATE" }, LocalDatabase.Shared.GetDefinitions<MailData>().Select(m => m.ID).ToArray());
+
+			// Only the loot crate is left, which is received one by one: receiving all sends nothing.
+			PopupUIManager.Shared.ExitPopup();
+			Assert.Equal(PopupType.MailUI, Top);
+			Assert.True(Press(mail.gameObject, "OnAcceptAll"));
+			EngineHost.Run(60);
+			Assert.Equal(PopupType.MailUI, Top);
+			Assert.Equal(1500, PlayerInfo.Shared.Golds);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	// ---- VIP
+
+	[Fact]
+	public void VIP_screen_shows_the_levels_of_the_servers_sheet_and_gives_a_reached_levels_reward_once()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Press(Bar, "tk2dEvent_VIP"));
+			Assert.Equal(PopupType.VIPUI, Top);
+			VIPUI vip = Popup<VIPUI>();
+			Assert.Equal("0", Field<tk2dTextMesh>(vip, "txtCurrentVipLevel").text);
+			Assert.Equal("0/100", Field<tk2dTextMesh>(vip, "txtExp").text);
+			Assert.Equal(new[] { "Stage exp +5%" }, BenefitRows(vip));
+			Assert.Equal("10", Field<VIPRewardItem[]>(vip, "rewardItems")[0].txtDesc.text);
+			// Level 1 is not reached: its reward is locked.
+			Assert.False(Press(vip.gameObject, "tk2dEvent_GetReward"));
+
+			Assert.True(Press(vip.gameObject, "tk2dEvent_NextLevel"));
+			Assert.Equal("VIP 2 benefits", Field<tk2dTextMesh>(vip, "txtBenefit").text);
+			Assert.Equal(new[] { "Stage exp +10%", "Shop gold +5%" }, BenefitRows(vip));
+			Assert.Equal("5000", Field<VIPRewardItem[]>(vip, "rewardItems")[1].txtDesc.text);
+			Assert.True(Press(vip.gameObject, "tk2dEvent_PrevLevel"));
+			Assert.Equal("VIP 1 benefits", Field<tk2dTextMesh>(vip, "txtBenefit").text);
+
+			// The player reaches VIP 1: its reward is claimed once.
+			PlayerInfo.Shared.VIPLevel = 1;
+			Assert.True(Press(vip.gameObject, "tk2dEvent_GetReward"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage));
+			Assert.Contains(1, PlayerInfo.Shared.vipRecievedRewardList);
+			Assert.False(Field<GameObject>(vip, "goRewardBtn").activeSelf);
+		}
+		finally
+		{
+			PlayerInfo.Shared.VIPLevel = 0;
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	static string[] BenefitRows(VIPUI vip)
+	{
+		return vip.GetComponentsInChildren<VIPBenefitDescItem>().Where(d => d.gameObject.activeSelf).Select(d => d.txtDesc.text).ToArray();
+	}
+
+	// ---- Attendance
+
+	[Fact]
+	public void Event_attendance_shows_the_servers_event_with_todays_mark_on_today_only()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Press(Bar, "BtnAttendanceEvent"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.AttendanceEventUI, 300));
+			AttendanceEventUI calendar = Popup<AttendanceEventUI>();
+			Assert.Equal("Spring attendance event", Field<tk2dTextMesh>(calendar, "_txtTitle").text);
+			EngineHost.Run(30);
+			AttendanceEventItem[] days = Field<AttendanceEventItem[]>(calendar, "_items").Take(7).ToArray();
+			Assert.Equal(Enumerable.Range(1, 7).Select(d => "Day " + d).ToArray(), days.Select(d => Field<tk2dTextMesh>(d, "_txtDay").text).ToArray());
+			Assert.Equal("20", Field<tk2dTextMesh>(days[1], "_txtDescriptionNumeric").text);
+			// Day 2 is today: days 1 and 2 are checked, the mark shows on them only, and only day 1 is done.
+			Assert.Equal(new[] { true, true, false, false, false, false, false }, days.Select(d => d.IsChecked).ToArray());
+			Assert.Equal(new[] { true, true, false, false, false, false, false }, days.Select(d => Field<tk2dSpriteAnimator>(d, "_aniCheck").gameObject.activeSelf).ToArray());
+			Assert.Equal(new[] { true, false, false, false, false, false, false }, days.Select(d => d.IsAchieved).ToArray());
+			Assert.True(Press(calendar.gameObject, "Exit"));
+			Assert.NotEqual(PopupType.AttendanceEventUI, Top);
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
+	[Fact]
+	public void New_and_returning_players_see_their_own_calendars_with_todays_mark_on_today_only()
+	{
+		Game.ToLobby();
+		string url = Config.ServerUrl;
+		try
+		{
+			using (CoreServer server = new CoreServer())
+			{
+				string type = "NEWBIE";
+				server.Answer = action => action != "check_attendance" ? StandIn(action)
+					: new Hashtable { { "attendance_type", type }, { "attendance", new Hashtable { { "already_attendance", false }, { "cumulation_day", 3f } } } };
+				Config.ServerUrl = server.Url;
+
+				AttendanceItem[] days = OpenCalendar(PopupType.AttendanceUINewUser);
+				Assert.Equal(new[] { "2000", "10", "30", "100", "5000", "50" }, days.Take(6).Select(d => Field<tk2dTextMesh>(d, "_txtDescriptionNumeric").text).ToArray());
+				Assert.Equal(new[] { true, true, true, false, false, false, false }, days.Select(d => d.IsChecked).ToArray());
+				Assert.Equal(new[] { true, true, true, false, false, false, false }, days.Select(d => Field<tk2dSpriteAnimator>(d, "_aniCheck").gameObject.activeSelf).ToArray());
+				Assert.Equal(new[] { true, true, false, false, false, false, false }, days.Select(d => d.IsAchieved).ToArray());
+				CloseAll();
+
+				type = "RETURN";
+				days = OpenCalendar(PopupType.AttendanceUIReturnUser);
+				Assert.Equal(new[] { "20", "3000", "20" }, days.Take(3).Select(d => Field<tk2dTextMesh>(d, "_txtDescriptionNumeric").text).ToArray());
+				Assert.Equal(new[] { true, true, true, false, false, false, false }, days.Select(d => d.IsChecked).ToArray());
+			}
+		}
+		finally
+		{
+			Config.ServerUrl = url;
+			CloseAll();
+			AttendanceManager.Shared.NetRequest_CheckAttendance();
+			Assert.True(Game.RunUntil(() => AttendanceManager.Shared.Type == AttendanceManager.TYPE.NORMAL && AttendanceManager.Shared.OrderedDataList.Count == 7, 300));
+		}
+	}
+
+	/// <summary>The info bar's attendance button on a new day: the server is asked and the player's calendar opens.</summary>
+	static AttendanceItem[] OpenCalendar(PopupType calendar)
+	{
+		PlayerPrefs.SetString("check_attendance", DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd"));
+		Assert.True(Press(Bar, "BtnAttendance"));
+		Assert.True(Game.RunUntil(() => Top == calendar, 300));
+		return Field<AttendanceItem[]>(Popup<AttendanceUI>(), "_items");
+	}
+
+	/// <summary>The stand-in server's answer of an action, from its data files, for a test's own server.</summary>
+	static Hashtable StandIn(string action)
+	{
+		foreach (string dir in new[] { "actions", "defs" })
+		{
+			string file = Path.Combine(AppContext.BaseDirectory, "data", dir, action + ".json");
+			if (File.Exists(file)) return (Hashtable)Procurios.Public.JSON.JsonDecode(File.ReadAllText(file));
+		}
+		return null;
+	}
+
+	// ---- helpers
+
+	/// <summary>The title of the message box on top.</summary>
+	static string MessageTitle()
+	{
+		SimpleMessageBoxPopup box = UnityEngine.Object.FindObjectsOfType<SimpleMessageBoxPopup>().LastOrDefault(p => p.gameObject.activeInHierarchy);
+		Assert.NotNull(box);
+		tk2dTextMesh title = Field<tk2dTextMesh>(box, "_txtTitle");
+		return title.gameObject.activeSelf ? title.text : Field<DynamicText>(box, "_dTxtTitle").Text;
+	}
+}

@@ -1,0 +1,196 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Around the fights: cutscenes, dialogues, the tutorial, auto-battle, the anti-bot quiz, continues.
+/// </summary>
+[Collection("game")]
+public class StoryTests
+{
+	readonly Game _game;
+
+	public StoryTests(Game game) { _game = game; }
+
+	/// <summary>Presses the first active item under the root whose click sends the method, as a player taps it.</summary>
+	static void Press(Component root, string method)
+	{
+		foreach (tk2dUIItem item in root.GetComponentsInChildren<tk2dUIItem>())
+			if (item.gameObject.activeInHierarchy && item.SendMessageOnClickMethodName == method && item.SimulateClick()) return;
+		Assert.Fail("no item of " + root.name + " sends " + method);
+	}
+
+	/// <summary>Taps a battle button as a finger would: the mouse pressed and let go over its collider.</summary>
+	static void Tap(Component button)
+	{
+		BoxCollider box = button.GetComponent<BoxCollider>();
+		Camera camera = Camera.main;
+		Vector3 local = button.transform.position + Vector3.Scale(box.center, button.transform.lossyScale) - camera.transform.position;
+		float halfHeight = camera.orthographicSize, halfWidth = halfHeight * camera.aspect;
+		Vector2 screen = new Vector2((local.x / halfWidth + 1f) * 0.5f * Screen.width, (local.y / halfHeight + 1f) * 0.5f * Screen.height);
+		EngineHost.Mouse(screen, true);
+		EngineHost.Frame();
+		EngineHost.Mouse(screen, false);
+		EngineHost.Frame();
+	}
+
+	/// <summary>From the lobby's dungeon button to the battle scene of the floor, with the party as it stands.</summary>
+	static void StartDungeonFloor(string stageID)
+	{
+		Game.ToLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_DungeonSelect");
+		Assert.True(Game.RunUntil(() => DungeonMeta.Shared != null, 60));
+		Press(UnityEngine.Object.FindObjectOfType<DungeonView>(), "OnPlay");
+		EngineHost.Run(5);
+		UnityEngine.Object.FindObjectsOfType<DungeonSelectView>().Single(v => v.StageDef.ID == stageID).GetComponent<tk2dUIItem>().SimulateClick();
+		Press(UnityEngine.Object.FindObjectOfType<DungeonSelectUI>(), "OnPlay");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
+		Press(PartySelectUI.Shared, "BtnStart");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+	}
+
+	/// <summary>From the lobby's stage button to the battle scene of the first stage: season, stage, party, start.</summary>
+	static void StartStageBattle()
+	{
+		Game.ToLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_StageSelect");
+		EngineHost.Run(5);
+		Press(UnityEngine.Object.FindObjectsOfType<EpisodeSeasonSelectItem>().First(i => i.transform.parent.name == "content"), "OnStartBtnClick");
+		EngineHost.Run(5);
+		Assert.Equal("stage_1_1", StageSelectUIManager.stageID);
+		Press(StageSelectUIManager.Shared, "BtnPlay");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
+		Press(PartySelectUI.Shared, "BtnStart");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+	}
+
+	/// <summary>The pause button, its quit button and the confirmation's OK: back to the lobby.</summary>
+	static void QuitBattle()
+	{
+		Tap(BattleUiManager.Shared.btnPause);
+		Tap(UnityEngine.Object.FindObjectOfType<BattlePauseUI>().btnQuit);
+		Tap(UnityEngine.Object.FindObjectOfType<SimpleMessageBoxPopup>().BtnOk);
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
+	}
+
+	static PopupType Top { get { return PopupUIManager.Shared.GetTopActivePopupType(); } }
+
+	/// <summary>The cutscenes the player has seen, as the client keeps them (to put them back after a test).</summary>
+	static List<string> Seen
+	{
+		get { return new List<string>((List<string>)typeof(PlayerCutsceneData).GetField("_IDs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)); }
+		set { PlayerCutsceneData.ParseRemote(new ArrayList(value)); }
+	}
+
+	/// <summary>Taps the dialogue on top until it closes; returns the lines it showed.</summary>
+	static List<string> TapThrough(DialogueManager dm)
+	{
+		List<string> lines = new List<string>();
+		DialogueTalkBox box = dm.GetComponentInChildren<DialogueTalkBox>();
+		for (int taps = 0; taps < 20 && dm != null && dm.gameObject.activeInHierarchy; taps++)
+		{
+			if (lines.Count == 0 || lines[lines.Count - 1] != box.Content) lines.Add(box.Content);
+			Press(dm, "NextHandler");
+			EngineHost.Run(2);
+		}
+		Assert.False(dm != null && dm.gameObject.activeInHierarchy, "the dialogue does not end");
+		return lines;
+	}
+
+	[Fact]
+	public void Shop_keeper_tells_of_the_war_on_taps_then_the_shop_opens()
+	{
+		Game.ToLobby();
+		List<string> seen = Seen;
+		try
+		{
+			// A player who has seen the war begin (SQ_82) and not yet the shop keeper's word on it.
+			PlayerCutsceneData.Add("SQ_82");
+			Press(LobbyUIManager.Shared, "tk2dEvent_Shop");
+			Assert.True(Game.RunUntil(() => Top == PopupType.Dialogue, 60));
+			DialogueManager dm = PopupUIManager.Shared.PopupPool[PopupType.Dialogue].GetComponent<DialogueManager>();
+
+			Assert.Equal(new[] { "War has come to the kingdom, and my shelves are half empty.", "Still, what I have is yours to buy. Take care out there.", "Thank you. Let me see what you have." }, TapThrough(dm));
+			Assert.True(Game.RunUntil(() => Top == PopupType.Shop, 300));
+			Assert.True(PlayerCutsceneData.Contains("EP6_NPC_SHOP_WAR"));
+		}
+		finally
+		{
+			Seen = seen;
+			PopupUIManager.Shared.AllExitPopup();
+			Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
+		}
+	}
+
+	[Fact]
+	public void Lost_fight_continue_is_bought_with_jewels_and_offers_jewels_to_one_short_of_them()
+	{
+		StartDungeonFloor("stage_dungeon_1_3");
+		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
+		ContinueUI offer = UnityEngine.Object.FindObjectOfType<ContinueUI>();
+		Assert.Equal(0, BattleContext.Shared.LiveHeroCount);
+		long jewels = PlayerInfo.Shared.Jewels;
+		try
+		{
+			// A player holding fewer jewels than the continue costs is offered jewels instead of the continue.
+			PlayerInfo.Shared.Jewels = 5;
+			EngineHost.Run(2);
+			Assert.True(offer.BtnBuy.activeSelf);
+			Press(offer, "btn_buy");
+			Assert.True(Game.RunUntil(() => Top == PopupType.ShopConfirmBattleUI, 60));
+			ShopConfirmUI shop = PopupUIManager.Shared.PopupPool[PopupType.ShopConfirmBattleUI].GetComponent<ShopConfirmUI>();
+			Tap(shop.BtnCancel);
+			Assert.True(Game.RunUntil(() => Top == PopupType.ContinueUI, 60));
+		}
+		finally
+		{
+			PlayerInfo.Shared.Jewels = jewels;
+		}
+
+		// With the jewels in hand, OK buys the continue: the server takes the price and the heroes rise.
+		EngineHost.Run(2);
+		Assert.False(offer.BtnBuy.activeSelf);
+		Tap(offer.BtnOk);
+		Assert.True(Game.RunUntil(() => BattleContext.Shared.LiveHeroCount == 3, 120));
+		Assert.Equal(jewels - 10, PlayerInfo.Shared.Jewels);
+		Assert.False(BattleSceneController.isPause);
+
+		// The floor is still too strong: the second offer is declined and the defeat reported.
+		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
+		Tap(UnityEngine.Object.FindObjectOfType<ContinueUI>().BtnCancel);
+		Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
+		Assert.False(BattleResultData.Get().isSucceed);
+		DungeonResultUIManager result = UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>();
+		Press(result, "BGClickEvent");
+		Press(result, "tk2dEvent_GoToLobby");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
+	}
+
+	[Fact]
+	public void Auto_turned_on_in_a_cleared_stage_lets_the_heroes_use_their_skills_unpressed()
+	{
+		StartStageBattle();
+		AutoButton auto = UnityEngine.Object.FindObjectOfType<AutoButton>();
+		// The player's country group opens auto and the stage is cleared once: the button stays.
+		Assert.NotNull(auto);
+		int skills = 0;
+		ActionBlockManager.Shared.OnSkillActionInvoke += (a, b, c) => skills++;
+		try
+		{
+			Assert.True(Game.RunUntil(() => BattleWorldManager.Shared.CurrentRunState == BattleWorldManager.RunState.RUNNING, 600));
+			Press(auto, "tk2dEvent_OnActiveAuto");
+			Assert.True(UserHelper.IsAutoMode);
+			Assert.True(Game.RunUntil(() => skills > 0, 1500), "no skill is used " + ActionBlockManager.Shared.GetActiveBlockGroups().Count + " " + BattleWorldManager.Shared.CurrentRunState + " " + BattleController.Shared.CurrentState);
+		}
+		finally
+		{
+			Press(auto, "tk2dEvent_OnDeactiveAuto");
+		}
+		Assert.False(UserHelper.IsAutoMode);
+		QuitBattle();
+	}
+}
