@@ -273,7 +273,7 @@ public class ModesTests
 		Assert.False(Press(party, "BtnStart"));
 		int picked = 0;
 		foreach (PartySelectUIUnitInfo hero in party.GetComponentsInChildren<PartySelectUIUnitInfo>())
-			if (hero._unitDefinition != null && picked++ < 3) Assert.True(hero.GetComponent<tk2dUIItem>().SimulateClick());
+			if (hero._unitDefinition != null && !hero.transform.Find("_sprLockLayer").gameObject.activeSelf && picked++ < 3) Assert.True(ArenaTests.TapHero(hero));
 		Assert.True(Press(party, "BtnStart"));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "Soul", 300));
 		Assert.True(Game.RunUntil(() => SoulController.Shared != null && SoulController.Shared.CurrentState == BattleController.State.RUNNING, 600));
