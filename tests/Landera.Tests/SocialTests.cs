@@ -115,7 +115,7 @@ public class SocialTests
 			music.Value = 0f;
 			Assert.True(Tap(music.gameObject, "OnBGMVolumeSet"));
 			Assert.False(GlobalSettingData.Shared.UseBGM);
-			Assert.Null(AudioManager.Shared.GetBGM());
+			Assert.True(Game.RunUntil(() => !AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"), 60));
 
 			// The power saving switch of the detail tab.
 			Assert.True(Tap(settings.gameObject, "BtnDetailSettingTap"));
@@ -127,7 +127,9 @@ public class SocialTests
 			Assert.True(Tap(settings.gameObject, "Exit"));
 			Assert.True(Game.RunUntil(() => Top != PopupType.Setting, 60));
 			settings = OpenSettings();
+			EngineHost.Run(30);
 			Assert.Equal(0f, Field<tk2dUIScrollbar>(settings, "scrollBarBGM").Value);
+			Assert.False(AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"));
 			Assert.True(DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING").IsSelected);
 			Assert.True(Field<tk2dUIToggleButton>(DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING"), "btn_toggle").IsOn);
 
@@ -136,6 +138,7 @@ public class SocialTests
 			music.Value = 1f;
 			Assert.True(Tap(music.gameObject, "OnBGMVolumeSet"));
 			Assert.True(GlobalSettingData.Shared.UseBGM);
+			Assert.True(Game.RunUntil(() => AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"), 60));
 			Assert.True(Tap(settings.gameObject, "BtnDetailSettingTap"));
 			Assert.True(Tap(DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING").gameObject, "BtnItem"));
 		}
@@ -146,6 +149,7 @@ public class SocialTests
 			PlayerPrefs.DeleteKey(DetailSettingUIManager.kSAVE_POWER);
 			AudioManager.Shared.BGMVolume = 1f;
 			GlobalSettingData.Shared.UseBGM = true;
+			EngineHost.Run(2);
 		}
 	}
 
@@ -275,6 +279,40 @@ public class SocialTests
 	static BakeryItem Oven(string id)
 	{
 		return UnityEngine.Object.FindObjectsOfType<BakeryItem>().Single(i => i.gameObject.activeInHierarchy && i.Data != null && i.Data.id == id);
+	}
+
+	// ---- Sound
+
+	[Fact]
+	public void Sound_the_lobby_plays_its_theme_and_the_music_switch_stops_and_restarts_it_with_its_sound()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Game.RunUntil(() => AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"), 60));
+			AudioContext theme = AudioManager.Shared.GetBGM();
+			Assert.Equal("SND_LOBBY_THEMA", theme.Definition.KeyName);
+			Assert.True(theme.AudioSource.isPlaying);
+			Assert.Equal("lobby_thema", theme.AudioSource.clip.name);
+
+			DetailSettingUIManager settings = OpenSettings();
+			Assert.True(Tap(settings.gameObject, "BtnBGMOn"));
+			Assert.True(Game.RunUntil(() => AudioManager.Shared.IsPlaying("SND_OPTION_MUSIC"), 10));
+			Assert.False(GlobalSettingData.Shared.UseBGM);
+			Assert.True(Game.RunUntil(() => !AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"), 60));
+			Assert.False(theme.AudioSource.isPlaying);
+
+			EngineHost.Run(2);
+			Assert.True(Tap(settings.gameObject, "BtnBGMOff"));
+			Assert.True(GlobalSettingData.Shared.UseBGM);
+			Assert.True(Game.RunUntil(() => AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"), 60));
+		}
+		finally
+		{
+			CloseAll();
+			GlobalSettingData.Shared.UseBGM = true;
+			EngineHost.Run(2);
+		}
 	}
 
 	// ---- helpers
