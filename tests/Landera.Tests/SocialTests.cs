@@ -315,6 +315,42 @@ public class SocialTests
 		}
 	}
 
+	// ---- Languages
+
+	[Fact]
+	public void Language_switched_in_the_settings_restarts_in_the_other_language_and_back()
+	{
+		Game.ToLobby();
+		try
+		{
+			ChangeLanguage("FRENCH");
+			Assert.Equal(TextLocalType.FR_FR, TextLocaleDefinition.CurrentType);
+			Assert.Equal("Langue", TextLocaleDefinition.GetCurrentLocaleText("TEXT_OPTION_SUBTITLE_LANGUAGE"));
+			ChangeLanguage("ENGLISH");
+			Assert.Equal(TextLocalType.EN_US, TextLocaleDefinition.CurrentType);
+			Assert.Equal("Language", TextLocaleDefinition.GetCurrentLocaleText("TEXT_OPTION_SUBTITLE_LANGUAGE"));
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
+	/// <summary>Picks the language's row in the settings' language list, presses change and confirms; the game restarts through its title to the lobby.</summary>
+	static void ChangeLanguage(string name)
+	{
+		DetailSettingUIManager settings = OpenSettings();
+		Assert.True(Tap(settings.gameObject, "BtnLanguage"));
+		DetailSettingItem row = settings.GetComponentsInChildren<DetailSettingItem>().Single(i => Field<tk2dTextMesh>(i, "txt_Language").text == name && Field<GameObject>(i, "go_Language").activeSelf);
+		Assert.True(Game.RunUntil(() => row.tb_Language.uiItem.SimulateClick(), 60));
+		Assert.True(Tap(settings.gameObject, "BtnChangeLanguage"));
+		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+		Tap(CoreServer.OpenMessageBox().BtnOk);
+		Assert.True(Game.RunUntil(() => Scenes.Current != "UI_Home", 300));
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
+		EngineHost.Run(30);
+	}
+
 	// ---- helpers
 
 	/// <summary>Presses the item under the object that sends the method once the screen takes input again (after a request's loading cover), as a player waits to.</summary>
