@@ -19,6 +19,22 @@ public static class Scenes
 			"SceneSharedObjectManager", "ResourceManager", "BakeryManager", "QuestUIController", "LobbyUIManager",
 			"playerInfoBar: PlayerInfoBar", "playerInfoBar/btnGroup: TweenPosition", "playerInfoBar/btnStage: TweenPosition", "playerInfoBar/setting: TweenPosition",
 			"playerInfoBar/startBtn: TweenPosition", "playerInfoBar/townBtn: TweenPosition",
+			"playerInfoBar/playerBar: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=BtnUserInfo",
+			"playerInfoBar/btnAttendance: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=BtnAttendance",
+			"playerInfoBar/btnAttendanceEvent: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=BtnAttendanceEvent",
+			"playerInfoBar/eventItemShopBtn: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=BtnEventItemShop",
+			"playerInfoBar/promotionShopBtn: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=BtnPromotionShop",
+			"playerInfoBar/packageItem: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=BtnPackageItem",
+			"playerInfoBar/mineSaleEventBtn: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=BtnMineSaleEvent",
+			"playerInfoBar/goVip0: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=tk2dEvent_VIP", "playerInfoBar: PlayerInfoBar goVip=playerInfoBar/goVip0",
+			"playerInfoBar/hspEventNotice: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=BtnHspEventNotice",
+			"playerInfoBar/wikiBtn: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=BtnWiki",
+			"playerInfoBar/HeartLayer: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=OpenShop_Heart",
+			"playerInfoBar/DungeonTicket: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=tk2dEvent_BuyDungeonKey",
+			"playerInfoBar/JewelTrans: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=OpenShop_Jewel",
+			"playerInfoBar/GoldTrans: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=OpenShop_Gold",
+			"btnShop: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Shop", "btnMail: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_MailSelect",
+			"btnGipsy: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Gipsy",
 			"positions2/2_btn_Rune/Ani_RuneBook: tk2dUISpriteAnimator", "positions2/2_btn_Rune/fx_RUNE: Animation",
 			"party: LobbyPartyGroup lobby=.",
 			"chatManager/toggleBtn: tk2dUIToggleButton sendMessageTarget=chatManager SendMessageOnToggleMethodName=OnToggle",
@@ -33,10 +49,21 @@ public static class Scenes
 			"questPeriod/_progressIcon: TweenScale", "questPeriod/_hasRewardIcon: TweenScale",
 			"questPeriod: PeriodQuestIcon _progressIcon=questPeriod/_progressIcon _hasRewardIcon=questPeriod/_hasRewardIcon",
 			"questPeriod: tk2dUIItem sendMessageTarget=questPeriod SendMessageOnClickMethodName=OnClickDailyQuest",
-			"btnFriend: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Friend", "btnSetting: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=OpenSetting",
-			"btnBakery: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Bakery", "btnSisterRoom: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_SisterRoom",
-			"btnShop: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Shop",
-			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide" } },
+			"GameStart_Guide: SimpleTargetFinder _key=GameStart_Guide _target=GameStart_Guide",
+			"positions0: Transform _localPosition=-1100,0,0", "positions1: Transform _localPosition=-800,0,0", "positions2: Transform _localPosition=-500,0,0",
+			"positions3: Transform _localPosition=-200,0,0", "positions4: Transform _localPosition=100,0,0", "positions5: Transform _localPosition=400,0,0",
+			"positions6: Transform _localPosition=1850,0,0", "positions7: Transform _localPosition=2150,0,0", "positions8: Transform _localPosition=2450,0,0",
+			"positions9: Transform _localPosition=700,0,0", "positions10: Transform _localPosition=-200,0,0",
+			"playerInfoBar/startBtn: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_GoToBattle",
+			"playerInfoBar/townBtn: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_GoToTown",
+			"playerInfoBar/btnGroup/btnAlience: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Alience",
+			"playerInfoBar/setting: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=OpenSetting",
+			"positions4/btnForge: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_WeaponManage",
+			"btnUnitManage: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_UnitManage", "btnWeaponManage_Ring: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_WeaponManage_Ring", "btnCostumeManage: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_CostumeManage", "btnDictionary: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Dictionary", "btnWeaponDictionary: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_WeaponDictionary", "btnLibrary: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Library", "btnCutsceneReview: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_CutsceneReview", "btnRune: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Rune", "btnSisterRoom: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_SisterRoom",
+			"btnShop: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Shop", "btnStageSelect: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_StageSelect", "btnDungeonSelect: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_DungeonSelect", "btnPractice: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Practice_Temp",
+			"btnFriend: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Friend", "btnBakery: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Bakery",
+			"btnPvP: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_PVPSelect", "btnSoul: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Soul",
+			"btnRaid: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_RaidSelect" } },
 		{ "battle", new[] {
 			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
@@ -45,6 +72,10 @@ public static class Scenes
 			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
 			"BattleUI/tmTopUI/EnemyInfo/ATK: Transform", "BattleUI/tmTopUI/EnemyInfo/DEF: Transform", "BattleUI/tmTopUI/EnemyInfo/SPD: Transform",
 			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite",
+			"BattleUI/tmBottomUI/PartyInfoUI: PartyInfoUiController", "BattleUI/tmBottomUI/PartyInfoUI: tk2dSlicedSprite",
+			"BattleUI/AutoButton: AutoButton _activeLayer=BattleUI/AutoButton/_activeLayer _deactiveLayer=BattleUI/AutoButton/_deactiveLayer",
+			"BattleUI/AutoButton/_deactiveLayer: tk2dUIItem sendMessageTarget=BattleUI/AutoButton SendMessageOnClickMethodName=tk2dEvent_OnActiveAuto",
+			"BattleUI/AutoButton/_activeLayer: tk2dUIItem sendMessageTarget=BattleUI/AutoButton SendMessageOnClickMethodName=tk2dEvent_OnDeactiveAuto",
 			"Result: BattleResultUIController",
 			"Result/_battle/resultUnits0: ResultUnitInfo unit=-", "Result/_battle/resultUnits1: ResultUnitInfo unit=-", "Result/_battle/resultUnits2: ResultUnitInfo unit=-",
 			"Result/_battle/bg: tk2dUIItem sendMessageTarget=Result/_battle SendMessageOnClickMethodName=BGClickEvent",
@@ -71,7 +102,8 @@ public static class Scenes
 			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
 			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI",
 			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
-			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
+			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite",
+			"RPvPResult: RPvPResultUIManager", "RPvPResult/btnConfirm: tk2dUIItem sendMessageTarget=RPvPResult SendMessageOnClickMethodName=Btn_Confirm" } },
 		{ "Raid", new[] {
 			"SceneSharedObjectManager", "RaidSceneController", "RaidWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
@@ -112,6 +144,11 @@ public static class Scenes
 			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI",
 			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
 			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
+		// The server build's scenes (host --server): the lobby server and a game server of real-time matches.
+		{ "MultiLobbyServer", new[] {
+			"LANDERA.Multi.ServerRegistryManager _type=Multi", "LANDERA.Multi.ServerSetting", "LANDERA.Multi.LoadBalancer",
+			"LANDERA.Multi.MultiLobby _proxyPrefab=@Multi/MultiLobbyProxy _ownerPrefab=@Multi/MultiLobbyServer" } },
+		{ "MultiGameServer", new[] { "LANDERA.Multi.ServerSetting", "LANDERA.Multi.MultiLogicManager _proxyPrefab=@Multi/RPCProxy _serverPrefab=@Multi/RPCServer" } },
 	};
 
 	/// <summary>The game's components on a scene's main camera, besides every scene's camera parts.</summary>
@@ -124,6 +161,7 @@ public static class Scenes
 		{ "Raid", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
 		{ "Soul", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
 		{ "threewaves", new[] { typeof(ScreenHelper), typeof(MovingCamera), typeof(CameraTouchHelper) } },
+		{ "title", new[] { typeof(CameraTouchHelper) } },
 		{ "UI_Home", new[] { typeof(CameraTouchHelper) } },
 	};
 
@@ -160,7 +198,7 @@ public static class Scenes
 	{
 		Type[] parts;
 		if (!CameraParts.TryGetValue(name, out parts)) return;
-		camera.transform.position = new Vector3(0f, 0f, -5000f);
+		if (Array.IndexOf(parts, typeof(MovingCamera)) >= 0) camera.transform.position = new Vector3(0f, 0f, -5000f);
 		foreach (Type part in parts) camera.AddComponent(part);
 	}
 }
