@@ -15,6 +15,7 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
+		if (Array.IndexOf(args, "--server") >= 0) return ServerMode.Run(args);
 		int frames = 3000;
 		List<string[]> steps = new List<string[]>();
 		double stay = 0;
@@ -103,6 +104,10 @@ public static class Program
 
 		EngineHost.HostMap["cdn.example"] = "127.0.0.1:" + port;
 		EngineHost.HostMap["game.example"] = "127.0.0.1:" + port;
+		// The crash report collector's fixed address: the stand-in server takes the reports.
+		EngineHost.HostMap["api-logncrash.cloud.toast.com"] = "127.0.0.1:" + port;
+		// The lobby server of real-time matches runs on this machine (host --server lobby).
+		EngineHost.HostMap["multi.example"] = "127.0.0.1";
 		EngineHost.SceneBuilder = Scenes.Build;
 		// The project's script execution order: the lobby reads the player info bar in its Awake.
 		EngineHost.ExecutionOrder[typeof(PlayerInfoBar)] = -100;

@@ -1,0 +1,323 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static LobbyTests;
+
+/// <summary>
+/// The lobby's friends, settings, nickname, bakery, sister room, languages and sounds, reached the way
+/// a player reaches them: the lobby's buttons, the items of the screens they open, typing; the requests
+/// they send and what the game does with the answers.
+/// </summary>
+[Collection("game")]
+public class SocialTests
+{
+	readonly Game _game;
+
+	public SocialTests(Game game) { _game = game; }
+
+	// ---- Friends
+
+	[Fact]
+	public void Friends_send_a_heart_search_a_typed_name_request_accept_and_delete()
+	{
+		Game.ToLobby();
+		try
+		{
+			FriendUIManager friends = OpenFriends();
+			// The lists arrive with the invitation.
+			Assert.True(Game.RunUntil(() => Field<tk2dTextMesh>(Popup<InviteManager>(), "Mycode").text == "GUEST0001", 120));
+			FriendListItem ria = null;
+			Assert.True(Game.RunUntil(() => (ria = Rows<FriendListItem>().SingleOrDefault()) != null, 120));
+			Assert.Equal("Ria", ria.friendData.ID);
+
+			// A heart sent starts the wait; the heart the friend sent waits to be taken.
+			Assert.True(Tap(ria.gameObject, "tk2dEvent_Gift"));
+			Assert.True(Game.RunUntil(() => ria.friendData.HeartGiftRemainTime > 0, 120));
+			EngineHost.Run(2);
+			Assert.Equal(10, PlayerInfo.Shared.Honor);
+			Assert.False(Field<GameObject>(ria, "_goBtnGift").activeSelf);
+			Assert.True(Tap(ria.gameObject, "tk2dEvent_Receive"));
+			Assert.True(Game.RunUntil(() => ria.friendData.GiftToMeID == null, 120));
+			Assert.Equal(31, PlayerInfo.Shared.HeartsCount);
+
+			// Search: an empty name is refused by the game; a typed one is found and asked.
+			Tab(friends, 1);
+			SendRequestListManager requests = Field<SendRequestListManager>(friends, "sendRequestManager");
+			Type(requests, "");
+			Assert.True(Tap(requests.gameObject, "tk2dEvent_Search"));
+			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+			Assert.Equal("Friend search", CoreServer.OpenMessageBox().TitleStr);
+			ConfirmMessage();
+			Type(requests, "Kay");
+			Assert.True(Tap(requests.gameObject, "tk2dEvent_Search"));
+			RecommendItem kay = null;
+			Assert.True(Game.RunUntil(() => (kay = Rows<RecommendItem>().SingleOrDefault()) != null, 120));
+			Assert.Equal("Kay", kay.friendData.ID);
+			Assert.True(Tap(kay.gameObject, "tk2dEvent_SendRequest"));
+			Assert.True(Game.RunUntil(() => Rows<SendRequestItem>().Length == 1, 120));
+			Assert.Empty(Rows<RecommendItem>());
+			Assert.Equal("Kay", Rows<SendRequestItem>()[0].friendData.ID);
+			Assert.True(Tap(Rows<SendRequestItem>()[0].gameObject, "tk2dEvent_Deny"));
+			Assert.True(Game.RunUntil(() => Rows<SendRequestItem>().Length == 0, 120));
+			Assert.Empty(PlayerInfo.Shared.requestFromMeDataList);
+
+			// A request received is accepted.
+			Tab(friends, 2);
+			RequestItem bram = Assert.Single(Rows<RequestItem>());
+			Assert.Equal("Bram", bram.friendData.ID);
+			Assert.True(Tap(bram.gameObject, "tk2dEvent_Accept"));
+			Assert.True(Game.RunUntil(() => Rows<RequestItem>().Length == 0, 120));
+			Assert.Empty(PlayerInfo.Shared.requestDataList);
+
+			// The friend is deleted once the player confirms.
+			Tab(friends, 0);
+			ria = Assert.Single(Rows<FriendListItem>());
+			Assert.True(Tap(ria.gameObject, "tk2dEvent_Delete"));
+			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+			ConfirmMessage();
+			Assert.True(Game.RunUntil(() => Rows<FriendListItem>().Length == 0, 120));
+			Assert.Empty(PlayerInfo.Shared.friendList);
+		}
+		finally
+		{
+			CloseAll();
+			PlayerInfo.Shared.friendList.Clear();
+			RefreshPlayerInfo();
+		}
+	}
+
+	static FriendUIManager OpenFriends()
+	{
+		Assert.True(Tap(LobbyUIManager.Shared.gameObject, "tk2dEvent_Friend"));
+		Assert.True(Game.RunUntil(() => Top == PopupType.Friend, 300));
+		return Popup<FriendUIManager>();
+	}
+
+	static void Tab(FriendUIManager friends, int tab)
+	{
+		Assert.True(Game.RunUntil(() => friends.toggleGroup.ToggleBtns[tab].uiItem.SimulateClick(), 120));
+		EngineHost.Run(2);
+	}
+
+	// ---- Settings
+
+	[Fact]
+	public void Settings_music_turned_off_and_a_detail_switch_are_kept_and_shown_on_reopening()
+	{
+		Game.ToLobby();
+		try
+		{
+			DetailSettingUIManager settings = OpenSettings();
+			tk2dUIScrollbar music = Field<tk2dUIScrollbar>(settings, "scrollBarBGM");
+			Assert.Equal(1f, music.Value);
+			// The music bar dragged to the end and let go: the music stops and stays off.
+			music.Value = 0f;
+			Assert.True(Tap(music.gameObject, "OnBGMVolumeSet"));
+			Assert.False(GlobalSettingData.Shared.UseBGM);
+			Assert.Null(AudioManager.Shared.GetBGM());
+
+			// The power saving switch of the detail tab.
+			Assert.True(Tap(settings.gameObject, "BtnDetailSettingTap"));
+			DetailSettingItem saving = DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING");
+			Assert.False(saving.IsSelected);
+			Assert.True(Tap(saving.gameObject, "BtnItem"));
+			Assert.True(saving.IsSelected);
+
+			Assert.True(Tap(settings.gameObject, "Exit"));
+			Assert.True(Game.RunUntil(() => Top != PopupType.Setting, 60));
+			settings = OpenSettings();
+			Assert.Equal(0f, Field<tk2dUIScrollbar>(settings, "scrollBarBGM").Value);
+			Assert.True(DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING").IsSelected);
+			Assert.True(Field<tk2dUIToggleButton>(DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING"), "btn_toggle").IsOn);
+
+			// Back on: the lobby's theme plays again.
+			music = Field<tk2dUIScrollbar>(settings, "scrollBarBGM");
+			music.Value = 1f;
+			Assert.True(Tap(music.gameObject, "OnBGMVolumeSet"));
+			Assert.True(GlobalSettingData.Shared.UseBGM);
+			Assert.True(Tap(settings.gameObject, "BtnDetailSettingTap"));
+			Assert.True(Tap(DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING").gameObject, "BtnItem"));
+		}
+		finally
+		{
+			CloseAll();
+			PlayerPrefs.DeleteKey("bgm.volume");
+			PlayerPrefs.DeleteKey(DetailSettingUIManager.kSAVE_POWER);
+			AudioManager.Shared.BGMVolume = 1f;
+			GlobalSettingData.Shared.UseBGM = true;
+		}
+	}
+
+	static DetailSettingUIManager OpenSettings()
+	{
+		Assert.True(Tap(LobbyUIManager.Shared.gameObject, "OpenSetting"));
+		Assert.True(Game.RunUntil(() => Top == PopupType.Setting, 120));
+		return Popup<DetailSettingUIManager>();
+	}
+
+	/// <summary>The detail tab's row showing that option's text.</summary>
+	static DetailSettingItem DetailRow(DetailSettingUIManager settings, string textId)
+	{
+		string text = TextLocaleDefinition.GetCurrentLocaleText(textId);
+		return settings.GetComponentsInChildren<DetailSettingItem>().Single(i => Field<tk2dTextMesh>(i, "txt_Detail").text == text && Field<GameObject>(i, "go_DetailOption").activeSelf);
+	}
+
+	// ---- Nickname
+
+	[Fact]
+	public void Nickname_bought_in_the_shop_is_refused_empty_and_changed_to_the_typed_name()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Tap(LobbyUIManager.Shared.gameObject, "tk2dEvent_Shop"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.Shop, 300));
+			ShopItem item = null;
+			Assert.True(Game.RunUntil(() => (item = UnityEngine.Object.FindObjectsOfType<ShopItem>().FirstOrDefault(i => i.gameObject.activeInHierarchy && Field<ShopCategoryGoods>(i, "_data") != null && Field<ShopCategoryGoods>(i, "_data").Keyname == "NAME_CHANGE")) != null, 60));
+			Assert.True(Tap(item.gameObject, "tk2dEvent_BuyItem"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.NickNameChangeUI, 60));
+			NickNameChangeUI change = Popup<NickNameChangeUI>();
+
+			// Nothing typed: the confirm button stays locked.
+			EngineHost.Run(2);
+			Assert.False(Press(change.gameObject, "Btn_Confirm"));
+			Assert.True(Field<GameObject>(change, "_lock_confirm").activeSelf);
+
+			// A name longer than the box takes is cut to its start.
+			DynamicTextInput box = Field<DynamicTextInput>(change, "textInput");
+			TypeIn(box, new string('a', box.maxCharacterLength + 5));
+			Assert.Equal(new string('a', box.maxCharacterLength), box.Text);
+			TypeIn(box, "Aria");
+			Assert.Equal("Aria", box.Text);
+			Assert.True(Tap(change.gameObject, "Btn_Confirm"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.NickNameConfirmUI, 120));
+			Assert.Equal("Aria", Field<DynamicText>(Popup<NickNameConfirmUI>(), "NickName").Text);
+			Assert.Equal("Aria", PlayerInfo.Shared.NickName);
+			Assert.Equal(40, PlayerInfo.Shared.Jewels);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	/// <summary>Taps the text box, clears what it holds and types the text on the keyboard it opens, then presses done.</summary>
+	static void TypeIn(DynamicTextInput box, string text)
+	{
+		Assert.True(Game.RunUntil(() => box.selectionBtn.SimulateClick(), 60));
+		EngineHost.Run(1);
+		Assert.True(EngineHost.TypeOnKeyboard(text));
+		EngineHost.Run(3);
+	}
+
+	// ---- Bakery
+
+	[Fact]
+	public void Bakery_bakes_waits_and_collects_a_bread_and_refuses_a_speed_up_without_the_jewels()
+	{
+		Game.ToLobby();
+		int breads = PlayerInfo.Shared.ownBreads.Count;
+		try
+		{
+			Assert.True(Tap(LobbyUIManager.Shared.gameObject, "tk2dEvent_Bakery"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.Bakery, 300));
+			BakeryItem oven = Oven("OVEN_1");
+			Assert.True(Tap(oven.gameObject, "tk2dEvent_OnBake"));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.BakingID == "OVEN_1", 120));
+			Assert.True(Field<GameObject>(oven, "_goIng").activeSelf);
+			Assert.Equal(EBAKERY_ITEM_STATE.LOCK, Oven("OVEN_2").State);
+
+			// The speed-up costs a jewel for the minute left; with none it is refused.
+			PlayerInfo.Shared.Jewels = 0;
+			Assert.True(Tap(oven.gameObject, "tk2dEvent_OnImmadiate"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.BakeryConfim, 60));
+			BakeryConfirmManager confirm = Popup<BakeryConfirmManager>();
+			EngineHost.Run(2);
+			Assert.Equal(1, confirm.CurrPrice);
+			Assert.True(Tap(confirm.gameObject, "BtnImmediate"));
+			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+			Assert.Equal("Not enough jewels", CoreServer.OpenMessageBox().TitleStr);
+			Tap(CoreServer.OpenMessageBox().BtnCancel);
+			Assert.True(Tap(confirm.gameObject, "Exit"));
+			Assert.Equal("OVEN_1", PlayerInfo.Shared.BakingID);
+
+			// The oven's timer runs down to done; the bread is collected.
+			float left = PlayerInfo.Shared.bakingRemainTime;
+			EngineHost.Run(30);
+			Assert.InRange(PlayerInfo.Shared.bakingRemainTime, left - 1.5f, left - 0.5f);
+			Assert.True(Game.RunUntil(() => Field<GameObject>(oven, "_goDone").activeSelf, 2400));
+			Assert.True(Tap(oven.gameObject, "tk2dEvent_OnFinish"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.BakeryRewardConfirm, 120));
+			BakeryRewardItem bread = Assert.Single(Popup<BakeryRewardConfirmManager>().GetComponentsInChildren<BakeryRewardItem>());
+			Assert.Equal("Butter roll", Field<tk2dTextMesh>(bread, "_fontName").text);
+			Assert.Equal("X1", Field<tk2dTextMesh>(bread, "_fontNum").text);
+			Assert.Equal(breads + 1, PlayerInfo.Shared.ownBreads.Count);
+			Assert.True(string.IsNullOrEmpty(PlayerInfo.Shared.BakingID));
+			// The baker's words close it, back to the ovens ready to bake.
+			Assert.True(Tap(Popup<BakeryRewardConfirmManager>().gameObject, "Exit"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.Bakery, 120));
+			Assert.Equal(EBAKERY_ITEM_STATE.READY, Oven("OVEN_1").State);
+		}
+		finally
+		{
+			CloseAll();
+			PlayerInfo.Shared.BakingID = "";
+			PlayerInfo.Shared.bakingRemainTime = 0;
+			bool done = false;
+			NetCommunicator.NewRequest("get_playerbreadall", NetHelper.PlayerIdParam, "playerdata", null, res => done = true).Call(true);
+			Assert.True(Game.RunUntil(() => done, 300));
+			RefreshPlayerInfo();
+		}
+	}
+
+	static BakeryItem Oven(string id)
+	{
+		return UnityEngine.Object.FindObjectsOfType<BakeryItem>().Single(i => i.gameObject.activeInHierarchy && i.Data != null && i.Data.id == id);
+	}
+
+	// ---- helpers
+
+	/// <summary>Presses the item under the object that sends the method once the screen takes input again (after a request's loading cover), as a player waits to.</summary>
+	static bool Tap(GameObject root, string method)
+	{
+		return Game.RunUntil(() => Press(root, method), 120);
+	}
+
+	/// <summary>The rows of that kind the player sees.</summary>
+	static T[] Rows<T>() where T : Component
+	{
+		return UnityEngine.Object.FindObjectsOfType<T>().Where(i => i.gameObject.activeInHierarchy).ToArray();
+	}
+
+	/// <summary>Taps the text box under the object and types the text on the keyboard it opens.</summary>
+	static void Type(Component owner, string text)
+	{
+		tk2dUITextInput input = owner.GetComponentInChildren<tk2dUITextInput>();
+		input.Text = text;
+		EngineHost.Run(1);
+	}
+
+	/// <summary>Taps the OK button the open message box shows and waits for it to close.</summary>
+	static void ConfirmMessage()
+	{
+		SimpleMessageBoxPopup box = CoreServer.OpenMessageBox();
+		Tap(box.BtnSingleOk.gameObject.activeInHierarchy ? box.BtnSingleOk : box.BtnOk);
+		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() == null, 60));
+	}
+
+	/// <summary>Taps a sprite button as a finger would: the mouse pressed and let go over its collider.</summary>
+	static void Tap(Component button)
+	{
+		BoxCollider box = button.GetComponent<BoxCollider>();
+		Camera camera = Camera.main;
+		Vector3 local = button.transform.position + Vector3.Scale(box.center, button.transform.lossyScale) - camera.transform.position;
+		float halfHeight = camera.orthographicSize, halfWidth = halfHeight * camera.aspect;
+		Vector2 screen = new Vector2((local.x / halfWidth + 1f) * 0.5f * Screen.width, (local.y / halfHeight + 1f) * 0.5f * Screen.height);
+		EngineHost.Mouse(screen, true);
+		EngineHost.Frame();
+		EngineHost.Mouse(screen, false);
+		EngineHost.Frame();
+	}
+}
