@@ -38,12 +38,21 @@ public class ChatTests
 			lock (_lines) return _lines.FirstOrDefault(l => l.StartsWith(start, StringComparison.Ordinal));
 		}
 
+		public bool Has(string part)
+		{
+			lock (_lines) return _lines.Any(l => l.Contains(part));
+		}
+
 		public void Dispose()
 		{
+			if (_disposed) return;
+			_disposed = true;
 			if (!_process.HasExited) _process.Kill(true);
 			_process.WaitForExit(5000);
 			_process.Dispose();
 		}
+
+		bool _disposed;
 	}
 
 	/// <summary>Runs frames at about the engine's pace until the condition holds or the seconds pass.</summary>
@@ -153,6 +162,65 @@ public class ChatTests
 				EngineHost.HostMap.Remove("chat.example");
 				uLobby.Lobby.DisconnectImmediate();
 			}
+		}
+	}
+
+	[Fact]
+	public void A_full_channel_is_refused_and_a_lobby_that_goes_away_is_told_and_tried_again()
+	{
+		Game.ToLobby();
+		Proc lobby = new Proc("LobbyServer.dll", "--port", "0", "--channel-size", "1");
+		try
+		{
+			Assert.True(Wait(() => lobby.Line("[lobby] listening on ") != null, 10));
+			string address = lobby.Line("[lobby] listening on ").Split(' ')[3];
+			EngineHost.HostMap["chat.example"] = address;
+			int logins = 0;
+			Action joined = () => logins++;
+			ChatCommunicator.OnSwitchChannel += joined;
+			try
+			{
+				ChatManager chat = LobbyUIManager.Shared.ChatManager;
+				Assert.True(chat.toggleBtn.uiItem.SimulateClick());
+				Assert.True(Wait(() => Window != null, 2));
+				EngineHost.Run(2);
+				string mine;
+				using (Proc two = new Proc("Host.dll", "--guest", "2", "--lobby", address, "--stay", "20"))
+				{
+					// The second player takes channel 1, the only place in it.
+					Assert.True(Wait(() => two.Line("[host] chat: " + Text("TEXT_CHAT_INFO_INTO_CHANNEL", "1")) != null, 30));
+					Type(ChatInput.ETYPE.Content, "hi");
+					Assert.True(Wait(() => logins == 1));
+					mine = ChatCommunicator.Channel;
+					Assert.NotEqual("1", mine);
+
+					Type(ChatInput.ETYPE.Channel, "1");
+					Assert.True(Wait(() => Shows(Text("TEXT_ERROR_CHAT_CHANNEL_FULL", "1"))));
+					Assert.Equal(mine, ChatCommunicator.Channel);
+					Assert.Equal(1, logins);
+				}
+				// The second player has gone: channel 1 has room again.
+				Assert.True(Wait(() => lobby.Has(" left")));
+				Type(ChatInput.ETYPE.Channel, "1");
+				Assert.True(Wait(() => ChatCommunicator.Channel == "1"));
+
+				// The lobby goes away: the game says so and tries again, in vain.
+				lobby.Dispose();
+				Assert.True(Wait(() => Shows(Text("TEXT_ERROR_CHAT_SERVER_DISCONNECT")) && uLobby.Lobby.connectionStatus == uLobby.LobbyConnectionStatus.Disconnected));
+
+				Assert.True(chat.toggleBtn.uiItem.SimulateClick());
+				EngineHost.Run(2);
+			}
+			finally
+			{
+				ChatCommunicator.OnSwitchChannel -= joined;
+				EngineHost.HostMap.Remove("chat.example");
+				uLobby.Lobby.DisconnectImmediate();
+			}
+		}
+		finally
+		{
+			lobby.Dispose();
 		}
 	}
 }
