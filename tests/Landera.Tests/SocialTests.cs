@@ -347,7 +347,8 @@ public class SocialTests
 		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
 		Tap(CoreServer.OpenMessageBox().BtnOk);
 		Assert.True(Game.RunUntil(() => Scenes.Current != "UI_Home", 300));
-		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
+		// The login's notices are closed as the player closes them at every start.
+		Assert.True(Game.RunUntil(() => { Program.CloseNotices(); return Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null; }, 3000));
 		EngineHost.Run(30);
 	}
 
