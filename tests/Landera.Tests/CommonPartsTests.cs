@@ -188,4 +188,52 @@ public class CommonPartsTests : IDisposable
 		Assert.DoesNotContain(TextLocaleDefinition.NO_DATA_TEXT, UnityEngine.Object.FindObjectsOfType<tk2dTextMesh>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.text));
 		Assert.DoesNotContain(TextLocaleDefinition.NO_DATA_TEXT, UnityEngine.Object.FindObjectsOfType<DynamicText>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.Text));
 	}
+
+	[Theory]
+	[InlineData(PopupType.ConfirmWithPortrait, typeof(ConfirmWithPortrait))]
+	[InlineData(PopupType.Login, typeof(LoginUIManager))]
+	[InlineData(PopupType.Login_Single, typeof(LoginUIManager))]
+	[InlineData(PopupType.RewardConfirmUI, typeof(RewardConfirmUI))]
+	[InlineData(PopupType.DownloadPopup, typeof(DownloadPopup))]
+	[InlineData(PopupType.CollectionHTGManager, typeof(CollectionHTGManager))]
+	[InlineData(PopupType.WeaponCollectionHTG, typeof(WeaponCollectionHTG))]
+	public void Common_popups_open_with_their_controller_and_their_buttons_reach_it(PopupType type, Type controller)
+	{
+		AtLobby();
+		GameObject popup = PopupUIManager.Shared.CreatePopup(type, true).gameObject;
+		EngineHost.Run(2);
+		Assert.Contains(popup.GetComponents<Component>(), controller.IsInstanceOfType);
+		Assert.Equal(type, Top);
+		foreach (tk2dUIItem item in popup.GetComponentsInChildren<tk2dUIItem>(true).Where(i => i.SendMessageOnClickMethodName.Length > 0))
+			Assert.NotNull(item.sendMessageTarget.GetComponents<Component>().Select(c => c.GetType().GetMethod(item.SendMessageOnClickMethodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)).FirstOrDefault(m => m != null));
+	}
+
+	[Fact]
+	public void Confirm_with_portrait_closes_by_its_dialogues_ok_and_runs_the_confirmation()
+	{
+		AtLobby();
+		bool confirmed = false;
+		ConfirmWithPortrait popup = PopupUIManager.Shared.CreatePopup(PopupType.ConfirmWithPortrait, true).GetComponent<ConfirmWithPortrait>();
+		popup.SetTitle("title").SetOnConfirm(() => confirmed = true);
+		EngineHost.Run(2);
+		Press(popup, "tk2dEvent_Confirm");
+		EngineHost.Run(2);
+		Assert.True(confirmed);
+		Assert.NotEqual(PopupType.ConfirmWithPortrait, Top);
+	}
+
+	[Theory]
+	[InlineData("UI/Common/CommonDescription", typeof(CommonDescription))]
+	[InlineData("UI/Common/IconDescriptionMoving", typeof(IconDescriptionMoving))]
+	[InlineData("UI/Common/ItemInfoDescription", typeof(ItemInfoDescription))]
+	[InlineData("UI/Common/ItemInfoDescription_Data", typeof(ItemInfoDescription_Data))]
+	[InlineData("UI/Portrait/PortraitPart", typeof(PortraitPart))]
+	[InlineData("UI/ShareToggleGroup_BtnB", typeof(ShareToggleGroupControl))]
+	[InlineData("UI/Common/Block", typeof(tk2dSprite))]
+	public void Shared_parts_are_made_from_their_views(string path, Type part)
+	{
+		GameObject made = UnityEngine.Object.Instantiate(Resources.Load(path)) as GameObject;
+		Assert.Contains(made.GetComponents<Component>(), part.IsInstanceOfType);
+		UnityEngine.Object.Destroy(made);
+	}
 }
