@@ -198,6 +198,51 @@ public class ServicesTests
 		Assert.Equal(PopupType.IncreaseInventory, Top);
 	}
 
+	// ---- Event shop
+
+	[Fact]
+	public void Event_shop_of_the_running_event_sells_for_event_items_and_refuses_without_enough()
+	{
+		Game.ToLobby();
+		try
+		{
+			// The event asks for level 2: its button shows once the player reaches it.
+			Assert.False(PlayerInfoBar.Shared.eventItemShopBtn.activeSelf);
+			PlayerInfo.Shared.Level = 2;
+			Assert.True(Game.RunUntil(() => PlayerInfoBar.Shared.eventItemShopBtn.activeSelf, 30));
+			CloseAll();
+			Assert.True(Press(Bar, "BtnEventItemShop"));
+			Assert.Equal(PopupType.EventChoiceShopUI, Top);
+			EventChoiceShopUI shop = Popup<EventChoiceShopUI>();
+			Assert.Equal("Spring event shop", Field<tk2dTextMesh>(shop, "_txtTitle").text);
+			Assert.Equal("10", Field<tk2dTextMesh>(shop, "_txtEventItemsCnt").text);
+			EventChoiceShopItem[] rows = shop.GetComponentsInChildren<EventChoiceShopItem>();
+			Assert.Equal(new[] { "5000 gold", "100 jewels" }, rows.Select(r => Field<tk2dTextMesh>(r, "_txtTitle").text).ToArray());
+			Assert.Equal(new[] { "5", "50" }, rows.Select(r => Field<tk2dTextMesh>(r, "_txtPriceValue").text).ToArray());
+
+			Assert.True(Press(rows[1].gameObject, "tk2dEvent_OnClick"));
+			Assert.Equal(PopupType.EventShopConfirmUI, Top);
+			Assert.True(Press(Popup<EventShopConfirmUI>().gameObject, "OnClick_BtnOK"));
+			Assert.Equal("Not enough event items", MessageTitle());
+			PopupUIManager.Shared.ExitPopup();
+			EngineHost.Run(30);
+			Assert.Equal(10, PlayerInfo.Shared.EventItems);
+
+			Assert.True(Press(rows[0].gameObject, "tk2dEvent_OnClick"));
+			Assert.True(Press(Popup<EventShopConfirmUI>().gameObject, "OnClick_BtnOK"));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.EventItems == 5));
+			Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage));
+			Assert.Equal("Purchase complete", MessageTitle());
+			Assert.Equal("5", Field<tk2dTextMesh>(shop, "_txtEventItemsCnt").text);
+		}
+		finally
+		{
+			PlayerInfo.Shared.Level = 1;
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
 	// ---- Mail
 
 	[Fact]
