@@ -71,6 +71,7 @@ public static class Scenes
 			"BattleUI/tmTopUI/EnemyInfo/ATK: Transform", "BattleUI/tmTopUI/EnemyInfo/DEF: Transform", "BattleUI/tmTopUI/EnemyInfo/SPD: Transform",
 			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite",
 			"BattleUI/tmBottomUI/PartyInfoUI: PartyInfoUiController", "BattleUI/tmBottomUI/PartyInfoUI: tk2dSlicedSprite",
+			"BattleUI/tmTopUI/sprFront: tk2dSprite",
 			"BattleUI/AutoButton: AutoButton _activeLayer=BattleUI/AutoButton/_activeLayer _deactiveLayer=BattleUI/AutoButton/_deactiveLayer",
 			"BattleUI/AutoButton/_deactiveLayer: tk2dUIItem sendMessageTarget=BattleUI/AutoButton SendMessageOnClickMethodName=tk2dEvent_OnActiveAuto",
 			"BattleUI/AutoButton/_activeLayer: tk2dUIItem sendMessageTarget=BattleUI/AutoButton SendMessageOnClickMethodName=tk2dEvent_OnDeactiveAuto",

@@ -57,7 +57,7 @@ public class BattleTests
 		Press<EpisodeSeasonSelectItem>("OnStartBtnClick", i => i.transform.parent.name == "content");
 		EngineHost.Run(5);
 		Assert.NotNull(StageSelectUIManager.Shared);
-		Assert.Equal("stage_1_1", StageSelectUIManager.stageID);
+		Assert.Equal("STAGE_FOREST_1", StageSelectUIManager.stageID);
 		Press<StageSelectUIManager>("BtnPlay");
 		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
 		Press<PartySelectUI>("BtnStart");
@@ -238,7 +238,7 @@ public class BattleTests
 		StartStageBattle();
 
 		WinBattle(SceneType.BATTLE);
-		Assert.Equal(new[] { "boss_slime", "mon_slime" }, BattleWorldManager.Shared.GetUnits(BattleArmySide.RIGHT_SIDE, false).Select(u => u.CharacterDefinition.keyname).OrderBy(k => k).ToArray());
+		Assert.Equal(new[] { "boss_slime", "MON_SM_SLIME" }, BattleWorldManager.Shared.GetUnits(BattleArmySide.RIGHT_SIDE, false).Select(u => u.CharacterDefinition.keyname).OrderBy(k => k).ToArray());
 		Assert.Equal(3, BattleContext.Shared.GetHeroes().Count(h => h.IsAlive));
 		var result = UnityEngine.Object.FindObjectOfType<BattleResultUIManager>();
 		Assert.True(result.gameObject.activeSelf);

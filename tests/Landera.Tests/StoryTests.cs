@@ -61,7 +61,7 @@ public class StoryTests
 		EngineHost.Run(5);
 		Press(UnityEngine.Object.FindObjectsOfType<EpisodeSeasonSelectItem>().First(i => i.transform.parent.name == "content"), "OnStartBtnClick");
 		EngineHost.Run(5);
-		Assert.Equal("stage_1_1", StageSelectUIManager.stageID);
+		Assert.Equal("STAGE_FOREST_1", StageSelectUIManager.stageID);
 		Press(StageSelectUIManager.Shared, "BtnPlay");
 		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
 		Press(PartySelectUI.Shared, "BtnStart");
@@ -229,5 +229,45 @@ public class StoryTests
 			Seen = seen.Union(new[] { "SQ_01" }).ToList();
 		}
 		LoseFloorToLobby();
+	}
+
+	[Fact]
+	public void Tutorial_battle_of_the_first_stage_teaches_the_blocks_step_by_step_and_is_recorded()
+	{
+		List<string> seen = Seen;
+		// A new player, who has not played the battle tutorial yet.
+		Seen = seen.Where(id => id != "TUTO_GAME_PLAY").ToList();
+		List<string> lines = new List<string>();
+		int taps = 0;
+		try
+		{
+			StartStageBattle();
+			// Each step opens a talk the player taps through, or waits for the blocks it spawned to be tapped.
+			for (int frame = 0; frame < 6000 && !PlayerCutsceneData.Contains("TUTO_GAME_PLAY"); frame++)
+			{
+				if (Top == PopupType.Dialogue)
+				{
+					lines.AddRange(TapThrough(PopupUIManager.Shared.PopupPool[PopupType.Dialogue].GetComponent<DialogueManager>()));
+					continue;
+				}
+				ActionBlock block = UnityEngine.Object.FindObjectsOfType<ActionBlock>()
+					.Where(b => b.CurrentBlockType == ActionBlockType.HERO_SKILL && b.CurrentMoveState == ActionBlock.MoveState.STOPPED && b.transform.position.x > -5000f)
+					.OrderBy(b => b.transform.position.x).FirstOrDefault();
+				if (block != null && frame % 15 == 0 && TutorialManager.Shared.OnAdvanceTime != null)
+				{
+					Tap(block);
+					taps++;
+				}
+				EngineHost.Frame();
+			}
+			Assert.True(PlayerCutsceneData.Contains("TUTO_GAME_PLAY"), "the tutorial did not end: " + lines.Count + " lines, " + taps + " taps, at " + (TutorialManager.Shared.OnAdvanceTime == null ? "-" : TutorialManager.Shared.OnAdvanceTime.Method.Name) + ", blocks " + string.Join(",", UnityEngine.Object.FindObjectsOfType<ActionBlock>().Select(b => b.CurrentBlockType + "/" + b.CurrentMoveState + "/" + b.transform.position.x)) + " state " + ActionBlockManager.Shared.CurrentBlockInvokeState);
+			Assert.Equal(Enumerable.Range(1, 7).Select(i => TextLocaleDefinition.GetCurrentLocaleText("TEXT_DIALOGUES_TUTO_GAME_PLAY_" + i)), lines);
+			Assert.Null(TutorialManager.Shared.OnAdvanceTime);
+		}
+		finally
+		{
+			Seen = seen;
+		}
+		QuitBattle();
 	}
 }
