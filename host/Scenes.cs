@@ -60,8 +60,11 @@ public static class Scenes
 			"playerInfoBar/setting: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=OpenSetting",
 			"positions4/btnForge: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_WeaponManage",
 			"btnUnitManage: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_UnitManage", "btnWeaponManage_Ring: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_WeaponManage_Ring", "btnCostumeManage: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_CostumeManage", "btnDictionary: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Dictionary", "btnWeaponDictionary: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_WeaponDictionary", "btnLibrary: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Library", "btnCutsceneReview: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_CutsceneReview", "btnRune: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Rune", "btnSisterRoom: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_SisterRoom",
-			"btnStageSelect: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_StageSelect", "btnDungeonSelect: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_DungeonSelect", "btnPractice: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Practice_Temp",
-			"btnFriend: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Friend", "btnBakery: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Bakery" } },
+			"btnShop: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Shop", "btnStageSelect: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_StageSelect", "btnDungeonSelect: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_DungeonSelect", "btnPractice: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Practice_Temp",
+			"btnFriend: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Friend", "btnBakery: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Bakery",
+			"btnPvP: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_PVPSelect", "btnSoul: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Soul",
+			"btnRaid: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_RaidSelect",
+			"TopRankerStatue: TopRankerStatue", "TopRankerStatue: tk2dUIItem sendMessageTarget=TopRankerStatue SendMessageOnClickMethodName=tk2dEvent_ShowRanker" } },
 		{ "battle", new[] {
 			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
@@ -101,7 +104,8 @@ public static class Scenes
 			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
 			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI",
 			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
-			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite" } },
+			"BattleUI/tmBottomUI/ActionBlockManager: ActionBlockManager", "BattleUI/tmBottomUI/ActionBlockManager/sprBack: tk2dSprite",
+			"RPvPResult: RPvPResultUIManager", "RPvPResult/btnConfirm: tk2dUIItem sendMessageTarget=RPvPResult SendMessageOnClickMethodName=Btn_Confirm" } },
 		{ "Raid", new[] {
 			"SceneSharedObjectManager", "RaidSceneController", "RaidWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",

@@ -115,7 +115,7 @@ public class SocialTests
 			music.Value = 0f;
 			Assert.True(Tap(music.gameObject, "OnBGMVolumeSet"));
 			Assert.False(GlobalSettingData.Shared.UseBGM);
-			Assert.Null(AudioManager.Shared.GetBGM());
+			Assert.True(Game.RunUntil(() => !AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"), 60));
 
 			// The power saving switch of the detail tab.
 			Assert.True(Tap(settings.gameObject, "BtnDetailSettingTap"));
@@ -127,7 +127,9 @@ public class SocialTests
 			Assert.True(Tap(settings.gameObject, "Exit"));
 			Assert.True(Game.RunUntil(() => Top != PopupType.Setting, 60));
 			settings = OpenSettings();
+			EngineHost.Run(30);
 			Assert.Equal(0f, Field<tk2dUIScrollbar>(settings, "scrollBarBGM").Value);
+			Assert.False(AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"));
 			Assert.True(DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING").IsSelected);
 			Assert.True(Field<tk2dUIToggleButton>(DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING"), "btn_toggle").IsOn);
 
@@ -136,6 +138,7 @@ public class SocialTests
 			music.Value = 1f;
 			Assert.True(Tap(music.gameObject, "OnBGMVolumeSet"));
 			Assert.True(GlobalSettingData.Shared.UseBGM);
+			Assert.True(Game.RunUntil(() => AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"), 60));
 			Assert.True(Tap(settings.gameObject, "BtnDetailSettingTap"));
 			Assert.True(Tap(DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING").gameObject, "BtnItem"));
 		}
@@ -146,6 +149,7 @@ public class SocialTests
 			PlayerPrefs.DeleteKey(DetailSettingUIManager.kSAVE_POWER);
 			AudioManager.Shared.BGMVolume = 1f;
 			GlobalSettingData.Shared.UseBGM = true;
+			EngineHost.Run(2);
 		}
 	}
 
@@ -161,6 +165,190 @@ public class SocialTests
 	{
 		string text = TextLocaleDefinition.GetCurrentLocaleText(textId);
 		return settings.GetComponentsInChildren<DetailSettingItem>().Single(i => Field<tk2dTextMesh>(i, "txt_Detail").text == text && Field<GameObject>(i, "go_DetailOption").activeSelf);
+	}
+
+	// ---- Nickname
+
+	[Fact]
+	public void Nickname_bought_in_the_shop_is_refused_empty_and_changed_to_the_typed_name()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Tap(LobbyUIManager.Shared.gameObject, "tk2dEvent_Shop"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.Shop, 300));
+			ShopItem item = null;
+			Assert.True(Game.RunUntil(() => (item = UnityEngine.Object.FindObjectsOfType<ShopItem>().FirstOrDefault(i => i.gameObject.activeInHierarchy && Field<ShopCategoryGoods>(i, "_data") != null && Field<ShopCategoryGoods>(i, "_data").Keyname == "NAME_CHANGE")) != null, 60));
+			Assert.True(Tap(item.gameObject, "tk2dEvent_BuyItem"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.NickNameChangeUI, 60));
+			NickNameChangeUI change = Popup<NickNameChangeUI>();
+
+			// Nothing typed: the confirm button stays locked.
+			EngineHost.Run(2);
+			Assert.False(Press(change.gameObject, "Btn_Confirm"));
+			Assert.True(Field<GameObject>(change, "_lock_confirm").activeSelf);
+
+			// A name longer than the box takes is cut to its start.
+			DynamicTextInput box = Field<DynamicTextInput>(change, "textInput");
+			TypeIn(box, new string('a', box.maxCharacterLength + 5));
+			Assert.Equal(new string('a', box.maxCharacterLength), box.Text);
+			TypeIn(box, "Aria");
+			Assert.Equal("Aria", box.Text);
+			Assert.True(Tap(change.gameObject, "Btn_Confirm"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.NickNameConfirmUI, 120));
+			Assert.Equal("Aria", Field<DynamicText>(Popup<NickNameConfirmUI>(), "NickName").Text);
+			Assert.Equal("Aria", PlayerInfo.Shared.NickName);
+			Assert.Equal(40, PlayerInfo.Shared.Jewels);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	/// <summary>Taps the text box, clears what it holds and types the text on the keyboard it opens, then presses done.</summary>
+	static void TypeIn(DynamicTextInput box, string text)
+	{
+		Assert.True(Game.RunUntil(() => box.selectionBtn.SimulateClick(), 60));
+		EngineHost.Run(1);
+		Assert.True(EngineHost.TypeOnKeyboard(text));
+		EngineHost.Run(3);
+	}
+
+	// ---- Bakery
+
+	[Fact]
+	public void Bakery_bakes_waits_and_collects_a_bread_and_refuses_a_speed_up_without_the_jewels()
+	{
+		Game.ToLobby();
+		int breads = PlayerInfo.Shared.ownBreads.Count;
+		try
+		{
+			Assert.True(Tap(LobbyUIManager.Shared.gameObject, "tk2dEvent_Bakery"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.Bakery, 300));
+			BakeryItem oven = Oven("OVEN_1");
+			Assert.True(Tap(oven.gameObject, "tk2dEvent_OnBake"));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.BakingID == "OVEN_1", 120));
+			Assert.True(Field<GameObject>(oven, "_goIng").activeSelf);
+			Assert.Equal(EBAKERY_ITEM_STATE.LOCK, Oven("OVEN_2").State);
+
+			// The speed-up costs a jewel for the minute left; with none it is refused.
+			PlayerInfo.Shared.Jewels = 0;
+			Assert.True(Tap(oven.gameObject, "tk2dEvent_OnImmadiate"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.BakeryConfim, 60));
+			BakeryConfirmManager confirm = Popup<BakeryConfirmManager>();
+			EngineHost.Run(2);
+			Assert.Equal(1, confirm.CurrPrice);
+			Assert.True(Tap(confirm.gameObject, "BtnImmediate"));
+			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+			Assert.Equal("Not enough jewels", CoreServer.OpenMessageBox().TitleStr);
+			Tap(CoreServer.OpenMessageBox().BtnCancel);
+			Assert.True(Tap(confirm.gameObject, "Exit"));
+			Assert.Equal("OVEN_1", PlayerInfo.Shared.BakingID);
+
+			// The oven's timer runs down to done; the bread is collected.
+			float left = PlayerInfo.Shared.bakingRemainTime;
+			EngineHost.Run(30);
+			Assert.InRange(PlayerInfo.Shared.bakingRemainTime, left - 1.5f, left - 0.5f);
+			Assert.True(Game.RunUntil(() => Field<GameObject>(oven, "_goDone").activeSelf, 2400));
+			Assert.True(Tap(oven.gameObject, "tk2dEvent_OnFinish"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.BakeryRewardConfirm, 120));
+			BakeryRewardItem bread = Assert.Single(Popup<BakeryRewardConfirmManager>().GetComponentsInChildren<BakeryRewardItem>());
+			Assert.Equal("Butter roll", Field<tk2dTextMesh>(bread, "_fontName").text);
+			Assert.Equal("X1", Field<tk2dTextMesh>(bread, "_fontNum").text);
+			Assert.Equal(breads + 1, PlayerInfo.Shared.ownBreads.Count);
+			Assert.True(string.IsNullOrEmpty(PlayerInfo.Shared.BakingID));
+			// The baker's words close it, back to the ovens ready to bake.
+			Assert.True(Tap(Popup<BakeryRewardConfirmManager>().gameObject, "Exit"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.Bakery, 120));
+			Assert.Equal(EBAKERY_ITEM_STATE.READY, Oven("OVEN_1").State);
+		}
+		finally
+		{
+			CloseAll();
+			PlayerInfo.Shared.BakingID = "";
+			PlayerInfo.Shared.bakingRemainTime = 0;
+			bool done = false;
+			NetCommunicator.NewRequest("get_playerbreadall", NetHelper.PlayerIdParam, "playerdata", null, res => done = true).Call(true);
+			Assert.True(Game.RunUntil(() => done, 300));
+			RefreshPlayerInfo();
+		}
+	}
+
+	static BakeryItem Oven(string id)
+	{
+		return UnityEngine.Object.FindObjectsOfType<BakeryItem>().Single(i => i.gameObject.activeInHierarchy && i.Data != null && i.Data.id == id);
+	}
+
+	// ---- Sound
+
+	[Fact]
+	public void Sound_the_lobby_plays_its_theme_and_the_music_switch_stops_and_restarts_it_with_its_sound()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Game.RunUntil(() => AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"), 60));
+			AudioContext theme = AudioManager.Shared.GetBGM();
+			Assert.Equal("SND_LOBBY_THEMA", theme.Definition.KeyName);
+			Assert.True(theme.AudioSource.isPlaying);
+			Assert.Equal("lobby_thema", theme.AudioSource.clip.name);
+
+			DetailSettingUIManager settings = OpenSettings();
+			Assert.True(Tap(settings.gameObject, "BtnBGMOn"));
+			Assert.True(Game.RunUntil(() => AudioManager.Shared.IsPlaying("SND_OPTION_MUSIC"), 10));
+			Assert.False(GlobalSettingData.Shared.UseBGM);
+			Assert.True(Game.RunUntil(() => !AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"), 60));
+			Assert.False(theme.AudioSource.isPlaying);
+
+			EngineHost.Run(2);
+			Assert.True(Tap(settings.gameObject, "BtnBGMOff"));
+			Assert.True(GlobalSettingData.Shared.UseBGM);
+			Assert.True(Game.RunUntil(() => AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"), 60));
+		}
+		finally
+		{
+			CloseAll();
+			GlobalSettingData.Shared.UseBGM = true;
+			EngineHost.Run(2);
+		}
+	}
+
+	// ---- Languages
+
+	[Fact]
+	public void Language_switched_in_the_settings_restarts_in_the_other_language_and_back()
+	{
+		Game.ToLobby();
+		try
+		{
+			ChangeLanguage("FRENCH");
+			Assert.Equal(TextLocalType.FR_FR, TextLocaleDefinition.CurrentType);
+			Assert.Equal("Langue", TextLocaleDefinition.GetCurrentLocaleText("TEXT_OPTION_SUBTITLE_LANGUAGE"));
+			ChangeLanguage("ENGLISH");
+			Assert.Equal(TextLocalType.EN_US, TextLocaleDefinition.CurrentType);
+			Assert.Equal("Language", TextLocaleDefinition.GetCurrentLocaleText("TEXT_OPTION_SUBTITLE_LANGUAGE"));
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
+	/// <summary>Picks the language's row in the settings' language list, presses change and confirms; the game restarts through its title to the lobby.</summary>
+	static void ChangeLanguage(string name)
+	{
+		DetailSettingUIManager settings = OpenSettings();
+		Assert.True(Tap(settings.gameObject, "BtnLanguage"));
+		DetailSettingItem row = settings.GetComponentsInChildren<DetailSettingItem>().Single(i => Field<tk2dTextMesh>(i, "txt_Language").text == name && Field<GameObject>(i, "go_Language").activeSelf);
+		Assert.True(Game.RunUntil(() => row.tb_Language.uiItem.SimulateClick(), 60));
+		Assert.True(Tap(settings.gameObject, "BtnChangeLanguage"));
+		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+		Tap(CoreServer.OpenMessageBox().BtnOk);
+		Assert.True(Game.RunUntil(() => Scenes.Current != "UI_Home", 300));
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
+		EngineHost.Run(30);
 	}
 
 	// ---- helpers
