@@ -227,5 +227,35 @@ public class ArenaTests
 		Assert.True(soul.transform.Find("_btnStart").gameObject.activeSelf);
 		CloseAll();
 	}
+
+	[Fact]
+	public void ThreeWaves_nine_heroes_of_nine_characters_fill_the_three_teams_and_the_lobby_opens()
+	{
+		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+		Assert.True(Press(entrance, "Btn_RPvPWaves"));
+		Assert.True(Game.RunUntil(() => Open<PvPWavesPartySelect>() != null));
+		PvPWavesPartySelect teams = Open<PvPWavesPartySelect>();
+		EngineHost.Run(2);
+		StageHeroIconMgr[] joins = teams.GetComponentsInChildren<StageHeroIconMgr>();
+		HashSet<string> characters = new HashSet<string>();
+		int joined = 0;
+		foreach (PvPWavesUIItemUnitInfo hero in teams.GetComponentsInChildren<PvPWavesUIItemUnitInfo>())
+		{
+			if (hero._unitDefinition == null || !characters.Add(hero._unitDefinition.characterKey)) continue;
+			// The player picks the hero, then the team it joins, three a team.
+			Assert.True(TapHero(hero));
+			Assert.True(Press(joins[joined / 3], "OnBtnJoinClick"));
+			joined++;
+		}
+		Assert.Equal(9, joined);
+		for (int team = 0; team < 3; team++) Assert.Equal(3, teams._presetMgr.GetPartyIDListCountByTeamIdx(team));
+
+		Assert.True(Press(teams, "BtnStart"));
+		Assert.True(Game.RunUntil(() => Open<TWLobbyUIManager>() != null));
+		TWLobbyUIManager lobby = Open<TWLobbyUIManager>();
+		Assert.Equal("Guest", lobby.transform.Find("_txtMyName").GetComponent<DynamicText>().Text);
+		Assert.True(lobby.transform.Find("_goEnteranceLayer").gameObject.activeSelf);
+		CloseAll();
+	}
 }
 
