@@ -9,7 +9,7 @@ using UnityEngine;
 /// <summary>
 /// The start: plays Unity's part. Starts the stand-in game server on 127.0.0.1, sends the game's
 /// server host names there, loads the first scene and runs the frames, printing the game's log.
-/// Usage: Host [--frames N] [--guest N] [--lobby 127.0.0.1:PORT] [--press MESSAGE | --type TEXT]... [--stay SECONDS]
+/// Usage: Host [--frames N] [--guest N] [--lobby 127.0.0.1:PORT] [--press MESSAGE | --type TEXT | --await TEXT]... [--stay SECONDS]
 /// </summary>
 public static class Program
 {
@@ -24,12 +24,12 @@ public static class Program
 			if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
 			else if (args[i] == "--guest") HSPCore.Guest = int.Parse(args[i + 1]);
 			else if (args[i] == "--lobby") EngineHost.HostMap["chat.example"] = args[i + 1];
-			else if (args[i] == "--press" || args[i] == "--type") steps.Add(new[] { args[i], args[i + 1] });
+			else if (args[i] == "--press" || args[i] == "--type" || args[i] == "--await") steps.Add(new[] { args[i], args[i + 1] });
 			else if (args[i] == "--stay") stay = double.Parse(args[i + 1], System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		GameServer server = StartServer();
-		ChatCommunicator.OnReceiveChat += def => Console.WriteLine("[host] chat: {0}", def.GetFullMsg());
+		ChatCommunicator.OnReceiveChat += def => { _chat.Add(def.GetFullMsg()); Console.WriteLine("[host] chat: {0}", def.GetFullMsg()); };
 		int frame = Boot(frames);
 		EngineHost.Run(30);
 		bool played = Scenes.Current == "UI_Home" && Play(steps, stay);
@@ -43,14 +43,17 @@ public static class Program
 	/// What a player does in the lobby, in order, at 30 frames a second: --press MESSAGE presses the item
 	/// shown that sends that message (its click message, its toggle's message, or, for an item that only
 	/// raises events, its object's name) once it shows; --type TEXT types on the on-screen keyboard once it
-	/// is open. Then the frames run on for the seconds to stay. False when a step waited 30 s in vain.
+	/// is open; --await TEXT waits until a chat line holding that text has shown. Then the frames run on for
+	/// the seconds to stay. False when a step waited 30 s in vain.
 	/// </summary>
+	static readonly List<string> _chat = new List<string>();
+
 	static bool Play(List<string[]> steps, double stay)
 	{
 		foreach (string[] step in steps)
 		{
 			DateTime until = DateTime.UtcNow.AddSeconds(30);
-			while (!(step[0] == "--press" ? Press(step[1]) : EngineHost.TypeOnKeyboard(step[1])))
+			while (!(step[0] == "--press" ? Press(step[1]) : step[0] == "--type" ? EngineHost.TypeOnKeyboard(step[1]) : _chat.Exists(line => line.Contains(step[1]))))
 			{
 				if (DateTime.UtcNow > until)
 				{
@@ -59,7 +62,7 @@ public static class Program
 				}
 				PlayFrame();
 			}
-			Console.WriteLine("[host] {0} {1}", step[0] == "--press" ? "pressed" : "typed", step[1]);
+			Console.WriteLine("[host] {0} {1}", step[0] == "--press" ? "pressed" : step[0] == "--type" ? "typed" : "saw", step[1]);
 			PlayFrame();
 		}
 		for (DateTime end = DateTime.UtcNow.AddSeconds(stay); DateTime.UtcNow < end; )
@@ -112,7 +115,8 @@ public static class Program
 	}
 
 	/// <summary>
-	/// Loads the first scene and runs frames until the lobby scene is reached or the frames run out;
+	/// Loads the first scene and runs frames until the lobby scene is reached or the frames run out,
+	/// pressing the login popup's guest button and closing the login notices as the player does;
 	/// returns the frames run.
 	/// </summary>
 	public static int Boot(int frames)
@@ -123,8 +127,30 @@ public static class Program
 		{
 			EngineHost.Frame();
 			PressGuestLogin();
+			CloseNotices();
 		}
 		return frame;
+	}
+
+	/// <summary>
+	/// The notices shown at login: the player presses the image notice's OK item and closes the text
+	/// notice with the phone's back button.
+	/// </summary>
+	public static void CloseNotices()
+	{
+		ImageNoticeBox image = UnityEngine.Object.FindObjectOfType<ImageNoticeBox>();
+		if (image != null)
+		{
+			foreach (tk2dUIItem item in image.GetComponentsInChildren<tk2dUIItem>())
+			{
+				if (item.SendMessageOnClickMethodName == "tk2dEvent_Ok" && item.SimulateClick())
+					Console.WriteLine("[host] pressed {0}.{1}", image.GetType().Name, item.SendMessageOnClickMethodName);
+			}
+		}
+		SimpleMessageScrollBoxPopup text = UnityEngine.Object.FindObjectOfType<SimpleMessageScrollBoxPopup>();
+		if (text == null) return;
+		EngineHost.PressKey(KeyCode.Escape);
+		Console.WriteLine("[host] pressed the back button on {0}", text.GetType().Name);
 	}
 
 	/// <summary>
