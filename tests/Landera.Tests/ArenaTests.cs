@@ -257,5 +257,36 @@ public class ArenaTests
 		Assert.True(lobby.transform.Find("_goEnteranceLayer").gameObject.activeSelf);
 		CloseAll();
 	}
+
+	[Fact]
+	public void ThreeWaves_the_guardian_the_player_picks_becomes_the_teams_guardian()
+	{
+		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+		Assert.True(Press(entrance, "Btn_RPvPWaves"));
+		Assert.True(Game.RunUntil(() => Open<PvPWavesPartySelect>() != null));
+		Assert.True(Press(Open<PvPWavesPartySelect>(), "BtnSister"));
+		Assert.True(Game.RunUntil(() => Open<TWGuardianSelectUIManager>() != null));
+		TWGuardianSelectUIManager guardians = Open<TWGuardianSelectUIManager>();
+		TWGuardianSelectSister[] listed = guardians.GetComponentsInChildren<TWGuardianSelectSister>();
+		Assert.Equal(new[] { "SIS_SPRING", "SIS_SUMMER", "SIS_DOG" }, Array.ConvertAll(listed, g => g._sisterDef.Id));
+		// The guardian already chosen offers no confirm.
+		Assert.False(Press(guardians, "BtnConfirm"));
+		try
+		{
+			Assert.True(listed[2].GetComponent<tk2dUIItem>().SimulateClick());
+			Assert.True(Press(guardians, "BtnConfirm"));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.SelectedSister == "SIS_DOG"));
+			Assert.Equal("ps_3", PlayerInfo.Shared._PvPWavesPresetManager.SisterID);
+			Assert.False(Press(guardians, "BtnConfirm"));
+		}
+		finally
+		{
+			// Back to the first guardian, as the other jobs expect.
+			Assert.True(listed[0].GetComponent<tk2dUIItem>().SimulateClick());
+			Assert.True(Press(guardians, "BtnConfirm"));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.SelectedSister == "SIS_SPRING"));
+			CloseAll();
+		}
+	}
 }
 
