@@ -191,13 +191,13 @@ public class LobbyQuestTests
 		}
 	}
 
-	static LobbyQuestIcon QuestIcon(string id)
+	internal static LobbyQuestIcon QuestIcon(string id)
 	{
 		return UnityEngine.Object.FindObjectsOfType<LobbyQuestIcon>().Single(i => i.gameObject.activeSelf && i.QuestData != null && i.QuestData.ID == id);
 	}
 
 	/// <summary>The player's data and quest progress read from the server again, as the game does on its refreshes, so the lobby shows the server's quests.</summary>
-	static void RefreshQuests()
+	internal static void RefreshQuests()
 	{
 		RefreshPlayerInfo();
 		bool done = false;

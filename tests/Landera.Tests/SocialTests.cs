@@ -315,6 +315,72 @@ public class SocialTests
 		}
 	}
 
+	// ---- Quests
+
+	[Fact]
+	public void Quest_accepted_then_given_up_is_offered_again()
+	{
+		Game.ToLobby();
+		try
+		{
+			LobbyQuestIcon icon = LobbyQuestTests.QuestIcon("Q_SHOP_1");
+			Assert.True(Tap(icon.gameObject, "tk2dEvent_Click"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.Quest && tk2dUIManager.Instance.InputEnabled, 300));
+			QuestDialogue quest = Popup<QuestDialogue>();
+			Assert.True(Tap(quest.gameObject, "tk2dEvent_Accept"));
+			Assert.True(Game.RunUntil(() => LocalDatabase.Shared.GetDefinition<QuestEventData>("Q_SHOP_1").isAccepted, 120));
+
+			Assert.True(Tap(quest.gameObject, "tk2dEvent_QuestDelete"));
+			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+			Assert.Equal("Give up quest", CoreServer.OpenMessageBox().TitleStr);
+			ConfirmMessage();
+			Assert.True(Game.RunUntil(() => Top != PopupType.Quest, 120));
+			// The quest is offered again as before it was taken.
+			Assert.True(Game.RunUntil(() => !LocalDatabase.Shared.GetDefinition<QuestEventData>("Q_SHOP_1").isAccepted, 60));
+			Assert.True(Game.RunUntil(() => LobbyQuestTests.QuestIcon("Q_SHOP_1").ReadyIcon.gameObject.activeSelf, 60));
+			Assert.False(LobbyQuestTests.QuestIcon("Q_SHOP_1").WaitIcon.gameObject.activeSelf);
+		}
+		finally
+		{
+			CloseAll();
+			LobbyQuestTests.RefreshQuests();
+		}
+	}
+
+	// ---- Sister room
+
+	[Fact]
+	public void SisterRoom_talk_plays_the_chosen_goddess_lines_tap_by_tap()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Tap(LobbyUIManager.Shared.gameObject, "tk2dEvent_SisterRoom"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.SisterRoom, 300));
+			SisterRoomController room = Popup<SisterRoomController>();
+			SisterView dog = room.GetComponentsInChildren<SisterView>().Single(v => v.Def != null && v.Def.Id == "SIS_DOG");
+			Assert.True(Tap(dog.gameObject, "OnClick"));
+			Assert.True(Tap(room.gameObject, "Talk"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.Dialogue, 120));
+			DialogueManager talk = Popup<DialogueManager>();
+			DialogueTalkBox box = talk.GetComponentInChildren<DialogueTalkBox>();
+			Assert.Equal("Woof! You came to see me?", box.Content);
+
+			// A tap finishes the line being typed, the next one shows the next line; after the last the talk ends.
+			Assert.True(Tap(talk.gameObject, "NextHandler"));
+			Assert.True(box.IsDone);
+			Assert.True(Tap(talk.gameObject, "NextHandler"));
+			Assert.Equal("Let's go on an adventure together soon!", box.Content);
+			Assert.True(Tap(talk.gameObject, "NextHandler"));
+			Assert.True(Tap(talk.gameObject, "NextHandler"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.SisterRoom, 60));
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
 	// ---- Languages
 
 	[Fact]
@@ -333,10 +399,14 @@ public class SocialTests
 		finally
 		{
 			CloseAll();
+			// The restart cleared the day's attendance event, which the lobby asks once a day: it is asked again, as at the day's first lobby.
+			bool done = false;
+			AttendanceEventManager.Shared.NetRequest_CheckAttendanceEvent(() => done = true);
+			Assert.True(Game.RunUntil(() => done, 300));
 		}
 	}
 
-	/// <summary>Picks the language's row in the settings' language list, presses change and confirms; the game restarts through its title to the lobby.</summary>
+	/// <summary>Picks the language's row in the settings' language list, presses change and confirms; the game restarts through its title (and the login's notices) to the lobby.</summary>
 	static void ChangeLanguage(string name)
 	{
 		DetailSettingUIManager settings = OpenSettings();
@@ -347,7 +417,8 @@ public class SocialTests
 		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
 		Tap(CoreServer.OpenMessageBox().BtnOk);
 		Assert.True(Game.RunUntil(() => Scenes.Current != "UI_Home", 300));
-		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
+		// The login's notices are closed as the player closes them.
+		Assert.True(Game.RunUntil(() => { Program.CloseNotices(); return Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null; }, 3000));
 		EngineHost.Run(30);
 	}
 
