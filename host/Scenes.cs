@@ -63,7 +63,8 @@ public static class Scenes
 			"btnShop: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Shop", "btnStageSelect: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_StageSelect", "btnDungeonSelect: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_DungeonSelect", "btnPractice: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Practice_Temp",
 			"btnFriend: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Friend", "btnBakery: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Bakery",
 			"btnPvP: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_PVPSelect", "btnSoul: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Soul",
-			"btnRaid: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_RaidSelect" } },
+			"btnRaid: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_RaidSelect",
+			"TopRankerStatue: TopRankerStatue", "TopRankerStatue: tk2dUIItem sendMessageTarget=TopRankerStatue SendMessageOnClickMethodName=tk2dEvent_ShowRanker" } },
 		{ "battle", new[] {
 			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",

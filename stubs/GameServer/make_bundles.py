@@ -27,6 +27,15 @@ for btype, named in bundles.items():
         with open(os.path.join(root, "CDN_Resources", bname + ".txt"), "wb") as out:
             out.write(zipped([(bname + ".bytes", inner)]))
         bundle_list.append("CDN_Resources/%s.txt\tUnity" % bname)
+# bundles written by hand as text (sections "--- <asset name>", as the engine stand-in reads them): listed as they are
+for btype, bname in [("Cutscene", "Cutscene_01")]:
+    text = open(os.path.join(root, "CDN_Resources", bname + ".txt"), "rb").read()
+    sizes = {"bundle.size": len(text)}
+    for part in (b"\n" + text).split(b"\n--- ")[1:]:
+        head, _, body = part.partition(b"\n")
+        sizes[head.decode().strip()] = len(body)
+    bundle_map.setdefault(btype, {})[bname] = sizes
+    bundle_list.append("CDN_Resources/%s.txt\tUnity" % bname)
 with open(os.path.join(root, "CDN_Resources", "BundleMap.txt"), "wb") as out:
     out.write(zipped([("BundleMap.txt", json.dumps(bundle_map, indent=1, sort_keys=True).encode())]))
 with open(os.path.join(root, "Bundle.mul"), "w") as out: out.write("\n".join(bundle_list) + "\n")
