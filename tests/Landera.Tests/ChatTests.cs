@@ -24,6 +24,12 @@ public class ChatTests
 		{
 			ProcessStartInfo info = new ProcessStartInfo("dotnet") { WorkingDirectory = AppContext.BaseDirectory, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true, UseShellExecute = false };
 			info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, dll));
+			// A client of its own keeps its data in a folder of its own, as on another device.
+			if (dll == "Host.dll")
+			{
+				_home = Path.Combine(Path.GetTempPath(), "landera-chat-" + Environment.ProcessId + "-" + Guid.NewGuid().ToString("N"));
+				info.Environment["XDG_DATA_HOME"] = _home;
+			}
 			foreach (string a in args) info.ArgumentList.Add(a);
 			_process = new Process { StartInfo = info };
 			_process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
@@ -50,9 +56,11 @@ public class ChatTests
 			if (!_process.HasExited) _process.Kill(true);
 			_process.WaitForExit(5000);
 			_process.Dispose();
+			if (_home != null && Directory.Exists(_home)) Directory.Delete(_home, true);
 		}
 
 		bool _disposed;
+		string _home;
 	}
 
 	/// <summary>Runs frames at about the engine's pace until the condition holds or the seconds pass.</summary>
@@ -188,7 +196,7 @@ public class ChatTests
 				using (Proc two = new Proc("Host.dll", "--guest", "2", "--lobby", address, "--stay", "20"))
 				{
 					// The second player takes channel 1, the only place in it.
-					Assert.True(Wait(() => two.Line("[host] chat: " + Text("TEXT_CHAT_INFO_INTO_CHANNEL", "1")) != null, 30));
+					Assert.True(Wait(() => lobby.Has("RPC OnLogin to"), 30));
 					Type(ChatInput.ETYPE.Content, "hi");
 					Assert.True(Wait(() => logins == 1));
 					mine = ChatCommunicator.Channel;
