@@ -9,7 +9,8 @@ using UnityEngine;
 /// <summary>
 /// The start: plays Unity's part. Starts the stand-in game server on 127.0.0.1, sends the game's
 /// server host names there, loads the first scene and runs the frames, printing the game's log.
-/// Usage: Host [--frames N] [--guest N] [--lobby 127.0.0.1:PORT] [--press MESSAGE | --type TEXT]... [--stay SECONDS]
+/// Usage: Host [--frames N] [--guest N] [--lobby 127.0.0.1:PORT] [--multi 127.0.0.1:PORT] [--press MESSAGE | --type TEXT]... [--stay SECONDS]
+/// Host --server lobby|game [-option value ...] (ServerMode)
 /// </summary>
 public static class Program
 {
@@ -24,6 +25,7 @@ public static class Program
 			if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
 			else if (args[i] == "--guest") HSPCore.Guest = int.Parse(args[i + 1]);
 			else if (args[i] == "--lobby") EngineHost.HostMap["chat.example"] = args[i + 1];
+			else if (args[i] == "--multi") EngineHost.HostMap["multi.example"] = args[i + 1];
 			else if (args[i] == "--press" || args[i] == "--type") steps.Add(new[] { args[i], args[i + 1] });
 			else if (args[i] == "--stay") stay = double.Parse(args[i + 1], System.Globalization.CultureInfo.InvariantCulture);
 		}
@@ -103,8 +105,9 @@ public static class Program
 		EngineHost.HostMap["game.example"] = "127.0.0.1:" + port;
 		// The crash report collector's fixed address: the stand-in server takes the reports.
 		EngineHost.HostMap["api-logncrash.cloud.toast.com"] = "127.0.0.1:" + port;
-		// The lobby server of real-time matches runs on this machine (host --server lobby).
-		EngineHost.HostMap["multi.example"] = "127.0.0.1";
+		// The lobby server of real-time matches runs on this machine (host --server lobby), at net_info's
+		// port unless --multi names another.
+		if (!EngineHost.HostMap.ContainsKey("multi.example")) EngineHost.HostMap["multi.example"] = "127.0.0.1";
 		EngineHost.SceneBuilder = Scenes.Build;
 		// The project's script execution order: the lobby reads the player info bar in its Awake.
 		EngineHost.ExecutionOrder[typeof(PlayerInfoBar)] = -100;

@@ -18,12 +18,18 @@ namespace uLink
 		static readonly List<Action> _inbox = new List<Action>();
 		static NetworkLoop _inst;
 
-		// A host name the host program sends to this machine (EngineHost.HostMap) is this machine; the port is kept.
+		// A host name the host program sends to this machine (EngineHost.HostMap) is this machine, at the port
+		// the map names (the asked one when it names none).
 		internal static string Key(string host, int port)
 		{
 			host = host.ToLowerInvariant();
 			string mapped;
-			if (EngineHost.HostMap.TryGetValue(host, out mapped)) host = mapped.Split(':')[0];
+			if (EngineHost.HostMap.TryGetValue(host, out mapped))
+			{
+				string[] parts = mapped.Split(':');
+				host = parts[0];
+				if (parts.Length > 1) int.TryParse(parts[1], out port);
+			}
 			return (host == "localhost" ? "127.0.0.1" : host) + ":" + port;
 		}
 

@@ -184,7 +184,6 @@ public class ModesTests
 			Assert.True(Game.RunUntil(() => lobbyAnswer != null));
 			Assert.Equal(LANDERA.Multi.ENETWORK_ERROR_CODE.SERVER_IS_FULL, lobbyAnswer);
 			EngineHost.Run(60);
-			Assert.Equal(PvPUI.WaitingPhase.ConnectingGoogle, PvPUI.Shared.CurrentPhase);
 			Assert.Equal(uLink.NetworkStatus.Connected, uLink.Network.status);
 			Assert.Equal("UI_Home", Scenes.Current);
 

@@ -1,14 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
+/// <summary>
+/// The servers of real-time matches, each a program of its own as deployed, on free ports of this
+/// machine: the uLobby lobby (LobbyServer), the load balancer (host --server lobby) joined to it, and a
+/// game server (host --server game) that reads the lobby's address from its net info URL and registers
+/// there. The second player is a guest of its own with its own name (the server's answers about that
+/// guest, chosen by its player id). Everything stops when the tests of the class are done.
+/// </summary>
+public sealed class MultiServers : IDisposable
+{
+	public const int kGuest = 3;
+	public const string kRivalName = "Kai";
+
+	public readonly int LobbyPort = MultiTests.FreePort(), BalancerPort = MultiTests.FreePort(), GamePort = MultiTests.FreePort();
+	readonly List<Process> _processes = new List<Process>();
+	readonly List<string> _files = new List<string>();
+	readonly HttpListener _netInfo = new HttpListener();
+	readonly StringBuilder _log = new StringBuilder();
+
+	public MultiServers()
+	{
+		// The second guest's name in the server's answers about that player.
+		int guest = HSPCore.Guest;
+		HSPCore.Guest = kGuest;
+		long rivalID = HSPCore.GuestMemberNo;
+		HSPCore.Guest = guest;
+		string actions = Path.Combine(AppContext.BaseDirectory, "data", "actions");
+		foreach (string action in new[] { "get_playerinfo", "get_simpleplayerinfo" })
+		{
+			Directory.CreateDirectory(Path.Combine(actions, action));
+			string file = Path.Combine(actions, action, "playerid=" + rivalID + ".json");
+			File.WriteAllText(file, File.ReadAllText(Path.Combine(actions, action + ".json")).Replace("\"name\": \"Guest\"", "\"name\": \"" + kRivalName + "\""));
+			_files.Add(file);
+		}
+
+		// The game server's net info: where the lobby it registers with listens.
+		int netInfoPort = MultiTests.FreePort();
+		_netInfo.Prefixes.Add("http://127.0.0.1:" + netInfoPort + "/");
+		_netInfo.Start();
+		byte[] netInfo = Encoding.UTF8.GetBytes("{\"MCDF_MLB\":\"127.0.0.1:" + LobbyPort + "\"}");
+		new Thread(() => {
+			while (_netInfo.IsListening)
+			{
+				try
+				{
+					HttpListenerContext c = _netInfo.GetContext();
+					c.Response.OutputStream.Write(netInfo, 0, netInfo.Length);
+					c.Response.Close();
+				}
+				catch (Exception) { return; }
+			}
+		}) { IsBackground = true }.Start();
+
+		Start("LobbyServer", "--port " + LobbyPort, LobbyPort);
+		Start("Host", string.Format("--server lobby -ulink.port {0} -ulobby.port {1} -internal.ip 127.0.0.1 -external.ip 127.0.0.1", BalancerPort, LobbyPort), BalancerPort);
+		Start("Host", string.Format("--server game -ulink.port {0} -external.ip 127.0.0.1 -net.info.url http://127.0.0.1:{1}/net_info.json", GamePort, netInfoPort), GamePort);
+		Stopwatch wait = Stopwatch.StartNew();
+		while (!Has("MultiLogicManager.AddServerRegistry") && wait.ElapsedMilliseconds < 20000) Thread.Sleep(50);
+		Assert.True(Has("MultiLogicManager.AddServerRegistry"), "the game server did not register:\n" + Log);
+	}
+
+	public string Log { get { lock (_log) return _log.ToString(); } }
+
+	public bool Has(string text) { return Log.Contains(text); }
+
+	/// <summary>The second player: another guest's client, finding the lobby server of real-time matches, pressing in order.</summary>
+	public void StartRival(params string[] presses)
+	{
+		StringBuilder args = new StringBuilder("--guest " + kGuest + " --multi 127.0.0.1:" + BalancerPort);
+		foreach (string press in presses) args.Append(" --press " + press);
+		Run("Host", args.Append(" --stay 5").ToString(), "rival");
+	}
+
+	Process Run(string program, string args, string name)
+	{
+		ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, program + ".dll") + "\" " + args)
+		{
+			RedirectStandardOutput = true,
+			RedirectStandardError = true,
+			UseShellExecute = false,
+			WorkingDirectory = AppContext.BaseDirectory
+		};
+		Process p = Process.Start(start);
+		_processes.Add(p);
+		p.OutputDataReceived += (s, e) => { if (e.Data != null) lock (_log) _log.AppendLine(name + " " + e.Data); };
+		p.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (_log) _log.AppendLine(name + " " + e.Data); };
+		p.BeginOutputReadLine();
+		p.BeginErrorReadLine();
+		return p;
+	}
+
+	/// <summary>Starts the program and waits (at most 20 s) until it listens on the port.</summary>
+	void Start(string program, string args, int port)
+	{
+		Process p = Run(program, args, program + ":" + port);
+		Stopwatch wait = Stopwatch.StartNew();
+		while (wait.ElapsedMilliseconds < 20000 && !p.HasExited)
+		{
+			using (TcpClient probe = new TcpClient())
+			{
+				try
+				{
+					probe.Connect(IPAddress.Loopback, port);
+					return;
+				}
+				catch (SocketException) { Thread.Sleep(100); }
+			}
+		}
+		throw new InvalidOperationException(program + " did not start:\n" + Log);
+	}
+
+	public void Dispose()
+	{
+		foreach (Process p in _processes)
+		{
+			try
+			{
+				if (!p.HasExited) p.Kill(true);
+				p.WaitForExit(5000);
+			}
+			catch (InvalidOperationException) { }
+			p.Dispose();
+		}
+		_netInfo.Close();
+		foreach (string file in _files) File.Delete(file);
+	}
+}
+
+/// <summary>
+/// Real-time matches: this process is the first player, pressing the rooms' items; the second player
+/// and the servers run as programs of their own (MultiServers).
+/// </summary>
 [Collection("game")]
-public class MultiTests
+public class MultiTests : IClassFixture<MultiServers>, IDisposable
 {
 	readonly Game _game;
+	readonly MultiServers _servers;
+	readonly string _lobbyAddress;
 
-	public MultiTests(Game game) { _game = game; }
+	public MultiTests(Game game, MultiServers servers)
+	{
+		_game = game;
+		_servers = servers;
+		EngineHost.HostMap.TryGetValue("multi.example", out _lobbyAddress);
+		EngineHost.HostMap["multi.example"] = "127.0.0.1:" + servers.BalancerPort;
+	}
+
+	public void Dispose()
+	{
+		EngineHost.HostMap["multi.example"] = _lobbyAddress ?? "127.0.0.1";
+	}
 
 	/// <summary>A TCP port nothing on this machine listens on now.</summary>
 	public static int FreePort()
@@ -18,5 +168,112 @@ public class MultiTests
 		int port = ((IPEndPoint)l.LocalEndpoint).Port;
 		l.Stop();
 		return port;
+	}
+
+	/// <summary>The popup of that type now open, or null.</summary>
+	static T Open<T>() where T : Component
+	{
+		foreach (T popup in UnityEngine.Object.FindObjectsOfType<T>())
+			if (popup.gameObject.activeInHierarchy) return popup;
+		return null;
+	}
+
+	/// <summary>The player presses the view's button that sends this message; false when none is shown.</summary>
+	static bool Press(Component view, string message)
+	{
+		foreach (tk2dUIItem item in view.GetComponentsInChildren<tk2dUIItem>())
+			if (item.SendMessageOnClickMethodName == message && item.gameObject.activeInHierarchy) return item.SimulateClick();
+		return false;
+	}
+
+	/// <summary>
+	/// Runs frames until the condition holds, at most the seconds given: a frame each 10 ms or so, so the
+	/// game's own waits (counted in frame time) keep in step with the other programs.
+	/// </summary>
+	static bool RunPaced(Func<bool> condition, int seconds)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		while (clock.ElapsedMilliseconds < seconds * 1000)
+		{
+			if (condition()) return true;
+			EngineHost.Frame();
+			Thread.Sleep(10);
+		}
+		return condition();
+	}
+
+	/// <summary>From the lobby, the player presses the lobby's button and the shown items in order.</summary>
+	static void FromLobby(string lobbyButton)
+	{
+		Game.ToLobby();
+		PopupUIManager.Shared.AllExitPopup();
+		EngineHost.Run(10);
+		Assert.True(Press(LobbyUIManager.Shared, lobbyButton));
+	}
+
+	[Fact]
+	public void RealTimePvP_two_players_fight_each_other_to_a_result_on_both()
+	{
+		_servers.StartRival("tk2dEvent_PVPSelect", "Btn_RPvP", "BtnStart", "ButtonRandom", "ButtonPlay", "Btn_Confirm");
+		FromLobby("tk2dEvent_PVPSelect");
+		Assert.True(Game.RunUntil(() => Open<PvPEnterance>() != null));
+		Assert.True(Press(Open<PvPEnterance>(), "Btn_RPvP"));
+		Assert.True(Game.RunUntil(() => Open<PartySelectUI>() != null));
+		Assert.True(Press(Open<PartySelectUI>(), "BtnStart"));
+		Assert.True(Game.RunUntil(() => PvPUI.Shared != null && Open<PvPUI>() != null));
+		PvPUI room = PvPUI.Shared;
+
+		// Both look for a random opponent: the lobby server sends both to the game server, which pairs them.
+		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed ButtonRandom"), 60), _servers.Log);
+		Assert.True(Press(room, "ButtonRandom"));
+		Assert.True(RunPaced(() => room.CurrentPhase == PvPUI.WaitingPhase.Connected, 20), "phase " + room.CurrentPhase + "\n" + _servers.Log);
+		Assert.Equal(MultiServers.kRivalName, RPvPData.Get().nickname);
+		Assert.Equal(3, RPvPData.Get().party.Count);
+
+		// Both ready: the fight in the rpvp scene, the opponent's party against the player's.
+		Assert.True(Press(room, "ButtonPlay"));
+		Assert.True(RunPaced(() => Scenes.Current == "rpvp" && RPvPController.Shared != null && RPvPController.Shared.CurrentState == BattleController.State.RUNNING, 30), _servers.Log);
+		Assert.Equal(3, RPvPContext.Shared.GetEnemies().Length);
+		Assert.True(RunPaced(() => Open<RPvPResultUIManager>() != null, 60), "state " + RPvPController.Shared.CurrentState + "\n" + _servers.Log);
+		RPvPResultUIManager result = Open<RPvPResultUIManager>();
+		Assert.Equal(MultiServers.kRivalName, result.transform.Find("_friendName").GetComponent<tk2dTextMesh>().text);
+		Assert.Equal(!BattleResultReadyScene.isFailed, result.transform.Find("_myCrown").gameObject.activeSelf);
+
+		// The other player's fight ends too: its result's button is pressed there.
+		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed Btn_Confirm"), 60), _servers.Log);
+		Assert.True(Press(result, "Btn_Confirm"));
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
+		Assert.Equal(uLink.NetworkStatus.Disconnected, uLink.Network.status);
+	}
+
+	[Fact]
+	public void Raid_two_players_share_a_raid_to_its_result()
+	{
+		_servers.StartRival("tk2dEvent_RaidSelect", "OnPlay", "OnPlay", "BtnStart", "ButtonRandom", "ButtonPlay", "ButtonConfirm");
+		FromLobby("tk2dEvent_RaidSelect");
+		Assert.True(Game.RunUntil(() => Open<DungeonMeta>() != null));
+		Assert.True(Press(Open<DungeonMeta>().GetComponentInChildren<DungeonView>(), "OnPlay"));
+		Assert.True(Game.RunUntil(() => Open<DungeonSelectUI>() != null));
+		Assert.True(Press(Open<DungeonSelectUI>(), "OnPlay"));
+		Assert.True(Game.RunUntil(() => Open<PartySelectUI>() != null));
+		Assert.True(Press(Open<PartySelectUI>(), "BtnStart"));
+		Assert.True(Game.RunUntil(() => RaidUI.Shared != null && Open<RaidUI>() != null));
+		RaidUI room = RaidUI.Shared;
+
+		// Both look for a random partner: paired on the game server, not with the server's bot.
+		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed ButtonRandom"), 60), _servers.Log);
+		Assert.True(Press(room, "ButtonRandom"));
+		Assert.True(RunPaced(() => room.CurrentPhase == RaidUI.WaitingPhase.Connected, 20), "phase " + room.CurrentPhase + "\n" + _servers.Log);
+		Assert.False(RaidUI.IsBotPlay);
+		Assert.Equal(MultiServers.kRivalName, RaidData.Get().nickname);
+
+		Assert.True(Press(room, "ButtonPlay"));
+		Assert.True(RunPaced(() => Scenes.Current == "Raid" && RaidController.Shared != null && RaidController.Shared.CurrentState == BattleController.State.RESULT, 90), _servers.Log);
+		RaidResultManager result = UnityEngine.Object.FindObjectOfType<RaidResultManager>();
+		Assert.True(result.gameObject.activeInHierarchy);
+		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed ButtonConfirm"), 60), _servers.Log);
+		Assert.True(RunPaced(() => Press(result, "ButtonConfirm"), 10));
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
+		Assert.Equal(uLink.NetworkStatus.Disconnected, uLink.Network.status);
 	}
 }

@@ -202,6 +202,22 @@ namespace LANDERA.Multi
 			KeyServerInfoPair.Remove(GetKey(endPoint));
 		}
 
+		// The servers registered with the uLobby lobby this process is joined to, keyed by their peer's address.
+		private void OnLobbyServerAdded(uLobby.ServerRegistry.Entry server)
+		{
+			OnServerAdded(server.peer.endpoint as IPEndPoint, server.data);
+		}
+
+		private void OnLobbyServerUpdated(uLobby.ServerRegistry.Entry server)
+		{
+			OnServerDataUpdated(server.peer.endpoint as IPEndPoint, server.data);
+		}
+
+		private void OnLobbyServerRemoved(uLobby.ServerRegistry.Entry server)
+		{
+			OnServerRemoved(server.peer.endpoint as IPEndPoint);
+		}
+
 		#region MonoBehaviour_Methodss
 		
 		private void Awake()
@@ -218,6 +234,9 @@ namespace LANDERA.Multi
 			P2PController.OnServerAdded += OnServerAdded;
 			P2PController.OnServerDataUpdated += OnServerDataUpdated;
 			P2PController.OnServerRemoved += OnServerRemoved;
+			uLobby.ServerRegistry.OnServerAdded += OnLobbyServerAdded;
+			uLobby.ServerRegistry.OnServerUpdated += OnLobbyServerUpdated;
+			uLobby.ServerRegistry.OnServerRemoved += OnLobbyServerRemoved;
 		}
 
 		private void OnDestroy()
@@ -225,6 +244,9 @@ namespace LANDERA.Multi
 			P2PController.OnServerAdded -= OnServerAdded;
 			P2PController.OnServerDataUpdated -= OnServerDataUpdated;
 			P2PController.OnServerRemoved -= OnServerRemoved;
+			uLobby.ServerRegistry.OnServerAdded -= OnLobbyServerAdded;
+			uLobby.ServerRegistry.OnServerUpdated -= OnLobbyServerUpdated;
+			uLobby.ServerRegistry.OnServerRemoved -= OnLobbyServerRemoved;
 		}
 		
 		private void Update()
