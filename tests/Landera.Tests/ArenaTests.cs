@@ -128,4 +128,104 @@ public class ArenaTests
 		Assert.True(Game.RunUntil(() => Open<PvPMeta>() != null));
 		CloseAll();
 	}
+
+	[Fact]
+	public void Rankings_list_the_seasons_and_the_friends_ranks_the_server_sends()
+	{
+		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+		Assert.True(Press(entrance, "Btn_PvP"));
+		Assert.True(Game.RunUntil(() => Open<PvPMeta>() != null));
+		Assert.True(Press(Open<PvPMeta>(), "OnRank"));
+		Assert.True(Game.RunUntil(() => Open<PvPRank>() != null));
+		PvPRank ranks = Open<PvPRank>();
+
+		// The season's ranks in the server's order; the player, not among them, has no rank.
+		Transform total = ranks.transform.Find("total");
+		string[] names = Array.ConvertAll(total.Find("scroll/content").GetComponentsInChildren<PvPRankView>(), v => v.transform.Find("_name").GetComponent<DynamicText>().Text);
+		Assert.Equal(new[] { "Champion", "Challenger", "Rival" }, names);
+		Assert.Equal("-", Text(total.Find("mine"), "_rankText"));
+		// A day and more left to the settling shows the days.
+		Assert.True(Game.RunUntil(() => Text(ranks, "_remainTime") == "1 day(s) left", 10));
+
+		// The friends' tab: the player is second of the two.
+		Assert.True(PressItem(ranks, "tabs/friends"));
+		Transform friends = ranks.transform.Find("friends");
+		Assert.True(friends.gameObject.activeSelf);
+		Assert.False(total.gameObject.activeSelf);
+		Assert.Equal("02", Text(friends.Find("mine"), "_rankText"));
+		CloseAll();
+	}
+
+	[Fact]
+	public void The_lobby_statue_of_last_seasons_first_opens_the_top_rankers()
+	{
+		Game.ToLobby();
+		CloseAll();
+		TopRankerStatue statue = LobbyUIManager.Shared.GetComponentInChildren<TopRankerStatue>();
+		Assert.Equal("Champion", statue.transform.Find("_name").GetComponent<DynamicText>().Text);
+		Assert.True(statue.GetComponent<tk2dUIItem>().SimulateClick());
+		Assert.True(Game.RunUntil(() => Open<TopRankerPopup>() != null));
+		TopRankerView[] rows = Open<TopRankerPopup>().GetComponentsInChildren<TopRankerView>();
+		Assert.Equal(new[] { "Champion", "Duelmaster", "Ironwall" }, Array.ConvertAll(rows, r => r.transform.Find("_nickName").GetComponent<DynamicText>().Text));
+		Assert.Equal("2nd", Text(rows[1], "_rank"));
+		CloseAll();
+	}
+
+	/// <summary>The player taps a hero of the party list; a lock layer shown over the hero catches the tap, as on the screen.</summary>
+	internal static bool TapHero(Component hero)
+	{
+		Transform lockLayer = hero.transform.Find("_sprLockLayer");
+		if (lockLayer != null && lockLayer.gameObject.activeInHierarchy) return lockLayer.GetComponent<tk2dUIItem>().SimulateClick();
+		return hero.GetComponent<tk2dUIItem>().SimulateClick();
+	}
+
+	[Fact]
+	public void Soul_a_used_heros_lock_catches_the_tap_until_its_reset_frees_it()
+	{
+		SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
+		Assert.True(Press(soul, "BtnPlay"));
+		PartySelectUI party = Open<PartySelectUI>();
+		EngineHost.Run(2);
+		PartySelectUIUnitInfo used = Array.Find(party.GetComponentsInChildren<PartySelectUIUnitInfo>(), h => h._unitDefinition != null && h._unitDefinition.key == "u_47");
+		Assert.True(used.transform.Find("_sprLockLayer").gameObject.activeSelf);
+		Assert.Equal("Used today", Text(used, "_txtLockTitle"));
+
+		// The tap lands on the lock: the hero is not taken.
+		Assert.True(TapHero(used));
+		Assert.DoesNotContain("u_47", party._preset.PartyIDList);
+		Assert.False(used.GetComponent<tk2dUIToggleButton>().IsOn);
+
+		// The hero's reset, paid in jewels, frees it; then a tap takes it.
+		Assert.True(Press(used, "BtnReset"));
+		Assert.True(Game.RunUntil(() => Open<SoulUnitReset>() != null));
+		Assert.True(Press(Open<SoulUnitReset>(), "BtnBuy"));
+		Assert.True(Game.RunUntil(() => Open<SoulUnitReset>() == null));
+		Assert.False(used.transform.Find("_sprLockLayer").gameObject.activeSelf);
+		Assert.True(used._unitDefinition.lockDate < DateTime.UtcNow);
+		Assert.True(TapHero(used));
+		Assert.Contains("u_47", party._preset.PartyIDList);
+		Assert.True(used.GetComponent<tk2dUIToggleButton>().IsOn);
+		CloseAll();
+	}
+
+	[Fact]
+	public void Soul_a_cleared_floor_is_reopened_by_its_reset()
+	{
+		SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
+		SoulSelectView[] floors = soul.GetComponentsInChildren<SoulSelectView>();
+		Assert.True(floors[1].GetComponent<tk2dUIItem>().SimulateClick());
+		Assert.Equal("STAGE_SUBSCENARIO_SOUL_REGION_2", SoulSelectUI.stageID);
+		// A cleared floor offers its reset in place of the start.
+		Assert.False(Press(soul, "BtnPlay"));
+		Assert.True(Press(soul, "OnReset"));
+		Assert.True(Game.RunUntil(() => Open<SoulReset>() != null));
+		Assert.Equal("50", Text(Open<SoulReset>(), "txtPriceValue"));
+
+		Assert.True(Press(Open<SoulReset>(), "tk2dEvent_BtnOK"));
+		Assert.True(Game.RunUntil(() => Open<SoulReset>() == null));
+		Assert.Equal(1, PlayableSubscenario.GetValue(SoulSelectUI.chapterID)[1].ReopenCount);
+		Assert.True(soul.transform.Find("_btnStart").gameObject.activeSelf);
+		CloseAll();
+	}
 }
+

@@ -115,7 +115,7 @@ public class SocialTests
 			music.Value = 0f;
 			Assert.True(Tap(music.gameObject, "OnBGMVolumeSet"));
 			Assert.False(GlobalSettingData.Shared.UseBGM);
-			Assert.Null(AudioManager.Shared.GetBGM());
+			Assert.True(Game.RunUntil(() => !AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"), 60));
 
 			// The power saving switch of the detail tab.
 			Assert.True(Tap(settings.gameObject, "BtnDetailSettingTap"));
@@ -127,7 +127,9 @@ public class SocialTests
 			Assert.True(Tap(settings.gameObject, "Exit"));
 			Assert.True(Game.RunUntil(() => Top != PopupType.Setting, 60));
 			settings = OpenSettings();
+			EngineHost.Run(30);
 			Assert.Equal(0f, Field<tk2dUIScrollbar>(settings, "scrollBarBGM").Value);
+			Assert.False(AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"));
 			Assert.True(DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING").IsSelected);
 			Assert.True(Field<tk2dUIToggleButton>(DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING"), "btn_toggle").IsOn);
 
@@ -136,6 +138,7 @@ public class SocialTests
 			music.Value = 1f;
 			Assert.True(Tap(music.gameObject, "OnBGMVolumeSet"));
 			Assert.True(GlobalSettingData.Shared.UseBGM);
+			Assert.True(Game.RunUntil(() => AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"), 60));
 			Assert.True(Tap(settings.gameObject, "BtnDetailSettingTap"));
 			Assert.True(Tap(DetailRow(settings, "TEXT_OPTION_D_POWER_SAVING").gameObject, "BtnItem"));
 		}
@@ -146,6 +149,7 @@ public class SocialTests
 			PlayerPrefs.DeleteKey(DetailSettingUIManager.kSAVE_POWER);
 			AudioManager.Shared.BGMVolume = 1f;
 			GlobalSettingData.Shared.UseBGM = true;
+			EngineHost.Run(2);
 		}
 	}
 
@@ -275,6 +279,76 @@ public class SocialTests
 	static BakeryItem Oven(string id)
 	{
 		return UnityEngine.Object.FindObjectsOfType<BakeryItem>().Single(i => i.gameObject.activeInHierarchy && i.Data != null && i.Data.id == id);
+	}
+
+	// ---- Sound
+
+	[Fact]
+	public void Sound_the_lobby_plays_its_theme_and_the_music_switch_stops_and_restarts_it_with_its_sound()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Game.RunUntil(() => AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"), 60));
+			AudioContext theme = AudioManager.Shared.GetBGM();
+			Assert.Equal("SND_LOBBY_THEMA", theme.Definition.KeyName);
+			Assert.True(theme.AudioSource.isPlaying);
+			Assert.Equal("lobby_thema", theme.AudioSource.clip.name);
+
+			DetailSettingUIManager settings = OpenSettings();
+			Assert.True(Tap(settings.gameObject, "BtnBGMOn"));
+			Assert.True(Game.RunUntil(() => AudioManager.Shared.IsPlaying("SND_OPTION_MUSIC"), 10));
+			Assert.False(GlobalSettingData.Shared.UseBGM);
+			Assert.True(Game.RunUntil(() => !AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"), 60));
+			Assert.False(theme.AudioSource.isPlaying);
+
+			EngineHost.Run(2);
+			Assert.True(Tap(settings.gameObject, "BtnBGMOff"));
+			Assert.True(GlobalSettingData.Shared.UseBGM);
+			Assert.True(Game.RunUntil(() => AudioManager.Shared.IsPlaying("SND_LOBBY_THEMA"), 60));
+		}
+		finally
+		{
+			CloseAll();
+			GlobalSettingData.Shared.UseBGM = true;
+			EngineHost.Run(2);
+		}
+	}
+
+	// ---- Languages
+
+	[Fact]
+	public void Language_switched_in_the_settings_restarts_in_the_other_language_and_back()
+	{
+		Game.ToLobby();
+		try
+		{
+			ChangeLanguage("FRENCH");
+			Assert.Equal(TextLocalType.FR_FR, TextLocaleDefinition.CurrentType);
+			Assert.Equal("Langue", TextLocaleDefinition.GetCurrentLocaleText("TEXT_OPTION_SUBTITLE_LANGUAGE"));
+			ChangeLanguage("ENGLISH");
+			Assert.Equal(TextLocalType.EN_US, TextLocaleDefinition.CurrentType);
+			Assert.Equal("Language", TextLocaleDefinition.GetCurrentLocaleText("TEXT_OPTION_SUBTITLE_LANGUAGE"));
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
+	/// <summary>Picks the language's row in the settings' language list, presses change and confirms; the game restarts through its title to the lobby.</summary>
+	static void ChangeLanguage(string name)
+	{
+		DetailSettingUIManager settings = OpenSettings();
+		Assert.True(Tap(settings.gameObject, "BtnLanguage"));
+		DetailSettingItem row = settings.GetComponentsInChildren<DetailSettingItem>().Single(i => Field<tk2dTextMesh>(i, "txt_Language").text == name && Field<GameObject>(i, "go_Language").activeSelf);
+		Assert.True(Game.RunUntil(() => row.tb_Language.uiItem.SimulateClick(), 60));
+		Assert.True(Tap(settings.gameObject, "BtnChangeLanguage"));
+		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+		Tap(CoreServer.OpenMessageBox().BtnOk);
+		Assert.True(Game.RunUntil(() => Scenes.Current != "UI_Home", 300));
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
+		EngineHost.Run(30);
 	}
 
 	// ---- helpers
