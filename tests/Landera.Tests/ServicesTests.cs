@@ -19,6 +19,21 @@ public class ServicesTests
 
 	static GameObject Bar { get { return PlayerInfoBar.Shared.gameObject; } }
 
+	// ---- Notices
+
+	[Fact]
+	public void Login_notices_open_in_turn_and_the_boot_goes_on_to_the_lobby_when_the_player_closes_them()
+	{
+		Assert.Equal(new[] { "Maintenance", "Spring event" }, NoticeDefinition.NoticeList.Select(n => n.TxtTitle).ToArray());
+		Assert.Equal("http://cdn.example/notice/event.png", NoticeDefinition.NoticeList[1].ImageUrl);
+		string log = _game.BootLog;
+		int text = log.IndexOf("[host] pressed the back button on SimpleMessageScrollBoxPopup");
+		int image = log.IndexOf("[host] pressed ImageNoticeBox.tk2dEvent_Ok");
+		int lobby = log.IndexOf("[host] scene loaded: UI_Home");
+		Assert.True(text >= 0 && image > text && lobby > image, log);
+		Assert.False(RemoteDataLoader.Shared.HasNotice);
+	}
+
 	// ---- Profile
 
 	[Fact]
@@ -183,6 +198,51 @@ public class ServicesTests
 		Assert.True(Game.RunUntil(() => Top == PopupType.ConseqMaxLimitUI, 60));
 		Assert.True(Press(Popup<ConseqMaxLimitUI>().gameObject, "Expand"));
 		Assert.Equal(PopupType.IncreaseInventory, Top);
+	}
+
+	// ---- Event shop
+
+	[Fact]
+	public void Event_shop_of_the_running_event_sells_for_event_items_and_refuses_without_enough()
+	{
+		Game.ToLobby();
+		try
+		{
+			// The event asks for level 2: its button shows once the player reaches it.
+			Assert.False(PlayerInfoBar.Shared.eventItemShopBtn.activeSelf);
+			PlayerInfo.Shared.Level = 2;
+			Assert.True(Game.RunUntil(() => PlayerInfoBar.Shared.eventItemShopBtn.activeSelf, 30));
+			CloseAll();
+			Assert.True(Press(Bar, "BtnEventItemShop"));
+			Assert.Equal(PopupType.EventChoiceShopUI, Top);
+			EventChoiceShopUI shop = Popup<EventChoiceShopUI>();
+			Assert.Equal("Spring event shop", Field<tk2dTextMesh>(shop, "_txtTitle").text);
+			Assert.Equal("10", Field<tk2dTextMesh>(shop, "_txtEventItemsCnt").text);
+			EventChoiceShopItem[] rows = shop.GetComponentsInChildren<EventChoiceShopItem>();
+			Assert.Equal(new[] { "5000 gold", "100 jewels" }, rows.Select(r => Field<tk2dTextMesh>(r, "_txtTitle").text).ToArray());
+			Assert.Equal(new[] { "5", "50" }, rows.Select(r => Field<tk2dTextMesh>(r, "_txtPriceValue").text).ToArray());
+
+			Assert.True(Press(rows[1].gameObject, "tk2dEvent_OnClick"));
+			Assert.Equal(PopupType.EventShopConfirmUI, Top);
+			Assert.True(Press(Popup<EventShopConfirmUI>().gameObject, "OnClick_BtnOK"));
+			Assert.Equal("Not enough event items", MessageTitle());
+			PopupUIManager.Shared.ExitPopup();
+			EngineHost.Run(30);
+			Assert.Equal(10, PlayerInfo.Shared.EventItems);
+
+			Assert.True(Press(rows[0].gameObject, "tk2dEvent_OnClick"));
+			Assert.True(Press(Popup<EventShopConfirmUI>().gameObject, "OnClick_BtnOK"));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.EventItems == 5));
+			Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage));
+			Assert.Equal("Purchase complete", MessageTitle());
+			Assert.Equal("5", Field<tk2dTextMesh>(shop, "_txtEventItemsCnt").text);
+		}
+		finally
+		{
+			PlayerInfo.Shared.Level = 1;
+			CloseAll();
+			RefreshPlayerInfo();
+		}
 	}
 
 	// ---- Mail

@@ -61,7 +61,7 @@ public class StoryTests
 		EngineHost.Run(5);
 		Press(UnityEngine.Object.FindObjectsOfType<EpisodeSeasonSelectItem>().First(i => i.transform.parent.name == "content"), "OnStartBtnClick");
 		EngineHost.Run(5);
-		Assert.Equal("stage_1_1", StageSelectUIManager.stageID);
+		Assert.Equal("STAGE_FOREST_1", StageSelectUIManager.stageID);
 		Press(StageSelectUIManager.Shared, "BtnPlay");
 		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
 		Press(PartySelectUI.Shared, "BtnStart");
@@ -160,6 +160,12 @@ public class StoryTests
 		Assert.False(BattleSceneController.isPause);
 
 		// The floor is still too strong: the second offer is declined and the defeat reported.
+		LoseFloorToLobby();
+	}
+
+	/// <summary>The party falls on the floor: the continue declined, the defeat shown, back to the lobby.</summary>
+	static void LoseFloorToLobby()
+	{
 		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
 		Tap(UnityEngine.Object.FindObjectOfType<ContinueUI>().BtnCancel);
 		Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
@@ -191,6 +197,77 @@ public class StoryTests
 			Press(auto, "tk2dEvent_OnDeactiveAuto");
 		}
 		Assert.False(UserHelper.IsAutoMode);
+		QuitBattle();
+	}
+
+	[Fact]
+	public void Opening_cutscene_plays_at_the_first_start_and_is_recorded_by_the_server()
+	{
+		// The new player's first start (the boot) plays the opening in the title scene before the lobby.
+		Assert.Contains("set_playercutscene", _game.BootLog);
+		Assert.True(PlayerCutsceneData.Contains("SQ_00"));
+		Assert.Contains("not found : TUTO_GAME_START_1", _game.BootLog);
+	}
+
+	[Fact]
+	public void Floor_intro_cutscene_plays_before_the_fight_then_the_fight_runs()
+	{
+		List<string> seen = Seen;
+		// A player who has not fought the third floor yet.
+		Seen = seen.Where(id => id != "SQ_01").ToList();
+		try
+		{
+			StartDungeonFloor("stage_dungeon_1_3");
+			Assert.True(Game.RunUntil(() => Top == PopupType.SQ_01, 120), "no intro but " + Top);
+			Assert.True(BattleSceneController.isPause);
+			Assert.True(Game.RunUntil(() => PlayerCutsceneData.Contains("SQ_01") && !BattleSceneController.isPause, 600));
+			Assert.NotEqual(PopupType.SQ_01, Top);
+			Assert.True(Game.RunUntil(() => BattleWorldManager.Shared.CurrentRunState == BattleWorldManager.RunState.RUNNING, 600));
+		}
+		finally
+		{
+			Seen = seen.Union(new[] { "SQ_01" }).ToList();
+		}
+		LoseFloorToLobby();
+	}
+
+	[Fact]
+	public void Tutorial_battle_of_the_first_stage_teaches_the_blocks_step_by_step_and_is_recorded()
+	{
+		List<string> seen = Seen;
+		// A new player, who has not played the battle tutorial yet.
+		Seen = seen.Where(id => id != "TUTO_GAME_PLAY").ToList();
+		List<string> lines = new List<string>();
+		int taps = 0;
+		try
+		{
+			StartStageBattle();
+			// Each step opens a talk the player taps through, or waits for the blocks it spawned to be tapped.
+			for (int frame = 0; frame < 6000 && !PlayerCutsceneData.Contains("TUTO_GAME_PLAY"); frame++)
+			{
+				if (Top == PopupType.Dialogue)
+				{
+					lines.AddRange(TapThrough(PopupUIManager.Shared.PopupPool[PopupType.Dialogue].GetComponent<DialogueManager>()));
+					continue;
+				}
+				ActionBlock block = UnityEngine.Object.FindObjectsOfType<ActionBlock>()
+					.Where(b => b.CurrentBlockType == ActionBlockType.HERO_SKILL && b.CurrentMoveState == ActionBlock.MoveState.STOPPED && b.transform.position.x > -5000f)
+					.OrderBy(b => b.transform.position.x).FirstOrDefault();
+				if (block != null && frame % 15 == 0 && TutorialManager.Shared.OnAdvanceTime != null)
+				{
+					Tap(block);
+					taps++;
+				}
+				EngineHost.Frame();
+			}
+			Assert.True(PlayerCutsceneData.Contains("TUTO_GAME_PLAY"), "the tutorial did not end: " + lines.Count + " lines, " + taps + " taps, at " + (TutorialManager.Shared.OnAdvanceTime == null ? "-" : TutorialManager.Shared.OnAdvanceTime.Method.Name) + ", blocks " + string.Join(",", UnityEngine.Object.FindObjectsOfType<ActionBlock>().Select(b => b.CurrentBlockType + "/" + b.CurrentMoveState + "/" + b.transform.position.x)) + " state " + ActionBlockManager.Shared.CurrentBlockInvokeState);
+			Assert.Equal(Enumerable.Range(1, 7).Select(i => TextLocaleDefinition.GetCurrentLocaleText("TEXT_DIALOGUES_TUTO_GAME_PLAY_" + i)), lines);
+			Assert.Null(TutorialManager.Shared.OnAdvanceTime);
+		}
+		finally
+		{
+			Seen = seen;
+		}
 		QuitBattle();
 	}
 }
