@@ -237,8 +237,8 @@ public static class UDownload
 		}
 
 		job._item = job._items.Dequeue();
-		// A file kept from an earlier run is used as it is.
-		if (File.Exists(job._item._cachePath))
+		// A file kept from an earlier run is used as it is while it is the one the list names.
+		if (File.Exists(job._item._cachePath) && UDownloadList.IsCurrent(job._item))
 		{
 			UDownloadList.Record(job._item);
 			NextItem(index, job);

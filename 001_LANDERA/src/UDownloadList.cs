@@ -4,7 +4,8 @@ using System.IO;
 
 /// <summary>
 /// The patch file lists: a list (".mul") has one file a line, "path" or "path&lt;tab&gt;bundle",
-/// the path relative to the list's folder and the bundle a Bundle name (Unity when left out).
+/// the path relative to the list's folder and the bundle a Bundle name (Unity when left out),
+/// optionally followed by "&lt;tab&gt;crc", the CRC-32 (hex) of the file's bytes.
 /// Lists sit on the CDN under targetName, the platform's folder. _history holds every file
 /// downloaded or found in the cache, by path.
 /// </summary>
@@ -27,6 +28,7 @@ public static class UDownloadList
 		public string _path;
 		public Bundle _bundle;
 		public string _cachePath;
+		public string _crc;
 	}
 
 	public static Dictionary<string, Item> _history = new Dictionary<string, Item>();
@@ -65,9 +67,23 @@ public static class UDownloadList
 			if (fields.Length > 1 && System.Enum.IsDefined(typeof(Bundle), fields[1].Trim()))
 				item._bundle = (Bundle)System.Enum.Parse(typeof(Bundle), fields[1].Trim());
 			item._cachePath = Path.Combine(UDownload.TemporaryCachePath, item._path);
+			if (fields.Length > 2)
+				item._crc = fields[2].Trim().ToLower();
 			items.Add(item);
 		}
 		return items;
+	}
+
+	/// <summary>
+	/// A cached copy is the listed file when the list gives no CRC-32 or the copy's bytes have it.
+	/// </summary>
+	public static bool IsCurrent(Item item)
+	{
+		if (string.IsNullOrEmpty(item._crc))
+			return true;
+		UZip.CRC32 crc = new UZip.CRC32();
+		crc.Update(File.ReadAllBytes(item._cachePath));
+		return crc._crc.ToString("x8") == item._crc;
 	}
 
 	public static void Record(Item item)

@@ -1,6 +1,6 @@
 # Writes the blank placeholder bundles the patch lists name (CDN_Resources/BundleMap.txt and the Bundle job's
 # files) as the engine stand-in reads asset bundles: zip archives of named assets.
-import io, json, os, sys, zipfile
+import io, json, os, sys, zipfile, zlib
 root = sys.argv[1]
 def zipped(entries):
     buf = io.BytesIO()
@@ -26,7 +26,7 @@ for btype, named in bundles.items():
         bundle_map.setdefault(btype, {})[bname] = dict({"bundle.size": len(inner)}, **{f: len(d) for f, d in files.items()})
         with open(os.path.join(root, "CDN_Resources", bname + ".txt"), "wb") as out:
             out.write(zipped([(bname + ".bytes", inner)]))
-        bundle_list.append("CDN_Resources/%s.txt\tUnity" % bname)
+        bundle_list.append("CDN_Resources/%s.txt" % bname)
 # bundles written by hand as text (sections "--- <asset name>", as the engine stand-in reads them): listed as they are
 for btype, bname in [("Cutscene", "Cutscene_01")]:
     text = open(os.path.join(root, "CDN_Resources", bname + ".txt"), "rb").read()
@@ -35,8 +35,11 @@ for btype, bname in [("Cutscene", "Cutscene_01")]:
         head, _, body = part.partition(b"\n")
         sizes[head.decode().strip()] = len(body)
     bundle_map.setdefault(btype, {})[bname] = sizes
-    bundle_list.append("CDN_Resources/%s.txt\tUnity" % bname)
+    bundle_list.append("CDN_Resources/%s.txt" % bname)
 with open(os.path.join(root, "CDN_Resources", "BundleMap.txt"), "wb") as out:
     out.write(zipped([("BundleMap.txt", json.dumps(bundle_map, indent=1, sort_keys=True).encode())]))
-with open(os.path.join(root, "Bundle.mul"), "w") as out: out.write("\n".join(bundle_list) + "\n")
-with open(os.path.join(root, "BundleMap.mul"), "w") as out: out.write("CDN_Resources/BundleMap.txt\tUnity\n")
+# a list's line: the file, its bundle kind and the CRC-32 of its bytes (a cached copy of another CRC is fetched again)
+def listed(path):
+    return "%s\tUnity\t%08x" % (path, zlib.crc32(open(os.path.join(root, path), "rb").read()) & 0xffffffff)
+with open(os.path.join(root, "Bundle.mul"), "w") as out: out.write("\n".join(listed(p) for p in bundle_list) + "\n")
+with open(os.path.join(root, "BundleMap.mul"), "w") as out: out.write(listed("CDN_Resources/BundleMap.txt") + "\n")
