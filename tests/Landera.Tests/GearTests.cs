@@ -183,7 +183,7 @@ public class GearTests : System.IDisposable
 		EngineHost.Run(5);
 		Assert.Equal(PopupType.WeaponManageUI, PopupUIManager.Shared.GetTopActivePopupType());
 
-		WeaponUI_WeaponView spare = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_41");
+		WeaponUI_WeaponView spare = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_51");
 		Click(spare, "OnSelect");
 		Assert.True(spare.IsOn);
 		Click(forge, "tk2dEvent_Sell");
@@ -192,8 +192,8 @@ public class GearTests : System.IDisposable
 		Assert.Equal("100", sell.txtReward.text);
 		Click(sell, "tk2dEvent_Sell");
 
-		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownWeapons.All(w => w.keyname != "w_41"), 300));
-		Assert.DoesNotContain(Shown<WeaponUI_WeaponView>(forge), v => !v.IsIncrease && v.Def.keyname == "w_41");
+		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownWeapons.All(w => w.keyname != "w_51"), 300));
+		Assert.DoesNotContain(Shown<WeaponUI_WeaponView>(forge), v => !v.IsIncrease && v.Def.keyname == "w_51");
 	}
 
 	// ---- Rings
@@ -235,4 +235,20 @@ public class GearTests : System.IDisposable
 		Click(wardrobe, "OnClickLock");
 		Assert.True(Game.RunUntil(() => LocalDatabase.Shared.GetDefinition<OwnedCostumeDefinition>("c_1").SellLock, 300));
 	}
+	// ---- Collections
+
+	[Fact]
+	public void Dictionary_opens_the_detail_of_the_pressed_hero_with_the_hero_it_grades_up_to()
+	{
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_Dictionary");
+		CollectionUIManager collection = Opened<CollectionUIManager>(PopupType.CollectionUI);
+		CollectionUnitButton knight = Shown<CollectionUnitButton>(collection).Single(u => u.CharDefinition.keyname == "cha_knight");
+		Click(knight, "tk2dEvent_OpenDetail");
+		CollectionDetail detail = Opened<CollectionDetail>(PopupType.CollectionDetailUI);
+		Assert.Equal("Knight", Text(detail, "_unitName"));
+		// The knight's grade-up leads to the veteran knight.
+		Assert.Equal("Veteran Knight", Text(detail, "_nextUnitName"));
+	}
+
 }
