@@ -93,6 +93,8 @@ public class AttendanceEventManager
     /// </summary>
     public void Purge()
     {
+        // The list is cleared below, so the next button press or lobby must ask the server again.
+        _initAttendance = false;
         _alreadyAttended = true;
 
         _cumulated = 0;

@@ -53,6 +53,30 @@ public class StoryTests
 		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
 	}
 
+	/// <summary>From the lobby's stage button to the battle scene of the first stage: season, stage, party, start.</summary>
+	static void StartStageBattle()
+	{
+		Game.ToLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_StageSelect");
+		EngineHost.Run(5);
+		Press(UnityEngine.Object.FindObjectsOfType<EpisodeSeasonSelectItem>().First(i => i.transform.parent.name == "content"), "OnStartBtnClick");
+		EngineHost.Run(5);
+		Assert.Equal("stage_1_1", StageSelectUIManager.stageID);
+		Press(StageSelectUIManager.Shared, "BtnPlay");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
+		Press(PartySelectUI.Shared, "BtnStart");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+	}
+
+	/// <summary>The pause button, its quit button and the confirmation's OK: back to the lobby.</summary>
+	static void QuitBattle()
+	{
+		Tap(BattleUiManager.Shared.btnPause);
+		Tap(UnityEngine.Object.FindObjectOfType<BattlePauseUI>().btnQuit);
+		Tap(UnityEngine.Object.FindObjectOfType<SimpleMessageBoxPopup>().BtnOk);
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
+	}
+
 	static PopupType Top { get { return PopupUIManager.Shared.GetTopActivePopupType(); } }
 
 	/// <summary>The cutscenes the player has seen, as the client keeps them (to put them back after a test).</summary>
@@ -136,6 +160,12 @@ public class StoryTests
 		Assert.False(BattleSceneController.isPause);
 
 		// The floor is still too strong: the second offer is declined and the defeat reported.
+		LoseFloorToLobby();
+	}
+
+	/// <summary>The party falls on the floor: the continue declined, the defeat shown, back to the lobby.</summary>
+	static void LoseFloorToLobby()
+	{
 		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
 		Tap(UnityEngine.Object.FindObjectOfType<ContinueUI>().BtnCancel);
 		Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
@@ -144,5 +174,60 @@ public class StoryTests
 		Press(result, "BGClickEvent");
 		Press(result, "tk2dEvent_GoToLobby");
 		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
+	}
+
+	[Fact]
+	public void Auto_turned_on_in_a_cleared_stage_lets_the_heroes_use_their_skills_unpressed()
+	{
+		StartStageBattle();
+		AutoButton auto = UnityEngine.Object.FindObjectOfType<AutoButton>();
+		// The player's country group opens auto and the stage is cleared once: the button stays.
+		Assert.NotNull(auto);
+		int skills = 0;
+		ActionBlockManager.Shared.OnSkillActionInvoke += (a, b, c) => skills++;
+		try
+		{
+			Assert.True(Game.RunUntil(() => BattleWorldManager.Shared.CurrentRunState == BattleWorldManager.RunState.RUNNING, 600));
+			Press(auto, "tk2dEvent_OnActiveAuto");
+			Assert.True(UserHelper.IsAutoMode);
+			Assert.True(Game.RunUntil(() => skills > 0, 1500), "no skill is used " + ActionBlockManager.Shared.GetActiveBlockGroups().Count + " " + BattleWorldManager.Shared.CurrentRunState + " " + BattleController.Shared.CurrentState);
+		}
+		finally
+		{
+			Press(auto, "tk2dEvent_OnDeactiveAuto");
+		}
+		Assert.False(UserHelper.IsAutoMode);
+		QuitBattle();
+	}
+
+	[Fact]
+	public void Opening_cutscene_plays_at_the_first_start_and_is_recorded_by_the_server()
+	{
+		// The new player's first start (the boot) plays the opening in the title scene before the lobby.
+		Assert.Contains("set_playercutscene", _game.BootLog);
+		Assert.True(PlayerCutsceneData.Contains("SQ_00"));
+		Assert.Contains("not found : TUTO_GAME_START_1", _game.BootLog);
+	}
+
+	[Fact]
+	public void Floor_intro_cutscene_plays_before_the_fight_then_the_fight_runs()
+	{
+		List<string> seen = Seen;
+		// A player who has not fought the third floor yet.
+		Seen = seen.Where(id => id != "SQ_01").ToList();
+		try
+		{
+			StartDungeonFloor("stage_dungeon_1_3");
+			Assert.True(Game.RunUntil(() => Top == PopupType.SQ_01, 120), "no intro but " + Top);
+			Assert.True(BattleSceneController.isPause);
+			Assert.True(Game.RunUntil(() => PlayerCutsceneData.Contains("SQ_01") && !BattleSceneController.isPause, 600));
+			Assert.NotEqual(PopupType.SQ_01, Top);
+			Assert.True(Game.RunUntil(() => BattleWorldManager.Shared.CurrentRunState == BattleWorldManager.RunState.RUNNING, 600));
+		}
+		finally
+		{
+			Seen = seen.Union(new[] { "SQ_01" }).ToList();
+		}
+		LoseFloorToLobby();
 	}
 }
