@@ -255,6 +255,19 @@ public class ArenaTests
 		TWLobbyUIManager lobby = Open<TWLobbyUIManager>();
 		Assert.Equal("Guest", lobby.transform.Find("_txtMyName").GetComponent<DynamicText>().Text);
 		Assert.True(lobby.transform.Find("_goEnteranceLayer").gameObject.activeSelf);
+
+		// The practice room takes a room number only: typed letters are refused and cleared.
+		Assert.True(Press(lobby, "BtnPractice"));
+		Assert.True(Game.RunUntil(() => Open<TWRoomSelect>() != null));
+		TWRoomSelect room = Open<TWRoomSelect>();
+		Assert.True(room.transform.Find("textInput").GetComponent<tk2dUIItem>().SimulateClick());
+		EngineHost.Run(2);
+		Assert.True(EngineHost.TypeOnKeyboard("abc"));
+		EngineHost.Run(2);
+		Assert.Equal("abc", room.transform.Find("textInput").GetComponent<tk2dUITextInput>().Text);
+		Assert.True(Press(room, "Btn_Confirm"));
+		Assert.Equal("", room.transform.Find("textInput").GetComponent<tk2dUITextInput>().Text);
+		Assert.Equal(TWLobbyUIManager.MatchState.Lobby, lobby.CurrentMatchState);
 		CloseAll();
 	}
 
