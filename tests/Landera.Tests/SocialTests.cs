@@ -87,6 +87,32 @@ public class SocialTests
 		}
 	}
 
+	[Fact]
+	public void Friend_visit_shows_the_friends_village_and_heroes()
+	{
+		Game.ToLobby();
+		try
+		{
+			FriendUIManager friends = OpenFriends();
+			Assert.True(Game.RunUntil(() => Field<tk2dTextMesh>(Popup<InviteManager>(), "Mycode").text == "GUEST0001", 120));
+			FriendListItem ria = Assert.Single(Rows<FriendListItem>());
+			Assert.True(Tap(ria.gameObject, "tk2dEvent_ShowInfo"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.FriendLobby, 120));
+			FriendLobbyUIManager village = Popup<FriendLobbyUIManager>();
+			Assert.Equal("Ria", Field<DynamicText>(village, "txtNickName").Text);
+			Assert.Equal("LV7", Field<tk2dTextMesh>(village, "txtLevel").text);
+
+			Assert.True(Tap(village.gameObject, "tk2dEvent_Party"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.FriendParty, 120));
+			FriendPartyLayoutItem hero = Assert.Single(Rows<FriendPartyLayoutItem>());
+			Assert.Equal("f_ria_1", hero.UnitDefinition.key);
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
 	static FriendUIManager OpenFriends()
 	{
 		Assert.True(Tap(LobbyUIManager.Shared.gameObject, "tk2dEvent_Friend"));
