@@ -155,8 +155,14 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		EngineHost.HostMap["multi.example"] = "127.0.0.1:" + servers.BalancerPort;
 	}
 
+	/// <summary>A test that stopped midway leaves no match behind for the next one.</summary>
 	public void Dispose()
 	{
+		if (uLink.Network.status != uLink.NetworkStatus.Disconnected)
+		{
+			LANDERA.Multi.MultiManager.LeaveRoom();
+			Game.RunUntil(() => uLink.Network.status == uLink.NetworkStatus.Disconnected, 60);
+		}
 		EngineHost.HostMap["multi.example"] = _lobbyAddress ?? "127.0.0.1";
 	}
 
