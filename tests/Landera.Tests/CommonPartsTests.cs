@@ -147,9 +147,11 @@ public class CommonPartsTests : IDisposable
 	}
 
 	[Fact]
-	public void A_second_start_in_a_new_process_downloads_no_data_sheet_again()
+	public void A_second_start_in_a_new_process_downloads_no_data_sheet_again_and_only_a_changed_bundle()
 	{
-		// This process's boot has filled the app's data folder; the host starts as a new process.
+		// This process's boot has filled the app's data folder; the host starts as a new process. The kept
+		// bundle map is not the one the patch list names any more (another CRC-32): that one file is fetched again.
+		File.WriteAllText(Path.Combine(UDownload.TemporaryCachePath, "CDN_Resources", "BundleMap.txt"), "an older map");
 		ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" --frames 3000")
 		{
 			WorkingDirectory = AppContext.BaseDirectory, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
@@ -162,6 +164,8 @@ public class CommonPartsTests : IDisposable
 			Assert.True(host.ExitCode == 0, output + errors.Result);
 			Assert.Contains("sha1.json 200", output);
 			Assert.DoesNotContain(".data 200", output);
+			Assert.Contains("CDN_Resources/BundleMap.txt 200", output);
+			Assert.DoesNotContain("CDN_Resources/SKIN_unit.txt 200", output);
 		}
 	}
 
