@@ -351,6 +351,33 @@ public class ServicesTests
 	}
 
 	[Fact]
+	public void Event_attendance_after_a_return_to_the_title_asks_the_server_again_and_shows_the_whole_calendar()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Press(Bar, "BtnAttendanceEvent"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.AttendanceEventUI, 300));
+			CloseAll();
+
+			// A server error that sends the player back to the title: the login runs again, the notices are closed.
+			int loaded = Scenes.Loaded.Count;
+			ServerError.ExcuteHandler(ServerError.ErrorHandler.RETURN_TO_TITLE);
+			Assert.True(Game.RunUntil(() => { Program.CloseNotices(); return Scenes.Loaded.Count >= loaded + 4 && Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null; }, 3000));
+			EngineHost.Run(30);
+
+			Assert.True(Press(Bar, "BtnAttendanceEvent"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.AttendanceEventUI, 300));
+			Assert.Equal(7, AttendanceEventManager.Shared.OrderedDataList.Count);
+			Assert.Equal(7, Field<AttendanceEventItem[]>(Popup<AttendanceEventUI>(), "_items").Count(i => i != null));
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
+	[Fact]
 	public void New_and_returning_players_see_their_own_calendars_with_todays_mark_on_today_only()
 	{
 		Game.ToLobby();
