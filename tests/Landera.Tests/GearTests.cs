@@ -151,6 +151,20 @@ public class GearTests : System.IDisposable
 		Assert.EndsWith("/2", training.txtTrainingStep.text);
 	}
 
+	[Fact]
+	public void Hero_lock_locks_the_unlocked_veteran_knight_and_unlocks_a_locked_knight()
+	{
+		foreach (string key in new[] { "u_31", "u_11" })
+		{
+			UnitInfo detail = OpenHeroDetail(key);
+			bool before = PlayerInfo.Shared.ownUnits.First(u => u.key == key).sellLock;
+			Assert.Equal(before, detail.IsLock);
+			Click(detail, "tk2dEvent_Lock");
+			Assert.True(Game.RunUntil(() => detail.IsLock != before, 300), key);
+			Assert.Equal(!before, PlayerInfo.Shared.ownUnits.First(u => u.key == key).sellLock);
+		}
+	}
+
 	// ---- Weapons
 
 	[Fact]
@@ -183,7 +197,7 @@ public class GearTests : System.IDisposable
 		EngineHost.Run(5);
 		Assert.Equal(PopupType.WeaponManageUI, PopupUIManager.Shared.GetTopActivePopupType());
 
-		WeaponUI_WeaponView spare = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_41");
+		WeaponUI_WeaponView spare = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_51");
 		Click(spare, "OnSelect");
 		Assert.True(spare.IsOn);
 		Click(forge, "tk2dEvent_Sell");
@@ -192,8 +206,8 @@ public class GearTests : System.IDisposable
 		Assert.Equal("100", sell.txtReward.text);
 		Click(sell, "tk2dEvent_Sell");
 
-		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownWeapons.All(w => w.keyname != "w_41"), 300));
-		Assert.DoesNotContain(Shown<WeaponUI_WeaponView>(forge), v => !v.IsIncrease && v.Def.keyname == "w_41");
+		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownWeapons.All(w => w.keyname != "w_51"), 300));
+		Assert.DoesNotContain(Shown<WeaponUI_WeaponView>(forge), v => !v.IsIncrease && v.Def.keyname == "w_51");
 	}
 
 	// ---- Rings
@@ -235,4 +249,35 @@ public class GearTests : System.IDisposable
 		Click(wardrobe, "OnClickLock");
 		Assert.True(Game.RunUntil(() => LocalDatabase.Shared.GetDefinition<OwnedCostumeDefinition>("c_1").SellLock, 300));
 	}
+	// ---- Collections
+
+	[Fact]
+	public void Dictionary_opens_the_detail_of_the_pressed_hero_with_the_hero_it_grades_up_to()
+	{
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_Dictionary");
+		CollectionUIManager collection = Opened<CollectionUIManager>(PopupType.CollectionUI);
+		CollectionUnitButton knight = Shown<CollectionUnitButton>(collection).Single(u => u.CharDefinition.keyname == "cha_knight");
+		Click(knight, "tk2dEvent_OpenDetail");
+		CollectionDetail detail = Opened<CollectionDetail>(PopupType.CollectionDetailUI);
+		Assert.Equal("Knight", Text(detail, "_unitName"));
+		// The knight's grade-up leads to the veteran knight.
+		Assert.Equal("Veteran Knight", Text(detail, "_nextUnitName"));
+	}
+
+	[Fact]
+	public void Weapon_dictionary_opens_the_detail_of_the_pressed_weapon()
+	{
+		foreach (string key in new[] { "wpn_sword_01", "wpn_sword_02" })
+		{
+			AtLobby();
+			Click(LobbyUIManager.Shared, "tk2dEvent_WeaponDictionary");
+			WeaponCollectionUIManager collection = Opened<WeaponCollectionUIManager>(PopupType.WeaponCollectionUI);
+			WeaponCollectionButton sword = Shown<WeaponCollectionButton>(collection).Single(b => b.Definition.keyname == key);
+			Click(sword, "tk2dEvent_OpenDetail");
+			WeaponCollectionDetailUI detail = Opened<WeaponCollectionDetailUI>(PopupType.WeaponCollectionDetailUI);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(sword.Definition.name), Text(detail, "_txtWeaponName"));
+		}
+	}
+
 }
