@@ -237,17 +237,21 @@ public class ArenaTests
 		PvPWavesPartySelect teams = Open<PvPWavesPartySelect>();
 		EngineHost.Run(2);
 		StageHeroIconMgr[] joins = teams.GetComponentsInChildren<StageHeroIconMgr>();
+		PvPWavesUIItemUnitInfo[] heroes = teams.GetComponentsInChildren<PvPWavesUIItemUnitInfo>();
+		// A character already in a team (from the player's last visit) stays there.
 		HashSet<string> characters = new HashSet<string>();
-		int joined = 0;
-		foreach (PvPWavesUIItemUnitInfo hero in teams.GetComponentsInChildren<PvPWavesUIItemUnitInfo>())
+		foreach (PvPWavesUIItemUnitInfo hero in heroes)
+			if (hero._unitDefinition != null && hero.IsPreset) characters.Add(hero._unitDefinition.characterKey);
+		foreach (PvPWavesUIItemUnitInfo hero in heroes)
 		{
-			if (hero._unitDefinition == null || !characters.Add(hero._unitDefinition.characterKey)) continue;
-			// The player picks the hero, then the team it joins, three a team.
+			if (hero._unitDefinition == null || hero.IsPreset || !characters.Add(hero._unitDefinition.characterKey)) continue;
+			// The player picks the hero, then a team with room for it.
+			int team = 0;
+			while (teams._presetMgr.GetPartyIDListCountByTeamIdx(team) >= 3) team++;
 			Assert.True(TapHero(hero));
-			Assert.True(Press(joins[joined / 3], "OnBtnJoinClick"));
-			joined++;
+			Assert.True(Press(joins[team], "OnBtnJoinClick"));
 		}
-		Assert.Equal(9, joined);
+		Assert.Equal(9, characters.Count);
 		for (int team = 0; team < 3; team++) Assert.Equal(3, teams._presetMgr.GetPartyIDListCountByTeamIdx(team));
 
 		Assert.True(Press(teams, "BtnStart"));
