@@ -151,6 +151,20 @@ public class GearTests : System.IDisposable
 		Assert.EndsWith("/2", training.txtTrainingStep.text);
 	}
 
+	[Fact]
+	public void Hero_lock_locks_the_unlocked_veteran_knight_and_unlocks_a_locked_knight()
+	{
+		foreach (string key in new[] { "u_31", "u_11" })
+		{
+			UnitInfo detail = OpenHeroDetail(key);
+			bool before = PlayerInfo.Shared.ownUnits.First(u => u.key == key).sellLock;
+			Assert.Equal(before, detail.IsLock);
+			Click(detail, "tk2dEvent_Lock");
+			Assert.True(Game.RunUntil(() => detail.IsLock != before, 300), key);
+			Assert.Equal(!before, PlayerInfo.Shared.ownUnits.First(u => u.key == key).sellLock);
+		}
+	}
+
 	// ---- Weapons
 
 	[Fact]
@@ -249,6 +263,21 @@ public class GearTests : System.IDisposable
 		Assert.Equal("Knight", Text(detail, "_unitName"));
 		// The knight's grade-up leads to the veteran knight.
 		Assert.Equal("Veteran Knight", Text(detail, "_nextUnitName"));
+	}
+
+	[Fact]
+	public void Weapon_dictionary_opens_the_detail_of_the_pressed_weapon()
+	{
+		foreach (string key in new[] { "wpn_sword_01", "wpn_sword_02" })
+		{
+			AtLobby();
+			Click(LobbyUIManager.Shared, "tk2dEvent_WeaponDictionary");
+			WeaponCollectionUIManager collection = Opened<WeaponCollectionUIManager>(PopupType.WeaponCollectionUI);
+			WeaponCollectionButton sword = Shown<WeaponCollectionButton>(collection).Single(b => b.Definition.keyname == key);
+			Click(sword, "tk2dEvent_OpenDetail");
+			WeaponCollectionDetailUI detail = Opened<WeaponCollectionDetailUI>(PopupType.WeaponCollectionDetailUI);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(sword.Definition.name), Text(detail, "_txtWeaponName"));
+		}
 	}
 
 }
