@@ -1162,12 +1162,14 @@ public class UnitInfo : Popup
 			PopupUIManager.Shared.CreatePopup(PopupType.UnitSellUI, false).GetComponent<UnitSellUI>().SetPopup(this.unit.UnitDefinition, delegate
 			{
 				PlayerInfo.Shared.UpdateUnit();
+				this.Exit();
 			});
 			return;
 		}
 		PopupUIManager.Shared.CreatePopup(PopupType.UnitSellUI, false).GetComponent<UnitSellUI>().SetPopup(this.unit.UnitDefinition, delegate
 		{
 			PlayerInfo.Shared.UpdateUnit();
+			this.Exit();
 		});
 		ServerError.CreateErrorPopup(TextLocaleDefinition.GetCurrentLocaleText("TEXT_CONFIRM_SELL_HERO_LEGEND_TITLE"), TextLocaleDefinition.GetCurrentLocaleText("TEXT_CONFIRM_SELL_HERO_LEGEND"), TextLocaleDefinition.GetCurrentLocaleText("TEXT_BUTTON_CHECK_LONG"), TextLocaleDefinition.GetCurrentLocaleText("TEXT_BUTTON_CANCEL_LONG"), SimpleMessageBoxPopup.Style.CONFIRM, ServerError.ErrorHandler.None, ServerError.ErrorHandler.None, null);
 	}

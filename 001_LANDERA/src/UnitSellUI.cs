@@ -132,6 +132,8 @@ public class UnitSellUI : Popup {
 	private void HandleResponse(NetCommunicator.Response res)
 	{
 		// The popup closes whether or not the sale succeeded; local data changes only on success.
+		// Exit clears the success handler, so it is kept first.
+		VoidDelegate on_sell_success = OnSellSuccess;
 		Exit();
 
 		if(res.IsSucceed)
@@ -142,9 +144,9 @@ public class UnitSellUI : Popup {
 				LocalDatabase.Shared.RemoveDefinition<BattleUnitDefinition>(key);
 			}	
 
-			if (OnSellSuccess != null)
+			if (on_sell_success != null)
 			{
-				OnSellSuccess();
+				on_sell_success();
 			}
 
 			if (res.JsonHash.ContainsKey("sell_playerchar"))

@@ -165,6 +165,33 @@ public class GearTests : System.IDisposable
 		}
 	}
 
+	[Fact]
+	public void Hero_sell_asks_first_for_a_party_member_and_sells_a_picked_spare_hero_for_its_honor()
+	{
+		// A hero in the party is not sold at once: the in-party warning asks first.
+		string member = PlayerInfo.Shared.party.First(u => u != null).key;
+		UnitInfo detail = OpenHeroDetail(member);
+		Click(detail, "tk2dEvent_SellUnit");
+		UnitSellUI sell = Opened<UnitSellUI>(PopupType.UnitSellUI);
+		Click(sell, "tk2dEvent_Sell");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.CommonMessage, 60));
+		Assert.Equal("This hero is in your party. Sell anyway?", PopupUIManager.Shared.PopupPool[PopupType.CommonMessage].GetComponent<SimpleMessageBoxPopup>().MessageStr);
+		EngineHost.Run(30);
+		Assert.Contains(PlayerInfo.Shared.ownUnits, u => u.key == member);
+		Dispose();
+
+		// A grade 1 hero at level 1 in no party sells for the sheet's 10 honor, shown after the farewell scene.
+		string spare = new[] { "u_45", "u_44", "u_43", "u_42", "u_41" }.First(k => PlayerInfo.Shared.ownUnits.Any(u => u.key == k) && !PlayerInfo.Shared.CheckPartyMember(k) && !PlayerInfo.Shared.CheckPresetMember(k));
+		detail = OpenHeroDetail(spare);
+		Click(detail, "tk2dEvent_SellUnit");
+		sell = Opened<UnitSellUI>(PopupType.UnitSellUI);
+		Assert.Equal("10", sell.reward.text);
+		Click(sell, "tk2dEvent_Sell");
+		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.All(u => u.key != spare), 300), spare);
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.SingleReward, 300));
+		Assert.Contains("10", Shown<tk2dTextMesh>(PopupUIManager.Shared.PopupPool[PopupType.SingleReward]).Select(m => m.text));
+	}
+
 	// ---- Weapons
 
 	[Fact]
