@@ -52,7 +52,7 @@ public class BattleTests
 	static void StartStageBattle()
 	{
 		Game.ToLobby();
-		LobbyUIManager.Shared.tk2dEvent_StageSelect();
+		Press<LobbyUIManager>("tk2dEvent_StageSelect");
 		EngineHost.Run(5);
 		Press<EpisodeSeasonSelectItem>("OnStartBtnClick", i => i.transform.parent.name == "content");
 		EngineHost.Run(5);
@@ -85,7 +85,7 @@ public class BattleTests
 	public void Dungeon_floor_is_played_with_a_key_in_the_battle_scene_and_its_reward_shown()
 	{
 		Game.ToLobby();
-		LobbyUIManager.Shared.tk2dEvent_DungeonSelect();
+		Press<LobbyUIManager>("tk2dEvent_DungeonSelect");
 		Assert.True(Game.RunUntil(() => DungeonMeta.Shared != null, 60));
 		Press<DungeonView>("OnPlay");
 		EngineHost.Run(5);
@@ -106,7 +106,7 @@ public class BattleTests
 	public void Dungeon_floor_lost_offers_a_paid_continue_then_reports_the_defeat()
 	{
 		Game.ToLobby();
-		LobbyUIManager.Shared.tk2dEvent_DungeonSelect();
+		Press<LobbyUIManager>("tk2dEvent_DungeonSelect");
 		Assert.True(Game.RunUntil(() => DungeonMeta.Shared != null, 60));
 		Press<DungeonView>("OnPlay");
 		EngineHost.Run(5);
@@ -134,7 +134,7 @@ public class BattleTests
 	public void Secret_dungeon_floor_is_played_with_a_map_in_the_battle_scene_and_its_result_shown()
 	{
 		Game.ToLobby();
-		LobbyUIManager.Shared.tk2dEvent_SecretSelect();
+		Press<LobbyUIManager>("tk2dEvent_SecretSelect");
 		Assert.True(Game.RunUntil(() => SecretDungeonUI.Shared != null, 60));
 		Press<SecretDungeonView>("OnPlay");
 		EngineHost.Run(5);
@@ -155,7 +155,7 @@ public class BattleTests
 	public void Practice_heroes_strike_the_wooden_dummy_until_the_player_quits_to_the_lobby()
 	{
 		Game.ToLobby();
-		LobbyUIManager.Shared.gameObject.SendMessage("tk2dEvent_Practice_Temp");
+		Press<LobbyUIManager>("tk2dEvent_Practice_Temp");
 		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
 		Assert.Equal(PartySelectUI.UIType.PRACTICE, PartySelectUI.Shared._type);
 		Press<PartySelectUI>("BtnStart");
@@ -200,7 +200,7 @@ public class BattleTests
 	public void Floors_needing_more_keys_or_maps_than_held_offer_keys_or_say_so_instead_of_a_party()
 	{
 		Game.ToLobby();
-		LobbyUIManager.Shared.tk2dEvent_DungeonSelect();
+		Press<LobbyUIManager>("tk2dEvent_DungeonSelect");
 		Assert.True(Game.RunUntil(() => DungeonMeta.Shared != null, 60));
 		Press<DungeonView>("OnPlay");
 		EngineHost.Run(5);
@@ -215,7 +215,7 @@ public class BattleTests
 		Press<DungeonMeta>("Exit");
 		EngineHost.Run(5);
 
-		LobbyUIManager.Shared.tk2dEvent_SecretSelect();
+		Press<LobbyUIManager>("tk2dEvent_SecretSelect");
 		Assert.True(Game.RunUntil(() => SecretDungeonUI.Shared != null, 60));
 		Press<SecretDungeonView>("OnPlay");
 		EngineHost.Run(5);

@@ -416,7 +416,7 @@ public class LobbyQuestTests
 				Assert.NotEqual(PopupType.AttendanceManagerUI, Top);
 
 				// Checked once a day: the info bar's button shows the same calendar without asking again.
-				PlayerInfoBar.Shared.SendMessage("BtnAttendance");
+				Assert.True(Press(PlayerInfoBar.Shared.gameObject, "BtnAttendance"));
 				Assert.True(Game.RunUntil(() => Top == PopupType.AttendanceManagerUI, 300));
 				AssertCalendar(3);
 				Assert.Equal(1, checks);

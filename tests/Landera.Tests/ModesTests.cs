@@ -118,7 +118,7 @@ public class ModesTests
 			Assert.True(Game.RunUntil(() => RaidUI.Shared != null));
 
 			// A random partner: the game asks the lobby server for a game server; none is registered.
-			RaidUI.Shared.SendMessage("ButtonRandom");
+			Assert.True(Press(RaidUI.Shared, "ButtonRandom"));
 			Assert.True(Game.RunUntil(() => lobbyAnswer != null));
 			Assert.Equal(LANDERA.Multi.ENETWORK_ERROR_CODE.SERVER_IS_FULL, lobbyAnswer);
 			Assert.Equal(RaidUI.WaitingPhase.FindingFriend, RaidUI.Shared.CurrentPhase);
@@ -129,7 +129,7 @@ public class ModesTests
 			Assert.StartsWith("Helper_", RaidData.Get().visualNickname);
 			Assert.Equal(3, RaidData.Get().party.Count);
 
-			RaidUI.Shared.SendMessage("ButtonPlay");
+			Assert.True(Press(RaidUI.Shared, "ButtonPlay"));
 			Assert.True(Game.RunUntil(() => Scenes.Current == "Raid", 300));
 			// The raid begins with the player's party and the partner's.
 			Assert.True(Game.RunUntil(() => RaidController.Shared != null && RaidController.Shared.CurrentState == BattleController.State.RUNNING, 600));
