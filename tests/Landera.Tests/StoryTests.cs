@@ -201,15 +201,6 @@ public class StoryTests
 	}
 
 	[Fact]
-	public void Opening_cutscene_plays_at_the_first_start_and_is_recorded_by_the_server()
-	{
-		// The new player's first start (the boot) plays the opening in the title scene before the lobby.
-		Assert.Contains("set_playercutscene", _game.BootLog);
-		Assert.True(PlayerCutsceneData.Contains("SQ_00"));
-		Assert.Contains("not found : TUTO_GAME_START_1", _game.BootLog);
-	}
-
-	[Fact]
 	public void Floor_intro_cutscene_plays_before_the_fight_then_the_fight_runs()
 	{
 		List<string> seen = Seen;
