@@ -176,13 +176,13 @@ public class BattleTests
 	public void Stage_battle_skill_blocks_chain_up_to_three_of_a_hero_and_the_pause_menu_leaves_without_a_result()
 	{
 		StartStageBattle();
-		Func<ActionBlock[]> bar = () => UnityEngine.Object.FindObjectsOfType<ActionBlock>()
+		Func<ActionBlock[]> bar = () => ActionBlockManager.Shared.GetActiveBlocks()
 			.Where(b => b.CurrentBlockType == ActionBlockType.HERO_SKILL && b.CurrentMoveState == ActionBlock.MoveState.STOPPED)
 			.OrderBy(b => b.transform.position.x).ToArray();
 		Assert.True(Game.RunUntil(() => BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RUNNING && bar().Length >= 4, 900));
 
 		ActionBlock[] blocks = bar();
-		ActionBlock[] stopped = UnityEngine.Object.FindObjectsOfType<ActionBlock>()
+		ActionBlock[] stopped = ActionBlockManager.Shared.GetActiveBlocks()
 			.Where(b => b.CurrentMoveState == ActionBlock.MoveState.STOPPED).OrderBy(b => b.transform.position.x).ToArray();
 		int at = Array.IndexOf(stopped, blocks[0]), chain = 1;
 		while (chain < 3 && at + chain < stopped.Length && stopped[at + chain].CurrentBlockType == blocks[0].CurrentBlockType
