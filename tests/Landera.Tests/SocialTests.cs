@@ -479,7 +479,7 @@ public class SocialTests
 	}
 
 	/// <summary>Taps a sprite button as a finger would: the mouse pressed and let go over its collider.</summary>
-	static void Tap(Component button)
+	internal static void Tap(Component button)
 	{
 		BoxCollider box = button.GetComponent<BoxCollider>();
 		Camera camera = Camera.main;
