@@ -237,6 +237,31 @@ public class GearTests : System.IDisposable
 		Assert.DoesNotContain(Shown<WeaponUI_WeaponView>(forge), v => !v.IsIncrease && v.Def.keyname == "w_51");
 	}
 
+	[Fact]
+	public void Weapon_dismantle_leaves_out_a_locked_sword_and_breaks_two_picked_spares_down_to_iron()
+	{
+		WeaponManageUI forge = OpenForge();
+		Click(forge, "tk2dEvent_SetMode_Dismantle");
+
+		// A locked sword is not picked for dismantling.
+		WeaponUI_WeaponView locked = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_21");
+		Click(locked, "OnSelect");
+		Assert.False(locked.IsOn);
+
+		string[] spares = { "w_45", "w_46" };
+		foreach (string key in spares)
+			Click(Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == key), "OnSelect");
+		Click(forge, "tk2dEvent_Dismantle");
+		WeaponDismantleUI dismantle = Opened<WeaponDismantleUI>(PopupType.WeaponDismantle);
+		Click(dismantle, "tk2dEvent_OnConfirm");
+
+		// Two grade 1 swords give the sheet's 5 iron each, shown once the smith's scene signals.
+		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownWeapons.All(w => !spares.Contains(w.keyname)), 300));
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.MultiReward, 300));
+		Assert.Contains("Iron x10", PopupUIManager.Shared.PopupPool[PopupType.MultiReward].GetComponentsInChildren<tk2dTextMesh>().Select(m => m.text));
+		Assert.DoesNotContain(Shown<WeaponUI_WeaponView>(forge), v => !v.IsIncrease && spares.Contains(v.Def.keyname));
+	}
+
 	// ---- Rings
 
 	[Fact]
