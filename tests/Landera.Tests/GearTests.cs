@@ -192,6 +192,16 @@ public class GearTests : System.IDisposable
 		Assert.Contains("10", Shown<tk2dTextMesh>(PopupUIManager.Shared.PopupPool[PopupType.SingleReward]).Select(m => m.text));
 	}
 
+	[Fact]
+	public void Grade_up_of_a_knight_below_its_top_level_is_refused_as_not_ready_not_as_past_the_grade_limit()
+	{
+		UnitInfo detail = OpenHeroDetail("u_11");
+		Click(detail, "tk2dEvent_Upgrade");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.CommonMessage, 60));
+		Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_ERROR_UPGRADE_HERO_NOTREADY"), PopupUIManager.Shared.PopupPool[PopupType.CommonMessage].GetComponent<SimpleMessageBoxPopup>().MessageStr);
+		Assert.False(PopupUIManager.Shared.PopupPool.ContainsKey(PopupType.UnitUpgradeUI) && PopupUIManager.Shared.PopupPool[PopupType.UnitUpgradeUI] != null);
+	}
+
 	// ---- Weapons
 
 	[Fact]
