@@ -54,20 +54,6 @@ public class ArenaTests
 		return Open<T>();
 	}
 
-	/// <summary>The player taps the hero's skill block on the battle's bar, at the block's place on the screen.</summary>
-	static void Tap(Component block)
-	{
-		BoxCollider box = block.GetComponent<BoxCollider>();
-		Camera camera = Camera.main;
-		Vector3 local = block.transform.position + Vector3.Scale(box.center, block.transform.lossyScale) - camera.transform.position;
-		float halfHeight = camera.orthographicSize, halfWidth = halfHeight * camera.aspect;
-		Vector2 screen = new Vector2((local.x / halfWidth + 1f) * 0.5f * Screen.width, (local.y / halfHeight + 1f) * 0.5f * Screen.height);
-		EngineHost.Mouse(screen, true);
-		EngineHost.Frame();
-		EngineHost.Mouse(screen, false);
-		EngineHost.Frame();
-	}
-
 	/// <summary>The player fights: taps each skill block as it stops on the bar, until the condition holds.</summary>
 	static bool Fight(Func<bool> done, int frames)
 	{
@@ -77,7 +63,7 @@ public class ArenaTests
 			foreach (ActionBlock block in UnityEngine.Object.FindObjectsOfType<ActionBlock>())
 				if (block.CurrentBlockType == ActionBlockType.HERO_SKILL && block.CurrentMoveState == ActionBlock.MoveState.STOPPED && block.gameObject.activeInHierarchy)
 				{
-					Tap(block);
+					Game.Tap(block);
 					break;
 				}
 			return done();

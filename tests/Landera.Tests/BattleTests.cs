@@ -24,27 +24,13 @@ public class BattleTests
 		Assert.Fail("no " + typeof(T).Name + " item sends " + method);
 	}
 
-	/// <summary>Taps a battle button as a finger would: the mouse pressed and let go over its collider.</summary>
-	static void Tap(Component button)
-	{
-		BoxCollider box = button.GetComponent<BoxCollider>();
-		Camera camera = Camera.main;
-		Vector3 local = button.transform.position + Vector3.Scale(box.center, button.transform.lossyScale) - camera.transform.position;
-		float halfHeight = camera.orthographicSize, halfWidth = halfHeight * camera.aspect;
-		Vector2 screen = new Vector2((local.x / halfWidth + 1f) * 0.5f * Screen.width, (local.y / halfHeight + 1f) * 0.5f * Screen.height);
-		EngineHost.Mouse(screen, true);
-		EngineHost.Frame();
-		EngineHost.Mouse(screen, false);
-		EngineHost.Frame();
-	}
-
 	/// <summary>The pause button, its quit button and the confirmation's OK: back to the lobby.</summary>
 	static void QuitBattle()
 	{
-		Tap(BattleUiManager.Shared.btnPause);
+		Game.Tap(BattleUiManager.Shared.btnPause);
 		Assert.Equal(BattleController.State.PAUSE, BattleController.Shared.CurrentState);
-		Tap(UnityEngine.Object.FindObjectOfType<BattlePauseUI>().btnQuit);
-		Tap(UnityEngine.Object.FindObjectOfType<SimpleMessageBoxPopup>().BtnOk);
+		Game.Tap(UnityEngine.Object.FindObjectOfType<BattlePauseUI>().btnQuit);
+		Game.Tap(UnityEngine.Object.FindObjectOfType<SimpleMessageBoxPopup>().BtnOk);
 		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
 	}
 
@@ -121,7 +107,7 @@ public class BattleTests
 		var offer = UnityEngine.Object.FindObjectOfType<ContinueUI>();
 		Assert.Equal("10", offer.price.text);
 		Assert.NotEqual(BattleController.State.RESULT, BattleController.Shared.CurrentState);
-		Tap(offer.BtnCancel);
+		Game.Tap(offer.BtnCancel);
 
 		Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
 		Assert.False(BattleResultData.Get().isSucceed);
@@ -189,7 +175,7 @@ public class BattleTests
 			&& stopped[at + chain].SubtypeIndex == blocks[0].SubtypeIndex && stopped[at + chain].IsGray == blocks[0].IsGray) chain++;
 		var invoked = new System.Collections.Generic.List<int[]>();
 		ActionBlockManager.Shared.OnSkillActionInvoke += (type, hero, level) => invoked.Add(new[] { (int)type, hero, level });
-		Tap(blocks[0]);
+		Game.Tap(blocks[0]);
 		Assert.Equal(new[] { (int)SkillInvokeType.AB_HERO_SKILL, blocks[0].SubtypeIndex, chain }, Assert.Single(invoked));
 
 		QuitBattle();

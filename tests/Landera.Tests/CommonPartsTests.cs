@@ -47,20 +47,6 @@ public class CommonPartsTests : IDisposable
 		return PopupUIManager.Shared.PopupPool[type].GetComponent<T>();
 	}
 
-	/// <summary>Taps a touch button as a finger would: the mouse pressed and let go over its collider.</summary>
-	static void Tap(Component button)
-	{
-		BoxCollider box = button.GetComponent<BoxCollider>();
-		Camera camera = Camera.main;
-		Vector3 local = button.transform.position + Vector3.Scale(box.center, button.transform.lossyScale) - camera.transform.position;
-		float halfHeight = camera.orthographicSize, halfWidth = halfHeight * camera.aspect;
-		Vector2 screen = new Vector2((local.x / halfWidth + 1f) * 0.5f * Screen.width, (local.y / halfHeight + 1f) * 0.5f * Screen.height);
-		EngineHost.Mouse(screen, true);
-		EngineHost.Frame();
-		EngineHost.Mouse(screen, false);
-		EngineHost.Frame();
-	}
-
 	[Fact]
 	public void Coupon_code_is_typed_on_the_keyboard_and_the_message_box_ok_is_tapped()
 	{
@@ -87,7 +73,7 @@ public class CommonPartsTests : IDisposable
 			SimpleMessageBoxPopup box = PopupUIManager.Shared.PopupPool[PopupType.CommonMessage].GetComponent<SimpleMessageBoxPopup>();
 			Assert.Equal("Coupon used", box.TitleStr);
 			Assert.DoesNotContain(TextLocaleDefinition.NO_DATA_TEXT, box.GetComponentsInChildren<tk2dTextMesh>().Select(t => t.text));
-			Tap(box.BtnSingleOk);
+			Game.Tap(box.BtnSingleOk);
 			Assert.True(Game.RunUntil(() => Top != PopupType.CommonMessage, 60));
 		}
 		finally

@@ -158,7 +158,7 @@ public class ManageTests : System.IDisposable
 
 		// Two heroes of three: the editor asks before it saves.
 		Press(editor, "BtnConfirm");
-		SocialTests.Tap(Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).BtnOk);
+		Game.Tap(Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).BtnOk);
 		Assert.True(Game.RunUntil(() => !teamA.PresetDef.IsChangePreset, 300));
 		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() != PopupType.PresetEditorUI, 60));
 	}

@@ -269,7 +269,7 @@ public class SocialTests
 			Assert.True(Tap(confirm.gameObject, "BtnImmediate"));
 			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
 			Assert.Equal("Not enough jewels", CoreServer.OpenMessageBox().TitleStr);
-			Tap(CoreServer.OpenMessageBox().BtnCancel);
+			Game.Tap(CoreServer.OpenMessageBox().BtnCancel);
 			Assert.True(Tap(confirm.gameObject, "Exit"));
 			Assert.Equal("OVEN_1", PlayerInfo.Shared.BakingID);
 
@@ -441,7 +441,7 @@ public class SocialTests
 		Assert.True(Game.RunUntil(() => row.tb_Language.uiItem.SimulateClick(), 60));
 		Assert.True(Tap(settings.gameObject, "BtnChangeLanguage"));
 		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
-		Tap(CoreServer.OpenMessageBox().BtnOk);
+		Game.Tap(CoreServer.OpenMessageBox().BtnOk);
 		Assert.True(Game.RunUntil(() => Scenes.Current != "UI_Home", 300));
 		// The login's notices are closed as the player closes them at every start.
 		Assert.True(Game.RunUntil(() => { Program.CloseNotices(); return Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null; }, 3000));
@@ -474,21 +474,8 @@ public class SocialTests
 	static void ConfirmMessage()
 	{
 		SimpleMessageBoxPopup box = CoreServer.OpenMessageBox();
-		Tap(box.BtnSingleOk.gameObject.activeInHierarchy ? box.BtnSingleOk : box.BtnOk);
+		Game.Tap(box.BtnSingleOk.gameObject.activeInHierarchy ? box.BtnSingleOk : box.BtnOk);
 		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() == null, 60));
 	}
 
-	/// <summary>Taps a sprite button as a finger would: the mouse pressed and let go over its collider.</summary>
-	internal static void Tap(Component button)
-	{
-		BoxCollider box = button.GetComponent<BoxCollider>();
-		Camera camera = Camera.main;
-		Vector3 local = button.transform.position + Vector3.Scale(box.center, button.transform.lossyScale) - camera.transform.position;
-		float halfHeight = camera.orthographicSize, halfWidth = halfHeight * camera.aspect;
-		Vector2 screen = new Vector2((local.x / halfWidth + 1f) * 0.5f * Screen.width, (local.y / halfHeight + 1f) * 0.5f * Screen.height);
-		EngineHost.Mouse(screen, true);
-		EngineHost.Frame();
-		EngineHost.Mouse(screen, false);
-		EngineHost.Frame();
-	}
 }

@@ -24,20 +24,6 @@ public class StoryTests
 		Assert.Fail("no item of " + root.name + " sends " + method);
 	}
 
-	/// <summary>Taps a battle button as a finger would: the mouse pressed and let go over its collider.</summary>
-	static void Tap(Component button)
-	{
-		BoxCollider box = button.GetComponent<BoxCollider>();
-		Camera camera = Camera.main;
-		Vector3 local = button.transform.position + Vector3.Scale(box.center, button.transform.lossyScale) - camera.transform.position;
-		float halfHeight = camera.orthographicSize, halfWidth = halfHeight * camera.aspect;
-		Vector2 screen = new Vector2((local.x / halfWidth + 1f) * 0.5f * Screen.width, (local.y / halfHeight + 1f) * 0.5f * Screen.height);
-		EngineHost.Mouse(screen, true);
-		EngineHost.Frame();
-		EngineHost.Mouse(screen, false);
-		EngineHost.Frame();
-	}
-
 	/// <summary>From the lobby's dungeon button to the battle scene of the floor, with the party as it stands.</summary>
 	static void StartDungeonFloor(string stageID)
 	{
@@ -71,9 +57,9 @@ public class StoryTests
 	/// <summary>The pause button, its quit button and the confirmation's OK: back to the lobby.</summary>
 	static void QuitBattle()
 	{
-		Tap(BattleUiManager.Shared.btnPause);
-		Tap(UnityEngine.Object.FindObjectOfType<BattlePauseUI>().btnQuit);
-		Tap(UnityEngine.Object.FindObjectOfType<SimpleMessageBoxPopup>().BtnOk);
+		Game.Tap(BattleUiManager.Shared.btnPause);
+		Game.Tap(UnityEngine.Object.FindObjectOfType<BattlePauseUI>().btnQuit);
+		Game.Tap(UnityEngine.Object.FindObjectOfType<SimpleMessageBoxPopup>().BtnOk);
 		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
 	}
 
@@ -143,7 +129,7 @@ public class StoryTests
 			Press(offer, "btn_buy");
 			Assert.True(Game.RunUntil(() => Top == PopupType.ShopConfirmBattleUI, 60));
 			ShopConfirmUI shop = PopupUIManager.Shared.PopupPool[PopupType.ShopConfirmBattleUI].GetComponent<ShopConfirmUI>();
-			Tap(shop.BtnCancel);
+			Game.Tap(shop.BtnCancel);
 			Assert.True(Game.RunUntil(() => Top == PopupType.ContinueUI, 60));
 		}
 		finally
@@ -154,7 +140,7 @@ public class StoryTests
 		// With the jewels in hand, OK buys the continue: the server takes the price and the heroes rise.
 		EngineHost.Run(2);
 		Assert.False(offer.BtnBuy.activeSelf);
-		Tap(offer.BtnOk);
+		Game.Tap(offer.BtnOk);
 		Assert.True(Game.RunUntil(() => BattleContext.Shared.LiveHeroCount == 3, 120));
 		Assert.Equal(jewels - 10, PlayerInfo.Shared.Jewels);
 		Assert.False(BattleSceneController.isPause);
@@ -167,7 +153,7 @@ public class StoryTests
 	static void LoseFloorToLobby()
 	{
 		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
-		Tap(UnityEngine.Object.FindObjectOfType<ContinueUI>().BtnCancel);
+		Game.Tap(UnityEngine.Object.FindObjectOfType<ContinueUI>().BtnCancel);
 		Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
 		Assert.False(BattleResultData.Get().isSucceed);
 		DungeonResultUIManager result = UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>();
@@ -246,7 +232,7 @@ public class StoryTests
 					.OrderBy(b => b.transform.position.x).FirstOrDefault();
 				if (block != null && frame % 15 == 0 && TutorialManager.Shared.OnAdvanceTime != null)
 				{
-					Tap(block);
+					Game.Tap(block);
 					taps++;
 				}
 				EngineHost.Frame();
