@@ -9,6 +9,8 @@
 //   POST .../log               a crash or log report (the LogNCrash collector): taken, one line printed
 // One placeholder rule: a string value "$request.<param>" in an answer file is replaced by that parameter of
 // the request, as the request sent it (a number stays a number), so an answer names what the player picked.
+// One memory: data/actions/<action>/after=<earlier>.json is the answer once this server has answered <earlier>
+// for the same player (the request's "playerid"), so an answer follows what the player did before (a win).
 // Usage: GameServer --port 18080 [--data DIR]
 using System;
 using System.Collections.Generic;
@@ -30,6 +32,7 @@ public class GameServer
 	readonly string _data;
 	readonly JsonObject _cipher;
 	readonly WebApplication _app;
+	readonly HashSet<string> _answered = new HashSet<string>();
 
 	/// <summary>Kestrel on 127.0.0.1 only; it answers whatever host name the request names.</summary>
 	public GameServer(int port, string dataDir)
@@ -192,6 +195,7 @@ public class GameServer
 				answer["status"] = "success";
 				foreach (KeyValuePair<string, JsonNode> f in fields) answer[f.Key] = f.Value == null ? null : f.Value.DeepClone();
 				seen.Add(name);
+				lock (_answered) _answered.Add(Player(action["params"] as JsonObject) + "|" + name);
 			}
 			answers.Add(answer);
 		}
@@ -201,11 +205,23 @@ public class GameServer
 	}
 
 	/// <summary>
-	/// The answer file of the action: data/actions/&lt;action&gt;/&lt;param&gt;=&lt;value&gt;.json when the request names that
-	/// parameter value (an answer about one thing, such as one mail), else &lt;action&gt;.json.
+	/// The answer file of the action: data/actions/&lt;action&gt;/after=&lt;earlier&gt;.json once the player's &lt;earlier&gt;
+	/// action was answered, else &lt;action&gt;/&lt;param&gt;=&lt;value&gt;.json when the request names that parameter value
+	/// (an answer about one thing, such as one mail), else &lt;action&gt;.json.
 	/// </summary>
 	JsonObject LoadAnswer(string action, JsonObject parameters)
 	{
+		string dirOfAction = Path.Combine(_data, "actions", action);
+		if (Directory.Exists(dirOfAction))
+		{
+			foreach (string file in Directory.GetFiles(dirOfAction, "after=*.json").OrderBy(f => f, StringComparer.Ordinal))
+			{
+				string earlier = Path.GetFileNameWithoutExtension(file).Substring(6);
+				bool done;
+				lock (_answered) done = _answered.Contains(Player(parameters) + "|" + earlier);
+				if (done) return Fill(JsonNode.Parse(File.ReadAllText(file)), parameters).AsObject();
+			}
+		}
 		if (parameters != null)
 		{
 			foreach (KeyValuePair<string, JsonNode> p in parameters)
@@ -221,6 +237,11 @@ public class GameServer
 			if (File.Exists(file)) return Fill(JsonNode.Parse(File.ReadAllText(file)), parameters).AsObject();
 		}
 		return null;
+	}
+
+	static string Player(JsonObject parameters)
+	{
+		return parameters != null && parameters["playerid"] is JsonValue id ? id.ToString() : "";
 	}
 
 	/// <summary>The placeholder rule: "$request.&lt;param&gt;" takes the request's value of that parameter.</summary>
