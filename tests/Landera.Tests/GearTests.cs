@@ -202,6 +202,56 @@ public class GearTests : System.IDisposable
 		Assert.False(PopupUIManager.Shared.PopupPool.ContainsKey(PopupType.UnitUpgradeUI) && PopupUIManager.Shared.PopupPool[PopupType.UnitUpgradeUI] != null);
 	}
 
+	[Fact]
+	public void Grade_up_turns_the_picked_knight_and_recruit_into_veteran_knights_for_their_honor_once_the_player_has_it()
+	{
+		long honor = PlayerInfo.Shared.Honor;
+		try
+		{
+			// Both heroes are at their top level: their tiles carry the grade-up label.
+			AtLobby();
+			Click(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
+			PartyManageUIManager party = Opened<PartyManageUIManager>(PopupType.Party);
+			foreach (string key in new[] { "u_61", "u_62" })
+				Assert.True(Shown<PartyLayoutItem>(party).Single(i => i.UnitDefinition != null && i.UnitDefinition.key == key).IsUpgradable, key);
+
+			// A grade 1 hero costs the sheet's 100 honor: with 99 the confirm stays covered.
+			PlayerInfo.Shared.Honor = 99;
+			UnitInfo detail = OpenHeroDetail("u_61");
+			Click(detail, "tk2dEvent_Upgrade");
+			UnitUpgradeUI upgrade = Opened<UnitUpgradeUI>(PopupType.UnitUpgradeUI);
+			Assert.Equal("100", upgrade.cost.text);
+			Assert.True(upgrade.btnBlock.activeSelf);
+			Dispose();
+
+			// With 200 honor the knight, then the recruit, grade up; the knight's next hero is known, the recruit's is not.
+			PlayerInfo.Shared.Honor = 200;
+			foreach (string key in new[] { "u_61", "u_62" })
+			{
+				detail = OpenHeroDetail(key);
+				Click(detail, "tk2dEvent_Upgrade");
+				upgrade = Opened<UnitUpgradeUI>(PopupType.UnitUpgradeUI);
+				Assert.False(upgrade.btnBlock.activeSelf);
+				Assert.Equal(key == "u_61" ? "Veteran Knight" : "???", upgrade.upgradeUnitName.text);
+				Click(upgrade, "tk2dEvent_Confirm");
+
+				// The promotion scene plays in the lobby, then the result names the hero it became.
+				UnitUpgradeConfirmUI result = Opened<UnitUpgradeConfirmUI>(PopupType.UnitUpgradeConfirmUI);
+				Assert.Equal("Veteran Knight has graded up!", result.desc.text);
+				Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 120));
+				Click(result, "Exit");
+				Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == key).characterKey == "cha_knight_3", 300), key);
+				Assert.Equal(key == "u_61" ? 100 : 0, PlayerInfo.Shared.Honor);
+				Assert.Equal("Veteran Knight", Text(detail, "txtUnitName"));
+				Dispose();
+			}
+		}
+		finally
+		{
+			PlayerInfo.Shared.Honor = honor;
+		}
+	}
+
 	// ---- Weapons
 
 	[Fact]
