@@ -203,6 +203,9 @@ public static class Scenes
 		Type[] parts;
 		if (!CameraParts.TryGetValue(name, out parts)) return;
 		if (Array.IndexOf(parts, typeof(MovingCamera)) >= 0) camera.transform.position = new Vector3(0f, 0f, -5000f);
+		// The lobby's popups stand 2000 apart from z -2000 on, behind the camera, and its front popups 3000 past the near
+		// plane: the lobby's camera sees from far behind it, so a tap's ray (from the near plane) reaches them all, front ones first.
+		if (name == "UI_Home") camera.GetComponent<Camera>().nearClipPlane = -20000f;
 		foreach (Type part in parts) camera.AddComponent(part);
 	}
 }

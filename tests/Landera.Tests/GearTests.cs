@@ -81,7 +81,11 @@ public class GearTests : System.IDisposable
 	{
 		AtLobby();
 		Click(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
-		return Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+		WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+		// The forge keeps the tab and mode it was left in: the player turns it to the weapons in detail.
+		Click(forge, "tk2dEvent_Weapon");
+		Click(forge, "tk2dEvent_SetMode_Detail");
+		return forge;
 	}
 
 	// ---- Party and presets
@@ -320,6 +324,55 @@ public class GearTests : System.IDisposable
 		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.MultiReward, 300));
 		Assert.Contains("Iron x10", PopupUIManager.Shared.PopupPool[PopupType.MultiReward].GetComponentsInChildren<tk2dTextMesh>().Select(m => m.text));
 		Assert.DoesNotContain(Shown<WeaponUI_WeaponView>(forge), v => !v.IsIncrease && spares.Contains(v.Def.keyname));
+	}
+
+	[Fact]
+	public void Option_convert_rolls_the_picked_slot_of_two_swords_after_the_tapped_ok_and_is_refused_for_too_little_gold()
+	{
+		long gold = PlayerInfo.Shared.Golds;
+		try
+		{
+			// One sword rolls its first slot to +4 attack, another its second to +6, past the option's top value of 5:
+			// a great success.
+			foreach (var pick in new[] { new { Weapon = "w_61", Slot = 1, Value = 4, Gold = 900L }, new { Weapon = "w_62", Slot = 2, Value = 6, Gold = 800L } })
+			{
+				WeaponManageUI forge = OpenForge();
+				WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == pick.Weapon);
+				Click(sword, "OnSelect");
+				Click(sword, "OnRemodel");
+				RemodelUI remodel = Opened<RemodelUI>(PopupType.RemodelUI);
+				Transform slot = remodel.transform.Find("_remodelInfo" + pick.Slot);
+				Click(slot.GetComponent<RemodelUIView>(), "OnRemodel");
+				Game.Tap(Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).BtnOk);
+
+				// The smith works the sword, then the result names the option rolled.
+				ConfirmWithPortrait result = Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
+				Assert.Equal("Attack +" + pick.Value, Text(result, "_result"));
+				OwnedWeaponDefinition rolled = PlayerInfo.Shared.ownWeapons.First(w => w.keyname == pick.Weapon);
+				Assert.Equal(pick.Value, (float)(pick.Slot == 1 ? rolled.Slot1Value : rolled.Slot2Value));
+				Assert.Equal(pick.Gold, PlayerInfo.Shared.Golds);
+				Click(result, "tk2dEvent_Confirm");
+				// Back on the convert screen, the slot shows its new option.
+				Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.RemodelUI, 60));
+				Assert.Equal("Attack +" + pick.Value, slot.Find("_desc").GetComponent<MovingText>().Text);
+				Dispose();
+			}
+
+			// A convert costs 100 gold: with 99 the game refuses before it asks.
+			PlayerInfo.Shared.Golds = 99;
+			WeaponManageUI forge2 = OpenForge();
+			WeaponUI_WeaponView spare = Shown<WeaponUI_WeaponView>(forge2).First(v => !v.IsIncrease && v.Def.keyname == "w_61");
+			Click(spare, "OnSelect");
+			Click(spare, "OnRemodel");
+			RemodelUI remodel2 = Opened<RemodelUI>(PopupType.RemodelUI);
+			Click(remodel2.transform.Find("_remodelInfo3").GetComponent<RemodelUIView>(), "OnRemodel");
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOGOLD_DESC"), Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).MessageStr);
+			Assert.Equal("", PlayerInfo.Shared.ownWeapons.First(w => w.keyname == "w_61").Slot3ID);
+		}
+		finally
+		{
+			PlayerInfo.Shared.Golds = gold;
+		}
 	}
 
 	// ---- Rings
