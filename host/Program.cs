@@ -132,7 +132,43 @@ public static class Program
 			PressGuestLogin();
 			CloseNotices();
 		}
+		// The offers running open by themselves at the first lobby entry: the player closes each.
+		for (; frame < frames && !CloseOffers(); ++frame)
+			EngineHost.Frame();
 		return frame;
+	}
+
+	static readonly HashSet<Popup> _closedOffers = new HashSet<Popup>();
+	static bool _promotionClosed;
+
+	/// <summary>
+	/// The offers the info bar opens by itself once a session when the lobby's opening popups are done
+	/// (the package offer, the mine sale, the promotion shop): the player presses each one's close item.
+	/// Tells whether the lobby has settled: each running offer (its info bar button shown) opened and none left open.
+	/// </summary>
+	public static bool CloseOffers()
+	{
+		bool open = false;
+		foreach (Popup offer in UnityEngine.Object.FindObjectsOfType<Popup>())
+		{
+			if (!(offer is PackageCashPopup || offer is MineSaleEventUI || offer is PromotionShopUI)) continue;
+			open = true;
+			if (_closedOffers.Contains(offer)) continue;
+			foreach (tk2dUIItem item in offer.GetComponentsInChildren<tk2dUIItem>())
+			{
+				if (item.SendMessageOnClickMethodName == "PlayCloseAnimation" && item.SimulateClick())
+				{
+					_closedOffers.Add(offer);
+					_promotionClosed |= offer is PromotionShopUI;
+					Console.WriteLine("[host] pressed {0}.{1}", offer.GetType().Name, item.SendMessageOnClickMethodName);
+				}
+			}
+		}
+		PlayerInfoBar bar = PlayerInfoBar.Shared;
+		if (open || LobbyUIManager.Shared == null || !LobbyUIManager.Shared.IsTutorialFinished || bar == null) return false;
+		return (!bar.packageItem.activeSelf || PackageCashItemHistory.OpenedOnce || PackageCashItemHistory.OpenedCustomOnce)
+			&& (!bar.mineSaleEventBtn.activeSelf || MineSaleEventUI.OpenedOnce)
+			&& (!bar.promotionShopBtn.activeSelf || _promotionClosed);
 	}
 
 	/// <summary>

@@ -1,0 +1,165 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+using static LobbyTests;
+
+/// <summary>
+/// The offers of the player info bar (the package offer, the mine sale, the promotion shop), each running
+/// in the server's data: they open by themselves once at the first lobby entry (the host's boot closes
+/// them as the player does), then the player opens each from its info bar button, sees the store's price
+/// and buys it as an in-app purchase, which the billing stand-in answers unpaid.
+/// </summary>
+[Collection("game")]
+public class OfferTests
+{
+	readonly Game _game;
+
+	public OfferTests(Game game) { _game = game; }
+
+	static GameObject Bar { get { return PlayerInfoBar.Shared.gameObject; } }
+
+	[Fact]
+	public void Running_offers_open_by_themselves_once_at_the_first_lobby_entry_and_the_player_closes_them()
+	{
+		string log = _game.BootLog;
+		int lobby = log.IndexOf("[host] scene loaded: UI_Home");
+		Assert.True(lobby >= 0, log);
+		foreach (string offer in new[] { "PackageCashPopup", "MineSaleEventUI", "PromotionShopUI" })
+			Assert.True(log.IndexOf("[host] pressed " + offer + ".PlayCloseAnimation") > lobby, offer);
+
+		Game.ToLobby();
+		EngineHost.Run(5);
+		Assert.Null(Popup<PackageCashPopup>());
+		Assert.Null(Popup<MineSaleEventUI>());
+		Assert.Null(Popup<PromotionShopUI>());
+		Assert.True(PlayerInfoBar.Shared.packageItem.activeSelf);
+		Assert.True(PlayerInfoBar.Shared.mineSaleEventBtn.activeSelf);
+		Assert.True(PlayerInfoBar.Shared.promotionShopBtn.activeSelf);
+	}
+
+	[Fact]
+	public void Starter_package_from_its_button_shows_the_store_price_and_its_purchase_answers_unpaid()
+	{
+		Game.ToLobby();
+		StoreLists("a_starter_pack1", "4.99", "4990000");
+		try
+		{
+			Assert.True(Press(Bar, "BtnPackageItem"));
+			Assert.Equal(PopupType.STARTER_PACK1, Top);
+			PackageCashPopup offer = Popup<PackageCashPopup>();
+			EngineHost.Run(1);
+			// 60% off: the original price is the sale price over 0.4 (12.475 in single precision, shown 12.47).
+			Assert.Equal("USD 4.99", Field<tk2dTextMesh[]>(offer, "txtPriceSale")[0].text);
+			Assert.Equal("USD 12.47", Field<tk2dTextMesh>(offer, "txtPriceOrg").text);
+			Assert.Matches(new Regex(@"^\d\d:\d\d:\d\d$"), Field<tk2dTextMesh>(offer, "txtRemainTime").text);
+
+			BuyUnpaid(offer.gameObject, "a_starter_pack1");
+			Assert.Same(offer, Popup<PackageCashPopup>());
+
+			Assert.True(Press(offer.gameObject, "PlayCloseAnimation"));
+			Assert.True(Game.RunUntil(() => Popup<PackageCashPopup>() == null, 120));
+		}
+		finally
+		{
+			HSPPayment.TestProducts.Clear();
+			CloseAll();
+		}
+	}
+
+	[Fact]
+	public void Mine_sale_from_its_button_shows_the_store_price_and_its_purchase_answers_unpaid()
+	{
+		Game.ToLobby();
+		StoreLists("a_ore_sale", "1.99", "1990000");
+		try
+		{
+			Assert.True(Press(Bar, "BtnMineSaleEvent"));
+			Assert.Equal(PopupType.MineSaleEventUI, Top);
+			MineSaleEventUI sale = Popup<MineSaleEventUI>();
+			EngineHost.Run(1);
+			// 50% off.
+			Assert.Equal("USD 1.99", Field<tk2dTextMesh[]>(sale, "txtPriceSale")[0].text);
+			Assert.Equal("USD 3.98", Field<tk2dTextMesh>(sale, "txtPriceOrg").text);
+			Assert.Matches(new Regex(@"^\d\d:\d\d:\d\d$"), Field<tk2dTextMesh>(sale, "txtRemainTime").text);
+
+			BuyUnpaid(sale.gameObject, "a_ore_sale");
+			Assert.Same(sale, Popup<MineSaleEventUI>());
+			Assert.NotNull(MineSaleEventData.EnabledEvent);
+
+			Assert.True(Press(sale.gameObject, "PlayCloseAnimation"));
+			Assert.True(Game.RunUntil(() => Popup<MineSaleEventUI>() == null, 120));
+		}
+		finally
+		{
+			HSPPayment.TestProducts.Clear();
+			CloseAll();
+		}
+	}
+
+	[Fact]
+	public void Promotion_shop_from_its_button_lists_the_servers_products_and_their_purchase_answers_unpaid()
+	{
+		Game.ToLobby();
+		StoreLists("a_promo_gold", "0.99", "990000");
+		try
+		{
+			Assert.True(Press(Bar, "BtnPromotionShop"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.PromotionShopUI, 300));
+			PromotionShopUI shop = Popup<PromotionShopUI>();
+			Assert.Equal("Spring promotion", Field<tk2dTextMesh>(shop, "_txtTitle").text);
+			Assert.False(Field<GameObject>(shop, "_sprLock").activeSelf);
+			PromotionShopItem[] rows = shop.GetComponentsInChildren<PromotionShopItem>();
+			Assert.Equal(new[] { "Gold chest", "Jewel chest" }, rows.Select(r => Field<tk2dTextMesh>(r, "txtName").text).ToArray());
+			Assert.Equal(new[] { "Gold x50000" }, Lines(rows[0]));
+			Assert.Equal(new[] { "Jewels x300", "Hearts x30" }, Lines(rows[1]));
+			Assert.Equal("USD 0.99", Field<tk2dTextMesh>(rows[0], "txtPrice").text);
+
+			BuyUnpaid(rows[0].gameObject, "a_promo_gold");
+			Assert.Equal(0, PromotionShopManager.Shared.CurrentPurchaseCnt);
+			Assert.False(Field<GameObject>(shop, "_sprLock").activeSelf);
+
+			Assert.True(Press(shop.gameObject, "PlayCloseAnimation"));
+			Assert.True(Game.RunUntil(() => Popup<PromotionShopUI>() == null, 120));
+		}
+		finally
+		{
+			HSPPayment.TestProducts.Clear();
+			CloseAll();
+		}
+	}
+
+	/// <summary>
+	/// The store lists the product at that price in dollars; the shop, opened and closed, asks the store
+	/// for the prices of the game's products, as the game does.
+	/// </summary>
+	static void StoreLists(string product, string price, string micros)
+	{
+		HSPPayment.TestProducts.Add(new GoogleProductInfo { mProductId = product, mType = "inapp", mPrice = price, mPriceAmountMicro = micros, mCurrencyCode = "USD" });
+		Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Shop"));
+		Assert.True(Game.RunUntil(() => Googlepriceinfo.GetProductInfoByItemid(product) != null, 60));
+		CloseAll();
+	}
+
+	/// <summary>Presses the buy item: the store is asked for the product and answers unpaid; nothing is handed over.</summary>
+	static void BuyUnpaid(GameObject view, string product)
+	{
+		long jewels = PlayerInfo.Shared.Jewels, golds = PlayerInfo.Shared.Golds;
+		int calls = SdkCalls.Log.Count;
+		Assert.True(Press(view, "OnPurchaseBtnClick"));
+		Assert.Contains("HSPPayment.Purchase(" + product + ")", SdkCalls.Log.Skip(calls));
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 60));
+		EngineHost.Run(30);
+		Assert.DoesNotContain(SdkCalls.Log.Skip(calls), c => c.StartsWith("HSPItemDelivery"));
+		Assert.Equal(jewels, PlayerInfo.Shared.Jewels);
+		Assert.Equal(golds, PlayerInfo.Shared.Golds);
+	}
+
+	/// <summary>The contents lines shown on a promotion product.</summary>
+	static string[] Lines(PromotionShopItem row)
+	{
+		return Field<PromotionShopItemInfo[]>(row, "itemInfos").Where(i => i.gameObject.activeSelf)
+			.Select(i => Field<tk2dTextMesh>(i, "_txtDescription").text).ToArray();
+	}
+}
