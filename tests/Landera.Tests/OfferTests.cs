@@ -130,6 +130,30 @@ public class OfferTests
 		}
 	}
 
+	[Fact]
+	public void A_product_locked_by_a_purchase_awaiting_delivery_is_not_bought_again_and_its_restore_finds_nothing()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Press(Bar, "BtnPromotionShop"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.PromotionShopUI, 300));
+			PromotionShopItem jewel = Popup<PromotionShopUI>().GetComponentsInChildren<PromotionShopItem>()[1];
+			int calls = SdkCalls.Log.Count;
+			Assert.True(Press(jewel.gameObject, "OnPurchaseBtnClick"));
+			Assert.Equal("Purchase Locked", MessageTitle());
+			Assert.DoesNotContain(SdkCalls.Log.Skip(calls), c => c.StartsWith("HSPPayment.Purchase"));
+
+			Game.Tap(MessageBox().BtnSingleOk);
+			Assert.Contains("HSPItemDelivery.RequestItemDelivery()", SdkCalls.Log.Skip(calls));
+			Assert.True(Game.RunUntil(() => MessageTitle() == "Restore Failed", 60));
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
 	/// <summary>
 	/// The store lists the product at that price in dollars; the shop, opened and closed, asks the store
 	/// for the prices of the game's products, as the game does.
@@ -154,6 +178,17 @@ public class OfferTests
 		Assert.DoesNotContain(SdkCalls.Log.Skip(calls), c => c.StartsWith("HSPItemDelivery"));
 		Assert.Equal(jewels, PlayerInfo.Shared.Jewels);
 		Assert.Equal(golds, PlayerInfo.Shared.Golds);
+	}
+
+	static SimpleMessageBoxPopup MessageBox()
+	{
+		return UnityEngine.Object.FindObjectsOfType<SimpleMessageBoxPopup>().LastOrDefault(p => p.gameObject.activeInHierarchy);
+	}
+
+	static string MessageTitle()
+	{
+		SimpleMessageBoxPopup box = MessageBox();
+		return box == null ? null : Field<tk2dTextMesh>(box, "_txtTitle").text;
 	}
 
 	/// <summary>The contents lines shown on a promotion product.</summary>
