@@ -82,13 +82,43 @@ public class ArenaTests
 		return view.transform.Find(path).GetComponent<tk2dTextMesh>().text;
 	}
 
-	[Fact]
-	public void PvP_the_player_picks_the_second_opponent_and_beats_it()
+	/// <summary>
+	/// The game's actions go to a server of this job's own (the same data) until disposed: one that has
+	/// answered no fight yet, whatever fights the other tests had the shared server answer before.
+	/// </summary>
+	sealed class OwnServer : IDisposable
 	{
+		readonly GameServer _server;
+		readonly string _shared;
+
+		public OwnServer()
+		{
+			int port = MultiTests.FreePort();
+			_server = new GameServer(port, System.IO.Path.Combine(AppContext.BaseDirectory, "data"));
+			_server.Start();
+			_shared = EngineHost.HostMap["game.example"];
+			EngineHost.HostMap["game.example"] = "127.0.0.1:" + port;
+		}
+
+		public void Dispose()
+		{
+			EngineHost.HostMap["game.example"] = _shared;
+			_server.Stop();
+		}
+	}
+
+	[Fact]
+	public void PvP_the_player_beats_the_second_opponent_rises_to_silver_and_the_rating_and_round_move()
+	{
+		using OwnServer server = new OwnServer();
 		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
 		Assert.True(Press(entrance, "Btn_PvP"));
 		Assert.True(Game.RunUntil(() => Open<PvPMeta>() != null));
 		PvPMeta arena = Open<PvPMeta>();
+		EngineHost.Run(2);
+		// The first round, the rating 5 short of bronze's top.
+		Assert.Equal("195/200", Text(arena, "myInfo/_remain"));
+		Assert.Equal("Round 1", Text(arena, "_txtRound"));
 		Match(arena);
 
 		// A tap on the second opponent picks it and turns the first off.
@@ -106,12 +136,27 @@ public class ArenaTests
 		PVPResult result = Open<PVPResult>();
 		Assert.False(BattleResultReadyScene.isFailed);
 		Assert.True(PvPResultData.Get().IsWin);
-		Assert.Equal(110, PvPResultData.Get().CurrentRating);
-		Assert.True(Game.RunUntil(() => Text(result, "rating") == "+10", 300));
+		Assert.Equal(205, PvPResultData.Get().CurrentRating);
 
-		Assert.True(Game.RunUntil(() => Press(result, "OnNext"), 300));
+		// The rating crosses bronze's top: the league rise shows over the result, which comes back once it is closed.
+		Assert.True(Game.RunUntil(() => Open<PvPLeagueRisePopup>() != null, 300));
+		PvPLeagueRisePopup rise = Open<PvPLeagueRisePopup>();
+		Assert.Equal("Bronze", Text(rise, "_before"));
+		Assert.Equal("Silver", Text(rise, "_after"));
+		Assert.Equal("+10", Text(result, "rating"));
+		Assert.True(Press(rise, "Exit"));
+		Assert.True(Game.RunUntil(() => result.gameObject.activeInHierarchy, 30));
+		Assert.True(Press(result, "OnNext"));
+
+		// Back at the PvP screen, the server's standing after the win: silver, 5 of its 300, one win, the second round.
 		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
 		Assert.True(Game.RunUntil(() => Open<PvPMeta>() != null));
+		arena = Open<PvPMeta>();
+		EngineHost.Run(2);
+		Assert.Equal("5/300", Text(arena, "myInfo/_remain"));
+		Assert.Equal("Silver", Text(arena, "myInfo/_league/_name"));
+		Assert.Equal("1 win(s)", Text(arena, "myInfo/_totalWin"));
+		Assert.Equal("Round 2", Text(arena, "_txtRound"));
 		CloseAll();
 	}
 

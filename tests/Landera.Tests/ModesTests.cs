@@ -75,7 +75,7 @@ public class ModesTests
 		PvPWin10 end = Open<PvPWin10>();
 		Assert.True(BattleResultReadyScene.isFailed);
 		Assert.False(PvPResultData.Get().IsWin);
-		Assert.Equal(95, PvPResultData.Get().CurrentRating);
+		Assert.Equal(190, PvPResultData.Get().CurrentRating);
 		Assert.Equal("-5", end.transform.Find("score").GetComponent<tk2dTextMesh>().text);
 		Assert.Equal("BRONZE", end.transform.Find("leagueText").GetComponent<tk2dTextMesh>().text);
 
