@@ -154,6 +154,72 @@ public class OfferTests
 		}
 	}
 
+	[Fact]
+	public void Special_box_from_the_shop_opens_after_its_scene_and_shows_the_gold_that_came_out()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Shop"));
+			Assert.True(Game.RunUntil(() => SpecialTile() != null, 300));
+			Assert.True(Press(SpecialTile().gameObject, "tk2dEvent_BuyItem"));
+			Assert.Equal(PopupType.ShopConfirm, Top);
+			Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
+			Assert.True(Game.RunUntil(() => Popup<ItemGachaGetConfirmUI>() != null, 300));
+			ItemGachaGetConfirmUI box = Popup<ItemGachaGetConfirmUI>();
+			Assert.Equal("Gold 5000", Field<tk2dTextMesh>(box, "_name").text);
+			Assert.Equal(40, PlayerInfo.Shared.Jewels);
+			Assert.Equal(6000, PlayerInfo.Shared.Golds);
+			Assert.Equal("10", Field<tk2dTextMesh>(box, "_gemPrice").text);
+
+			// Again: the box opens once more in its scene and the same result screen shows it.
+			Assert.True(Press(box.gameObject, "tk2dEvent_buyAgain"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.SQ_WEAPON_GACHA_01, 300));
+			Assert.True(Game.RunUntil(() => Top == PopupType.ItemGachaGetConfirmUI, 300));
+			Assert.Same(box, Popup<ItemGachaGetConfirmUI>());
+			Assert.Equal("Gold 5000", Field<tk2dTextMesh>(box, "_name").text);
+
+			Assert.True(Press(box.gameObject, "Exit"));
+			EngineHost.Run(5);
+			Assert.Null(Popup<ItemGachaGetConfirmUI>());
+			Assert.Equal(PopupType.Shop, Top);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	[Fact]
+	public void Special_box_is_refused_without_the_jewels()
+	{
+		Game.ToLobby();
+		try
+		{
+			PlayerInfo.Shared.Jewels = 5;
+			Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Shop"));
+			Assert.True(Game.RunUntil(() => SpecialTile() != null, 300));
+			Assert.True(Press(SpecialTile().gameObject, "tk2dEvent_BuyItem"));
+			Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOJEWEL_NAME"), MessageTitle());
+			EngineHost.Run(60);
+			Assert.Null(Popup<ItemGachaGetConfirmUI>());
+			Assert.Equal(5, PlayerInfo.Shared.Jewels);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshPlayerInfo();
+		}
+	}
+
+	static ShopItem SpecialTile()
+	{
+		return UnityEngine.Object.FindObjectsOfType<ShopItem>().FirstOrDefault(
+			i => i.gameObject.activeInHierarchy && i.IsSucceedInit && Field<ShopCategoryGoods>(i, "_data").Keyname == "SPECIAL_GOLD_BOX");
+	}
+
 	/// <summary>
 	/// The store lists the product at that price in dollars; the shop, opened and closed, asks the store
 	/// for the prices of the game's products, as the game does.
