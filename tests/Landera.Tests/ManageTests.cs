@@ -163,6 +163,130 @@ public class ManageTests : System.IDisposable
 		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() != PopupType.PresetEditorUI, 60));
 	}
 
+	/// <summary>Taps the text box under the screen, types the text on the keyboard it opens and presses done.</summary>
+	static void TypeIn(Component screen, string text)
+	{
+		tk2dUITextInput box = screen.GetComponentInChildren<tk2dUITextInput>();
+		Assert.True(Game.RunUntil(() => box.selectionBtn.SimulateClick(), 60));
+		EngineHost.Run(1);
+		Assert.True(EngineHost.TypeOnKeyboard(text));
+		EngineHost.Run(3);
+	}
+
+	/// <summary>Taps the open message box's OK (or its single OK) and waits for it to close.</summary>
+	static void ConfirmMessage()
+	{
+		SimpleMessageBoxPopup box = CoreServer.OpenMessageBox();
+		Assert.NotNull(box);
+		Game.Tap(box.BtnSingleOk.gameObject.activeInHierarchy ? box.BtnSingleOk : box.BtnOk);
+		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() == null, 60));
+	}
+
+	[Fact]
+	public void Preset_editor_creates_a_named_party_by_its_typed_name_refuses_a_taken_name_and_deletes_it()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
+		Opened<PartyManageUIManager>(PopupType.Party);
+		Press(PopupUIManager.Shared.PopupPool[PopupType.Party].GetComponent<PartyManageUIManager>(), "OnOpenPreset");
+		PresetEditorUI editor = Opened<PresetEditorUI>(PopupType.PresetEditorUI);
+
+		Press(Shown<PresetEditorPresetItem>(editor).Single(p => p.PresetDef == null), "BtnPlus");
+		PresetNameUI naming = Opened<PresetNameUI>(PopupType.PresetNameUI);
+		// Nothing typed: no confirm button to press.
+		Assert.False(GearTests.Press(naming, "Btn_Confirm"));
+
+		// A name a party already has is refused before anything is sent.
+		TypeIn(naming, "Team A");
+		Press(naming, "Btn_Confirm");
+		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+		Assert.Equal("A team with this name already exists.", CoreServer.OpenMessageBox().MessageStr);
+		ConfirmMessage();
+
+		TypeIn(naming, "Raid Team");
+		Press(naming, "Btn_Confirm");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.PresetEditorUI && tk2dUIManager.Instance.InputEnabled, 300));
+		Assert.Equal(new[] { "Team A", "Raid Team" }, PlayerInfo.Shared.namedPreset.Select(p => p.Name).ToArray());
+		PresetEditorPresetItem raid = Shown<PresetEditorPresetItem>(editor).Single(p => p.PresetDef != null && p.PresetDef.Name == "Raid Team");
+
+		// The new party is the one picked: a hero pressed joins it.
+		Press(Shown<PresetEditorUnitItem>(editor).First(u => u.UnitDef != null && u.UnitDef.key == "u_11"), "BtnSelect");
+		Assert.Contains("u_11", raid.PresetDef.PartyIDList);
+
+		Press(raid, "BtnX");
+		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+		ConfirmMessage();
+		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.namedPreset.Count == 1, 300));
+		Assert.Equal("Team A", PlayerInfo.Shared.namedPreset[0].Name);
+		Assert.DoesNotContain(Shown<PresetEditorPresetItem>(editor), p => p.PresetDef != null && p.PresetDef.Name == "Raid Team");
+	}
+
+	static string Body(UnitDiscussionItem post)
+	{
+		return post.GetComponentsInChildren<DynamicText>(true).First(t => t.name == "_txtBody").Text;
+	}
+
+	static UnitDiscussionItem Post(Component board, string body)
+	{
+		return Shown<UnitDiscussionItem>(board).Single(i => Body(i) == body);
+	}
+
+	[Fact]
+	public void Hero_board_shows_the_heros_posts_refuses_an_empty_post_and_takes_a_typed_one_a_like_and_a_delete()
+	{
+		int level = PlayerInfo.Shared.Level;
+		try
+		{
+			UnitInfo detail = OpenHeroDetail("u_31");
+			Press(detail, "tk2dEvent_Discussion");
+			UnitDiscussionUI board = Opened<UnitDiscussionUI>(PopupType.UnitDiscussionUI);
+			// The veteran knight's posts: the best one pinned on top, then the latest.
+			Assert.True(Game.RunUntil(() => Shown<UnitDiscussionItem>(board).Length == 3, 120));
+			UnitDiscussionItem[] posts = Shown<UnitDiscussionItem>(board);
+			Assert.Equal(new[] { "Best tank for the desert.", "Train him before the grade-up.", "Best tank for the desert." }, posts.Select(Body).ToArray());
+			Assert.Equal(new[] { true, false, false }, posts.Select(i => i.transform.Find("_sprBest").gameObject.activeSelf).ToArray());
+
+			// Level 1: the board is read, not written.
+			TypeIn(board, "Strong shield.");
+			Press(board, "tk2dEvent_Confirm");
+			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+			Assert.Equal("Level too low", CoreServer.OpenMessageBox().TitleStr);
+			ConfirmMessage();
+
+			PlayerInfo.Shared.Level = 7;
+			TypeIn(board, "");
+			Press(board, "tk2dEvent_Confirm");
+			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+			Assert.Equal("Nothing to post", CoreServer.OpenMessageBox().TitleStr);
+			ConfirmMessage();
+
+			TypeIn(board, "Strong shield.");
+			Press(board, "tk2dEvent_Confirm");
+			Assert.True(Game.RunUntil(() => Shown<UnitDiscussionItem>(board).Length == 4, 120));
+			UnitDiscussionItem mine = Post(board, "Strong shield.");
+			Assert.Equal("LV7", Text(mine, "_txtLevel"));
+			Assert.Equal("", board.GetComponentInChildren<tk2dUITextInput>().Text);
+
+			// Another player's post takes one like; a second is refused.
+			UnitDiscussionItem ria = Post(board, "Train him before the grade-up.");
+			Press(ria, "tk2dEvent_Like");
+			Assert.Equal("4", Text(ria, "_txtDDabongCnt"));
+			Press(ria, "tk2dEvent_Like");
+			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+			Assert.Equal("Already liked", CoreServer.OpenMessageBox().TitleStr);
+			ConfirmMessage();
+
+			// The player's own post is deleted by its delete button.
+			Press(mine, "tk2dEvent_Delete");
+			Assert.True(Game.RunUntil(() => Shown<UnitDiscussionItem>(board).Length == 3, 120));
+			Assert.DoesNotContain(Shown<UnitDiscussionItem>(board), i => Body(i) == "Strong shield.");
+		}
+		finally
+		{
+			PlayerInfo.Shared.Level = level;
+		}
+	}
+
 	[Fact]
 	public void WeaponManage_lists_the_heroes_and_their_weapons()
 	{
