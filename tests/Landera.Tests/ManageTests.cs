@@ -502,8 +502,8 @@ public class ManageTests : System.IDisposable
 		CostumeManageUI wardrobe = Opened<CostumeManageUI>(PopupType.CostumeManageUI);
 
 		CostumeInfo[] costumes = Shown<CostumeInfo>(wardrobe);
-		Assert.Equal(new[] { "c_1" }, costumes.Select(c => c.Definition.ID).ToArray());
-		Press(costumes[0], "OnClick");
+		Assert.Equal(PlayerInfo.Shared.ownCostumes.Select(c => c.ID).OrderBy(k => k).ToArray(), costumes.Select(c => c.Definition.ID).OrderBy(k => k).ToArray());
+		Press(costumes.Single(c => c.Definition.ID == "c_1"), "OnClick");
 
 		// Only the heroes the costume fits are offered: the knights, not the veteran knight.
 		CostumeWearableCharItem[] heroes = Shown<CostumeWearableCharItem>(wardrobe).Where(h => h.Definition != null).ToArray();
@@ -514,6 +514,94 @@ public class ManageTests : System.IDisposable
 
 		Assert.True(Game.RunUntil(() => knight.IsWearing, 300));
 		Assert.Equal("c_1", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_1").costumeKey);
+	}
+
+	[Fact]
+	public void Costume_sell_offers_the_unworn_costumes_skips_a_locked_one_and_sells_the_picked_one_for_its_price()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_CostumeManage");
+		CostumeManageUI wardrobe = Opened<CostumeManageUI>(PopupType.CostumeManageUI);
+		Press(wardrobe, "tk2dEvent_SetMode_Sell");
+		EngineHost.Run(2);
+
+		// A costume a hero wears is not offered.
+		CostumeInfo[] offered = Shown<CostumeInfo>(wardrobe);
+		Assert.DoesNotContain(offered, c => PlayerInfo.Shared.ownUnits.Any(u => u.costumeKey == c.Definition.ID));
+		CostumeInfo cloak = offered.Single(c => c.Definition.ID == "c_2"), locked = offered.Single(c => c.Definition.ID == "c_3");
+
+		// The locked cloak is not taken; the other one adds its price.
+		Press(locked, "OnClick");
+		Assert.Equal("0", Text(wardrobe, "_txtSellAmount"));
+		Press(cloak, "OnClick");
+		Assert.Equal("300", Text(wardrobe, "_txtSellAmount"));
+
+		Press(wardrobe, "tk2dEvent_Sell");
+		ConfirmMessage();
+		SingleRewardPopup reward = Opened<SingleRewardPopup>(PopupType.SingleReward);
+		Assert.Equal("300", Text(reward, "_lowerText"));
+		Assert.DoesNotContain(PlayerInfo.Shared.ownCostumes, c => c.ID == "c_2");
+		Assert.Contains(PlayerInfo.Shared.ownCostumes, c => c.ID == "c_3");
+	}
+
+	static T Property<T>(object owner, string name)
+	{
+		return (T)owner.GetType().GetProperty(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
+	}
+
+	[Fact]
+	public void Shop_costume_is_refused_without_the_jewels_then_bought_for_the_picked_hero_who_wears_it()
+	{
+		long jewels = PlayerInfo.Shared.Jewels;
+		try
+		{
+			foreach (long have in new long[] { 10, 50 })
+			{
+				PlayerInfo.Shared.Jewels = have;
+				AtLobby();
+				Press(LobbyUIManager.Shared, "tk2dEvent_Shop");
+				Opened<ShopUIManager>(PopupType.Shop);
+				ShopItem tile = Object.FindObjectsOfType<ShopItem>().Single(i => i.gameObject.activeInHierarchy && i.IsSucceedInit
+					&& ((ShopCategoryGoods)typeof(ShopItem).GetField("_data", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(i)).Keyname == "COSTUME_KNIGHT_02");
+				Press(tile, "tk2dEvent_BuyItem");
+				Popup confirm = Opened<Popup>(PopupType.ShopCostumeConfirm);
+
+				// The knights can wear it, the veteran knight not; the first is picked until the player picks another.
+				// (The confirm and its hero rows are internal classes of the game: read through their properties.)
+				Component[] heroes = confirm.GetComponentsInChildren<Component>().Where(c => c.GetType().Name == "ShopCostumeItem" && c.gameObject.activeInHierarchy).ToArray();
+				System.Func<Component, string> key = h => Property<BattleUnitDefinition>(h, "UnitDefinition").key;
+				Assert.Equal(PlayerInfo.Shared.ownUnits.Where(u => u.characterKey == "cha_knight").Select(u => u.key).OrderBy(k => k).ToArray(), heroes.Select(key).OrderBy(k => k).ToArray());
+				Assert.True(Property<bool>(heroes[0], "Marked"));
+				Component picked = heroes.Single(h => key(h) == "u_12");
+				Press(picked, "OnClick");
+				Assert.True(Property<bool>(picked, "Marked"));
+				Assert.False(Property<bool>(heroes[0], "Marked"));
+				Press(confirm, "btn_ok_OnClickHandler");
+				Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 300));
+				if (have < 30)
+				{
+					// 10 jewels for a 30 jewel costume: nothing is sent.
+					Assert.Equal(SimpleMessageBoxPopup.Style.OK_CANCEL, CoreServer.OpenMessageBox().CurrentStyle);
+					Game.Tap(CoreServer.OpenMessageBox().BtnCancel);
+					Assert.DoesNotContain(PlayerInfo.Shared.ownCostumes, c => c.ID == "c_9");
+					Dispose();
+					continue;
+				}
+				Assert.Equal("Costume bought", CoreServer.OpenMessageBox().TitleStr);
+				Assert.Equal("c_9", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_12").costumeKey);
+				Assert.Equal("cos_knight_02", PlayerInfo.Shared.ownCostumes.Single(c => c.ID == "c_9").Definition.ID);
+				Assert.Equal(20, PlayerInfo.Shared.Jewels);
+
+				// Its button leads to the wardrobe, which holds the new costume.
+				ConfirmMessage();
+				CostumeManageUI wardrobe = Opened<CostumeManageUI>(PopupType.CostumeManageUI);
+				Assert.Contains(Shown<CostumeInfo>(wardrobe), c => c.Definition.ID == "c_9");
+			}
+		}
+		finally
+		{
+			PlayerInfo.Shared.Jewels = jewels;
+		}
 	}
 
 	[Fact]
