@@ -457,23 +457,69 @@ public class ManageTests : System.IDisposable
 		LibraryUIController library = Opened<LibraryUIController>(PopupType.Library);
 
 		LibraryUIItem[] books = Shown<LibraryUIItem>(library);
-		Assert.Equal(3, books.Length);
+		Assert.Equal(5, books.Length);
 		Press(books[0], "tk2dEvent_OnClick");
 		Opened<CollectionUIManager>(PopupType.CollectionUI);
 	}
 
 	[Fact]
-	public void CutsceneReview_lists_the_chapters_and_a_chapter_opens_its_cutscenes()
+	public void Hero_story_plays_an_unlocked_chapter_and_claims_its_reward_a_locked_chapter_has_no_play_button()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_Library");
+		LibraryUIController library = Opened<LibraryUIController>(PopupType.Library);
+		Press(Shown<LibraryUIItem>(library).Single(b => Text(b, "_title") == "Hero Stories"), "tk2dEvent_OnClick");
+		HeroStoryUIController stories = Opened<HeroStoryUIController>(PopupType.HeroStory);
+		Press(Shown<HeroStoryCategoryUIItem>(stories).Single(), "tk2dEvent_OnClick");
+
+		// The squire's vow needs the first stage cleared, which the player did; the desert watch needs the third.
+		HeroStoryContentUIItem[] chapters = Shown<HeroStoryContentUIItem>(stories);
+		Assert.Equal(new[] { "HS_KNIGHT_1", "HS_KNIGHT_2" }, chapters.Select(c => c.Def.ID).ToArray());
+		Assert.Equal(new[] { "The Squire's Vow", "The Desert Watch" }, chapters.Select(c => Text(c, "_textDesc")).ToArray());
+		Assert.Equal("100", Text(chapters[0], "_textReward"));
+		Assert.False(GearTests.Press(chapters[1], "tk2dEvent_PlayCutscene"));
+
+		// The chapter's scene plays; at its end the reward is claimed and the chapter is done.
+		Press(chapters[0], "tk2dEvent_PlayCutscene");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.SQ_04, 120));
+		Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
+		Assert.True(Game.RunUntil(() => chapters[0].Def.IsDone(), 300));
+		Assert.False(chapters[0].Def.HasReward());
+	}
+
+	[Fact]
+	public void CutsceneReview_slides_a_chapter_in_and_replays_its_seen_cutscene_not_the_unseen_one()
 	{
 		AtLobby();
 		Press(LobbyUIManager.Shared, "tk2dEvent_CutsceneReview");
 		CutsceneCollectionUI review = Opened<CutsceneCollectionUI>(PopupType.CutsceneCollectionUI);
+		CutsceneCollectionItem chapter = Shown<CutsceneCollectionItem>(review).Single();
+		Transform chapters = review.transform.Find("_itemScoll");
+		float shownAt = chapters.localPosition.x;
 
-		CutsceneCollectionItem[] chapters = Shown<CutsceneCollectionItem>(review);
-		Assert.Single(chapters);
-		Press(chapters[0], "tk2dEvent_OnClick");
-		Assert.True(Game.RunUntil(() => Shown<CutsceneCollectionInnerItem>(review).Length == 1 && tk2dUIManager.Instance.InputEnabled, 300));
-		Assert.Equal("viewer_ep1_ch1", Shown<CutsceneCollectionInnerItem>(review)[0].Def.ID);
+		// The chapter list slides out along the view's curve: part of the way after a few frames.
+		Press(chapter, "tk2dEvent_OnClick");
+		EngineHost.Run(4);
+		Assert.InRange(chapters.localPosition.x, -599f, shownAt - 1f);
+		Assert.True(Game.RunUntil(() => Shown<CutsceneCollectionInnerItem>(review).Length == 2 && tk2dUIManager.Instance.InputEnabled, 300));
+		Assert.Equal(shownAt, review.transform.Find("_innerItemScroll").localPosition.x);
+
+		// The oath was seen and is picked; the march was not, and its entry stays locked.
+		CutsceneCollectionInnerItem[] entries = Shown<CutsceneCollectionInnerItem>(review);
+		Assert.Equal(new[] { "viewer_ep1_ch1", "viewer_ep1_ch2" }, entries.Select(e => e.Def.ID).ToArray());
+		Assert.False(entries[0].IsLocked);
+		Assert.True(entries[1].IsLocked);
+		Assert.False(entries[1].ToggleBtn.gameObject.activeInHierarchy);
+		Assert.True(entries[0].ToggleBtn.uiItem.SimulateClick());
+		Assert.True(entries[0].ToggleBtn.IsOn);
+
+		Press(review, "OnBtnPlay");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.SQ_02, 120));
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.CutsceneCollectionUI && tk2dUIManager.Instance.InputEnabled, 300));
+
+		Press(review, "OnBtnBack");
+		Assert.True(Game.RunUntil(() => Shown<CutsceneCollectionItem>(review).Length == 1 && tk2dUIManager.Instance.InputEnabled, 300));
+		Assert.Equal(shownAt, chapters.localPosition.x);
 	}
 
 	[Fact]
