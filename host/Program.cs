@@ -119,7 +119,7 @@ public static class Program
 
 	/// <summary>
 	/// Loads the first scene and runs frames until the lobby scene is reached or the frames run out,
-	/// pressing the login popup's guest button and closing the login notices as the player does;
+	/// pressing the login popup's guest button, the title's tap to start and closing the login notices as the player does;
 	/// returns the frames run.
 	/// </summary>
 	public static int Boot(int frames)
@@ -130,6 +130,7 @@ public static class Program
 		{
 			EngineHost.Frame();
 			PressGuestLogin();
+			PressTapToStart();
 			CloseNotices();
 		}
 		return frame;
@@ -169,6 +170,17 @@ public static class Program
 			if (item.SendMessageOnClickMethodName == "GuestLogin" && item.SimulateClick())
 				Console.WriteLine("[host] pressed {0}.{1}", popup.GetType().Name, item.SendMessageOnClickMethodName);
 		}
+	}
+
+	/// <summary>
+	/// A player who has seen the opening gets the title's "tap to start": the player taps it once it shows.
+	/// </summary>
+	static void PressTapToStart()
+	{
+		TitleSceneController title = UnityEngine.Object.FindObjectOfType<TitleSceneController>();
+		if (title == null || title.tapToStart == null || !title.tapToStart.activeInHierarchy || !title.tapToStart.collider.enabled) return;
+		if (title.tapToStart.GetComponent<tk2dUIItem>().SimulateClick())
+			Console.WriteLine("[host] pressed {0}.TapToStart", title.GetType().Name);
 	}
 
 	static int FreePort()
