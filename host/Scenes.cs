@@ -65,6 +65,8 @@ public static class Scenes
 			"btnFriend: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Friend", "btnBakery: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Bakery",
 			"btnPvP: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_PVPSelect", "btnSoul: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Soul",
 			"btnRaid: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_RaidSelect",
+			"playerInfoBar/startBtn: MeshRenderer", "playerInfoBar/startBtn: SimpleTargetFinder _key=GameStart _target=playerInfoBar/startBtn",
+			"btnStageSelect: MeshRenderer", "btnStageSelect: SimpleTargetFinder _key=EnterStory _target=btnStageSelect",
 			"TopRankerStatue: TopRankerStatue", "TopRankerStatue: tk2dUIItem sendMessageTarget=TopRankerStatue SendMessageOnClickMethodName=tk2dEvent_ShowRanker" } },
 		{ "battle", new[] {
 			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -208,43 +209,117 @@ public class StoryTests
 		LoseFloorToLobby();
 	}
 
-	[Fact]
-	public void Tutorial_battle_of_the_first_stage_teaches_the_blocks_step_by_step_and_is_recorded()
+	/// <summary>
+	/// The first stage's battle tutorial, as a player goes through it: each step opens a talk the player taps
+	/// through, or waits for the blocks it spawned to be tapped; until it is recorded. Returns the lines shown.
+	/// </summary>
+	static List<string> PlayBattleTutorial()
 	{
-		List<string> seen = Seen;
-		// A new player, who has not played the battle tutorial yet.
-		Seen = seen.Where(id => id != "TUTO_GAME_PLAY").ToList();
 		List<string> lines = new List<string>();
 		int taps = 0;
+		for (int frame = 0; frame < 6000 && !PlayerCutsceneData.Contains("TUTO_GAME_PLAY"); frame++)
+		{
+			if (Top == PopupType.Dialogue)
+			{
+				lines.AddRange(TapThrough(PopupUIManager.Shared.PopupPool[PopupType.Dialogue].GetComponent<DialogueManager>()));
+				continue;
+			}
+			ActionBlock block = UnityEngine.Object.FindObjectsOfType<ActionBlock>()
+				.Where(b => b.CurrentBlockType == ActionBlockType.HERO_SKILL && b.CurrentMoveState == ActionBlock.MoveState.STOPPED && b.transform.position.x > -5000f)
+				.OrderBy(b => b.transform.position.x).FirstOrDefault();
+			if (block != null && frame % 15 == 0 && TutorialManager.Shared.OnAdvanceTime != null)
+			{
+				Game.Tap(block);
+				taps++;
+			}
+			EngineHost.Frame();
+		}
+		Assert.True(PlayerCutsceneData.Contains("TUTO_GAME_PLAY"), "the tutorial did not end: " + lines.Count + " lines, " + taps + " taps, at " + (TutorialManager.Shared.OnAdvanceTime == null ? "-" : TutorialManager.Shared.OnAdvanceTime.Method.Name) + ", blocks " + string.Join(",", UnityEngine.Object.FindObjectsOfType<ActionBlock>().Select(b => b.CurrentBlockType + "/" + b.CurrentMoveState + "/" + b.transform.position.x)) + " state " + ActionBlockManager.Shared.CurrentBlockInvokeState);
+		return lines;
+	}
+
+	/// <summary>A guest of this machine no other test signs in as: a new player.</summary>
+	const int kNewGuest = 4;
+
+	/// <summary>
+	/// The server's answers about the new player (chosen by its player id): at the first stage of the first
+	/// season, hard mode closed, no cutscene seen. Returns the files written.
+	/// </summary>
+	static List<string> WriteNewPlayer()
+	{
+		int guest = HSPCore.Guest;
+		HSPCore.Guest = kNewGuest;
+		long id = HSPCore.GuestMemberNo;
+		HSPCore.Guest = guest;
+		string actions = Path.Combine(AppContext.BaseDirectory, "data", "actions");
+		List<string> files = new List<string>();
+		foreach (string action in new[] { "get_playerinfo", "get_simpleplayerinfo", "get_playercutscene" })
+		{
+			Directory.CreateDirectory(Path.Combine(actions, action));
+			string file = Path.Combine(actions, action, "playerid=" + id + ".json");
+			File.WriteAllText(file, action == "get_playercutscene" ? "{ \"playercutscene\": [] }"
+				: File.ReadAllText(Path.Combine(actions, action + ".json")).Replace("\"hardmodable_chapter\": 1", "\"hardmodable_chapter\": 0").Replace("\"hardmodable_stage\": 1", "\"hardmodable_stage\": 0"));
+			files.Add(file);
+		}
+		return files;
+	}
+
+	/// <summary>Back to the title as the given guest: the login runs again, the notices are closed, the lobby opens.</summary>
+	static void SignInAgainAs(int guest)
+	{
+		Game.ToLobby();
+		EngineHost.Run(30);
+		HSPCore.Guest = guest;
+		int loaded = Scenes.Loaded.Count;
+		ServerError.ExcuteHandler(ServerError.ErrorHandler.RETURN_TO_TITLE);
+		Assert.True(Game.RunUntil(() => { Program.CloseNotices(); return Scenes.Loaded.Count >= loaded + 4 && Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null; }, 3000), "no lobby but " + Scenes.Current);
+	}
+
+	/// <summary>Taps the tutorial's guide box once it shows over its target.</summary>
+	static void TapGuide(string step)
+	{
+		MetaTutorialEventBox box = null;
+		Assert.True(Game.RunUntil(() => (box = UnityEngine.Object.FindObjectsOfType<MetaTutorialEventBox>().FirstOrDefault(b => b.gameObject.activeInHierarchy)) != null && tk2dUIManager.Instance.InputEnabled, 300), "no guide at " + step);
+		Press(box, "OnClick");
+		EngineHost.Run(2);
+	}
+
+	[Fact]
+	public void New_players_first_start_plays_the_opening_and_the_game_start_tutorial_leads_into_the_first_battles_tutorial()
+	{
+		List<string> files = WriteNewPlayer();
+		int guest = HSPCore.Guest;
 		try
 		{
-			StartStageBattle();
-			// Each step opens a talk the player taps through, or waits for the blocks it spawned to be tapped.
-			for (int frame = 0; frame < 6000 && !PlayerCutsceneData.Contains("TUTO_GAME_PLAY"); frame++)
-			{
-				if (Top == PopupType.Dialogue)
-				{
-					lines.AddRange(TapThrough(PopupUIManager.Shared.PopupPool[PopupType.Dialogue].GetComponent<DialogueManager>()));
-					continue;
-				}
-				ActionBlock block = UnityEngine.Object.FindObjectsOfType<ActionBlock>()
-					.Where(b => b.CurrentBlockType == ActionBlockType.HERO_SKILL && b.CurrentMoveState == ActionBlock.MoveState.STOPPED && b.transform.position.x > -5000f)
-					.OrderBy(b => b.transform.position.x).FirstOrDefault();
-				if (block != null && frame % 15 == 0 && TutorialManager.Shared.OnAdvanceTime != null)
-				{
-					Game.Tap(block);
-					taps++;
-				}
-				EngineHost.Frame();
-			}
-			Assert.True(PlayerCutsceneData.Contains("TUTO_GAME_PLAY"), "the tutorial did not end: " + lines.Count + " lines, " + taps + " taps, at " + (TutorialManager.Shared.OnAdvanceTime == null ? "-" : TutorialManager.Shared.OnAdvanceTime.Method.Name) + ", blocks " + string.Join(",", UnityEngine.Object.FindObjectsOfType<ActionBlock>().Select(b => b.CurrentBlockType + "/" + b.CurrentMoveState + "/" + b.transform.position.x)) + " state " + ActionBlockManager.Shared.CurrentBlockInvokeState);
-			Assert.Equal(Enumerable.Range(1, 7).Select(i => TextLocaleDefinition.GetCurrentLocaleText("TEXT_DIALOGUES_TUTO_GAME_PLAY_" + i)), lines);
+			SignInAgainAs(kNewGuest);
+			// The opening played at the title and the server recorded it; nothing else is seen yet.
+			Assert.True(PlayerCutsceneData.Contains("SQ_00"));
+			Assert.False(PlayerCutsceneData.Contains("TUTO_GAME_PLAY"));
+			Assert.Equal(1, PlayerInfo.Shared.PlayableStageNumber);
+
+			// The first lobby: the guide leads from the lobby's start to the story, the season, the stage, the party's start.
+			TapGuide("GameStart");
+			TapGuide("EnterStory");
+			TapGuide("SeasonSelectItem");
+			TapGuide("EnterStage");
+			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
+			TapGuide("StartStory");
+			Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+			Assert.Equal("STAGE_FOREST_1", StageSelectUIManager.stageID);
+
+			// The first battle teaches the blocks step by step; its end is recorded.
+			Assert.Equal(Enumerable.Range(1, 7).Select(i => TextLocaleDefinition.GetCurrentLocaleText("TEXT_DIALOGUES_TUTO_GAME_PLAY_" + i)), PlayBattleTutorial());
 			Assert.Null(TutorialManager.Shared.OnAdvanceTime);
+
+			// Left before the stage is cleared, the player is still at its first stage: the lobby's guide begins again.
+			QuitBattle();
+			Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectsOfType<MetaTutorialEventBox>().Any(b => b.gameObject.activeInHierarchy), 300));
 		}
 		finally
 		{
-			Seen = seen;
+			foreach (string file in files) File.Delete(file);
+			SignInAgainAs(guest);
+			EngineHost.Run(30);
 		}
-		QuitBattle();
 	}
 }
