@@ -375,6 +375,56 @@ public class GearTests : System.IDisposable
 		}
 	}
 
+	/// <summary>The convert screen of the sword picked, at the cost reset of one of its slots.</summary>
+	static WeaponInitUI OpenCostReset(string weapon, int slot, out Transform slotView)
+	{
+		WeaponManageUI forge = OpenForge();
+		WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == weapon);
+		Click(sword, "OnSelect");
+		Click(sword, "OnRemodel");
+		slotView = Opened<RemodelUI>(PopupType.RemodelUI).transform.Find("_remodelInfo" + slot);
+		Assert.Equal("200", Text(slotView, "_cost"));
+		Click(slotView.GetComponent<RemodelUIView>(), "OnReset");
+		WeaponInitUI reset = Opened<WeaponInitUI>(PopupType.WeaponInitUI);
+		Assert.Equal("100", Text(reset, "_after"));
+		return reset;
+	}
+
+	[Fact]
+	public void Convert_cost_reset_brings_the_capped_slot_of_two_swords_back_to_its_first_price_and_is_refused_for_too_few_jewels()
+	{
+		Transform slot;
+		long jewels = PlayerInfo.Shared.Jewels;
+		try
+		{
+			// Twenty jewels reset a capped slot: with 19 the game refuses before it asks the server.
+			PlayerInfo.Shared.Jewels = 19;
+			Click(OpenCostReset("w_63", 1, out slot), "OnConfirm");
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOJEWEL_DESC"), Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).MessageStr);
+			Dispose();
+		}
+		finally
+		{
+			PlayerInfo.Shared.Jewels = jewels;
+		}
+
+		foreach (var pick in new[] { new { Weapon = "w_63", Slot = 1, Jewels = 30L }, new { Weapon = "w_64", Slot = 2, Jewels = 10L } })
+		{
+			Click(OpenCostReset(pick.Weapon, pick.Slot, out slot), "OnConfirm");
+
+			// The smith reworks the slot; the result names the slot, and back on the convert screen the slot costs its
+			// first price again and offers no reset.
+			ConfirmWithPortrait result = Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
+			Assert.Equal("Attack option: convert cost reset", Text(result, "_result"));
+			Assert.Equal(pick.Jewels, PlayerInfo.Shared.Jewels);
+			Click(result, "tk2dEvent_Confirm");
+			Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.RemodelUI, 60));
+			Assert.Equal("100", Text(slot, "_cost"));
+			Assert.False(slot.Find("_weaponConvertCostReset").gameObject.activeSelf);
+			Dispose();
+		}
+	}
+
 	// ---- Rings
 
 	[Fact]
