@@ -425,6 +425,66 @@ public class GearTests : System.IDisposable
 		}
 	}
 
+	static WeaponUpgradeUI OpenWeaponUpgrade(string weapon)
+	{
+		WeaponManageUI forge = OpenForge();
+		WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == weapon);
+		Click(sword, "OnSelect");
+		Click(sword, "OnUpgrade");
+		return Opened<WeaponUpgradeUI>(PopupType.WeaponUpgrade);
+	}
+
+	[Fact]
+	public void Weapon_upgrade_forges_the_picked_swords_and_a_grade_four_result_is_retried_for_points_once_the_player_has_them()
+	{
+		long gold = PlayerInfo.Shared.Golds, iron = PlayerInfo.Shared.Iron, point = PlayerInfo.Shared.Point;
+		try
+		{
+			PlayerInfo.Shared.Golds = 1000;
+			PlayerInfo.Shared.Iron = 40;
+
+			// A grade 1 sword (100 gold, 10 iron): the smith's scene, then the result names the sword it became.
+			Click(OpenWeaponUpgrade("w_66"), "tk2dEvent_OnConfirm");
+			ConfirmWithPortrait result = Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
+			Assert.Equal("Long Sword", Text(result, "_name"));
+			Assert.Equal(900, PlayerInfo.Shared.Golds);
+			Assert.Equal(30, PlayerInfo.Shared.Iron);
+			Click(result, "tk2dEvent_Confirm");
+			Dispose();
+
+			// A grade 3 sword (400 gold, 30 iron) becomes a grade 4 sword made for the knight, which the player may retry.
+			Click(OpenWeaponUpgrade("w_65"), "tk2dEvent_OnConfirm");
+			WeaponUpgradeConfirmUI confirm = Opened<WeaponUpgradeConfirmUI>(PopupType.WeaponUpgradeConfirmUI);
+			Assert.Equal("Blade of Valor", confirm.unitName.text);
+			Assert.Equal("Made for Knight", confirm.desc.text);
+			Assert.Equal(500, PlayerInfo.Shared.Golds);
+			Assert.Equal(0, PlayerInfo.Shared.Iron);
+
+			// The retry costs 10 points: with 9 the game refuses before it asks the server.
+			PlayerInfo.Shared.Point = 9;
+			Click(confirm, "tkd2Event_Retry");
+			SimpleMessageBoxPopup refusal = Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOPOINT_ERROR_DESC"), refusal.MessageStr);
+			Game.Tap(refusal.BtnSingleOk);
+			Assert.Equal("Blade of Valor", confirm.unitName.text);
+
+			// With 10 the smith forges again, and the result is another grade 4 sword, made for the recruit.
+			PlayerInfo.Shared.Point = 10;
+			Click(confirm, "tkd2Event_Retry");
+			Assert.True(Game.RunUntil(() => confirm.unitName.text == "Recruit's Edge", 300));
+			Assert.Equal("Made for Recruit", confirm.desc.text);
+			Assert.Equal("wpn_sword_05", PlayerInfo.Shared.ownWeapons.First(w => w.keyname == "w_65").weaponDefinition.keyname);
+			Assert.Equal(0, PlayerInfo.Shared.Point);
+			Click(confirm, "Exit");
+		}
+		finally
+		{
+			PlayerInfo.Shared.Golds = gold;
+			PlayerInfo.Shared.Iron = iron;
+			PlayerInfo.Shared.Point = point;
+		}
+	}
+
 	// ---- Rings
 
 	[Fact]

@@ -445,8 +445,9 @@ public class ManageTests : System.IDisposable
 		Press(LobbyUIManager.Shared, "tk2dEvent_WeaponDictionary");
 		WeaponCollectionUIManager collection = Opened<WeaponCollectionUIManager>(PopupType.WeaponCollectionUI);
 
-		Assert.Equal(new[] { "wpn_sword_01" }, collection.collectedWeaponIDList.ToArray());
-		Assert.Equal(new[] { "wpn_sword_01", "wpn_sword_02" }, Shown<WeaponCollectionButton>(collection).Select(b => b.Definition.keyname).OrderBy(k => k).ToArray());
+		// The sword the player holds is collected (an upgrade adds what it forged).
+		Assert.Contains("wpn_sword_01", collection.collectedWeaponIDList);
+		Assert.Equal(new[] { "wpn_sword_01", "wpn_sword_02", "wpn_sword_03", "wpn_sword_04", "wpn_sword_05" }, Shown<WeaponCollectionButton>(collection).Select(b => b.Definition.keyname).OrderBy(k => k).ToArray());
 	}
 
 	[Fact]
