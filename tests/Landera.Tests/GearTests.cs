@@ -555,4 +555,37 @@ public class GearTests : System.IDisposable
 		}
 	}
 
+	static string[] EarnWays(Component help)
+	{
+		return Shown<tk2dUILayout>(help).Where(l => l.GetComponent<tk2dUIItem>() != null).Select(l => l.name).ToArray();
+	}
+
+	[Fact]
+	public void Earn_help_of_the_knight_and_the_long_sword_shows_the_ways_their_sheets_name_and_each_way_tells_more()
+	{
+		// The hero's sheet names one way to get the knight: quests.
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_Dictionary");
+		CollectionUIManager heroes = Opened<CollectionUIManager>(PopupType.CollectionUI);
+		Click(Shown<CollectionUnitButton>(heroes).Single(u => u.CharDefinition.keyname == "cha_knight"), "tk2dEvent_OpenDetail");
+		Click(Opened<CollectionDetail>(PopupType.CollectionDetailUI), "tk2dEvent_EarnHelp");
+		CharacterEarnHelpUI heroHelp = Opened<CharacterEarnHelpUI>(PopupType.CharacterEarnHelpUI);
+		Assert.Equal(new[] { "quest" }, EarnWays(heroHelp));
+		Click(heroHelp, "tk2dEvent_GoToQuest");
+		Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_HOW_TO_GET_QUEST_INFO_DESC"), Opened<SimpleMessageScrollBoxPopup>(PopupType.CommonMessage_Scroll).MessageStr);
+		Dispose();
+
+		// The long sword's: the upgrade of the sword it is forged from.
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_WeaponDictionary");
+		WeaponCollectionUIManager weapons = Opened<WeaponCollectionUIManager>(PopupType.WeaponCollectionUI);
+		Click(Shown<WeaponCollectionButton>(weapons).Single(b => b.Definition.keyname == "wpn_sword_02"), "tk2dEvent_OpenDetail");
+		Click(Opened<WeaponCollectionDetailUI>(PopupType.WeaponCollectionDetailUI), "tk2dEvent_EarnHelp");
+		WeaponEarnHelpUI weaponHelp = Opened<WeaponEarnHelpUI>(PopupType.WeaponEarnHelpUI);
+		Assert.Equal(new[] { "gradeUp" }, EarnWays(weaponHelp));
+		Click(weaponHelp, "tk2dEvent_GoToGradeUp");
+		WeaponCollectionHTG weaponWay = Opened<WeaponCollectionHTG>(PopupType.WeaponCollectionHTG);
+		Assert.Equal("Short Sword", Text(weaponWay, "_fontNameBefore"));
+		Assert.Equal("Long Sword", Text(weaponWay, "_fontNameAfter"));
+	}
 }
