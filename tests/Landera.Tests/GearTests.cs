@@ -375,6 +375,22 @@ public class GearTests : System.IDisposable
 		}
 	}
 
+	[Fact]
+	public void Convert_option_list_shows_the_attack_option_with_its_range_and_the_level_it_unlocks_at()
+	{
+		WeaponManageUI forge = OpenForge();
+		WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_63");
+		Click(sword, "OnSelect");
+		Click(sword, "OnRemodel");
+		Click(Opened<RemodelUI>(PopupType.RemodelUI), "OnRemodelInfo");
+		RemodelInfoUI list = Opened<RemodelInfoUI>(PopupType.RemodelInfoUI);
+		RemodelInfoView option = list.transform.Find("_attackScrollArea").GetComponentsInChildren<RemodelInfoView>().Single();
+		Assert.Equal("Attack +1 to +5", option._desc.text);
+		Assert.Equal("LV0", option._condition.text);
+		Assert.False(option._lock.activeSelf);
+		Assert.Empty(list.transform.Find("_deffenceScrollArea").GetComponentsInChildren<RemodelInfoView>());
+	}
+
 	/// <summary>The convert screen of the sword picked, at the cost reset of one of its slots.</summary>
 	static WeaponInitUI OpenCostReset(string weapon, int slot, out Transform slotView)
 	{
