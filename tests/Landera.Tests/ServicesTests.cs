@@ -433,6 +433,75 @@ public class ServicesTests
 		return null;
 	}
 
+	// ---- Level-up
+
+	[Fact]
+	public void Stage_fight_that_levels_a_new_player_shows_the_level_up_and_then_the_level_reward_in_the_lobby()
+	{
+		Game.ToLobby();
+		try
+		{
+			// A player created after the novice time who has reached stage 2, whose fight earns the exp of the next level.
+			PlayerInfo.Shared.CreatedDateTime = DateTime.Now;
+			PlayerInfo.Shared.playableStageNumber = 2;
+			BattleResultUIManager result = WinStage("STAGE_FOREST_2");
+			Assert.Equal(110, BattleResultData.Get().GainExpAmount);
+			Assert.True(Press(result.gameObject, "BGClickEvent"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.UserLevelupInfoUI, 60));
+			UserLevelupInfoUIManager levelUp = Popup<UserLevelupInfoUIManager>();
+			Assert.Equal(new[] { "LV1", "LV2", "30", "32" }, new[] { "_fontLevelPrev", "_fontLevelNext", "_fontMeatPrev", "_fontMeatNext" }.Select(f => Field<tk2dTextMesh>(levelUp, f).text).ToArray());
+			Assert.Equal(2, PlayerInfo.Shared.Level);
+			Assert.Equal("NOVICE_REWARD_LV2", PlayerPrefs.GetString(LevelUpRewardUI._kPENDING_NOVICE_REWARD_KEY));
+			Assert.True(Press(levelUp.gameObject, "Exit"));
+			Assert.NotEqual(PopupType.UserLevelupInfoUI, Top);
+
+			// Back in the lobby the level rewards open on the reward of level 2, which is marked as received.
+			Assert.True(Press(result.gameObject, "tk2dEvent_GoToLobby"));
+			Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null && PopupUIManager.Shared.HasActivePopup, 900));
+			// Level 2 also opens the running event's shop once a session, over the rewards: the player closes it.
+			if (Top == PopupType.EventChoiceShopUI) Assert.True(Press(Popup<EventChoiceShopUI>().gameObject, "Exit"));
+			Assert.Equal(PopupType.LevelUpRewardUI, Top);
+			LevelUpRewardUI rewards = Popup<LevelUpRewardUI>();
+			LevelUpRewardItem[] rows = rewards.GetComponentsInChildren<LevelUpRewardItem>();
+			Assert.Equal(new[] { "NOVICE_REWARD_LV2", "NOVICE_REWARD_LV3" }, rows.Select(r => r.Definition.ID).ToArray());
+			Assert.Equal(new[] { true, false }, rows.Select(r => Field<tk2dSpriteAnimator>(r, "_sprChecked").gameObject.activeSelf).ToArray());
+			Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage, 60));
+			Assert.Equal("Reward received", MessageTitle());
+			Assert.Equal(string.Empty, PlayerPrefs.GetString(LevelUpRewardUI._kPENDING_NOVICE_REWARD_KEY));
+		}
+		finally
+		{
+			PlayerPrefs.DeleteKey(LevelUpRewardUI._kPENDING_NOVICE_REWARD_KEY);
+			// The rewards refuse to close while their mark plays: one popup at a time, with frames between.
+			for (int i = 0; i < 10 && PopupUIManager.Shared.HasActivePopup; i++)
+			{
+				PopupUIManager.Shared.ExitPopup();
+				EngineHost.Run(5);
+			}
+			RefreshPlayerInfo();
+		}
+	}
+
+	/// <summary>From the lobby's stage button: the season, the stage select's stage (the furthest reached), the party's start, the fight won.</summary>
+	static BattleResultUIManager WinStage(string stage)
+	{
+		Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_StageSelect"));
+		EngineHost.Run(5);
+		EpisodeSeasonSelectItem season = UnityEngine.Object.FindObjectsOfType<EpisodeSeasonSelectItem>().First(i => i.transform.parent.name == "content");
+		Assert.True(Press(season.gameObject, "OnStartBtnClick"));
+		EngineHost.Run(5);
+		Assert.Equal(stage, StageSelectUIManager.stageID);
+		Assert.True(Press(StageSelectUIManager.Shared.gameObject, "BtnPlay"));
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
+		Assert.True(Press(PartySelectUI.Shared.gameObject, "BtnStart"));
+		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+		Assert.True(Game.RunUntil(() => BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RESULT, 3000));
+		Assert.True(BattleResultData.Get().isSucceed);
+		BattleResultUIManager result = UnityEngine.Object.FindObjectOfType<BattleResultUIManager>();
+		Assert.True(result.gameObject.activeSelf);
+		return result;
+	}
+
 	// ---- helpers
 
 	/// <summary>The title of the message box on top.</summary>
