@@ -502,6 +502,67 @@ public class ServicesTests
 		return result;
 	}
 
+	// ---- Mail confirm
+
+	[Fact]
+	public void Buff_mail_is_confirmed_and_received_and_a_second_one_is_held_back_while_the_buff_runs()
+	{
+		Game.ToLobby();
+		string url = Config.ServerUrl;
+		try
+		{
+			using (CoreServer server = new CoreServer())
+			{
+				// The stand-in's mails and two attack boost mails; receiving one answers from the stand-in's file.
+				server.Answer = action =>
+				{
+					if (action == "receive_mail") return StandIn("receive_mail/mailid=MAIL_BUFF");
+					Hashtable answer = StandIn(action);
+					if (action == "get_playermailall")
+						foreach (string id in new[] { "MAIL_BUFF", "MAIL_BUFF_2" })
+							((ArrayList)answer["playermails"]).Add(new Hashtable { { "id", id }, { "item_type", "ITEM_ABILITY_BUFF" }, { "mail_type", "SYSTEM" }, { "message", "TEXT_MAIL_GIFT" }, { "sender_name_display", "TEXT_MAIL_SENDER_GM" }, { "remain_seconds", 86400f }, { "item_amount", "BUFF_ATTACK_3" } });
+					return answer;
+				};
+				Config.ServerUrl = server.Url;
+
+				Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_MailSelect"));
+				Assert.True(Game.RunUntil(() => Top == PopupType.MailUI, 300));
+				EngineHost.Run(5);
+				Assert.True(Press(BuffMail("MAIL_BUFF").gameObject, "OnClick"));
+				Assert.Equal(PopupType.MailConfirmUI, Top);
+				MailConfirmUI confirm = Popup<MailConfirmUI>();
+				Assert.Equal("Attack boost", Field<tk2dTextMesh>(confirm, "_name").text);
+				Assert.Equal("3 battles", Field<tk2dTextMesh>(confirm, "_itemvalue").text);
+				Assert.True(Press(confirm.gameObject, "OnConfirm"));
+				Assert.True(Game.RunUntil(() => Top == PopupType.SingleReward, 120));
+				Assert.Equal(3, PlayerInfo.Shared.BuffCount);
+				Assert.Null(BuffMail("MAIL_BUFF"));
+
+				// With the boost running, the second one asks first; the player cancels and keeps it.
+				PopupUIManager.Shared.ExitPopup();
+				Assert.Equal(PopupType.MailUI, Top);
+				Assert.True(Press(BuffMail("MAIL_BUFF_2").gameObject, "OnClick"));
+				Assert.Equal("A boost is running", MessageTitle());
+				Game.Tap(CoreServer.OpenMessageBox().BtnCancel);
+				Assert.Equal(PopupType.MailUI, Top);
+				Assert.NotNull(BuffMail("MAIL_BUFF_2"));
+				Assert.Equal(3, PlayerInfo.Shared.BuffCount);
+			}
+		}
+		finally
+		{
+			Config.ServerUrl = url;
+			CloseAll();
+			PlayerInfo.Shared.BuffCount = 0;
+			LocalDatabase.Shared.RemoveDefinitions<MailData>();
+		}
+	}
+
+	static MailView BuffMail(string id)
+	{
+		return UnityEngine.Object.FindObjectsOfType<MailView>().FirstOrDefault(v => v.gameObject.activeInHierarchy && Field<MailData>(v, "<Data>k__BackingField") != null && Field<MailData>(v, "<Data>k__BackingField").ID == id);
+	}
+
 	// ---- helpers
 
 	/// <summary>The title of the message box on top.</summary>
