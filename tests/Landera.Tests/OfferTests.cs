@@ -28,6 +28,8 @@ public class OfferTests
 		Assert.True(lobby >= 0, log);
 		foreach (string offer in new[] { "PackageCashPopup", "MineSaleEventUI", "PromotionShopUI" })
 			Assert.True(log.IndexOf("[host] pressed " + offer + ".PlayCloseAnimation") > lobby, offer);
+		// The starter package and the spring package each open by themselves.
+		Assert.Equal(2, Regex.Matches(log, @"\[host\] pressed PackageCashPopup\.PlayCloseAnimation").Count);
 
 		Game.ToLobby();
 		EngineHost.Run(5);
@@ -58,7 +60,15 @@ public class OfferTests
 			BuyUnpaid(offer.gameObject, "a_starter_pack1");
 			Assert.Same(offer, Popup<PackageCashPopup>());
 
+			// The spring package runs too (the badge counts two): closing the starter package opens it.
+			Assert.Equal("2", PlayerInfoBar.Shared.txtPackageItemCount.text);
 			Assert.True(Press(offer.gameObject, "PlayCloseAnimation"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.CUSTOM_PACK, 120));
+			PackageCashPopup custom = Popup<PackageCashPopup>();
+			Assert.Equal("Spring package", Field<tk2dTextMesh>(custom, "_txtTitle").text);
+			Assert.Equal("Jewels and hearts for the spring, for one day only.", Field<tk2dTextMesh>(custom, "_txtDescriptionSingle").text);
+
+			Assert.True(Press(custom.gameObject, "PlayCloseAnimation"));
 			Assert.True(Game.RunUntil(() => Popup<PackageCashPopup>() == null, 120));
 		}
 		finally
