@@ -488,6 +488,49 @@ public class ManageTests : System.IDisposable
 	}
 
 	[Fact]
+	public void Illustrations_open_a_collected_heros_portrait_step_to_the_next_one_and_turn_it_upright()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_Library");
+		LibraryUIController library = Opened<LibraryUIController>(PopupType.Library);
+		Press(Shown<LibraryUIItem>(library).Single(b => Text(b, "_title") == "Illustrations"), "tk2dEvent_OnClick");
+		IllustCollectionUIManager illustrations = Opened<IllustCollectionUIManager>(PopupType.IllustCollectionUI);
+
+		// Every hero with a portrait has a tile; the two collected ones take a tap, the others not.
+		IllustCollectionButton[] tiles = Shown<IllustCollectionButton>(illustrations);
+		Assert.Equal(9, tiles.Length);
+		Assert.Equal(new[] { "cha_knight", "cha_knight_3" }, tiles.Where(t => t.GetComponent<BoxCollider>().enabled).Select(t => t.CharDefinition.keyname).OrderBy(k => k).ToArray());
+		Assert.Equal("Collected 2/9", illustrations.txtUnitCount.text);
+
+		// A class tab lists that class only: every hero here is a warrior.
+		Press(illustrations, "tk2dEvent_Paladin");
+		Assert.Empty(Shown<IllustCollectionButton>(illustrations));
+		Assert.Equal("Paladins collected 0", illustrations.txtUnitCount.text);
+		Press(illustrations, "tk2dEvent_All");
+
+		Press(Shown<IllustCollectionButton>(illustrations).Single(t => t.CharDefinition.keyname == "cha_knight"), "tk2dEvent_OpenDetail");
+		IllustUIController portrait = Opened<IllustUIController>(PopupType.IllustUIController);
+		CharacterNavigator navigator = portrait.GetComponentInChildren<CharacterNavigator>();
+		Assert.Equal(0, navigator.CurrIdx);
+
+		// The next collected hero: the veteran knight, the last, so only the way back is left.
+		Press(navigator, "tk2d_OnBtnRight");
+		Assert.Equal(1, navigator.CurrIdx);
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 60));
+		Assert.True(navigator.transform.Find("_btnLeft").gameObject.activeSelf);
+		Assert.False(navigator.transform.Find("_btnRight").gameObject.activeSelf);
+
+		// Upright: the arrows go, the frame turns; the exit turns it back before it closes.
+		Press(portrait, "tk2dEvent_Rotate");
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 120));
+		Assert.False(navigator.gameObject.activeSelf);
+		Press(portrait, "tk2dEvent_OnExit");
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && navigator.gameObject.activeSelf, 120));
+		Press(portrait, "tk2dEvent_OnExit");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.IllustCollectionUI, 60));
+	}
+
+	[Fact]
 	public void CutsceneReview_slides_a_chapter_in_and_replays_its_seen_cutscene_not_the_unseen_one()
 	{
 		AtLobby();
