@@ -125,6 +125,7 @@ public static class Scenes
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
 			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
 			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI", "BattleUI/tmTopUI/DPSMeters: DPSMeters",
+			"BattleUI/tmBottomUI/PartyInfoUI: PartyInfoUiController", "BattleUI/tmBottomUI/PartyInfoUI: tk2dSlicedSprite",
 			"BattleUI/PracticeButton: PractiveButton", "BattleUI/PracticeButton/btnSkill: tk2dUIItem sendMessageTarget=BattleUI/PracticeButton SendMessageOnClickMethodName=OnPractiveSkillUI",
 			"BattleUI/PracticeButton/btnWeapon: tk2dUIItem sendMessageTarget=BattleUI/PracticeButton SendMessageOnClickMethodName=OnEquipLegendaryWeapon",
 			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",

@@ -310,8 +310,8 @@ public class ManageTests : System.IDisposable
 		CollectionUIManager collection = Opened<CollectionUIManager>(PopupType.CollectionUI);
 
 		CollectionUnitButton[] units = Shown<CollectionUnitButton>(collection);
-		Assert.Equal(new[] { "cha_duelist", "cha_guard", "cha_knight", "cha_knight_3", "cha_lancer", "cha_paladin", "cha_recruit", "cha_sentinel", "cha_squire" }, units.Select(u => u.CharDefinition.keyname).OrderBy(k => k).ToArray());
-		Assert.EndsWith("1/9", collection.txtUnitCount.text);
+		Assert.Equal(new[] { "cha_archer", "cha_duelist", "cha_guard", "cha_hunter", "cha_knight", "cha_knight_3", "cha_lancer", "cha_paladin", "cha_priest", "cha_recruit", "cha_sentinel", "cha_squire", "cha_templar", "cha_wizard" }, units.Select(u => u.CharDefinition.keyname).OrderBy(k => k).ToArray());
+		Assert.EndsWith("1/14", collection.txtUnitCount.text);
 	}
 
 	[Fact]

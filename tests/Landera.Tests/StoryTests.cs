@@ -322,4 +322,73 @@ public class StoryTests
 			EngineHost.Run(30);
 		}
 	}
+	/// <summary>Presses the hero of the party select's list (a toggle a hero) with that unit key.</summary>
+	static void PressPartyHero(string key)
+	{
+		PartySelectUIUnitInfo info = UnityEngine.Object.FindObjectsOfType<PartySelectUIUnitInfo>().First(i => i.gameObject.activeInHierarchy && i._unitDefinition != null && i._unitDefinition.key == key);
+		Press(info, "BtnSelected");
+		EngineHost.Run(2);
+	}
+
+	[Fact]
+	public void Practice_skill_screen_gives_a_hero_of_grade_three_a_rune_of_its_class_and_refuses_a_lower_one()
+	{
+		Game.ToLobby();
+		PartyPreset preset = PlayerInfo.Shared.partyPreset[0];
+		List<string> party = new List<string>(preset.PartyIDList);
+		string leader = preset.LeaderUnitID;
+		try
+		{
+			// The practice party: the third knight makes way for the grade three knight.
+			Press(LobbyUIManager.Shared, "tk2dEvent_Practice_Temp");
+			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
+			EngineHost.Run(5);
+			PressPartyHero("u_12");
+			PressPartyHero("u_31");
+			Assert.Equal(new[] { "u_1", "u_11", "u_31" }, preset.PartyIDList);
+			Press(PartySelectUI.Shared, "BtnStart");
+			Assert.True(Game.RunUntil(() => Scenes.Current == "Practice" && BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RUNNING, 900));
+
+			Press(BattleUiManager.Shared, "OnPractiveSkillUI");
+			Assert.True(Game.RunUntil(() => Top == PopupType.PracticeSkillUI, 60));
+			PracticeSkillUI ui = PopupUIManager.Shared.PopupPool[PopupType.PracticeSkillUI].GetComponent<PracticeSkillUI>();
+			PracticeSkillUnitItem[] heroes = ui.GetComponentsInChildren<PracticeSkillUnitItem>();
+			BattleUnit knight3 = BattleContext.Shared.GetHeroes().Single(h => h.unitDefinition.key == "u_31");
+
+			// The grade three knight: the warriors' runes are listed; the one picked is learned for the practice.
+			Press(heroes[2], "OnClick");
+			EngineHost.Run(2);
+			PracticeSkillItem rune = ui.GetComponentsInChildren<PracticeSkillItem>().Single();
+			Assert.Equal("WA_NORMAL_BASH_1", rune.Def.Id);
+			Press(rune, "OnToggle");
+			EngineHost.Run(30);
+			Press(rune, "OnEquip");
+			EngineHost.Run(2);
+			Assert.Equal("WA_NORMAL_BASH_1", heroes[2].Def.normalPassiveKey);
+			Assert.NotNull(knight3.SpManager);
+			Assert.NotEqual(PopupType.CommonMessage, Top);
+			// The practice starts over with the rune: the blocks are dealt again.
+			Assert.True(ActionBlockManager.Shared.IsSpawnLock);
+			Assert.True(Game.RunUntil(() => !ActionBlockManager.Shared.IsSpawnLock, 300));
+
+			// A grade one knight is refused the rune: the unsuitable message shows, the knight keeps no rune.
+			Press(heroes[0], "OnClick");
+			EngineHost.Run(2);
+			Press(rune, "OnEquip");
+			EngineHost.Run(2);
+			Assert.True(string.IsNullOrEmpty(heroes[0].Def.normalPassiveKey));
+			Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage, 30));
+			SimpleMessageBoxPopup refusal = PopupUIManager.Shared.PopupPool[PopupType.CommonMessage].GetComponent<SimpleMessageBoxPopup>();
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_RUNE_ERROR_DESC_3"), refusal.MessageStr);
+		}
+		finally
+		{
+			// The suite's party as it was.
+			preset.PartyIDList = party;
+			preset.LeaderWithoutServer = leader;
+			PopupUIManager.Shared.AllExitPopup();
+			Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup, 300);
+		}
+		QuitBattle();
+	}
 }
