@@ -9,7 +9,7 @@ using UnityEngine;
 /// <summary>
 /// The start: plays Unity's part. Starts the stand-in game server on 127.0.0.1, sends the game's
 /// server host names there, loads the first scene and runs the frames, printing the game's log.
-/// Usage: Host [--frames N] [--guest N] [--lobby 127.0.0.1:PORT] [--multi 127.0.0.1:PORT] [--press MESSAGE | --type TEXT | --await TEXT]... [--stay SECONDS]
+/// Usage: Host [--frames N] [--guest N] [--lobby 127.0.0.1:PORT] [--multi 127.0.0.1:PORT] [--press MESSAGE | --type TEXT | --await TEXT | --scene NAME]... [--stay SECONDS]
 /// Host --server lobby|game [-option value ...] (ServerMode)
 /// </summary>
 public static class Program
@@ -26,7 +26,7 @@ public static class Program
 			else if (args[i] == "--guest") HSPCore.Guest = int.Parse(args[i + 1]);
 			else if (args[i] == "--lobby") EngineHost.HostMap["chat.example"] = args[i + 1];
 			else if (args[i] == "--multi") EngineHost.HostMap["multi.example"] = args[i + 1];
-			else if (args[i] == "--press" || args[i] == "--type" || args[i] == "--await") steps.Add(new[] { args[i], args[i + 1] });
+			else if (args[i] == "--press" || args[i] == "--type" || args[i] == "--await" || args[i] == "--scene") steps.Add(new[] { args[i], args[i + 1] });
 			else if (args[i] == "--stay") stay = double.Parse(args[i + 1], System.Globalization.CultureInfo.InvariantCulture);
 		}
 
@@ -45,7 +45,8 @@ public static class Program
 	/// What a player does in the lobby, in order, at 30 frames a second: --press MESSAGE presses the item
 	/// shown that sends that message (its click message, its toggle's message, or, for an item that only
 	/// raises events, its object's name) once it shows; --type TEXT types on the on-screen keyboard once it
-	/// is open; --await TEXT waits until a chat line holding that text has shown. Then the frames run on for
+	/// is open; --await TEXT waits until a chat line holding that text has shown; --scene NAME waits until
+	/// that scene is loaded. Then the frames run on for
 	/// the seconds to stay. False when a step waited 30 s in vain.
 	/// </summary>
 	static readonly List<string> _chat = new List<string>();
@@ -55,7 +56,7 @@ public static class Program
 		foreach (string[] step in steps)
 		{
 			DateTime until = DateTime.UtcNow.AddSeconds(30);
-			while (!(step[0] == "--press" ? Press(step[1]) : step[0] == "--type" ? EngineHost.TypeOnKeyboard(step[1]) : _chat.Exists(line => line.Contains(step[1]))))
+			while (!(step[0] == "--press" ? Press(step[1]) : step[0] == "--type" ? EngineHost.TypeOnKeyboard(step[1]) : step[0] == "--scene" ? Scenes.Current == step[1] : _chat.Exists(line => line.Contains(step[1]))))
 			{
 				if (DateTime.UtcNow > until)
 				{
@@ -64,7 +65,7 @@ public static class Program
 				}
 				PlayFrame();
 			}
-			Console.WriteLine("[host] {0} {1}", step[0] == "--press" ? "pressed" : step[0] == "--type" ? "typed" : "saw", step[1]);
+			Console.WriteLine("[host] {0} {1}", step[0] == "--press" ? "pressed" : step[0] == "--type" ? "typed" : step[0] == "--scene" ? "in scene" : "saw", step[1]);
 			PlayFrame();
 		}
 		for (DateTime end = DateTime.UtcNow.AddSeconds(stay); DateTime.UtcNow < end; )

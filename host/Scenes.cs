@@ -143,6 +143,12 @@ public static class Scenes
 			"SoulResult/btnNextStage: tk2dUIItem sendMessageTarget=SoulResult SendMessageOnClickMethodName=tk2dEvent_GoToNextStage" } },
 		{ "threewaves", new[] {
 			"SceneSharedObjectManager", "TWSceneController", "TWWorldManager", "ResourceManager", "SisterSkillHandler",
+			"BattleUI/BotActionBlockManager: BotActionBlockManager",
+			"BattleUI/tmTopUI/TopTime: TWTopTimeUIManager _sprTimes=BattleUI/tmTopUI/TopTime/t0,BattleUI/tmTopUI/TopTime/t1,BattleUI/tmTopUI/TopTime/t2",
+			"BattleUI/tmTopUI/TopTime/t0: tk2dSprite", "BattleUI/tmTopUI/TopTime/t1: tk2dSprite", "BattleUI/tmTopUI/TopTime/t2: tk2dSprite",
+			"BattleUI/tmTopUI/OwnGuardian: TWGuardianInfoUI _isOwner=true", "BattleUI/tmTopUI/EnemyGuardian: TWGuardianInfoUI _isOwner=false",
+			"BattleUI/PartyChange: TWPartyChange _goLock=BattleUI/PartyChange/_goLock", "BattleUI/PartyChange/_goLock: BoxCollider",
+			"BattleUI/PartyChange/btnChange: tk2dUIItem sendMessageTarget=BattleUI/PartyChange SendMessageOnClickMethodName=BtnChange",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
 			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
 			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI",

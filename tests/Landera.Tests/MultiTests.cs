@@ -42,6 +42,12 @@ public sealed class MultiServers : IDisposable
 			File.WriteAllText(file, File.ReadAllText(Path.Combine(actions, action + ".json")).Replace("\"name\": \"Guest\"", "\"name\": \"" + kRivalName + "\""));
 			_files.Add(file);
 		}
+		// The second guest's three-waves teams, nine heroes of nine characters, as a player who filled them before.
+		string teams = Path.Combine(actions, "get_playerpreset_3wave", "playerid=" + rivalID + ".json");
+		Directory.CreateDirectory(Path.GetDirectoryName(teams));
+		File.WriteAllText(teams, "{\"playerpreset_3wave\": {\"parties\": [{\"party\": [\"u_1\", \"u_31\", \"u_41\"], \"leader\": \"u_1\"}, "
+			+ "{\"party\": [\"u_42\", \"u_43\", \"u_44\"], \"leader\": \"u_42\"}, {\"party\": [\"u_45\", \"u_46\", \"u_47\"], \"leader\": \"u_45\"}], \"sister\": \"ps_1\"}}");
+		_files.Add(teams);
 
 		// The game server's net info: where the lobby it registers with listens.
 		int netInfoPort = MultiTests.FreePort();
@@ -74,11 +80,14 @@ public sealed class MultiServers : IDisposable
 	public bool Has(string text) { return Log.Contains(text); }
 
 	/// <summary>The second player: another guest's client, finding the lobby server of real-time matches, pressing in order.</summary>
-	public void StartRival(params string[] presses)
+	public void StartRival(params string[] presses) { StartRivalFor(5, presses); }
+
+	/// <summary>The second player, staying on the seconds given after its last press.</summary>
+	public void StartRivalFor(int stay, params string[] presses)
 	{
 		StringBuilder args = new StringBuilder("--guest " + kGuest + " --multi 127.0.0.1:" + BalancerPort);
-		foreach (string press in presses) args.Append(" --press " + press);
-		Run("Host", args.Append(" --stay 5").ToString(), "rival");
+		foreach (string press in presses) args.Append(press.StartsWith("--") ? " " + press : " --press " + press);
+		Run("Host", args.Append(" --stay " + stay).ToString(), "rival");
 	}
 
 	Process Run(string program, string args, string name)
@@ -196,14 +205,14 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 	/// Runs frames until the condition holds, at most the seconds given: a frame each 10 ms or so, so the
 	/// game's own waits (counted in frame time) keep in step with the other programs.
 	/// </summary>
-	static bool RunPaced(Func<bool> condition, int seconds)
+	static bool RunPaced(Func<bool> condition, int seconds, int frameSleep = 10)
 	{
 		Stopwatch clock = Stopwatch.StartNew();
 		while (clock.ElapsedMilliseconds < seconds * 1000)
 		{
 			if (condition()) return true;
 			EngineHost.Frame();
-			Thread.Sleep(10);
+			Thread.Sleep(frameSleep);
 		}
 		return condition();
 	}
@@ -281,5 +290,66 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		Assert.True(RunPaced(() => Press(result, "ButtonConfirm"), 10));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
 		Assert.Equal(uLink.NetworkStatus.Disconnected, uLink.Network.status);
+	}
+
+	[Fact]
+	public void ThreeWaves_two_players_are_matched_and_fight_to_a_result_on_both()
+	{
+		_servers.StartRivalFor(90, "tk2dEvent_PVPSelect", "Btn_RPvPWaves", "BtnStart", "BtnNormal", "--scene threewaves");
+		FromLobby("tk2dEvent_PVPSelect");
+		Assert.True(Game.RunUntil(() => Open<PvPEnterance>() != null));
+		Assert.True(Press(Open<PvPEnterance>(), "Btn_RPvPWaves"));
+		Assert.True(Game.RunUntil(() => Open<PvPWavesPartySelect>() != null));
+		FillThreeWavesTeams(Open<PvPWavesPartySelect>());
+		Assert.True(Press(Open<PvPWavesPartySelect>(), "BtnStart"));
+		Assert.True(Game.RunUntil(() => TWLobbyUIManager.Shared != null && Open<TWLobbyUIManager>() != null));
+		TWLobbyUIManager lobby = TWLobbyUIManager.Shared;
+
+		// Both look for a normal match: the lobby server sends both to the game server, which pairs them;
+		// they exchange names and get ready (at the other program's pace, as the fight's waits are counted in frames).
+		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed BtnNormal"), 60), _servers.Log);
+		Assert.True(Press(lobby, "BtnNormal"));
+		Assert.True(RunPaced(() => Scenes.Current == "threewaves" && TWController.Shared != null && TWController.Shared.CurrentState == BattleController.State.RUNNING, 30, 33), "scene " + Scenes.Current + "\n" + _servers.Log);
+		Assert.Equal(MultiServers.kRivalName, TWData.Get().nickname);
+		Assert.Equal(EMULTI_STATE.PLAYING, LANDERA.Multi.MultiManager.MultiState);
+
+		// The fight, to a guardian's fall: a team of the player's that falls brings the guardian's cards, and the
+		// player sends the next team once the start shows.
+		Assert.True(RunPaced(() =>
+		{
+			TWCardSelectUIManager cards = Open<TWCardSelectUIManager>();
+			if (cards != null) Press(cards, "Exit");
+			return Open<TWRewardUIManager>() != null;
+		}, 120, 33), "scenes " + string.Join(",", Scenes.Loaded) + "\n" + _servers.Log);
+		// One side wins: the winner's reward (smashdone) shows, the loser's none; the other program's fight ends
+		// too, at its own result (its reward asked for after the player's info).
+		TWRewardUIManager reward = Open<TWRewardUIManager>();
+		bool won = !BattleResultReadyScene.isFailed;
+		Assert.Equal(won, reward.transform.Find("_goRewardLayer").gameObject.activeSelf);
+		if (won) Assert.Equal(300f, TWRewardData.Get().val);
+		Func<string> rivalFight = () => _servers.Log.Substring(_servers.Log.IndexOf("rival [host] in scene threewaves"));
+		Assert.True(RunPaced(() => rivalFight().Contains("get_pvp_playerinfo"), 30, 33), _servers.Log);
+		Assert.Equal(!won, rivalFight().Contains("smashdone"));
+		Assert.True(Press(reward, "Exit"));
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
+		Assert.Equal(uLink.NetworkStatus.Disconnected, uLink.Network.status);
+	}
+
+	/// <summary>The player fills the three teams with heroes of nine characters (a character already in a team stays there).</summary>
+	static void FillThreeWavesTeams(PvPWavesPartySelect teams)
+	{
+		EngineHost.Run(2);
+		StageHeroIconMgr[] joins = teams.GetComponentsInChildren<StageHeroIconMgr>();
+		HashSet<string> characters = new HashSet<string>();
+		foreach (PvPWavesUIItemUnitInfo hero in teams.GetComponentsInChildren<PvPWavesUIItemUnitInfo>())
+			if (hero._unitDefinition != null && hero.IsPreset) characters.Add(hero._unitDefinition.characterKey);
+		foreach (PvPWavesUIItemUnitInfo hero in teams.GetComponentsInChildren<PvPWavesUIItemUnitInfo>())
+		{
+			if (hero._unitDefinition == null || hero.IsPreset || !characters.Add(hero._unitDefinition.characterKey)) continue;
+			int team = 0;
+			while (teams._presetMgr.GetPartyIDListCountByTeamIdx(team) >= 3) team++;
+			Assert.True(ArenaTests.TapHero(hero));
+			Assert.True(Press(joins[team], "OnBtnJoinClick"));
+		}
 	}
 }
