@@ -300,8 +300,25 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		Assert.True(Game.RunUntil(() => Open<PvPEnterance>() != null));
 		Assert.True(Press(Open<PvPEnterance>(), "Btn_RPvPWaves"));
 		Assert.True(Game.RunUntil(() => Open<PvPWavesPartySelect>() != null));
-		FillThreeWavesTeams(Open<PvPWavesPartySelect>());
-		Assert.True(Press(Open<PvPWavesPartySelect>(), "BtnStart"));
+		// The teams as the player left them, put back afterwards for the other jobs.
+		List<PvPWavesPresetManager.PartyPreset> teams = PlayerInfo.Shared._PvPWavesPresetManager.PresetList.ConvertAll(t =>
+			new PvPWavesPresetManager.PartyPreset { PartyIDList = new List<string>(t.PartyIDList), LeaderUnitID = t.LeaderUnitID });
+		try
+		{
+			FillThreeWavesTeams(Open<PvPWavesPartySelect>());
+			Assert.True(Press(Open<PvPWavesPartySelect>(), "BtnStart"));
+			PlayThreeWaves();
+		}
+		finally
+		{
+			PlayerInfo.Shared._PvPWavesPresetManager.PresetList.Clear();
+			PlayerInfo.Shared._PvPWavesPresetManager.PresetList.AddRange(teams);
+		}
+	}
+
+	/// <summary>From the three-waves lobby, the player is matched with the other player and fights to the result.</summary>
+	void PlayThreeWaves()
+	{
 		Assert.True(Game.RunUntil(() => TWLobbyUIManager.Shared != null && Open<TWLobbyUIManager>() != null));
 		TWLobbyUIManager lobby = TWLobbyUIManager.Shared;
 
