@@ -81,7 +81,11 @@ public class GearTests : System.IDisposable
 	{
 		AtLobby();
 		Click(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
-		return Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+		WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+		// The forge keeps the tab and mode it was left in: the player turns it to the weapons in detail.
+		Click(forge, "tk2dEvent_Weapon");
+		Click(forge, "tk2dEvent_SetMode_Detail");
+		return forge;
 	}
 
 	// ---- Party and presets
@@ -202,6 +206,56 @@ public class GearTests : System.IDisposable
 		Assert.False(PopupUIManager.Shared.PopupPool.ContainsKey(PopupType.UnitUpgradeUI) && PopupUIManager.Shared.PopupPool[PopupType.UnitUpgradeUI] != null);
 	}
 
+	[Fact]
+	public void Grade_up_turns_the_picked_knight_and_recruit_into_veteran_knights_for_their_honor_once_the_player_has_it()
+	{
+		long honor = PlayerInfo.Shared.Honor;
+		try
+		{
+			// Both heroes are at their top level: their tiles carry the grade-up label.
+			AtLobby();
+			Click(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
+			PartyManageUIManager party = Opened<PartyManageUIManager>(PopupType.Party);
+			foreach (string key in new[] { "u_61", "u_62" })
+				Assert.True(Shown<PartyLayoutItem>(party).Single(i => i.UnitDefinition != null && i.UnitDefinition.key == key).IsUpgradable, key);
+
+			// A grade 1 hero costs the sheet's 100 honor: with 99 the confirm stays covered.
+			PlayerInfo.Shared.Honor = 99;
+			UnitInfo detail = OpenHeroDetail("u_61");
+			Click(detail, "tk2dEvent_Upgrade");
+			UnitUpgradeUI upgrade = Opened<UnitUpgradeUI>(PopupType.UnitUpgradeUI);
+			Assert.Equal("100", upgrade.cost.text);
+			Assert.True(upgrade.btnBlock.activeSelf);
+			Dispose();
+
+			// With 200 honor the knight, then the recruit, grade up; the knight's next hero is known, the recruit's is not.
+			PlayerInfo.Shared.Honor = 200;
+			foreach (string key in new[] { "u_61", "u_62" })
+			{
+				detail = OpenHeroDetail(key);
+				Click(detail, "tk2dEvent_Upgrade");
+				upgrade = Opened<UnitUpgradeUI>(PopupType.UnitUpgradeUI);
+				Assert.False(upgrade.btnBlock.activeSelf);
+				Assert.Equal(key == "u_61" ? "Veteran Knight" : "???", upgrade.upgradeUnitName.text);
+				Click(upgrade, "tk2dEvent_Confirm");
+
+				// The promotion scene plays in the lobby, then the result names the hero it became.
+				UnitUpgradeConfirmUI result = Opened<UnitUpgradeConfirmUI>(PopupType.UnitUpgradeConfirmUI);
+				Assert.Equal("Veteran Knight has graded up!", result.desc.text);
+				Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 120));
+				Click(result, "Exit");
+				Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == key).characterKey == "cha_knight_3", 300), key);
+				Assert.Equal(key == "u_61" ? 100 : 0, PlayerInfo.Shared.Honor);
+				Assert.Equal("Veteran Knight", Text(detail, "txtUnitName"));
+				Dispose();
+			}
+		}
+		finally
+		{
+			PlayerInfo.Shared.Honor = honor;
+		}
+	}
+
 	// ---- Weapons
 
 	[Fact]
@@ -270,6 +324,105 @@ public class GearTests : System.IDisposable
 		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.MultiReward, 300));
 		Assert.Contains("Iron x10", PopupUIManager.Shared.PopupPool[PopupType.MultiReward].GetComponentsInChildren<tk2dTextMesh>().Select(m => m.text));
 		Assert.DoesNotContain(Shown<WeaponUI_WeaponView>(forge), v => !v.IsIncrease && spares.Contains(v.Def.keyname));
+	}
+
+	[Fact]
+	public void Option_convert_rolls_the_picked_slot_of_two_swords_after_the_tapped_ok_and_is_refused_for_too_little_gold()
+	{
+		long gold = PlayerInfo.Shared.Golds;
+		try
+		{
+			// One sword rolls its first slot to +4 attack, another its second to +6, past the option's top value of 5:
+			// a great success.
+			foreach (var pick in new[] { new { Weapon = "w_61", Slot = 1, Value = 4, Gold = 900L }, new { Weapon = "w_62", Slot = 2, Value = 6, Gold = 800L } })
+			{
+				WeaponManageUI forge = OpenForge();
+				WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == pick.Weapon);
+				Click(sword, "OnSelect");
+				Click(sword, "OnRemodel");
+				RemodelUI remodel = Opened<RemodelUI>(PopupType.RemodelUI);
+				Transform slot = remodel.transform.Find("_remodelInfo" + pick.Slot);
+				Click(slot.GetComponent<RemodelUIView>(), "OnRemodel");
+				Game.Tap(Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).BtnOk);
+
+				// The smith works the sword, then the result names the option rolled.
+				ConfirmWithPortrait result = Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
+				Assert.Equal("Attack +" + pick.Value, Text(result, "_result"));
+				OwnedWeaponDefinition rolled = PlayerInfo.Shared.ownWeapons.First(w => w.keyname == pick.Weapon);
+				Assert.Equal(pick.Value, (float)(pick.Slot == 1 ? rolled.Slot1Value : rolled.Slot2Value));
+				Assert.Equal(pick.Gold, PlayerInfo.Shared.Golds);
+				Click(result, "tk2dEvent_Confirm");
+				// Back on the convert screen, the slot shows its new option.
+				Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.RemodelUI, 60));
+				Assert.Equal("Attack +" + pick.Value, slot.Find("_desc").GetComponent<MovingText>().Text);
+				Dispose();
+			}
+
+			// A convert costs 100 gold: with 99 the game refuses before it asks.
+			PlayerInfo.Shared.Golds = 99;
+			WeaponManageUI forge2 = OpenForge();
+			WeaponUI_WeaponView spare = Shown<WeaponUI_WeaponView>(forge2).First(v => !v.IsIncrease && v.Def.keyname == "w_61");
+			Click(spare, "OnSelect");
+			Click(spare, "OnRemodel");
+			RemodelUI remodel2 = Opened<RemodelUI>(PopupType.RemodelUI);
+			Click(remodel2.transform.Find("_remodelInfo3").GetComponent<RemodelUIView>(), "OnRemodel");
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOGOLD_DESC"), Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).MessageStr);
+			Assert.Equal("", PlayerInfo.Shared.ownWeapons.First(w => w.keyname == "w_61").Slot3ID);
+		}
+		finally
+		{
+			PlayerInfo.Shared.Golds = gold;
+		}
+	}
+
+	/// <summary>The convert screen of the sword picked, at the cost reset of one of its slots.</summary>
+	static WeaponInitUI OpenCostReset(string weapon, int slot, out Transform slotView)
+	{
+		WeaponManageUI forge = OpenForge();
+		WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == weapon);
+		Click(sword, "OnSelect");
+		Click(sword, "OnRemodel");
+		slotView = Opened<RemodelUI>(PopupType.RemodelUI).transform.Find("_remodelInfo" + slot);
+		Assert.Equal("200", Text(slotView, "_cost"));
+		Click(slotView.GetComponent<RemodelUIView>(), "OnReset");
+		WeaponInitUI reset = Opened<WeaponInitUI>(PopupType.WeaponInitUI);
+		Assert.Equal("100", Text(reset, "_after"));
+		return reset;
+	}
+
+	[Fact]
+	public void Convert_cost_reset_brings_the_capped_slot_of_two_swords_back_to_its_first_price_and_is_refused_for_too_few_jewels()
+	{
+		Transform slot;
+		long jewels = PlayerInfo.Shared.Jewels;
+		try
+		{
+			// Twenty jewels reset a capped slot: with 19 the game refuses before it asks the server.
+			PlayerInfo.Shared.Jewels = 19;
+			Click(OpenCostReset("w_63", 1, out slot), "OnConfirm");
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOJEWEL_DESC"), Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).MessageStr);
+			Dispose();
+		}
+		finally
+		{
+			PlayerInfo.Shared.Jewels = jewels;
+		}
+
+		foreach (var pick in new[] { new { Weapon = "w_63", Slot = 1, Jewels = 30L }, new { Weapon = "w_64", Slot = 2, Jewels = 10L } })
+		{
+			Click(OpenCostReset(pick.Weapon, pick.Slot, out slot), "OnConfirm");
+
+			// The smith reworks the slot; the result names the slot, and back on the convert screen the slot costs its
+			// first price again and offers no reset.
+			ConfirmWithPortrait result = Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
+			Assert.Equal("Attack option: convert cost reset", Text(result, "_result"));
+			Assert.Equal(pick.Jewels, PlayerInfo.Shared.Jewels);
+			Click(result, "tk2dEvent_Confirm");
+			Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.RemodelUI, 60));
+			Assert.Equal("100", Text(slot, "_cost"));
+			Assert.False(slot.Find("_weaponConvertCostReset").gameObject.activeSelf);
+			Dispose();
+		}
 	}
 
 	// ---- Rings

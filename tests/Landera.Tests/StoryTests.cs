@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -208,42 +209,185 @@ public class StoryTests
 		LoseFloorToLobby();
 	}
 
-	[Fact]
-	public void Tutorial_battle_of_the_first_stage_teaches_the_blocks_step_by_step_and_is_recorded()
+	/// <summary>
+	/// The first stage's battle tutorial, as a player goes through it: each step opens a talk the player taps
+	/// through, or waits for the blocks it spawned to be tapped; until it is recorded. Returns the lines shown.
+	/// </summary>
+	static List<string> PlayBattleTutorial()
 	{
-		List<string> seen = Seen;
-		// A new player, who has not played the battle tutorial yet.
-		Seen = seen.Where(id => id != "TUTO_GAME_PLAY").ToList();
 		List<string> lines = new List<string>();
 		int taps = 0;
+		for (int frame = 0; frame < 6000 && !PlayerCutsceneData.Contains("TUTO_GAME_PLAY"); frame++)
+		{
+			if (Top == PopupType.Dialogue)
+			{
+				lines.AddRange(TapThrough(PopupUIManager.Shared.PopupPool[PopupType.Dialogue].GetComponent<DialogueManager>()));
+				continue;
+			}
+			ActionBlock block = UnityEngine.Object.FindObjectsOfType<ActionBlock>()
+				.Where(b => b.CurrentBlockType == ActionBlockType.HERO_SKILL && b.CurrentMoveState == ActionBlock.MoveState.STOPPED && b.transform.position.x > -5000f)
+				.OrderBy(b => b.transform.position.x).FirstOrDefault();
+			if (block != null && frame % 15 == 0 && TutorialManager.Shared.OnAdvanceTime != null)
+			{
+				Game.Tap(block);
+				taps++;
+			}
+			EngineHost.Frame();
+		}
+		Assert.True(PlayerCutsceneData.Contains("TUTO_GAME_PLAY"), "the tutorial did not end: " + lines.Count + " lines, " + taps + " taps, at " + (TutorialManager.Shared.OnAdvanceTime == null ? "-" : TutorialManager.Shared.OnAdvanceTime.Method.Name) + ", blocks " + string.Join(",", UnityEngine.Object.FindObjectsOfType<ActionBlock>().Select(b => b.CurrentBlockType + "/" + b.CurrentMoveState + "/" + b.transform.position.x)) + " state " + ActionBlockManager.Shared.CurrentBlockInvokeState);
+		return lines;
+	}
+
+	/// <summary>A guest of this machine no other test signs in as: a new player.</summary>
+	const int kNewGuest = 4;
+
+	/// <summary>
+	/// The server's answers about the new player (chosen by its player id): at the first stage of the first
+	/// season, hard mode closed, no cutscene seen. Returns the files written.
+	/// </summary>
+	static List<string> WriteNewPlayer()
+	{
+		int guest = HSPCore.Guest;
+		HSPCore.Guest = kNewGuest;
+		long id = HSPCore.GuestMemberNo;
+		HSPCore.Guest = guest;
+		string actions = Path.Combine(AppContext.BaseDirectory, "data", "actions");
+		List<string> files = new List<string>();
+		foreach (string action in new[] { "get_playerinfo", "get_simpleplayerinfo", "get_playercutscene" })
+		{
+			Directory.CreateDirectory(Path.Combine(actions, action));
+			string file = Path.Combine(actions, action, "playerid=" + id + ".json");
+			File.WriteAllText(file, action == "get_playercutscene" ? "{ \"playercutscene\": [] }"
+				: File.ReadAllText(Path.Combine(actions, action + ".json")).Replace("\"hardmodable_chapter\": 1", "\"hardmodable_chapter\": 0").Replace("\"hardmodable_stage\": 1", "\"hardmodable_stage\": 0"));
+			files.Add(file);
+		}
+		return files;
+	}
+
+	/// <summary>Back to the title as the given guest: the login runs again, the notices are closed, the lobby opens.</summary>
+	static void SignInAgainAs(int guest)
+	{
+		Game.ToLobby();
+		EngineHost.Run(30);
+		HSPCore.Guest = guest;
+		int loaded = Scenes.Loaded.Count;
+		ServerError.ExcuteHandler(ServerError.ErrorHandler.RETURN_TO_TITLE);
+		Assert.True(Game.RunUntil(() => { Program.CloseNotices(); return Scenes.Loaded.Count >= loaded + 4 && Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null; }, 3000), "no lobby but " + Scenes.Current);
+	}
+
+	/// <summary>Taps the tutorial's guide box once it shows over its target.</summary>
+	static void TapGuide(string step)
+	{
+		MetaTutorialEventBox box = null;
+		Assert.True(Game.RunUntil(() => (box = UnityEngine.Object.FindObjectsOfType<MetaTutorialEventBox>().FirstOrDefault(b => b.gameObject.activeInHierarchy)) != null && tk2dUIManager.Instance.InputEnabled, 300), "no guide at " + step);
+		Press(box, "OnClick");
+		EngineHost.Run(2);
+	}
+
+	[Fact]
+	public void New_players_first_start_plays_the_opening_and_the_game_start_tutorial_leads_into_the_first_battles_tutorial()
+	{
+		List<string> files = WriteNewPlayer();
+		int guest = HSPCore.Guest;
 		try
 		{
-			StartStageBattle();
-			// Each step opens a talk the player taps through, or waits for the blocks it spawned to be tapped.
-			for (int frame = 0; frame < 6000 && !PlayerCutsceneData.Contains("TUTO_GAME_PLAY"); frame++)
-			{
-				if (Top == PopupType.Dialogue)
-				{
-					lines.AddRange(TapThrough(PopupUIManager.Shared.PopupPool[PopupType.Dialogue].GetComponent<DialogueManager>()));
-					continue;
-				}
-				ActionBlock block = UnityEngine.Object.FindObjectsOfType<ActionBlock>()
-					.Where(b => b.CurrentBlockType == ActionBlockType.HERO_SKILL && b.CurrentMoveState == ActionBlock.MoveState.STOPPED && b.transform.position.x > -5000f)
-					.OrderBy(b => b.transform.position.x).FirstOrDefault();
-				if (block != null && frame % 15 == 0 && TutorialManager.Shared.OnAdvanceTime != null)
-				{
-					Game.Tap(block);
-					taps++;
-				}
-				EngineHost.Frame();
-			}
-			Assert.True(PlayerCutsceneData.Contains("TUTO_GAME_PLAY"), "the tutorial did not end: " + lines.Count + " lines, " + taps + " taps, at " + (TutorialManager.Shared.OnAdvanceTime == null ? "-" : TutorialManager.Shared.OnAdvanceTime.Method.Name) + ", blocks " + string.Join(",", UnityEngine.Object.FindObjectsOfType<ActionBlock>().Select(b => b.CurrentBlockType + "/" + b.CurrentMoveState + "/" + b.transform.position.x)) + " state " + ActionBlockManager.Shared.CurrentBlockInvokeState);
-			Assert.Equal(Enumerable.Range(1, 7).Select(i => TextLocaleDefinition.GetCurrentLocaleText("TEXT_DIALOGUES_TUTO_GAME_PLAY_" + i)), lines);
+			SignInAgainAs(kNewGuest);
+			// The opening played at the title and the server recorded it; nothing else is seen yet.
+			Assert.True(PlayerCutsceneData.Contains("SQ_00"));
+			Assert.False(PlayerCutsceneData.Contains("TUTO_GAME_PLAY"));
+			Assert.Equal(1, PlayerInfo.Shared.PlayableStageNumber);
+
+			// The first lobby: the guide leads from the lobby's start to the story, the season, the stage, the party's start.
+			TapGuide("GameStart");
+			TapGuide("EnterStory");
+			TapGuide("SeasonSelectItem");
+			TapGuide("EnterStage");
+			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
+			TapGuide("StartStory");
+			Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+			Assert.Equal("STAGE_FOREST_1", StageSelectUIManager.stageID);
+
+			// The first battle teaches the blocks step by step; its end is recorded.
+			Assert.Equal(Enumerable.Range(1, 7).Select(i => TextLocaleDefinition.GetCurrentLocaleText("TEXT_DIALOGUES_TUTO_GAME_PLAY_" + i)), PlayBattleTutorial());
 			Assert.Null(TutorialManager.Shared.OnAdvanceTime);
+
+			// Left before the stage is cleared, the player is still at its first stage: the lobby's guide begins again.
+			QuitBattle();
+			Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectsOfType<MetaTutorialEventBox>().Any(b => b.gameObject.activeInHierarchy), 300));
 		}
 		finally
 		{
-			Seen = seen;
+			foreach (string file in files) File.Delete(file);
+			SignInAgainAs(guest);
+			EngineHost.Run(30);
+		}
+	}
+	/// <summary>Presses the hero of the party select's list (a toggle a hero) with that unit key.</summary>
+	static void PressPartyHero(string key)
+	{
+		PartySelectUIUnitInfo info = UnityEngine.Object.FindObjectsOfType<PartySelectUIUnitInfo>().First(i => i.gameObject.activeInHierarchy && i._unitDefinition != null && i._unitDefinition.key == key);
+		Press(info, "BtnSelected");
+		EngineHost.Run(2);
+	}
+
+	[Fact]
+	public void Practice_skill_screen_gives_a_hero_of_grade_three_a_rune_of_its_class_and_refuses_a_lower_one()
+	{
+		Game.ToLobby();
+		PartyPreset preset = PlayerInfo.Shared.partyPreset[0];
+		List<string> party = new List<string>(preset.PartyIDList);
+		string leader = preset.LeaderUnitID;
+		try
+		{
+			// The practice party: the third knight makes way for the grade three knight.
+			Press(LobbyUIManager.Shared, "tk2dEvent_Practice_Temp");
+			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
+			EngineHost.Run(5);
+			PressPartyHero("u_12");
+			PressPartyHero("u_31");
+			Assert.Equal(new[] { "u_1", "u_11", "u_31" }, preset.PartyIDList);
+			Press(PartySelectUI.Shared, "BtnStart");
+			Assert.True(Game.RunUntil(() => Scenes.Current == "Practice" && BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RUNNING, 900));
+
+			Press(BattleUiManager.Shared, "OnPractiveSkillUI");
+			Assert.True(Game.RunUntil(() => Top == PopupType.PracticeSkillUI, 60));
+			PracticeSkillUI ui = PopupUIManager.Shared.PopupPool[PopupType.PracticeSkillUI].GetComponent<PracticeSkillUI>();
+			PracticeSkillUnitItem[] heroes = ui.GetComponentsInChildren<PracticeSkillUnitItem>();
+			BattleUnit knight3 = BattleContext.Shared.GetHeroes().Single(h => h.unitDefinition.key == "u_31");
+
+			// The grade three knight: the warriors' runes are listed; the one picked is learned for the practice.
+			Press(heroes[2], "OnClick");
+			EngineHost.Run(2);
+			PracticeSkillItem rune = ui.GetComponentsInChildren<PracticeSkillItem>().Single();
+			Assert.Equal("WA_NORMAL_BASH_1", rune.Def.Id);
+			Press(rune, "OnToggle");
+			EngineHost.Run(30);
+			Press(rune, "OnEquip");
+			EngineHost.Run(2);
+			Assert.Equal("WA_NORMAL_BASH_1", heroes[2].Def.normalPassiveKey);
+			Assert.NotNull(knight3.SpManager);
+			Assert.NotEqual(PopupType.CommonMessage, Top);
+			// The practice starts over with the rune: the blocks are dealt again.
+			Assert.True(ActionBlockManager.Shared.IsSpawnLock);
+			Assert.True(Game.RunUntil(() => !ActionBlockManager.Shared.IsSpawnLock, 300));
+
+			// A grade one knight is refused the rune: the unsuitable message shows, the knight keeps no rune.
+			Press(heroes[0], "OnClick");
+			EngineHost.Run(2);
+			Press(rune, "OnEquip");
+			EngineHost.Run(2);
+			Assert.True(string.IsNullOrEmpty(heroes[0].Def.normalPassiveKey));
+			Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage, 30));
+			SimpleMessageBoxPopup refusal = PopupUIManager.Shared.PopupPool[PopupType.CommonMessage].GetComponent<SimpleMessageBoxPopup>();
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_RUNE_ERROR_DESC_3"), refusal.MessageStr);
+		}
+		finally
+		{
+			// The suite's party as it was.
+			preset.PartyIDList = party;
+			preset.LeaderWithoutServer = leader;
+			PopupUIManager.Shared.AllExitPopup();
+			Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup, 300);
 		}
 		QuitBattle();
 	}
