@@ -563,6 +563,26 @@ public class ServicesTests
 		return UnityEngine.Object.FindObjectsOfType<MailView>().FirstOrDefault(v => v.gameObject.activeInHierarchy && Field<MailData>(v, "<Data>k__BackingField") != null && Field<MailData>(v, "<Data>k__BackingField").ID == id);
 	}
 
+	// ---- Credits
+
+	[Fact]
+	public void Credits_roll_from_the_settings_and_end_back_in_the_settings()
+	{
+		Game.ToLobby();
+		try
+		{
+			Assert.True(Press(Bar, "OpenSetting"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.Setting, 120));
+			Assert.True(Press(Popup<DetailSettingUIManager>().gameObject, "BtnCredit"));
+			Assert.Equal(PopupType.SQ_CREDIT, Top);
+			Assert.True(Game.RunUntil(() => Top == PopupType.Setting, 300));
+		}
+		finally
+		{
+			CloseAll();
+		}
+	}
+
 	// ---- helpers
 
 	/// <summary>The title of the message box on top.</summary>
