@@ -287,6 +287,57 @@ public class ManageTests : System.IDisposable
 		}
 	}
 
+	static PartySelectUIUnitInfo Tile(PartySelectUI party, string unitKey)
+	{
+		return Shown<PartySelectUIUnitInfo>(party).Single(i => i._unitDefinition != null && i._unitDefinition.key == unitKey);
+	}
+
+	[Fact]
+	public void Party_select_friend_tab_lists_the_friends_leaders_and_one_joins_the_party_once_a_place_is_free()
+	{
+		// The stage party (its goddess left unset) takes the place of the player's goddess: put back after.
+		string goddess = PlayerInfo.Shared.SelectedSister;
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_StageSelect");
+		EngineHost.Run(5);
+		Press(Object.FindObjectsOfType<EpisodeSeasonSelectItem>().First(i => i.transform.parent.name == "content" && i.gameObject.activeInHierarchy), "OnStartBtnClick");
+		EngineHost.Run(5);
+		Press(StageSelectUIManager.Shared, "BtnPlay");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null && tk2dUIManager.Instance.InputEnabled, 300));
+		EngineHost.Run(5);
+		PartySelectUI party = PartySelectUI.Shared;
+		List<string> before = new List<string>(party._preset.PartyIDList);
+		try
+		{
+			Assert.DoesNotContain("", before);
+			Transform tabs = party.transform.Find("_toggleCategory");
+
+			// The friend tab: the friend's leader, the knight Ria lends; the party is full, so it is refused.
+			Assert.True(tabs.Find("friend").GetComponent<tk2dUIItem>().SimulateClick());
+			Assert.True(Game.RunUntil(() => Shown<PartySelectUIUnitInfo>(party).Any(i => i._unitDefinition != null), 30));
+			Assert.Equal(new[] { "f_ria_1" }, Shown<PartySelectUIUnitInfo>(party).Where(i => i._unitDefinition != null).Select(i => i._unitDefinition.key).ToArray());
+			Press(Tile(party, "f_ria_1"), "BtnSelected");
+			Assert.DoesNotContain("f_ria_1", party._preset.PartyIDList);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_PARTY_SELECT_FULL"), Object.FindObjectOfType<SimpleNotice>().GetComponentInChildren<tk2dTextMesh>().text);
+
+			// One of the player's heroes leaves (the all tab); then the friend's knight takes the place.
+			Assert.True(tabs.Find("all").GetComponent<tk2dUIItem>().SimulateClick());
+			Press(Tile(party, before[2]), "BtnSelected");
+			Assert.Equal("", party._preset.PartyIDList[2]);
+			Assert.True(tabs.Find("friend").GetComponent<tk2dUIItem>().SimulateClick());
+			Press(Tile(party, "f_ria_1"), "BtnSelected");
+			Assert.Equal(new[] { before[0], before[1], "f_ria_1" }, party._preset.PartyIDList.ToArray());
+			Assert.Contains(PlayerInfo.Shared.party, u => u != null && u.key == "f_ria_1");
+		}
+		finally
+		{
+			party._preset.PartyIDList.Clear();
+			party._preset.PartyIDList.AddRange(before);
+			party._preset.Apply();
+			PlayerInfo.Shared.SelectedSister = goddess;
+		}
+	}
+
 	[Fact]
 	public void WeaponManage_lists_the_heroes_and_their_weapons()
 	{
