@@ -548,14 +548,15 @@ public class ManageTests : System.IDisposable
 		IllustCollectionUIManager illustrations = Opened<IllustCollectionUIManager>(PopupType.IllustCollectionUI);
 
 		// Every hero with a portrait has a tile; the two collected ones take a tap, the others not.
+		BattleCharacterDefinition[] portrayed = LocalDatabase.Shared.GetDefinitions<BattleCharacterDefinition>().Where(d => d.Type == BattleUnitType.HERO && !string.IsNullOrEmpty(d.portrait)).ToArray();
 		IllustCollectionButton[] tiles = Shown<IllustCollectionButton>(illustrations);
-		Assert.Equal(9, tiles.Length);
+		Assert.Equal(portrayed.Select(d => d.keyname).OrderBy(k => k).ToArray(), tiles.Select(t => t.CharDefinition.keyname).OrderBy(k => k).ToArray());
 		Assert.Equal(new[] { "cha_knight", "cha_knight_3" }, tiles.Where(t => t.GetComponent<BoxCollider>().enabled).Select(t => t.CharDefinition.keyname).OrderBy(k => k).ToArray());
-		Assert.Equal("Collected 2/9", illustrations.txtUnitCount.text);
+		Assert.Equal("Collected 2/" + portrayed.Length, illustrations.txtUnitCount.text);
 
-		// A class tab lists that class only: every hero here is a warrior.
+		// A class tab lists that class only; the knights are warriors, none is a paladin.
 		Press(illustrations, "tk2dEvent_Paladin");
-		Assert.Empty(Shown<IllustCollectionButton>(illustrations));
+		Assert.Equal(portrayed.Where(d => d.battleClass.unitClassType == UnitClassType.CLA_PALADIN).Select(d => d.keyname).OrderBy(k => k).ToArray(), Shown<IllustCollectionButton>(illustrations).Select(t => t.CharDefinition.keyname).OrderBy(k => k).ToArray());
 		Assert.Equal("Paladins collected 0", illustrations.txtUnitCount.text);
 		Press(illustrations, "tk2dEvent_All");
 
