@@ -4,8 +4,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The roster and equipment screens reached from the lobby: heroes, forge, runes, wardrobe,
-/// collections, library, cutscene review, the sister room and the lobby's own moves.
+/// The roster and equipment screens reached from the lobby: heroes, named parties, the party select's
+/// friends, the hero board, forge, runes, wardrobe and the shop's costumes, collections, library (hero
+/// stories, illustrations), cutscene review, the sister room and the lobby's own moves.
 /// </summary>
 [Collection("game")]
 public class ManageTests : System.IDisposable
