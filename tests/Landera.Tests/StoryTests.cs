@@ -380,15 +380,89 @@ public class StoryTests
 			Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage, 30));
 			SimpleMessageBoxPopup refusal = PopupUIManager.Shared.PopupPool[PopupType.CommonMessage].GetComponent<SimpleMessageBoxPopup>();
 			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_RUNE_ERROR_DESC_3"), refusal.MessageStr);
+			Game.Tap(refusal.BtnSingleOk);
+			Assert.True(Game.RunUntil(() => Top == PopupType.PracticeSkillUI, 30), "on top: " + Top);
+			Press(ui, "Exit");
+			Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup, 60));
 		}
 		finally
 		{
 			// The suite's party as it was.
 			preset.PartyIDList = party;
 			preset.LeaderWithoutServer = leader;
-			PopupUIManager.Shared.AllExitPopup();
-			Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup, 300);
 		}
 		QuitBattle();
+	}
+	static T Field<T>(object owner, string name)
+	{
+		return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+	}
+
+	/// <summary>The stage select of the first season from the lobby's stage button, and its play button.</summary>
+	static void PressStagePlay()
+	{
+		if (StageSelectUIManager.Shared == null || !StageSelectUIManager.Shared.gameObject.activeInHierarchy)
+		{
+			Press(LobbyUIManager.Shared, "tk2dEvent_StageSelect");
+			EngineHost.Run(5);
+			Press(UnityEngine.Object.FindObjectsOfType<EpisodeSeasonSelectItem>().First(i => i.transform.parent.name == "content"), "OnStartBtnClick");
+			EngineHost.Run(5);
+		}
+		Press(StageSelectUIManager.Shared, "BtnPlay");
+	}
+
+	/// <summary>
+	/// The quiz's answer as the player reads it off the screen: the place in the race of the hero shown
+	/// (the runners stand back 50 a place).
+	/// </summary>
+	static int QuizAnswer(MacroUI quiz)
+	{
+		string shown = Field<VillageUnit>(quiz, "unit").CharDefinition.keyname;
+		VillageUnit runner = Field<VillageUnit[]>(quiz, "runUnits").Single(u => u.CharDefinition.keyname == shown);
+		return (int)Math.Round(-runner.transform.localPosition.x / 50f);
+	}
+
+	static readonly string[] kQuizButtons = { null, "BtnFirst", "BtnSecond", "BtnThird", "BtnFourth" };
+
+	[Fact]
+	public void Anti_bot_quiz_before_a_stage_rewards_the_right_answer_and_the_play_goes_on_a_wrong_one_earns_a_penalty()
+	{
+		Game.ToLobby();
+		try
+		{
+			// The quiz the player left unanswered last time is asked before the next fight.
+			PlayerPrefs.SetInt("check_macro", 1);
+			PressStagePlay();
+			Assert.True(Game.RunUntil(() => Top == PopupType.MacroUI, 60));
+			MacroUI quiz = PopupUIManager.Shared.PopupPool[PopupType.MacroUI].GetComponent<MacroUI>();
+			Press(quiz, kQuizButtons[QuizAnswer(quiz)]);
+			Assert.True(Game.RunUntil(() => Top == PopupType.SingleReward, 300));
+			SingleRewardPopup reward = PopupUIManager.Shared.PopupPool[PopupType.SingleReward].GetComponent<SingleRewardPopup>();
+			Assert.Equal("5", Field<tk2dTextMesh>(reward, "_lowerText").text);
+			Press(reward, "Exit");
+			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null && Top == PopupType.PartySelectUI, 300), "on top: " + Top);
+			Assert.False(MacroManager.Shared.MacroKeyCheck);
+			Press(PartySelectUI.Shared, "Exit");
+			EngineHost.Run(5);
+
+			// Asked again, a wrong place: the server sets a penalty, shown with its time; the fight is not started, and while
+			// the penalty lasts no quiz is asked.
+			PlayerPrefs.SetInt("check_macro", 1);
+			PressStagePlay();
+			Assert.True(Game.RunUntil(() => Top == PopupType.MacroUI, 60));
+			quiz = PopupUIManager.Shared.PopupPool[PopupType.MacroUI].GetComponent<MacroUI>();
+			Press(quiz, kQuizButtons[QuizAnswer(quiz) % 4 + 1]);
+			Assert.True(Game.RunUntil(() => Top == PopupType.MacroFailMessage, 300), "on top: " + Top);
+			Assert.InRange(PlayerInfo.Shared.MacroPenaltyRemainTime().TotalSeconds, 590, 600);
+			Assert.NotEqual(PopupType.PartySelectUI, Top);
+			Assert.False(MacroManager.Shared.CheckMacro());
+		}
+		finally
+		{
+			PlayerPrefs.SetInt("check_macro", 0);
+			PlayerInfo.Shared.MacroPenaltyDatetime = DateTime.UtcNow;
+			PopupUIManager.Shared.AllExitPopup();
+			Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
+		}
 	}
 }
