@@ -465,4 +465,52 @@ public class StoryTests
 			Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
 		}
 	}
+	[Fact]
+	public void Third_lost_fight_in_a_row_opens_the_help_in_the_lobby_and_its_row_leads_to_that_screen()
+	{
+		List<string> seen = Seen;
+		// A player past the sister's room tutorial (from then on lost fights are counted), who lost the two fights before.
+		Seen = seen.Union(new[] { "TUTO_SISROOM" }).ToList();
+		PlayerPrefs.SetInt("GAME_OVER_HELP", 2);
+		try
+		{
+			// The hard first stage, where the ogre waits: the party falls, the continue is declined, back to the lobby.
+			Game.ToLobby();
+			Press(LobbyUIManager.Shared, "tk2dEvent_StageSelect");
+			EngineHost.Run(5);
+			Press(UnityEngine.Object.FindObjectsOfType<EpisodeSeasonSelectItem>().Single(i => Field<bool>(i, "_bHardMode") && Field<EpisodeSeasonType>(i, "_episodeSeasonType") == EpisodeSeasonType.EPISODE_1_4), "OnStartBtnClick");
+			EngineHost.Run(5);
+			Assert.Equal("stage_1_1_hard", StageSelectUIManager.stageID);
+			Press(StageSelectUIManager.Shared, "BtnPlay");
+			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
+			Press(PartySelectUI.Shared, "BtnStart");
+			Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+			Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
+			Game.Tap(UnityEngine.Object.FindObjectOfType<ContinueUI>().BtnCancel);
+			Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
+			BattleResultUIManager result = UnityEngine.Object.FindObjectOfType<BattleResultUIManager>();
+			Press(result, "BGClickEvent");
+			Press(result, "tk2dEvent_GoToLobby");
+			Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
+			Assert.True(Game.RunUntil(() => Top == PopupType.GameoverHelpUI, 120), "on top: " + Top);
+			GameoverHelpUI help = PopupUIManager.Shared.PopupPool[PopupType.GameoverHelpUI].GetComponent<GameoverHelpUI>();
+			GameoverHelpItem[] rows = help.GetComponentsInChildren<GameoverHelpItem>();
+			// What the party can still grow by: its knights' levels and grades, their weapons' upgrade.
+			Assert.Equal(new[] { GameoverHelpItem.GAMEOVER_HELP_LINK.UNIT_LEVELUP, GameoverHelpItem.GAMEOVER_HELP_LINK.UNIT_UPGRADE, GameoverHelpItem.GAMEOVER_HELP_LINK.WEAPON_UPGRADE },
+				rows.Select(r => Field<GameoverHelpItem.GAMEOVER_HELP_LINK>(r, "_linkType")));
+			Assert.Equal(0, PlayerPrefs.GetInt("GAME_OVER_HELP", 0));
+
+			// The level-up row leads to the stage select, to fight for experience.
+			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 300));
+			Press(rows[0], "tk2dEvent_OnClick");
+			Assert.True(Game.RunUntil(() => Top == PopupType.StageSelect, 300), "on top: " + Top);
+			Assert.False(PopupUIManager.Shared.PopupPool[PopupType.GameoverHelpUI].gameObject.activeInHierarchy);
+		}
+		finally
+		{
+			Seen = seen;
+			PopupUIManager.Shared.AllExitPopup();
+			Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
+		}
+	}
 }
