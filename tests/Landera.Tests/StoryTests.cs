@@ -513,4 +513,36 @@ public class StoryTests
 			Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
 		}
 	}
+	[Fact]
+	public void Player_who_has_seen_the_opening_gets_the_titles_tap_to_start_and_taps_into_the_lobby()
+	{
+		// The server lists the opening among the suite's player's seen cutscenes.
+		string actions = Path.Combine(AppContext.BaseDirectory, "data", "actions");
+		Directory.CreateDirectory(Path.Combine(actions, "get_playercutscene"));
+		string file = Path.Combine(actions, "get_playercutscene", "playerid=" + HSPCore.GuestMemberNo + ".json");
+		File.WriteAllText(file, File.ReadAllText(Path.Combine(actions, "get_playercutscene.json")).Replace("\"playercutscene\": [", "\"playercutscene\": [ \"SQ_00\","));
+		bool tapped = false;
+		try
+		{
+			Game.ToLobby();
+			EngineHost.Run(30);
+			int loaded = Scenes.Loaded.Count;
+			ServerError.ExcuteHandler(ServerError.ErrorHandler.RETURN_TO_TITLE);
+			Assert.True(Game.RunUntil(() =>
+			{
+				Program.CloseNotices();
+				TitleSceneController title = UnityEngine.Object.FindObjectOfType<TitleSceneController>();
+				if (title != null && title.tapToStart.activeInHierarchy && !tapped)
+					tapped = title.tapToStart.GetComponent<tk2dUIItem>().SimulateClick();
+				return Scenes.Loaded.Count >= loaded + 4 && Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null;
+			}, 3000), "no lobby but " + Scenes.Current);
+			Assert.True(tapped);
+			Assert.True(PlayerCutsceneData.Contains("SQ_00"));
+		}
+		finally
+		{
+			File.Delete(file);
+			EngineHost.Run(30);
+		}
+	}
 }
