@@ -86,7 +86,7 @@ public sealed class MultiServers : IDisposable
 	public void StartRivalFor(int stay, params string[] presses)
 	{
 		StringBuilder args = new StringBuilder("--guest " + kGuest + " --multi 127.0.0.1:" + BalancerPort);
-		foreach (string press in presses) args.Append(press.StartsWith("--") ? " " + press : " --press " + press);
+		foreach (string press in presses) args.Append(press.StartsWith("--") ? " " + press.Split(' ')[0] + " \"" + press.Substring(press.IndexOf(' ') + 1) + "\"" : " --press " + press);
 		Run("Host", args.Append(" --stay " + stay).ToString(), "rival");
 	}
 
@@ -350,6 +350,61 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		Assert.True(Press(reward, "Exit"));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
 		Assert.Equal(uLink.NetworkStatus.Disconnected, uLink.Network.status);
+	}
+
+	[Fact]
+	public void Friend_rooms_a_room_made_by_one_player_is_joined_by_the_other_typing_its_number()
+	{
+		// Real-time PvP.
+		_servers.StartRival("tk2dEvent_PVPSelect", "Btn_RPvP", "BtnStart", "ButtonFindFriend", "textInput", "--type 4321", "Btn_Confirm");
+		FromLobby("tk2dEvent_PVPSelect");
+		Assert.True(Game.RunUntil(() => Open<PvPEnterance>() != null));
+		Assert.True(Press(Open<PvPEnterance>(), "Btn_RPvP"));
+		Assert.True(Game.RunUntil(() => Open<PartySelectUI>() != null));
+		Assert.True(Press(Open<PartySelectUI>(), "BtnStart"));
+		Assert.True(Game.RunUntil(() => PvPUI.Shared != null && Open<PvPUI>() != null));
+		PvPUI room = PvPUI.Shared;
+
+		// The other player makes room 4321; the player types the same number and is paired with that player.
+		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed Btn_Confirm"), 60), _servers.Log);
+		Assert.True(Press(room, "ButtonFindFriend"));
+		Assert.True(Game.RunUntil(() => Open<PvPRoomSelect>() != null));
+		PvPRoomSelect select = Open<PvPRoomSelect>();
+		Assert.True(select.transform.Find("textInput").GetComponent<tk2dUIItem>().SimulateClick());
+		EngineHost.Run(2);
+		Assert.True(EngineHost.TypeOnKeyboard("4321"));
+		EngineHost.Run(2);
+		Assert.True(Press(select, "Btn_Confirm"));
+		Assert.True(RunPaced(() => room.CurrentPhase == PvPUI.WaitingPhase.Connected, 20), "phase " + room.CurrentPhase + "\n" + _servers.Log);
+		Assert.Equal(MultiServers.kRivalName, RPvPData.Get().nickname);
+		Assert.True(Press(room, "Exit"));
+		Assert.True(RunPaced(() => uLink.Network.status == uLink.NetworkStatus.Disconnected, 10));
+
+		// The raid: the same, from the raid's room.
+		_servers.StartRival("tk2dEvent_RaidSelect", "OnPlay", "OnPlay", "BtnStart", "ButtonFindFriend", "textInput", "--type 8765", "Btn_Confirm");
+		FromLobby("tk2dEvent_RaidSelect");
+		Assert.True(Game.RunUntil(() => Open<DungeonMeta>() != null));
+		Assert.True(Press(Open<DungeonMeta>().GetComponentInChildren<DungeonView>(), "OnPlay"));
+		Assert.True(Game.RunUntil(() => Open<DungeonSelectUI>() != null));
+		Assert.True(Press(Open<DungeonSelectUI>(), "OnPlay"));
+		Assert.True(Game.RunUntil(() => Open<PartySelectUI>() != null));
+		Assert.True(Press(Open<PartySelectUI>(), "BtnStart"));
+		Assert.True(Game.RunUntil(() => RaidUI.Shared != null && Open<RaidUI>() != null));
+		RaidUI raid = RaidUI.Shared;
+		Assert.True(RunPaced(() => _servers.Log.LastIndexOf("rival [host] pressed Btn_Confirm") > _servers.Log.LastIndexOf("rival [host] pressed tk2dEvent_RaidSelect"), 60), _servers.Log);
+		Assert.True(Press(raid, "ButtonFindFriend"));
+		Assert.True(Game.RunUntil(() => Open<RaidRoomSelect>() != null));
+		RaidRoomSelect raidSelect = Open<RaidRoomSelect>();
+		Assert.True(raidSelect.transform.Find("textInput").GetComponent<tk2dUIItem>().SimulateClick());
+		EngineHost.Run(2);
+		Assert.True(EngineHost.TypeOnKeyboard("8765"));
+		EngineHost.Run(2);
+		Assert.True(Press(raidSelect, "Btn_Confirm"));
+		Assert.True(RunPaced(() => raid.CurrentPhase == RaidUI.WaitingPhase.Connected, 20), "phase " + raid.CurrentPhase + "\n" + _servers.Log);
+		Assert.False(RaidUI.IsBotPlay);
+		Assert.Equal(MultiServers.kRivalName, RaidData.Get().nickname);
+		Assert.True(Press(raid, "Exit"));
+		Assert.True(RunPaced(() => uLink.Network.status == uLink.NetworkStatus.Disconnected, 10));
 	}
 
 	/// <summary>The player fills the three teams with heroes of nine characters (a character already in a team stays there).</summary>
