@@ -125,6 +125,7 @@ public static class Scenes
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
 			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
 			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI", "BattleUI/tmTopUI/DPSMeters: DPSMeters",
+			"BattleUI/tmBottomUI/PartyInfoUI: PartyInfoUiController", "BattleUI/tmBottomUI/PartyInfoUI: tk2dSlicedSprite",
 			"BattleUI/PracticeButton: PractiveButton", "BattleUI/PracticeButton/btnSkill: tk2dUIItem sendMessageTarget=BattleUI/PracticeButton SendMessageOnClickMethodName=OnPractiveSkillUI",
 			"BattleUI/PracticeButton/btnWeapon: tk2dUIItem sendMessageTarget=BattleUI/PracticeButton SendMessageOnClickMethodName=OnEquipLegendaryWeapon",
 			"BattleUI/tmTopUI/GoldUI: BattleGoldUI", "BattleUI/tmTopUI/GoldUI/sprGold: tk2dSprite", "BattleUI/tmTopUI/GoldUI/TGold: tk2dTextMesh", "BattleUI/tmTopUI/GoldUI/scorePos: Transform",
@@ -212,6 +213,9 @@ public static class Scenes
 		Type[] parts;
 		if (!CameraParts.TryGetValue(name, out parts)) return;
 		if (Array.IndexOf(parts, typeof(MovingCamera)) >= 0) camera.transform.position = new Vector3(0f, 0f, -5000f);
+		// The lobby's popups stand 2000 apart from z -2000 on, behind the camera, and its front popups 3000 past the near
+		// plane: the lobby's camera sees from far behind it, so a tap's ray (from the near plane) reaches them all, front ones first.
+		if (name == "UI_Home") camera.GetComponent<Camera>().nearClipPlane = -20000f;
 		foreach (Type part in parts) camera.AddComponent(part);
 	}
 }
