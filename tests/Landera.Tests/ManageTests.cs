@@ -4,8 +4,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The roster and equipment screens reached from the lobby: heroes, forge, runes, wardrobe,
-/// collections, library, cutscene review, the sister room and the lobby's own moves.
+/// The roster and equipment screens reached from the lobby: heroes, named parties, the party select's
+/// friends, the hero board, forge, runes, wardrobe and the shop's costumes, collections, library (hero
+/// stories, illustrations), cutscene review, the sister room and the lobby's own moves.
 /// </summary>
 [Collection("game")]
 public class ManageTests : System.IDisposable
@@ -287,6 +288,57 @@ public class ManageTests : System.IDisposable
 		}
 	}
 
+	static PartySelectUIUnitInfo Tile(PartySelectUI party, string unitKey)
+	{
+		return Shown<PartySelectUIUnitInfo>(party).Single(i => i._unitDefinition != null && i._unitDefinition.key == unitKey);
+	}
+
+	[Fact]
+	public void Party_select_friend_tab_lists_the_friends_leaders_and_one_joins_the_party_once_a_place_is_free()
+	{
+		// The stage party (its goddess left unset) takes the place of the player's goddess: put back after.
+		string goddess = PlayerInfo.Shared.SelectedSister;
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_StageSelect");
+		EngineHost.Run(5);
+		Press(Object.FindObjectsOfType<EpisodeSeasonSelectItem>().First(i => i.transform.parent.name == "content" && i.gameObject.activeInHierarchy), "OnStartBtnClick");
+		EngineHost.Run(5);
+		Press(StageSelectUIManager.Shared, "BtnPlay");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null && tk2dUIManager.Instance.InputEnabled, 300));
+		EngineHost.Run(5);
+		PartySelectUI party = PartySelectUI.Shared;
+		List<string> before = new List<string>(party._preset.PartyIDList);
+		try
+		{
+			Assert.DoesNotContain("", before);
+			Transform tabs = party.transform.Find("_toggleCategory");
+
+			// The friend tab: the friend's leader, the knight Ria lends; the party is full, so it is refused.
+			Assert.True(tabs.Find("friend").GetComponent<tk2dUIItem>().SimulateClick());
+			Assert.True(Game.RunUntil(() => Shown<PartySelectUIUnitInfo>(party).Any(i => i._unitDefinition != null), 30));
+			Assert.Equal(new[] { "f_ria_1" }, Shown<PartySelectUIUnitInfo>(party).Where(i => i._unitDefinition != null).Select(i => i._unitDefinition.key).ToArray());
+			Press(Tile(party, "f_ria_1"), "BtnSelected");
+			Assert.DoesNotContain("f_ria_1", party._preset.PartyIDList);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_PARTY_SELECT_FULL"), Object.FindObjectOfType<SimpleNotice>().GetComponentInChildren<tk2dTextMesh>().text);
+
+			// One of the player's heroes leaves (the all tab); then the friend's knight takes the place.
+			Assert.True(tabs.Find("all").GetComponent<tk2dUIItem>().SimulateClick());
+			Press(Tile(party, before[2]), "BtnSelected");
+			Assert.Equal("", party._preset.PartyIDList[2]);
+			Assert.True(tabs.Find("friend").GetComponent<tk2dUIItem>().SimulateClick());
+			Press(Tile(party, "f_ria_1"), "BtnSelected");
+			Assert.Equal(new[] { before[0], before[1], "f_ria_1" }, party._preset.PartyIDList.ToArray());
+			Assert.Contains(PlayerInfo.Shared.party, u => u != null && u.key == "f_ria_1");
+		}
+		finally
+		{
+			party._preset.PartyIDList.Clear();
+			party._preset.PartyIDList.AddRange(before);
+			party._preset.Apply();
+			PlayerInfo.Shared.SelectedSister = goddess;
+		}
+	}
+
 	[Fact]
 	public void WeaponManage_lists_the_heroes_and_their_weapons()
 	{
@@ -434,8 +486,8 @@ public class ManageTests : System.IDisposable
 		CollectionUIManager collection = Opened<CollectionUIManager>(PopupType.CollectionUI);
 
 		CollectionUnitButton[] units = Shown<CollectionUnitButton>(collection);
-		Assert.Equal(new[] { "cha_duelist", "cha_guard", "cha_knight", "cha_knight_3", "cha_lancer", "cha_paladin", "cha_recruit", "cha_sentinel", "cha_squire" }, units.Select(u => u.CharDefinition.keyname).OrderBy(k => k).ToArray());
-		Assert.EndsWith("1/9", collection.txtUnitCount.text);
+		Assert.Equal(new[] { "cha_archer", "cha_duelist", "cha_guard", "cha_hunter", "cha_knight", "cha_knight_3", "cha_lancer", "cha_paladin", "cha_priest", "cha_recruit", "cha_sentinel", "cha_squire", "cha_templar", "cha_wizard" }, units.Select(u => u.CharDefinition.keyname).OrderBy(k => k).ToArray());
+		Assert.EndsWith("1/14", collection.txtUnitCount.text);
 	}
 
 	[Fact]
@@ -486,6 +538,50 @@ public class ManageTests : System.IDisposable
 		Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
 		Assert.True(Game.RunUntil(() => chapters[0].Def.IsDone(), 300));
 		Assert.False(chapters[0].Def.HasReward());
+	}
+
+	[Fact]
+	public void Illustrations_open_a_collected_heros_portrait_step_to_the_next_one_and_turn_it_upright()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_Library");
+		LibraryUIController library = Opened<LibraryUIController>(PopupType.Library);
+		Press(Shown<LibraryUIItem>(library).Single(b => Text(b, "_title") == "Illustrations"), "tk2dEvent_OnClick");
+		IllustCollectionUIManager illustrations = Opened<IllustCollectionUIManager>(PopupType.IllustCollectionUI);
+
+		// Every hero with a portrait has a tile; the two collected ones take a tap, the others not.
+		BattleCharacterDefinition[] portrayed = LocalDatabase.Shared.GetDefinitions<BattleCharacterDefinition>().Where(d => d.Type == BattleUnitType.HERO && !string.IsNullOrEmpty(d.portrait)).ToArray();
+		IllustCollectionButton[] tiles = Shown<IllustCollectionButton>(illustrations);
+		Assert.Equal(portrayed.Select(d => d.keyname).OrderBy(k => k).ToArray(), tiles.Select(t => t.CharDefinition.keyname).OrderBy(k => k).ToArray());
+		Assert.Equal(new[] { "cha_knight", "cha_knight_3" }, tiles.Where(t => t.GetComponent<BoxCollider>().enabled).Select(t => t.CharDefinition.keyname).OrderBy(k => k).ToArray());
+		Assert.Equal("Collected 2/" + portrayed.Length, illustrations.txtUnitCount.text);
+
+		// A class tab lists that class only; the knights are warriors, none is a paladin.
+		Press(illustrations, "tk2dEvent_Paladin");
+		Assert.Equal(portrayed.Where(d => d.battleClass.unitClassType == UnitClassType.CLA_PALADIN).Select(d => d.keyname).OrderBy(k => k).ToArray(), Shown<IllustCollectionButton>(illustrations).Select(t => t.CharDefinition.keyname).OrderBy(k => k).ToArray());
+		Assert.Equal("Paladins collected 0", illustrations.txtUnitCount.text);
+		Press(illustrations, "tk2dEvent_All");
+
+		Press(Shown<IllustCollectionButton>(illustrations).Single(t => t.CharDefinition.keyname == "cha_knight"), "tk2dEvent_OpenDetail");
+		IllustUIController portrait = Opened<IllustUIController>(PopupType.IllustUIController);
+		CharacterNavigator navigator = portrait.GetComponentInChildren<CharacterNavigator>();
+		Assert.Equal(0, navigator.CurrIdx);
+
+		// The next collected hero: the veteran knight, the last, so only the way back is left.
+		Press(navigator, "tk2d_OnBtnRight");
+		Assert.Equal(1, navigator.CurrIdx);
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 60));
+		Assert.True(navigator.transform.Find("_btnLeft").gameObject.activeSelf);
+		Assert.False(navigator.transform.Find("_btnRight").gameObject.activeSelf);
+
+		// Upright: the arrows go, the frame turns; the exit turns it back before it closes.
+		Press(portrait, "tk2dEvent_Rotate");
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 120));
+		Assert.False(navigator.gameObject.activeSelf);
+		Press(portrait, "tk2dEvent_OnExit");
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && navigator.gameObject.activeSelf, 120));
+		Press(portrait, "tk2dEvent_OnExit");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.IllustCollectionUI, 60));
 	}
 
 	[Fact]
