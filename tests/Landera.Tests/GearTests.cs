@@ -256,6 +256,30 @@ public class GearTests : System.IDisposable
 		}
 	}
 
+	[Fact]
+	public void Stat_stone_sale_sells_the_two_picked_stones_for_their_gold_and_is_covered_with_none_picked()
+	{
+		UnitInfo detail = OpenHeroDetail("u_31");
+		Click(detail, "tk2dEvent_OverStat");
+		UnitOverStatUI addStat = Opened<UnitOverStatUI>(PopupType.UnitOverStatUI);
+		Click(addStat, "tk2dEvent_Sell");
+		// Nothing picked: the sale's confirm is covered.
+		Assert.True(addStat.transform.Find("_btnSellLockConfirm").gameObject.activeSelf);
+
+		string[] stones = { "as_2", "as_3" };
+		foreach (string key in stones)
+			Click(Shown<UnitOverStatUIItem>(addStat).Single(i => i.ItemData != null && i.ItemData.GetDefinitionKeyName() == key), "tk2dEvent_BGBtn");
+		// Each stone sells for the sheet's 5 gold.
+		Assert.Equal("10", addStat.transform.Find("_txtSellCost").GetComponent<tk2dTextMesh>().text);
+		Assert.False(addStat.transform.Find("_btnSellLockConfirm").gameObject.activeSelf);
+		Click(addStat, "tk2dEvent_ConfirmSell");
+
+		Assert.True(Game.RunUntil(() => stones.All(k => LocalDatabase.Shared.GetDefinition<AddStatItemData>(k) == null), 300));
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.SingleReward, 60));
+		Assert.Contains("10", Shown<tk2dTextMesh>(PopupUIManager.Shared.PopupPool[PopupType.SingleReward]).Select(m => m.text));
+		Assert.DoesNotContain(Shown<UnitOverStatUIItem>(addStat), i => i.ItemData != null && stones.Contains(i.ItemData.GetDefinitionKeyName()));
+	}
+
 	// ---- Weapons
 
 	[Fact]

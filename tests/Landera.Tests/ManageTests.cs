@@ -129,7 +129,7 @@ public class ManageTests : System.IDisposable
 		Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).ForceOK();
 		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.UnitOverStatUI, 60));
 
-		UnitOverStatUIItem stone = Shown<UnitOverStatUIItem>(addStat).Single();
+		UnitOverStatUIItem stone = Shown<UnitOverStatUIItem>(addStat).Single(i => i.ItemData != null && i.ItemData.GetDefinitionKeyName() == "as_1");
 		Press(stone, "tk2dEvent_BGBtn");
 		Press(addStat, "tk2dEvent_Use");
 		// The server raises the knight's attack by the stone's 3 points; the bars show it once the screen is idle again.
