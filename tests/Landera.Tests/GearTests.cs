@@ -465,6 +465,47 @@ public class GearTests : System.IDisposable
 		}
 	}
 
+	[Fact]
+	public void Option_kind_reset_gives_the_two_picked_legendary_swords_new_option_kinds_for_hammers_once_the_player_has_them()
+	{
+		long hammers = PlayerInfo.Shared.Hammer;
+		try
+		{
+			// A grade 4 weapon's reset costs 2 hammers: with 1 the reset button is locked.
+			foreach (var pick in new[] { new { Weapon = "w_67", Hammers = 1L, Kinds = "" }, new { Weapon = "w_67", Hammers = 4L, Kinds = "Utility option / Attack option" }, new { Weapon = "w_68", Hammers = 2L, Kinds = "Attack option / Attack option" } })
+			{
+				PlayerInfo.Shared.Hammer = pick.Hammers;
+				WeaponManageUI forge = OpenForge();
+				WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == pick.Weapon);
+				Click(sword, "OnSelect");
+				Click(sword, "OnRemodel");
+				Click(Opened<RemodelUI>(PopupType.RemodelUI), "OnReset");
+				WeaponOptionResetUI reset = Opened<WeaponOptionResetUI>(PopupType.WeaponOptionReset);
+				if (pick.Kinds == "")
+				{
+					Assert.False(reset.transform.Find("_btnHammer").gameObject.activeSelf);
+					Assert.True(reset.transform.Find("_btnHammer_Lock").gameObject.activeSelf);
+					Assert.False(Press(reset, "tk2dEvent_OnWeaponOptionReset"));
+					Dispose();
+					continue;
+				}
+				Assert.Equal("2", Text(reset, "_costHammer"));
+				Click(reset, "tk2dEvent_OnWeaponOptionReset");
+
+				// The smith reforges the slots; the result names their new kinds.
+				ConfirmWithPortrait result = Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
+				Assert.Equal(pick.Kinds, Text(result, "_result"));
+				Assert.Equal(pick.Hammers - 2, PlayerInfo.Shared.Hammer);
+				Click(result, "tk2dEvent_Confirm");
+				Dispose();
+			}
+		}
+		finally
+		{
+			PlayerInfo.Shared.Hammer = hammers;
+		}
+	}
+
 	static WeaponUpgradeUI OpenWeaponUpgrade(string weapon)
 	{
 		WeaponManageUI forge = OpenForge();

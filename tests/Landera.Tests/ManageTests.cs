@@ -499,7 +499,7 @@ public class ManageTests : System.IDisposable
 
 		// The sword the player holds is collected (an upgrade adds what it forged).
 		Assert.Contains("wpn_sword_01", collection.collectedWeaponIDList);
-		Assert.Equal(new[] { "wpn_sword_01", "wpn_sword_02", "wpn_sword_03", "wpn_sword_04", "wpn_sword_05" }, Shown<WeaponCollectionButton>(collection).Select(b => b.Definition.keyname).OrderBy(k => k).ToArray());
+		Assert.Equal(new[] { "wpn_sword_01", "wpn_sword_02", "wpn_sword_03", "wpn_sword_04", "wpn_sword_05", "wpn_sword_L1", "wpn_sword_L2", "wpn_sword_L3" }, Shown<WeaponCollectionButton>(collection).Select(b => b.Definition.keyname).OrderBy(k => k).ToArray());
 	}
 
 	[Fact]
