@@ -380,15 +380,169 @@ public class StoryTests
 			Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage, 30));
 			SimpleMessageBoxPopup refusal = PopupUIManager.Shared.PopupPool[PopupType.CommonMessage].GetComponent<SimpleMessageBoxPopup>();
 			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_RUNE_ERROR_DESC_3"), refusal.MessageStr);
+			Game.Tap(refusal.BtnSingleOk);
+			Assert.True(Game.RunUntil(() => Top == PopupType.PracticeSkillUI, 30), "on top: " + Top);
+			Press(ui, "Exit");
+			Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup, 60));
 		}
 		finally
 		{
 			// The suite's party as it was.
 			preset.PartyIDList = party;
 			preset.LeaderWithoutServer = leader;
-			PopupUIManager.Shared.AllExitPopup();
-			Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup, 300);
 		}
 		QuitBattle();
+	}
+	static T Field<T>(object owner, string name)
+	{
+		return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+	}
+
+	/// <summary>The stage select of the first season from the lobby's stage button, and its play button.</summary>
+	static void PressStagePlay()
+	{
+		if (StageSelectUIManager.Shared == null || !StageSelectUIManager.Shared.gameObject.activeInHierarchy)
+		{
+			Press(LobbyUIManager.Shared, "tk2dEvent_StageSelect");
+			EngineHost.Run(5);
+			Press(UnityEngine.Object.FindObjectsOfType<EpisodeSeasonSelectItem>().First(i => i.transform.parent.name == "content"), "OnStartBtnClick");
+			EngineHost.Run(5);
+		}
+		Press(StageSelectUIManager.Shared, "BtnPlay");
+	}
+
+	/// <summary>
+	/// The quiz's answer as the player reads it off the screen: the place in the race of the hero shown
+	/// (the runners stand back 50 a place).
+	/// </summary>
+	static int QuizAnswer(MacroUI quiz)
+	{
+		string shown = Field<VillageUnit>(quiz, "unit").CharDefinition.keyname;
+		VillageUnit runner = Field<VillageUnit[]>(quiz, "runUnits").Single(u => u.CharDefinition.keyname == shown);
+		return (int)Math.Round(-runner.transform.localPosition.x / 50f);
+	}
+
+	static readonly string[] kQuizButtons = { null, "BtnFirst", "BtnSecond", "BtnThird", "BtnFourth" };
+
+	[Fact]
+	public void Anti_bot_quiz_before_a_stage_rewards_the_right_answer_and_the_play_goes_on_a_wrong_one_earns_a_penalty()
+	{
+		Game.ToLobby();
+		try
+		{
+			// The quiz the player left unanswered last time is asked before the next fight.
+			PlayerPrefs.SetInt("check_macro", 1);
+			PressStagePlay();
+			Assert.True(Game.RunUntil(() => Top == PopupType.MacroUI, 60));
+			MacroUI quiz = PopupUIManager.Shared.PopupPool[PopupType.MacroUI].GetComponent<MacroUI>();
+			Press(quiz, kQuizButtons[QuizAnswer(quiz)]);
+			Assert.True(Game.RunUntil(() => Top == PopupType.SingleReward, 300));
+			SingleRewardPopup reward = PopupUIManager.Shared.PopupPool[PopupType.SingleReward].GetComponent<SingleRewardPopup>();
+			Assert.Equal("5", Field<tk2dTextMesh>(reward, "_lowerText").text);
+			Press(reward, "Exit");
+			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null && Top == PopupType.PartySelectUI, 300), "on top: " + Top);
+			Assert.False(MacroManager.Shared.MacroKeyCheck);
+			Press(PartySelectUI.Shared, "Exit");
+			EngineHost.Run(5);
+
+			// Asked again, a wrong place: the server sets a penalty, shown with its time; the fight is not started, and while
+			// the penalty lasts no quiz is asked.
+			PlayerPrefs.SetInt("check_macro", 1);
+			PressStagePlay();
+			Assert.True(Game.RunUntil(() => Top == PopupType.MacroUI, 60));
+			quiz = PopupUIManager.Shared.PopupPool[PopupType.MacroUI].GetComponent<MacroUI>();
+			Press(quiz, kQuizButtons[QuizAnswer(quiz) % 4 + 1]);
+			Assert.True(Game.RunUntil(() => Top == PopupType.MacroFailMessage, 300), "on top: " + Top);
+			Assert.InRange(PlayerInfo.Shared.MacroPenaltyRemainTime().TotalSeconds, 590, 600);
+			Assert.NotEqual(PopupType.PartySelectUI, Top);
+			Assert.False(MacroManager.Shared.CheckMacro());
+		}
+		finally
+		{
+			PlayerPrefs.SetInt("check_macro", 0);
+			PlayerInfo.Shared.MacroPenaltyDatetime = DateTime.UtcNow;
+			PopupUIManager.Shared.AllExitPopup();
+			Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
+		}
+	}
+	[Fact]
+	public void Third_lost_fight_in_a_row_opens_the_help_in_the_lobby_and_its_row_leads_to_that_screen()
+	{
+		List<string> seen = Seen;
+		// A player past the sister's room tutorial (from then on lost fights are counted), who lost the two fights before.
+		Seen = seen.Union(new[] { "TUTO_SISROOM" }).ToList();
+		PlayerPrefs.SetInt("GAME_OVER_HELP", 2);
+		try
+		{
+			// The hard first stage, where the ogre waits: the party falls, the continue is declined, back to the lobby.
+			Game.ToLobby();
+			Press(LobbyUIManager.Shared, "tk2dEvent_StageSelect");
+			EngineHost.Run(5);
+			Press(UnityEngine.Object.FindObjectsOfType<EpisodeSeasonSelectItem>().Single(i => Field<bool>(i, "_bHardMode") && Field<EpisodeSeasonType>(i, "_episodeSeasonType") == EpisodeSeasonType.EPISODE_1_4), "OnStartBtnClick");
+			EngineHost.Run(5);
+			Assert.Equal("stage_1_1_hard", StageSelectUIManager.stageID);
+			Press(StageSelectUIManager.Shared, "BtnPlay");
+			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
+			Press(PartySelectUI.Shared, "BtnStart");
+			Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+			Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
+			Game.Tap(UnityEngine.Object.FindObjectOfType<ContinueUI>().BtnCancel);
+			Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
+			BattleResultUIManager result = UnityEngine.Object.FindObjectOfType<BattleResultUIManager>();
+			Press(result, "BGClickEvent");
+			Press(result, "tk2dEvent_GoToLobby");
+			Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
+			Assert.True(Game.RunUntil(() => Top == PopupType.GameoverHelpUI, 120), "on top: " + Top);
+			GameoverHelpUI help = PopupUIManager.Shared.PopupPool[PopupType.GameoverHelpUI].GetComponent<GameoverHelpUI>();
+			GameoverHelpItem[] rows = help.GetComponentsInChildren<GameoverHelpItem>();
+			// What the party can still grow by: its knights' levels and grades, their weapons' upgrade.
+			Assert.Equal(new[] { GameoverHelpItem.GAMEOVER_HELP_LINK.UNIT_LEVELUP, GameoverHelpItem.GAMEOVER_HELP_LINK.UNIT_UPGRADE, GameoverHelpItem.GAMEOVER_HELP_LINK.WEAPON_UPGRADE },
+				rows.Select(r => Field<GameoverHelpItem.GAMEOVER_HELP_LINK>(r, "_linkType")));
+			Assert.Equal(0, PlayerPrefs.GetInt("GAME_OVER_HELP", 0));
+
+			// The level-up row leads to the stage select, to fight for experience.
+			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 300));
+			Press(rows[0], "tk2dEvent_OnClick");
+			Assert.True(Game.RunUntil(() => Top == PopupType.StageSelect, 300), "on top: " + Top);
+			Assert.False(PopupUIManager.Shared.PopupPool[PopupType.GameoverHelpUI].gameObject.activeInHierarchy);
+		}
+		finally
+		{
+			Seen = seen;
+			PopupUIManager.Shared.AllExitPopup();
+			Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
+		}
+	}
+	[Fact]
+	public void Player_who_has_seen_the_opening_gets_the_titles_tap_to_start_and_taps_into_the_lobby()
+	{
+		// The server lists the opening among the suite's player's seen cutscenes.
+		string actions = Path.Combine(AppContext.BaseDirectory, "data", "actions");
+		Directory.CreateDirectory(Path.Combine(actions, "get_playercutscene"));
+		string file = Path.Combine(actions, "get_playercutscene", "playerid=" + HSPCore.GuestMemberNo + ".json");
+		File.WriteAllText(file, File.ReadAllText(Path.Combine(actions, "get_playercutscene.json")).Replace("\"playercutscene\": [", "\"playercutscene\": [ \"SQ_00\","));
+		bool tapped = false;
+		try
+		{
+			Game.ToLobby();
+			EngineHost.Run(30);
+			int loaded = Scenes.Loaded.Count;
+			ServerError.ExcuteHandler(ServerError.ErrorHandler.RETURN_TO_TITLE);
+			Assert.True(Game.RunUntil(() =>
+			{
+				Program.CloseNotices();
+				TitleSceneController title = UnityEngine.Object.FindObjectOfType<TitleSceneController>();
+				if (title != null && title.tapToStart.activeInHierarchy && !tapped)
+					tapped = title.tapToStart.GetComponent<tk2dUIItem>().SimulateClick();
+				return Scenes.Loaded.Count >= loaded + 4 && Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null;
+			}, 3000), "no lobby but " + Scenes.Current);
+			Assert.True(tapped);
+			Assert.True(PlayerCutsceneData.Contains("SQ_00"));
+		}
+		finally
+		{
+			File.Delete(file);
+			EngineHost.Run(30);
+		}
 	}
 }
