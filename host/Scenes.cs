@@ -147,6 +147,12 @@ public static class Scenes
 			"SoulResult/btnNextStage: tk2dUIItem sendMessageTarget=SoulResult SendMessageOnClickMethodName=tk2dEvent_GoToNextStage" } },
 		{ "threewaves", new[] {
 			"SceneSharedObjectManager", "TWSceneController", "TWWorldManager", "ResourceManager", "SisterSkillHandler",
+			"BattleUI/BotActionBlockManager: BotActionBlockManager",
+			"BattleUI/tmTopUI/TopTime: TWTopTimeUIManager _sprTimes=BattleUI/tmTopUI/TopTime/t0,BattleUI/tmTopUI/TopTime/t1,BattleUI/tmTopUI/TopTime/t2",
+			"BattleUI/tmTopUI/TopTime/t0: tk2dSprite", "BattleUI/tmTopUI/TopTime/t1: tk2dSprite", "BattleUI/tmTopUI/TopTime/t2: tk2dSprite",
+			"BattleUI/tmTopUI/OwnGuardian: TWGuardianInfoUI _isOwner=true", "BattleUI/tmTopUI/EnemyGuardian: TWGuardianInfoUI _isOwner=false",
+			"BattleUI/PartyChange: TWPartyChange _goLock=BattleUI/PartyChange/_goLock", "BattleUI/PartyChange/_goLock: BoxCollider",
+			"BattleUI/PartyChange/btnChange: tk2dUIItem sendMessageTarget=BattleUI/PartyChange SendMessageOnClickMethodName=BtnChange",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",
 			"BattleUI: BattleUiManager", "BattleUI/btnPause: tk2dSprite", "BattleUI/btnPause: BoxCollider size=60,60,10", "BattleUI/btnPause: Transform _localPosition=-420,280,-3000",
 			"BattleUI/tmTopUI/ScoredChestUI: BattleScoredChestUI",
@@ -207,6 +213,9 @@ public static class Scenes
 		Type[] parts;
 		if (!CameraParts.TryGetValue(name, out parts)) return;
 		if (Array.IndexOf(parts, typeof(MovingCamera)) >= 0) camera.transform.position = new Vector3(0f, 0f, -5000f);
+		// The lobby's popups stand 2000 apart from z -2000 on, behind the camera, and its front popups 3000 past the near
+		// plane: the lobby's camera sees from far behind it, so a tap's ray (from the near plane) reaches them all, front ones first.
+		if (name == "UI_Home") camera.GetComponent<Camera>().nearClipPlane = -20000f;
 		foreach (Type part in parts) camera.AddComponent(part);
 	}
 }

@@ -163,6 +163,130 @@ public class ManageTests : System.IDisposable
 		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() != PopupType.PresetEditorUI, 60));
 	}
 
+	/// <summary>Taps the text box under the screen, types the text on the keyboard it opens and presses done.</summary>
+	static void TypeIn(Component screen, string text)
+	{
+		tk2dUITextInput box = screen.GetComponentInChildren<tk2dUITextInput>();
+		Assert.True(Game.RunUntil(() => box.selectionBtn.SimulateClick(), 60));
+		EngineHost.Run(1);
+		Assert.True(EngineHost.TypeOnKeyboard(text));
+		EngineHost.Run(3);
+	}
+
+	/// <summary>Taps the open message box's OK (or its single OK) and waits for it to close.</summary>
+	static void ConfirmMessage()
+	{
+		SimpleMessageBoxPopup box = CoreServer.OpenMessageBox();
+		Assert.NotNull(box);
+		Game.Tap(box.BtnSingleOk.gameObject.activeInHierarchy ? box.BtnSingleOk : box.BtnOk);
+		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() == null, 60));
+	}
+
+	[Fact]
+	public void Preset_editor_creates_a_named_party_by_its_typed_name_refuses_a_taken_name_and_deletes_it()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
+		Opened<PartyManageUIManager>(PopupType.Party);
+		Press(PopupUIManager.Shared.PopupPool[PopupType.Party].GetComponent<PartyManageUIManager>(), "OnOpenPreset");
+		PresetEditorUI editor = Opened<PresetEditorUI>(PopupType.PresetEditorUI);
+
+		Press(Shown<PresetEditorPresetItem>(editor).Single(p => p.PresetDef == null), "BtnPlus");
+		PresetNameUI naming = Opened<PresetNameUI>(PopupType.PresetNameUI);
+		// Nothing typed: no confirm button to press.
+		Assert.False(GearTests.Press(naming, "Btn_Confirm"));
+
+		// A name a party already has is refused before anything is sent.
+		TypeIn(naming, "Team A");
+		Press(naming, "Btn_Confirm");
+		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+		Assert.Equal("A team with this name already exists.", CoreServer.OpenMessageBox().MessageStr);
+		ConfirmMessage();
+
+		TypeIn(naming, "Raid Team");
+		Press(naming, "Btn_Confirm");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.PresetEditorUI && tk2dUIManager.Instance.InputEnabled, 300));
+		Assert.Equal(new[] { "Team A", "Raid Team" }, PlayerInfo.Shared.namedPreset.Select(p => p.Name).ToArray());
+		PresetEditorPresetItem raid = Shown<PresetEditorPresetItem>(editor).Single(p => p.PresetDef != null && p.PresetDef.Name == "Raid Team");
+
+		// The new party is the one picked: a hero pressed joins it.
+		Press(Shown<PresetEditorUnitItem>(editor).First(u => u.UnitDef != null && u.UnitDef.key == "u_11"), "BtnSelect");
+		Assert.Contains("u_11", raid.PresetDef.PartyIDList);
+
+		Press(raid, "BtnX");
+		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+		ConfirmMessage();
+		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.namedPreset.Count == 1, 300));
+		Assert.Equal("Team A", PlayerInfo.Shared.namedPreset[0].Name);
+		Assert.DoesNotContain(Shown<PresetEditorPresetItem>(editor), p => p.PresetDef != null && p.PresetDef.Name == "Raid Team");
+	}
+
+	static string Body(UnitDiscussionItem post)
+	{
+		return post.GetComponentsInChildren<DynamicText>(true).First(t => t.name == "_txtBody").Text;
+	}
+
+	static UnitDiscussionItem Post(Component board, string body)
+	{
+		return Shown<UnitDiscussionItem>(board).Single(i => Body(i) == body);
+	}
+
+	[Fact]
+	public void Hero_board_shows_the_heros_posts_refuses_an_empty_post_and_takes_a_typed_one_a_like_and_a_delete()
+	{
+		int level = PlayerInfo.Shared.Level;
+		try
+		{
+			UnitInfo detail = OpenHeroDetail("u_31");
+			Press(detail, "tk2dEvent_Discussion");
+			UnitDiscussionUI board = Opened<UnitDiscussionUI>(PopupType.UnitDiscussionUI);
+			// The veteran knight's posts: the best one pinned on top, then the latest.
+			Assert.True(Game.RunUntil(() => Shown<UnitDiscussionItem>(board).Length == 3, 120));
+			UnitDiscussionItem[] posts = Shown<UnitDiscussionItem>(board);
+			Assert.Equal(new[] { "Best tank for the desert.", "Train him before the grade-up.", "Best tank for the desert." }, posts.Select(Body).ToArray());
+			Assert.Equal(new[] { true, false, false }, posts.Select(i => i.transform.Find("_sprBest").gameObject.activeSelf).ToArray());
+
+			// Level 1: the board is read, not written.
+			TypeIn(board, "Strong shield.");
+			Press(board, "tk2dEvent_Confirm");
+			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+			Assert.Equal("Level too low", CoreServer.OpenMessageBox().TitleStr);
+			ConfirmMessage();
+
+			PlayerInfo.Shared.Level = 7;
+			TypeIn(board, "");
+			Press(board, "tk2dEvent_Confirm");
+			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+			Assert.Equal("Nothing to post", CoreServer.OpenMessageBox().TitleStr);
+			ConfirmMessage();
+
+			TypeIn(board, "Strong shield.");
+			Press(board, "tk2dEvent_Confirm");
+			Assert.True(Game.RunUntil(() => Shown<UnitDiscussionItem>(board).Length == 4, 120));
+			UnitDiscussionItem mine = Post(board, "Strong shield.");
+			Assert.Equal("LV7", Text(mine, "_txtLevel"));
+			Assert.Equal("", board.GetComponentInChildren<tk2dUITextInput>().Text);
+
+			// Another player's post takes one like; a second is refused.
+			UnitDiscussionItem ria = Post(board, "Train him before the grade-up.");
+			Press(ria, "tk2dEvent_Like");
+			Assert.Equal("4", Text(ria, "_txtDDabongCnt"));
+			Press(ria, "tk2dEvent_Like");
+			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+			Assert.Equal("Already liked", CoreServer.OpenMessageBox().TitleStr);
+			ConfirmMessage();
+
+			// The player's own post is deleted by its delete button.
+			Press(mine, "tk2dEvent_Delete");
+			Assert.True(Game.RunUntil(() => Shown<UnitDiscussionItem>(board).Length == 3, 120));
+			Assert.DoesNotContain(Shown<UnitDiscussionItem>(board), i => Body(i) == "Strong shield.");
+		}
+		finally
+		{
+			PlayerInfo.Shared.Level = level;
+		}
+	}
+
 	[Fact]
 	public void WeaponManage_lists_the_heroes_and_their_weapons()
 	{
@@ -333,23 +457,112 @@ public class ManageTests : System.IDisposable
 		LibraryUIController library = Opened<LibraryUIController>(PopupType.Library);
 
 		LibraryUIItem[] books = Shown<LibraryUIItem>(library);
-		Assert.Equal(3, books.Length);
+		Assert.Equal(5, books.Length);
 		Press(books[0], "tk2dEvent_OnClick");
 		Opened<CollectionUIManager>(PopupType.CollectionUI);
 	}
 
 	[Fact]
-	public void CutsceneReview_lists_the_chapters_and_a_chapter_opens_its_cutscenes()
+	public void Hero_story_plays_an_unlocked_chapter_and_claims_its_reward_a_locked_chapter_has_no_play_button()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_Library");
+		LibraryUIController library = Opened<LibraryUIController>(PopupType.Library);
+		Press(Shown<LibraryUIItem>(library).Single(b => Text(b, "_title") == "Hero Stories"), "tk2dEvent_OnClick");
+		HeroStoryUIController stories = Opened<HeroStoryUIController>(PopupType.HeroStory);
+		Press(Shown<HeroStoryCategoryUIItem>(stories).Single(), "tk2dEvent_OnClick");
+
+		// The squire's vow needs the first stage cleared, which the player did; the desert watch needs the third.
+		HeroStoryContentUIItem[] chapters = Shown<HeroStoryContentUIItem>(stories);
+		Assert.Equal(new[] { "HS_KNIGHT_1", "HS_KNIGHT_2" }, chapters.Select(c => c.Def.ID).ToArray());
+		Assert.Equal(new[] { "The Squire's Vow", "The Desert Watch" }, chapters.Select(c => Text(c, "_textDesc")).ToArray());
+		Assert.Equal("100", Text(chapters[0], "_textReward"));
+		Assert.False(GearTests.Press(chapters[1], "tk2dEvent_PlayCutscene"));
+
+		// The chapter's scene plays; at its end the reward is claimed and the chapter is done.
+		Press(chapters[0], "tk2dEvent_PlayCutscene");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.SQ_04, 120));
+		Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
+		Assert.True(Game.RunUntil(() => chapters[0].Def.IsDone(), 300));
+		Assert.False(chapters[0].Def.HasReward());
+	}
+
+	[Fact]
+	public void Illustrations_open_a_collected_heros_portrait_step_to_the_next_one_and_turn_it_upright()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_Library");
+		LibraryUIController library = Opened<LibraryUIController>(PopupType.Library);
+		Press(Shown<LibraryUIItem>(library).Single(b => Text(b, "_title") == "Illustrations"), "tk2dEvent_OnClick");
+		IllustCollectionUIManager illustrations = Opened<IllustCollectionUIManager>(PopupType.IllustCollectionUI);
+
+		// Every hero with a portrait has a tile; the two collected ones take a tap, the others not.
+		IllustCollectionButton[] tiles = Shown<IllustCollectionButton>(illustrations);
+		Assert.Equal(14, tiles.Length);
+		Assert.Equal(new[] { "cha_knight", "cha_knight_3" }, tiles.Where(t => t.GetComponent<BoxCollider>().enabled).Select(t => t.CharDefinition.keyname).OrderBy(k => k).ToArray());
+		Assert.Equal("Collected 2/14", illustrations.txtUnitCount.text);
+
+		// A class tab lists that class only: the templar is the one paladin.
+		Press(illustrations, "tk2dEvent_Paladin");
+		Assert.Equal(new[] { "cha_templar" }, Shown<IllustCollectionButton>(illustrations).Select(t => t.CharDefinition.keyname));
+		Assert.Equal("Paladins collected 0", illustrations.txtUnitCount.text);
+		Press(illustrations, "tk2dEvent_All");
+
+		Press(Shown<IllustCollectionButton>(illustrations).Single(t => t.CharDefinition.keyname == "cha_knight"), "tk2dEvent_OpenDetail");
+		IllustUIController portrait = Opened<IllustUIController>(PopupType.IllustUIController);
+		CharacterNavigator navigator = portrait.GetComponentInChildren<CharacterNavigator>();
+		Assert.Equal(0, navigator.CurrIdx);
+
+		// The next collected hero: the veteran knight, the last, so only the way back is left.
+		Press(navigator, "tk2d_OnBtnRight");
+		Assert.Equal(1, navigator.CurrIdx);
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 60));
+		Assert.True(navigator.transform.Find("_btnLeft").gameObject.activeSelf);
+		Assert.False(navigator.transform.Find("_btnRight").gameObject.activeSelf);
+
+		// Upright: the arrows go, the frame turns; the exit turns it back before it closes.
+		Press(portrait, "tk2dEvent_Rotate");
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 120));
+		Assert.False(navigator.gameObject.activeSelf);
+		Press(portrait, "tk2dEvent_OnExit");
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && navigator.gameObject.activeSelf, 120));
+		Press(portrait, "tk2dEvent_OnExit");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.IllustCollectionUI, 60));
+	}
+
+	[Fact]
+	public void CutsceneReview_slides_a_chapter_in_and_replays_its_seen_cutscene_not_the_unseen_one()
 	{
 		AtLobby();
 		Press(LobbyUIManager.Shared, "tk2dEvent_CutsceneReview");
 		CutsceneCollectionUI review = Opened<CutsceneCollectionUI>(PopupType.CutsceneCollectionUI);
+		CutsceneCollectionItem chapter = Shown<CutsceneCollectionItem>(review).Single();
+		Transform chapters = review.transform.Find("_itemScoll");
+		float shownAt = chapters.localPosition.x;
 
-		CutsceneCollectionItem[] chapters = Shown<CutsceneCollectionItem>(review);
-		Assert.Single(chapters);
-		Press(chapters[0], "tk2dEvent_OnClick");
-		Assert.True(Game.RunUntil(() => Shown<CutsceneCollectionInnerItem>(review).Length == 1 && tk2dUIManager.Instance.InputEnabled, 300));
-		Assert.Equal("viewer_ep1_ch1", Shown<CutsceneCollectionInnerItem>(review)[0].Def.ID);
+		// The chapter list slides out along the view's curve: part of the way after a few frames.
+		Press(chapter, "tk2dEvent_OnClick");
+		EngineHost.Run(4);
+		Assert.InRange(chapters.localPosition.x, -599f, shownAt - 1f);
+		Assert.True(Game.RunUntil(() => Shown<CutsceneCollectionInnerItem>(review).Length == 2 && tk2dUIManager.Instance.InputEnabled, 300));
+		Assert.Equal(shownAt, review.transform.Find("_innerItemScroll").localPosition.x);
+
+		// The oath was seen and is picked; the march was not, and its entry stays locked.
+		CutsceneCollectionInnerItem[] entries = Shown<CutsceneCollectionInnerItem>(review);
+		Assert.Equal(new[] { "viewer_ep1_ch1", "viewer_ep1_ch2" }, entries.Select(e => e.Def.ID).ToArray());
+		Assert.False(entries[0].IsLocked);
+		Assert.True(entries[1].IsLocked);
+		Assert.False(entries[1].ToggleBtn.gameObject.activeInHierarchy);
+		Assert.True(entries[0].ToggleBtn.uiItem.SimulateClick());
+		Assert.True(entries[0].ToggleBtn.IsOn);
+
+		Press(review, "OnBtnPlay");
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.SQ_02, 120));
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.CutsceneCollectionUI && tk2dUIManager.Instance.InputEnabled, 300));
+
+		Press(review, "OnBtnBack");
+		Assert.True(Game.RunUntil(() => Shown<CutsceneCollectionItem>(review).Length == 1 && tk2dUIManager.Instance.InputEnabled, 300));
+		Assert.Equal(shownAt, chapters.localPosition.x);
 	}
 
 	[Fact]
@@ -378,8 +591,8 @@ public class ManageTests : System.IDisposable
 		CostumeManageUI wardrobe = Opened<CostumeManageUI>(PopupType.CostumeManageUI);
 
 		CostumeInfo[] costumes = Shown<CostumeInfo>(wardrobe);
-		Assert.Equal(new[] { "c_1" }, costumes.Select(c => c.Definition.ID).ToArray());
-		Press(costumes[0], "OnClick");
+		Assert.Equal(PlayerInfo.Shared.ownCostumes.Select(c => c.ID).OrderBy(k => k).ToArray(), costumes.Select(c => c.Definition.ID).OrderBy(k => k).ToArray());
+		Press(costumes.Single(c => c.Definition.ID == "c_1"), "OnClick");
 
 		// Only the heroes the costume fits are offered: the knights, not the veteran knight.
 		CostumeWearableCharItem[] heroes = Shown<CostumeWearableCharItem>(wardrobe).Where(h => h.Definition != null).ToArray();
@@ -390,6 +603,94 @@ public class ManageTests : System.IDisposable
 
 		Assert.True(Game.RunUntil(() => knight.IsWearing, 300));
 		Assert.Equal("c_1", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_1").costumeKey);
+	}
+
+	[Fact]
+	public void Costume_sell_offers_the_unworn_costumes_skips_a_locked_one_and_sells_the_picked_one_for_its_price()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_CostumeManage");
+		CostumeManageUI wardrobe = Opened<CostumeManageUI>(PopupType.CostumeManageUI);
+		Press(wardrobe, "tk2dEvent_SetMode_Sell");
+		EngineHost.Run(2);
+
+		// A costume a hero wears is not offered.
+		CostumeInfo[] offered = Shown<CostumeInfo>(wardrobe);
+		Assert.DoesNotContain(offered, c => PlayerInfo.Shared.ownUnits.Any(u => u.costumeKey == c.Definition.ID));
+		CostumeInfo cloak = offered.Single(c => c.Definition.ID == "c_2"), locked = offered.Single(c => c.Definition.ID == "c_3");
+
+		// The locked cloak is not taken; the other one adds its price.
+		Press(locked, "OnClick");
+		Assert.Equal("0", Text(wardrobe, "_txtSellAmount"));
+		Press(cloak, "OnClick");
+		Assert.Equal("300", Text(wardrobe, "_txtSellAmount"));
+
+		Press(wardrobe, "tk2dEvent_Sell");
+		ConfirmMessage();
+		SingleRewardPopup reward = Opened<SingleRewardPopup>(PopupType.SingleReward);
+		Assert.Equal("300", Text(reward, "_lowerText"));
+		Assert.DoesNotContain(PlayerInfo.Shared.ownCostumes, c => c.ID == "c_2");
+		Assert.Contains(PlayerInfo.Shared.ownCostumes, c => c.ID == "c_3");
+	}
+
+	static T Property<T>(object owner, string name)
+	{
+		return (T)owner.GetType().GetProperty(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
+	}
+
+	[Fact]
+	public void Shop_costume_is_refused_without_the_jewels_then_bought_for_the_picked_hero_who_wears_it()
+	{
+		long jewels = PlayerInfo.Shared.Jewels;
+		try
+		{
+			foreach (long have in new long[] { 10, 50 })
+			{
+				PlayerInfo.Shared.Jewels = have;
+				AtLobby();
+				Press(LobbyUIManager.Shared, "tk2dEvent_Shop");
+				Opened<ShopUIManager>(PopupType.Shop);
+				ShopItem tile = Object.FindObjectsOfType<ShopItem>().Single(i => i.gameObject.activeInHierarchy && i.IsSucceedInit
+					&& ((ShopCategoryGoods)typeof(ShopItem).GetField("_data", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(i)).Keyname == "COSTUME_KNIGHT_02");
+				Press(tile, "tk2dEvent_BuyItem");
+				Popup confirm = Opened<Popup>(PopupType.ShopCostumeConfirm);
+
+				// The knights can wear it, the veteran knight not; the first is picked until the player picks another.
+				// (The confirm and its hero rows are internal classes of the game: read through their properties.)
+				Component[] heroes = confirm.GetComponentsInChildren<Component>().Where(c => c.GetType().Name == "ShopCostumeItem" && c.gameObject.activeInHierarchy).ToArray();
+				System.Func<Component, string> key = h => Property<BattleUnitDefinition>(h, "UnitDefinition").key;
+				Assert.Equal(PlayerInfo.Shared.ownUnits.Where(u => u.characterKey == "cha_knight").Select(u => u.key).OrderBy(k => k).ToArray(), heroes.Select(key).OrderBy(k => k).ToArray());
+				Assert.True(Property<bool>(heroes[0], "Marked"));
+				Component picked = heroes.Single(h => key(h) == "u_12");
+				Press(picked, "OnClick");
+				Assert.True(Property<bool>(picked, "Marked"));
+				Assert.False(Property<bool>(heroes[0], "Marked"));
+				Press(confirm, "btn_ok_OnClickHandler");
+				Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 300));
+				if (have < 30)
+				{
+					// 10 jewels for a 30 jewel costume: nothing is sent.
+					Assert.Equal(SimpleMessageBoxPopup.Style.OK_CANCEL, CoreServer.OpenMessageBox().CurrentStyle);
+					Game.Tap(CoreServer.OpenMessageBox().BtnCancel);
+					Assert.DoesNotContain(PlayerInfo.Shared.ownCostumes, c => c.ID == "c_9");
+					Dispose();
+					continue;
+				}
+				Assert.Equal("Costume bought", CoreServer.OpenMessageBox().TitleStr);
+				Assert.Equal("c_9", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_12").costumeKey);
+				Assert.Equal("cos_knight_02", PlayerInfo.Shared.ownCostumes.Single(c => c.ID == "c_9").Definition.ID);
+				Assert.Equal(20, PlayerInfo.Shared.Jewels);
+
+				// Its button leads to the wardrobe, which holds the new costume.
+				ConfirmMessage();
+				CostumeManageUI wardrobe = Opened<CostumeManageUI>(PopupType.CostumeManageUI);
+				Assert.Contains(Shown<CostumeInfo>(wardrobe), c => c.Definition.ID == "c_9");
+			}
+		}
+		finally
+		{
+			PlayerInfo.Shared.Jewels = jewels;
+		}
 	}
 
 	[Fact]
