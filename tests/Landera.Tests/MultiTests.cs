@@ -323,7 +323,7 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		TWLobbyUIManager lobby = TWLobbyUIManager.Shared;
 
 		// Both look for a normal match: the lobby server sends both to the game server, which pairs them;
-		// they exchange names and get ready (at the other program's pace, as the fight's waits are counted in frames).
+		// they exchange names, get ready and wait for each other in the scene at the other program's pace (that wait is counted in frames).
 		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed BtnNormal"), 60), _servers.Log);
 		Assert.True(Press(lobby, "BtnNormal"));
 		Assert.True(RunPaced(() => Scenes.Current == "threewaves" && TWController.Shared != null && TWController.Shared.CurrentState == BattleController.State.RUNNING, 30, 33), "scene " + Scenes.Current + "\n" + _servers.Log);
@@ -337,7 +337,7 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 			TWCardSelectUIManager cards = Open<TWCardSelectUIManager>();
 			if (cards != null) Press(cards, "Exit");
 			return Open<TWRewardUIManager>() != null;
-		}, 120, 33), "scenes " + string.Join(",", Scenes.Loaded) + "\n" + _servers.Log);
+		}, 120), "scenes " + string.Join(",", Scenes.Loaded) + "\n" + _servers.Log);
 		// One side wins: the winner's reward (smashdone) shows, the loser's none; the other program's fight ends
 		// too, at its own result (its reward asked for after the player's info).
 		TWRewardUIManager reward = Open<TWRewardUIManager>();
