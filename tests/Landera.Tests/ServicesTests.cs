@@ -436,15 +436,16 @@ public class ServicesTests
 	// ---- Level-up
 
 	[Fact]
-	public void Stage_fight_that_levels_a_new_player_shows_the_level_up_and_then_the_level_reward_in_the_lobby()
+	public void Stage_fight_that_levels_a_new_player_shows_the_level_up_the_max_level_hero_and_then_the_level_reward_in_the_lobby()
 	{
 		Game.ToLobby();
 		try
 		{
-			// A player created after the novice time who has reached stage 2, whose fight earns the exp of the next level.
+			// A player created after the novice time who has reached stage 2, whose fight earns the exp of the next level;
+			// a knight at its highest level (30, grade 1) takes the third place of the party.
 			PlayerInfo.Shared.CreatedDateTime = DateTime.Now;
 			PlayerInfo.Shared.playableStageNumber = 2;
-			BattleResultUIManager result = WinStage("STAGE_FOREST_2");
+			BattleResultUIManager result = WinStage("STAGE_FOREST_2", "u_12", "u_61");
 			Assert.Equal(110, BattleResultData.Get().GainExpAmount);
 			Assert.True(Press(result.gameObject, "BGClickEvent"));
 			Assert.True(Game.RunUntil(() => Top == PopupType.UserLevelupInfoUI, 60));
@@ -453,7 +454,13 @@ public class ServicesTests
 			Assert.Equal(2, PlayerInfo.Shared.Level);
 			Assert.Equal("NOVICE_REWARD_LV2", PlayerPrefs.GetString(LevelUpRewardUI._kPENDING_NOVICE_REWARD_KEY));
 			Assert.True(Press(levelUp.gameObject, "Exit"));
-			Assert.NotEqual(PopupType.UserLevelupInfoUI, Top);
+
+			// Then the hero at its highest level, with the reward for it.
+			Assert.True(Game.RunUntil(() => Top == PopupType.MaxLevelRewardUI, 60));
+			MaxLevelRewardUI maxLevel = Popup<MaxLevelRewardUI>();
+			Assert.Equal(new[] { "Knight", "LV30", "/30", "10" }, new[] { "_txtName", "_txtCurrentLevel", "_txtMaxLevel", "_txtRewardNumber" }.Select(f => Field<tk2dTextMesh>(maxLevel, f).text).ToArray());
+			Assert.True(Press(maxLevel.gameObject, "Btn_Confirm"));
+			Assert.NotEqual(PopupType.MaxLevelRewardUI, Top);
 
 			// Back in the lobby the level rewards open on the reward of level 2, which is marked as received.
 			Assert.True(Press(result.gameObject, "tk2dEvent_GoToLobby"));
@@ -482,8 +489,8 @@ public class ServicesTests
 		}
 	}
 
-	/// <summary>From the lobby's stage button: the season, the stage select's stage (the furthest reached), the party's start, the fight won.</summary>
-	static BattleResultUIManager WinStage(string stage)
+	/// <summary>From the lobby's stage button: the season, the stage select's stage (the furthest reached), the party (the heroes pressed in the list: out, then in), the start, the fight won.</summary>
+	static BattleResultUIManager WinStage(string stage, params string[] pressed)
 	{
 		Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_StageSelect"));
 		EngineHost.Run(5);
@@ -492,7 +499,14 @@ public class ServicesTests
 		EngineHost.Run(5);
 		Assert.Equal(stage, StageSelectUIManager.stageID);
 		Assert.True(Press(StageSelectUIManager.Shared.gameObject, "BtnPlay"));
-		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null && tk2dUIManager.Instance.InputEnabled, 300));
+		EngineHost.Run(5);
+		foreach (string key in pressed)
+		{
+			PartySelectUIUnitInfo hero = UnityEngine.Object.FindObjectsOfType<PartySelectUIUnitInfo>().First(i => i.gameObject.activeInHierarchy && i._unitDefinition != null && i._unitDefinition.key == key);
+			Assert.True(Press(hero.gameObject, "BtnSelected"));
+			EngineHost.Run(2);
+		}
 		Assert.True(Press(PartySelectUI.Shared.gameObject, "BtnStart"));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
 		Assert.True(Game.RunUntil(() => BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RESULT, 3000));
