@@ -669,4 +669,68 @@ public class GearTests : System.IDisposable
 		Assert.Equal("Short Sword", Text(weaponWay, "_fontNameBefore"));
 		Assert.Equal("Long Sword", Text(weaponWay, "_fontNameAfter"));
 	}
+
+	// ---- The point shop's option-kind change
+
+	[Fact]
+	public void Point_shop_changes_the_picked_slot_kind_of_two_picked_legendary_swords_and_refuses_too_few_points()
+	{
+		long point = PlayerInfo.Shared.Point;
+		try
+		{
+			PlayerInfo.Shared.Point = 9;
+			foreach (string weapon in new[] { "w_68", "w_68", "w_67" })
+			{
+				AtLobby();
+				Click(LobbyUIManager.Shared, "tk2dEvent_Shop");
+				ShopUIManager shop = Opened<ShopUIManager>(PopupType.Shop);
+				Assert.True(LobbyTests.Field<tk2dUIToggleButtonGroup>(shop, "tabToggleGroup").ToggleBtns[5].uiItem.SimulateClick());
+				Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 60));
+				ShopItem tile = Object.FindObjectsOfType<ShopItem>().Single(i => i.gameObject.activeInHierarchy && LobbyTests.Field<ShopCategoryGoods>(i, "_data").Keyname == "POINT_OPTION_CHANGE");
+				Click(tile, "tk2dEvent_BuyItem");
+				OptionSelectUI select = Opened<OptionSelectUI>(PopupType.OptionSelectUI);
+
+				// The legendary swords are listed; the player presses one, the slot to change (the second for the
+				// second sword) and a kind that slot does not have.
+				OptionSelectUIItem row = Shown<OptionSelectUIItem>(select).Single(r => r.GetWeaponDefinition().keyname == weapon);
+				Click(row, "BtnSelected");
+				OwnedWeaponDefinition picked = row.GetWeaponDefinition();
+				int slot = weapon == "w_67" ? 1 : 0;
+				EWEAPON_SLOT_TYPE before = slot == 0 ? picked.Slot1Type : picked.Slot2Type;
+				EWEAPON_SLOT_TYPE[] kinds = { EWEAPON_SLOT_TYPE.ATTACK, EWEAPON_SLOT_TYPE.UTILITY, EWEAPON_SLOT_TYPE.DEFENSE };
+				int kind = System.Array.FindIndex(kinds, k => k != before);
+				Assert.True(LobbyTests.Field<tk2dUIToggleButtonGroup>(select, "_tgCheck").ToggleBtns[slot].uiItem.SimulateClick());
+				Assert.True(LobbyTests.Field<tk2dUIToggleButtonGroup>(select, slot == 0 ? "_tgOption1" : "_tgOption2").ToggleBtns[kind].uiItem.SimulateClick());
+				Click(select, "BtnConfirm");
+				OptionSelectConfirmUI confirm = Opened<OptionSelectConfirmUI>(PopupType.OptionSelectConfirmUI);
+				Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(BattleWeaponDefinition.GetTextData(kinds[kind])), LobbyTests.Field<tk2dTextMesh>(confirm, "_txtAfter").text);
+				Assert.Equal("10", LobbyTests.Field<tk2dTextMesh>(confirm, "_txtCost").text);
+				Click(confirm, "BtnConfirm");
+				if (PlayerInfo.Shared.Point < 10)
+				{
+					// 9 points for a 10 point change: nothing is sent and the slot keeps its kind.
+					SimpleMessageBoxPopup refusal = Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage);
+					Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOPOINT_DESC"), refusal.MessageStr);
+					Assert.Equal(before, slot == 0 ? picked.Slot1Type : picked.Slot2Type);
+					PlayerInfo.Shared.Point = 20;
+					Dispose();
+					continue;
+				}
+
+				// The result names the sword with its slots' kinds; closing it shows the sword's new kind in the list.
+				WeaponGachaGetConfirmUI result = Opened<WeaponGachaGetConfirmUI>(PopupType.WeaponGachaGetConfirmUI);
+				Assert.Equal(kinds[kind], slot == 0 ? picked.Slot1Type : picked.Slot2Type);
+				Assert.Contains(TextLocaleDefinition.GetCurrentLocaleText(BattleWeaponDefinition.GetTextData(kinds[kind])), LobbyTests.Field<tk2dTextMesh>(result, "_goodsDesc").text);
+				Assert.Equal(weapon == "w_68" ? 10 : 0, PlayerInfo.Shared.Point);
+				Click(result, "Exit");
+				Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.OptionSelectUI));
+				Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(BattleWeaponDefinition.GetTextData(kinds[kind])), LobbyTests.Field<tk2dTextMesh>(select, slot == 0 ? "_option1Type" : "_option2Type").text);
+				Dispose();
+			}
+		}
+		finally
+		{
+			PlayerInfo.Shared.Point = point;
+		}
+	}
 }
