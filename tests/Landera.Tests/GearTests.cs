@@ -733,4 +733,23 @@ public class GearTests : System.IDisposable
 			PlayerInfo.Shared.Point = point;
 		}
 	}
+
+	[Fact]
+	public void Point_help_from_the_profile_opens_the_shop_on_its_jewel_tab_and_the_promotion_shop()
+	{
+		foreach (string way in new[] { "BtnJewel", "BtnPromotion" })
+		{
+			AtLobby();
+			Click(PlayerInfoBar.Shared, "BtnUserInfo");
+			UserInfoUIManager profile = Opened<UserInfoUIManager>(PopupType.UserInfoUI);
+			Click(profile, "OpenPoint");
+			PointEarnHelpUI help = Opened<PointEarnHelpUI>(PopupType.PointEarnHelpUI);
+			Click(help, way);
+			if (way == "BtnJewel")
+				Assert.Equal((int)Category.SHOP_CAT_JEWEL, LobbyTests.Field<tk2dUIToggleButtonGroup>(Opened<ShopUIManager>(PopupType.Shop), "tabToggleGroup").SelectedIndex);
+			else
+				Opened<PromotionShopUI>(PopupType.PromotionShopUI);
+			Dispose();
+		}
+	}
 }
