@@ -752,4 +752,52 @@ public class GearTests : System.IDisposable
 			Dispose();
 		}
 	}
+
+	[Fact]
+	public void Point_shop_sword_choice_gives_the_picked_grade_four_sword_and_refuses_too_few_points()
+	{
+		long point = PlayerInfo.Shared.Point;
+		try
+		{
+			foreach (long have in new long[] { 29, 30 })
+			{
+				PlayerInfo.Shared.Point = have;
+				AtLobby();
+				Click(LobbyUIManager.Shared, "tk2dEvent_Shop");
+				ShopUIManager shop = Opened<ShopUIManager>(PopupType.Shop);
+				Assert.True(LobbyTests.Field<tk2dUIToggleButtonGroup>(shop, "tabToggleGroup").ToggleBtns[5].uiItem.SimulateClick());
+				Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 60));
+				ShopItem tile = Object.FindObjectsOfType<ShopItem>().Single(i => i.gameObject.activeInHierarchy && LobbyTests.Field<ShopCategoryGoods>(i, "_data").Keyname == "POINT_CHOICE_SWORD_4");
+				Click(tile, "tk2dEvent_BuyItem");
+				WeaponSelectUI select = Opened<WeaponSelectUI>(PopupType.WeaponSelectUI);
+
+				// The choice offers the normal grade 4 swords (not the legendary one); the player presses the second.
+				WeaponSelectUIItem[] swords = Shown<WeaponSelectUIItem>(select);
+				Assert.Equal(new[] { "wpn_sword_04", "wpn_sword_05" }, swords.Select(w => w.Definition.keyname).OrderBy(k => k).ToArray());
+				Click(swords.Single(w => w.Definition.keyname == "wpn_sword_05"), "Btn_Selected");
+				Assert.Equal("Recruit's Edge", LobbyTests.Field<tk2dTextMesh>(select, "_weaponName").text);
+				Click(select, "OnBuyConfirm");
+				if (have < 30)
+				{
+					// 29 points for a 30 point choice: nothing is sent.
+					SimpleMessageBoxPopup refusal = Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage);
+					Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOPOINT_DESC"), refusal.MessageStr);
+					Dispose();
+					continue;
+				}
+				ShopConfirmUI confirm = Opened<ShopConfirmUI>(PopupType.ShopConfirm);
+				Assert.Equal("Recruit's Edge", confirm.txtItemName.text);
+				int owned = PlayerInfo.Shared.ownWeapons.Count(w => w.weaponDefinition.keyname == "wpn_sword_05");
+				Click(confirm, "btn_ok_OnClickHandler");
+				Assert.True(Game.RunUntil(() => PopupUIManager.Shared.PopupPool.ContainsKey(PopupType.WeaponGachaGetConfirmUI) && PopupUIManager.Shared.PopupPool[PopupType.WeaponGachaGetConfirmUI] != null && PopupUIManager.Shared.PopupPool[PopupType.WeaponGachaGetConfirmUI].gameObject.activeInHierarchy, 300), "no result shown");
+				Assert.Equal("Recruit's Edge", LobbyTests.Field<tk2dTextMesh>(PopupUIManager.Shared.PopupPool[PopupType.WeaponGachaGetConfirmUI].GetComponent<WeaponGachaGetConfirmUI>(), "_name").text);
+				Assert.Equal(owned + 1, PlayerInfo.Shared.ownWeapons.Count(w => w.weaponDefinition.keyname == "wpn_sword_05"));
+				Dispose();
+			}
+		}
+		finally
+		{
+			PlayerInfo.Shared.Point = point;
+		}
+	}
 }
