@@ -1,7 +1,7 @@
 // Stand-in for 2D Toolkit's pressable UI item (tk2dUIItem) and the base of the controls built on one
 // (tk2dUIBaseItemControl). There is no touch or mouse here: a host or a test presses an item with
 // SimulatePress / SimulateRelease / SimulateClick, which raise OnDown, OnUp, OnClick and OnRelease
-// and send the click message to sendMessageTarget, as a touch would; presses are ignored while the
+// and send the down, up, click and release messages named on the item to sendMessageTarget, as a touch would; presses are ignored while the
 // item's object is inactive, the item is disabled, or tk2dUIManager input is off.
 using System;
 using UnityEngine;
@@ -10,6 +10,10 @@ public class tk2dUIItem : MonoBehaviour
 {
 	public GameObject sendMessageTarget;
 	public string SendMessageOnClickMethodName = "";
+	/// <summary>Messages sent to sendMessageTarget when the item is pressed down, lifted, and released.</summary>
+	public string SendMessageOnDownMethodName = "";
+	public string SendMessageOnUpMethodName = "";
+	public string SendMessageOnReleaseMethodName = "";
 
 	/// <summary>Children left out of, and objects added to, the collider fitting (FixColliderBounds).</summary>
 	public Transform[] editorIgnoreBounds = new Transform[0];
@@ -29,7 +33,7 @@ public class tk2dUIItem : MonoBehaviour
 		if (!enabled || !gameObject.activeInHierarchy || !manager.AcceptsInput) return false;
 		isPressed = true;
 		manager.Pressed(this);
-		Raise(OnDown, null);
+		Raise(OnDown, SendMessageOnDownMethodName);
 		return true;
 	}
 
@@ -39,9 +43,9 @@ public class tk2dUIItem : MonoBehaviour
 		if (!isPressed) return;
 		isPressed = false;
 		tk2dUIManager.Instance.Released(this);
-		Raise(OnUp, null);
+		Raise(OnUp, SendMessageOnUpMethodName);
 		if (overItem) Raise(OnClick, SendMessageOnClickMethodName);
-		Raise(OnRelease, null);
+		Raise(OnRelease, SendMessageOnReleaseMethodName);
 	}
 
 	/// <summary>A whole tap: press and release over the item. Returns false when the item takes no input now.</summary>

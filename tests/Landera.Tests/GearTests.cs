@@ -669,4 +669,73 @@ public class GearTests : System.IDisposable
 		Assert.Equal("Short Sword", Text(weaponWay, "_fontNameBefore"));
 		Assert.Equal("Long Sword", Text(weaponWay, "_fontNameAfter"));
 	}
+
+	// ---- Tooltips of the preset editor (round 4)
+
+	/// <summary>Holds a press on the hero's tile until its tooltip opens; returns the tile's item, still held.</summary>
+	static tk2dUIItem Hold(PresetEditorUnitItem hero)
+	{
+		tk2dUIItem item = hero.GetComponentsInChildren<tk2dUIItem>().Single(i => i.SendMessageOnClickMethodName == "BtnSelect");
+		Assert.True(item.SimulatePress());
+		Assert.True(Game.RunUntil(() => Object.FindObjectsOfType<WeaponDescription>().Any(d => d.gameObject.activeInHierarchy) || Object.FindObjectsOfType<RingDescription>().Any(d => d.gameObject.activeInHierarchy), 120), "no tooltip opened");
+		return item;
+	}
+
+	[Fact]
+	public void Held_press_on_two_heroes_shows_each_ones_weapon_then_ring_and_a_hero_without_a_ring_shows_none()
+	{
+		if (PlayerInfo.Shared == null || PlayerInfo.Shared.ownUnits.First(u => u.key == "u_1").ringKey != "r_1")
+		{
+			// The player first puts the ring on the first hero in the forge.
+			WeaponManageUI forge = OpenForge();
+			Click(forge, "tk2dEvent_Ring");
+			Click(Shown<WeaponUI_UnitView>(forge).First(v => v.Def.key == "u_1"), "OnSelect");
+			WeaponUI_RingView ringView = Shown<WeaponUI_RingView>(forge).Single(v => !v.IsIncrease);
+			if (!ringView.IsOn) Click(ringView, "OnSelect");
+			if (!ringView.Def.IsAppraise)
+			{
+				Click(ringView, "OnAppraise");
+				Assert.True(Game.RunUntil(() => ringView.IsEquipable, 300));
+			}
+			Click(ringView, "OnEquip");
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == "u_1").ringKey == "r_1", 300));
+			Dispose();
+		}
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
+		Click(Opened<PartyManageUIManager>(PopupType.Party), "OnOpenPreset");
+		PresetEditorUI editor = Opened<PresetEditorUI>(PopupType.PresetEditorUI);
+		PresetEditorPresetItem teamA = Shown<PresetEditorPresetItem>(editor).Single(p => p.PresetDef != null);
+		string[] party = teamA.PresetDef.PartyIDList.ToArray();
+
+		// Skill, then weapon: two heroes with weapons of their own, each held in turn.
+		Click(editor, "BtnSwitchInfo");
+		PresetEditorUnitItem[] armed = Shown<PresetEditorUnitItem>(editor).Where(u => u.UnitDef != null && u.UnitDef.OwnWeapon != null).ToArray();
+		Assert.True(armed.Length >= 2, "fewer than two heroes with weapons: " + armed.Length);
+		foreach (PresetEditorUnitItem hero in armed.Take(2))
+		{
+			tk2dUIItem held = Hold(hero);
+			WeaponDescription weapon = Object.FindObjectsOfType<WeaponDescription>().Single(d => d.gameObject.activeInHierarchy);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(hero.UnitDef.OwnWeapon.weaponDefinition.name), Text(weapon, "_weaponName"));
+			Assert.Equal(string.Format("{0:F0}", hero.UnitDef.OwnWeapon.weaponDefinition.attackDamage), Text(weapon, "_weaponPower"));
+			held.SimulateRelease();
+			Assert.False(weapon.gameObject.activeInHierarchy);
+		}
+		// The held presses picked no hero into the party.
+		Assert.Equal(party, teamA.PresetDef.PartyIDList.ToArray());
+
+		// Then ring: a hero with a ring shows its name, one without shows the empty layer.
+		Click(editor, "BtnSwitchInfo");
+		PresetEditorUnitItem ringed = Shown<PresetEditorUnitItem>(editor).First(u => u.UnitDef != null && u.UnitDef.OwnRing != null);
+		tk2dUIItem press = Hold(ringed);
+		RingDescription ring = Object.FindObjectsOfType<RingDescription>().Single(d => d.gameObject.activeInHierarchy);
+		Assert.Equal(ringed.UnitDef.OwnRing.ringDefinition.GetRingName(), Text(ring, "_ringName"));
+		Assert.True(ring.transform.Find("_ringLayer").gameObject.activeSelf);
+		press.SimulateRelease();
+		PresetEditorUnitItem bare = Shown<PresetEditorUnitItem>(editor).First(u => u.UnitDef != null && u.UnitDef.OwnRing == null);
+		press = Hold(bare);
+		Assert.False(ring.transform.Find("_ringLayer").gameObject.activeSelf);
+		Assert.True(ring.transform.Find("_nonRingLayer").gameObject.activeSelf);
+		press.SimulateRelease();
+	}
 }
