@@ -738,4 +738,62 @@ public class GearTests : System.IDisposable
 		Assert.True(ring.transform.Find("_nonRingLayer").gameObject.activeSelf);
 		press.SimulateRelease();
 	}
+
+	// ---- Runes (round 4)
+
+	static string Rune(string hero)
+	{
+		return PlayerInfo.Shared.ownUnits.First(u => u.key == hero).normalPassiveKey;
+	}
+
+	[Fact]
+	public void Relearning_the_veteran_knights_top_level_rune_warns_first_cancel_keeps_it_and_ok_learns_it()
+	{
+		try
+		{
+			AtLobby();
+			Click(LobbyUIManager.Shared, "tk2dEvent_Rune");
+			RuneUIController book = Opened<RuneUIController>(PopupType.Rune);
+			Rune_ItemView bash = Shown<Rune_ItemView>(book).Single(v => v.Def.Id == "WA_NORMAL_BASH_1");
+			Click(bash, "OnToggle");
+			EngineHost.Run(60);
+			if (string.IsNullOrEmpty(Rune("u_31")))
+			{
+				// The knight learns the rune first, with no warning.
+				Click(bash, "OnEquip");
+				Opened<LearnRuneConfirmUI>(PopupType.LearnRuneConfirmUI);
+				PopupUIManager.Shared.AllExitPopup();
+				Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
+				Click(LobbyUIManager.Shared, "tk2dEvent_Rune");
+				book = Opened<RuneUIController>(PopupType.Rune);
+				bash = Shown<Rune_ItemView>(book).Single(v => v.Def.Id == "WA_NORMAL_BASH_1");
+				if (!bash.IsOn) Click(bash, "OnToggle");
+				EngineHost.Run(60);
+			}
+			Assert.Equal("WA_NORMAL_BASH_1", Rune("u_31"));
+
+			// Bash has no level past its first: the knight holds it at the top, so learning it again warns first.
+			Click(bash, "OnEquip");
+			MaxLevelSkillWarning warning = Opened<MaxLevelSkillWarning>(PopupType.MaxLevelSkillWarning);
+			Assert.Equal("Bash", Text(warning, "_txtName"));
+			Assert.Equal("Special skill", Text(warning, "_txtType"));
+			Click(warning, "tk2dEvent_BtnCancel");
+			EngineHost.Run(30);
+			Assert.Equal(PopupType.Rune, PopupUIManager.Shared.GetTopActivePopupType());
+
+			Click(bash, "OnEquip");
+			Click(Opened<MaxLevelSkillWarning>(PopupType.MaxLevelSkillWarning), "tk2dEvent_BtnOK");
+			Opened<LearnRuneConfirmUI>(PopupType.LearnRuneConfirmUI);
+			Assert.Equal("WA_NORMAL_BASH_1", Rune("u_31"));
+		}
+		finally
+		{
+			// The server's heroes hold no runes: the player's heroes are fetched again so no other test finds the rune learned.
+			PopupUIManager.Shared.AllExitPopup();
+			Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
+			bool fetched = false;
+			NetCommunicator.NewRequest("get_playercharall", NetHelper.PlayerIdParam, "playerdata", null, res => fetched = true).Call(true);
+			Assert.True(Game.RunUntil(() => fetched, 300));
+		}
+	}
 }
