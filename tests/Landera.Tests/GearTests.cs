@@ -669,4 +669,78 @@ public class GearTests : System.IDisposable
 		Assert.Equal("Short Sword", Text(weaponWay, "_fontNameBefore"));
 		Assert.Equal("Long Sword", Text(weaponWay, "_fontNameAfter"));
 	}
+
+	// ---- The earn-help popups: the profile's goods buttons, and a legendary weapon's detail ----
+
+	static UserInfoUIManager OpenProfile()
+	{
+		AtLobby();
+		Click(PlayerInfoBar.Shared, "BtnUserInfo");
+		return Opened<UserInfoUIManager>(PopupType.UserInfoUI);
+	}
+
+	[Fact]
+	public void HonorEarnHelp_from_the_profile_leads_to_the_party()
+	{
+		Click(OpenProfile(), "OpenHonor");
+		Click(Opened<HonorEarnHelpUI>(PopupType.HonorEarnHelpUI), "tk2dEvent_GoToPartyManage");
+		Opened<PartyManageUIManager>(PopupType.Party);
+		Assert.False(PopupUIManager.Shared.PopupPool[PopupType.HonorEarnHelpUI].gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void MapEarnHelp_refuses_the_gipsy_while_she_lays_nothing_and_leads_to_the_stages()
+	{
+		Click(OpenProfile(), "OpenMap");
+		MapEarnHelpUI help = Opened<MapEarnHelpUI>(PopupType.MapEarnHelpUI);
+		Assert.False(PlayerInfo.Shared.GipsyLaying);
+		Click(help, "tk2dEvent_GoToPoPo");
+		SimpleMessageBoxPopup notice = Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage);
+		Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_HOWTO_NOPOPO_DESC"), notice.MessageStr);
+		Game.Tap(notice.BtnSingleOk);
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.MapEarnHelpUI));
+		Click(help, "tk2dEvent_GoToHardVolcano");
+		Opened<StageSelectUIManager>(PopupType.StageSelect);
+	}
+
+	[Fact]
+	public void WeaponCrystalEarnHelp_from_the_profile_leads_to_the_forge()
+	{
+		Click(OpenProfile(), "OpenWeaponCrystal");
+		Click(Opened<WeaponCrystalEarnHelpUI>(PopupType.WeaponCrystalEarnHelpUI), "tk2dEvent_GoToWeaponManage");
+		Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+	}
+
+	[Fact]
+	public void WeaponIronEarnHelp_from_the_profile_leads_to_the_forge()
+	{
+		Click(OpenProfile(), "OpenWeaponIron");
+		Click(Opened<WeaponIronEarnHelpUI>(PopupType.WeaponIronEarnHelpUI), "tk2dEvent_GoToWeaponManage");
+		Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+	}
+
+	[Fact]
+	public void WeaponResetEarnHelp_from_the_profile_leads_to_the_shop()
+	{
+		Click(OpenProfile(), "OpenWeaponHammer");
+		Click(Opened<WeaponResetEarnHelpUI>(PopupType.WeaponResetEarnHelpUI), "tk2dEvent_GoToShop");
+		Opened<ShopUIManager>(PopupType.Shop);
+	}
+
+	[Fact]
+	public void WeaponLegendEarnHelp_names_the_sword_it_is_forged_from_and_opens_its_detail()
+	{
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_WeaponDictionary");
+		WeaponCollectionUIManager weapons = Opened<WeaponCollectionUIManager>(PopupType.WeaponCollectionUI);
+		Click(Shown<WeaponCollectionButton>(weapons).Single(b => b.Definition.keyname == "wpn_sword_L2"), "tk2dEvent_OpenDetail");
+		Click(Opened<WeaponCollectionDetailUI>(PopupType.WeaponCollectionDetailUI), "tk2dEvent_EarnHelp");
+		WeaponLegendEarnHelpUI help = Opened<WeaponLegendEarnHelpUI>(PopupType.WeaponLegendEarnHelpUI);
+		Assert.Equal("Oathkeeper", Text(help, "_txtNameWeaponBefore"));
+		Assert.Equal("Oathkeeper+", Text(help, "_txtNameWeaponAfter"));
+		Assert.Equal("Pieces", Text(help, "_txtNameCrystal"));
+		Assert.True(help.GetComponentsInChildren<tk2dUIItem>().First(i => i.name == "weapon").SimulateClick());
+		WeaponCollectionDetailUI detail = Opened<WeaponCollectionDetailUI>(PopupType.WeaponCollectionDetailUI);
+		Assert.Equal("Oathkeeper", Text(detail, "_txtWeaponName"));
+	}
 }
