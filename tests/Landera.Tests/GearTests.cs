@@ -670,6 +670,207 @@ public class GearTests : System.IDisposable
 		Assert.Equal("Long Sword", Text(weaponWay, "_fontNameAfter"));
 	}
 
+	// ---- Tooltips of the preset editor (round 4)
+
+	/// <summary>Holds a press on the hero's tile until its tooltip opens; returns the tile's item, still held.</summary>
+	static tk2dUIItem Hold(PresetEditorUnitItem hero)
+	{
+		tk2dUIItem item = hero.GetComponentsInChildren<tk2dUIItem>().Single(i => i.SendMessageOnClickMethodName == "BtnSelect");
+		Assert.True(item.SimulatePress());
+		Assert.True(Game.RunUntil(() => Object.FindObjectsOfType<WeaponDescription>().Any(d => d.gameObject.activeInHierarchy) || Object.FindObjectsOfType<RingDescription>().Any(d => d.gameObject.activeInHierarchy), 120), "no tooltip opened");
+		return item;
+	}
+
+	[Fact]
+	public void Held_press_on_two_heroes_shows_each_ones_weapon_then_ring_and_a_hero_without_a_ring_shows_none()
+	{
+		if (PlayerInfo.Shared == null || PlayerInfo.Shared.ownUnits.First(u => u.key == "u_1").ringKey != "r_1")
+		{
+			// The player first puts the ring on the first hero in the forge.
+			WeaponManageUI forge = OpenForge();
+			Click(forge, "tk2dEvent_Ring");
+			Click(Shown<WeaponUI_UnitView>(forge).First(v => v.Def.key == "u_1"), "OnSelect");
+			WeaponUI_RingView ringView = Shown<WeaponUI_RingView>(forge).Single(v => !v.IsIncrease);
+			if (!ringView.IsOn) Click(ringView, "OnSelect");
+			if (!ringView.Def.IsAppraise)
+			{
+				Click(ringView, "OnAppraise");
+				Assert.True(Game.RunUntil(() => ringView.IsEquipable, 300));
+			}
+			Click(ringView, "OnEquip");
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == "u_1").ringKey == "r_1", 300));
+			Dispose();
+		}
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
+		Click(Opened<PartyManageUIManager>(PopupType.Party), "OnOpenPreset");
+		PresetEditorUI editor = Opened<PresetEditorUI>(PopupType.PresetEditorUI);
+		PresetEditorPresetItem teamA = Shown<PresetEditorPresetItem>(editor).Single(p => p.PresetDef != null);
+		string[] party = teamA.PresetDef.PartyIDList.ToArray();
+
+		// Skill, then weapon: two heroes with weapons of their own, each held in turn.
+		Click(editor, "BtnSwitchInfo");
+		PresetEditorUnitItem[] armed = Shown<PresetEditorUnitItem>(editor).Where(u => u.UnitDef != null && u.UnitDef.OwnWeapon != null).ToArray();
+		Assert.True(armed.Length >= 2, "fewer than two heroes with weapons: " + armed.Length);
+		foreach (PresetEditorUnitItem hero in armed.Take(2))
+		{
+			tk2dUIItem held = Hold(hero);
+			WeaponDescription weapon = Object.FindObjectsOfType<WeaponDescription>().Single(d => d.gameObject.activeInHierarchy);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(hero.UnitDef.OwnWeapon.weaponDefinition.name), Text(weapon, "_weaponName"));
+			Assert.Equal(string.Format("{0:F0}", hero.UnitDef.OwnWeapon.weaponDefinition.attackDamage), Text(weapon, "_weaponPower"));
+			held.SimulateRelease();
+			Assert.False(weapon.gameObject.activeInHierarchy);
+		}
+		// The held presses picked no hero into the party.
+		Assert.Equal(party, teamA.PresetDef.PartyIDList.ToArray());
+
+		// Then ring: a hero with a ring shows its name, one without shows the empty layer.
+		Click(editor, "BtnSwitchInfo");
+		PresetEditorUnitItem ringed = Shown<PresetEditorUnitItem>(editor).First(u => u.UnitDef != null && u.UnitDef.OwnRing != null);
+		tk2dUIItem press = Hold(ringed);
+		RingDescription ring = Object.FindObjectsOfType<RingDescription>().Single(d => d.gameObject.activeInHierarchy);
+		Assert.Equal(ringed.UnitDef.OwnRing.ringDefinition.GetRingName(), Text(ring, "_ringName"));
+		Assert.True(ring.transform.Find("_ringLayer").gameObject.activeSelf);
+		press.SimulateRelease();
+		PresetEditorUnitItem bare = Shown<PresetEditorUnitItem>(editor).First(u => u.UnitDef != null && u.UnitDef.OwnRing == null);
+		press = Hold(bare);
+		Assert.False(ring.transform.Find("_ringLayer").gameObject.activeSelf);
+		Assert.True(ring.transform.Find("_nonRingLayer").gameObject.activeSelf);
+		press.SimulateRelease();
+	}
+
+	// ---- Runes (round 4)
+
+	static string Rune(string hero)
+	{
+		return PlayerInfo.Shared.ownUnits.First(u => u.key == hero).normalPassiveKey;
+	}
+
+	[Fact]
+	public void Relearning_the_veteran_knights_top_level_rune_warns_first_cancel_keeps_it_and_ok_learns_it()
+	{
+		try
+		{
+			AtLobby();
+			Click(LobbyUIManager.Shared, "tk2dEvent_Rune");
+			RuneUIController book = Opened<RuneUIController>(PopupType.Rune);
+			Rune_ItemView bash = Shown<Rune_ItemView>(book).Single(v => v.Def.Id == "WA_NORMAL_BASH_1");
+			Click(bash, "OnToggle");
+			EngineHost.Run(60);
+			if (string.IsNullOrEmpty(Rune("u_31")))
+			{
+				// The knight learns the rune first, with no warning.
+				Click(bash, "OnEquip");
+				Opened<LearnRuneConfirmUI>(PopupType.LearnRuneConfirmUI);
+				PopupUIManager.Shared.AllExitPopup();
+				Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
+				Click(LobbyUIManager.Shared, "tk2dEvent_Rune");
+				book = Opened<RuneUIController>(PopupType.Rune);
+				bash = Shown<Rune_ItemView>(book).Single(v => v.Def.Id == "WA_NORMAL_BASH_1");
+				if (!bash.IsOn) Click(bash, "OnToggle");
+				EngineHost.Run(60);
+			}
+			Assert.Equal("WA_NORMAL_BASH_1", Rune("u_31"));
+
+			// Bash has no level past its first: the knight holds it at the top, so learning it again warns first.
+			Click(bash, "OnEquip");
+			MaxLevelSkillWarning warning = Opened<MaxLevelSkillWarning>(PopupType.MaxLevelSkillWarning);
+			Assert.Equal("Bash", Text(warning, "_txtName"));
+			Assert.Equal("Special skill", Text(warning, "_txtType"));
+			Click(warning, "tk2dEvent_BtnCancel");
+			EngineHost.Run(30);
+			Assert.Equal(PopupType.Rune, PopupUIManager.Shared.GetTopActivePopupType());
+
+			Click(bash, "OnEquip");
+			Click(Opened<MaxLevelSkillWarning>(PopupType.MaxLevelSkillWarning), "tk2dEvent_BtnOK");
+			Opened<LearnRuneConfirmUI>(PopupType.LearnRuneConfirmUI);
+			Assert.Equal("WA_NORMAL_BASH_1", Rune("u_31"));
+		}
+		finally
+		{
+			// The server's heroes hold no runes: the player's heroes are fetched again so no other test finds the rune learned.
+			PopupUIManager.Shared.AllExitPopup();
+			Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
+			bool fetched = false;
+			NetCommunicator.NewRequest("get_playercharall", NetHelper.PlayerIdParam, "playerdata", null, res => fetched = true).Call(true);
+			Assert.True(Game.RunUntil(() => fetched, 300));
+		}
+	}
+
+	// ---- The earn-help popups: the profile's goods buttons, and a legendary weapon's detail ----
+
+	static UserInfoUIManager OpenProfile()
+	{
+		AtLobby();
+		Click(PlayerInfoBar.Shared, "BtnUserInfo");
+		return Opened<UserInfoUIManager>(PopupType.UserInfoUI);
+	}
+
+	[Fact]
+	public void HonorEarnHelp_from_the_profile_leads_to_the_party()
+	{
+		Click(OpenProfile(), "OpenHonor");
+		Click(Opened<HonorEarnHelpUI>(PopupType.HonorEarnHelpUI), "tk2dEvent_GoToPartyManage");
+		Opened<PartyManageUIManager>(PopupType.Party);
+		Assert.False(PopupUIManager.Shared.PopupPool[PopupType.HonorEarnHelpUI].gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void MapEarnHelp_refuses_the_gipsy_while_she_lays_nothing_and_leads_to_the_stages()
+	{
+		Click(OpenProfile(), "OpenMap");
+		MapEarnHelpUI help = Opened<MapEarnHelpUI>(PopupType.MapEarnHelpUI);
+		Assert.False(PlayerInfo.Shared.GipsyLaying);
+		Click(help, "tk2dEvent_GoToPoPo");
+		SimpleMessageBoxPopup notice = Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage);
+		Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_HOWTO_NOPOPO_DESC"), notice.MessageStr);
+		Game.Tap(notice.BtnSingleOk);
+		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.MapEarnHelpUI));
+		Click(help, "tk2dEvent_GoToHardVolcano");
+		Opened<StageSelectUIManager>(PopupType.StageSelect);
+	}
+
+	[Fact]
+	public void WeaponCrystalEarnHelp_from_the_profile_leads_to_the_forge()
+	{
+		Click(OpenProfile(), "OpenWeaponCrystal");
+		Click(Opened<WeaponCrystalEarnHelpUI>(PopupType.WeaponCrystalEarnHelpUI), "tk2dEvent_GoToWeaponManage");
+		Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+	}
+
+	[Fact]
+	public void WeaponIronEarnHelp_from_the_profile_leads_to_the_forge()
+	{
+		Click(OpenProfile(), "OpenWeaponIron");
+		Click(Opened<WeaponIronEarnHelpUI>(PopupType.WeaponIronEarnHelpUI), "tk2dEvent_GoToWeaponManage");
+		Opened<WeaponManageUI>(PopupType.WeaponManageUI);
+	}
+
+	[Fact]
+	public void WeaponResetEarnHelp_from_the_profile_leads_to_the_shop()
+	{
+		Click(OpenProfile(), "OpenWeaponHammer");
+		Click(Opened<WeaponResetEarnHelpUI>(PopupType.WeaponResetEarnHelpUI), "tk2dEvent_GoToShop");
+		Opened<ShopUIManager>(PopupType.Shop);
+	}
+
+	[Fact]
+	public void WeaponLegendEarnHelp_names_the_sword_it_is_forged_from_and_opens_its_detail()
+	{
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_WeaponDictionary");
+		WeaponCollectionUIManager weapons = Opened<WeaponCollectionUIManager>(PopupType.WeaponCollectionUI);
+		Click(Shown<WeaponCollectionButton>(weapons).Single(b => b.Definition.keyname == "wpn_sword_L2"), "tk2dEvent_OpenDetail");
+		Click(Opened<WeaponCollectionDetailUI>(PopupType.WeaponCollectionDetailUI), "tk2dEvent_EarnHelp");
+		WeaponLegendEarnHelpUI help = Opened<WeaponLegendEarnHelpUI>(PopupType.WeaponLegendEarnHelpUI);
+		Assert.Equal("Oathkeeper", Text(help, "_txtNameWeaponBefore"));
+		Assert.Equal("Oathkeeper+", Text(help, "_txtNameWeaponAfter"));
+		Assert.Equal("Pieces", Text(help, "_txtNameCrystal"));
+		Assert.True(help.GetComponentsInChildren<tk2dUIItem>().First(i => i.name == "weapon").SimulateClick());
+		WeaponCollectionDetailUI detail = Opened<WeaponCollectionDetailUI>(PopupType.WeaponCollectionDetailUI);
+		Assert.Equal("Oathkeeper", Text(detail, "_txtWeaponName"));
+	}
+
 	// ---- The point shop's option-kind change
 
 	[Fact]
