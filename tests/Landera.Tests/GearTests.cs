@@ -1001,4 +1001,53 @@ public class GearTests : System.IDisposable
 			PlayerInfo.Shared.Point = point;
 		}
 	}
+
+	[Fact]
+	public void Point_shop_hero_choice_gives_the_picked_grade_one_hero_and_refuses_too_few_points()
+	{
+		long point = PlayerInfo.Shared.Point;
+		try
+		{
+			foreach (long have in new long[] { 19, 20 })
+			{
+				PlayerInfo.Shared.Point = have;
+				AtLobby();
+				Click(LobbyUIManager.Shared, "tk2dEvent_Shop");
+				ShopUIManager shop = Opened<ShopUIManager>(PopupType.Shop);
+				Assert.True(LobbyTests.Field<tk2dUIToggleButtonGroup>(shop, "tabToggleGroup").ToggleBtns[5].uiItem.SimulateClick());
+				Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 60));
+				ShopItem tile = Object.FindObjectsOfType<ShopItem>().Single(i => i.gameObject.activeInHierarchy && LobbyTests.Field<ShopCategoryGoods>(i, "_data").Keyname == "POINT_CHOICE_HERO_1");
+				Click(tile, "tk2dEvent_BuyItem");
+				HeroSelectUI select = Opened<HeroSelectUI>(PopupType.HeroSelectUI);
+
+				// The grade 1 heroes are offered (not the veteran knight); the player presses the recruit.
+				HeroSelectUIItem[] heroes = Shown<HeroSelectUIItem>(select);
+				System.Func<HeroSelectUIItem, string> key = h => LobbyTests.Field<BattleCharacterDefinition>(h, "_definition").keyname;
+				Assert.Contains(heroes, h => key(h) == "cha_knight");
+				Assert.DoesNotContain(heroes, h => key(h) == "cha_knight_3");
+				Click(heroes.Single(h => key(h) == "cha_recruit"), "Btn_Selected");
+				Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_CHA_RECRUIT_NAME"), LobbyTests.Field<tk2dTextMesh>(select, "_txtName").text);
+				Click(select, "BtnConfirm");
+				if (have < 20)
+				{
+					// 19 points for a 20 point choice: nothing is sent.
+					SimpleMessageBoxPopup refusal = Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage);
+					Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOPOINT_DESC"), refusal.MessageStr);
+					Dispose();
+					continue;
+				}
+				ShopConfirmUI confirm = Opened<ShopConfirmUI>(PopupType.ShopConfirm);
+				Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_CHA_RECRUIT_NAME"), confirm.txtItemName.text);
+				Click(confirm, "btn_ok_OnClickHandler");
+				Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.Any(u => u.key == "u_choice"), 300), "no hero joined");
+				Assert.Equal("cha_recruit", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_choice").characterKey);
+				Assert.Equal(0, PlayerInfo.Shared.Point);
+				Dispose();
+			}
+		}
+		finally
+		{
+			PlayerInfo.Shared.Point = point;
+		}
+	}
 }
