@@ -168,11 +168,20 @@ public class BattleTests
 		Assert.True(Game.RunUntil(() => BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RUNNING && bar().Length >= 4, 900));
 
 		ActionBlock[] blocks = bar();
-		ActionBlock[] stopped = ActionBlockManager.Shared.GetActiveBlocks()
-			.Where(b => b.CurrentMoveState == ActionBlock.MoveState.STOPPED).OrderBy(b => b.transform.position.x).ToArray();
-		int at = Array.IndexOf(stopped, blocks[0]), chain = 1;
-		while (chain < 3 && at + chain < stopped.Length && stopped[at + chain].CurrentBlockType == blocks[0].CurrentBlockType
-			&& stopped[at + chain].SubtypeIndex == blocks[0].SubtypeIndex && stopped[at + chain].IsGray == blocks[0].IsGray) chain++;
+		int chain = 1;
+		// The chain of the first skill block, once closed (three long or followed by another block), so a
+		// block arriving during the tap cannot lengthen it.
+		Func<bool> closed = () =>
+		{
+			ActionBlock[] stopped = ActionBlockManager.Shared.GetActiveBlocks()
+				.Where(b => b.CurrentMoveState == ActionBlock.MoveState.STOPPED).OrderBy(b => b.transform.position.x).ToArray();
+			int at = Array.IndexOf(stopped, blocks[0]);
+			chain = 1;
+			while (chain < 3 && at + chain < stopped.Length && stopped[at + chain].CurrentBlockType == blocks[0].CurrentBlockType
+				&& stopped[at + chain].SubtypeIndex == blocks[0].SubtypeIndex && stopped[at + chain].IsGray == blocks[0].IsGray) chain++;
+			return chain == 3 || at + chain < stopped.Length;
+		};
+		Game.RunUntil(closed, 300);
 		var invoked = new System.Collections.Generic.List<int[]>();
 		ActionBlockManager.Shared.OnSkillActionInvoke += (type, hero, level) => invoked.Add(new[] { (int)type, hero, level });
 		Game.Tap(blocks[0]);
