@@ -882,13 +882,7 @@ public class GearTests : System.IDisposable
 			PlayerInfo.Shared.Point = 9;
 			foreach (string weapon in new[] { "w_68", "w_68", "w_67" })
 			{
-				AtLobby();
-				Click(LobbyUIManager.Shared, "tk2dEvent_Shop");
-				ShopUIManager shop = Opened<ShopUIManager>(PopupType.Shop);
-				Assert.True(LobbyTests.Field<tk2dUIToggleButtonGroup>(shop, "tabToggleGroup").ToggleBtns[5].uiItem.SimulateClick());
-				Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 60));
-				ShopItem tile = Object.FindObjectsOfType<ShopItem>().Single(i => i.gameObject.activeInHierarchy && LobbyTests.Field<ShopCategoryGoods>(i, "_data").Keyname == "POINT_OPTION_CHANGE");
-				Click(tile, "tk2dEvent_BuyItem");
+				BuyInPointShop("POINT_OPTION_CHANGE");
 				OptionSelectUI select = Opened<OptionSelectUI>(PopupType.OptionSelectUI);
 
 				// The legendary swords are listed; the player presses one, the slot to change (the second for the
@@ -954,6 +948,18 @@ public class GearTests : System.IDisposable
 		}
 	}
 
+	/// <summary>From the lobby, the shop's point tab and the buy button of the goods named.</summary>
+	static void BuyInPointShop(string goods)
+	{
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_Shop");
+		ShopUIManager shop = Opened<ShopUIManager>(PopupType.Shop);
+		Assert.True(LobbyTests.Field<tk2dUIToggleButtonGroup>(shop, "tabToggleGroup").ToggleBtns[5].uiItem.SimulateClick());
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 60));
+		ShopItem tile = Object.FindObjectsOfType<ShopItem>().Single(i => i.gameObject.activeInHierarchy && LobbyTests.Field<ShopCategoryGoods>(i, "_data").Keyname == goods);
+		Click(tile, "tk2dEvent_BuyItem");
+	}
+
 	[Fact]
 	public void Point_shop_sword_choice_gives_the_picked_grade_four_sword_and_refuses_too_few_points()
 	{
@@ -963,13 +969,7 @@ public class GearTests : System.IDisposable
 			foreach (long have in new long[] { 29, 30 })
 			{
 				PlayerInfo.Shared.Point = have;
-				AtLobby();
-				Click(LobbyUIManager.Shared, "tk2dEvent_Shop");
-				ShopUIManager shop = Opened<ShopUIManager>(PopupType.Shop);
-				Assert.True(LobbyTests.Field<tk2dUIToggleButtonGroup>(shop, "tabToggleGroup").ToggleBtns[5].uiItem.SimulateClick());
-				Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 60));
-				ShopItem tile = Object.FindObjectsOfType<ShopItem>().Single(i => i.gameObject.activeInHierarchy && LobbyTests.Field<ShopCategoryGoods>(i, "_data").Keyname == "POINT_CHOICE_SWORD_4");
-				Click(tile, "tk2dEvent_BuyItem");
+				BuyInPointShop("POINT_CHOICE_SWORD_4");
 				WeaponSelectUI select = Opened<WeaponSelectUI>(PopupType.WeaponSelectUI);
 
 				// The choice offers the normal grade 4 swords (not the legendary one); the player presses the second.
@@ -1011,13 +1011,7 @@ public class GearTests : System.IDisposable
 			foreach (long have in new long[] { 19, 20 })
 			{
 				PlayerInfo.Shared.Point = have;
-				AtLobby();
-				Click(LobbyUIManager.Shared, "tk2dEvent_Shop");
-				ShopUIManager shop = Opened<ShopUIManager>(PopupType.Shop);
-				Assert.True(LobbyTests.Field<tk2dUIToggleButtonGroup>(shop, "tabToggleGroup").ToggleBtns[5].uiItem.SimulateClick());
-				Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 60));
-				ShopItem tile = Object.FindObjectsOfType<ShopItem>().Single(i => i.gameObject.activeInHierarchy && LobbyTests.Field<ShopCategoryGoods>(i, "_data").Keyname == "POINT_CHOICE_HERO_1");
-				Click(tile, "tk2dEvent_BuyItem");
+				BuyInPointShop("POINT_CHOICE_HERO_1");
 				HeroSelectUI select = Opened<HeroSelectUI>(PopupType.HeroSelectUI);
 
 				// The grade 1 heroes are offered (not the veteran knight); the player presses the recruit.

@@ -226,17 +226,23 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		Assert.True(Press(LobbyUIManager.Shared, lobbyButton));
 	}
 
-	[Fact]
-	public void RealTimePvP_two_players_fight_each_other_to_a_result_on_both()
+	/// <summary>From the lobby, real-time PvP with the party's start, to its room.</summary>
+	static PvPUI ToRealTimePvPRoom()
 	{
-		_servers.StartRival("tk2dEvent_PVPSelect", "Btn_RPvP", "BtnStart", "ButtonRandom", "ButtonPlay", "Btn_Confirm");
 		FromLobby("tk2dEvent_PVPSelect");
 		Assert.True(Game.RunUntil(() => Open<PvPEnterance>() != null));
 		Assert.True(Press(Open<PvPEnterance>(), "Btn_RPvP"));
 		Assert.True(Game.RunUntil(() => Open<PartySelectUI>() != null));
 		Assert.True(Press(Open<PartySelectUI>(), "BtnStart"));
 		Assert.True(Game.RunUntil(() => PvPUI.Shared != null && Open<PvPUI>() != null));
-		PvPUI room = PvPUI.Shared;
+		return PvPUI.Shared;
+	}
+
+	[Fact]
+	public void RealTimePvP_two_players_fight_each_other_to_a_result_on_both()
+	{
+		_servers.StartRival("tk2dEvent_PVPSelect", "Btn_RPvP", "BtnStart", "ButtonRandom", "ButtonPlay", "Btn_Confirm");
+		PvPUI room = ToRealTimePvPRoom();
 
 		// Both look for a random opponent: the lobby server sends both to the game server, which pairs them.
 		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed ButtonRandom"), 60), _servers.Log);
@@ -357,13 +363,7 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 	{
 		// Real-time PvP.
 		_servers.StartRival("tk2dEvent_PVPSelect", "Btn_RPvP", "BtnStart", "ButtonFindFriend", "textInput", "--type 4321", "Btn_Confirm");
-		FromLobby("tk2dEvent_PVPSelect");
-		Assert.True(Game.RunUntil(() => Open<PvPEnterance>() != null));
-		Assert.True(Press(Open<PvPEnterance>(), "Btn_RPvP"));
-		Assert.True(Game.RunUntil(() => Open<PartySelectUI>() != null));
-		Assert.True(Press(Open<PartySelectUI>(), "BtnStart"));
-		Assert.True(Game.RunUntil(() => PvPUI.Shared != null && Open<PvPUI>() != null));
-		PvPUI room = PvPUI.Shared;
+		PvPUI room = ToRealTimePvPRoom();
 
 		// The other player makes room 4321; the player types the same number and is paired with that player.
 		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed Btn_Confirm"), 60), _servers.Log);
