@@ -392,12 +392,20 @@ namespace UnityEngine
 				return map.TryGetValue(o, out mapped) ? mapped : o;
 			}
 			Type t = v.GetType();
+			// A struct of the game's (serializable, e.g. a slot of object references) is copied field by field
+			// so its references inside the copied tree point into the copy, as Unity's Instantiate does.
+			if (t.IsValueType && GameStruct(t) && depth < 8)
+			{
+				object s = Activator.CreateInstance(t);
+				CopyFields(v, s, t, map, depth + 1);
+				return s;
+			}
 			if (t.IsValueType || v is string) return v;
 			Array a = v as Array;
 			if (a != null)
 			{
 				Array na = (Array)a.Clone();
-				if (!t.GetElementType().IsValueType)
+				if (!t.GetElementType().IsValueType || GameStruct(t.GetElementType()))
 					for (int i = 0; i < na.Length; i++) na.SetValue(CopyValue(a.GetValue(i), map, depth), i);
 				return na;
 			}
@@ -414,6 +422,12 @@ namespace UnityEngine
 				return n;
 			}
 			return v;
+		}
+
+		static bool GameStruct(Type t)
+		{
+			return t.IsValueType && !t.IsPrimitive && !t.IsEnum && t.Assembly != typeof(Object).Assembly
+				&& t.IsDefined(typeof(SerializableAttribute), false) && !t.FullName.StartsWith("System.");
 		}
 
 		internal static void MakeLive(GameObject root)

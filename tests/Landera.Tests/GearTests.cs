@@ -1044,4 +1044,69 @@ public class GearTests : System.IDisposable
 			PlayerInfo.Shared.Point = point;
 		}
 	}
+
+	// ---- The first grade 4 hero's passive popup
+
+	[Fact]
+	public void First_grade_four_hero_drawn_opens_its_passive_popup_naming_the_hero_and_its_skill_and_not_again()
+	{
+		AtLobby();
+		int heroes = PlayerInfo.Shared.ownUnits.Count;
+		string seen = ECUTSCENE_ON_TRIGGER_IDS.LVUP_HERO_4_PASSIVE.ToString();
+		try
+		{
+			Assert.False(PlayerCutsceneData.Contains(seen));
+			// The server's jewels (other tests leave theirs): two draws of 20.
+			PlayerInfo.Shared.Jewels = 50;
+			foreach (bool first in new[] { true, false })
+			{
+				// Two heroes: the knight captain (grade 4) and a knight, each out of its short draw scene.
+				DrawTwoHeroes();
+				Assert.Equal(heroes + 2, PlayerInfo.Shared.ownUnits.Count);
+				if (!first)
+				{
+					// The popup was seen: the second captain goes straight back to the shop.
+					EngineHost.Run(30);
+					Assert.Equal(PopupType.Shop, PopupUIManager.Shared.GetTopActivePopupType());
+					break;
+				}
+				HeroGetPassivePopup passive = Opened<HeroGetPassivePopup>(PopupType.HeroGetPassive);
+				Assert.Equal("Knight Captain", LobbyTests.Field<tk2dTextMesh>(passive, "_unitName").text);
+				Assert.Equal("Slash", LobbyTests.Field<tk2dTextMesh>(passive, "skillName").text);
+				Assert.Equal("LV2", LobbyTests.Field<tk2dTextMesh>(passive, "skillLevel").text);
+				Assert.Equal("Physical", LobbyTests.Field<tk2dTextMesh>(passive, "skillType").text);
+				Assert.Equal("A Hero With a Passive Skill", LobbyTests.Field<tk2dTextMesh>(passive, "passiveTitle").text);
+				Assert.True(Game.RunUntil(() => PlayerCutsceneData.Contains(seen), 300), "the popup is not recorded as seen");
+				Click(passive, "tk2dEvent_Exit");
+				Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.Shop, 60));
+			}
+		}
+		finally
+		{
+			Dispose();
+			// The heroes and the collection as the server holds them; the popup stays seen.
+			int left = 3;
+			foreach (string action in new[] { "get_playercharall", "get_herocollection", "get_playerinfo" })
+				NetCommunicator.NewRequest(action, NetHelper.PlayerIdParam, "playerdata", null, res => left--).Call(true);
+			Assert.True(Game.RunUntil(() => left == 0, 300));
+		}
+	}
+
+	/// <summary>Buys the two-hero draw in the shop and taps each hero out of its draw scene to its result.</summary>
+	static void DrawTwoHeroes()
+	{
+		if (PopupUIManager.Shared.GetTopActivePopupType() != PopupType.Shop)
+			Click(LobbyUIManager.Shared, "tk2dEvent_Shop");
+		Opened<ShopUIManager>(PopupType.Shop);
+		GachaShopItem tile = Object.FindObjectsOfType<GachaShopItem>().Single(i => i.gameObject.activeInHierarchy && i.data != null && i.data.Keyname == "GACHA_CHA_JEWEL_2");
+		Click(tile, "BuyItem");
+		Click(Opened<ShopConfirmUI>(PopupType.ShopConfirm), "btn_ok_OnClickHandler");
+		foreach (string name in new[] { "Knight Captain", "Knight" })
+		{
+			Click(Opened<ShortGacha>(name == "Knight" ? PopupType.ShortGacha_A : PopupType.ShortGacha_B), "onPress");
+			GachaGetConfirmUI hero = Opened<GachaGetConfirmUI>(PopupType.UnitGachaConfirmUI);
+			Assert.Equal(name, LobbyTests.Field<tk2dTextMesh>(hero, "_name").text);
+			Click(hero, name == "Knight" ? "tk2dEvent_Confirm" : "tk2dEvent_Conseq_Confirm");
+		}
+	}
 }
