@@ -4,7 +4,7 @@
 // asks for; BuildScenes names the scenes by build index (for LoadLevel by number); ResourcesRoot is
 // where Resources.Load reads; HostMap sends WWW requests for a host name to a local "127.0.0.1:port";
 // Build makes a live object holding components, filled as a prefab is (or from the lines of a prefab
-// text, see Resources); Mouse moves and presses the mouse; PressKey presses a key for a frame; TypeOnKeyboard types on the on-screen keyboard
+// text, see Resources); Mouse moves and presses the mouse (letting it go is seen as the button's release in the next frame); PressKey presses a key for a frame; TypeOnKeyboard types on the on-screen keyboard
 // shown and presses done; ExecutionOrder is the project's script execution order (scripts with a lower
 // number wake first when a scene or prefab is loaded; unlisted ones count 0); Reset clears everything
 // (for tests).
@@ -43,12 +43,18 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static void Frame() { Engine.Frame(DeltaTime); }
+		public static void Frame()
+		{
+			try { Engine.Frame(DeltaTime); }
+			finally { Input._mouseUp = false; }
+		}
 
 		/// <summary>Moves the mouse to a screen point (pixels) and holds its left button down or lets it go.</summary>
 		public static void Mouse(Vector2 screenPosition, bool down)
 		{
 			Input._mousePosition = new Vector3(screenPosition.x, screenPosition.y, 0f);
+			// Let go after being held: the button is up for the next frame.
+			if (Input._mouseDown && !down) Input._mouseUp = true;
 			Input._mouseDown = down;
 		}
 

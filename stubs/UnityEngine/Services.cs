@@ -1,5 +1,5 @@
 // Stand-in for Unity's Input, PlayerPrefs, Random and Debug: no device input here (no touch is ever
-// down; a key is down only for the frame a host or a test presses it in; the mouse is where a host or a test puts it), PlayerPrefs kept in memory, Random from System.Random, Debug written to the console
+// down; a key is down only for the frame a host or a test presses it in; the mouse is where a host or a test puts it, its button up for the frame after it is let go), PlayerPrefs kept in memory, Random from System.Random, Debug written to the console
 // and passed to the handler the game registers with Application.RegisterLogCallback.
 using System;
 using System.Collections.Generic;
@@ -14,6 +14,8 @@ namespace UnityEngine
 		// The mouse as a host or a test moves and presses it (EngineHost.Mouse).
 		internal static Vector3 _mousePosition;
 		internal static bool _mouseDown;
+		// Set when the held button is let go; up for the next frame only.
+		internal static bool _mouseUp;
 		// The key a host or a test presses for one frame (EngineHost.PressKey), e.g. the phone's back button.
 		internal static KeyCode? _keyDown;
 
@@ -37,7 +39,7 @@ namespace UnityEngine
 
 		public static bool GetMouseButtonDown(int button) { return false; }
 
-		public static bool GetMouseButtonUp(int button) { return false; }
+		public static bool GetMouseButtonUp(int button) { return button == 0 && _mouseUp; }
 
 		public static Touch GetTouch(int index) { throw new ArgumentOutOfRangeException("index", "Index out of bounds."); }
 	}

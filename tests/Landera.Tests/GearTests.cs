@@ -1044,4 +1044,62 @@ public class GearTests : System.IDisposable
 			PlayerInfo.Shared.Point = point;
 		}
 	}
+
+	// ---- A won weapon's info balloon (round 5)
+
+	[Fact]
+	public void Weapon_won_in_a_stage_fight_is_pressed_on_the_result_for_its_name_and_attack_and_the_next_release_closes_it()
+	{
+		int reached = PlayerInfo.Shared.playableStageNumber;
+		try
+		{
+			// A player who has reached the third forest stage, whose boss drops a weapon chest: the stage select offers it.
+			AtLobby();
+			PlayerInfo.Shared.playableStageNumber = 3;
+			Click(LobbyUIManager.Shared, "tk2dEvent_StageSelect");
+			EngineHost.Run(5);
+			Click(Object.FindObjectsOfType<EpisodeSeasonSelectItem>().First(i => i.transform.parent.name == "content"), "OnStartBtnClick");
+			EngineHost.Run(5);
+			Assert.Equal("STAGE_FOREST_3", StageSelectUIManager.stageID);
+			Click(StageSelectUIManager.Shared, "BtnPlay");
+			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null && tk2dUIManager.Instance.InputEnabled, 300));
+			Click(PartySelectUI.Shared, "BtnStart");
+			Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+			Assert.True(Game.RunUntil(() => BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RESULT, 3000));
+
+			// The result's chest, opened by the tap on the screen, holds the sword the server gave for the chest picked up.
+			BattleResultUIManager result = Object.FindObjectOfType<BattleResultUIManager>();
+			Click(result, "BGClickEvent");
+			WeaponRewardIcon won = Shown<WeaponRewardIcon>(result).Single();
+			Click(won, "tk2dEvent_Click");
+			ItemInfoDescription info = won.GetComponentInChildren<ItemInfoDescription>();
+			Assert.True(info.gameObject.activeInHierarchy);
+			BattleWeaponDefinition sword = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>("wpn_sword_02");
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(sword.name), LobbyTests.Field<tk2dTextMesh>(info, "itemName").text);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(sword.name), info.GetComponentInChildren<WeaponIcon>().txtName.text);
+			ItemInfoDescription_Data attack = Shown<ItemInfoDescription_Data>(info).First();
+			Assert.Equal(new[] { TextLocaleDefinition.GetCurrentLocaleText("TEXT_CHA_ATK"), sword.attackDamage.ToString() },
+				new[] { "txtName", "txtValue" }.Select(f => LobbyTests.Field<tk2dTextMesh>(attack, f).text).ToArray());
+
+			// The next touch, let go, closes the balloon.
+			EngineHost.Mouse(Vector2.zero, true);
+			EngineHost.Frame();
+			EngineHost.Mouse(Vector2.zero, false);
+			EngineHost.Frame();
+			Assert.False(info.gameObject.activeSelf);
+
+			// Back in the lobby, which asks for the player's info again (its chat asks once started): until that answer is in.
+			Click(result, "tk2dEvent_GoToLobby");
+			Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && ChatManager.Shared != null, 900));
+			bool answered = false;
+			VoidDelegate heard = () => answered = true;
+			NetCommunicator.Shared.OnRecieved += heard;
+			try { Assert.True(Game.RunUntil(() => answered, 300)); }
+			finally { NetCommunicator.Shared.OnRecieved -= heard; }
+		}
+		finally
+		{
+			PlayerInfo.Shared.playableStageNumber = reached;
+		}
+	}
 }
