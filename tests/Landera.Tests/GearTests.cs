@@ -367,6 +367,7 @@ public class GearTests : System.IDisposable
 				RemodelUI remodel = Opened<RemodelUI>(PopupType.RemodelUI);
 				Transform slot = remodel.transform.Find("_remodelInfo" + pick.Slot);
 				Click(slot.GetComponent<RemodelUIView>(), "OnRemodel");
+				PayConvertWith("btnGold");
 				Game.Tap(Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).BtnOk);
 
 				// The smith works the sword, then the result names the option rolled.
@@ -390,7 +391,12 @@ public class GearTests : System.IDisposable
 			Click(spare, "OnRemodel");
 			RemodelUI remodel2 = Opened<RemodelUI>(PopupType.RemodelUI);
 			Click(remodel2.transform.Find("_remodelInfo3").GetComponent<RemodelUIView>(), "OnRemodel");
-			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOGOLD_DESC"), Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).MessageStr);
+			PayConvertWith("btnGold");
+			// The refusal shows in front; the gold-or-points popup closes, its convert screen back under the refusal.
+			SimpleMessageBoxPopup refusal = PopupUIManager.Shared.PopupPool[PopupType.CommonMessage].GetComponent<SimpleMessageBoxPopup>();
+			Assert.True(refusal.gameObject.activeSelf && refusal.IsFront);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOGOLD_DESC"), refusal.MessageStr);
+			Assert.Null(PointConfirmUI.Shared);
 			Assert.Equal("", PlayerInfo.Shared.ownWeapons.First(w => w.keyname == "w_61").Slot3ID);
 		}
 		finally
@@ -1036,6 +1042,67 @@ public class GearTests : System.IDisposable
 				Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.Any(u => u.key == "u_choice"), 300), "no hero joined");
 				Assert.Equal("cha_recruit", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_choice").characterKey);
 				Assert.Equal(0, PlayerInfo.Shared.Point);
+				Dispose();
+			}
+		}
+		finally
+		{
+			PlayerInfo.Shared.Point = point;
+		}
+	}
+
+	// ---- Option convert paid in gold or points (Point/PointConfirmUI)
+
+	/// <summary>
+	/// On the gold-or-points popup a slot's convert opens, the player presses the gold or point toggle
+	/// (the button's name), then confirm.
+	/// </summary>
+	static PointConfirmUI PayConvertWith(string toggle)
+	{
+		PointConfirmUI pay = Opened<PointConfirmUI>(PopupType.PointConfirmUI);
+		Assert.True(pay.transform.Find("goWeaponLayer/" + toggle).GetComponent<tk2dUIItem>().SimulateClick(), toggle + " takes no input");
+		Click(pay, "BtnConfirmWeapon");
+		return pay;
+	}
+
+	[Fact]
+	public void Option_convert_paid_in_points_rolls_the_picked_slot_for_the_grade_s_points_and_is_refused_for_too_few()
+	{
+		long point = PlayerInfo.Shared.Point, gold = PlayerInfo.Shared.Golds;
+		try
+		{
+			// A grade 1 sword's convert costs 10 points (the settings' table): with 9 the game refuses before it asks.
+			foreach (long have in new long[] { 9, 10 })
+			{
+				PlayerInfo.Shared.Point = have;
+				WeaponManageUI forge = OpenForge();
+				WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_69");
+				Click(sword, "OnSelect");
+				Click(sword, "OnRemodel");
+				Transform slot = Opened<RemodelUI>(PopupType.RemodelUI).transform.Find("_remodelInfo1");
+				Assert.True(PlayerInfoBar.Shared.PointLayer.activeSelf);
+				Click(slot.GetComponent<RemodelUIView>(), "OnRemodel");
+				PointConfirmUI pay = Opened<PointConfirmUI>(PopupType.PointConfirmUI);
+				Assert.Equal("100", Text(pay, "txtGold_weapon"));
+				Assert.Equal("10", Text(pay, "txtPoint_weapon"));
+				PayConvertWith("btnPoint");
+				if (have < 10)
+				{
+					Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOPOINT_DESC"), Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).MessageStr);
+					Assert.Equal("", PlayerInfo.Shared.ownWeapons.First(w => w.keyname == "w_69").Slot1ID);
+					Dispose();
+					continue;
+				}
+				Game.Tap(Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).BtnOk);
+
+				// The smith works the sword; the points pay for it, the gold stays.
+				ConfirmWithPortrait result = Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
+				Assert.Equal("Attack +3", Text(result, "_result"));
+				Assert.Equal(0, PlayerInfo.Shared.Point);
+				Assert.Equal(gold, PlayerInfo.Shared.Golds);
+				Click(result, "tk2dEvent_Confirm");
+				Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.RemodelUI, 60));
+				Assert.Equal("Attack +3", slot.Find("_desc").GetComponent<MovingText>().Text);
 				Dispose();
 			}
 		}
