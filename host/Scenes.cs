@@ -34,6 +34,7 @@ public static class Scenes
 			"playerInfoBar/DungeonTicket: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=tk2dEvent_BuyDungeonKey",
 			"playerInfoBar/JewelTrans: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=OpenShop_Jewel",
 			"playerInfoBar/GoldTrans: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=OpenShop_Gold",
+			"playerInfoBar/PointLayer: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=OpenPoint",
 			"btnShop: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Shop", "btnMail: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_MailSelect",
 			"btnGipsy: tk2dUIItem sendMessageTarget=. SendMessageOnClickMethodName=tk2dEvent_Gipsy",
 			"positions2/2_btn_Rune/Ani_RuneBook: tk2dUISpriteAnimator", "positions2/2_btn_Rune/fx_RUNE: Animation",

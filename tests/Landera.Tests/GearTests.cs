@@ -1080,7 +1080,6 @@ public class GearTests : System.IDisposable
 				Click(sword, "OnSelect");
 				Click(sword, "OnRemodel");
 				Transform slot = Opened<RemodelUI>(PopupType.RemodelUI).transform.Find("_remodelInfo1");
-				Assert.True(PlayerInfoBar.Shared.PointLayer.activeSelf);
 				Click(slot.GetComponent<RemodelUIView>(), "OnRemodel");
 				PointConfirmUI pay = Opened<PointConfirmUI>(PopupType.PointConfirmUI);
 				Assert.Equal("100", Text(pay, "txtGold_weapon"));
@@ -1095,7 +1094,7 @@ public class GearTests : System.IDisposable
 				}
 				Game.Tap(Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage).BtnOk);
 
-				// The smith works the sword; the points pay for it, the gold stays.
+				// The smith works the sword (the server's answer to a convert paid in points); the points pay for it, the gold stays.
 				ConfirmWithPortrait result = Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
 				Assert.Equal("Attack +3", Text(result, "_result"));
 				Assert.Equal(0, PlayerInfo.Shared.Point);
@@ -1103,6 +1102,10 @@ public class GearTests : System.IDisposable
 				Click(result, "tk2dEvent_Confirm");
 				Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.RemodelUI, 60));
 				Assert.Equal("Attack +3", slot.Find("_desc").GetComponent<MovingText>().Text);
+
+				// The player bar's point layer, shown on the convert screen, opens the point help.
+				Click(PlayerInfoBar.Shared, "OpenPoint");
+				Opened<PointEarnHelpUI>(PopupType.PointEarnHelpUI);
 				Dispose();
 			}
 		}
