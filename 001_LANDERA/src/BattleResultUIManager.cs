@@ -551,6 +551,21 @@ public class BattleResultUIManager : MonoBehaviour
 		effectState = ResultEffectState.Wait;
 	}
 
+	/// <summary>
+	/// The chests won light up and take a tap; each one the player opens shows its reward.
+	/// </summary>
+	IEnumerator Co_OpenChest()
+	{
+		foreach (ResultChest chest in resultChests)
+		{
+			chest.EffectStart();
+		}
+
+		yield return null;
+
+		effectState = ResultEffectState.Wait;
+	}
+
 	public void OpenChest(ResultChest chest)
 	{
 		if (chest == null)

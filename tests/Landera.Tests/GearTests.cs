@@ -1137,9 +1137,11 @@ public class GearTests : System.IDisposable
 			Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
 			Assert.True(Game.RunUntil(() => BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RESULT, 3000));
 
-			// The result's chest, opened by the tap on the screen, holds the sword the server gave for the chest picked up.
+			// The result's chest lights up; tapped, it holds the sword the server gave for the chest picked up.
 			BattleResultUIManager result = Object.FindObjectOfType<BattleResultUIManager>();
-			Click(result, "BGClickEvent");
+			ResultChest chest = result.GetComponentInChildren<ResultChest>();
+			Assert.True(Game.RunUntil(() => chest.chestCollider.enabled, 600), "the chest is never lit up");
+			Click(chest, "OpenChest");
 			WeaponRewardIcon won = Shown<WeaponRewardIcon>(result).Single();
 			Click(won, "tk2dEvent_Click");
 			ItemInfoDescription info = won.GetComponentInChildren<ItemInfoDescription>();
