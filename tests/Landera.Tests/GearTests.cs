@@ -676,7 +676,7 @@ public class GearTests : System.IDisposable
 		Assert.Equal("Long Sword", Text(weaponWay, "_fontNameAfter"));
 	}
 
-	// ---- Tooltips of the preset editor (round 4)
+	// ---- Tooltips of the preset editor
 
 	/// <summary>Holds a press on the hero's tile until its tooltip opens; returns the tile's item, still held.</summary>
 	static tk2dUIItem Hold(PresetEditorUnitItem hero)
@@ -745,7 +745,7 @@ public class GearTests : System.IDisposable
 		press.SimulateRelease();
 	}
 
-	// ---- Runes (round 4)
+	// ---- Runes
 
 	static string Rune(string hero)
 	{
@@ -1115,7 +1115,7 @@ public class GearTests : System.IDisposable
 		}
 	}
 
-	// ---- A won weapon's info balloon (round 5)
+	// ---- A won weapon's info balloon
 
 	[Fact]
 	public void Weapon_won_in_a_stage_fight_is_pressed_on_the_result_for_its_name_and_attack_and_the_next_release_closes_it()
