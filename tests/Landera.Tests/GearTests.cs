@@ -1239,4 +1239,30 @@ public class GearTests : System.IDisposable
 			Click(hero, name == "Knight" ? "tk2dEvent_Confirm" : "tk2dEvent_Conseq_Confirm");
 		}
 	}
+
+	// ---- The hero dictionary's detail: the knight's line to the top grade
+
+	[Fact]
+	public void Dictionary_detail_of_the_veteran_knight_names_its_next_hero_and_pages_to_the_top_grade()
+	{
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_Dictionary");
+		CollectionUIManager collection = Opened<CollectionUIManager>(PopupType.CollectionUI);
+		Click(Shown<CollectionUnitButton>(collection).Single(u => u.CharDefinition.keyname == "cha_knight_3"), "tk2dEvent_OpenDetail");
+		CollectionDetail detail = Opened<CollectionDetail>(PopupType.CollectionDetailUI);
+		Assert.Equal("Veteran Knight", Text(detail, "_unitName"));
+		Assert.Equal("Knight Captain", Text(detail, "_nextUnitName"));
+
+		// The list runs from the highest grade down: the arrow to the left pages up the line to the grade 6 knight.
+		CharacterNavigator navigator = Shown<CharacterNavigator>(detail).Single();
+		foreach (string[] page in new[] { new[] { "Knight Captain", "Knight Commander" }, new[] { "Knight Commander", "Knight Lord" }, new[] { "Knight Lord", "This hero is at the top grade." } })
+		{
+			Click(navigator, "tk2d_OnBtnLeft");
+			Assert.Equal(page[0], Text(detail, "_unitName"));
+			Assert.Equal(page[1], Text(detail, "_nextUnitName"));
+		}
+		Assert.False(Press(navigator, "tk2d_OnBtnLeft"));
+		Click(navigator, "tk2d_OnBtnRight");
+		Assert.Equal("Knight Commander", Text(detail, "_unitName"));
+	}
 }

@@ -486,8 +486,9 @@ public class ManageTests : System.IDisposable
 		CollectionUIManager collection = Opened<CollectionUIManager>(PopupType.CollectionUI);
 
 		CollectionUnitButton[] units = Shown<CollectionUnitButton>(collection);
-		Assert.Equal(new[] { "cha_archer", "cha_duelist", "cha_guard", "cha_hunter", "cha_knight", "cha_knight_3", "cha_knight_4", "cha_lancer", "cha_paladin", "cha_priest", "cha_recruit", "cha_sentinel", "cha_squire", "cha_templar", "cha_wizard" }, units.Select(u => u.CharDefinition.keyname).OrderBy(k => k).ToArray());
-		Assert.EndsWith("1/15", collection.txtUnitCount.text);
+		// The knight's line is listed; the grade 1 class heroes, of rarity NORMAL, are counted but not listed.
+		Assert.Equal(new[] { "cha_knight", "cha_knight_3", "cha_knight_4", "cha_knight_5", "cha_knight_6" }, units.Select(u => u.CharDefinition.keyname).OrderBy(k => k).ToArray());
+		Assert.EndsWith("1/17", collection.txtUnitCount.text);
 	}
 
 	[Fact]
@@ -551,9 +552,9 @@ public class ManageTests : System.IDisposable
 
 		// Every hero with a portrait has a tile; the two collected ones take a tap, the others not.
 		IllustCollectionButton[] tiles = Shown<IllustCollectionButton>(illustrations);
-		Assert.Equal(15, tiles.Length);
+		Assert.Equal(17, tiles.Length);
 		Assert.Equal(new[] { "cha_knight", "cha_knight_3" }, tiles.Where(t => t.GetComponent<BoxCollider>().enabled).Select(t => t.CharDefinition.keyname).OrderBy(k => k).ToArray());
-		Assert.Equal("Collected 2/15", illustrations.txtUnitCount.text);
+		Assert.Equal("Collected 2/17", illustrations.txtUnitCount.text);
 
 		// A class tab lists that class only: the templar is the one paladin.
 		Press(illustrations, "tk2dEvent_Paladin");
