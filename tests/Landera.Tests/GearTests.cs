@@ -1228,9 +1228,7 @@ public class GearTests : System.IDisposable
 		if (PopupUIManager.Shared.GetTopActivePopupType() != PopupType.Shop)
 			Click(LobbyUIManager.Shared, "tk2dEvent_Shop");
 		Opened<ShopUIManager>(PopupType.Shop);
-		GachaShopItem tile = Object.FindObjectsOfType<GachaShopItem>().Single(i => i.gameObject.activeInHierarchy && i.data != null && i.data.Keyname == "GACHA_CHA_JEWEL_2");
-		Click(tile, "BuyItem");
-		Click(Opened<ShopConfirmUI>(PopupType.ShopConfirm), "btn_ok_OnClickHandler");
+		LobbyQuestTests.Buy(LobbyQuestTests.DrawTile("GACHA_CHA_JEWEL_2"));
 		foreach (string name in new[] { "Knight Captain", "Knight" })
 		{
 			Click(Opened<ShortGacha>(name == "Knight" ? PopupType.ShortGacha_A : PopupType.ShortGacha_B), "onPress");

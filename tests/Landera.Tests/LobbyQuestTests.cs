@@ -351,13 +351,13 @@ public class LobbyQuestTests
 		EngineHost.Run(5);
 	}
 
-	static GachaShopItem DrawTile(string id)
+	internal static GachaShopItem DrawTile(string id)
 	{
 		return UnityEngine.Object.FindObjectsOfType<GachaShopItem>().Single(i => i.gameObject.activeInHierarchy && i.data != null && i.data.Keyname == id);
 	}
 
 	/// <summary>Presses the draw tile and confirms the purchase, as the player does.</summary>
-	static void Buy(GachaShopItem tile)
+	internal static void Buy(GachaShopItem tile)
 	{
 		Assert.True(Press(tile.gameObject, "BuyItem"));
 		Assert.Equal(PopupType.ShopConfirm, Top);

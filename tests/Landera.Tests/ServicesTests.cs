@@ -192,9 +192,7 @@ public class ServicesTests
 		Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Shop"));
 		Assert.True(Game.RunUntil(() => Top == PopupType.Shop, 300));
 		EngineHost.Run(5);
-		GachaShopItem tile = UnityEngine.Object.FindObjectsOfType<GachaShopItem>().Single(i => i.gameObject.activeInHierarchy && i.data != null && i.data.Keyname == "GACHA_CHA_JEWEL_3");
-		Assert.True(Press(tile.gameObject, "BuyItem"));
-		Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
+		LobbyQuestTests.Buy(LobbyQuestTests.DrawTile("GACHA_CHA_JEWEL_3"));
 		Assert.True(Game.RunUntil(() => Top == PopupType.ConseqMaxLimitUI, 60));
 		Assert.True(Press(Popup<ConseqMaxLimitUI>().gameObject, "Expand"));
 		Assert.Equal(PopupType.IncreaseInventory, Top);
