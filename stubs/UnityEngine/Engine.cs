@@ -548,6 +548,15 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>
+		/// Input reaches the game in a frame's Update, after the Start of every behaviour waiting for it: a
+		/// press made between frames first runs those Starts (a scene just loaded hides what its Start hides).
+		/// </summary>
+		internal static void StartBeforeInput()
+		{
+			if (_phase == Phase.Outside) RunStarts();
+		}
+
 		static void RunMessage(string name)
 		{
 			foreach (MonoBehaviour mb in Behaviours.ToArray())

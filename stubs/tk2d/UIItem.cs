@@ -2,7 +2,8 @@
 // (tk2dUIBaseItemControl). There is no touch or mouse here: a host or a test presses an item with
 // SimulatePress / SimulateRelease / SimulateClick, which raise OnDown, OnUp, OnClick and OnRelease
 // and send the down, up, click and release messages named on the item to sendMessageTarget, as a touch would; presses are ignored while the
-// item's object is inactive, the item is disabled, or tk2dUIManager input is off.
+// item's object is inactive, the item is disabled, or tk2dUIManager input is off; a press comes after the Start of
+// every behaviour waiting for it, as input reaches the game in a frame's Update.
 using System;
 using UnityEngine;
 
@@ -29,6 +30,7 @@ public class tk2dUIItem : MonoBehaviour
 	/// <summary>Presses the item (finger down): raises OnDown. Returns false when the item takes no input now.</summary>
 	public bool SimulatePress()
 	{
+		Engine.StartBeforeInput();
 		tk2dUIManager manager = tk2dUIManager.Instance;
 		if (!enabled || !gameObject.activeInHierarchy || !manager.AcceptsInput) return false;
 		isPressed = true;
