@@ -30,6 +30,8 @@ public static class Program
 			else if (args[i] == "--stay") stay = double.Parse(args[i + 1], System.Globalization.CultureInfo.InvariantCulture);
 		}
 
+		// The guest's member number: its answer files on the stand-in server are chosen by it (playerid=<member number>).
+		Console.WriteLine("[host] member number {0}", HSPCore.GuestMemberNo);
 		GameServer server = StartServer();
 		ChatCommunicator.OnReceiveChat += def => { _chat.Add(def.GetFullMsg()); Console.WriteLine("[host] chat: {0}", def.GetFullMsg()); };
 		int frame = Boot(frames);
@@ -43,11 +45,11 @@ public static class Program
 
 	/// <summary>
 	/// What a player does in the lobby, in order, at 30 frames a second: --press MESSAGE presses the item
-	/// shown that sends that message (its click message, its toggle's message, or, for an item that only
-	/// raises events, its object's name) once it shows; --type TEXT types on the on-screen keyboard once it
+	/// shown that sends that message (its click message or its toggle's message), else the item or the button
+	/// the game's touch handling takes of that name, once it shows; --type TEXT types on the on-screen keyboard once it
 	/// is open; --await TEXT waits until a chat line holding that text has shown; --scene NAME waits until
 	/// that scene is loaded. Then the frames run on for
-	/// the seconds to stay. False when a step waited 30 s in vain.
+	/// the seconds to stay. False when a step waited 30 s in vain, not counting the time a fight runs.
 	/// </summary>
 	static readonly List<string> _chat = new List<string>();
 
@@ -58,7 +60,8 @@ public static class Program
 			DateTime until = DateTime.UtcNow.AddSeconds(30);
 			while (!(step[0] == "--press" ? Press(step[1]) : step[0] == "--type" ? EngineHost.TypeOnKeyboard(step[1]) : step[0] == "--scene" ? Scenes.Current == step[1] : _chat.Exists(line => line.Contains(step[1]))))
 			{
-				if (DateTime.UtcNow > until)
+				if (Fighting()) until = DateTime.UtcNow.AddSeconds(30);
+				else if (DateTime.UtcNow > until)
 				{
 					Console.WriteLine("[host] gave up: {0} {1}", step[0], step[1]);
 					return false;
@@ -79,19 +82,56 @@ public static class Program
 		Thread.Sleep(33);
 	}
 
+	/// <summary>A fight runs in the scene now loaded: its battle has begun, is not paused and shows no result yet.</summary>
+	static bool Fighting()
+	{
+		BattleController fight = Scenes.Current == "UI_Home" ? null : BattleController.Shared;
+		return fight != null && fight.CurrentState >= BattleController.State.START && fight.CurrentState < BattleController.State.RESULT
+			&& fight.CurrentState != BattleController.State.PAUSE;
+	}
+
 	static bool Press(string message)
 	{
 		List<tk2dUIItem> items = new List<tk2dUIItem>();
 		foreach (tk2dUIItem item in UnityEngine.Object.FindObjectsOfType<tk2dUIItem>())
-			if (item.SendMessageOnClickMethodName == message || string.IsNullOrEmpty(item.SendMessageOnClickMethodName) && item.gameObject.name == message)
+			if (item.SendMessageOnClickMethodName == message)
 				items.Add(item);
 		foreach (tk2dUIToggleButton toggle in UnityEngine.Object.FindObjectsOfType<tk2dUIToggleButton>())
 			if (toggle.SendMessageOnToggleMethodName == message && toggle.uiItem != null)
 				items.Add(toggle.uiItem);
+		foreach (tk2dUIItem item in UnityEngine.Object.FindObjectsOfType<tk2dUIItem>())
+			if (item.gameObject.name == message)
+				items.Add(item);
 		foreach (tk2dUIItem item in items)
 			if (item.gameObject.activeInHierarchy && item.SimulateClick())
 				return true;
+		// A button the game's own touch handling takes (the message box's): the one of that name.
+		foreach (ButtonBaseController button in UnityEngine.Object.FindObjectsOfType<ButtonBaseController>())
+			if (button.gameObject.name == message && button.gameObject.activeInHierarchy && button.IsActive && Tap(button))
+				return true;
 		return false;
+	}
+
+	/// <summary>
+	/// Taps the button as the game takes a tap: the mouse pressed and let go over its collider, a frame each, the
+	/// camera's touch helper telling the button. True when the button took it as a click.
+	/// </summary>
+	static bool Tap(ButtonBaseController button)
+	{
+		BoxCollider box = button.GetComponent<BoxCollider>();
+		Camera camera = Camera.main;
+		Vector3 local = button.transform.position + Vector3.Scale(box.center, button.transform.lossyScale) - camera.transform.position;
+		float halfHeight = camera.orthographicSize, halfWidth = halfHeight * camera.aspect;
+		Vector2 screen = new Vector2((local.x / halfWidth + 1f) * 0.5f * Screen.width, (local.y / halfHeight + 1f) * 0.5f * Screen.height);
+		bool clicked = false;
+		ButtonBaseDelegate seen = b => clicked = true;
+		button.OnClick += seen;
+		EngineHost.Mouse(screen, true);
+		EngineHost.Frame();
+		EngineHost.Mouse(screen, false);
+		EngineHost.Frame();
+		button.OnClick -= seen;
+		return clicked;
 	}
 
 	/// <summary>
