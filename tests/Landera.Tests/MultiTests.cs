@@ -42,10 +42,11 @@ public sealed class MultiServers : IDisposable
 			File.WriteAllText(file, File.ReadAllText(Path.Combine(actions, action + ".json")).Replace("\"name\": \"Guest\"", "\"name\": \"" + kRivalName + "\""));
 			_files.Add(file);
 		}
-		// The second guest's three-waves teams, nine heroes of nine characters, as a player who filled them before.
+		// The second guest's three-waves teams, nine heroes of nine characters, as a player who filled them before
+		// (its first team the stronger, as the README's guest 2, so one side falls first).
 		string teams = Path.Combine(actions, "get_playerpreset_3wave", "playerid=" + rivalID + ".json");
 		Directory.CreateDirectory(Path.GetDirectoryName(teams));
-		File.WriteAllText(teams, "{\"playerpreset_3wave\": {\"parties\": [{\"party\": [\"u_1\", \"u_31\", \"u_41\"], \"leader\": \"u_1\"}, "
+		File.WriteAllText(teams, "{\"playerpreset_3wave\": {\"parties\": [{\"party\": [\"u_61\", \"u_31\", \"u_62\"], \"leader\": \"u_61\"}, "
 			+ "{\"party\": [\"u_42\", \"u_43\", \"u_44\"], \"leader\": \"u_42\"}, {\"party\": [\"u_45\", \"u_46\", \"u_47\"], \"leader\": \"u_45\"}], \"sister\": \"ps_1\"}}");
 		_files.Add(teams);
 
@@ -79,15 +80,42 @@ public sealed class MultiServers : IDisposable
 
 	public bool Has(string text) { return Log.Contains(text); }
 
-	/// <summary>The second player: another guest's client, finding the lobby server of real-time matches, pressing in order.</summary>
-	public void StartRival(params string[] presses) { StartRivalFor(5, presses); }
-
-	/// <summary>The second player, staying on the seconds given after its last press.</summary>
-	public void StartRivalFor(int stay, params string[] presses)
+	/// <summary>The log shows the texts in this order, from the last showing of the first one on.</summary>
+	public bool HasAfter(params string[] texts)
 	{
-		StringBuilder args = new StringBuilder("--guest " + kGuest + " --multi 127.0.0.1:" + BalancerPort);
-		foreach (string press in presses) args.Append(press.StartsWith("--") ? " " + press.Split(' ')[0] + " \"" + press.Substring(press.IndexOf(' ') + 1) + "\"" : " --press " + press);
-		Run("Host", args.Append(" --stay " + stay).ToString(), "rival");
+		string log = Log;
+		int at = log.LastIndexOf(texts[0]);
+		for (int i = 1; at >= 0 && i < texts.Length; i++) at = log.IndexOf(texts[i], at);
+		return at >= 0;
+	}
+
+	Process _rival;
+
+	/// <summary>The second player: another guest's client, finding the lobby server of real-time matches, doing what the list says.</summary>
+	public void StartRival(string list)
+	{
+		_rival = Run("Host", "--guest " + kGuest + " --multi 127.0.0.1:" + BalancerPort + " " + list, "rival");
+	}
+
+	/// <summary>The second player's list was done to its end: back in the lobby, exit code 0 (waits at most 60 s).</summary>
+	public bool RivalHome()
+	{
+		return _rival.WaitForExit(60000) && _rival.ExitCode == 0 && Has("rival [host] stopped in scene UI_Home");
+	}
+
+	/// <summary>
+	/// The README's list of a real-time match: what follows "--guest 1" in the first client command of the README
+	/// holding all the words given.
+	/// </summary>
+	public static string ReadmeList(params string[] words)
+	{
+		string dir = AppContext.BaseDirectory;
+		while (!File.Exists(Path.Combine(dir, "Landera.sln"))) dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+		const string client = "--project host -- --guest 1 ";
+		foreach (string line in File.ReadAllLines(Path.Combine(dir, "README.md")))
+			if (line.Contains(client) && Array.TrueForAll(words, word => line.Contains(" " + word + " ")))
+				return line.Substring(line.IndexOf(client) + client.Length);
+		throw new InvalidOperationException("the README has no client command with " + string.Join(" ", words));
 	}
 
 	Process Run(string program, string args, string name)
@@ -238,39 +266,9 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		return PvPUI.Shared;
 	}
 
-	[Fact]
-	public void RealTimePvP_two_players_fight_each_other_to_a_result_on_both()
+	/// <summary>From the lobby, a raid's dungeon and the party's start, to its room.</summary>
+	static RaidUI ToRaidRoom()
 	{
-		_servers.StartRival("tk2dEvent_PVPSelect", "Btn_RPvP", "BtnStart", "ButtonRandom", "ButtonPlay", "Btn_Confirm");
-		PvPUI room = ToRealTimePvPRoom();
-
-		// Both look for a random opponent: the lobby server sends both to the game server, which pairs them.
-		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed ButtonRandom"), 60), _servers.Log);
-		Assert.True(Press(room, "ButtonRandom"));
-		Assert.True(RunPaced(() => room.CurrentPhase == PvPUI.WaitingPhase.Connected, 20), "phase " + room.CurrentPhase + "\n" + _servers.Log);
-		Assert.Equal(MultiServers.kRivalName, RPvPData.Get().nickname);
-		Assert.Equal(3, RPvPData.Get().party.Count);
-
-		// Both ready: the fight in the rpvp scene, the opponent's party against the player's.
-		Assert.True(Press(room, "ButtonPlay"));
-		Assert.True(RunPaced(() => Scenes.Current == "rpvp" && RPvPController.Shared != null && RPvPController.Shared.CurrentState == BattleController.State.RUNNING, 30), _servers.Log);
-		Assert.Equal(3, RPvPContext.Shared.GetEnemies().Length);
-		Assert.True(RunPaced(() => Open<RPvPResultUIManager>() != null, 60), "state " + RPvPController.Shared.CurrentState + "\n" + _servers.Log);
-		RPvPResultUIManager result = Open<RPvPResultUIManager>();
-		Assert.Equal(MultiServers.kRivalName, result.transform.Find("_friendName").GetComponent<tk2dTextMesh>().text);
-		Assert.Equal(!BattleResultReadyScene.isFailed, result.transform.Find("_myCrown").gameObject.activeSelf);
-
-		// The other player's fight ends too: its result's button is pressed there.
-		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed Btn_Confirm"), 60), _servers.Log);
-		Assert.True(Press(result, "Btn_Confirm"));
-		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
-		Assert.Equal(uLink.NetworkStatus.Disconnected, uLink.Network.status);
-	}
-
-	[Fact]
-	public void Raid_two_players_share_a_raid_to_its_result()
-	{
-		_servers.StartRival("tk2dEvent_RaidSelect", "OnPlay", "OnPlay", "BtnStart", "ButtonRandom", "ButtonPlay", "ButtonConfirm");
 		FromLobby("tk2dEvent_RaidSelect");
 		Assert.True(Game.RunUntil(() => Open<DungeonMeta>() != null));
 		Assert.True(Press(Open<DungeonMeta>().GetComponentInChildren<DungeonView>(), "OnPlay"));
@@ -279,11 +277,61 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		Assert.True(Game.RunUntil(() => Open<PartySelectUI>() != null));
 		Assert.True(Press(Open<PartySelectUI>(), "BtnStart"));
 		Assert.True(Game.RunUntil(() => RaidUI.Shared != null && Open<RaidUI>() != null));
-		RaidUI room = RaidUI.Shared;
+		return RaidUI.Shared;
+	}
+
+	[Fact]
+	public void RealTimePvP_two_players_fight_each_other_to_a_result_on_both()
+	{
+		_servers.StartRival(MultiServers.ReadmeList("Btn_RPvP", "ButtonRandom"));
+		PvPUI room = ToRealTimePvPRoom();
+
+		// Both look for a random opponent: the lobby server sends both to the game server, which pairs them.
+		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed ButtonRandom"), 60), _servers.Log);
+		Assert.True(Press(room, "ButtonRandom"));
+		FightRealTimePvP(room);
+	}
+
+	/// <summary>
+	/// Paired in the room: both ready, the fight in the rpvp scene (the opponent's party against the player's), a result on
+	/// each side, its button pressed there, both back in the lobby, the other player's list done to its end.
+	/// </summary>
+	void FightRealTimePvP(PvPUI room)
+	{
+		Assert.True(RunPaced(() => room.CurrentPhase == PvPUI.WaitingPhase.Connected, 20), "phase " + room.CurrentPhase + "\n" + _servers.Log);
+		Assert.Equal(MultiServers.kRivalName, RPvPData.Get().nickname);
+		Assert.Equal(3, RPvPData.Get().party.Count);
+
+		Assert.True(Press(room, "ButtonPlay"));
+		Assert.True(RunPaced(() => Scenes.Current == "rpvp" && RPvPController.Shared != null && RPvPController.Shared.CurrentState == BattleController.State.RUNNING, 30), _servers.Log);
+		Assert.Equal(3, RPvPContext.Shared.GetEnemies().Length);
+		Assert.True(RunPaced(() => Open<RPvPResultUIManager>() != null, 60), "state " + RPvPController.Shared.CurrentState + "\n" + _servers.Log);
+		RPvPResultUIManager result = Open<RPvPResultUIManager>();
+		Assert.Equal(MultiServers.kRivalName, result.transform.Find("_friendName").GetComponent<tk2dTextMesh>().text);
+		Assert.Equal(!BattleResultReadyScene.isFailed, result.transform.Find("_myCrown").gameObject.activeSelf);
+
+		Assert.True(RunPaced(() => _servers.HasAfter("rival [host] pressed ButtonPlay", "rival STAGE.MANAGER:FINISHED", "rival [host] pressed Btn_Confirm"), 60), _servers.Log);
+		Assert.True(Press(result, "Btn_Confirm"));
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
+		Assert.Equal(uLink.NetworkStatus.Disconnected, uLink.Network.status);
+		Assert.True(_servers.RivalHome(), _servers.Log);
+	}
+
+	[Fact]
+	public void Raid_two_players_share_a_raid_to_its_result()
+	{
+		_servers.StartRival(MultiServers.ReadmeList("tk2dEvent_RaidSelect", "ButtonRandom"));
+		RaidUI room = ToRaidRoom();
 
 		// Both look for a random partner: paired on the game server, not with the server's bot.
 		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed ButtonRandom"), 60), _servers.Log);
 		Assert.True(Press(room, "ButtonRandom"));
+		FightRaid(room);
+	}
+
+	/// <summary>Paired in the raid's room (not with the server's bot): the raid to its result on each side, both back in the lobby.</summary>
+	void FightRaid(RaidUI room)
+	{
 		Assert.True(RunPaced(() => room.CurrentPhase == RaidUI.WaitingPhase.Connected, 20), "phase " + room.CurrentPhase + "\n" + _servers.Log);
 		Assert.False(RaidUI.IsBotPlay);
 		Assert.Equal(MultiServers.kRivalName, RaidData.Get().nickname);
@@ -292,16 +340,17 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		Assert.True(RunPaced(() => Scenes.Current == "Raid" && RaidController.Shared != null && RaidController.Shared.CurrentState == BattleController.State.RESULT, 90), _servers.Log);
 		RaidResultManager result = UnityEngine.Object.FindObjectOfType<RaidResultManager>();
 		Assert.True(result.gameObject.activeInHierarchy);
-		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed ButtonConfirm"), 60), _servers.Log);
+		Assert.True(RunPaced(() => _servers.HasAfter("rival [host] pressed ButtonPlay", "rival STAGE.MANAGER:FINISHED", "rival [host] pressed ButtonConfirm"), 60), _servers.Log);
 		Assert.True(RunPaced(() => Press(result, "ButtonConfirm"), 10));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
 		Assert.Equal(uLink.NetworkStatus.Disconnected, uLink.Network.status);
+		Assert.True(_servers.RivalHome(), _servers.Log);
 	}
 
 	[Fact]
 	public void ThreeWaves_two_players_are_matched_and_fight_to_a_result_on_both()
 	{
-		_servers.StartRivalFor(90, "tk2dEvent_PVPSelect", "Btn_RPvPWaves", "BtnStart", "BtnNormal", "--scene threewaves");
+		_servers.StartRival(MultiServers.ReadmeList("Btn_RPvPWaves"));
 		FromLobby("tk2dEvent_PVPSelect");
 		Assert.True(Game.RunUntil(() => Open<PvPEnterance>() != null));
 		Assert.True(Press(Open<PvPEnterance>(), "Btn_RPvPWaves"));
@@ -356,17 +405,18 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		Assert.True(Press(reward, "Exit"));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
 		Assert.Equal(uLink.NetworkStatus.Disconnected, uLink.Network.status);
+		Assert.True(_servers.RivalHome(), _servers.Log);
 	}
 
 	[Fact]
 	public void Friend_rooms_a_room_made_by_one_player_is_joined_by_the_other_typing_its_number()
 	{
-		// Real-time PvP.
-		_servers.StartRival("tk2dEvent_PVPSelect", "Btn_RPvP", "BtnStart", "ButtonFindFriend", "textInput", "--type 4321", "Btn_Confirm");
+		// Real-time PvP. The other player makes room 4321 (a number left empty refused first, its message box closed);
+		// the player types the same number and is paired with that player.
+		_servers.StartRival(MultiServers.ReadmeList("Btn_RPvP", "ButtonFindFriend"));
 		PvPUI room = ToRealTimePvPRoom();
-
-		// The other player makes room 4321; the player types the same number and is paired with that player.
-		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed Btn_Confirm"), 60), _servers.Log);
+		Assert.True(RunPaced(() => _servers.HasAfter("rival [host] typed 4321", "rival [host] pressed Btn_Confirm"), 60), _servers.Log);
+		Assert.True(_servers.Has("rival [host] pressed tmBtnSingleOk"));
 		Assert.True(Press(room, "ButtonFindFriend"));
 		Assert.True(Game.RunUntil(() => Open<PvPRoomSelect>() != null));
 		PvPRoomSelect select = Open<PvPRoomSelect>();
@@ -375,23 +425,12 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		Assert.True(EngineHost.TypeOnKeyboard("4321"));
 		EngineHost.Run(2);
 		Assert.True(Press(select, "Btn_Confirm"));
-		Assert.True(RunPaced(() => room.CurrentPhase == PvPUI.WaitingPhase.Connected, 20), "phase " + room.CurrentPhase + "\n" + _servers.Log);
-		Assert.Equal(MultiServers.kRivalName, RPvPData.Get().nickname);
-		Assert.True(Press(room, "Exit"));
-		Assert.True(RunPaced(() => uLink.Network.status == uLink.NetworkStatus.Disconnected, 10));
+		FightRealTimePvP(room);
 
 		// The raid: the same, from the raid's room.
-		_servers.StartRival("tk2dEvent_RaidSelect", "OnPlay", "OnPlay", "BtnStart", "ButtonFindFriend", "textInput", "--type 8765", "Btn_Confirm");
-		FromLobby("tk2dEvent_RaidSelect");
-		Assert.True(Game.RunUntil(() => Open<DungeonMeta>() != null));
-		Assert.True(Press(Open<DungeonMeta>().GetComponentInChildren<DungeonView>(), "OnPlay"));
-		Assert.True(Game.RunUntil(() => Open<DungeonSelectUI>() != null));
-		Assert.True(Press(Open<DungeonSelectUI>(), "OnPlay"));
-		Assert.True(Game.RunUntil(() => Open<PartySelectUI>() != null));
-		Assert.True(Press(Open<PartySelectUI>(), "BtnStart"));
-		Assert.True(Game.RunUntil(() => RaidUI.Shared != null && Open<RaidUI>() != null));
-		RaidUI raid = RaidUI.Shared;
-		Assert.True(RunPaced(() => _servers.Log.LastIndexOf("rival [host] pressed Btn_Confirm") > _servers.Log.LastIndexOf("rival [host] pressed tk2dEvent_RaidSelect"), 60), _servers.Log);
+		_servers.StartRival(MultiServers.ReadmeList("tk2dEvent_RaidSelect", "ButtonFindFriend"));
+		RaidUI raid = ToRaidRoom();
+		Assert.True(RunPaced(() => _servers.HasAfter("rival [host] typed 8765", "rival [host] pressed Btn_Confirm"), 60), _servers.Log);
 		Assert.True(Press(raid, "ButtonFindFriend"));
 		Assert.True(Game.RunUntil(() => Open<RaidRoomSelect>() != null));
 		RaidRoomSelect raidSelect = Open<RaidRoomSelect>();
@@ -400,11 +439,7 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		Assert.True(EngineHost.TypeOnKeyboard("8765"));
 		EngineHost.Run(2);
 		Assert.True(Press(raidSelect, "Btn_Confirm"));
-		Assert.True(RunPaced(() => raid.CurrentPhase == RaidUI.WaitingPhase.Connected, 20), "phase " + raid.CurrentPhase + "\n" + _servers.Log);
-		Assert.False(RaidUI.IsBotPlay);
-		Assert.Equal(MultiServers.kRivalName, RaidData.Get().nickname);
-		Assert.True(Press(raid, "Exit"));
-		Assert.True(RunPaced(() => uLink.Network.status == uLink.NetworkStatus.Disconnected, 10));
+		FightRaid(raid);
 	}
 
 	/// <summary>The player fills the three teams with heroes of nine characters (a character already in a team stays there).</summary>
