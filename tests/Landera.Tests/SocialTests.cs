@@ -462,12 +462,14 @@ public class SocialTests
 		return UnityEngine.Object.FindObjectsOfType<T>().Where(i => i.gameObject.activeInHierarchy).ToArray();
 	}
 
-	/// <summary>Taps the text box under the object and types the text on the keyboard it opens.</summary>
+	/// <summary>Taps the text box under the object, types the text on the keyboard it opens and presses done.</summary>
 	static void Type(Component owner, string text)
 	{
 		tk2dUITextInput input = owner.GetComponentInChildren<tk2dUITextInput>();
-		input.Text = text;
+		Assert.True(Game.RunUntil(() => input.selectionBtn.SimulateClick(), 60));
 		EngineHost.Run(1);
+		Assert.True(EngineHost.TypeOnKeyboard(text));
+		EngineHost.Run(3);
 	}
 
 	/// <summary>Taps the OK button the open message box shows and waits for it to close.</summary>
