@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>
 /// PvP arena, rankings, three-waves and soul, reached from the lobby by pressing its buttons and the
@@ -14,44 +15,11 @@ public class ArenaTests
 
 	public ArenaTests(Game game) { _game = game; }
 
-	/// <summary>The popup of that type now open, or null.</summary>
-	internal static T Open<T>() where T : Component
-	{
-		foreach (T popup in UnityEngine.Object.FindObjectsOfType<T>())
-			if (popup.gameObject.activeInHierarchy) return popup;
-		return null;
-	}
-
-	/// <summary>The player presses the item under the view that sends this message; false when none is shown.</summary>
-	internal static bool Press(Component view, string message)
-	{
-		foreach (tk2dUIItem item in view.GetComponentsInChildren<tk2dUIItem>())
-			if (item.SendMessageOnClickMethodName == message && item.gameObject.activeInHierarchy) return item.SimulateClick();
-		return false;
-	}
-
 	/// <summary>The player presses the named item under the view.</summary>
 	internal static bool PressItem(Component view, string path)
 	{
 		Transform t = view.transform.Find(path);
 		return t != null && t.GetComponent<tk2dUIItem>().SimulateClick();
-	}
-
-	internal static void CloseAll()
-	{
-		PopupUIManager.Shared.AllExitPopup();
-		EngineHost.Run(10);
-	}
-
-	/// <summary>In the lobby, the player presses the lobby button that sends this event; the frames run until the popup opens.</summary>
-	internal static T FromLobby<T>(string lobbyEvent) where T : Component
-	{
-		Game.ToLobby();
-		CloseAll();
-		Assert.True(Press(LobbyUIManager.Shared, lobbyEvent), lobbyEvent + " not pressed");
-		Assert.True(Game.RunUntil(() => Open<T>() != null), typeof(T).Name + " not opened");
-		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled));
-		return Open<T>();
 	}
 
 	/// <summary>The player fights: taps each skill block as it stops on the bar, until the condition holds.</summary>
@@ -77,11 +45,6 @@ public class ArenaTests
 		Assert.True(Game.RunUntil(() => PvPEnemyData.List.Count == 2 && arena.transform.Find("enemy1").gameObject.activeSelf));
 	}
 
-	static string Text(Component view, string path)
-	{
-		return view.transform.Find(path).GetComponent<tk2dTextMesh>().text;
-	}
-
 	/// <summary>
 	/// The game's actions go to a server of this job's own (the same data) until disposed: one that has
 	/// answered no fight yet, whatever fights the other tests had the shared server answer before.
@@ -93,7 +56,7 @@ public class ArenaTests
 
 		public OwnServer()
 		{
-			int port = MultiTests.FreePort();
+			int port = FreePort();
 			_server = new GameServer(port, System.IO.Path.Combine(AppContext.BaseDirectory, "data"));
 			_server.Start();
 			_shared = EngineHost.HostMap["game.example"];
@@ -247,7 +210,7 @@ public class ArenaTests
 		Assert.True(floors[1].GetComponent<tk2dUIItem>().SimulateClick());
 		Assert.Equal("STAGE_SUBSCENARIO_SOUL_REGION_2", SoulSelectUI.stageID);
 		// A cleared floor offers its reset in place of the start.
-		Assert.False(Press(soul, "BtnPlay"));
+		Assert.False(TryPress(soul, "BtnPlay"));
 		Assert.True(Press(soul, "OnReset"));
 		Assert.True(Game.RunUntil(() => Open<SoulReset>() != null));
 		Assert.Equal("50", Text(Open<SoulReset>(), "txtPriceValue"));
@@ -318,14 +281,14 @@ public class ArenaTests
 		TWGuardianSelectSister[] listed = guardians.GetComponentsInChildren<TWGuardianSelectSister>();
 		Assert.Equal(new[] { "SIS_SPRING", "SIS_SUMMER", "SIS_DOG" }, Array.ConvertAll(listed, g => g._sisterDef.Id));
 		// The guardian already chosen offers no confirm.
-		Assert.False(Press(guardians, "BtnConfirm"));
+		Assert.False(TryPress(guardians, "BtnConfirm"));
 		try
 		{
 			Assert.True(listed[2].GetComponent<tk2dUIItem>().SimulateClick());
 			Assert.True(Press(guardians, "BtnConfirm"));
 			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.SelectedSister == "SIS_DOG"));
 			Assert.Equal("ps_3", PlayerInfo.Shared._PvPWavesPresetManager.SisterID);
-			Assert.False(Press(guardians, "BtnConfirm"));
+			Assert.False(TryPress(guardians, "BtnConfirm"));
 		}
 		finally
 		{

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>
 /// The battle jobs from the lobby: stage select, the party, the battle scene run over frames, the
@@ -13,42 +14,6 @@ public class BattleTests
 	readonly Game _game;
 
 	public BattleTests(Game game) { _game = game; }
-
-	/// <summary>Presses the first item of a T (that matches) whose click sends the method, as a player taps it.</summary>
-	static void Press<T>(string method, Func<T, bool> which = null) where T : Component
-	{
-		foreach (T owner in UnityEngine.Object.FindObjectsOfType<T>())
-			if (which == null || which(owner))
-				foreach (tk2dUIItem item in owner.GetComponentsInChildren<tk2dUIItem>())
-					if (item.SendMessageOnClickMethodName == method && item.SimulateClick()) return;
-		Assert.Fail("no " + typeof(T).Name + " item sends " + method);
-	}
-
-	/// <summary>The pause button, its quit button and the confirmation's OK: back to the lobby.</summary>
-	static void QuitBattle()
-	{
-		Game.Tap(BattleUiManager.Shared.btnPause);
-		Assert.Equal(BattleController.State.PAUSE, BattleController.Shared.CurrentState);
-		Game.Tap(UnityEngine.Object.FindObjectOfType<BattlePauseUI>().btnQuit);
-		Game.Tap(UnityEngine.Object.FindObjectOfType<SimpleMessageBoxPopup>().BtnOk);
-		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
-	}
-
-	/// <summary>From the lobby to the battle scene of the first stage: season, stage, party, start.</summary>
-	static void StartStageBattle()
-	{
-		Game.ToLobby();
-		Press<LobbyUIManager>("tk2dEvent_StageSelect");
-		EngineHost.Run(5);
-		Press<EpisodeSeasonSelectItem>("OnStartBtnClick", i => i.transform.parent.name == "content");
-		EngineHost.Run(5);
-		Assert.NotNull(StageSelectUIManager.Shared);
-		Assert.Equal("STAGE_FOREST_1", StageSelectUIManager.stageID);
-		Press<StageSelectUIManager>("BtnPlay");
-		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
-		Press<PartySelectUI>("BtnStart");
-		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
-	}
 
 	/// <summary>Runs the battle to its result; the party must have beaten both waves.</summary>
 	static void WinBattle(SceneType mode)

@@ -4,48 +4,18 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>
 /// The parts every screen rests on, used as a player uses them from the lobby: typing on the
 /// on-screen keyboard, tapping a message box, the lobby street, answers that name what was picked.
 /// </summary>
 [Collection("game")]
-public class CommonPartsTests : IDisposable
+public class CommonPartsTests : ScreenTests
 {
 	readonly Game _game;
 
 	public CommonPartsTests(Game game) { _game = game; }
-
-	public void Dispose()
-	{
-		if (PopupUIManager.Shared == null) return;
-		PopupUIManager.Shared.AllExitPopup();
-		Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
-	}
-
-	static PopupType Top { get { return PopupUIManager.Shared.GetTopActivePopupType(); } }
-
-	static void AtLobby()
-	{
-		Game.ToLobby();
-		PopupUIManager.Shared.AllExitPopup();
-		Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && !LobbyUIManager.Shared.IsMove && tk2dUIManager.Instance.InputEnabled, 300));
-	}
-
-	/// <summary>Presses the first active item under the object whose click sends the method.</summary>
-	static void Press(Component owner, string method)
-	{
-		foreach (tk2dUIItem item in owner.GetComponentsInChildren<tk2dUIItem>())
-			if (item.SendMessageOnClickMethodName == method && item.SimulateClick()) return;
-		Assert.Fail("no item of " + owner.name + " sends " + method);
-	}
-
-	static T Opened<T>(PopupType type) where T : Component
-	{
-		Assert.True(Game.RunUntil(() => Top == type, 300), type + " is not on top but " + Top);
-		EngineHost.Run(5);
-		return PopupUIManager.Shared.PopupPool[type].GetComponent<T>();
-	}
 
 	[Fact]
 	public void Coupon_code_is_typed_on_the_keyboard_and_the_message_box_ok_is_tapped()
@@ -78,7 +48,7 @@ public class CommonPartsTests : IDisposable
 		}
 		finally
 		{
-			LobbyTests.CloseAll();
+			CloseAll();
 			LobbyTests.RefreshPlayerInfo();
 		}
 	}

@@ -3,13 +3,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
 using Record = Toast.Chameleon.Record;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>
 /// The parts every job rests on: the data records and the local database, the net layer and its
@@ -284,7 +284,7 @@ sealed class CoreServer : IDisposable
 
 	public CoreServer()
 	{
-		Url = "http://127.0.0.1:" + DeadPort() + "/game/action/";
+		Url = "http://127.0.0.1:" + FreePort() + "/game/action/";
 		_listener.Prefixes.Add(Url);
 		_listener.Start();
 		_thread = new Thread(Serve) { IsBackground = true };
@@ -343,21 +343,6 @@ sealed class CoreServer : IDisposable
 		_listener.Close();
 	}
 
-	/// <summary>A free 127.0.0.1 port, where nothing listens.</summary>
-	public static int DeadPort()
-	{
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		return port;
-	}
-
 	/// <summary>The message box the game has open, if any.</summary>
-	public static SimpleMessageBoxPopup OpenMessageBox()
-	{
-		foreach (SimpleMessageBoxPopup box in UnityEngine.Object.FindObjectsOfType<SimpleMessageBoxPopup>())
-			if (box.gameObject.activeInHierarchy) return box;
-		return null;
-	}
+	public static SimpleMessageBoxPopup OpenMessageBox() { return Open<SimpleMessageBoxPopup>(); }
 }

@@ -2,80 +2,18 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>
 /// Heroes and gear reached from the lobby: party presets, hero training, grade-up and selling, weapons,
 /// rings, costumes, collections and the hero board, each pressed through its views' items.
 /// </summary>
 [Collection("game")]
-public class GearTests : System.IDisposable
+public class GearTests : ScreenTests
 {
 	readonly Game _game;
 
 	public GearTests(Game game) { _game = game; }
-
-	public void Dispose()
-	{
-		if (PopupUIManager.Shared == null) return;
-		PopupUIManager.Shared.AllExitPopup();
-		Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
-	}
-
-	/// <summary>
-	/// Presses the shown item that sends that click message (or the toggle that sends that toggle message)
-	/// to the target; false when no such item is shown or it takes no input.
-	/// </summary>
-	public static bool Press(Component target, string method)
-	{
-		tk2dUIItem item = Object.FindObjectsOfType<tk2dUIItem>().FirstOrDefault(i => i.gameObject.activeInHierarchy && i.sendMessageTarget == target.gameObject && i.SendMessageOnClickMethodName == method);
-		if (item == null)
-		{
-			tk2dUIToggleButton toggle = Object.FindObjectsOfType<tk2dUIToggleButton>().FirstOrDefault(t => t.gameObject.activeInHierarchy && t.SendMessageTarget == target.gameObject && t.SendMessageOnToggleMethodName == method && t.uiItem != null);
-			if (toggle == null) return false;
-			item = toggle.uiItem;
-		}
-		return item.SimulateClick();
-	}
-
-	/// <summary>Back in the lobby with no screen open.</summary>
-	static void AtLobby()
-	{
-		Game.ToLobby();
-		PopupUIManager.Shared.AllExitPopup();
-		Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && !LobbyUIManager.Shared.IsMove && tk2dUIManager.Instance.InputEnabled, 300), "the lobby takes no input");
-	}
-
-	static void Click(Component target, string method)
-	{
-		Assert.True(Press(target, method), method + " is no item shown or takes no input");
-	}
-
-	/// <summary>Runs frames until the screen of that type is on top; returns its controller.</summary>
-	static T Opened<T>(PopupType type) where T : Component
-	{
-		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == type), type + " is not on top but " + PopupUIManager.Shared.GetTopActivePopupType());
-		EngineHost.Run(5);
-		return PopupUIManager.Shared.PopupPool[type].GetComponent<T>();
-	}
-
-	static T[] Shown<T>(Component screen) where T : Component
-	{
-		return screen.GetComponentsInChildren<T>().Where(c => c.gameObject.activeInHierarchy).ToArray();
-	}
-
-	static string Text(Component screen, string name)
-	{
-		return screen.GetComponentsInChildren<tk2dTextMesh>(true).First(t => t.name == name).text;
-	}
-
-	static UnitInfo OpenHeroDetail(string unitKey)
-	{
-		AtLobby();
-		Click(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
-		PartyManageUIManager party = Opened<PartyManageUIManager>(PopupType.Party);
-		Click(Shown<PartyLayoutItem>(party).First(i => i.UnitDefinition != null && i.UnitDefinition.key == unitKey), "OnClick");
-		return Opened<UnitInfo>(PopupType.UnitInfo);
-	}
 
 	static WeaponManageUI OpenForge()
 	{
@@ -491,7 +429,7 @@ public class GearTests : System.IDisposable
 				{
 					Assert.False(reset.transform.Find("_btnHammer").gameObject.activeSelf);
 					Assert.True(reset.transform.Find("_btnHammer_Lock").gameObject.activeSelf);
-					Assert.False(Press(reset, "tk2dEvent_OnWeaponOptionReset"));
+					Assert.False(TryPress(reset, "tk2dEvent_OnWeaponOptionReset"));
 					Dispose();
 					continue;
 				}
@@ -900,12 +838,12 @@ public class GearTests : System.IDisposable
 				EWEAPON_SLOT_TYPE before = slot == 0 ? picked.Slot1Type : picked.Slot2Type;
 				EWEAPON_SLOT_TYPE[] kinds = { EWEAPON_SLOT_TYPE.ATTACK, EWEAPON_SLOT_TYPE.UTILITY, EWEAPON_SLOT_TYPE.DEFENSE };
 				int kind = System.Array.FindIndex(kinds, k => k != before);
-				Assert.True(LobbyTests.Field<tk2dUIToggleButtonGroup>(select, "_tgCheck").ToggleBtns[slot].uiItem.SimulateClick());
-				Assert.True(LobbyTests.Field<tk2dUIToggleButtonGroup>(select, slot == 0 ? "_tgOption1" : "_tgOption2").ToggleBtns[kind].uiItem.SimulateClick());
+				Assert.True(Field<tk2dUIToggleButtonGroup>(select, "_tgCheck").ToggleBtns[slot].uiItem.SimulateClick());
+				Assert.True(Field<tk2dUIToggleButtonGroup>(select, slot == 0 ? "_tgOption1" : "_tgOption2").ToggleBtns[kind].uiItem.SimulateClick());
 				Click(select, "BtnConfirm");
 				OptionSelectConfirmUI confirm = Opened<OptionSelectConfirmUI>(PopupType.OptionSelectConfirmUI);
-				Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(BattleWeaponDefinition.GetTextData(kinds[kind])), LobbyTests.Field<tk2dTextMesh>(confirm, "_txtAfter").text);
-				Assert.Equal("10", LobbyTests.Field<tk2dTextMesh>(confirm, "_txtCost").text);
+				Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(BattleWeaponDefinition.GetTextData(kinds[kind])), Field<tk2dTextMesh>(confirm, "_txtAfter").text);
+				Assert.Equal("10", Field<tk2dTextMesh>(confirm, "_txtCost").text);
 				Click(confirm, "BtnConfirm");
 				if (PlayerInfo.Shared.Point < 10)
 				{
@@ -921,11 +859,11 @@ public class GearTests : System.IDisposable
 				// The result names the sword with its slots' kinds; closing it shows the sword's new kind in the list.
 				WeaponGachaGetConfirmUI result = Opened<WeaponGachaGetConfirmUI>(PopupType.WeaponGachaGetConfirmUI);
 				Assert.Equal(kinds[kind], slot == 0 ? picked.Slot1Type : picked.Slot2Type);
-				Assert.Contains(TextLocaleDefinition.GetCurrentLocaleText(BattleWeaponDefinition.GetTextData(kinds[kind])), LobbyTests.Field<tk2dTextMesh>(result, "_goodsDesc").text);
+				Assert.Contains(TextLocaleDefinition.GetCurrentLocaleText(BattleWeaponDefinition.GetTextData(kinds[kind])), Field<tk2dTextMesh>(result, "_goodsDesc").text);
 				Assert.Equal(weapon == "w_68" ? 10 : 0, PlayerInfo.Shared.Point);
 				Click(result, "Exit");
 				Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.OptionSelectUI));
-				Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(BattleWeaponDefinition.GetTextData(kinds[kind])), LobbyTests.Field<tk2dTextMesh>(select, slot == 0 ? "_option1Type" : "_option2Type").text);
+				Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(BattleWeaponDefinition.GetTextData(kinds[kind])), Field<tk2dTextMesh>(select, slot == 0 ? "_option1Type" : "_option2Type").text);
 				Dispose();
 			}
 		}
@@ -947,7 +885,7 @@ public class GearTests : System.IDisposable
 			PointEarnHelpUI help = Opened<PointEarnHelpUI>(PopupType.PointEarnHelpUI);
 			Click(help, way);
 			if (way == "BtnJewel")
-				Assert.Equal((int)Category.SHOP_CAT_JEWEL, LobbyTests.Field<tk2dUIToggleButtonGroup>(Opened<ShopUIManager>(PopupType.Shop), "tabToggleGroup").SelectedIndex);
+				Assert.Equal((int)Category.SHOP_CAT_JEWEL, Field<tk2dUIToggleButtonGroup>(Opened<ShopUIManager>(PopupType.Shop), "tabToggleGroup").SelectedIndex);
 			else
 				Opened<PromotionShopUI>(PopupType.PromotionShopUI);
 			Dispose();
@@ -960,9 +898,9 @@ public class GearTests : System.IDisposable
 		AtLobby();
 		Click(LobbyUIManager.Shared, "tk2dEvent_Shop");
 		ShopUIManager shop = Opened<ShopUIManager>(PopupType.Shop);
-		Assert.True(LobbyTests.Field<tk2dUIToggleButtonGroup>(shop, "tabToggleGroup").ToggleBtns[5].uiItem.SimulateClick());
+		Assert.True(Field<tk2dUIToggleButtonGroup>(shop, "tabToggleGroup").ToggleBtns[5].uiItem.SimulateClick());
 		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 60));
-		ShopItem tile = Object.FindObjectsOfType<ShopItem>().Single(i => i.gameObject.activeInHierarchy && LobbyTests.Field<ShopCategoryGoods>(i, "_data").Keyname == goods);
+		ShopItem tile = Object.FindObjectsOfType<ShopItem>().Single(i => i.gameObject.activeInHierarchy && Field<ShopCategoryGoods>(i, "_data").Keyname == goods);
 		Click(tile, "tk2dEvent_BuyItem");
 	}
 
@@ -982,7 +920,7 @@ public class GearTests : System.IDisposable
 				WeaponSelectUIItem[] swords = Shown<WeaponSelectUIItem>(select);
 				Assert.Equal(new[] { "wpn_sword_04", "wpn_sword_05" }, swords.Select(w => w.Definition.keyname).OrderBy(k => k).ToArray());
 				Click(swords.Single(w => w.Definition.keyname == "wpn_sword_05"), "Btn_Selected");
-				Assert.Equal("Recruit's Edge", LobbyTests.Field<tk2dTextMesh>(select, "_weaponName").text);
+				Assert.Equal("Recruit's Edge", Field<tk2dTextMesh>(select, "_weaponName").text);
 				Click(select, "OnBuyConfirm");
 				if (have < 30)
 				{
@@ -997,7 +935,7 @@ public class GearTests : System.IDisposable
 				int owned = PlayerInfo.Shared.ownWeapons.Count(w => w.weaponDefinition.keyname == "wpn_sword_05");
 				Click(confirm, "btn_ok_OnClickHandler");
 				Assert.True(Game.RunUntil(() => PopupUIManager.Shared.PopupPool.ContainsKey(PopupType.WeaponGachaGetConfirmUI) && PopupUIManager.Shared.PopupPool[PopupType.WeaponGachaGetConfirmUI] != null && PopupUIManager.Shared.PopupPool[PopupType.WeaponGachaGetConfirmUI].gameObject.activeInHierarchy, 300), "no result shown");
-				Assert.Equal("Recruit's Edge", LobbyTests.Field<tk2dTextMesh>(PopupUIManager.Shared.PopupPool[PopupType.WeaponGachaGetConfirmUI].GetComponent<WeaponGachaGetConfirmUI>(), "_name").text);
+				Assert.Equal("Recruit's Edge", Field<tk2dTextMesh>(PopupUIManager.Shared.PopupPool[PopupType.WeaponGachaGetConfirmUI].GetComponent<WeaponGachaGetConfirmUI>(), "_name").text);
 				Assert.Equal(owned + 1, PlayerInfo.Shared.ownWeapons.Count(w => w.weaponDefinition.keyname == "wpn_sword_05"));
 				Dispose();
 			}
@@ -1022,11 +960,11 @@ public class GearTests : System.IDisposable
 
 				// The grade 1 heroes are offered (not the veteran knight); the player presses the recruit.
 				HeroSelectUIItem[] heroes = Shown<HeroSelectUIItem>(select);
-				System.Func<HeroSelectUIItem, string> key = h => LobbyTests.Field<BattleCharacterDefinition>(h, "_definition").keyname;
+				System.Func<HeroSelectUIItem, string> key = h => Field<BattleCharacterDefinition>(h, "_definition").keyname;
 				Assert.Contains(heroes, h => key(h) == "cha_knight");
 				Assert.DoesNotContain(heroes, h => key(h) == "cha_knight_3");
 				Click(heroes.Single(h => key(h) == "cha_recruit"), "Btn_Selected");
-				Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_CHA_RECRUIT_NAME"), LobbyTests.Field<tk2dTextMesh>(select, "_txtName").text);
+				Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_CHA_RECRUIT_NAME"), Field<tk2dTextMesh>(select, "_txtName").text);
 				Click(select, "BtnConfirm");
 				if (have < 20)
 				{
@@ -1147,11 +1085,11 @@ public class GearTests : System.IDisposable
 			ItemInfoDescription info = won.GetComponentInChildren<ItemInfoDescription>();
 			Assert.True(info.gameObject.activeInHierarchy);
 			BattleWeaponDefinition sword = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>("wpn_sword_02");
-			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(sword.name), LobbyTests.Field<tk2dTextMesh>(info, "itemName").text);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(sword.name), Field<tk2dTextMesh>(info, "itemName").text);
 			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText(sword.name), info.GetComponentInChildren<WeaponIcon>().txtName.text);
 			ItemInfoDescription_Data attack = Shown<ItemInfoDescription_Data>(info).First();
 			Assert.Equal(new[] { TextLocaleDefinition.GetCurrentLocaleText("TEXT_CHA_ATK"), sword.attackDamage.ToString() },
-				new[] { "txtName", "txtValue" }.Select(f => LobbyTests.Field<tk2dTextMesh>(attack, f).text).ToArray());
+				new[] { "txtName", "txtValue" }.Select(f => Field<tk2dTextMesh>(attack, f).text).ToArray());
 
 			// The next touch, let go, closes the balloon.
 			EngineHost.Mouse(Vector2.zero, true);
@@ -1201,11 +1139,11 @@ public class GearTests : System.IDisposable
 					break;
 				}
 				HeroGetPassivePopup passive = Opened<HeroGetPassivePopup>(PopupType.HeroGetPassive);
-				Assert.Equal("Knight Captain", LobbyTests.Field<tk2dTextMesh>(passive, "_unitName").text);
-				Assert.Equal("Slash", LobbyTests.Field<tk2dTextMesh>(passive, "skillName").text);
-				Assert.Equal("LV2", LobbyTests.Field<tk2dTextMesh>(passive, "skillLevel").text);
-				Assert.Equal("Physical", LobbyTests.Field<tk2dTextMesh>(passive, "skillType").text);
-				Assert.Equal("A Hero With a Passive Skill", LobbyTests.Field<tk2dTextMesh>(passive, "passiveTitle").text);
+				Assert.Equal("Knight Captain", Field<tk2dTextMesh>(passive, "_unitName").text);
+				Assert.Equal("Slash", Field<tk2dTextMesh>(passive, "skillName").text);
+				Assert.Equal("LV2", Field<tk2dTextMesh>(passive, "skillLevel").text);
+				Assert.Equal("Physical", Field<tk2dTextMesh>(passive, "skillType").text);
+				Assert.Equal("A Hero With a Passive Skill", Field<tk2dTextMesh>(passive, "passiveTitle").text);
 				Assert.True(Game.RunUntil(() => PlayerCutsceneData.Contains(seen), 300), "the popup is not recorded as seen");
 				Click(passive, "tk2dEvent_Exit");
 				Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.Shop, 60));
@@ -1233,7 +1171,7 @@ public class GearTests : System.IDisposable
 		{
 			Click(Opened<ShortGacha>(name == "Knight" ? PopupType.ShortGacha_A : PopupType.ShortGacha_B), "onPress");
 			GachaGetConfirmUI hero = Opened<GachaGetConfirmUI>(PopupType.UnitGachaConfirmUI);
-			Assert.Equal(name, LobbyTests.Field<tk2dTextMesh>(hero, "_name").text);
+			Assert.Equal(name, Field<tk2dTextMesh>(hero, "_name").text);
 			Click(hero, name == "Knight" ? "tk2dEvent_Confirm" : "tk2dEvent_Conseq_Confirm");
 		}
 	}
@@ -1259,7 +1197,7 @@ public class GearTests : System.IDisposable
 			Assert.Equal(page[0], Text(detail, "_unitName"));
 			Assert.Equal(page[1], Text(detail, "_nextUnitName"));
 		}
-		Assert.False(Press(navigator, "tk2d_OnBtnLeft"));
+		Assert.False(TryPress(navigator, "tk2d_OnBtnLeft"));
 		Click(navigator, "tk2d_OnBtnRight");
 		Assert.Equal("Knight Commander", Text(detail, "_unitName"));
 	}

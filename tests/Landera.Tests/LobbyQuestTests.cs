@@ -1,10 +1,10 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static Game;
 using static LobbyTests;
 
 /// <summary>
@@ -344,13 +344,6 @@ public class LobbyQuestTests
 		}
 	}
 
-	static void OpenShop()
-	{
-		Lobby("tk2dEvent_Shop");
-		Assert.True(Game.RunUntil(() => Top == PopupType.Shop, 300));
-		EngineHost.Run(5);
-	}
-
 	internal static GachaShopItem DrawTile(string id)
 	{
 		return UnityEngine.Object.FindObjectsOfType<GachaShopItem>().Single(i => i.gameObject.activeInHierarchy && i.data != null && i.data.Keyname == id);
@@ -440,16 +433,5 @@ public class LobbyQuestTests
 		AttendanceGrid[] cells = calendar.GetComponentsInChildren<AttendanceGrid>().Where(c => c.transform.parent == Field<Transform>(calendar, "_gridRoot")).ToArray();
 		Assert.Equal(new[] { "500", "5", "10", "1000", "50", "20", "" }, cells.Select(c => Field<tk2dTextMesh>(c, "_rewardValue").text).ToArray());
 		Assert.Equal(Enumerable.Range(1, 7).Select(d => d < day).ToArray(), cells.Select(c => Field<GameObject>(c, "_checkedLayer").activeSelf).ToArray());
-	}
-
-	/// <summary>The stand-in server's answer of an action, from its data files, for a test's own server.</summary>
-	static Hashtable StandIn(string action)
-	{
-		foreach (string dir in new[] { "actions", "defs" })
-		{
-			string file = Path.Combine(AppContext.BaseDirectory, "data", dir, action + ".json");
-			if (File.Exists(file)) return (Hashtable)Procurios.Public.JSON.JsonDecode(File.ReadAllText(file));
-		}
-		return null;
 	}
 }

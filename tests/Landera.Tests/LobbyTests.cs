@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>
 /// The lobby's service screens, reached the way a player reaches them: the lobby button's event, the
@@ -90,13 +90,6 @@ public class LobbyTests
 			HSPPayment.TestProducts.Clear();
 			CloseAll();
 		}
-	}
-
-	static void OpenShop()
-	{
-		Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Shop"));
-		Assert.True(Game.RunUntil(() => Top == PopupType.Shop, 300));
-		EngineHost.Run(5);
 	}
 
 	// ---- Mail
@@ -234,13 +227,6 @@ public class LobbyTests
 		}
 	}
 
-	static DetailSettingUIManager OpenSettings()
-	{
-		Lobby("OpenSetting");
-		Assert.True(Game.RunUntil(() => Top == PopupType.Setting, 120));
-		return Popup<DetailSettingUIManager>();
-	}
-
 	/// <summary>Opens the coupon popup from the settings, types the code and confirms it.</summary>
 	static void EnterCoupon(string code)
 	{
@@ -293,40 +279,10 @@ public class LobbyTests
 
 	// ---- helpers
 
-	/// <summary>Sends a lobby button's event, as the button does.</summary>
+	/// <summary>Presses the lobby's button that sends that event, as a player does.</summary>
 	internal static void Lobby(string buttonEvent)
 	{
-		LobbyUIManager.Shared.SendMessage(buttonEvent);
-	}
-
-	/// <summary>Presses the button under the object that sends the given method, as a player does.</summary>
-	internal static bool Press(GameObject root, string method)
-	{
-		foreach (tk2dUIItem item in root.GetComponentsInChildren<tk2dUIItem>())
-			if (item.SendMessageOnClickMethodName == method && item.SimulateClick()) return true;
-		return false;
-	}
-
-	internal static T Field<T>(object target, string name)
-	{
-		for (Type t = target.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null) return (T)f.GetValue(target);
-		}
-		throw new MissingFieldException(target.GetType().Name, name);
-	}
-
-	internal static T Popup<T>() where T : Component
-	{
-		return UnityEngine.Object.FindObjectOfType<T>();
-	}
-
-	/// <summary>Closes the open popups, as the player's back button does, and lets the lobby settle.</summary>
-	internal static void CloseAll()
-	{
-		PopupUIManager.Shared.AllExitPopup();
-		EngineHost.Run(30);
+		Press(LobbyUIManager.Shared, buttonEvent);
 	}
 
 	/// <summary>Reads the player's data from the server again, as the game does on its lobby refresh, so a test that changed it leaves the server's values.</summary>
@@ -336,8 +292,6 @@ public class LobbyTests
 		NetCommunicator.NewRequest("get_playerinfo", NetHelper.PlayerIdParam, "get_playerinfo", null, delegate(NetCommunicator.Response res) { done = true; }).Call(true);
 		Assert.True(Game.RunUntil(() => done, 300));
 	}
-
-	internal static PopupType Top { get { return PopupUIManager.Shared.GetTopActivePopupType(); } }
 
 	/// <summary>The shop's listed tile for the goods of that id, or null.</summary>
 	static ShopItem ShopTile(string id)

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>
 /// The roster and equipment screens reached from the lobby: heroes, named parties, the party select's
@@ -9,46 +10,11 @@ using Xunit;
 /// stories, illustrations), cutscene review, the sister room and the lobby's own moves.
 /// </summary>
 [Collection("game")]
-public class ManageTests : System.IDisposable
+public class ManageTests : ScreenTests
 {
 	readonly Game _game;
 
 	public ManageTests(Game game) { _game = game; }
-
-	/// <summary>Each test closes what it opened: the screens are closed and the lobby left idle.</summary>
-	public void Dispose()
-	{
-		if (PopupUIManager.Shared == null) return;
-		PopupUIManager.Shared.AllExitPopup();
-		Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
-	}
-
-	/// <summary>Back in the lobby with no screen open.</summary>
-	static void AtLobby()
-	{
-		Game.ToLobby();
-		PopupUIManager.Shared.AllExitPopup();
-		Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && !LobbyUIManager.Shared.IsMove && tk2dUIManager.Instance.InputEnabled, 300), "the lobby takes no input");
-	}
-
-	/// <summary>Presses the view's button that sends that click (or toggle) message to the target, as a player does.</summary>
-	static void Press(Component target, string method)
-	{
-		Assert.True(GearTests.Press(target, method), method + " takes no input");
-	}
-
-	/// <summary>Runs frames until the screen of that type is on top; returns its controller.</summary>
-	static T Opened<T>(PopupType type) where T : Component
-	{
-		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == type), type + " is not on top but " + PopupUIManager.Shared.GetTopActivePopupType());
-		EngineHost.Run(5);
-		return PopupUIManager.Shared.PopupPool[type].GetComponent<T>();
-	}
-
-	static T[] Shown<T>(Component screen) where T : Component
-	{
-		return screen.GetComponentsInChildren<T>().Where(c => c.gameObject.activeInHierarchy).ToArray();
-	}
 
 	[Fact]
 	public void UnitManage_lists_the_owned_heroes()
@@ -63,21 +29,6 @@ public class ManageTests : System.IDisposable
 		Assert.Contains("u_1", keys);
 		Assert.Contains("u_31", keys);
 		Assert.EndsWith(keys.Length + "/50", party.GetComponentsInChildren<tk2dTextMesh>(true).First(t => t.name == "txtOwnUnitCount").text);
-	}
-
-	/// <summary>The hero list, then the detail of one hero (the tile pressed).</summary>
-	static UnitInfo OpenHeroDetail(string unitKey)
-	{
-		AtLobby();
-		Press(LobbyUIManager.Shared, "tk2dEvent_UnitManage");
-		PartyManageUIManager party = Opened<PartyManageUIManager>(PopupType.Party);
-		Press(Shown<PartyLayoutItem>(party).First(i => i.UnitDefinition != null && i.UnitDefinition.key == unitKey), "OnClick");
-		return Opened<UnitInfo>(PopupType.UnitInfo);
-	}
-
-	static string Text(Component screen, string name)
-	{
-		return screen.GetComponentsInChildren<tk2dTextMesh>(true).First(t => t.name == name).text;
 	}
 
 	[Fact]
@@ -164,25 +115,6 @@ public class ManageTests : System.IDisposable
 		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() != PopupType.PresetEditorUI, 60));
 	}
 
-	/// <summary>Taps the text box under the screen, types the text on the keyboard it opens and presses done.</summary>
-	static void TypeIn(Component screen, string text)
-	{
-		tk2dUITextInput box = screen.GetComponentInChildren<tk2dUITextInput>();
-		Assert.True(Game.RunUntil(() => box.selectionBtn.SimulateClick(), 60));
-		EngineHost.Run(1);
-		Assert.True(EngineHost.TypeOnKeyboard(text));
-		EngineHost.Run(3);
-	}
-
-	/// <summary>Taps the open message box's OK (or its single OK) and waits for it to close.</summary>
-	static void ConfirmMessage()
-	{
-		SimpleMessageBoxPopup box = CoreServer.OpenMessageBox();
-		Assert.NotNull(box);
-		Game.Tap(box.BtnSingleOk.gameObject.activeInHierarchy ? box.BtnSingleOk : box.BtnOk);
-		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() == null, 60));
-	}
-
 	[Fact]
 	public void Preset_editor_creates_a_named_party_by_its_typed_name_refuses_a_taken_name_and_deletes_it()
 	{
@@ -195,7 +127,7 @@ public class ManageTests : System.IDisposable
 		Press(Shown<PresetEditorPresetItem>(editor).Single(p => p.PresetDef == null), "BtnPlus");
 		PresetNameUI naming = Opened<PresetNameUI>(PopupType.PresetNameUI);
 		// Nothing typed: no confirm button to press.
-		Assert.False(GearTests.Press(naming, "Btn_Confirm"));
+		Assert.False(TryPress(naming, "Btn_Confirm"));
 
 		// A name a party already has is refused before anything is sent.
 		TypeIn(naming, "Team A");
@@ -531,7 +463,7 @@ public class ManageTests : System.IDisposable
 		Assert.Equal(new[] { "HS_KNIGHT_1", "HS_KNIGHT_2" }, chapters.Select(c => c.Def.ID).ToArray());
 		Assert.Equal(new[] { "The Squire's Vow", "The Desert Watch" }, chapters.Select(c => Text(c, "_textDesc")).ToArray());
 		Assert.Equal("100", Text(chapters[0], "_textReward"));
-		Assert.False(GearTests.Press(chapters[1], "tk2dEvent_PlayCutscene"));
+		Assert.False(TryPress(chapters[1], "tk2dEvent_PlayCutscene"));
 
 		// The chapter's scene plays; at its end the reward is claimed and the chapter is done.
 		Press(chapters[0], "tk2dEvent_PlayCutscene");

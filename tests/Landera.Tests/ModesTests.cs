@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 [Collection("game")]
 public class ModesTests
@@ -10,45 +11,10 @@ public class ModesTests
 
 	public ModesTests(Game game) { _game = game; }
 
-	/// <summary>The popup of that type now open, or null.</summary>
-	static T Open<T>() where T : Popup
-	{
-		foreach (T popup in UnityEngine.Object.FindObjectsOfType<T>())
-			if (popup.gameObject.activeInHierarchy) return popup;
-		return null;
-	}
-
-	/// <summary>The player presses the view's button that sends this message; false when none is shown.</summary>
-	static bool Press(Component view, string message)
-	{
-		foreach (tk2dUIItem item in view.GetComponentsInChildren<tk2dUIItem>())
-			if (item.SendMessageOnClickMethodName == message && item.gameObject.activeInHierarchy) return item.SimulateClick();
-		return false;
-	}
-
-	/// <summary>The player closes every popup, the last opened first.</summary>
-	static void CloseAll()
-	{
-		PopupUIManager.Shared.AllExitPopup();
-		EngineHost.Run(10);
-	}
-
-	/// <summary>The lobby's button sends its event; the frames run until the popup of that type opens.</summary>
-	static T FromLobby<T>(string lobbyEvent) where T : Popup
-	{
-		Game.ToLobby();
-		CloseAll();
-		LobbyUIManager.Shared.SendMessage(lobbyEvent);
-		Assert.True(Game.RunUntil(() => Open<T>() != null), typeof(T).Name + " not opened");
-		// A screen may hold input back a moment (a tutorial it looks for first).
-		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled));
-		return Open<T>();
-	}
-
 	[Fact]
 	public void PvP_matches_two_opponents_and_fights_the_chosen_one_in_the_pvp_scene()
 	{
-		PvPEnterance entrance = ArenaTests.FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
 		Assert.True(Press(entrance, "Btn_PvP"));
 		Assert.True(Game.RunUntil(() => PvPMeta.Shared != null));
 		Assert.Equal(ELEAGUE_TYPE.BRONZE, PvPPlayerInfo.Shared.League);
@@ -93,7 +59,7 @@ public class ModesTests
 		if (_lobbyServer != null) return;
 		EngineHost.HostMap[Config.McdfUrl] = "127.0.0.1";
 		// A port free on this machine, where other programs may listen on the usual one.
-		Config.McdfPort = MultiTests.FreePort();
+		Config.McdfPort = FreePort();
 		LANDERA.Multi.ServerSetting.uLinkPort = Config.McdfPort;
 		_lobbyServer = EngineHost.Build("MultiLobbyServer", new[] { "LANDERA.Multi.ServerSetting", "LANDERA.Multi.LoadBalancer", "LANDERA.Multi.MultiLobby _proxyPrefab=@Multi/MultiLobbyProxy _ownerPrefab=@Multi/MultiLobbyServer" });
 		UnityEngine.Object.DontDestroyOnLoad(_lobbyServer);
@@ -142,7 +108,7 @@ public class ModesTests
 			RaidResultManager result = UnityEngine.Object.FindObjectOfType<RaidResultManager>();
 			Assert.True(result.gameObject.activeInHierarchy);
 			Assert.Equal(100, Assert.Single(RaidResult.Get().myReward).goldAmount);
-			Assert.True(Game.RunUntil(() => Press(result, "ButtonConfirm"), 300));
+			Assert.True(Game.RunUntil(() => TryPress(result, "ButtonConfirm"), 300));
 			Assert.Equal("STAGE CLEAR", result.transform.Find("_txtStageClear").GetComponent<tk2dTextMesh>().text);
 			Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
 		}
@@ -175,7 +141,7 @@ public class ModesTests
 		LANDERA.Multi.MultiLobbyProxyRPC.OnResponseServerError += heard;
 		try
 		{
-			PvPEnterance entrance = ArenaTests.FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+			PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
 			Assert.True(Press(entrance, "Btn_RPvP"));
 			Assert.True(Press(Open<PartySelectUI>(), "BtnStart"));
 			Assert.True(Game.RunUntil(() => PvPUI.Shared != null && Open<PvPUI>() != null));
@@ -201,12 +167,12 @@ public class ModesTests
 	[Fact]
 	public void ThreeWaves_takes_a_character_once_across_its_teams_and_starts_only_with_nine_heroes()
 	{
-		PvPEnterance entrance = ArenaTests.FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
 		Assert.True(Press(entrance, "Btn_RPvPWaves"));
 		Assert.True(Game.RunUntil(() => Open<PvPWavesPartySelect>() != null));
 		PvPWavesPartySelect teams = Open<PvPWavesPartySelect>();
 		EngineHost.Run(2);
-		Assert.False(Press(teams, "BtnStart"));
+		Assert.False(TryPress(teams, "BtnStart"));
 
 		// Once a knight joins a team, the player's other knights lock; a hero of another character does not.
 		List<PvPWavesUIItemUnitInfo> knights = new List<PvPWavesUIItemUnitInfo>(), others = new List<PvPWavesUIItemUnitInfo>();
@@ -219,7 +185,7 @@ public class ModesTests
 		Assert.True(knights[0].IsPreset);
 		Assert.All(knights.GetRange(1, knights.Count - 1), knight => Assert.True(knight.transform.Find("_sprLockLayer").gameObject.activeSelf));
 		Assert.All(others, hero => Assert.False(hero.transform.Find("_sprLockLayer").gameObject.activeSelf));
-		Assert.False(Press(teams, "BtnStart"));
+		Assert.False(TryPress(teams, "BtnStart"));
 		CloseAll();
 	}
 
@@ -262,14 +228,14 @@ public class ModesTests
 	[Fact]
 	public void Soul_takes_a_fresh_party_of_three_locks_it_until_midnight_and_keeps_every_rolled_world_rule()
 	{
-		SoulSelectUI soul = ArenaTests.FromLobby<SoulSelectUI>("tk2dEvent_Soul");
+		SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
 		Assert.Equal("STAGE_SUBSCENARIO_SOUL_REGION_1", SoulSelectUI.stageID);
 		Assert.Equal("Wanderer", SoulSelectUI.nickName);
 
 		Assert.True(Press(soul, "BtnPlay"));
 		PartySelectUI party = Open<PartySelectUI>();
 		EngineHost.Run(2);
-		Assert.False(Press(party, "BtnStart"));
+		Assert.False(TryPress(party, "BtnStart"));
 		int picked = 0;
 		foreach (PartySelectUIUnitInfo hero in party.GetComponentsInChildren<PartySelectUIUnitInfo>())
 			if (hero._unitDefinition != null && !hero.transform.Find("_sprLockLayer").gameObject.activeSelf && picked++ < 3) Assert.True(ArenaTests.TapHero(hero));

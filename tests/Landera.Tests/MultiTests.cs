@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>
 /// The servers of real-time matches, each a program of its own as deployed, on free ports of this
@@ -21,7 +22,7 @@ public sealed class MultiServers : IDisposable
 	public const int kGuest = 3;
 	public const string kRivalName = "Kai";
 
-	public readonly int LobbyPort = MultiTests.FreePort(), BalancerPort = MultiTests.FreePort(), GamePort = MultiTests.FreePort();
+	public readonly int LobbyPort = FreePort(), BalancerPort = FreePort(), GamePort = FreePort();
 	readonly List<Process> _processes = new List<Process>();
 	readonly List<string> _files = new List<string>();
 	readonly HttpListener _netInfo = new HttpListener();
@@ -50,7 +51,7 @@ public sealed class MultiServers : IDisposable
 		_files.Add(teams);
 
 		// The game server's net info: where the lobby it registers with listens.
-		int netInfoPort = MultiTests.FreePort();
+		int netInfoPort = FreePort();
 		_netInfo.Prefixes.Add("http://127.0.0.1:" + netInfoPort + "/");
 		_netInfo.Start();
 		byte[] netInfo = Encoding.UTF8.GetBytes("{\"MCDF_MLB\":\"127.0.0.1:" + LobbyPort + "\"}");
@@ -175,32 +176,6 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		EngineHost.HostMap["multi.example"] = _lobbyAddress ?? "127.0.0.1";
 	}
 
-	/// <summary>A TCP port nothing on this machine listens on now.</summary>
-	public static int FreePort()
-	{
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		return port;
-	}
-
-	/// <summary>The popup of that type now open, or null.</summary>
-	static T Open<T>() where T : Component
-	{
-		foreach (T popup in UnityEngine.Object.FindObjectsOfType<T>())
-			if (popup.gameObject.activeInHierarchy) return popup;
-		return null;
-	}
-
-	/// <summary>The player presses the view's button that sends this message; false when none is shown.</summary>
-	static bool Press(Component view, string message)
-	{
-		foreach (tk2dUIItem item in view.GetComponentsInChildren<tk2dUIItem>())
-			if (item.SendMessageOnClickMethodName == message && item.gameObject.activeInHierarchy) return item.SimulateClick();
-		return false;
-	}
-
 	/// <summary>
 	/// Runs frames until the condition holds, at most the seconds given: a frame each 10 ms or so, so the
 	/// game's own waits (counted in frame time) keep in step with the other programs.
@@ -215,15 +190,6 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 			Thread.Sleep(frameSleep);
 		}
 		return condition();
-	}
-
-	/// <summary>From the lobby, the player presses the lobby's button and the shown items in order.</summary>
-	static void FromLobby(string lobbyButton)
-	{
-		Game.ToLobby();
-		PopupUIManager.Shared.AllExitPopup();
-		EngineHost.Run(10);
-		Assert.True(Press(LobbyUIManager.Shared, lobbyButton));
 	}
 
 	/// <summary>From the lobby, real-time PvP with the party's start, to its room.</summary>
@@ -293,7 +259,7 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		RaidResultManager result = UnityEngine.Object.FindObjectOfType<RaidResultManager>();
 		Assert.True(result.gameObject.activeInHierarchy);
 		Assert.True(RunPaced(() => _servers.Has("rival [host] pressed ButtonConfirm"), 60), _servers.Log);
-		Assert.True(RunPaced(() => Press(result, "ButtonConfirm"), 10));
+		Assert.True(RunPaced(() => TryPress(result, "ButtonConfirm"), 10));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
 		Assert.Equal(uLink.NetworkStatus.Disconnected, uLink.Network.status);
 	}
@@ -341,7 +307,7 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		Assert.True(RunPaced(() =>
 		{
 			TWCardSelectUIManager cards = Open<TWCardSelectUIManager>();
-			if (cards != null) Press(cards, "Exit");
+			if (cards != null) TryPress(cards, "Exit");
 			return Open<TWRewardUIManager>() != null;
 		}, 120), "scenes " + string.Join(",", Scenes.Loaded) + "\n" + _servers.Log);
 		// One side wins: the winner's reward (smashdone) shows, the loser's none; the other program's fight ends

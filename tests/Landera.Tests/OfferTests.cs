@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static Game;
 using static LobbyTests;
 
 /// <summary>
@@ -17,8 +18,6 @@ public class OfferTests
 	readonly Game _game;
 
 	public OfferTests(Game game) { _game = game; }
-
-	static GameObject Bar { get { return PlayerInfoBar.Shared.gameObject; } }
 
 	[Fact]
 	public void Running_offers_open_by_themselves_once_at_the_first_lobby_entry_and_the_player_closes_them()
@@ -257,17 +256,6 @@ public class OfferTests
 		Assert.DoesNotContain(SdkCalls.Log.Skip(calls), c => c.StartsWith("HSPItemDelivery"));
 		Assert.Equal(jewels, PlayerInfo.Shared.Jewels);
 		Assert.Equal(golds, PlayerInfo.Shared.Golds);
-	}
-
-	static SimpleMessageBoxPopup MessageBox()
-	{
-		return UnityEngine.Object.FindObjectsOfType<SimpleMessageBoxPopup>().LastOrDefault(p => p.gameObject.activeInHierarchy);
-	}
-
-	static string MessageTitle()
-	{
-		SimpleMessageBoxPopup box = MessageBox();
-		return box == null ? null : Field<tk2dTextMesh>(box, "_txtTitle").text;
 	}
 
 	/// <summary>The contents lines shown on a promotion product.</summary>

@@ -1,9 +1,9 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game;
 using static LobbyTests;
 
 /// <summary>
@@ -16,8 +16,6 @@ public class ServicesTests
 	readonly Game _game;
 
 	public ServicesTests(Game game) { _game = game; }
-
-	static GameObject Bar { get { return PlayerInfoBar.Shared.gameObject; } }
 
 	// ---- Notices
 
@@ -290,7 +288,7 @@ public class ServicesTests
 			Assert.Equal(new[] { "Stage exp +5%" }, BenefitRows(vip));
 			Assert.Equal("10", Field<VIPRewardItem[]>(vip, "rewardItems")[0].txtDesc.text);
 			// Level 1 is not reached: its reward is locked.
-			Assert.False(Press(vip.gameObject, "tk2dEvent_GetReward"));
+			Assert.False(TryPress(vip.gameObject, "tk2dEvent_GetReward"));
 
 			Assert.True(Press(vip.gameObject, "tk2dEvent_NextLevel"));
 			Assert.Equal("VIP 2 benefits", Field<tk2dTextMesh>(vip, "txtBenefit").text);
@@ -418,17 +416,6 @@ public class ServicesTests
 		Assert.True(Press(Bar, "BtnAttendance"));
 		Assert.True(Game.RunUntil(() => Top == calendar, 300));
 		return Field<AttendanceItem[]>(Popup<AttendanceUI>(), "_items");
-	}
-
-	/// <summary>The stand-in server's answer of an action, from its data files, for a test's own server.</summary>
-	static Hashtable StandIn(string action)
-	{
-		foreach (string dir in new[] { "actions", "defs" })
-		{
-			string file = Path.Combine(AppContext.BaseDirectory, "data", dir, action + ".json");
-			if (File.Exists(file)) return (Hashtable)Procurios.Public.JSON.JsonDecode(File.ReadAllText(file));
-		}
-		return null;
 	}
 
 	// ---- Level-up
@@ -593,16 +580,5 @@ public class ServicesTests
 		{
 			CloseAll();
 		}
-	}
-
-	// ---- helpers
-
-	/// <summary>The title of the message box on top.</summary>
-	static string MessageTitle()
-	{
-		SimpleMessageBoxPopup box = UnityEngine.Object.FindObjectsOfType<SimpleMessageBoxPopup>().LastOrDefault(p => p.gameObject.activeInHierarchy);
-		Assert.NotNull(box);
-		tk2dTextMesh title = Field<tk2dTextMesh>(box, "_txtTitle");
-		return title.gameObject.activeSelf ? title.text : Field<DynamicText>(box, "_dTxtTitle").Text;
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game;
 using static LobbyTests;
 
 /// <summary>
@@ -44,12 +45,12 @@ public class SocialTests
 			// Search: an empty name is refused by the game; a typed one is found and asked.
 			Tab(friends, 1);
 			SendRequestListManager requests = Field<SendRequestListManager>(friends, "sendRequestManager");
-			Type(requests, "");
+			TypeIn(requests, "");
 			Assert.True(Tap(requests.gameObject, "tk2dEvent_Search"));
 			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
 			Assert.Equal("Friend search", CoreServer.OpenMessageBox().TitleStr);
 			ConfirmMessage();
-			Type(requests, "Kay");
+			TypeIn(requests, "Kay");
 			Assert.True(Tap(requests.gameObject, "tk2dEvent_Search"));
 			RecommendItem kay = null;
 			Assert.True(Game.RunUntil(() => (kay = Rows<RecommendItem>().SingleOrDefault()) != null, 120));
@@ -179,13 +180,6 @@ public class SocialTests
 		}
 	}
 
-	static DetailSettingUIManager OpenSettings()
-	{
-		Assert.True(Tap(LobbyUIManager.Shared.gameObject, "OpenSetting"));
-		Assert.True(Game.RunUntil(() => Top == PopupType.Setting, 120));
-		return Popup<DetailSettingUIManager>();
-	}
-
 	/// <summary>The detail tab's row showing that option's text.</summary>
 	static DetailSettingItem DetailRow(DetailSettingUIManager settings, string textId)
 	{
@@ -211,7 +205,7 @@ public class SocialTests
 
 			// Nothing typed: the confirm button stays locked.
 			EngineHost.Run(2);
-			Assert.False(Press(change.gameObject, "Btn_Confirm"));
+			Assert.False(TryPress(change.gameObject, "Btn_Confirm"));
 			Assert.True(Field<GameObject>(change, "_lock_confirm").activeSelf);
 
 			// A name longer than the box takes is cut to its start.
@@ -231,15 +225,6 @@ public class SocialTests
 			CloseAll();
 			RefreshPlayerInfo();
 		}
-	}
-
-	/// <summary>Taps the text box, clears what it holds and types the text on the keyboard it opens, then presses done.</summary>
-	static void TypeIn(DynamicTextInput box, string text)
-	{
-		Assert.True(Game.RunUntil(() => box.selectionBtn.SimulateClick(), 60));
-		EngineHost.Run(1);
-		Assert.True(EngineHost.TypeOnKeyboard(text));
-		EngineHost.Run(3);
 	}
 
 	// ---- Bakery
@@ -453,7 +438,7 @@ public class SocialTests
 	/// <summary>Presses the item under the object that sends the method once the screen takes input again (after a request's loading cover), as a player waits to.</summary>
 	static bool Tap(GameObject root, string method)
 	{
-		return Game.RunUntil(() => Press(root, method), 120);
+		return Game.RunUntil(() => TryPress(root, method), 120);
 	}
 
 	/// <summary>The rows of that kind the player sees.</summary>
@@ -461,23 +446,4 @@ public class SocialTests
 	{
 		return UnityEngine.Object.FindObjectsOfType<T>().Where(i => i.gameObject.activeInHierarchy).ToArray();
 	}
-
-	/// <summary>Taps the text box under the object, types the text on the keyboard it opens and presses done.</summary>
-	static void Type(Component owner, string text)
-	{
-		tk2dUITextInput input = owner.GetComponentInChildren<tk2dUITextInput>();
-		Assert.True(Game.RunUntil(() => input.selectionBtn.SimulateClick(), 60));
-		EngineHost.Run(1);
-		Assert.True(EngineHost.TypeOnKeyboard(text));
-		EngineHost.Run(3);
-	}
-
-	/// <summary>Taps the OK button the open message box shows and waits for it to close.</summary>
-	static void ConfirmMessage()
-	{
-		SimpleMessageBoxPopup box = CoreServer.OpenMessageBox();
-		Game.Tap(box.BtnSingleOk.gameObject.activeInHierarchy ? box.BtnSingleOk : box.BtnOk);
-		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() == null, 60));
-	}
-
 }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>
 /// Around the fights: cutscenes, dialogues, the tutorial, auto-battle, the anti-bot quiz, continues.
@@ -16,14 +17,6 @@ public class StoryTests
 	readonly Game _game;
 
 	public StoryTests(Game game) { _game = game; }
-
-	/// <summary>Presses the first active item under the root whose click sends the method, as a player taps it.</summary>
-	static void Press(Component root, string method)
-	{
-		foreach (tk2dUIItem item in root.GetComponentsInChildren<tk2dUIItem>())
-			if (item.gameObject.activeInHierarchy && item.SendMessageOnClickMethodName == method && item.SimulateClick()) return;
-		Assert.Fail("no item of " + root.name + " sends " + method);
-	}
 
 	/// <summary>From the lobby's dungeon button to the battle scene of the floor, with the party as it stands.</summary>
 	static void StartDungeonFloor(string stageID)
@@ -39,32 +32,6 @@ public class StoryTests
 		Press(PartySelectUI.Shared, "BtnStart");
 		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
 	}
-
-	/// <summary>From the lobby's stage button to the battle scene of the first stage: season, stage, party, start.</summary>
-	static void StartStageBattle()
-	{
-		Game.ToLobby();
-		Press(LobbyUIManager.Shared, "tk2dEvent_StageSelect");
-		EngineHost.Run(5);
-		Press(UnityEngine.Object.FindObjectsOfType<EpisodeSeasonSelectItem>().First(i => i.transform.parent.name == "content"), "OnStartBtnClick");
-		EngineHost.Run(5);
-		Assert.Equal("STAGE_FOREST_1", StageSelectUIManager.stageID);
-		Press(StageSelectUIManager.Shared, "BtnPlay");
-		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
-		Press(PartySelectUI.Shared, "BtnStart");
-		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
-	}
-
-	/// <summary>The pause button, its quit button and the confirmation's OK: back to the lobby.</summary>
-	static void QuitBattle()
-	{
-		Game.Tap(BattleUiManager.Shared.btnPause);
-		Game.Tap(UnityEngine.Object.FindObjectOfType<BattlePauseUI>().btnQuit);
-		Game.Tap(UnityEngine.Object.FindObjectOfType<SimpleMessageBoxPopup>().BtnOk);
-		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
-	}
-
-	static PopupType Top { get { return PopupUIManager.Shared.GetTopActivePopupType(); } }
 
 	/// <summary>The cutscenes the player has seen, as the client keeps them (to put them back after a test).</summary>
 	static List<string> Seen
@@ -392,10 +359,6 @@ public class StoryTests
 			preset.LeaderWithoutServer = leader;
 		}
 		QuitBattle();
-	}
-	static T Field<T>(object owner, string name)
-	{
-		return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 	}
 
 	/// <summary>The stage select of the first season from the lobby's stage button, and its play button.</summary>
