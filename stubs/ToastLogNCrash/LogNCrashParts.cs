@@ -42,7 +42,7 @@ namespace Toast.LogNCrash.Implementation
 		{
 			string result = string.Empty;
 			foreach (KeyValuePair<string, string> field in _fields)
-				result += ",\"" + field.Key + "\":\"" + field.Value + "\"";
+				result += ",\"" + field.Key + "\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(field.Value) + "\"";
 			return result;
 		}
 	}

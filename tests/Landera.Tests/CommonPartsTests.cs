@@ -169,6 +169,8 @@ public class CommonPartsTests : IDisposable
 	public void Crash_reports_reach_the_stand_in_server()
 	{
 		Assert.Contains("POST /v2/log INFO LogNCrash Init", _game.BootLog);
+		// The chat's connection error holds a newline: valid JSON, the server prints its body (newline as a space).
+		Assert.Contains("POST /v2/log INFO Chatting Connection Error ConnectionFailed", _game.BootLog);
 	}
 
 	[Fact]

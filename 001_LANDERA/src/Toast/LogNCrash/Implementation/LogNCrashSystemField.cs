@@ -38,9 +38,9 @@ namespace Toast.LogNCrash.Implementation
 
             foreach (string key in tbCustomField.Keys)
             {
-                // Values are written unescaped and keys come out in hashtable order, which is not
-                // the insertion order.
-                result += ",\"" + key + "\":\"" + tbCustomField[key] + "\"";
+                // Values are escaped as JSON strings and keys come out in hashtable order, which is
+                // not the insertion order.
+                result += ",\"" + key + "\":\"" + System.Web.HttpUtility.JavaScriptStringEncode("" + tbCustomField[key]) + "\"";
             }
 
             return result;

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Web;
 using System.Diagnostics;
 using System.Collections;
 using System.Collections.Generic;
@@ -364,15 +365,15 @@ namespace Toast.LogNCrash.Implementation
                 string cur_str = (System.DateTime.UtcNow - epochStart).TotalMilliseconds.ToString();
                 double cur_time = Double.Parse(cur_str);
 
-                // The payload is built by string concatenation with no escaping, so a quote,
-                // backslash or newline in body, the settings or a field value produces invalid
-                // JSON on the server side and breaks the JSON.Parse of the INIT path below.
+                // The payload is built by string concatenation; body, the settings and the field
+                // values are escaped as JSON strings, so a quote, backslash or newline in them
+                // still gives valid JSON (and the JSON.Parse of the INIT path below).
                 string logContent = "{\"logVersion\":\"" + logVersion
-                    + "\",\"body\":\"" + body 
-                    + "\",\"projectName\":\"" + LogNCrashSettings.GetterAppKey 
-                    + "\",\"projectVersion\":\"" + LogNCrashSettings.GetterVersion 
-                    + "\",\"Platform\":\"" + SystemInfo.operatingSystem.ToString()
-                    + "\",\"DeviceModel\":\"" + DeviceModel 
+                    + "\",\"body\":\"" + HttpUtility.JavaScriptStringEncode(body) 
+                    + "\",\"projectName\":\"" + HttpUtility.JavaScriptStringEncode(LogNCrashSettings.GetterAppKey) 
+                    + "\",\"projectVersion\":\"" + HttpUtility.JavaScriptStringEncode(LogNCrashSettings.GetterVersion) 
+                    + "\",\"Platform\":\"" + HttpUtility.JavaScriptStringEncode(SystemInfo.operatingSystem.ToString())
+                    + "\",\"DeviceModel\":\"" + HttpUtility.JavaScriptStringEncode(DeviceModel) 
                     + "\",\"NetworkType\":\"" + networkType 
                     + "\",\"sendTime\":\"" + Math.Truncate(cur_time) 
                     + "\",\"SymMethod\":\"" + "none" 
