@@ -1,8 +1,12 @@
 // Stand-in for the sign-in platform's (HSP) core: one instance made by CreateInstance, login and
 // logout, the member number and login type. Login answers as the guest of this machine: a fixed
-// member number derived from the machine's name (another guest's, when HSPCore.Guest names one). Other providers (Google, Facebook, ...) and account
-// mapping are not available here and answer failure. Every answer comes on a later frame.
+// member number derived from the machine's name (another guest's, when HSPCore.Guest names one). Account mapping
+// maps that guest to the Google or Facebook account of this machine (same member number), kept in the app's data
+// folder; that provider's login then signs the mapped account in. Other providers (and unmapped ones) are not
+// available here and answer failure. Every answer comes on a later frame.
 using System;
+using System.IO;
+using System.Linq;
 using System.Text;
 
 public class HSPCore
@@ -161,20 +165,20 @@ public class HSPCore
 	public void Login(HSPOAuthProviderType provider, HSPLoginCB callback)
 	{
 		SdkCalls.Record("HSPCore.Login(" + provider + ")");
-		if (provider == HSPOAuthProviderType.GUEST)
+		if (provider == HSPOAuthProviderType.GUEST || Mapped(provider.ToString()))
 		{
-			LoginAsGuest(callback);
+			LoginAsGuest(callback, (HSPLoginType)Enum.Parse(typeof(HSPLoginType), provider.ToString()));
 			return;
 		}
 		SdkCalls.Answer(delegate() { callback.OnLogin(HSPResult.NotAvailable(provider + " login"), false); });
 	}
 
-	void LoginAsGuest(HSPLoginCB callback)
+	void LoginAsGuest(HSPLoginCB callback, HSPLoginType loginType = HSPLoginType.GUEST)
 	{
 		SdkCalls.Answer(delegate()
 		{
 			_loggedIn = true;
-			_loginType = HSPLoginType.GUEST;
+			_loginType = loginType;
 			_state = HSPState.HSP_STATE_ONLINE;
 			callback.OnLogin(HSPResult.Success(), true);
 		});
@@ -210,6 +214,22 @@ public class HSPCore
 	public void RequestMappingToAccount(HSPMappingType type, bool overwrite, HSPReMappingAndMemberNoCB callback)
 	{
 		SdkCalls.Record("HSPCore.RequestMappingToAccount(" + type + ", " + overwrite + ")");
-		SdkCalls.Answer(delegate() { callback.OnIdpIDMap(HSPResult.NotAvailable(type + " account"), 0); });
+		SdkCalls.Answer(delegate()
+		{
+			if (!Mapped(type.ToString())) File.AppendAllText(MappingFile, GuestMemberNo + " " + type + "\n");
+			_loginType = (HSPLoginType)Enum.Parse(typeof(HSPLoginType), type.ToString());
+			callback.OnIdpIDMap(HSPResult.Success(), 0);
+		});
+	}
+
+	/// <summary>Not an HSP name: the file of this machine's mappings, one "member service" a line.</summary>
+	static string MappingFile
+	{
+		get { return Path.Combine(UnityEngine.Application.persistentDataPath, "hsp.mapping"); }
+	}
+
+	static bool Mapped(string service)
+	{
+		return File.Exists(MappingFile) && File.ReadAllLines(MappingFile).Contains(GuestMemberNo + " " + service);
 	}
 }

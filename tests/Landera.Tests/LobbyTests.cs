@@ -213,20 +213,32 @@ public class LobbyTests
 	}
 
 	[Fact]
-	public void Settings_account_mapping_fails_and_the_player_stays_a_guest()
+	public void Settings_google_mapping_is_logged_then_maps_the_guest_and_the_settings_show_the_google_account()
 	{
 		Game.ToLobby();
 		try
 		{
 			DetailSettingUIManager settings = OpenSettings();
-			int calls = SdkCalls.Log.Count;
-			Assert.True(Press(settings.gameObject, "BtnGooglePlus"));
-			Assert.True(Game.RunUntil(() => SdkCalls.Log.Skip(calls).Any(c => c.StartsWith("HSPCore.RequestMappingToAccount(GOOGLE")), 120));
-			EngineHost.Run(30);
-			Assert.False(LSHSPController.Shared.isGoogleAccount);
-			Assert.Equal(HSPCore.HSPLoginType.GUEST, HSPCore.GetInstance().GetLoginType());
+			long member = HSPCore.GetInstance().GetMemberNo();
+			string printed = Game.Printed(() =>
+			{
+				Assert.True(Press(settings.gameObject, "BtnGooglePlus"));
+				Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage, 300));
+			});
+			Assert.Contains("update_account_log", printed);
+			Assert.Contains("acclog mapping success", printed);
+			SimpleMessageBoxPopup box = Popup<SimpleMessageBoxPopup>();
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_GOOGLE_LOGIN_TITLE"), box.TitleStr);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_GOOGLE_LOGIN_DESC"), box.MessageStr);
+			Assert.DoesNotContain(TextLocaleDefinition.NO_DATA_TEXT, new[] { box.TitleStr, box.MessageStr });
+			Game.Tap(box.BtnSingleOk);
+			Assert.True(Game.RunUntil(() => Top == PopupType.Setting, 60));
+
+			Assert.True(LSHSPController.Shared.isGoogleAccount);
+			Assert.Equal(member, HSPCore.GetInstance().GetMemberNo());
+			Assert.Equal("GOOGLE", PlayerPrefs.GetString(LSHSPController.kLOCAL_LOGIN_TYPE_KEY));
+			Assert.Equal("ui_pop_setting_btn_g+signout_unclick", Field<tk2dSprite>(settings, "Google_ButtonUP").CurrentSprite.name);
 			Assert.False(ShotLoading.Shared.actived);
-			Assert.Equal(PopupType.Setting, Top);
 		}
 		finally
 		{
