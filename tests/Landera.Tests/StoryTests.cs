@@ -498,6 +498,7 @@ public class StoryTests
 			// What the party can still grow by: its knights' levels and grades, their weapons' upgrade.
 			Assert.Equal(new[] { GameoverHelpItem.GAMEOVER_HELP_LINK.UNIT_LEVELUP, GameoverHelpItem.GAMEOVER_HELP_LINK.UNIT_UPGRADE, GameoverHelpItem.GAMEOVER_HELP_LINK.WEAPON_UPGRADE },
 				rows.Select(r => Field<GameoverHelpItem.GAMEOVER_HELP_LINK>(r, "_linkType")));
+			Assert.Equal(new[] { "Level Up", "Upgrade", "Weapon Upgrade" }, rows.Select(r => Field<tk2dTextMesh>(r, "_name").text));
 			Assert.Equal(0, PlayerPrefs.GetInt("GAME_OVER_HELP", 0));
 
 			// The level-up row leads to the stage select, to fight for experience.
