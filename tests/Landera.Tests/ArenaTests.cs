@@ -161,6 +161,38 @@ public class ArenaTests
 	}
 
 	[Fact]
+	public void PvP_items_are_taken_while_the_gold_lasts_and_one_past_it_is_refused()
+	{
+		long gold = PlayerInfo.Shared.Golds;
+		try
+		{
+			PlayerInfo.Shared.Golds = 1000;
+			PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+			Assert.True(Press(entrance, "Btn_PvP"));
+			Assert.True(Game.RunUntil(() => Open<PvPMeta>() != null));
+			PvPMeta arena = Open<PvPMeta>();
+			EngineHost.Run(2);
+
+			// The extra blocks, 300 gold: taken, its price shown and the gold shown less it.
+			Assert.True(PressItem(arena, "item0"));
+			EngineHost.Run(1);
+			Assert.Equal(new[] { "PVP_ITEM_1_ADDBLOCK" }, PvPWorldManager.ItemKeys.ToArray());
+			Assert.Equal("300", Text(arena, "_itemValue"));
+			Assert.Equal("700", PlayerInfoBar.Shared.txtGold.text);
+
+			// The skill points, 800 more: past the gold, refused with the offer of the gold shop.
+			Assert.True(PressItem(arena, "item2"));
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOGOLD_NAME"), CoreServer.OpenMessageBox().TitleStr);
+			Assert.Equal(new[] { "PVP_ITEM_1_ADDBLOCK" }, PvPWorldManager.ItemKeys.ToArray());
+		}
+		finally
+		{
+			PlayerInfo.Shared.Golds = gold;
+			CloseAll();
+		}
+	}
+
+	[Fact]
 	public void Rankings_list_the_seasons_and_the_friends_ranks_the_server_sends()
 	{
 		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
@@ -290,6 +322,8 @@ public class ArenaTests
 		TWLobbyUIManager lobby = Open<TWLobbyUIManager>();
 		Assert.Equal("Guest", lobby.transform.Find("_txtMyName").GetComponent<DynamicText>().Text);
 		Assert.True(lobby.transform.Find("_goEnteranceLayer").gameObject.activeSelf);
+		// Today's reward for a won match, from the daily reward sheet.
+		Assert.Equal("X 100", Text(lobby, "_txtRewardValue"));
 
 		// The practice room takes a room number only: typed letters are refused and cleared.
 		Assert.True(Press(lobby, "BtnPractice"));

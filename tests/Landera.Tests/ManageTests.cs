@@ -387,6 +387,9 @@ public class ManageTests : System.IDisposable
 
 		Assert.True(Game.RunUntil(() => ring.Def.IsAppraise, 300));
 		Assert.True(PlayerInfo.Shared.ownRings.Single(r => r.keyname == "r_1").IsAppraise);
+		// Appraised, its attack roll of 25 in 10 to 30 shows as good; it sells for its grade's 100 gold.
+		Assert.True(Game.RunUntil(() => Text(ring, "_mainOptionRank") == TextLocaleDefinition.GetCurrentLocaleText("TEXT_RING_OPTION_GOOD"), 60));
+		Assert.Equal("100", Text(ring, "_sellCost"));
 	}
 
 	[Fact]

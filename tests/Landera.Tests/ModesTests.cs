@@ -278,6 +278,9 @@ public class ModesTests
 		Assert.True(Game.RunUntil(() => SoulController.Shared != null && SoulController.Shared.CurrentState == BattleController.State.RUNNING, 600));
 		// The world rules the server rolled for this fight, all of them in force.
 		Assert.Equal(new List<int> { 0, 1 }, WorldRuleDefinition.wrProbData);
+		// The floor's first rule, faster blocks, is told by its banner, then in force.
+		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<WorldRuleDesc>() != null, 300));
+		Assert.True(Game.RunUntil(() => BattleWorldManager.Shared.CurrentRule == WorldRule.BOOST_BLOCK, 600));
 
 		DateTime midnight = DateTime.UtcNow.Date.AddDays(1);
 		List<BattleUnitDefinition> heroes = PlayerInfo.Shared.partyPreset[4].GetPartyList();
