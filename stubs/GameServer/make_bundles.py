@@ -12,14 +12,17 @@ def zipped(entries):
 skins = ["cha_knight", "cos_knight_01", "cos_knight_02", "mon_slime", "NPC/npc_bread", "NPC/npc_pandora", "NPC/npc_rune", "NPC/npc_shop",
          "NPC/npc_sisroom", "NPC/npc_weapon", "NPC/SC@sis_dog", "NPC/sis_dog", "NPC/sis_spring", "NPC/sis_summer",
          "NPC/texture_npc_shop", "NPC/texture_npc_woodendummy"]
-# the images the jobs load by name under Etc/ (the illustration's picture frame)
-etc = ["ui_ingame_picture_frame_01", "ui_ingame_picture_frame_02"]
+# the images the jobs load by name under Etc/ (the illustration's picture frame, the quiz's background)
+etc = ["ui_ingame_picture_frame_01", "ui_ingame_picture_frame_02", "ui_bgimage_macro_01"]
+# the images the jobs load by name under Dungeon/ (the arena entrance's banners, the dungeons' doors from their sheets)
+dungeon = ["vsai", "vsplayer", "smash", "dungeon_1_open", "dungeon_1_close", "secret_1_open", "secret_1_close"]
 collections = ["BOWcollection", "GUNcollection", "HAMMERcollection", "ORBcollection", "STAFFcolldection", "SWORDcolldection"]
 # bundle type -> bundle name -> {file in Download/<type>/: its bytes (itself a bundle of one asset)}
 bundles = {
     "SKIN": {"SKIN_unit": {s.replace("/", "_"): zipped([(s.split("/")[-1] + ".png", b"")]) for s in skins}},
     "SPCollection": {"SPCollection_weapon": {c + "_" + c: zipped([(c + ".prefab", b"tk2dSpriteCollectionData\n")]) for c in collections}},
     "Etc": {"Etc_ui": {e: zipped([(e + ".png", b"")]) for e in etc}},
+    "Dungeon": {"Dungeon_ui": {d: zipped([(d + ".png", b"")]) for d in dungeon}},
 }
 os.makedirs(os.path.join(root, "CDN_Resources"), exist_ok=True)
 bundle_map, bundle_list = {}, []

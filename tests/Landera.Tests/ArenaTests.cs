@@ -43,14 +43,14 @@ public class ArenaTests
 		EngineHost.Run(10);
 	}
 
-	/// <summary>In the lobby, the player presses the lobby button that sends this event; the frames run until the popup opens.</summary>
+	/// <summary>In the lobby, the player presses the lobby button that sends this event; the frames run until the popup opens, and past the cutscenes its first visit plays.</summary>
 	internal static T FromLobby<T>(string lobbyEvent) where T : Component
 	{
 		Game.ToLobby();
 		CloseAll();
 		Assert.True(Press(LobbyUIManager.Shared, lobbyEvent), lobbyEvent + " not pressed");
 		Assert.True(Game.RunUntil(() => Open<T>() != null), typeof(T).Name + " not opened");
-		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled));
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && !CutsceneFlowController.IsPlaying && Open<T>() != null, 900));
 		return Open<T>();
 	}
 
@@ -168,6 +168,8 @@ public class ArenaTests
 		{
 			PlayerInfo.Shared.Golds = 1000;
 			PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+			// The arena's banner, a blank placeholder in the downloaded dungeon images, is shown.
+			Assert.True(entrance.transform.Find("pvpImage").GetComponent<Renderer>().enabled);
 			Assert.True(Press(entrance, "Btn_PvP"));
 			Assert.True(Game.RunUntil(() => Open<PvPMeta>() != null));
 			PvPMeta arena = Open<PvPMeta>();
@@ -240,6 +242,36 @@ public class ArenaTests
 		Transform lockLayer = hero.transform.Find("_sprLockLayer");
 		if (lockLayer != null && lockLayer.gameObject.activeInHierarchy) return lockLayer.GetComponent<tk2dUIItem>().SimulateClick();
 		return hero.GetComponent<tk2dUIItem>().SimulateClick();
+	}
+
+	[Fact]
+	public void Soul_a_new_players_first_visit_plays_its_two_scenes_once_each_recorded()
+	{
+		List<string> seen = StoryTests.Seen;
+		try
+		{
+			// A player who has not been to the soul region yet.
+			StoryTests.Seen = seen.FindAll(id => !id.StartsWith("SQ_SOUL_"));
+			Game.ToLobby();
+			CloseAll();
+			Assert.True(Press(LobbyUIManager.Shared, "tk2dEvent_Soul"));
+			foreach (string scene in new[] { "SQ_SOUL_0", "SQ_SOUL_1" })
+			{
+				Assert.True(Game.RunUntil(() => Open<CutsceneFlowController>() != null && Open<CutsceneFlowController>().name == scene, 300), scene + " not played");
+				Assert.True(Game.RunUntil(() => PlayerCutsceneData.Contains(scene), 600), scene + " not recorded");
+			}
+
+			// The next visit opens the floors with no scene.
+			SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
+			EngineHost.Run(60);
+			Assert.Null(Open<CutsceneFlowController>());
+			Assert.True(soul.gameObject.activeInHierarchy);
+		}
+		finally
+		{
+			StoryTests.Seen = seen;
+			CloseAll();
+		}
 	}
 
 	[Fact]

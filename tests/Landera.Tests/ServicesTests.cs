@@ -31,6 +31,8 @@ public class ServicesTests
 		int image = log.IndexOf("[host] pressed ImageNoticeBox.tk2dEvent_Ok");
 		int lobby = log.IndexOf("[host] scene loaded: UI_Home");
 		Assert.True(text >= 0 && image > text && lobby > image, log);
+		// The image notice's picture came (a blank placeholder) before the player closed it.
+		Assert.InRange(log.IndexOf("GET /notice/event.png 200"), 0, image);
 		Assert.False(RemoteDataLoader.Shared.HasNotice);
 	}
 

@@ -67,7 +67,7 @@ public class StoryTests
 	static PopupType Top { get { return PopupUIManager.Shared.GetTopActivePopupType(); } }
 
 	/// <summary>The cutscenes the player has seen, as the client keeps them (to put them back after a test).</summary>
-	static List<string> Seen
+	internal static List<string> Seen
 	{
 		get { return new List<string>((List<string>)typeof(PlayerCutsceneData).GetField("_IDs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)); }
 		set { PlayerCutsceneData.ParseRemote(new ArrayList(value)); }
