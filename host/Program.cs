@@ -9,7 +9,7 @@ using UnityEngine;
 /// <summary>
 /// The start: plays Unity's part. Starts the stand-in game server on 127.0.0.1, sends the game's
 /// server host names there, loads the first scene and runs the frames, printing the game's log.
-/// Usage: Host [--frames N] [--guest N] [--lobby 127.0.0.1:PORT] [--multi 127.0.0.1:PORT] [--press MESSAGE | --type TEXT | --await TEXT | --scene NAME]... [--stay SECONDS]
+/// Usage: Host [--frames N] [--guest N] [--not-today] [--lobby 127.0.0.1:PORT] [--multi 127.0.0.1:PORT] [--press MESSAGE | --type TEXT | --await TEXT | --scene NAME]... [--stay SECONDS]
 /// Host --server lobby|game [-option value ...] (ServerMode)
 /// </summary>
 public static class Program
@@ -17,6 +17,8 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		if (Array.IndexOf(args, "--server") >= 0) return ServerMode.Run(args);
+		_notToday = Array.IndexOf(args, "--not-today") >= 0;
+		args = Array.FindAll(args, a => a != "--not-today");
 		int frames = 3000;
 		List<string[]> steps = new List<string[]>();
 		double stay = 0;
@@ -65,7 +67,7 @@ public static class Program
 				}
 				PlayFrame();
 			}
-			Console.WriteLine("[host] {0} {1}", step[0] == "--press" ? "pressed" : step[0] == "--type" ? "typed" : step[0] == "--scene" ? "in scene" : "saw", step[1]);
+			Console.WriteLine("[host] {0} {1}{2}", step[0] == "--press" ? "pressed" : step[0] == "--type" ? "typed" : step[0] == "--scene" ? "in scene" : "saw", step[1], step[0] == "--press" ? _toggled : "");
 			PlayFrame();
 		}
 		for (DateTime end = DateTime.UtcNow.AddSeconds(stay); DateTime.UtcNow < end; )
@@ -79,6 +81,8 @@ public static class Program
 		Thread.Sleep(33);
 	}
 
+	static string _toggled = "";
+
 	static bool Press(string message)
 	{
 		List<tk2dUIItem> items = new List<tk2dUIItem>();
@@ -89,8 +93,15 @@ public static class Program
 			if (toggle.SendMessageOnToggleMethodName == message && toggle.uiItem != null)
 				items.Add(toggle.uiItem);
 		foreach (tk2dUIItem item in items)
+		{
 			if (item.gameObject.activeInHierarchy && item.SimulateClick())
+			{
+				// A switch pressed says how it now stands, as the player sees it.
+				tk2dUIToggleButton toggle = item.GetComponent<tk2dUIToggleButton>();
+				_toggled = toggle == null ? "" : toggle.IsOn ? " (on)" : " (off)";
 				return true;
+			}
+		}
 		return false;
 	}
 
@@ -141,6 +152,7 @@ public static class Program
 	}
 
 	static readonly HashSet<Popup> _closedOffers = new HashSet<Popup>();
+	static bool _notToday;
 	static bool _promotionClosed;
 
 	/// <summary>
@@ -174,14 +186,16 @@ public static class Program
 	}
 
 	/// <summary>
-	/// The notices shown at login: the player presses the image notice's OK item and closes the text
-	/// notice with the phone's back button.
+	/// The notices shown at login: the player presses the image notice's OK item (with --not-today, after
+	/// ticking its "not today" box) and closes the text notice with the phone's back button.
 	/// </summary>
 	public static void CloseNotices()
 	{
 		ImageNoticeBox image = UnityEngine.Object.FindObjectOfType<ImageNoticeBox>();
 		if (image != null)
 		{
+			if (_notToday && image.checkBox.gameObject.activeInHierarchy && !image.checkBox.IsOn && image.checkBox.uiItem.SimulateClick())
+				Console.WriteLine("[host] pressed {0}.checkBox", image.GetType().Name);
 			foreach (tk2dUIItem item in image.GetComponentsInChildren<tk2dUIItem>())
 			{
 				if (item.SendMessageOnClickMethodName == "tk2dEvent_Ok" && item.SimulateClick())

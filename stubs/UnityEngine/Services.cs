@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -60,6 +61,45 @@ namespace UnityEngine
 	public static class PlayerPrefs
 	{
 		internal static readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+		static string FilePath { get { return Path.Combine(Application.DataRoot, "PlayerPrefs"); } }
+
+		// Read at start from the app's data folder for this user and install; written again when the process ends.
+		static PlayerPrefs()
+		{
+			if (File.Exists(FilePath))
+			{
+				using (BinaryReader r = new BinaryReader(File.OpenRead(FilePath)))
+				{
+					for (int n = r.ReadInt32(); n > 0; n--)
+					{
+						string key = r.ReadString();
+						char type = r.ReadChar();
+						_values[key] = type == 'i' ? r.ReadInt32() : type == 'f' ? r.ReadSingle() : (object)r.ReadString();
+					}
+				}
+			}
+			AppDomain.CurrentDomain.ProcessExit += (s, e) => Save();
+		}
+
+		public static void Save()
+		{
+			Directory.CreateDirectory(Application.DataRoot);
+			// Written beside, then put in place, so another process of this install never reads half a file.
+			string written = FilePath + "." + Environment.ProcessId;
+			using (BinaryWriter w = new BinaryWriter(File.Create(written)))
+			{
+				w.Write(_values.Count);
+				foreach (KeyValuePair<string, object> pair in _values)
+				{
+					w.Write(pair.Key);
+					if (pair.Value is int) { w.Write('i'); w.Write((int)pair.Value); }
+					else if (pair.Value is float) { w.Write('f'); w.Write((float)pair.Value); }
+					else { w.Write('s'); w.Write((string)pair.Value); }
+				}
+			}
+			File.Move(written, FilePath, true);
+		}
 
 		static T Get<T>(string key, T defaultValue)
 		{

@@ -138,20 +138,51 @@ public class CommonPartsTests : IDisposable
 		// This process's boot has filled the app's data folder; the host starts as a new process. The kept
 		// bundle map is not the one the patch list names any more (another CRC-32): that one file is fetched again.
 		File.WriteAllText(Path.Combine(UDownload.TemporaryCachePath, "CDN_Resources", "BundleMap.txt"), "an older map");
-		ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" --frames 3000")
+		string output = StartHost("--frames 3000", null);
+		Assert.Contains("sha1.json 200", output);
+		Assert.DoesNotContain(".data 200", output);
+		Assert.Contains("CDN_Resources/BundleMap.txt 200", output);
+		Assert.DoesNotContain("CDN_Resources/SKIN_unit.txt 200", output);
+	}
+
+	[Fact]
+	public void The_settings_and_the_image_notices_not_today_are_kept_at_the_next_start()
+	{
+		// A device of its own, started twice: the first start ticks the image notice's "not today" and turns
+		// on the detail tab's first switch (power saving); the second shows only the text notice and the switch on.
+		string home = Path.Combine(Path.GetTempPath(), "landera-prefs-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(home);
+		try
+		{
+			string first = StartHost("--not-today --press OpenSetting --press BtnDetailSettingTap --press BtnItem", home);
+			Assert.Contains("[host] pressed ImageNoticeBox.checkBox", first);
+			Assert.Contains("[host] pressed BtnItem (on)", first);
+			string second = StartHost("--press OpenSetting --press BtnDetailSettingTap --press BtnItem", home);
+			Assert.Contains("[host] pressed the back button on SimpleMessageScrollBoxPopup", second);
+			Assert.DoesNotContain("ImageNoticeBox", second);
+			Assert.Contains("[host] pressed BtnItem (off)", second);
+		}
+		finally
+		{
+			Directory.Delete(home, true);
+		}
+	}
+
+	/// <summary>The host started as a new process (with its data under another home folder, as on another device, when one is named); what it printed, once it reached the lobby and ended.</summary>
+	static string StartHost(string args, string home)
+	{
+		ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" " + args)
 		{
 			WorkingDirectory = AppContext.BaseDirectory, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
 		};
+		if (home != null) start.Environment["XDG_DATA_HOME"] = home;
 		using (Process host = Process.Start(start))
 		{
 			System.Threading.Tasks.Task<string> errors = host.StandardError.ReadToEndAsync();
 			string output = host.StandardOutput.ReadToEnd();
 			Assert.True(host.WaitForExit(120000));
 			Assert.True(host.ExitCode == 0, output + errors.Result);
-			Assert.Contains("sha1.json 200", output);
-			Assert.DoesNotContain(".data 200", output);
-			Assert.Contains("CDN_Resources/BundleMap.txt 200", output);
-			Assert.DoesNotContain("CDN_Resources/SKIN_unit.txt 200", output);
+			return output;
 		}
 	}
 
