@@ -1,5 +1,5 @@
 // Stand-in for 2D Toolkit's pressable UI item (tk2dUIItem) and the base of the controls built on one
-// (tk2dUIBaseItemControl). There is no touch or mouse here: a host or a test presses an item with
+// (tk2dUIBaseItemControl). The mouse presses an item through tk2dUIManager; a host or a test presses an item with
 // SimulatePress / SimulateRelease / SimulateClick, which raise OnDown, OnUp, OnClick and OnRelease
 // and send the down, up, click and release messages named on the item to sendMessageTarget, as a touch would; presses are ignored while the
 // item's object is inactive, the item is disabled, or tk2dUIManager input is off.

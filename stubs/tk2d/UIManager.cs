@@ -1,6 +1,7 @@
 // Stand-in for 2D Toolkit's UI input manager and UI clock (tk2dUIManager, tk2dUITime): the manager keeps
 // whether input is on and which item is pressed, raises OnAnyPress when an item is pressed and
-// OnInputUpdate each frame; there is no touch or mouse here, a host or test presses items itself
+// OnInputUpdate each frame; the mouse (a finger) presses the item whose collider the main camera's ray
+// meets first, and lets it go, a click when still over it; a host or test may also press items itself
 // (tk2dUIItem.SimulateClick).
 using System;
 using UnityEngine;
@@ -39,6 +40,9 @@ public class tk2dUIManager : MonoBehaviour
 	public event Action OnInputUpdate;
 
 	private tk2dUIItem pressedUIItem;
+	// The item the mouse pressed, while its button is held.
+	private tk2dUIItem touchedUIItem;
+	private bool mouseDown;
 
 	public tk2dUIItem PressedUIItem
 	{
@@ -64,7 +68,27 @@ public class tk2dUIManager : MonoBehaviour
 
 	protected void Update()
 	{
+		bool down = Input.GetMouseButton(0);
+		if (down && !mouseDown)
+		{
+			touchedUIItem = HitUIItem();
+			if (touchedUIItem != null && !touchedUIItem.SimulatePress()) touchedUIItem = null;
+		}
+		else if (!down && mouseDown && touchedUIItem != null)
+		{
+			touchedUIItem.SimulateRelease(HitUIItem() == touchedUIItem);
+			touchedUIItem = null;
+		}
+		mouseDown = down;
 		if (OnInputUpdate != null) OnInputUpdate();
+	}
+
+	/// <summary>The item on the first collider the main camera's ray through the mouse meets (none when that collider holds none).</summary>
+	private static tk2dUIItem HitUIItem()
+	{
+		RaycastHit hit;
+		Camera camera = Camera.main;
+		return camera != null && Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out hit) ? hit.collider.GetComponent<tk2dUIItem>() : null;
 	}
 
 	protected void OnDestroy()

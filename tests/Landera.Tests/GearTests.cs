@@ -226,6 +226,10 @@ public class GearTests : System.IDisposable
 			UnitUpgradeUI upgrade = Opened<UnitUpgradeUI>(PopupType.UnitUpgradeUI);
 			Assert.Equal("100", upgrade.cost.text);
 			Assert.True(upgrade.btnBlock.activeSelf);
+			// A finger on the covered confirm stops at the cover: no grade-up is asked for.
+			Game.Tap(upgrade.transform.Find("btnConfirm"));
+			EngineHost.Run(30);
+			Assert.Equal(PopupType.UnitUpgradeUI, PopupUIManager.Shared.GetTopActivePopupType());
 			Dispose();
 
 			// With 200 honor the knight, then the recruit, grade up; the knight's next hero is known, the recruit's is not.
@@ -237,7 +241,7 @@ public class GearTests : System.IDisposable
 				upgrade = Opened<UnitUpgradeUI>(PopupType.UnitUpgradeUI);
 				Assert.False(upgrade.btnBlock.activeSelf);
 				Assert.Equal(key == "u_61" ? "Veteran Knight" : "???", upgrade.upgradeUnitName.text);
-				Click(upgrade, "tk2dEvent_Confirm");
+				Game.Tap(upgrade.transform.Find("btnConfirm"));
 
 				// The promotion scene plays in the lobby, then the result names the hero it became.
 				UnitUpgradeConfirmUI result = Opened<UnitUpgradeConfirmUI>(PopupType.UnitUpgradeConfirmUI);

@@ -253,8 +253,12 @@ public class SocialTests
 		{
 			Assert.True(Tap(LobbyUIManager.Shared.gameObject, "tk2dEvent_Bakery"));
 			Assert.True(Game.RunUntil(() => Top == PopupType.Bakery, 300));
+			// The large oven opens at level 5: its cover stops a finger on its bake button; the small one bakes.
+			Game.Tap(Oven("OVEN_2").transform.Find("_goReady/btnBake"));
+			EngineHost.Run(30);
+			Assert.True(string.IsNullOrEmpty(PlayerInfo.Shared.BakingID));
 			BakeryItem oven = Oven("OVEN_1");
-			Assert.True(Tap(oven.gameObject, "tk2dEvent_OnBake"));
+			Game.Tap(oven.transform.Find("_goReady/btnBake"));
 			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.BakingID == "OVEN_1", 120));
 			Assert.True(Field<GameObject>(oven, "_goIng").activeSelf);
 			Assert.Equal(EBAKERY_ITEM_STATE.LOCK, Oven("OVEN_2").State);
