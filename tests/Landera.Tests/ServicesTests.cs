@@ -259,8 +259,8 @@ public class ServicesTests
 			Assert.Equal(1500, PlayerInfo.Shared.Golds);
 			Assert.Equal(new[] { "MAIL_LOOTCRATE" }, LocalDatabase.Shared.GetDefinitions<MailData>().Select(m => m.ID).ToArray());
 
-			// Only the loot crate is left, which is received one by one: receiving all sends nothing.
-			PopupUIManager.Shared.ExitPopup();
+			// The reward closes; only the loot crate is left, which is received one by one: receiving all sends nothing.
+			Assert.True(Press(Popup<MultiRewardPopup>().gameObject, "Exit"));
 			Assert.Equal(PopupType.MailUI, Top);
 			Assert.True(Press(mail.gameObject, "OnAcceptAll"));
 			EngineHost.Run(60);
