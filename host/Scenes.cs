@@ -28,6 +28,7 @@ public static class Scenes
 			"playerInfoBar/packageItem: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=BtnPackageItem",
 			"playerInfoBar/mineSaleEventBtn: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=BtnMineSaleEvent",
 			"playerInfoBar/goVip0: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=tk2dEvent_VIP", "playerInfoBar: PlayerInfoBar goVip=playerInfoBar/goVip0",
+			"playerInfoBar/ExpbuffTimer/explefttime: tk2dTextMesh", "playerInfoBar: PlayerInfoBar explefttime=playerInfoBar/ExpbuffTimer/explefttime",
 			"playerInfoBar/hspEventNotice: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=BtnHspEventNotice",
 			"playerInfoBar/wikiBtn: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=BtnWiki",
 			"playerInfoBar/HeartLayer: tk2dUIItem sendMessageTarget=playerInfoBar SendMessageOnClickMethodName=OpenShop_Heart",

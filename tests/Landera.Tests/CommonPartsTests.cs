@@ -208,6 +208,8 @@ public class CommonPartsTests : IDisposable
 		AtLobby();
 		Assert.DoesNotContain(TextLocaleDefinition.NO_DATA_TEXT, UnityEngine.Object.FindObjectsOfType<tk2dTextMesh>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.text));
 		Assert.DoesNotContain(TextLocaleDefinition.NO_DATA_TEXT, UnityEngine.Object.FindObjectsOfType<DynamicText>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.Text));
+		// No exp buff runs: its time is hidden with its timer.
+		Assert.False(PlayerInfoBar.Shared.explefttime.gameObject.activeInHierarchy, PlayerInfoBar.Shared.explefttime.text);
 	}
 
 	[Theory]
