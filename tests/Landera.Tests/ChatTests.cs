@@ -29,6 +29,8 @@ public class ChatTests
 			{
 				_home = Path.Combine(Path.GetTempPath(), "landera-chat-" + Environment.ProcessId + "-" + Guid.NewGuid().ToString("N"));
 				info.Environment["XDG_DATA_HOME"] = _home;
+				// The folder must exist, or the app's data goes to the shared fallback folder.
+				Directory.CreateDirectory(_home);
 			}
 			foreach (string a in args) info.ArgumentList.Add(a);
 			_process = new Process { StartInfo = info };
