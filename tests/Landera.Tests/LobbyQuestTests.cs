@@ -219,10 +219,12 @@ public class LobbyQuestTests
 	// ---- Draws (gacha) in the shop
 
 	[Fact]
-	public void Hero_draw_from_the_shop_is_paid_in_jewels_and_shows_each_drawn_hero()
+	public void Hero_draw_from_the_shop_is_paid_in_jewels_shows_each_drawn_hero_and_the_party_select_takes_them()
 	{
 		Game.ToLobby();
 		int heroes = PlayerInfo.Shared.ownUnits.Count;
+		PartyPreset party = null;
+		string[] before = null;
 		try
 		{
 			OpenShop();
@@ -252,9 +254,26 @@ public class LobbyQuestTests
 			}
 			EngineHost.Run(30);
 			Assert.Equal(PopupType.Shop, Top);
+
+			// The party select lists the drawn heroes: one pressed takes the place another hero left.
+			CloseAll();
+			Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Practice_Temp"));
+			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null && tk2dUIManager.Instance.InputEnabled, 300));
+			EngineHost.Run(5);
+			party = PartySelectUI.Shared._preset;
+			before = party.PartyIDList.ToArray();
+			Assert.True(Press(ManageTests.Tile(PartySelectUI.Shared, before[2]).gameObject, "BtnSelected"));
+			Assert.True(Press(ManageTests.Tile(PartySelectUI.Shared, "u_4").gameObject, "BtnSelected"));
+			Assert.Equal(new[] { before[0], before[1], "u_4" }, party.PartyIDList.ToArray());
 		}
 		finally
 		{
+			if (before != null)
+			{
+				party.PartyIDList.Clear();
+				party.PartyIDList.AddRange(before);
+				party.Apply();
+			}
 			CloseAll();
 			RefreshOwned();
 		}

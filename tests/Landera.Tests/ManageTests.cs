@@ -288,7 +288,7 @@ public class ManageTests : System.IDisposable
 		}
 	}
 
-	static PartySelectUIUnitInfo Tile(PartySelectUI party, string unitKey)
+	internal static PartySelectUIUnitInfo Tile(PartySelectUI party, string unitKey)
 	{
 		return Shown<PartySelectUIUnitInfo>(party).Single(i => i._unitDefinition != null && i._unitDefinition.key == unitKey);
 	}
