@@ -487,9 +487,14 @@ public class StoryTests
 			Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
 			Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
 			Game.Tap(UnityEngine.Object.FindObjectOfType<ContinueUI>().BtnCancel);
+			long gold = PlayerInfo.Shared.Golds;
 			Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
 			BattleResultUIManager result = UnityEngine.Object.FindObjectOfType<BattleResultUIManager>();
 			Press(result, "BGClickEvent");
+			// The server's answer to the lost fight: nothing earned, the player's gold as it was.
+			Assert.Equal("Stage Failed", result.txtStageState.text);
+			Assert.Equal("0", result.txtEarnGoldValue.text);
+			Assert.Equal(gold, PlayerInfo.Shared.Golds);
 			Press(result, "tk2dEvent_GoToLobby");
 			Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
 			Assert.True(Game.RunUntil(() => Top == PopupType.GameoverHelpUI, 120), "on top: " + Top);
