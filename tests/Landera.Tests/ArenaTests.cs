@@ -86,7 +86,7 @@ public class ArenaTests
 	/// The game's actions go to a server of this job's own (the same data) until disposed: one that has
 	/// answered no fight yet, whatever fights the other tests had the shared server answer before.
 	/// </summary>
-	sealed class OwnServer : IDisposable
+	internal sealed class OwnServer : IDisposable
 	{
 		readonly GameServer _server;
 		readonly string _shared;

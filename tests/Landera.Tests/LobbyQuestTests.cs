@@ -23,9 +23,11 @@ public class LobbyQuestTests
 	// ---- Period (daily and weekly) quests
 
 	[Fact]
-	public void Period_quests_open_from_the_lobby_icon_and_a_reached_goal_is_claimed_for_its_reward()
+	public void Period_quests_open_from_the_lobby_icon_and_a_reached_goal_is_claimed_for_its_reward_once()
 	{
 		Game.ToLobby();
+		// The claim on a server of its own: the shared one goes on offering the quest to the other tests.
+		ArenaTests.OwnServer server = new ArenaTests.OwnServer();
 		try
 		{
 			GameObject icon = PeriodIcon();
@@ -45,11 +47,19 @@ public class LobbyQuestTests
 			Assert.True(Game.RunUntil(() => Top == PopupType.SingleReward, 300));
 			Assert.Equal("10", Field<tk2dTextMesh>(Popup<SingleRewardPopup>(), "_lowerText").text);
 			Assert.Equal(60, PlayerInfo.Shared.Jewels);
+
+			// The claim's own refresh shows it claimed: the icon and the list offer it no more.
+			CloseAll();
+			Assert.False(icon.transform.Find("_hasRewardIcon").gameObject.activeSelf);
+			OpenPeriodQuests(0);
+			Assert.True(Field<GameObject>(Row("Bake bread"), "_completeLayer").activeSelf);
+			Assert.False(Field<GameObject>(Row("Bake bread"), "_getRewardLayer").activeSelf);
 		}
 		finally
 		{
+			server.Dispose();
 			CloseAll();
-			RefreshPlayerInfo();
+			RefreshQuests();
 		}
 	}
 
