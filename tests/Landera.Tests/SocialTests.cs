@@ -19,9 +19,11 @@ public class SocialTests
 	// ---- Friends
 
 	[Fact]
-	public void Friends_send_a_heart_search_a_typed_name_request_accept_and_delete()
+	public void Friends_send_a_heart_search_a_typed_name_request_accept_delete_and_visit_the_new_friend()
 	{
 		Game.ToLobby();
+		// On a server of its own: the shared one keeps the friends as they were for the other tests.
+		ArenaTests.OwnServer server = new ArenaTests.OwnServer();
 		try
 		{
 			FriendUIManager friends = OpenFriends();
@@ -62,25 +64,35 @@ public class SocialTests
 			Assert.True(Game.RunUntil(() => Rows<SendRequestItem>().Length == 0, 120));
 			Assert.Empty(PlayerInfo.Shared.requestFromMeDataList);
 
-			// A request received is accepted.
+			// A request received is accepted: the new friend joins the list.
 			Tab(friends, 2);
 			RequestItem bram = Assert.Single(Rows<RequestItem>());
 			Assert.Equal("Bram", bram.friendData.ID);
 			Assert.True(Tap(bram.gameObject, "tk2dEvent_Accept"));
 			Assert.True(Game.RunUntil(() => Rows<RequestItem>().Length == 0, 120));
 			Assert.Empty(PlayerInfo.Shared.requestDataList);
-
-			// The friend is deleted once the player confirms.
 			Tab(friends, 0);
-			ria = Assert.Single(Rows<FriendListItem>());
+			Assert.True(Game.RunUntil(() => Rows<FriendListItem>().Length == 2, 120));
+
+			// The friend is deleted once the player confirms, and stays deleted when the friends are opened again.
+			ria = Rows<FriendListItem>().Single(f => f.friendData.ID == "Ria");
 			Assert.True(Tap(ria.gameObject, "tk2dEvent_Delete"));
 			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
 			ConfirmMessage();
-			Assert.True(Game.RunUntil(() => Rows<FriendListItem>().Length == 0, 120));
-			Assert.Empty(PlayerInfo.Shared.friendList);
+			Assert.True(Game.RunUntil(() => Rows<FriendListItem>().Length == 1, 120));
+			CloseAll();
+			OpenFriends();
+			EngineHost.Run(30);
+			Assert.Equal(new[] { "Bram" }, Rows<FriendListItem>().Select(f => f.friendData.ID).ToArray());
+			Assert.Equal(new[] { "Bram" }, PlayerInfo.Shared.friendList.Select(f => f.ID).ToArray());
+			Assert.Empty(PlayerInfo.Shared.requestDataList);
+
+			// The new friend's visit shows that friend's village and hero.
+			Visit(Rows<FriendListItem>().Single(), "f_bram_1");
 		}
 		finally
 		{
+			server.Dispose();
 			CloseAll();
 			PlayerInfo.Shared.friendList.Clear();
 			RefreshPlayerInfo();
@@ -95,22 +107,27 @@ public class SocialTests
 		{
 			FriendUIManager friends = OpenFriends();
 			Assert.True(Game.RunUntil(() => Field<tk2dTextMesh>(Popup<InviteManager>(), "Mycode").text == "GUEST0001", 120));
-			FriendListItem ria = Assert.Single(Rows<FriendListItem>());
-			Assert.True(Tap(ria.gameObject, "tk2dEvent_ShowInfo"));
-			Assert.True(Game.RunUntil(() => Top == PopupType.FriendLobby, 120));
-			FriendLobbyUIManager village = Popup<FriendLobbyUIManager>();
-			Assert.Equal("Ria", Field<DynamicText>(village, "txtNickName").Text);
-			Assert.Equal("LV7", Field<tk2dTextMesh>(village, "txtLevel").text);
-
-			Assert.True(Tap(village.gameObject, "tk2dEvent_Party"));
-			Assert.True(Game.RunUntil(() => Top == PopupType.FriendParty, 120));
-			FriendPartyLayoutItem hero = Assert.Single(Rows<FriendPartyLayoutItem>());
-			Assert.Equal("f_ria_1", hero.UnitDefinition.key);
+			Visit(Assert.Single(Rows<FriendListItem>()), "f_ria_1");
 		}
 		finally
 		{
 			CloseAll();
 		}
+	}
+
+	/// <summary>Presses the friend's row for the friend's village (its name and level), then its party button for the friend's hero.</summary>
+	static void Visit(FriendListItem friend, string hero)
+	{
+		string name = friend.friendData.ID;
+		Assert.True(Tap(friend.gameObject, "tk2dEvent_ShowInfo"));
+		Assert.True(Game.RunUntil(() => Top == PopupType.FriendLobby, 120));
+		FriendLobbyUIManager village = Popup<FriendLobbyUIManager>();
+		Assert.Equal(name, Field<DynamicText>(village, "txtNickName").Text);
+		Assert.Equal("LV7", Field<tk2dTextMesh>(village, "txtLevel").text);
+
+		Assert.True(Tap(village.gameObject, "tk2dEvent_Party"));
+		Assert.True(Game.RunUntil(() => Top == PopupType.FriendParty, 120));
+		Assert.Equal(hero, Assert.Single(Rows<FriendPartyLayoutItem>()).UnitDefinition.key);
 	}
 
 	static FriendUIManager OpenFriends()
