@@ -49,7 +49,7 @@ public class ArenaTests
 	/// The game's actions go to a server of this job's own (the same data) until disposed: one that has
 	/// answered no fight yet, whatever fights the other tests had the shared server answer before.
 	/// </summary>
-	sealed class OwnServer : IDisposable
+	internal sealed class OwnServer : IDisposable
 	{
 		readonly GameServer _server;
 		readonly string _shared;
@@ -124,6 +124,40 @@ public class ArenaTests
 	}
 
 	[Fact]
+	public void PvP_items_are_taken_while_the_gold_lasts_and_one_past_it_is_refused()
+	{
+		long gold = PlayerInfo.Shared.Golds;
+		try
+		{
+			PlayerInfo.Shared.Golds = 1000;
+			PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+			// The arena's banner, a blank placeholder in the downloaded dungeon images, is shown.
+			Assert.True(entrance.transform.Find("pvpImage").GetComponent<Renderer>().enabled);
+			Assert.True(Press(entrance, "Btn_PvP"));
+			Assert.True(Game.RunUntil(() => Open<PvPMeta>() != null));
+			PvPMeta arena = Open<PvPMeta>();
+			EngineHost.Run(2);
+
+			// The extra blocks, 300 gold: taken, its price shown and the gold shown less it.
+			Assert.True(PressItem(arena, "item0"));
+			EngineHost.Run(1);
+			Assert.Equal(new[] { "PVP_ITEM_1_ADDBLOCK" }, PvPWorldManager.ItemKeys.ToArray());
+			Assert.Equal("300", Text(arena, "_itemValue"));
+			Assert.Equal("700", PlayerInfoBar.Shared.txtGold.text);
+
+			// The skill points, 800 more: past the gold, refused with the offer of the gold shop.
+			Assert.True(PressItem(arena, "item2"));
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOGOLD_NAME"), CoreServer.OpenMessageBox().TitleStr);
+			Assert.Equal(new[] { "PVP_ITEM_1_ADDBLOCK" }, PvPWorldManager.ItemKeys.ToArray());
+		}
+		finally
+		{
+			PlayerInfo.Shared.Golds = gold;
+			CloseAll();
+		}
+	}
+
+	[Fact]
 	public void Rankings_list_the_seasons_and_the_friends_ranks_the_server_sends()
 	{
 		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
@@ -171,6 +205,36 @@ public class ArenaTests
 		Transform lockLayer = hero.transform.Find("_sprLockLayer");
 		if (lockLayer != null && lockLayer.gameObject.activeInHierarchy) return lockLayer.GetComponent<tk2dUIItem>().SimulateClick();
 		return hero.GetComponent<tk2dUIItem>().SimulateClick();
+	}
+
+	[Fact]
+	public void Soul_a_new_players_first_visit_plays_its_two_scenes_once_each_recorded()
+	{
+		List<string> seen = StoryTests.Seen;
+		try
+		{
+			// A player who has not been to the soul region yet.
+			StoryTests.Seen = seen.FindAll(id => !id.StartsWith("SQ_SOUL_"));
+			Game.ToLobby();
+			CloseAll();
+			Assert.True(Press(LobbyUIManager.Shared, "tk2dEvent_Soul"));
+			foreach (string scene in new[] { "SQ_SOUL_0", "SQ_SOUL_1" })
+			{
+				Assert.True(Game.RunUntil(() => Open<CutsceneFlowController>() != null && Open<CutsceneFlowController>().name == scene, 300), scene + " not played");
+				Assert.True(Game.RunUntil(() => PlayerCutsceneData.Contains(scene), 600), scene + " not recorded");
+			}
+
+			// The next visit opens the floors with no scene.
+			SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
+			EngineHost.Run(60);
+			Assert.Null(Open<CutsceneFlowController>());
+			Assert.True(soul.gameObject.activeInHierarchy);
+		}
+		finally
+		{
+			StoryTests.Seen = seen;
+			CloseAll();
+		}
 	}
 
 	[Fact]
@@ -253,6 +317,8 @@ public class ArenaTests
 		TWLobbyUIManager lobby = Open<TWLobbyUIManager>();
 		Assert.Equal("Guest", lobby.transform.Find("_txtMyName").GetComponent<DynamicText>().Text);
 		Assert.True(lobby.transform.Find("_goEnteranceLayer").gameObject.activeSelf);
+		// Today's reward for a won match, from the daily reward sheet.
+		Assert.Equal("X 100", Text(lobby, "_txtRewardValue"));
 
 		// The practice room takes a room number only: typed letters are refused and cleared.
 		Assert.True(Press(lobby, "BtnPractice"));

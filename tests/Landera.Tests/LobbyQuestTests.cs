@@ -23,9 +23,11 @@ public class LobbyQuestTests
 	// ---- Period (daily and weekly) quests
 
 	[Fact]
-	public void Period_quests_open_from_the_lobby_icon_and_a_reached_goal_is_claimed_for_its_reward()
+	public void Period_quests_open_from_the_lobby_icon_and_a_reached_goal_is_claimed_for_its_reward_once()
 	{
 		Game.ToLobby();
+		// The claim on a server of its own: the shared one goes on offering the quest to the other tests.
+		ArenaTests.OwnServer server = new ArenaTests.OwnServer();
 		try
 		{
 			GameObject icon = PeriodIcon();
@@ -45,11 +47,19 @@ public class LobbyQuestTests
 			Assert.True(Game.RunUntil(() => Top == PopupType.SingleReward, 300));
 			Assert.Equal("10", Field<tk2dTextMesh>(Popup<SingleRewardPopup>(), "_lowerText").text);
 			Assert.Equal(60, PlayerInfo.Shared.Jewels);
+
+			// The claim's own refresh shows it claimed: the icon and the list offer it no more.
+			CloseAll();
+			Assert.False(icon.transform.Find("_hasRewardIcon").gameObject.activeSelf);
+			OpenPeriodQuests(0);
+			Assert.True(Field<GameObject>(Row("Bake bread"), "_completeLayer").activeSelf);
+			Assert.False(Field<GameObject>(Row("Bake bread"), "_getRewardLayer").activeSelf);
 		}
 		finally
 		{
+			server.Dispose();
 			CloseAll();
-			RefreshPlayerInfo();
+			RefreshQuests();
 		}
 	}
 
@@ -219,10 +229,12 @@ public class LobbyQuestTests
 	// ---- Draws (gacha) in the shop
 
 	[Fact]
-	public void Hero_draw_from_the_shop_is_paid_in_jewels_and_shows_each_drawn_hero()
+	public void Hero_draw_from_the_shop_is_paid_in_jewels_shows_each_drawn_hero_and_the_party_select_takes_them()
 	{
 		Game.ToLobby();
 		int heroes = PlayerInfo.Shared.ownUnits.Count;
+		PartyPreset party = null;
+		string[] before = null;
 		try
 		{
 			OpenShop();
@@ -252,9 +264,26 @@ public class LobbyQuestTests
 			}
 			EngineHost.Run(30);
 			Assert.Equal(PopupType.Shop, Top);
+
+			// The party select lists the drawn heroes: one pressed takes the place another hero left.
+			CloseAll();
+			Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Practice_Temp"));
+			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null && tk2dUIManager.Instance.InputEnabled, 300));
+			EngineHost.Run(5);
+			party = PartySelectUI.Shared._preset;
+			before = party.PartyIDList.ToArray();
+			Assert.True(Press(ManageTests.Tile(PartySelectUI.Shared, before[2]).gameObject, "BtnSelected"));
+			Assert.True(Press(ManageTests.Tile(PartySelectUI.Shared, "u_4").gameObject, "BtnSelected"));
+			Assert.Equal(new[] { before[0], before[1], "u_4" }, party.PartyIDList.ToArray());
 		}
 		finally
 		{
+			if (before != null)
+			{
+				party.PartyIDList.Clear();
+				party.PartyIDList.AddRange(before);
+				party.Apply();
+			}
 			CloseAll();
 			RefreshOwned();
 		}

@@ -220,7 +220,7 @@ public class ManageTests : ScreenTests
 		}
 	}
 
-	static PartySelectUIUnitInfo Tile(PartySelectUI party, string unitKey)
+	internal static PartySelectUIUnitInfo Tile(PartySelectUI party, string unitKey)
 	{
 		return Shown<PartySelectUIUnitInfo>(party).Single(i => i._unitDefinition != null && i._unitDefinition.key == unitKey);
 	}
@@ -319,6 +319,9 @@ public class ManageTests : ScreenTests
 
 		Assert.True(Game.RunUntil(() => ring.Def.IsAppraise, 300));
 		Assert.True(PlayerInfo.Shared.ownRings.Single(r => r.keyname == "r_1").IsAppraise);
+		// Appraised, its attack roll of 25 in 10 to 30 shows as good; it sells for its grade's 100 gold.
+		Assert.True(Game.RunUntil(() => Text(ring, "_mainOptionRank") == TextLocaleDefinition.GetCurrentLocaleText("TEXT_RING_OPTION_GOOD"), 60));
+		Assert.Equal("100", Text(ring, "_sellCost"));
 	}
 
 	[Fact]

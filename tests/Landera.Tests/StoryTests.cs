@@ -34,7 +34,7 @@ public class StoryTests
 	}
 
 	/// <summary>The cutscenes the player has seen, as the client keeps them (to put them back after a test).</summary>
-	static List<string> Seen
+	internal static List<string> Seen
 	{
 		get { return new List<string>((List<string>)typeof(PlayerCutsceneData).GetField("_IDs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)); }
 		set { PlayerCutsceneData.ParseRemote(new ArrayList(value)); }
@@ -450,9 +450,14 @@ public class StoryTests
 			Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
 			Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
 			Game.Tap(UnityEngine.Object.FindObjectOfType<ContinueUI>().BtnCancel);
+			long gold = PlayerInfo.Shared.Golds;
 			Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
 			BattleResultUIManager result = UnityEngine.Object.FindObjectOfType<BattleResultUIManager>();
 			Press(result, "BGClickEvent");
+			// The server's answer to the lost fight: nothing earned, the player's gold as it was.
+			Assert.Equal("Stage Failed", result.txtStageState.text);
+			Assert.Equal("0", result.txtEarnGoldValue.text);
+			Assert.Equal(gold, PlayerInfo.Shared.Golds);
 			Press(result, "tk2dEvent_GoToLobby");
 			Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
 			Assert.True(Game.RunUntil(() => Top == PopupType.GameoverHelpUI, 120), "on top: " + Top);
@@ -461,6 +466,7 @@ public class StoryTests
 			// What the party can still grow by: its knights' levels and grades, their weapons' upgrade.
 			Assert.Equal(new[] { GameoverHelpItem.GAMEOVER_HELP_LINK.UNIT_LEVELUP, GameoverHelpItem.GAMEOVER_HELP_LINK.UNIT_UPGRADE, GameoverHelpItem.GAMEOVER_HELP_LINK.WEAPON_UPGRADE },
 				rows.Select(r => Field<GameoverHelpItem.GAMEOVER_HELP_LINK>(r, "_linkType")));
+			Assert.Equal(new[] { "Level Up", "Upgrade", "Weapon Upgrade" }, rows.Select(r => Field<tk2dTextMesh>(r, "_name").text));
 			Assert.Equal(0, PlayerPrefs.GetInt("GAME_OVER_HELP", 0));
 
 			// The level-up row leads to the stage select, to fight for experience.
