@@ -9,7 +9,7 @@ using UnityEngine;
 /// <summary>
 /// The start: plays Unity's part. Starts the stand-in game server on 127.0.0.1, sends the game's
 /// server host names there, loads the first scene and runs the frames, printing the game's log.
-/// Usage: Host [--frames N] [--guest N] [--lobby 127.0.0.1:PORT] [--multi 127.0.0.1:PORT] [--press MESSAGE | --type TEXT | --await TEXT | --scene NAME]... [--stay SECONDS]
+/// Usage: Host [--frames N] [--guest N] [--not-today] [--lobby 127.0.0.1:PORT] [--multi 127.0.0.1:PORT] [--press MESSAGE | --type TEXT | --await TEXT | --scene NAME]... [--stay SECONDS]
 /// Host --server lobby|game [-option value ...] (ServerMode)
 /// </summary>
 public static class Program
@@ -17,6 +17,8 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		if (Array.IndexOf(args, "--server") >= 0) return ServerMode.Run(args);
+		_notToday = Array.IndexOf(args, "--not-today") >= 0;
+		args = Array.FindAll(args, a => a != "--not-today");
 		int frames = 3000;
 		List<string[]> steps = new List<string[]>();
 		double stay = 0;
@@ -68,7 +70,7 @@ public static class Program
 				}
 				PlayFrame();
 			}
-			Console.WriteLine("[host] {0} {1}", step[0] == "--press" ? "pressed" : step[0] == "--type" ? "typed" : step[0] == "--scene" ? "in scene" : "saw", step[1]);
+			Console.WriteLine("[host] {0} {1}{2}", step[0] == "--press" ? "pressed" : step[0] == "--type" ? "typed" : step[0] == "--scene" ? "in scene" : "saw", step[1], step[0] == "--press" ? _toggled : "");
 			PlayFrame();
 		}
 		for (DateTime end = DateTime.UtcNow.AddSeconds(stay); DateTime.UtcNow < end; )
@@ -90,6 +92,8 @@ public static class Program
 			&& fight.CurrentState != BattleController.State.PAUSE;
 	}
 
+	static string _toggled = "";
+
 	static bool Press(string message)
 	{
 		List<tk2dUIItem> items = new List<tk2dUIItem>();
@@ -103,8 +107,15 @@ public static class Program
 			if (item.gameObject.name == message)
 				items.Add(item);
 		foreach (tk2dUIItem item in items)
+		{
 			if (item.gameObject.activeInHierarchy && item.SimulateClick())
+			{
+				// A switch pressed says how it now stands, as the player sees it.
+				tk2dUIToggleButton toggle = item.GetComponent<tk2dUIToggleButton>();
+				_toggled = toggle == null ? "" : toggle.IsOn ? " (on)" : " (off)";
 				return true;
+			}
+		}
 		// A button the game's own touch handling takes (the message box's): the one of that name.
 		foreach (ButtonBaseController button in UnityEngine.Object.FindObjectsOfType<ButtonBaseController>())
 			if (button.gameObject.name == message && button.gameObject.activeInHierarchy && button.IsActive && Tap(button))
@@ -112,26 +123,29 @@ public static class Program
 		return false;
 	}
 
-	/// <summary>
-	/// Taps the button as the game takes a tap: the mouse pressed and let go over its collider, a frame each, the
-	/// camera's touch helper telling the button. True when the button took it as a click.
-	/// </summary>
+	/// <summary>Taps the button the game's own touch handling takes: true when the button took it as a click.</summary>
 	static bool Tap(ButtonBaseController button)
+	{
+		bool clicked = false;
+		ButtonBaseDelegate seen = b => clicked = true;
+		button.OnClick += seen;
+		Tap((Component)button);
+		button.OnClick -= seen;
+		return clicked;
+	}
+
+	/// <summary>Taps a button as a finger would: the mouse pressed and let go over its collider, a frame each.</summary>
+	public static void Tap(Component button)
 	{
 		BoxCollider box = button.GetComponent<BoxCollider>();
 		Camera camera = Camera.main;
 		Vector3 local = button.transform.position + Vector3.Scale(box.center, button.transform.lossyScale) - camera.transform.position;
 		float halfHeight = camera.orthographicSize, halfWidth = halfHeight * camera.aspect;
 		Vector2 screen = new Vector2((local.x / halfWidth + 1f) * 0.5f * Screen.width, (local.y / halfHeight + 1f) * 0.5f * Screen.height);
-		bool clicked = false;
-		ButtonBaseDelegate seen = b => clicked = true;
-		button.OnClick += seen;
 		EngineHost.Mouse(screen, true);
 		EngineHost.Frame();
 		EngineHost.Mouse(screen, false);
 		EngineHost.Frame();
-		button.OnClick -= seen;
-		return clicked;
 	}
 
 	/// <summary>
@@ -181,6 +195,7 @@ public static class Program
 	}
 
 	static readonly HashSet<Popup> _closedOffers = new HashSet<Popup>();
+	static bool _notToday;
 	static bool _promotionClosed;
 
 	/// <summary>
@@ -214,14 +229,16 @@ public static class Program
 	}
 
 	/// <summary>
-	/// The notices shown at login: the player presses the image notice's OK item and closes the text
-	/// notice with the phone's back button.
+	/// The notices shown at login: the player presses the image notice's OK item (with --not-today, after
+	/// ticking its "not today" box) and closes the text notice with the phone's back button.
 	/// </summary>
 	public static void CloseNotices()
 	{
 		ImageNoticeBox image = UnityEngine.Object.FindObjectOfType<ImageNoticeBox>();
 		if (image != null)
 		{
+			if (_notToday && image.checkBox.gameObject.activeInHierarchy && !image.checkBox.IsOn && image.checkBox.uiItem.SimulateClick())
+				Console.WriteLine("[host] pressed {0}.checkBox", image.GetType().Name);
 			foreach (tk2dUIItem item in image.GetComponentsInChildren<tk2dUIItem>())
 			{
 				if (item.SendMessageOnClickMethodName == "tk2dEvent_Ok" && item.SimulateClick())

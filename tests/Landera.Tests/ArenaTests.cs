@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>
 /// PvP arena, rankings, three-waves and soul, reached from the lobby by pressing its buttons and the
@@ -14,44 +15,11 @@ public class ArenaTests
 
 	public ArenaTests(Game game) { _game = game; }
 
-	/// <summary>The popup of that type now open, or null.</summary>
-	internal static T Open<T>() where T : Component
-	{
-		foreach (T popup in UnityEngine.Object.FindObjectsOfType<T>())
-			if (popup.gameObject.activeInHierarchy) return popup;
-		return null;
-	}
-
-	/// <summary>The player presses the item under the view that sends this message; false when none is shown.</summary>
-	internal static bool Press(Component view, string message)
-	{
-		foreach (tk2dUIItem item in view.GetComponentsInChildren<tk2dUIItem>())
-			if (item.SendMessageOnClickMethodName == message && item.gameObject.activeInHierarchy) return item.SimulateClick();
-		return false;
-	}
-
 	/// <summary>The player presses the named item under the view.</summary>
 	internal static bool PressItem(Component view, string path)
 	{
 		Transform t = view.transform.Find(path);
 		return t != null && t.GetComponent<tk2dUIItem>().SimulateClick();
-	}
-
-	internal static void CloseAll()
-	{
-		PopupUIManager.Shared.AllExitPopup();
-		EngineHost.Run(10);
-	}
-
-	/// <summary>In the lobby, the player presses the lobby button that sends this event; the frames run until the popup opens.</summary>
-	internal static T FromLobby<T>(string lobbyEvent) where T : Component
-	{
-		Game.ToLobby();
-		CloseAll();
-		Assert.True(Press(LobbyUIManager.Shared, lobbyEvent), lobbyEvent + " not pressed");
-		Assert.True(Game.RunUntil(() => Open<T>() != null), typeof(T).Name + " not opened");
-		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled));
-		return Open<T>();
 	}
 
 	/// <summary>The player fights: taps each skill block as it stops on the bar, until the condition holds.</summary>
@@ -63,7 +31,7 @@ public class ArenaTests
 			foreach (ActionBlock block in UnityEngine.Object.FindObjectsOfType<ActionBlock>())
 				if (block.CurrentBlockType == ActionBlockType.HERO_SKILL && block.CurrentMoveState == ActionBlock.MoveState.STOPPED && block.gameObject.activeInHierarchy)
 				{
-					Game.Tap(block);
+					Program.Tap(block);
 					break;
 				}
 			return done();
@@ -77,23 +45,18 @@ public class ArenaTests
 		Assert.True(Game.RunUntil(() => PvPEnemyData.List.Count == 2 && arena.transform.Find("enemy1").gameObject.activeSelf));
 	}
 
-	static string Text(Component view, string path)
-	{
-		return view.transform.Find(path).GetComponent<tk2dTextMesh>().text;
-	}
-
 	/// <summary>
 	/// The game's actions go to a server of this job's own (the same data) until disposed: one that has
 	/// answered no fight yet, whatever fights the other tests had the shared server answer before.
 	/// </summary>
-	sealed class OwnServer : IDisposable
+	internal sealed class OwnServer : IDisposable
 	{
 		readonly GameServer _server;
 		readonly string _shared;
 
 		public OwnServer()
 		{
-			int port = MultiTests.FreePort();
+			int port = FreePort();
 			_server = new GameServer(port, System.IO.Path.Combine(AppContext.BaseDirectory, "data"));
 			_server.Start();
 			_shared = EngineHost.HostMap["game.example"];
@@ -161,6 +124,40 @@ public class ArenaTests
 	}
 
 	[Fact]
+	public void PvP_items_are_taken_while_the_gold_lasts_and_one_past_it_is_refused()
+	{
+		long gold = PlayerInfo.Shared.Golds;
+		try
+		{
+			PlayerInfo.Shared.Golds = 1000;
+			PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+			// The arena's banner, a blank placeholder in the downloaded dungeon images, is shown.
+			Assert.True(entrance.transform.Find("pvpImage").GetComponent<Renderer>().enabled);
+			Assert.True(Press(entrance, "Btn_PvP"));
+			Assert.True(Game.RunUntil(() => Open<PvPMeta>() != null));
+			PvPMeta arena = Open<PvPMeta>();
+			EngineHost.Run(2);
+
+			// The extra blocks, 300 gold: taken, its price shown and the gold shown less it.
+			Assert.True(PressItem(arena, "item0"));
+			EngineHost.Run(1);
+			Assert.Equal(new[] { "PVP_ITEM_1_ADDBLOCK" }, PvPWorldManager.ItemKeys.ToArray());
+			Assert.Equal("300", Text(arena, "_itemValue"));
+			Assert.Equal("700", PlayerInfoBar.Shared.txtGold.text);
+
+			// The skill points, 800 more: past the gold, refused with the offer of the gold shop.
+			Assert.True(PressItem(arena, "item2"));
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOGOLD_NAME"), CoreServer.OpenMessageBox().TitleStr);
+			Assert.Equal(new[] { "PVP_ITEM_1_ADDBLOCK" }, PvPWorldManager.ItemKeys.ToArray());
+		}
+		finally
+		{
+			PlayerInfo.Shared.Golds = gold;
+			CloseAll();
+		}
+	}
+
+	[Fact]
 	public void Rankings_list_the_seasons_and_the_friends_ranks_the_server_sends()
 	{
 		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
@@ -211,6 +208,36 @@ public class ArenaTests
 	}
 
 	[Fact]
+	public void Soul_a_new_players_first_visit_plays_its_two_scenes_once_each_recorded()
+	{
+		List<string> seen = StoryTests.Seen;
+		try
+		{
+			// A player who has not been to the soul region yet.
+			StoryTests.Seen = seen.FindAll(id => !id.StartsWith("SQ_SOUL_"));
+			Game.ToLobby();
+			CloseAll();
+			Assert.True(Press(LobbyUIManager.Shared, "tk2dEvent_Soul"));
+			foreach (string scene in new[] { "SQ_SOUL_0", "SQ_SOUL_1" })
+			{
+				Assert.True(Game.RunUntil(() => Open<CutsceneFlowController>() != null && Open<CutsceneFlowController>().name == scene, 300), scene + " not played");
+				Assert.True(Game.RunUntil(() => PlayerCutsceneData.Contains(scene), 600), scene + " not recorded");
+			}
+
+			// The next visit opens the floors with no scene.
+			SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
+			EngineHost.Run(60);
+			Assert.Null(Open<CutsceneFlowController>());
+			Assert.True(soul.gameObject.activeInHierarchy);
+		}
+		finally
+		{
+			StoryTests.Seen = seen;
+			CloseAll();
+		}
+	}
+
+	[Fact]
 	public void Soul_a_used_heros_lock_catches_the_tap_until_its_reset_frees_it()
 	{
 		SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
@@ -247,7 +274,7 @@ public class ArenaTests
 		Assert.True(floors[1].GetComponent<tk2dUIItem>().SimulateClick());
 		Assert.Equal("STAGE_SUBSCENARIO_SOUL_REGION_2", SoulSelectUI.stageID);
 		// A cleared floor offers its reset in place of the start.
-		Assert.False(Press(soul, "BtnPlay"));
+		Assert.False(TryPress(soul, "BtnPlay"));
 		Assert.True(Press(soul, "OnReset"));
 		Assert.True(Game.RunUntil(() => Open<SoulReset>() != null));
 		Assert.Equal("50", Text(Open<SoulReset>(), "txtPriceValue"));
@@ -290,6 +317,8 @@ public class ArenaTests
 		TWLobbyUIManager lobby = Open<TWLobbyUIManager>();
 		Assert.Equal("Guest", lobby.transform.Find("_txtMyName").GetComponent<DynamicText>().Text);
 		Assert.True(lobby.transform.Find("_goEnteranceLayer").gameObject.activeSelf);
+		// Today's reward for a won match, from the daily reward sheet.
+		Assert.Equal("X 100", Text(lobby, "_txtRewardValue"));
 
 		// The practice room takes a room number only: typed letters are refused and cleared.
 		Assert.True(Press(lobby, "BtnPractice"));
@@ -318,14 +347,14 @@ public class ArenaTests
 		TWGuardianSelectSister[] listed = guardians.GetComponentsInChildren<TWGuardianSelectSister>();
 		Assert.Equal(new[] { "SIS_SPRING", "SIS_SUMMER", "SIS_DOG" }, Array.ConvertAll(listed, g => g._sisterDef.Id));
 		// The guardian already chosen offers no confirm.
-		Assert.False(Press(guardians, "BtnConfirm"));
+		Assert.False(TryPress(guardians, "BtnConfirm"));
 		try
 		{
 			Assert.True(listed[2].GetComponent<tk2dUIItem>().SimulateClick());
 			Assert.True(Press(guardians, "BtnConfirm"));
 			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.SelectedSister == "SIS_DOG"));
 			Assert.Equal("ps_3", PlayerInfo.Shared._PvPWavesPresetManager.SisterID);
-			Assert.False(Press(guardians, "BtnConfirm"));
+			Assert.False(TryPress(guardians, "BtnConfirm"));
 		}
 		finally
 		{

@@ -4,48 +4,18 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>
 /// The parts every screen rests on, used as a player uses them from the lobby: typing on the
 /// on-screen keyboard, tapping a message box, the lobby street, answers that name what was picked.
 /// </summary>
 [Collection("game")]
-public class CommonPartsTests : IDisposable
+public class CommonPartsTests : ScreenTests
 {
 	readonly Game _game;
 
 	public CommonPartsTests(Game game) { _game = game; }
-
-	public void Dispose()
-	{
-		if (PopupUIManager.Shared == null) return;
-		PopupUIManager.Shared.AllExitPopup();
-		Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
-	}
-
-	static PopupType Top { get { return PopupUIManager.Shared.GetTopActivePopupType(); } }
-
-	static void AtLobby()
-	{
-		Game.ToLobby();
-		PopupUIManager.Shared.AllExitPopup();
-		Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && !LobbyUIManager.Shared.IsMove && tk2dUIManager.Instance.InputEnabled, 300));
-	}
-
-	/// <summary>Presses the first active item under the object whose click sends the method.</summary>
-	static void Press(Component owner, string method)
-	{
-		foreach (tk2dUIItem item in owner.GetComponentsInChildren<tk2dUIItem>())
-			if (item.SendMessageOnClickMethodName == method && item.SimulateClick()) return;
-		Assert.Fail("no item of " + owner.name + " sends " + method);
-	}
-
-	static T Opened<T>(PopupType type) where T : Component
-	{
-		Assert.True(Game.RunUntil(() => Top == type, 300), type + " is not on top but " + Top);
-		EngineHost.Run(5);
-		return PopupUIManager.Shared.PopupPool[type].GetComponent<T>();
-	}
 
 	[Fact]
 	public void Coupon_code_is_typed_on_the_keyboard_and_the_message_box_ok_is_tapped()
@@ -73,12 +43,12 @@ public class CommonPartsTests : IDisposable
 			SimpleMessageBoxPopup box = PopupUIManager.Shared.PopupPool[PopupType.CommonMessage].GetComponent<SimpleMessageBoxPopup>();
 			Assert.Equal("Coupon used", box.TitleStr);
 			Assert.DoesNotContain(TextLocaleDefinition.NO_DATA_TEXT, box.GetComponentsInChildren<tk2dTextMesh>().Select(t => t.text));
-			Game.Tap(box.BtnSingleOk);
+			Program.Tap(box.BtnSingleOk);
 			Assert.True(Game.RunUntil(() => Top != PopupType.CommonMessage, 60));
 		}
 		finally
 		{
-			LobbyTests.CloseAll();
+			CloseAll();
 			LobbyTests.RefreshPlayerInfo();
 		}
 	}
@@ -138,20 +108,51 @@ public class CommonPartsTests : IDisposable
 		// This process's boot has filled the app's data folder; the host starts as a new process. The kept
 		// bundle map is not the one the patch list names any more (another CRC-32): that one file is fetched again.
 		File.WriteAllText(Path.Combine(UDownload.TemporaryCachePath, "CDN_Resources", "BundleMap.txt"), "an older map");
-		ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" --frames 3000")
+		string output = StartHost("--frames 3000", null);
+		Assert.Contains("sha1.json 200", output);
+		Assert.DoesNotContain(".data 200", output);
+		Assert.Contains("CDN_Resources/BundleMap.txt 200", output);
+		Assert.DoesNotContain("CDN_Resources/SKIN_unit.txt 200", output);
+	}
+
+	[Fact]
+	public void The_settings_and_the_image_notices_not_today_are_kept_at_the_next_start()
+	{
+		// A device of its own, started twice: the first start ticks the image notice's "not today" and turns
+		// on the detail tab's first switch (power saving); the second shows only the text notice and the switch on.
+		string home = Path.Combine(Path.GetTempPath(), "landera-prefs-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(home);
+		try
+		{
+			string first = StartHost("--not-today --press OpenSetting --press BtnDetailSettingTap --press BtnItem", home);
+			Assert.Contains("[host] pressed ImageNoticeBox.checkBox", first);
+			Assert.Contains("[host] pressed BtnItem (on)", first);
+			string second = StartHost("--press OpenSetting --press BtnDetailSettingTap --press BtnItem", home);
+			Assert.Contains("[host] pressed the back button on SimpleMessageScrollBoxPopup", second);
+			Assert.DoesNotContain("ImageNoticeBox", second);
+			Assert.Contains("[host] pressed BtnItem (off)", second);
+		}
+		finally
+		{
+			Directory.Delete(home, true);
+		}
+	}
+
+	/// <summary>The host started as a new process (with its data under another home folder, as on another device, when one is named); what it printed, once it reached the lobby and ended.</summary>
+	static string StartHost(string args, string home)
+	{
+		ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\" " + args)
 		{
 			WorkingDirectory = AppContext.BaseDirectory, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
 		};
+		if (home != null) start.Environment["XDG_DATA_HOME"] = home;
 		using (Process host = Process.Start(start))
 		{
 			System.Threading.Tasks.Task<string> errors = host.StandardError.ReadToEndAsync();
 			string output = host.StandardOutput.ReadToEnd();
 			Assert.True(host.WaitForExit(120000));
 			Assert.True(host.ExitCode == 0, output + errors.Result);
-			Assert.Contains("sha1.json 200", output);
-			Assert.DoesNotContain(".data 200", output);
-			Assert.Contains("CDN_Resources/BundleMap.txt 200", output);
-			Assert.DoesNotContain("CDN_Resources/SKIN_unit.txt 200", output);
+			return output;
 		}
 	}
 
@@ -169,6 +170,8 @@ public class CommonPartsTests : IDisposable
 	public void Crash_reports_reach_the_stand_in_server()
 	{
 		Assert.Contains("POST /v2/log INFO LogNCrash Init", _game.BootLog);
+		// The chat's connection error holds a newline: valid JSON, the server prints its body (newline as a space).
+		Assert.Contains("POST /v2/log INFO Chatting Connection Error ConnectionFailed", _game.BootLog);
 	}
 
 	[Fact]
@@ -177,6 +180,8 @@ public class CommonPartsTests : IDisposable
 		AtLobby();
 		Assert.DoesNotContain(TextLocaleDefinition.NO_DATA_TEXT, UnityEngine.Object.FindObjectsOfType<tk2dTextMesh>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.text));
 		Assert.DoesNotContain(TextLocaleDefinition.NO_DATA_TEXT, UnityEngine.Object.FindObjectsOfType<DynamicText>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.Text));
+		// No exp buff runs: its time is hidden with its timer.
+		Assert.False(PlayerInfoBar.Shared.explefttime.gameObject.activeInHierarchy, PlayerInfoBar.Shared.explefttime.text);
 	}
 
 	[Theory]

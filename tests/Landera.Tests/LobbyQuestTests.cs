@@ -1,10 +1,10 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static Game;
 using static LobbyTests;
 
 /// <summary>
@@ -23,9 +23,11 @@ public class LobbyQuestTests
 	// ---- Period (daily and weekly) quests
 
 	[Fact]
-	public void Period_quests_open_from_the_lobby_icon_and_a_reached_goal_is_claimed_for_its_reward()
+	public void Period_quests_open_from_the_lobby_icon_and_a_reached_goal_is_claimed_for_its_reward_once()
 	{
 		Game.ToLobby();
+		// The claim on a server of its own: the shared one goes on offering the quest to the other tests.
+		ArenaTests.OwnServer server = new ArenaTests.OwnServer();
 		try
 		{
 			GameObject icon = PeriodIcon();
@@ -45,11 +47,19 @@ public class LobbyQuestTests
 			Assert.True(Game.RunUntil(() => Top == PopupType.SingleReward, 300));
 			Assert.Equal("10", Field<tk2dTextMesh>(Popup<SingleRewardPopup>(), "_lowerText").text);
 			Assert.Equal(60, PlayerInfo.Shared.Jewels);
+
+			// The claim's own refresh shows it claimed: the icon and the list offer it no more.
+			CloseAll();
+			Assert.False(icon.transform.Find("_hasRewardIcon").gameObject.activeSelf);
+			OpenPeriodQuests(0);
+			Assert.True(Field<GameObject>(Row("Bake bread"), "_completeLayer").activeSelf);
+			Assert.False(Field<GameObject>(Row("Bake bread"), "_getRewardLayer").activeSelf);
 		}
 		finally
 		{
+			server.Dispose();
 			CloseAll();
-			RefreshPlayerInfo();
+			RefreshQuests();
 		}
 	}
 
@@ -219,10 +229,12 @@ public class LobbyQuestTests
 	// ---- Draws (gacha) in the shop
 
 	[Fact]
-	public void Hero_draw_from_the_shop_is_paid_in_jewels_and_shows_each_drawn_hero()
+	public void Hero_draw_from_the_shop_is_paid_in_jewels_shows_each_drawn_hero_and_the_party_select_takes_them()
 	{
 		Game.ToLobby();
 		int heroes = PlayerInfo.Shared.ownUnits.Count;
+		PartyPreset party = null;
+		string[] before = null;
 		try
 		{
 			OpenShop();
@@ -252,9 +264,26 @@ public class LobbyQuestTests
 			}
 			EngineHost.Run(30);
 			Assert.Equal(PopupType.Shop, Top);
+
+			// The party select lists the drawn heroes: one pressed takes the place another hero left.
+			CloseAll();
+			Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Practice_Temp"));
+			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null && tk2dUIManager.Instance.InputEnabled, 300));
+			EngineHost.Run(5);
+			party = PartySelectUI.Shared._preset;
+			before = party.PartyIDList.ToArray();
+			Assert.True(Press(ManageTests.Tile(PartySelectUI.Shared, before[2]).gameObject, "BtnSelected"));
+			Assert.True(Press(ManageTests.Tile(PartySelectUI.Shared, "u_4").gameObject, "BtnSelected"));
+			Assert.Equal(new[] { before[0], before[1], "u_4" }, party.PartyIDList.ToArray());
 		}
 		finally
 		{
+			if (before != null)
+			{
+				party.PartyIDList.Clear();
+				party.PartyIDList.AddRange(before);
+				party.Apply();
+			}
 			CloseAll();
 			RefreshOwned();
 		}
@@ -342,13 +371,6 @@ public class LobbyQuestTests
 			CloseAll();
 			RefreshPlayerInfo();
 		}
-	}
-
-	static void OpenShop()
-	{
-		Lobby("tk2dEvent_Shop");
-		Assert.True(Game.RunUntil(() => Top == PopupType.Shop, 300));
-		EngineHost.Run(5);
 	}
 
 	internal static GachaShopItem DrawTile(string id)
@@ -440,16 +462,5 @@ public class LobbyQuestTests
 		AttendanceGrid[] cells = calendar.GetComponentsInChildren<AttendanceGrid>().Where(c => c.transform.parent == Field<Transform>(calendar, "_gridRoot")).ToArray();
 		Assert.Equal(new[] { "500", "5", "10", "1000", "50", "20", "" }, cells.Select(c => Field<tk2dTextMesh>(c, "_rewardValue").text).ToArray());
 		Assert.Equal(Enumerable.Range(1, 7).Select(d => d < day).ToArray(), cells.Select(c => Field<GameObject>(c, "_checkedLayer").activeSelf).ToArray());
-	}
-
-	/// <summary>The stand-in server's answer of an action, from its data files, for a test's own server.</summary>
-	static Hashtable StandIn(string action)
-	{
-		foreach (string dir in new[] { "actions", "defs" })
-		{
-			string file = Path.Combine(AppContext.BaseDirectory, "data", dir, action + ".json");
-			if (File.Exists(file)) return (Hashtable)Procurios.Public.JSON.JsonDecode(File.ReadAllText(file));
-		}
-		return null;
 	}
 }

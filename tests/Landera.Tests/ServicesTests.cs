@@ -1,9 +1,9 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game;
 using static LobbyTests;
 
 /// <summary>
@@ -17,8 +17,6 @@ public class ServicesTests
 
 	public ServicesTests(Game game) { _game = game; }
 
-	static GameObject Bar { get { return PlayerInfoBar.Shared.gameObject; } }
-
 	// ---- Notices
 
 	[Fact]
@@ -31,6 +29,8 @@ public class ServicesTests
 		int image = log.IndexOf("[host] pressed ImageNoticeBox.tk2dEvent_Ok");
 		int lobby = log.IndexOf("[host] scene loaded: UI_Home");
 		Assert.True(text >= 0 && image > text && lobby > image, log);
+		// The image notice's picture came (a blank placeholder) before the player closed it.
+		Assert.InRange(log.IndexOf("GET /notice/event.png 200"), 0, image);
 		Assert.False(RemoteDataLoader.Shared.HasNotice);
 	}
 
@@ -259,8 +259,8 @@ public class ServicesTests
 			Assert.Equal(1500, PlayerInfo.Shared.Golds);
 			Assert.Equal(new[] { "MAIL_LOOTCRATE" }, LocalDatabase.Shared.GetDefinitions<MailData>().Select(m => m.ID).ToArray());
 
-			// Only the loot crate is left, which is received one by one: receiving all sends nothing.
-			PopupUIManager.Shared.ExitPopup();
+			// The reward closes; only the loot crate is left, which is received one by one: receiving all sends nothing.
+			Assert.True(Press(Popup<MultiRewardPopup>().gameObject, "Exit"));
 			Assert.Equal(PopupType.MailUI, Top);
 			Assert.True(Press(mail.gameObject, "OnAcceptAll"));
 			EngineHost.Run(60);
@@ -290,7 +290,7 @@ public class ServicesTests
 			Assert.Equal(new[] { "Stage exp +5%" }, BenefitRows(vip));
 			Assert.Equal("10", Field<VIPRewardItem[]>(vip, "rewardItems")[0].txtDesc.text);
 			// Level 1 is not reached: its reward is locked.
-			Assert.False(Press(vip.gameObject, "tk2dEvent_GetReward"));
+			Assert.False(TryPress(vip.gameObject, "tk2dEvent_GetReward"));
 
 			Assert.True(Press(vip.gameObject, "tk2dEvent_NextLevel"));
 			Assert.Equal("VIP 2 benefits", Field<tk2dTextMesh>(vip, "txtBenefit").text);
@@ -420,17 +420,6 @@ public class ServicesTests
 		return Field<AttendanceItem[]>(Popup<AttendanceUI>(), "_items");
 	}
 
-	/// <summary>The stand-in server's answer of an action, from its data files, for a test's own server.</summary>
-	static Hashtable StandIn(string action)
-	{
-		foreach (string dir in new[] { "actions", "defs" })
-		{
-			string file = Path.Combine(AppContext.BaseDirectory, "data", dir, action + ".json");
-			if (File.Exists(file)) return (Hashtable)Procurios.Public.JSON.JsonDecode(File.ReadAllText(file));
-		}
-		return null;
-	}
-
 	// ---- Level-up
 
 	[Fact]
@@ -555,7 +544,7 @@ public class ServicesTests
 				Assert.Equal(PopupType.MailUI, Top);
 				Assert.True(Press(BuffMail("MAIL_BUFF_2").gameObject, "OnClick"));
 				Assert.Equal("A boost is running", MessageTitle());
-				Game.Tap(CoreServer.OpenMessageBox().BtnCancel);
+				Program.Tap(CoreServer.OpenMessageBox().BtnCancel);
 				Assert.Equal(PopupType.MailUI, Top);
 				Assert.NotNull(BuffMail("MAIL_BUFF_2"));
 				Assert.Equal(3, PlayerInfo.Shared.BuffCount);
@@ -593,16 +582,5 @@ public class ServicesTests
 		{
 			CloseAll();
 		}
-	}
-
-	// ---- helpers
-
-	/// <summary>The title of the message box on top.</summary>
-	static string MessageTitle()
-	{
-		SimpleMessageBoxPopup box = UnityEngine.Object.FindObjectsOfType<SimpleMessageBoxPopup>().LastOrDefault(p => p.gameObject.activeInHierarchy);
-		Assert.NotNull(box);
-		tk2dTextMesh title = Field<tk2dTextMesh>(box, "_txtTitle");
-		return title.gameObject.activeSelf ? title.text : Field<DynamicText>(box, "_dTxtTitle").Text;
 	}
 }

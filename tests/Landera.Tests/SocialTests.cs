@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game;
 using static LobbyTests;
 
 /// <summary>
@@ -19,9 +20,11 @@ public class SocialTests
 	// ---- Friends
 
 	[Fact]
-	public void Friends_send_a_heart_search_a_typed_name_request_accept_and_delete()
+	public void Friends_send_a_heart_search_a_typed_name_request_accept_delete_and_visit_the_new_friend()
 	{
 		Game.ToLobby();
+		// On a server of its own: the shared one keeps the friends as they were for the other tests.
+		ArenaTests.OwnServer server = new ArenaTests.OwnServer();
 		try
 		{
 			FriendUIManager friends = OpenFriends();
@@ -44,12 +47,12 @@ public class SocialTests
 			// Search: an empty name is refused by the game; a typed one is found and asked.
 			Tab(friends, 1);
 			SendRequestListManager requests = Field<SendRequestListManager>(friends, "sendRequestManager");
-			Type(requests, "");
+			TypeIn(requests, "");
 			Assert.True(Tap(requests.gameObject, "tk2dEvent_Search"));
 			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
 			Assert.Equal("Friend search", CoreServer.OpenMessageBox().TitleStr);
 			ConfirmMessage();
-			Type(requests, "Kay");
+			TypeIn(requests, "Kay");
 			Assert.True(Tap(requests.gameObject, "tk2dEvent_Search"));
 			RecommendItem kay = null;
 			Assert.True(Game.RunUntil(() => (kay = Rows<RecommendItem>().SingleOrDefault()) != null, 120));
@@ -62,25 +65,35 @@ public class SocialTests
 			Assert.True(Game.RunUntil(() => Rows<SendRequestItem>().Length == 0, 120));
 			Assert.Empty(PlayerInfo.Shared.requestFromMeDataList);
 
-			// A request received is accepted.
+			// A request received is accepted: the new friend joins the list.
 			Tab(friends, 2);
 			RequestItem bram = Assert.Single(Rows<RequestItem>());
 			Assert.Equal("Bram", bram.friendData.ID);
 			Assert.True(Tap(bram.gameObject, "tk2dEvent_Accept"));
 			Assert.True(Game.RunUntil(() => Rows<RequestItem>().Length == 0, 120));
 			Assert.Empty(PlayerInfo.Shared.requestDataList);
-
-			// The friend is deleted once the player confirms.
 			Tab(friends, 0);
-			ria = Assert.Single(Rows<FriendListItem>());
+			Assert.True(Game.RunUntil(() => Rows<FriendListItem>().Length == 2, 120));
+
+			// The friend is deleted once the player confirms, and stays deleted when the friends are opened again.
+			ria = Rows<FriendListItem>().Single(f => f.friendData.ID == "Ria");
 			Assert.True(Tap(ria.gameObject, "tk2dEvent_Delete"));
 			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
 			ConfirmMessage();
-			Assert.True(Game.RunUntil(() => Rows<FriendListItem>().Length == 0, 120));
-			Assert.Empty(PlayerInfo.Shared.friendList);
+			Assert.True(Game.RunUntil(() => Rows<FriendListItem>().Length == 1, 120));
+			CloseAll();
+			OpenFriends();
+			EngineHost.Run(30);
+			Assert.Equal(new[] { "Bram" }, Rows<FriendListItem>().Select(f => f.friendData.ID).ToArray());
+			Assert.Equal(new[] { "Bram" }, PlayerInfo.Shared.friendList.Select(f => f.ID).ToArray());
+			Assert.Empty(PlayerInfo.Shared.requestDataList);
+
+			// The new friend's visit shows that friend's village and hero.
+			Visit(Rows<FriendListItem>().Single(), "f_bram_1");
 		}
 		finally
 		{
+			server.Dispose();
 			CloseAll();
 			PlayerInfo.Shared.friendList.Clear();
 			RefreshPlayerInfo();
@@ -95,22 +108,27 @@ public class SocialTests
 		{
 			FriendUIManager friends = OpenFriends();
 			Assert.True(Game.RunUntil(() => Field<tk2dTextMesh>(Popup<InviteManager>(), "Mycode").text == "GUEST0001", 120));
-			FriendListItem ria = Assert.Single(Rows<FriendListItem>());
-			Assert.True(Tap(ria.gameObject, "tk2dEvent_ShowInfo"));
-			Assert.True(Game.RunUntil(() => Top == PopupType.FriendLobby, 120));
-			FriendLobbyUIManager village = Popup<FriendLobbyUIManager>();
-			Assert.Equal("Ria", Field<DynamicText>(village, "txtNickName").Text);
-			Assert.Equal("LV7", Field<tk2dTextMesh>(village, "txtLevel").text);
-
-			Assert.True(Tap(village.gameObject, "tk2dEvent_Party"));
-			Assert.True(Game.RunUntil(() => Top == PopupType.FriendParty, 120));
-			FriendPartyLayoutItem hero = Assert.Single(Rows<FriendPartyLayoutItem>());
-			Assert.Equal("f_ria_1", hero.UnitDefinition.key);
+			Visit(Assert.Single(Rows<FriendListItem>()), "f_ria_1");
 		}
 		finally
 		{
 			CloseAll();
 		}
+	}
+
+	/// <summary>Presses the friend's row for the friend's village (its name and level), then its party button for the friend's hero.</summary>
+	static void Visit(FriendListItem friend, string hero)
+	{
+		string name = friend.friendData.ID;
+		Assert.True(Tap(friend.gameObject, "tk2dEvent_ShowInfo"));
+		Assert.True(Game.RunUntil(() => Top == PopupType.FriendLobby, 120));
+		FriendLobbyUIManager village = Popup<FriendLobbyUIManager>();
+		Assert.Equal(name, Field<DynamicText>(village, "txtNickName").Text);
+		Assert.Equal("LV7", Field<tk2dTextMesh>(village, "txtLevel").text);
+
+		Assert.True(Tap(village.gameObject, "tk2dEvent_Party"));
+		Assert.True(Game.RunUntil(() => Top == PopupType.FriendParty, 120));
+		Assert.Equal(hero, Assert.Single(Rows<FriendPartyLayoutItem>()).UnitDefinition.key);
 	}
 
 	static FriendUIManager OpenFriends()
@@ -179,13 +197,6 @@ public class SocialTests
 		}
 	}
 
-	static DetailSettingUIManager OpenSettings()
-	{
-		Assert.True(Tap(LobbyUIManager.Shared.gameObject, "OpenSetting"));
-		Assert.True(Game.RunUntil(() => Top == PopupType.Setting, 120));
-		return Popup<DetailSettingUIManager>();
-	}
-
 	/// <summary>The detail tab's row showing that option's text.</summary>
 	static DetailSettingItem DetailRow(DetailSettingUIManager settings, string textId)
 	{
@@ -211,7 +222,7 @@ public class SocialTests
 
 			// Nothing typed: the confirm button stays locked.
 			EngineHost.Run(2);
-			Assert.False(Press(change.gameObject, "Btn_Confirm"));
+			Assert.False(TryPress(change.gameObject, "Btn_Confirm"));
 			Assert.True(Field<GameObject>(change, "_lock_confirm").activeSelf);
 
 			// A name longer than the box takes is cut to its start.
@@ -233,15 +244,6 @@ public class SocialTests
 		}
 	}
 
-	/// <summary>Taps the text box, clears what it holds and types the text on the keyboard it opens, then presses done.</summary>
-	static void TypeIn(DynamicTextInput box, string text)
-	{
-		Assert.True(Game.RunUntil(() => box.selectionBtn.SimulateClick(), 60));
-		EngineHost.Run(1);
-		Assert.True(EngineHost.TypeOnKeyboard(text));
-		EngineHost.Run(3);
-	}
-
 	// ---- Bakery
 
 	[Fact]
@@ -253,8 +255,12 @@ public class SocialTests
 		{
 			Assert.True(Tap(LobbyUIManager.Shared.gameObject, "tk2dEvent_Bakery"));
 			Assert.True(Game.RunUntil(() => Top == PopupType.Bakery, 300));
+			// The large oven opens at level 5: its cover stops a finger on its bake button; the small one bakes.
+			Program.Tap(Oven("OVEN_2").transform.Find("_goReady/btnBake"));
+			EngineHost.Run(30);
+			Assert.True(string.IsNullOrEmpty(PlayerInfo.Shared.BakingID));
 			BakeryItem oven = Oven("OVEN_1");
-			Assert.True(Tap(oven.gameObject, "tk2dEvent_OnBake"));
+			Program.Tap(oven.transform.Find("_goReady/btnBake"));
 			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.BakingID == "OVEN_1", 120));
 			Assert.True(Field<GameObject>(oven, "_goIng").activeSelf);
 			Assert.Equal(EBAKERY_ITEM_STATE.LOCK, Oven("OVEN_2").State);
@@ -269,7 +275,7 @@ public class SocialTests
 			Assert.True(Tap(confirm.gameObject, "BtnImmediate"));
 			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
 			Assert.Equal("Not enough jewels", CoreServer.OpenMessageBox().TitleStr);
-			Game.Tap(CoreServer.OpenMessageBox().BtnCancel);
+			Program.Tap(CoreServer.OpenMessageBox().BtnCancel);
 			Assert.True(Tap(confirm.gameObject, "Exit"));
 			Assert.Equal("OVEN_1", PlayerInfo.Shared.BakingID);
 
@@ -441,7 +447,7 @@ public class SocialTests
 		Assert.True(Game.RunUntil(() => row.tb_Language.uiItem.SimulateClick(), 60));
 		Assert.True(Tap(settings.gameObject, "BtnChangeLanguage"));
 		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
-		Game.Tap(CoreServer.OpenMessageBox().BtnOk);
+		Program.Tap(CoreServer.OpenMessageBox().BtnOk);
 		Assert.True(Game.RunUntil(() => Scenes.Current != "UI_Home", 300));
 		// The login's notices are closed as the player closes them at every start.
 		Assert.True(Game.RunUntil(() => { Program.CloseNotices(); return Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null; }, 3000));
@@ -453,7 +459,7 @@ public class SocialTests
 	/// <summary>Presses the item under the object that sends the method once the screen takes input again (after a request's loading cover), as a player waits to.</summary>
 	static bool Tap(GameObject root, string method)
 	{
-		return Game.RunUntil(() => Press(root, method), 120);
+		return Game.RunUntil(() => TryPress(root, method), 120);
 	}
 
 	/// <summary>The rows of that kind the player sees.</summary>
@@ -461,21 +467,4 @@ public class SocialTests
 	{
 		return UnityEngine.Object.FindObjectsOfType<T>().Where(i => i.gameObject.activeInHierarchy).ToArray();
 	}
-
-	/// <summary>Taps the text box under the object and types the text on the keyboard it opens.</summary>
-	static void Type(Component owner, string text)
-	{
-		tk2dUITextInput input = owner.GetComponentInChildren<tk2dUITextInput>();
-		input.Text = text;
-		EngineHost.Run(1);
-	}
-
-	/// <summary>Taps the OK button the open message box shows and waits for it to close.</summary>
-	static void ConfirmMessage()
-	{
-		SimpleMessageBoxPopup box = CoreServer.OpenMessageBox();
-		Game.Tap(box.BtnSingleOk.gameObject.activeInHierarchy ? box.BtnSingleOk : box.BtnOk);
-		Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() == null, 60));
-	}
-
 }

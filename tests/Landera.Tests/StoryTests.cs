@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>
 /// Around the fights: cutscenes, dialogues, the tutorial, auto-battle, the anti-bot quiz, continues.
@@ -16,14 +17,6 @@ public class StoryTests
 	readonly Game _game;
 
 	public StoryTests(Game game) { _game = game; }
-
-	/// <summary>Presses the first active item under the root whose click sends the method, as a player taps it.</summary>
-	static void Press(Component root, string method)
-	{
-		foreach (tk2dUIItem item in root.GetComponentsInChildren<tk2dUIItem>())
-			if (item.gameObject.activeInHierarchy && item.SendMessageOnClickMethodName == method && item.SimulateClick()) return;
-		Assert.Fail("no item of " + root.name + " sends " + method);
-	}
 
 	/// <summary>From the lobby's dungeon button to the battle scene of the floor, with the party as it stands.</summary>
 	static void StartDungeonFloor(string stageID)
@@ -40,34 +33,8 @@ public class StoryTests
 		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
 	}
 
-	/// <summary>From the lobby's stage button to the battle scene of the first stage: season, stage, party, start.</summary>
-	static void StartStageBattle()
-	{
-		Game.ToLobby();
-		Press(LobbyUIManager.Shared, "tk2dEvent_StageSelect");
-		EngineHost.Run(5);
-		Press(UnityEngine.Object.FindObjectsOfType<EpisodeSeasonSelectItem>().First(i => i.transform.parent.name == "content"), "OnStartBtnClick");
-		EngineHost.Run(5);
-		Assert.Equal("STAGE_FOREST_1", StageSelectUIManager.stageID);
-		Press(StageSelectUIManager.Shared, "BtnPlay");
-		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
-		Press(PartySelectUI.Shared, "BtnStart");
-		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
-	}
-
-	/// <summary>The pause button, its quit button and the confirmation's OK: back to the lobby.</summary>
-	static void QuitBattle()
-	{
-		Game.Tap(BattleUiManager.Shared.btnPause);
-		Game.Tap(UnityEngine.Object.FindObjectOfType<BattlePauseUI>().btnQuit);
-		Game.Tap(UnityEngine.Object.FindObjectOfType<SimpleMessageBoxPopup>().BtnOk);
-		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
-	}
-
-	static PopupType Top { get { return PopupUIManager.Shared.GetTopActivePopupType(); } }
-
 	/// <summary>The cutscenes the player has seen, as the client keeps them (to put them back after a test).</summary>
-	static List<string> Seen
+	internal static List<string> Seen
 	{
 		get { return new List<string>((List<string>)typeof(PlayerCutsceneData).GetField("_IDs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)); }
 		set { PlayerCutsceneData.ParseRemote(new ArrayList(value)); }
@@ -130,7 +97,7 @@ public class StoryTests
 			Press(offer, "btn_buy");
 			Assert.True(Game.RunUntil(() => Top == PopupType.ShopConfirmBattleUI, 60));
 			ShopConfirmUI shop = PopupUIManager.Shared.PopupPool[PopupType.ShopConfirmBattleUI].GetComponent<ShopConfirmUI>();
-			Game.Tap(shop.BtnCancel);
+			Program.Tap(shop.BtnCancel);
 			Assert.True(Game.RunUntil(() => Top == PopupType.ContinueUI, 60));
 		}
 		finally
@@ -141,7 +108,7 @@ public class StoryTests
 		// With the jewels in hand, OK buys the continue: the server takes the price and the heroes rise.
 		EngineHost.Run(2);
 		Assert.False(offer.BtnBuy.activeSelf);
-		Game.Tap(offer.BtnOk);
+		Program.Tap(offer.BtnOk);
 		Assert.True(Game.RunUntil(() => BattleContext.Shared.LiveHeroCount == 3, 120));
 		Assert.Equal(jewels - 10, PlayerInfo.Shared.Jewels);
 		Assert.False(BattleSceneController.isPause);
@@ -154,7 +121,7 @@ public class StoryTests
 	static void LoseFloorToLobby()
 	{
 		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
-		Game.Tap(UnityEngine.Object.FindObjectOfType<ContinueUI>().BtnCancel);
+		Program.Tap(UnityEngine.Object.FindObjectOfType<ContinueUI>().BtnCancel);
 		Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
 		Assert.False(BattleResultData.Get().isSucceed);
 		DungeonResultUIManager result = UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>();
@@ -229,7 +196,7 @@ public class StoryTests
 				.OrderBy(b => b.transform.position.x).FirstOrDefault();
 			if (block != null && frame % 15 == 0 && TutorialManager.Shared.OnAdvanceTime != null)
 			{
-				Game.Tap(block);
+				Program.Tap(block);
 				taps++;
 			}
 			EngineHost.Frame();
@@ -380,7 +347,7 @@ public class StoryTests
 			Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage, 30));
 			SimpleMessageBoxPopup refusal = PopupUIManager.Shared.PopupPool[PopupType.CommonMessage].GetComponent<SimpleMessageBoxPopup>();
 			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_RUNE_ERROR_DESC_3"), refusal.MessageStr);
-			Game.Tap(refusal.BtnSingleOk);
+			Program.Tap(refusal.BtnSingleOk);
 			Assert.True(Game.RunUntil(() => Top == PopupType.PracticeSkillUI, 30), "on top: " + Top);
 			Press(ui, "Exit");
 			Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup, 60));
@@ -392,10 +359,6 @@ public class StoryTests
 			preset.LeaderWithoutServer = leader;
 		}
 		QuitBattle();
-	}
-	static T Field<T>(object owner, string name)
-	{
-		return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 	}
 
 	/// <summary>The stage select of the first season from the lobby's stage button, and its play button.</summary>
@@ -486,10 +449,15 @@ public class StoryTests
 			Press(PartySelectUI.Shared, "BtnStart");
 			Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
 			Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<ContinueUI>() != null, 3000));
-			Game.Tap(UnityEngine.Object.FindObjectOfType<ContinueUI>().BtnCancel);
+			Program.Tap(UnityEngine.Object.FindObjectOfType<ContinueUI>().BtnCancel);
+			long gold = PlayerInfo.Shared.Golds;
 			Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
 			BattleResultUIManager result = UnityEngine.Object.FindObjectOfType<BattleResultUIManager>();
 			Press(result, "BGClickEvent");
+			// The server's answer to the lost fight: nothing earned, the player's gold as it was.
+			Assert.Equal("Stage Failed", result.txtStageState.text);
+			Assert.Equal("0", result.txtEarnGoldValue.text);
+			Assert.Equal(gold, PlayerInfo.Shared.Golds);
 			Press(result, "tk2dEvent_GoToLobby");
 			Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
 			Assert.True(Game.RunUntil(() => Top == PopupType.GameoverHelpUI, 120), "on top: " + Top);
@@ -498,6 +466,7 @@ public class StoryTests
 			// What the party can still grow by: its knights' levels and grades, their weapons' upgrade.
 			Assert.Equal(new[] { GameoverHelpItem.GAMEOVER_HELP_LINK.UNIT_LEVELUP, GameoverHelpItem.GAMEOVER_HELP_LINK.UNIT_UPGRADE, GameoverHelpItem.GAMEOVER_HELP_LINK.WEAPON_UPGRADE },
 				rows.Select(r => Field<GameoverHelpItem.GAMEOVER_HELP_LINK>(r, "_linkType")));
+			Assert.Equal(new[] { "Level Up", "Upgrade", "Weapon Upgrade" }, rows.Select(r => Field<tk2dTextMesh>(r, "_name").text));
 			Assert.Equal(0, PlayerPrefs.GetInt("GAME_OVER_HELP", 0));
 
 			// The level-up row leads to the stage select, to fight for experience.
