@@ -211,58 +211,6 @@ public class CoreTests
 		Assert.Equal(AttendanceManager.TYPE.NORMAL, AttendanceManager.Shared.Type);
 		Assert.True(tk2dUIManager.Instance.InputEnabled);
 	}
-
-	[Fact]
-	public void A_tutorial_the_server_data_names_plays_is_recorded_as_seen_and_ends()
-	{
-		Game.ToLobby();
-		string url = Config.ServerUrl;
-		using (CoreServer server = new CoreServer())
-		{
-			// The cutscene table as its sheet action answers it: one unlock tutorial, a meta step.
-			server.Answer = action => action != "get_cutscene" ? null : new Hashtable
-			{
-				{ "cutscene", new ArrayList { new Hashtable
-					{
-						{ "id", "RAID_UNLOCK" }, { "execute", "CUTSCENE_RAID_UNLOCK" }, { "timing", "AT_LOBBY" },
-						{ "order", 1f }, { "activated", true },
-					} }
-				},
-			};
-			Config.ServerUrl = server.Url;
-			try
-			{
-				bool loaded = false;
-				NetCommunicator.NewRequest("get_cutscene", NetHelper.PlayerIdParam, "cutscene", null, res => loaded = res.IsSucceed).Call(true);
-				Assert.True(Game.RunUntil(() => loaded, 300));
-				Assert.True(CutsceneData.IsAvailable("RAID_UNLOCK"));
-				Assert.False(PlayerCutsceneData.Contains("RAID_UNLOCK"));
-				int calls = SdkCalls.Log.Count;
-
-				bool finished = false;
-				Assert.True(CutsceneManager.Inst.TryPlay_Force("RAID_UNLOCK", () => finished = true));
-				Assert.True(Cutscene.Meta.Methods.IsPlayingTutorial);
-				Assert.False(PopupUIManager.Shared.ExitButtonEnable);
-
-				// The step is reported to the server first, then its box waits for the player.
-				Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 300));
-				Assert.True(PlayerCutsceneData.Contains("RAID_UNLOCK"));
-				Assert.False(finished);
-				CoreServer.OpenMessageBox().ForceOK();
-				Assert.True(Game.RunUntil(() => finished, 60));
-				Assert.False(Cutscene.Meta.Methods.IsPlayingTutorial);
-				Assert.True(PopupUIManager.Shared.ExitButtonEnable);
-				// The finished step goes to the analytics service.
-				Assert.Contains(SdkCalls.Log.GetRange(calls, SdkCalls.Log.Count - calls), c => c.StartsWith("GameAnalytics.traceEvent(Tutorial, Tutorial_Step, RAID_UNLOCK,"));
-			}
-			finally
-			{
-				Config.ServerUrl = url;
-				LocalDatabase.Shared.RemoveDefinition<CutsceneData>("RAID_UNLOCK");
-				CutsceneData.UpdateData();
-			}
-		}
-	}
 }
 
 /// <summary>

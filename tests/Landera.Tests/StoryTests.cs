@@ -41,7 +41,7 @@ public class StoryTests
 	}
 
 	/// <summary>Taps the dialogue on top until it closes; returns the lines it showed.</summary>
-	static List<string> TapThrough(DialogueManager dm)
+	internal static List<string> TapThrough(DialogueManager dm)
 	{
 		List<string> lines = new List<string>();
 		DialogueTalkBox box = dm.GetComponentInChildren<DialogueTalkBox>();
@@ -232,7 +232,7 @@ public class StoryTests
 	}
 
 	/// <summary>Back to the title as the given guest: the login runs again, the notices are closed, the lobby opens.</summary>
-	static void SignInAgainAs(int guest)
+	internal static void SignInAgainAs(int guest)
 	{
 		Game.ToLobby();
 		EngineHost.Run(30);
