@@ -345,7 +345,7 @@ public class ArenaTests
 		Assert.True(Game.RunUntil(() => Open<TWGuardianSelectUIManager>() != null));
 		TWGuardianSelectUIManager guardians = Open<TWGuardianSelectUIManager>();
 		TWGuardianSelectSister[] listed = guardians.GetComponentsInChildren<TWGuardianSelectSister>();
-		Assert.Equal(new[] { "SIS_SPRING", "SIS_SUMMER", "SIS_DOG" }, Array.ConvertAll(listed, g => g._sisterDef.Id));
+		Assert.Equal(new[] { "SIS_FOREST", "SIS_SEA", "SIS_DOG" }, Array.ConvertAll(listed, g => g._sisterDef.Id));
 		// The guardian already chosen offers no confirm.
 		Assert.False(TryPress(guardians, "BtnConfirm"));
 		try
@@ -361,7 +361,7 @@ public class ArenaTests
 			// Back to the first guardian, as the other jobs expect.
 			Assert.True(listed[0].GetComponent<tk2dUIItem>().SimulateClick());
 			Assert.True(Press(guardians, "BtnConfirm"));
-			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.SelectedSister == "SIS_SPRING"));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.SelectedSister == "SIS_FOREST"));
 			CloseAll();
 		}
 	}

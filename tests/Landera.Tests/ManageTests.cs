@@ -562,13 +562,13 @@ public class ManageTests : ScreenTests
 		SisterRoomController room = Opened<SisterRoomController>(PopupType.SisterRoom);
 
 		Dictionary<string, SisterView> views = Shown<SisterView>(room).ToDictionary(v => v.Def.Id);
-		Assert.Equal(SisterView.ETYPE.Selected, views["SIS_SPRING"].Type);
-		Assert.Equal(SisterView.ETYPE.Unlocked, views["SIS_SUMMER"].Type);
+		Assert.Equal(SisterView.ETYPE.Selected, views["SIS_FOREST"].Type);
+		Assert.Equal(SisterView.ETYPE.Unlocked, views["SIS_SEA"].Type);
 
-		Press(views["SIS_SUMMER"], "OnClick");
+		Press(views["SIS_SEA"], "OnClick");
 		Press(room.GetComponentInChildren<SisterViewController>(), "SendSetSister");
-		Assert.True(Game.RunUntil(() => views["SIS_SUMMER"].Type == SisterView.ETYPE.Selected, 300));
-		Assert.Equal(SisterView.ETYPE.Unlocked, views["SIS_SPRING"].Type);
+		Assert.True(Game.RunUntil(() => views["SIS_SEA"].Type == SisterView.ETYPE.Selected, 300));
+		Assert.Equal(SisterView.ETYPE.Unlocked, views["SIS_FOREST"].Type);
 		Assert.Equal("ps_2", PlayerInfo.Shared.partyPreset[PlayerInfo.Shared.PresetIndex].SisterID);
 	}
 
