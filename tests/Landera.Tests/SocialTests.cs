@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -382,7 +383,7 @@ public class SocialTests
 	// ---- Sister room
 
 	[Fact]
-	public void SisterRoom_talk_plays_the_chosen_goddess_lines_tap_by_tap()
+	public void SisterRoom_talk_plays_the_chosen_goddess_lines_tap_by_tap_then_her_menu_of_topics()
 	{
 		Game.ToLobby();
 		try
@@ -390,25 +391,47 @@ public class SocialTests
 			Assert.True(Tap(LobbyUIManager.Shared.gameObject, "tk2dEvent_SisterRoom"));
 			Assert.True(Game.RunUntil(() => Top == PopupType.SisterRoom, 300));
 			SisterRoomController room = Popup<SisterRoomController>();
-			SisterView dog = room.GetComponentsInChildren<SisterView>().Single(v => v.Def != null && v.Def.Id == "SIS_DOG");
-			Assert.True(Tap(dog.gameObject, "OnClick"));
+			SisterView forest = room.GetComponentsInChildren<SisterView>().Single(v => v.Def != null && v.Def.Id == "SIS_FOREST");
+			Assert.True(Tap(forest.gameObject, "OnClick"));
 			Assert.True(Tap(room.gameObject, "Talk"));
 			Assert.True(Game.RunUntil(() => Top == PopupType.Dialogue, 120));
 			DialogueManager talk = Popup<DialogueManager>();
 			DialogueTalkBox box = talk.GetComponentInChildren<DialogueTalkBox>();
-			Assert.Equal("Woof! You came to see me?", box.Content);
+			Assert.Equal("Welcome to my grove.", box.Content);
 
-			// A tap finishes the line being typed, the next one shows the next line; after the last the talk ends.
+			// A tap finishes the line being typed, the next one shows the next line; after the last her menu shows
+			// (the stage its topics wait for is cleared): a group of topics and a topic.
 			Assert.True(Tap(talk.gameObject, "NextHandler"));
 			Assert.True(box.IsDone);
 			Assert.True(Tap(talk.gameObject, "NextHandler"));
-			Assert.Equal("Let's go on an adventure together soon!", box.Content);
+			Assert.Equal("Rest a while, then we go on together.", box.Content);
 			Assert.True(Tap(talk.gameObject, "NextHandler"));
 			Assert.True(Tap(talk.gameObject, "NextHandler"));
+			Assert.True(Game.RunUntil(() => Menu().SetEquals(new[] { "Tales of the grove", "Flowers" }), 60));
+			Assert.Equal(PopupType.Dialogue, Top);
+
+			// The group: her word on it, the curtain over the switch, then its topics behind a back row, input back.
+			Assert.True(Tap(MenuRow("Tales of the grove"), "OnClick"));
+			Assert.Equal("Which tale of the grove shall I tell?", box.Content);
+			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && Menu().SetEquals(new[] { "Back", "The oldest tree" }), 120));
+			// A topic plays tap by tap, then the menu is back.
+			Assert.True(Tap(MenuRow("The oldest tree"), "OnClick"));
+			Assert.Equal("The oldest tree of the forest is older than the kingdom.", box.Content);
+			Assert.Empty(Menu());
+			Assert.True(Tap(talk.gameObject, "NextHandler"));
+			Assert.True(Tap(talk.gameObject, "NextHandler"));
+			Assert.Equal("Its roots hold the land together.", box.Content);
+			Assert.True(Tap(talk.gameObject, "NextHandler"));
+			Assert.True(Tap(talk.gameObject, "NextHandler"));
+			Assert.True(Game.RunUntil(() => Menu().SetEquals(new[] { "Back", "The oldest tree" }), 60));
+
+			// The phone's back button leaves the talk.
+			EngineHost.PressKey(KeyCode.Escape);
 			Assert.True(Game.RunUntil(() => Top == PopupType.SisterRoom, 60));
 		}
 		finally
 		{
+			LocalNewController.Shared.RemoveOldList(LocalNewController.NewType.Dialogue, "DIALOGUES_SISFOREST_TALK_1");
 			CloseAll();
 		}
 	}
@@ -460,6 +483,18 @@ public class SocialTests
 	static bool Tap(GameObject root, string method)
 	{
 		return Game.RunUntil(() => TryPress(root, method), 120);
+	}
+
+	/// <summary>The subjects of the talk menu's rows shown.</summary>
+	static HashSet<string> Menu()
+	{
+		return new HashSet<string>(Rows<DialogueMenu>().Select(r => Field<tk2dTextMesh>(r, "_subject").text));
+	}
+
+	/// <summary>The talk menu's row of that subject.</summary>
+	static GameObject MenuRow(string subject)
+	{
+		return Rows<DialogueMenu>().Single(r => Field<tk2dTextMesh>(r, "_subject").text == subject).gameObject;
 	}
 
 	/// <summary>The rows of that kind the player sees.</summary>
