@@ -85,6 +85,8 @@ public static class Scenes
 			"playerInfoBar/HonorLayer: MeshRenderer", "playerInfoBar/HonorLayer: SimpleTargetFinder _key=PlayerInfoBar_Honor _target=playerInfoBar/HonorLayer",
 			"playerInfoBar/IronLayer: MeshRenderer", "playerInfoBar/IronLayer: SimpleTargetFinder _key=PlayerInfoBar_Iron _target=playerInfoBar/IronLayer",
 			"playerInfoBar/CrystalLayer: MeshRenderer", "playerInfoBar/CrystalLayer: SimpleTargetFinder _key=PlayerInfoBar_Powder _target=playerInfoBar/CrystalLayer",
+			// The arrow a hero's draw scene stops at: the player pulls it (a tap, as the game reads the mouse).
+			"gachaArrowAnim: SimpleInputEvent",
 			"TopRankerStatue: TopRankerStatue", "TopRankerStatue: tk2dUIItem sendMessageTarget=TopRankerStatue SendMessageOnClickMethodName=tk2dEvent_ShowRanker" } },
 		{ "battle", new[] {
 			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",

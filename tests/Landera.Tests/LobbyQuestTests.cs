@@ -290,6 +290,48 @@ public class LobbyQuestTests
 	}
 
 	[Fact]
+	public void One_hero_draw_from_the_shop_plays_the_draw_scene_to_its_end_then_shows_the_hero_and_the_info_bar_again()
+	{
+		Game.ToLobby();
+		int heroes = PlayerInfo.Shared.ownUnits.Count;
+		try
+		{
+			OpenShop();
+			GachaShopItem tile = DrawTile("GACHA_CHA_JEWEL_1");
+			Assert.Equal("One hero", tile.itemName.text);
+			Buy(tile);
+			Assert.Equal(40, PlayerInfo.Shared.Jewels);
+			Assert.Equal(heroes + 1, PlayerInfo.Shared.ownUnits.Count);
+
+			// The hero's scene (a grade 1 hero: SQ_HERO_GACHA_A) stops at the arrow, the info bar hidden; the player pulls the arrow.
+			GameObject arrow = Field<TweenPosition>(LobbyUIManager.Shared, "gachaArrowAnim").gameObject;
+			Assert.True(Game.RunUntil(() => arrow.activeInHierarchy, 600), "the arrow is never shown");
+			Assert.NotNull(PopupUIManager.Shared.PopupPool[PopupType.SQ_HERO_GACHA_A]);
+			Assert.False(Bar.activeSelf);
+			EngineHost.Mouse(Vector2.zero, true);
+			EngineHost.Frame();
+			EngineHost.Mouse(Vector2.zero, false);
+			EngineHost.Frame();
+
+			// The scene plays on to its signal and shows the hero; confirmed, the shop is back with the info bar.
+			Assert.True(Game.RunUntil(() => Top == PopupType.UnitGachaConfirmUI, 600), "the hero is never shown");
+			GachaGetConfirmUI hero = Popup<GachaGetConfirmUI>();
+			Assert.Equal("Knight", Field<tk2dTextMesh>(hero, "_name").text);
+			Assert.Equal("One hero", Field<tk2dTextMesh>(hero, "_title").text);
+			Assert.True(Press(hero.gameObject, "tk2dEvent_Confirm"));
+			EngineHost.Run(30);
+			Assert.Equal(PopupType.Shop, Top);
+			Assert.True(Bar.activeSelf);
+			Assert.True(tk2dUIManager.Instance.InputEnabled);
+		}
+		finally
+		{
+			CloseAll();
+			RefreshOwned();
+		}
+	}
+
+	[Fact]
 	public void Weapon_ten_draw_from_the_shop_shows_ten_weapons_then_the_bonus_one()
 	{
 		Game.ToLobby();
