@@ -725,6 +725,14 @@ public class WeaponManageUI : Popup
 		SetViewDataType(VIEW_DATA_TYPE.RING);
 	}
 
+	/// <summary>
+	/// The help listing the rings' main and sub options by grade.
+	/// </summary>
+	private void tk2dEvent_RingOptionInfo()
+	{
+		PopupUIManager.Shared.CreatePopup(PopupType.RingOptionInfoUI);
+	}
+
 	private void tk2dEvent_SetMode_Detail()
 	{
 		SetInputMode(VIEW_INPUT_MODE.Detail);

@@ -687,6 +687,39 @@ public class GearTests : ScreenTests
 		press.SimulateRelease();
 	}
 
+	[Fact]
+	public void Ring_option_help_from_the_ring_tab_lists_the_sheets_options_by_tab_and_grade()
+	{
+		AtLobby();
+		Click(LobbyUIManager.Shared, "tk2dEvent_WeaponManage_Ring");
+		Click(Opened<WeaponManageUI>(PopupType.WeaponManageUI), "tk2dEvent_RingOptionInfo");
+		RingOptionInfoUI help = Opened<RingOptionInfoUI>(PopupType.RingOptionInfoUI);
+		// The sheet's rows of the tab and grade picked, in the sheet's order: each row's grade, name and range.
+		string[] Rows() => Shown<RingOptionInfoView>(help).Select(r => Text(r, "_grade") + " " + Text(r, "_name") + " " + Text(r, "_option")).ToArray();
+		string attack = TextLocaleDefinition.GetCurrentLocaleText("TEXT_RING_OPTION_ATK_HELP");
+
+		// The main options of every grade; grades 1 and 2 have options, the rest are locked.
+		Assert.Equal(new[] { "1 " + attack + " From 10 to 30", "2 " + attack + " From 20 to 40" }, Rows());
+		Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_RING_MAIN_OPTION_HELP"), Field<tk2dTextMesh>(help, "_helpText").text);
+		Assert.Equal(new[] { false, false, false, true, true, true, true }, Field<GameObject[]>(help, "_sortLockArray").Select(l => l.activeSelf).ToArray());
+
+		// The sort panel opened and grade 2 picked: its main option alone, the panel closed, the switch showing the grade.
+		Click(help, "OnSwitch_SortPanel");
+		tk2dUIToggleButtonGroup sort = Field<tk2dUIToggleButtonGroup>(help, "_sortToggleGroup");
+		Assert.True(sort.gameObject.activeInHierarchy);
+		Assert.True(sort.ToggleBtns[2].uiItem.SimulateClick());
+		Assert.Equal(new[] { "2 " + attack + " From 20 to 40" }, Rows());
+		Assert.False(sort.gameObject.activeSelf);
+		Assert.False(Field<GameObject>(help, "_sortAll").activeSelf);
+
+		// The sub tab keeps the grade: the grade 2 sub option, its range with one decimal.
+		Assert.True(Field<tk2dUIToggleButtonGroup>(help, "_tabToggleGroup").ToggleBtns[1].uiItem.SimulateClick());
+		Assert.Equal(new[] { "2 " + TextLocaleDefinition.GetCurrentLocaleText("TEXT_RING_SUB_OPTION_TYPE_ATTACK") + " From 1 to 2.5" }, Rows());
+		Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_RING_SUB_OPTION_HELP"), Field<tk2dTextMesh>(help, "_helpText").text);
+		Click(help, "Exit");
+		Assert.True(Game.RunUntil(() => Top == PopupType.WeaponManageUI, 60));
+	}
+
 	// ---- Runes
 
 	static string Rune(string hero)
