@@ -72,7 +72,7 @@ public static class Scenes
 			// The lobby's contents, opened one by one by the tutorials, and what each tutorial's steps point at.
 			"EnterStory_Guide: SimpleTargetFinder _key=EnterStory_Guide _target=EnterStory_Guide",
 			"btnGipsy: MeshRenderer", "btnGipsy: SimpleTargetFinder _key=GipsyUIManager_Btn _target=btnGipsy",
-			"btnPvP: MeshRenderer", "btnPvP: SimpleTargetFinder _key=PvPStart _target=btnPvP", "btnPvP: SimpleTargetFinder _key=EnterPvP _target=btnPvP",
+			"btnPvP: MeshRenderer", "btnPvP: SimpleTargetFinder _key=PvPStart _target=btnPvP", "btnPvP/EnterPvP: SimpleTargetFinder _key=EnterPvP _target=btnPvP",
 			"btnDungeonSelect: MeshRenderer", "btnDungeonSelect: SimpleTargetFinder _key=DungeonStart _target=btnDungeonSelect",
 			"btnSecretSelect: MeshRenderer", "btnSecretSelect: SimpleTargetFinder _key=SecretBtn _target=btnSecretSelect",
 			"btnShop: MeshRenderer", "btnShop: SimpleTargetFinder _key=Shop _target=btnShop",

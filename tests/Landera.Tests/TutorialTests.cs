@@ -105,6 +105,8 @@ public class TutorialTests
 	[InlineData("PRACTICE_UNLOCK")]
 	[InlineData("RAID_UNLOCK")]
 	[InlineData("SOUL_UNLOCK")]
+	[InlineData("TUTO_PVP")]
+	[InlineData("TUTO_DOC")]
 	public void Each_tutorial_plays_for_a_new_player_to_its_end(string id)
 	{
 		CutsceneData data = CutsceneData.GetValue(id);
