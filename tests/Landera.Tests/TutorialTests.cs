@@ -22,17 +22,17 @@ public class TutorialTests
 
 	/// <summary>
 	/// The server's answers about the tutorial guest (chosen by its player id): at the story's stage of that
-	/// number, hard mode closed, every cutscene of the sheet seen but the one played and the opening (a tap to start waits past it). <paramref name="player"/>
-	/// changes its player info. Returns the files written.
+	/// number, hard mode closed, every cutscene of the sheet seen but the one played, the opening (a tap to start waits past it) and those
+	/// <paramref name="unseen"/> names. <paramref name="player"/> changes its player info. Returns the files written.
 	/// </summary>
-	static List<string> WritePlayer(string id, int stage, Func<string, string> player = null)
+	static List<string> WritePlayer(string id, int stage, Func<string, string> player = null, params string[] unseen)
 	{
 		int guest = HSPCore.Guest;
 		HSPCore.Guest = kTutorialGuest;
 		long member = HSPCore.GuestMemberNo;
 		HSPCore.Guest = guest;
 		string actions = Path.Combine(AppContext.BaseDirectory, "data", "actions");
-		string seen = string.Join(", ", LocalDatabase.Shared.GetDefinitions<CutsceneData>().Select(c => c.ID).Where(c => c != id && c != "SQ_00").Select(c => "\"" + c + "\""));
+		string seen = string.Join(", ", LocalDatabase.Shared.GetDefinitions<CutsceneData>().Select(c => c.ID).Where(c => c != id && c != "SQ_00" && !unseen.Contains(c)).Select(c => "\"" + c + "\""));
 		List<string> files = new List<string>();
 		foreach (string action in new[] { "get_playerinfo", "get_simpleplayerinfo", "get_playercutscene" })
 		{
@@ -89,11 +89,52 @@ public class TutorialTests
 		return lines;
 	}
 
+	/// <summary>The player info a tutorial the lobby triggers needs (null where the stage alone reaches it).</summary>
+	static Func<string, string> Player(string id)
+	{
+		switch (id)
+		{
+		case "TUTO_GUARDIAN":
+			return HardModeAt(3, 1);
+		case "TUTO_MAP":
+			return HardModeAt(3, 2);
+		default:
+			return null;
+		}
+	}
+
+	/// <summary>Hard mode open up to that chapter and stage.</summary>
+	static Func<string, string> HardModeAt(int chapter, int stage)
+	{
+		return answer => answer.Replace("\"hardmodable_chapter\": 0", "\"hardmodable_chapter\": " + chapter).Replace("\"hardmodable_stage\": 0", "\"hardmodable_stage\": " + stage);
+	}
+
 	/// <summary>What the player does to reach the tutorial once signed in at its stage (nothing where the lobby plays it).</summary>
 	static void Reach(string id)
 	{
 		switch (id)
 		{
+		case "TUTO_SECRET":
+			FromLobby("tk2dEvent_SecretSelect");
+			break;
+		default:
+			break;
+		}
+	}
+
+	/// <summary>Where a tutorial that ends off the lobby leaves the player: the screen its last step opened.</summary>
+	static void CheckEnd(string id)
+	{
+		switch (id)
+		{
+		case "TUTO_GUARDIAN":
+			// Its last step enters three-waves: that screen stays open, its match not played.
+			Assert.Equal(PopupType.PvPWavesPartySelect, Top);
+			break;
+		case "TUTO_SECRET":
+			// Its last step shows the start button of the secret dungeon's floor select.
+			Assert.Equal(PopupType.SecretDungeonSelectUI, Top);
+			break;
 		default:
 			break;
 		}
@@ -107,12 +148,15 @@ public class TutorialTests
 	[InlineData("SOUL_UNLOCK")]
 	[InlineData("TUTO_PVP")]
 	[InlineData("TUTO_DOC")]
-	public void Each_tutorial_plays_for_a_new_player_to_its_end(string id)
+	[InlineData("TUTO_GUARDIAN", "GUARDIAN_UNLOCK")]
+	[InlineData("TUTO_MAP")]
+	[InlineData("TUTO_SECRET")]
+	public void Each_tutorial_plays_for_a_new_player_to_its_end(string id, params string[] unseen)
 	{
 		CutsceneData data = CutsceneData.GetValue(id);
 		Assert.NotNull(data);
 		StageDefinition stage = data.Timing == ECUTSCENE_TIMING.AT_LOBBY ? LocalDatabase.Shared.GetDefinition<StageDefinition>(data.StageID) : null;
-		List<string> files = WritePlayer(id, stage != null ? stage.Priority : 1);
+		List<string> files = WritePlayer(id, stage != null ? stage.Priority : 1, Player(id), unseen);
 		int guest = HSPCore.Guest;
 		StringWriter errors = new StringWriter();
 		TextWriter console = Console.Error;
@@ -124,6 +168,8 @@ public class TutorialTests
 			Reach(id);
 			string printed = Printed(() => PlayThrough(id));
 			Assert.Contains("set_playercutscene", printed);
+			foreach (string other in unseen) Assert.True(PlayerCutsceneData.Contains(other), other + " played before " + id + " was not recorded");
+			CheckEnd(id);
 			Assert.DoesNotContain("Exception", errors.ToString());
 		}
 		finally
