@@ -169,6 +169,8 @@ public static class Program
 		EngineHost.SceneBuilder = Scenes.Build;
 		// The project's script execution order: the lobby reads the player info bar in its Awake.
 		EngineHost.ExecutionOrder[typeof(PlayerInfoBar)] = -100;
+		// The lobby's start callback (a result's next stage) reads the party group, set in its Start.
+		EngineHost.ExecutionOrder[typeof(LobbyPartyGroup)] = -50;
 		return server;
 	}
 

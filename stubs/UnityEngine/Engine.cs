@@ -537,7 +537,8 @@ namespace UnityEngine
 			for (bool any = true; any; )
 			{
 				any = false;
-				foreach (MonoBehaviour mb in Behaviours.ToArray())
+				int order;
+				foreach (MonoBehaviour mb in Behaviours.ToArray().OrderBy(b => EngineHost.ExecutionOrder.TryGetValue(b.GetType(), out order) ? order : 0))
 				{
 					if (mb._started || !Runs(mb)) continue;
 					mb._started = true;

@@ -6,7 +6,7 @@
 // Build makes a live object holding components, filled as a prefab is (or from the lines of a prefab
 // text, see Resources); Mouse moves and presses the mouse (letting it go is seen as the button's release in the next frame); PressKey presses a key for a frame; TypeOnKeyboard types on the on-screen keyboard
 // shown and presses done; ExecutionOrder is the project's script execution order (scripts with a lower
-// number wake first when a scene or prefab is loaded; unlisted ones count 0); Reset clears everything
+// number wake and start first when a scene or prefab is loaded; unlisted ones count 0); Reset clears everything
 // (for tests).
 using System;
 using System.Collections.Generic;

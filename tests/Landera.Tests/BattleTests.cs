@@ -209,4 +209,26 @@ public class BattleTests
 		BackToLobby<BattleResultUIManager>();
 		Assert.Equal(new[] { "loader", "battle", "loader", "UI_Home" }, Scenes.Loaded.Skip(Scenes.Loaded.Count - 4).ToArray());
 	}
+
+	[Fact]
+	public void Stage_won_offers_the_next_stage_on_its_result_whose_battle_starts_from_there()
+	{
+		StartStageBattle();
+		WinBattle(SceneType.BATTLE);
+		Press<BattleResultUIManager>("BGClickEvent");
+		// The lobby opens the stage select on the next stage, its list whole, and its play leads to that stage's fight.
+		Press<BattleResultUIManager>("tk2dEvent_NextStage");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && StageSelectUIManager.Shared != null, 600));
+		EngineHost.Run(5);
+		Assert.Equal("STAGE_FOREST_2", StageSelectUIManager.stageID);
+		ChapterItem chapter = StageSelectUIManager.Shared.chapterItemList[StageSelectUIManager.Shared.chapterToggleGroup.SelectedIndex];
+		Assert.Equal(10, chapter.stageList.Count);
+		Assert.Equal("STAGE_FOREST_2", chapter.stageList[chapter.stageToggleGroups.SelectedIndex].data.ID);
+		Press<StageSelectUIManager>("BtnPlay");
+		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
+		Press<PartySelectUI>("BtnStart");
+		Assert.True(Game.RunUntil(() => Scenes.Current == "battle" && BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RUNNING, 900));
+		Assert.Equal("STAGE_FOREST_2", BattleFlowManager.Shared.StageManager.Definition.ID);
+		QuitBattle();
+	}
 }
