@@ -231,4 +231,42 @@ public class BattleTests
 		Assert.Equal("STAGE_FOREST_2", BattleFlowManager.Shared.StageManager.Definition.ID);
 		QuitBattle();
 	}
+
+	[Fact]
+	public void Stage_select_names_its_season_cards_and_a_bosss_bread_chest_shows_the_bread_on_the_result()
+	{
+		int reached = PlayerInfo.Shared.playableStageNumber;
+		try
+		{
+			// A player who has reached the fourth forest stage, whose boss drops a bread chest.
+			ToLobby();
+			PlayerInfo.Shared.playableStageNumber = 4;
+			Press<LobbyUIManager>("tk2dEvent_StageSelect");
+			EngineHost.Run(5);
+			EpisodeSeasonSelectItem[] seasons = UnityEngine.Object.FindObjectsOfType<EpisodeSeasonSelectItem>().Where(i => i.transform.parent.name == "content").ToArray();
+			Assert.Equal(new[] { "Season 1 #1: Episodes 1-4", "Season 1 #2: Episodes 1-4", "Season 2 #1: Episode 5", "Season 3 #1: Episode 6" },
+				seasons.Select(i => Field<tk2dTextMesh>(i, "_txtTitle").text + ": " + Field<tk2dTextMesh>(i, "_txtSubTitle").text).ToArray());
+			Press(seasons[0], "OnStartBtnClick");
+			EngineHost.Run(5);
+			Assert.Equal("STAGE_FOREST_4", StageSelectUIManager.stageID);
+			Press<StageSelectUIManager>("BtnPlay");
+			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null && tk2dUIManager.Instance.InputEnabled, 300));
+			Press<PartySelectUI>("BtnStart");
+			Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+			WinBattle(SceneType.BATTLE);
+
+			// The chest, opened, holds the bread the server gave, with its image.
+			var result = UnityEngine.Object.FindObjectOfType<BattleResultUIManager>();
+			ResultChest chest = result.GetComponentInChildren<ResultChest>();
+			Assert.True(Game.RunUntil(() => chest.chestCollider.enabled, 600));
+			Press(chest, "OpenChest");
+			BreadRewardIcon bread = Shown<BreadRewardIcon>(result).Single();
+			Assert.Equal("bread_01", Field<tk2dSpriteFromTexture>(bread, "breadIcon").texture.name);
+			BackToLobby<BattleResultUIManager>();
+		}
+		finally
+		{
+			PlayerInfo.Shared.playableStageNumber = reached;
+		}
+	}
 }

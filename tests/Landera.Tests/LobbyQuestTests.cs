@@ -153,6 +153,8 @@ public class LobbyQuestTests
 			// The lobby scrolls to the quest giver before the popup takes input.
 			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 300));
 			QuestDialogue quest = Popup<QuestDialogue>();
+			// The quest giver tells of the errand.
+			Assert.Equal("Monsters keep raiding my carts on the forest road.", quest.dialogue.GetComponentInChildren<DialogueTalkBox>().Content);
 			Assert.Equal("The merchant's errand", quest.txtQuestName.text);
 			Assert.Equal("Hunt 5 monsters", quest.txtQuestGoalType.text);
 			Assert.Equal("0/5", quest.txtProgress.text);

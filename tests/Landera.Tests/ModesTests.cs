@@ -109,6 +109,8 @@ public class ModesTests
 			Assert.True(result.gameObject.activeInHierarchy);
 			Assert.Equal(100, Assert.Single(RaidResult.Get().myReward).goldAmount);
 			Assert.True(Game.RunUntil(() => TryPress(result, "ButtonConfirm"), 300));
+			// The opened chest shows the gold image.
+			Assert.Equal("gold", Field<tk2dSpriteFromTexture>(result, "_myItem").texture.name);
 			Assert.Equal("STAGE CLEAR", result.transform.Find("_txtStageClear").GetComponent<tk2dTextMesh>().text);
 			Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
 		}
