@@ -248,6 +248,7 @@ public class BattleTests
 				seasons.Select(i => Field<tk2dTextMesh>(i, "_txtTitle").text + ": " + Field<tk2dTextMesh>(i, "_txtSubTitle").text).ToArray());
 			Press(seasons[0], "OnStartBtnClick");
 			EngineHost.Run(5);
+			Press(StageSelectUIManager.Shared.GetComponentsInChildren<StageItem>().Single(i => i.data.ID == "STAGE_FOREST_4"), "SelectStage");
 			Assert.Equal("STAGE_FOREST_4", StageSelectUIManager.stageID);
 			Press<StageSelectUIManager>("BtnPlay");
 			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null && tk2dUIManager.Instance.InputEnabled, 300));
