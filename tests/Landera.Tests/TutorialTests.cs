@@ -83,6 +83,13 @@ public class TutorialTests
 					continue;
 				}
 			}
+			if (LobbyUIManager.inscene)
+			{
+				// A scene the lobby plays (a drawn hero's): a tap on the screen skips it.
+				EngineHost.Mouse(Vector2.zero, true);
+				EngineHost.Frame();
+				EngineHost.Mouse(Vector2.zero, false);
+			}
 			EngineHost.Frame();
 		}
 		Assert.True(Ended(id), id + " did not end: on top " + Top + ", input " + tk2dUIManager.Instance.InputEnabled + ", playing " + Cutscene.Meta.Methods.IsPlayingTutorial + ", seen " + PlayerCutsceneData.Contains(id));
@@ -105,6 +112,8 @@ public class TutorialTests
 	[InlineData("PRACTICE_UNLOCK")]
 	[InlineData("RAID_UNLOCK")]
 	[InlineData("SOUL_UNLOCK")]
+	[InlineData("TUTO_SHOP")]
+	[InlineData("BREAD_UNLOCK")]
 	public void Each_tutorial_plays_for_a_new_player_to_its_end(string id)
 	{
 		CutsceneData data = CutsceneData.GetValue(id);
