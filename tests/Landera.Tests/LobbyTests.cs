@@ -280,7 +280,7 @@ public class LobbyTests
 			Lobby("tk2dEvent_Bakery");
 			Assert.True(Game.RunUntil(() => Top == PopupType.Bakery, 300));
 			BakeryItem[] ovens = UnityEngine.Object.FindObjectsOfType<BakeryItem>().Where(i => i.gameObject.activeInHierarchy && i.Data != null).ToArray();
-			Assert.Equal(new[] { "OVEN_1", "OVEN_2" }, ovens.Select(i => i.Data.id).OrderBy(id => id).ToArray());
+			Assert.Equal(new[] { "OVEN_2", "OVEN_SMALL" }, ovens.Select(i => i.Data.id).OrderBy(id => id).ToArray());
 			Assert.Equal(string.Empty, PlayerInfo.Shared.BakingID);
 		}
 		finally

@@ -259,9 +259,9 @@ public class SocialTests
 			Program.Tap(Oven("OVEN_2").transform.Find("_goReady/btnBake"));
 			EngineHost.Run(30);
 			Assert.True(string.IsNullOrEmpty(PlayerInfo.Shared.BakingID));
-			BakeryItem oven = Oven("OVEN_1");
+			BakeryItem oven = Oven("OVEN_SMALL");
 			Program.Tap(oven.transform.Find("_goReady/btnBake"));
-			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.BakingID == "OVEN_1", 120));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.BakingID == "OVEN_SMALL", 120));
 			Assert.True(Field<GameObject>(oven, "_goIng").activeSelf);
 			Assert.Equal(EBAKERY_ITEM_STATE.LOCK, Oven("OVEN_2").State);
 
@@ -277,7 +277,7 @@ public class SocialTests
 			Assert.Equal("Not enough jewels", CoreServer.OpenMessageBox().TitleStr);
 			Program.Tap(CoreServer.OpenMessageBox().BtnCancel);
 			Assert.True(Tap(confirm.gameObject, "Exit"));
-			Assert.Equal("OVEN_1", PlayerInfo.Shared.BakingID);
+			Assert.Equal("OVEN_SMALL", PlayerInfo.Shared.BakingID);
 
 			// The oven's timer runs down to done; the bread is collected.
 			float left = PlayerInfo.Shared.bakingRemainTime;
@@ -294,7 +294,7 @@ public class SocialTests
 			// The baker's words close it, back to the ovens ready to bake.
 			Assert.True(Tap(Popup<BakeryRewardConfirmManager>().gameObject, "Exit"));
 			Assert.True(Game.RunUntil(() => Top == PopupType.Bakery, 120));
-			Assert.Equal(EBAKERY_ITEM_STATE.READY, Oven("OVEN_1").State);
+			Assert.Equal(EBAKERY_ITEM_STATE.READY, Oven("OVEN_SMALL").State);
 		}
 		finally
 		{
