@@ -9,7 +9,7 @@ def zipped(entries):
             z.writestr(zipfile.ZipInfo(name, (1980, 1, 1, 0, 0, 0)), data)
     return buf.getvalue()
 # the skins the jobs load by path under SKIN/: the file is the path with '/' as '_', the asset its last part
-skins = ["cha_knight", "cos_knight_01", "cos_knight_02", "mon_slime", "NPC/npc_bread", "NPC/npc_pandora", "NPC/npc_rune", "NPC/npc_shop",
+skins = ["cha_knight", "cos_knight_01", "cos_knight_02", "mon_slime", "NPC/npc_bread", "NPC/npc_gypsi_girl", "NPC/npc_gypsi_porter", "NPC/npc_pandora", "NPC/npc_rune", "NPC/npc_shop",
          "NPC/npc_sisroom", "NPC/npc_weapon", "NPC/SC@sis_dog", "NPC/sis_dog", "NPC/sis_spring", "NPC/sis_summer",
          "NPC/texture_npc_shop", "NPC/texture_npc_woodendummy"]
 # the images the jobs load by name under Etc/ (the illustration's picture frame, the quiz's background)

@@ -106,6 +106,35 @@ public class TutorialTests
 		}
 	}
 
+	/// <summary>
+	/// The story's stage of a player who meets the tutorial the code triggers: the first one (where the lobby plays the
+	/// game start, whatever was seen) unless the trigger needs another.
+	/// </summary>
+	static int TriggerStage(string id)
+	{
+		switch (id)
+		{
+		case "TUTO_GYPSI":
+			// The last: every lobby tutorial behind.
+			return 10;
+		default:
+			return 1;
+		}
+	}
+
+	/// <summary>What the tutorial's trigger needs in the player's info (nothing where its stage is enough).</summary>
+	static Func<string, string> Player(string id)
+	{
+		switch (id)
+		{
+		case "TUTO_GYPSI":
+			// The gypsy lays in the lobby for an hour.
+			return info => info.Replace("\"gypsi_activate\": false", "\"gypsi_activate\": true").Replace("\"gypsi_time\": 0", "\"gypsi_time\": 3600");
+		default:
+			return null;
+		}
+	}
+
 	[Theory]
 	[InlineData("TUTO_SISROOM")]
 	[InlineData("TUTO_CONTENTST")]
@@ -114,12 +143,13 @@ public class TutorialTests
 	[InlineData("SOUL_UNLOCK")]
 	[InlineData("TUTO_SHOP")]
 	[InlineData("BREAD_UNLOCK")]
+	[InlineData("TUTO_GYPSI")]
 	public void Each_tutorial_plays_for_a_new_player_to_its_end(string id)
 	{
 		CutsceneData data = CutsceneData.GetValue(id);
 		Assert.NotNull(data);
 		StageDefinition stage = data.Timing == ECUTSCENE_TIMING.AT_LOBBY ? LocalDatabase.Shared.GetDefinition<StageDefinition>(data.StageID) : null;
-		List<string> files = WritePlayer(id, stage != null ? stage.Priority : 1);
+		List<string> files = WritePlayer(id, stage != null ? stage.Priority : TriggerStage(id), Player(id));
 		int guest = HSPCore.Guest;
 		StringWriter errors = new StringWriter();
 		TextWriter console = Console.Error;
