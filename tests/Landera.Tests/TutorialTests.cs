@@ -101,6 +101,17 @@ public class TutorialTests
 	{
 		switch (id)
 		{
+		case "TUTO_POINT_SHOP":
+			// The shop's point tab, the sixth (the shopkeeper's words at war first: seen is every story scene).
+			AtLobby();
+			Press(LobbyUIManager.Shared, "tk2dEvent_Shop");
+			Assert.True(RunUntil(() =>
+			{
+				if (Top == PopupType.Dialogue) StoryTests.TapThrough(PopupUIManager.Shared.PopupPool[PopupType.Dialogue].GetComponent<DialogueManager>());
+				return Top == PopupType.Shop;
+			}, 300));
+			Assert.True(Field<tk2dUIToggleButtonGroup>(Opened<ShopUIManager>(PopupType.Shop), "tabToggleGroup").ToggleBtns[5].uiItem.SimulateClick());
+			break;
 		default:
 			break;
 		}
@@ -115,6 +126,7 @@ public class TutorialTests
 		switch (id)
 		{
 		case "TUTO_GYPSI":
+		case "TUTO_POINT_SHOP":
 			// The last: every lobby tutorial behind.
 			return 10;
 		default:
@@ -144,6 +156,7 @@ public class TutorialTests
 	[InlineData("TUTO_SHOP")]
 	[InlineData("BREAD_UNLOCK")]
 	[InlineData("TUTO_GYPSI")]
+	[InlineData("TUTO_POINT_SHOP")]
 	public void Each_tutorial_plays_for_a_new_player_to_its_end(string id)
 	{
 		CutsceneData data = CutsceneData.GetValue(id);
