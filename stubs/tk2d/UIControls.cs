@@ -141,12 +141,14 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour
 		SetButtons();
 	}
 
+	/// <summary>The others off first, then the selected one on, so its toggle message comes last.</summary>
 	private void SetButtons()
 	{
 		for (int i = 0; i < toggleBtns.Length; i++)
 		{
-			if (toggleBtns[i] != null) toggleBtns[i].IsOn = i == selectedIndex;
+			if (toggleBtns[i] != null && i != selectedIndex) toggleBtns[i].IsOn = false;
 		}
+		if (SelectedToggleButton != null) SelectedToggleButton.IsOn = true;
 	}
 }
 

@@ -112,6 +112,12 @@ public class TutorialTests
 			}, 300));
 			Assert.True(Field<tk2dUIToggleButtonGroup>(Opened<ShopUIManager>(PopupType.Shop), "tabToggleGroup").ToggleBtns[5].uiItem.SimulateClick());
 			break;
+		case "TUTO_LIBRARY":
+		case "TUTO_BOOKROOM":
+			// A visit to the library.
+			AtLobby();
+			Press(LobbyUIManager.Shared, "tk2dEvent_Library");
+			break;
 		default:
 			break;
 		}
@@ -127,6 +133,8 @@ public class TutorialTests
 		{
 		case "TUTO_GYPSI":
 		case "TUTO_POINT_SHOP":
+		case "TUTO_LIBRARY":
+		case "TUTO_BOOKROOM":
 			// The last: every lobby tutorial behind.
 			return 10;
 		default:
@@ -147,6 +155,24 @@ public class TutorialTests
 		}
 	}
 
+	/// <summary>The actions the tutorial's flow sends on its way to its record (its failure paths record it without them).</summary>
+	static string[] Sends(string id)
+	{
+		switch (id)
+		{
+		case "TUTO_SHOP":
+			return new[] { "buy_gacha_tutorial" };
+		case "BREAD_UNLOCK":
+			return new[] { "bake_bread", "instant_bake_tutorial" };
+		case "TUTO_GYPSI":
+			return new[] { "get_playergypsishop" };
+		case "TUTO_BOOKROOM":
+			return new[] { "story_success" };
+		default:
+			return new string[0];
+		}
+	}
+
 	[Theory]
 	[InlineData("TUTO_SISROOM")]
 	[InlineData("TUTO_CONTENTST")]
@@ -157,6 +183,8 @@ public class TutorialTests
 	[InlineData("BREAD_UNLOCK")]
 	[InlineData("TUTO_GYPSI")]
 	[InlineData("TUTO_POINT_SHOP")]
+	[InlineData("TUTO_LIBRARY")]
+	[InlineData("TUTO_BOOKROOM")]
 	public void Each_tutorial_plays_for_a_new_player_to_its_end(string id)
 	{
 		CutsceneData data = CutsceneData.GetValue(id);
@@ -174,6 +202,7 @@ public class TutorialTests
 			Reach(id);
 			string printed = Printed(() => PlayThrough(id));
 			Assert.Contains("set_playercutscene", printed);
+			foreach (string action in Sends(id)) Assert.Contains(action, printed);
 			Assert.DoesNotContain("Exception", errors.ToString());
 		}
 		finally
