@@ -299,8 +299,8 @@ public class LobbyQuestTests
 		try
 		{
 			OpenShop();
-			GachaShopItem tile = DrawTile("GACHA_CHA_JEWEL_1");
-			Assert.Equal("One hero", tile.itemName.text);
+			GachaShopItem tile = DrawTile("GACHA_CHA_C");
+			Assert.Equal("Hero scroll", tile.itemName.text);
 			Buy(tile);
 			Assert.Equal(40, PlayerInfo.Shared.Jewels);
 			Assert.Equal(heroes + 1, PlayerInfo.Shared.ownUnits.Count);
@@ -319,7 +319,7 @@ public class LobbyQuestTests
 			Assert.True(Game.RunUntil(() => Top == PopupType.UnitGachaConfirmUI, 600), "the hero is never shown");
 			GachaGetConfirmUI hero = Popup<GachaGetConfirmUI>();
 			Assert.Equal("Knight", Field<tk2dTextMesh>(hero, "_name").text);
-			Assert.Equal("One hero", Field<tk2dTextMesh>(hero, "_title").text);
+			Assert.Equal("Hero scroll", Field<tk2dTextMesh>(hero, "_title").text);
 			Assert.True(Press(hero.gameObject, "tk2dEvent_Confirm"));
 			EngineHost.Run(30);
 			Assert.Equal(PopupType.Shop, Top);

@@ -83,6 +83,13 @@ public class TutorialTests
 					continue;
 				}
 			}
+			if (LobbyUIManager.inscene)
+			{
+				// A scene the lobby plays (a drawn hero's): a tap on the screen skips it.
+				EngineHost.Mouse(Vector2.zero, true);
+				EngineHost.Frame();
+				EngineHost.Mouse(Vector2.zero, false);
+			}
 			EngineHost.Frame();
 		}
 		Assert.True(Ended(id), id + " did not end: on top " + Top + ", input " + tk2dUIManager.Instance.InputEnabled + ", playing " + Cutscene.Meta.Methods.IsPlayingTutorial + ", seen " + PlayerCutsceneData.Contains(id));
@@ -98,6 +105,9 @@ public class TutorialTests
 			return HardModeAt(3, 1);
 		case "TUTO_MAP":
 			return HardModeAt(3, 2);
+		case "TUTO_GYPSI":
+			// The gypsy lays in the lobby for an hour.
+			return info => info.Replace("\"gypsi_activate\": false", "\"gypsi_activate\": true").Replace("\"gypsi_time\": 0", "\"gypsi_time\": 3600");
 		default:
 			return null;
 		}
@@ -116,6 +126,23 @@ public class TutorialTests
 		{
 		case "TUTO_SECRET":
 			FromLobby("tk2dEvent_SecretSelect");
+			break;
+		case "TUTO_POINT_SHOP":
+			// The shop's point tab, the sixth (the shopkeeper's words at war first: seen is every story scene).
+			AtLobby();
+			Press(LobbyUIManager.Shared, "tk2dEvent_Shop");
+			Assert.True(RunUntil(() =>
+			{
+				if (Top == PopupType.Dialogue) StoryTests.TapThrough(PopupUIManager.Shared.PopupPool[PopupType.Dialogue].GetComponent<DialogueManager>());
+				return Top == PopupType.Shop;
+			}, 300));
+			Assert.True(Field<tk2dUIToggleButtonGroup>(Opened<ShopUIManager>(PopupType.Shop), "tabToggleGroup").ToggleBtns[5].uiItem.SimulateClick());
+			break;
+		case "TUTO_LIBRARY":
+		case "TUTO_BOOKROOM":
+			// A visit to the library.
+			AtLobby();
+			Press(LobbyUIManager.Shared, "tk2dEvent_Library");
 			break;
 		default:
 			break;
@@ -140,6 +167,43 @@ public class TutorialTests
 		}
 	}
 
+	/// <summary>
+	/// The story's stage of a player who meets the tutorial the code triggers: the first one (where the lobby plays the
+	/// game start, whatever was seen) unless the trigger needs another.
+	/// </summary>
+	static int TriggerStage(string id)
+	{
+		switch (id)
+		{
+		case "TUTO_GYPSI":
+		case "TUTO_POINT_SHOP":
+		case "TUTO_LIBRARY":
+		case "TUTO_BOOKROOM":
+			// The last: every lobby tutorial behind.
+			return 10;
+		default:
+			return 1;
+		}
+	}
+
+	/// <summary>The actions the tutorial's flow sends on its way to its record (its failure paths record it without them).</summary>
+	static string[] Sends(string id)
+	{
+		switch (id)
+		{
+		case "TUTO_SHOP":
+			return new[] { "buy_gacha_tutorial" };
+		case "BREAD_UNLOCK":
+			return new[] { "bake_bread", "instant_bake_tutorial" };
+		case "TUTO_GYPSI":
+			return new[] { "get_playergypsishop" };
+		case "TUTO_BOOKROOM":
+			return new[] { "story_success" };
+		default:
+			return new string[0];
+		}
+	}
+
 	[Theory]
 	[InlineData("TUTO_SISROOM")]
 	[InlineData("TUTO_CONTENTST")]
@@ -151,12 +215,18 @@ public class TutorialTests
 	[InlineData("TUTO_GUARDIAN", "GUARDIAN_UNLOCK")]
 	[InlineData("TUTO_MAP")]
 	[InlineData("TUTO_SECRET")]
+	[InlineData("TUTO_SHOP")]
+	[InlineData("BREAD_UNLOCK")]
+	[InlineData("TUTO_GYPSI")]
+	[InlineData("TUTO_POINT_SHOP")]
+	[InlineData("TUTO_LIBRARY")]
+	[InlineData("TUTO_BOOKROOM")]
 	public void Each_tutorial_plays_for_a_new_player_to_its_end(string id, params string[] unseen)
 	{
 		CutsceneData data = CutsceneData.GetValue(id);
 		Assert.NotNull(data);
 		StageDefinition stage = data.Timing == ECUTSCENE_TIMING.AT_LOBBY ? LocalDatabase.Shared.GetDefinition<StageDefinition>(data.StageID) : null;
-		List<string> files = WritePlayer(id, stage != null ? stage.Priority : 1, Player(id), unseen);
+		List<string> files = WritePlayer(id, stage != null ? stage.Priority : TriggerStage(id), Player(id), unseen);
 		int guest = HSPCore.Guest;
 		StringWriter errors = new StringWriter();
 		TextWriter console = Console.Error;
@@ -170,6 +240,7 @@ public class TutorialTests
 			Assert.Contains("set_playercutscene", printed);
 			foreach (string other in unseen) Assert.True(PlayerCutsceneData.Contains(other), other + " played before " + id + " was not recorded");
 			CheckEnd(id);
+			foreach (string action in Sends(id)) Assert.Contains(action, printed);
 			Assert.DoesNotContain("Exception", errors.ToString());
 		}
 		finally
