@@ -1873,13 +1873,14 @@ public class PartySelectUI : Popup, CQ.IForceTouch
     }
 
     /// <summary>
-    /// This uses the same search as FindLongRangeSelectedItem, with melee classes tried first.
+    /// The heroes of the party are searched class by class, melee classes first; the first one found
+    /// is highlighted.
     /// </summary>
     public bool FindMeleeSelectedItem()
     {
         int index = 0;
         foreach (BattleUnitDefinition unitDef in this._unitList) {
-            if (unitDef.character.battleClass.unitClassType == UnitClassType.CLA_WARRIOR) {
+            if (this._preset.PartyIDList.Contains(unitDef.key) && unitDef.character.battleClass.unitClassType == UnitClassType.CLA_WARRIOR) {
                 FindCharacterByIndex (index);
                 return true;
             }
@@ -1887,7 +1888,7 @@ public class PartySelectUI : Popup, CQ.IForceTouch
         }
         index = 0;
         foreach (BattleUnitDefinition unitDef in this._unitList) {
-            if (unitDef.character.battleClass.unitClassType == UnitClassType.CLA_PALADIN) {
+            if (this._preset.PartyIDList.Contains(unitDef.key) && unitDef.character.battleClass.unitClassType == UnitClassType.CLA_PALADIN) {
                 FindCharacterByIndex (index);
                 return true;
             }
@@ -1895,7 +1896,7 @@ public class PartySelectUI : Popup, CQ.IForceTouch
         }
         index = 0;
         foreach (BattleUnitDefinition unitDef in this._unitList) {
-            if (unitDef.character.battleClass.unitClassType == UnitClassType.CLA_ARCHER) {
+            if (this._preset.PartyIDList.Contains(unitDef.key) && unitDef.character.battleClass.unitClassType == UnitClassType.CLA_ARCHER) {
                 FindCharacterByIndex (index);
                 return true;
             }
@@ -1903,7 +1904,7 @@ public class PartySelectUI : Popup, CQ.IForceTouch
         }
         index = 0;
         foreach (BattleUnitDefinition unitDef in this._unitList) {
-            if (unitDef.character.battleClass.unitClassType == UnitClassType.CLA_PRIEST) {
+            if (this._preset.PartyIDList.Contains(unitDef.key) && unitDef.character.battleClass.unitClassType == UnitClassType.CLA_PRIEST) {
                 FindCharacterByIndex (index);
                 return true;
             }
@@ -1911,7 +1912,7 @@ public class PartySelectUI : Popup, CQ.IForceTouch
         }
         index = 0;
         foreach (BattleUnitDefinition unitDef in this._unitList) {
-            if (unitDef.character.battleClass.unitClassType == UnitClassType.CLA_HUNTER) {
+            if (this._preset.PartyIDList.Contains(unitDef.key) && unitDef.character.battleClass.unitClassType == UnitClassType.CLA_HUNTER) {
                 FindCharacterByIndex (index);
                 return true;
             }
@@ -1919,7 +1920,7 @@ public class PartySelectUI : Popup, CQ.IForceTouch
         }
         index = 0;
         foreach (BattleUnitDefinition unitDef in this._unitList) {
-            if (unitDef.character.battleClass.unitClassType == UnitClassType.CLA_WIZARD) {
+            if (this._preset.PartyIDList.Contains(unitDef.key) && unitDef.character.battleClass.unitClassType == UnitClassType.CLA_WIZARD) {
                 FindCharacterByIndex (index);
                 return true;
             }
@@ -2182,11 +2183,11 @@ public class PartySelectUI : Popup, CQ.IForceTouch
                 PlayerCutsceneData.Contains(CutsceneData.ETUTO_IDS.TUTO_SKILL_EQUIP.ToString()) && 
                 !PlayerCutsceneData.Contains(ECUTSCENE_ON_TRIGGER_IDS.TUTO_LEON_SET.ToString()))
             {
-                // The forest 5 tutorial only starts once this hero is in the party. If an
-                // unselected copy is still listed, the tutorial waits.
+                // The forest 5 tutorial leads the player to put this hero in the party; with it
+                // already in, the tutorial does not start.
                 foreach ( BattleUnitDefinition unitdef in _unitList)
                 {
-                    if(!_preset.PartyIDList.Contains(unitdef.key) && unitdef.characterKey == "CHA_WA_3_9")
+                    if(_preset.PartyIDList.Contains(unitdef.key) && unitdef.characterKey == "CHA_WA_3_9")
                         return;
                 }
 

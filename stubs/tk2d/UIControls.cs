@@ -26,6 +26,8 @@ public class tk2dUIToggleButton : tk2dUIBaseItemControl
 			SetState();
 			if (OnToggle != null) OnToggle(this);
 			DoSendMessage(SendMessageOnToggleMethodName, this);
+			// A button of a group turned on, by a click or by the code, is the group's selection.
+			if (isOn && group != null) group.ButtonClicked(this);
 		}
 	}
 

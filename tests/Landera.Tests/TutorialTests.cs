@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 using static Game;
@@ -34,22 +35,82 @@ public class TutorialTests
 		string actions = Path.Combine(AppContext.BaseDirectory, "data", "actions");
 		string seen = string.Join(", ", LocalDatabase.Shared.GetDefinitions<CutsceneData>().Select(c => c.ID).Where(c => c != id && c != "SQ_00").Select(c => "\"" + c + "\""));
 		List<string> files = new List<string>();
-		foreach (string action in new[] { "get_playerinfo", "get_simpleplayerinfo", "get_playercutscene" })
+		Dictionary<string, Func<string, string>> answers = Answers(id);
+		foreach (string action in new[] { "get_playerinfo", "get_simpleplayerinfo", "get_playercutscene" }.Union(answers.Keys))
 		{
 			Directory.CreateDirectory(Path.Combine(actions, action));
 			string file = Path.Combine(actions, action, "playerid=" + member + ".json");
 			string answer = action == "get_playercutscene" ? "{ \"playercutscene\": [ " + seen + " ] }"
 				: File.ReadAllText(Path.Combine(actions, action + ".json")).Replace("\"playable_stage\": 1", "\"playable_stage\": " + stage)
 					.Replace("\"hardmodable_chapter\": 1", "\"hardmodable_chapter\": 0").Replace("\"hardmodable_stage\": 1", "\"hardmodable_stage\": 0");
-			File.WriteAllText(file, action == "get_playerinfo" && player != null ? player(answer) : answer);
+			if (action == "get_playerinfo" && player != null) answer = player(answer);
+			if (answers.ContainsKey(action)) answer = answers[action](answer);
+			File.WriteAllText(file, answer);
 			files.Add(file);
 		}
 		return files;
 	}
 
-	/// <summary>The tutorial is over: recorded, no guide left, input and the popups' exit button back on.</summary>
+	/// <summary>
+	/// The player a tutorial the code plays needs, beyond the seen list: the server's answers about it changed, by
+	/// action (its player info, heroes, parties, friends).
+	/// </summary>
+	static Dictionary<string, Func<string, string>> Answers(string id)
+	{
+		Dictionary<string, Func<string, string>> answers = new Dictionary<string, Func<string, string>>();
+		switch (id)
+		{
+		case "TUTO_PARTY":
+			// Back from the first stage with the wizard in a party of two, the priest waiting in the list.
+			answers["get_playercharall"] = Json(j => { j["playercharacters"].AsArray().Add(Hero("u_81", "CHA_WI_1_2", "w_63")); j["playercharacters"].AsArray().Add(Hero("u_82", "CHA_PR_1_2", "w_64")); });
+			answers["get_playerpreset"] = Json(j => j["playerpreset"][0]["party"] = new JsonArray("u_1", "u_81", ""));
+			break;
+		case "TUTO_LEON_SET":
+			// At the fifth stage with Leon in the list, out of the party of three.
+			answers["get_playerinfo"] = answers["get_simpleplayerinfo"] = AtStage(5);
+			answers["get_playercharall"] = Json(j => j["playercharacters"].AsArray().Add(Hero("u_83", "CHA_WA_3_9", "w_65")));
+			break;
+		case "TUTO_FRIEND":
+			// At the seventh stage with a party of two, Rednas among the friends.
+			answers["get_playerinfo"] = answers["get_simpleplayerinfo"] = AtStage(7);
+			answers["get_playerpreset"] = Json(j => j["playerpreset"][0]["party"] = new JsonArray("u_1", "u_11", ""));
+			answers["get_playerfriendall"] = Json(j => j["playerfriends"].AsArray().Add(JsonNode.Parse("{ \"name\": \"Rednas\", \"away_day\": 0, \"level\": 10, \"vip_level\": 0, \"mascotchar\": "
+				+ Hero("f_rednas_1", "CHA_REDNAS", "w_1").ToJsonString() + ", \"is_npc\": true, \"gift_honor_remain_seconds\": 0 }")));
+			break;
+		case "TUTO_CLEAR_REWARD":
+			answers["get_playerinfo"] = answers["get_simpleplayerinfo"] = AtStage(10);
+			break;
+		}
+		return answers;
+	}
+
+	static Func<string, string> Json(Action<JsonNode> change)
+	{
+		return s => { JsonNode j = JsonNode.Parse(s); change(j); return j.ToJsonString(); };
+	}
+
+	static Func<string, string> AtStage(int stage)
+	{
+		return s => s.Replace("\"playable_stage\": 1", "\"playable_stage\": " + stage);
+	}
+
+	static JsonNode Hero(string key, string character, string weapon)
+	{
+		return JsonNode.Parse("{ \"id\": \"" + key + "\", \"characterkey\": \"" + character + "\", \"weaponkey\": \"" + weapon + "\", \"trainingstep\": 0, \"maxtrainingstep\": 0, "
+			+ "\"ex.pc\": { \"level\": 1, \"maxlevel\": 30, \"exp_percent\": 0, \"cur_exp\": 0, \"max_exp\": 100 }, \"sell_lock\": false, \"created_datetime\": \"2020-01-04 00:00:00\", \"normalpassive\": \"\", \"ultimatepassive\": \"\" }");
+	}
+
+	/// <summary>The tutorials whose flow ends by starting the stage's battle (never finishing, as the game start's), the party set.</summary>
+	static readonly string[] kEndInBattle = { "TUTO_PARTY", "TUTO_FRIEND" };
+
+	/// <summary>
+	/// The tutorial is over: recorded, no guide left, input and the popups' exit button back on; or, for one ending in
+	/// the stage's battle, recorded and the battle running.
+	/// </summary>
 	static bool Ended(string id)
 	{
+		if (kEndInBattle.Contains(id))
+			return PlayerCutsceneData.Contains(id) && Scenes.Current == "battle" && BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RUNNING;
 		return PlayerCutsceneData.Contains(id) && !Cutscene.Meta.Methods.IsPlayingTutorial && tk2dUIManager.Instance.InputEnabled
 			&& PopupUIManager.Shared.ExitButtonEnable && !UnityEngine.Object.FindObjectsOfType<MetaTutorialEventBox>().Any(b => b.gameObject.activeInHierarchy)
 			&& MessageBox() == null;
@@ -94,7 +155,51 @@ public class TutorialTests
 	{
 		switch (id)
 		{
+		case "TUTO_LEON_SET":
+		case "TUTO_FRIEND":
+			string stage = id == "TUTO_LEON_SET" ? "STAGE_FOREST_5" : "STAGE_FOREST_7";
+			OpenStages();
+			Press<StageItem>("SelectStage", i => i.data.ID == stage);
+			Assert.Equal(stage, StageSelectUIManager.stageID);
+			Press<StageSelectUIManager>("BtnPlay");
+			break;
+		case "TUTO_CLEAR_REWARD":
+			// The stage list opens at the player's stage, the last of the chapter.
+			OpenStages();
+			Assert.Equal("STAGE_FOREST_10", StageSelectUIManager.stageID);
+			break;
 		default:
+			break;
+		}
+	}
+
+	/// <summary>The lobby's story button and the first season: the stage list.</summary>
+	static void OpenStages()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_StageSelect");
+		EngineHost.Run(5);
+		Press<EpisodeSeasonSelectItem>("OnStartBtnClick", i => i.transform.parent.name == "content");
+		EngineHost.Run(5);
+	}
+
+	/// <summary>What the tutorial left, where it leaves more than itself recorded.</summary>
+	static void Left(string id)
+	{
+		switch (id)
+		{
+		case "TUTO_LEON_SET":
+			// The guide had the first knight of the full party taken out, then Leon put in.
+			Assert.Equal(new[] { "u_11", "u_12", "u_83" }, PlayerInfo.Shared.partyPreset[0].PartyIDList);
+			break;
+		case "TUTO_PARTY":
+		case "TUTO_FRIEND":
+			// The stage's battle began with the hero the guide pointed at in the party (the priest; the friend's
+			// leader); left, it leads back to the lobby, which takes input with the exit button on.
+			Assert.Equal(id == "TUTO_PARTY" ? "STAGE_FOREST_2" : "STAGE_FOREST_7", StageSelectUIManager.stageID);
+			Assert.Equal(id == "TUTO_PARTY" ? new[] { "u_1", "u_81", "u_82" } : new[] { "u_1", "u_11", "f_rednas_1" }, PlayerInfo.Shared.partyPreset[0].PartyIDList);
+			QuitBattle();
+			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && PopupUIManager.Shared.ExitButtonEnable, 300));
 			break;
 		}
 	}
@@ -105,6 +210,10 @@ public class TutorialTests
 	[InlineData("PRACTICE_UNLOCK")]
 	[InlineData("RAID_UNLOCK")]
 	[InlineData("SOUL_UNLOCK")]
+	[InlineData("TUTO_PARTY")]
+	[InlineData("TUTO_LEON_SET")]
+	[InlineData("TUTO_FRIEND")]
+	[InlineData("TUTO_CLEAR_REWARD")]
 	public void Each_tutorial_plays_for_a_new_player_to_its_end(string id)
 	{
 		CutsceneData data = CutsceneData.GetValue(id);
@@ -122,6 +231,7 @@ public class TutorialTests
 			Reach(id);
 			string printed = Printed(() => PlayThrough(id));
 			Assert.Contains("set_playercutscene", printed);
+			Left(id);
 			Assert.DoesNotContain("Exception", errors.ToString());
 		}
 		finally

@@ -462,8 +462,7 @@ namespace Cutscene.Meta {
 		{
 			PartySelectUI.Shared.FindCharacter("CHA_WA_3_9");
 			PartySelectUIUnitInfo item = SimpleTargetFinder.GetFinder("PartySelectUIUnitInfo").GetComponent<PartySelectUIUnitInfo>();
-			// If the unit is already selected, the step ends without calling OnFinished or going
-			// to any further step.
+			// Once the unit is in the party, the tutorial is recorded and finished.
 			if (!item.IsSelected)
 			{
 				if (PartySelectUI.Shared.IsPlayable)
@@ -493,8 +492,8 @@ namespace Cutscene.Meta {
 				}
 				else
 				{
-					// In the non-playable branch, input is turned back on after the delay and the
-					// tutorial does not continue from here.
+					// With a slot free, the wanted character is picked, and the step runs again to
+					// see it in the party.
 					MetaTutorialEventBox eventBox = GetEventBox();
 					eventBox.SetEventBox(SimpleTargetFinder.GetTarget("PartySelectUIUnitInfo").renderer);
 
@@ -504,10 +503,15 @@ namespace Cutscene.Meta {
 						tk2dUIManager.Instance.InputEnabled = false;
 						MuInterval.SetUnique(delegate(int runcount) {
 							tk2dUIManager.Instance.InputEnabled = true;
+							TutoLeonSet_02();
 
 						}, 0.5f);
 					});
 				}
+			}
+			else
+			{
+				this.NetRequest_SetPlayerCutscene(_cutsceneID, this.OnFinished, true);
 			}
 		}
 
