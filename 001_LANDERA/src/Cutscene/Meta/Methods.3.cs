@@ -462,8 +462,7 @@ namespace Cutscene.Meta {
 		{
 			PartySelectUI.Shared.FindCharacter("CHA_WA_3_9");
 			PartySelectUIUnitInfo item = SimpleTargetFinder.GetFinder("PartySelectUIUnitInfo").GetComponent<PartySelectUIUnitInfo>();
-			// If the unit is already selected, the step ends without calling OnFinished or going
-			// to any further step.
+			// Once the unit is in the party, the tutorial is recorded and finished.
 			if (!item.IsSelected)
 			{
 				if (PartySelectUI.Shared.IsPlayable)
@@ -508,6 +507,10 @@ namespace Cutscene.Meta {
 						}, 0.5f);
 					});
 				}
+			}
+			else
+			{
+				this.NetRequest_SetPlayerCutscene(_cutsceneID, this.OnFinished, true);
 			}
 		}
 
