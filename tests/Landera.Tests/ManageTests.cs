@@ -422,8 +422,8 @@ public class ManageTests : ScreenTests
 
 		CollectionUnitButton[] units = Shown<CollectionUnitButton>(collection);
 		// The knight's line is listed; the grade 1 class heroes, of rarity NORMAL, are counted but not listed.
-		Assert.Equal(new[] { "cha_knight", "cha_knight_3", "cha_knight_4", "cha_knight_5", "cha_knight_6" }, units.Select(u => u.CharDefinition.keyname).OrderBy(k => k).ToArray());
-		Assert.EndsWith("1/17", collection.txtUnitCount.text);
+		Assert.Equal(new[] { "cha_knight", "cha_knight_3", "cha_knight_4", "cha_knight_5", "cha_knight_6", "CHA_WA_3_9" }, units.Select(u => u.CharDefinition.keyname).OrderBy(k => k).ToArray());
+		Assert.EndsWith("1/18", collection.txtUnitCount.text);
 	}
 
 	[Fact]
@@ -435,7 +435,7 @@ public class ManageTests : ScreenTests
 
 		// The sword the player holds is collected (an upgrade adds what it forged).
 		Assert.Contains("wpn_sword_01", collection.collectedWeaponIDList);
-		Assert.Equal(new[] { "wpn_sword_01", "wpn_sword_02", "wpn_sword_03", "wpn_sword_04", "wpn_sword_05", "wpn_sword_L1", "wpn_sword_L2", "wpn_sword_L3" }, Shown<WeaponCollectionButton>(collection).Select(b => b.Definition.keyname).OrderBy(k => k).ToArray());
+		Assert.Equal(new[] { "WEP_SW_2_2", "wpn_sword_01", "wpn_sword_02", "wpn_sword_03", "wpn_sword_04", "wpn_sword_05", "wpn_sword_L1", "wpn_sword_L2", "wpn_sword_L3" }, Shown<WeaponCollectionButton>(collection).Select(b => b.Definition.keyname).OrderBy(k => k).ToArray());
 	}
 
 	[Fact]
@@ -487,9 +487,9 @@ public class ManageTests : ScreenTests
 
 		// Every hero with a portrait has a tile; the two collected ones take a tap, the others not.
 		IllustCollectionButton[] tiles = Shown<IllustCollectionButton>(illustrations);
-		Assert.Equal(17, tiles.Length);
+		Assert.Equal(18, tiles.Length);
 		Assert.Equal(new[] { "cha_knight", "cha_knight_3" }, tiles.Where(t => t.GetComponent<BoxCollider>().enabled).Select(t => t.CharDefinition.keyname).OrderBy(k => k).ToArray());
-		Assert.Equal("Collected 2/17", illustrations.txtUnitCount.text);
+		Assert.Equal("Collected 2/18", illustrations.txtUnitCount.text);
 
 		// A class tab lists that class only: the templar is the one paladin.
 		Press(illustrations, "tk2dEvent_Paladin");

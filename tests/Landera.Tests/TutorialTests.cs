@@ -34,17 +34,32 @@ public class TutorialTests
 		string actions = Path.Combine(AppContext.BaseDirectory, "data", "actions");
 		string seen = string.Join(", ", LocalDatabase.Shared.GetDefinitions<CutsceneData>().Select(c => c.ID).Where(c => c != id && c != "SQ_00").Select(c => "\"" + c + "\""));
 		List<string> files = new List<string>();
-		foreach (string action in new[] { "get_playerinfo", "get_simpleplayerinfo", "get_playercutscene" })
+		foreach (string action in new[] { "get_playerinfo", "get_simpleplayerinfo", "get_playercutscene", "get_playercharall", "get_playerweaponall" })
 		{
 			Directory.CreateDirectory(Path.Combine(actions, action));
 			string file = Path.Combine(actions, action, "playerid=" + member + ".json");
 			string answer = action == "get_playercutscene" ? "{ \"playercutscene\": [ " + seen + " ] }"
 				: File.ReadAllText(Path.Combine(actions, action + ".json")).Replace("\"playable_stage\": 1", "\"playable_stage\": " + stage)
 					.Replace("\"hardmodable_chapter\": 1", "\"hardmodable_chapter\": 0").Replace("\"hardmodable_stage\": 1", "\"hardmodable_stage\": 0");
-			File.WriteAllText(file, action == "get_playerinfo" && player != null ? player(answer) : answer);
+			File.WriteAllText(file, Holding(id, action, action == "get_playerinfo" && player != null ? player(answer) : answer));
 			files.Add(file);
 		}
 		return files;
+	}
+
+	/// <summary>What the guest holds, besides the shipped player's, for a tutorial whose steps look for it: the action's answer rewritten.</summary>
+	static string Holding(string id, string action, string answer)
+	{
+		switch (id + " " + action)
+		{
+		case "TUTO_WEAPON_1 get_playerweaponall":
+			// The sword the forge's tutorial finds, remodels and equips.
+			return answer.Replace("\"playerweapons\": [", "\"playerweapons\": [ { \"id\": \"w_71\", \"weaponkey\": \"WEP_SW_2_2\", \"sell_lock\": false },");
+		case "TUTO_SKILL_EQUIP get_playercharall":
+			// The warrior the rune tutorial equips, the book's first (of the best grade, the highest level).
+			return answer.Replace("\"playercharacters\": [", "\"playercharacters\": [ { \"id\": \"u_71\", \"characterkey\": \"CHA_WA_3_9\", \"weaponkey\": \"w_51\", \"ex.pc\": { \"level\": 5, \"maxlevel\": 40 }, \"normalpassive\": \"\", \"ultimatepassive\": \"\" },");
+		}
+		return answer;
 	}
 
 	/// <summary>The tutorial is over: recorded, no guide left, input and the popups' exit button back on.</summary>
@@ -105,12 +120,16 @@ public class TutorialTests
 	[InlineData("PRACTICE_UNLOCK")]
 	[InlineData("RAID_UNLOCK")]
 	[InlineData("SOUL_UNLOCK")]
+	[InlineData("TUTO_WEAPON_1")]
+	[InlineData("TUTO_SKILL_EQUIP")]
+	[InlineData("TUTO_EXCEED_2")]
 	public void Each_tutorial_plays_for_a_new_player_to_its_end(string id)
 	{
 		CutsceneData data = CutsceneData.GetValue(id);
 		Assert.NotNull(data);
 		StageDefinition stage = data.Timing == ECUTSCENE_TIMING.AT_LOBBY ? LocalDatabase.Shared.GetDefinition<StageDefinition>(data.StageID) : null;
-		List<string> files = WritePlayer(id, stage != null ? stage.Priority : 1);
+		// One the code triggers: at the story's last stage (at the first, the lobby plays the game's start).
+		List<string> files = WritePlayer(id, stage != null ? stage.Priority : 10);
 		int guest = HSPCore.Guest;
 		StringWriter errors = new StringWriter();
 		TextWriter console = Console.Error;
