@@ -58,6 +58,10 @@ public class TutorialTests
 		case "TUTO_SKILL_EQUIP get_playercharall":
 			// The warrior the rune tutorial equips, the book's first (of the best grade, the highest level).
 			return answer.Replace("\"playercharacters\": [", "\"playercharacters\": [ { \"id\": \"u_71\", \"characterkey\": \"CHA_WA_3_9\", \"weaponkey\": \"w_51\", \"ex.pc\": { \"level\": 5, \"maxlevel\": 40 }, \"normalpassive\": \"\", \"ultimatepassive\": \"\" },");
+		case "TUTO_EXCEED_DATA get_playercutscene":
+			// A player to whom the upgrade is open (TUTO_EXCEED_1, which no entry plays, seen), who has not upgraded yet
+			// and has heard the smith's talk the forge plays once after SQ_82.
+			return answer.Replace("\"TUTO_EXCEED_2\"", "\"TUTO_EXCEED_1\", \"EP6_NPC_WEAPON_WAR\"");
 		}
 		return answer;
 	}
@@ -109,6 +113,16 @@ public class TutorialTests
 	{
 		switch (id)
 		{
+		case "TUTO_EXCEED_DATA":
+			// The first upgrade: the forge, a short sword's upgrade, the result's confirm (which plays TUTO_EXCEED_2).
+			WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(FromLobby<WeaponManageUI>("tk2dEvent_WeaponManage")).First(v => !v.IsIncrease && v.Def.keyname == "w_66");
+			Press(sword, "OnSelect");
+			Press(sword, "OnUpgrade");
+			Press(Opened<WeaponUpgradeUI>(PopupType.WeaponUpgrade), "tk2dEvent_OnConfirm");
+			ConfirmWithPortrait result = Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
+			Assert.Equal("Long Sword", Text(result, "_name"));
+			Press(result, "tk2dEvent_Confirm");
+			break;
 		default:
 			break;
 		}
@@ -123,6 +137,7 @@ public class TutorialTests
 	[InlineData("TUTO_WEAPON_1")]
 	[InlineData("TUTO_SKILL_EQUIP")]
 	[InlineData("TUTO_EXCEED_2")]
+	[InlineData("TUTO_EXCEED_DATA")]
 	public void Each_tutorial_plays_for_a_new_player_to_its_end(string id)
 	{
 		CutsceneData data = CutsceneData.GetValue(id);
@@ -138,8 +153,7 @@ public class TutorialTests
 			Console.SetError(TextWriter.Synchronized(errors));
 			StoryTests.SignInAgainAs(kTutorialGuest);
 			Assert.False(PlayerCutsceneData.Contains(id));
-			Reach(id);
-			string printed = Printed(() => PlayThrough(id));
+			string printed = Printed(() => { Reach(id); PlayThrough(id); });
 			Assert.Contains("set_playercutscene", printed);
 			Assert.DoesNotContain("Exception", errors.ToString());
 		}
