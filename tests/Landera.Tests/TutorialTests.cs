@@ -81,6 +81,19 @@ public class TutorialTests
 		case "TUTO_CLEAR_REWARD":
 			answers["get_playerinfo"] = answers["get_simpleplayerinfo"] = AtStage(10);
 			break;
+		case "TUTO_WEAPON_1":
+			// The sword the forge's tutorial finds, remodels and equips.
+			answers["get_playerweaponall"] = s => s.Replace("\"playerweapons\": [", "\"playerweapons\": [ { \"id\": \"w_71\", \"weaponkey\": \"WEP_SW_2_2\", \"sell_lock\": false },");
+			break;
+		case "TUTO_SKILL_EQUIP":
+			// The warrior the rune tutorial equips, the book's first (of the best grade, the highest level).
+			answers["get_playercharall"] = s => s.Replace("\"playercharacters\": [", "\"playercharacters\": [ { \"id\": \"u_71\", \"characterkey\": \"CHA_WA_3_9\", \"weaponkey\": \"w_51\", \"ex.pc\": { \"level\": 5, \"maxlevel\": 40 }, \"normalpassive\": \"\", \"ultimatepassive\": \"\" },");
+			break;
+		case "TUTO_EXCEED_DATA":
+			// A player to whom the upgrade is open (TUTO_EXCEED_1, which no entry plays, seen), who has not upgraded yet
+			// and has heard the smith's talk the forge plays once after SQ_82.
+			answers["get_playercutscene"] = s => s.Replace("\"TUTO_EXCEED_2\"", "\"TUTO_EXCEED_1\", \"EP6_NPC_WEAPON_WAR\"");
+			break;
 		}
 		return answers;
 	}
@@ -219,6 +232,16 @@ public class TutorialTests
 			OpenStages();
 			Assert.Equal("STAGE_FOREST_10", StageSelectUIManager.stageID);
 			break;
+		case "TUTO_EXCEED_DATA":
+			// The first upgrade: the forge, a short sword's upgrade, the result's confirm (which plays TUTO_EXCEED_2).
+			WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(FromLobby<WeaponManageUI>("tk2dEvent_WeaponManage")).First(v => !v.IsIncrease && v.Def.keyname == "w_66");
+			Press(sword, "OnSelect");
+			Press(sword, "OnUpgrade");
+			Press(Opened<WeaponUpgradeUI>(PopupType.WeaponUpgrade), "tk2dEvent_OnConfirm");
+			ConfirmWithPortrait result = Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
+			Assert.Equal("Long Sword", Text(result, "_name"));
+			Press(result, "tk2dEvent_Confirm");
+			break;
 		default:
 			break;
 		}
@@ -281,6 +304,8 @@ public class TutorialTests
 		case "TUTO_POINT_SHOP":
 		case "TUTO_LIBRARY":
 		case "TUTO_BOOKROOM":
+		case "TUTO_EXCEED_2":
+		case "TUTO_EXCEED_DATA":
 			// The last: every lobby tutorial behind.
 			return 10;
 		default:
@@ -327,6 +352,10 @@ public class TutorialTests
 	[InlineData("TUTO_LEON_SET")]
 	[InlineData("TUTO_FRIEND")]
 	[InlineData("TUTO_CLEAR_REWARD")]
+	[InlineData("TUTO_WEAPON_1")]
+	[InlineData("TUTO_SKILL_EQUIP")]
+	[InlineData("TUTO_EXCEED_2")]
+	[InlineData("TUTO_EXCEED_DATA")]
 	public void Each_tutorial_plays_for_a_new_player_to_its_end(string id, params string[] unseen)
 	{
 		CutsceneData data = CutsceneData.GetValue(id);
@@ -341,8 +370,7 @@ public class TutorialTests
 			Console.SetError(TextWriter.Synchronized(errors));
 			StoryTests.SignInAgainAs(kTutorialGuest);
 			Assert.False(PlayerCutsceneData.Contains(id));
-			Reach(id);
-			string printed = Printed(() => PlayThrough(id));
+			string printed = Printed(() => { Reach(id); PlayThrough(id); });
 			Assert.Contains("set_playercutscene", printed);
 			foreach (string other in unseen) Assert.True(PlayerCutsceneData.Contains(other), other + " played before " + id + " was not recorded");
 			CheckEnd(id);
