@@ -90,9 +90,9 @@ public class TutorialTests
 			answers["get_playercharall"] = s => s.Replace("\"playercharacters\": [", "\"playercharacters\": [ { \"id\": \"u_71\", \"characterkey\": \"CHA_WA_3_9\", \"weaponkey\": \"w_51\", \"ex.pc\": { \"level\": 5, \"maxlevel\": 40 }, \"normalpassive\": \"\", \"ultimatepassive\": \"\" },");
 			break;
 		case "TUTO_EXCEED_DATA":
-			// A player to whom the upgrade is open (TUTO_EXCEED_1, which no entry plays, seen), who has not upgraded yet
-			// and has heard the smith's talk the forge plays once after SQ_82.
-			answers["get_playercutscene"] = s => s.Replace("\"TUTO_EXCEED_2\"", "\"TUTO_EXCEED_1\", \"EP6_NPC_WEAPON_WAR\"");
+			// A player to whom the upgrade is open (TUTO_EXCEED_1 seen), who has not upgraded yet and has heard the
+			// smith's talk the forge plays once after SQ_82.
+			answers["get_playercutscene"] = s => s.Replace("\"TUTO_EXCEED_2\"", "\"EP6_NPC_WEAPON_WAR\"");
 			break;
 		}
 		return answers;
@@ -356,6 +356,7 @@ public class TutorialTests
 	[InlineData("TUTO_SKILL_EQUIP")]
 	[InlineData("TUTO_EXCEED_2")]
 	[InlineData("TUTO_EXCEED_DATA")]
+	[InlineData("TUTO_EXCEED_1")]
 	public void Each_tutorial_plays_for_a_new_player_to_its_end(string id, params string[] unseen)
 	{
 		CutsceneData data = CutsceneData.GetValue(id);
