@@ -94,8 +94,38 @@ public class TutorialTests
 			// smith's talk the forge plays once after SQ_82.
 			answers["get_playercutscene"] = s => s.Replace("\"TUTO_EXCEED_2\"", "\"EP6_NPC_WEAPON_WAR\"");
 			break;
+		case "TUTO_TRAIN_1":
+			// The sellsword at his first training step, and the training loaf the training feeds him.
+			answers["get_playercharall"] = Sellsword(1, 0);
+			answers["get_playerbreadall"] = s => s.Replace("\"playerbreads\": [", "\"playerbreads\": [ { \"id\": \"b_71\", \"breadkey\": \"BREAD_EXP_03\" },");
+			break;
+		case "TUTO_GRADEUP_1":
+			// The sellsword at his top level and training step.
+			answers["get_playercharall"] = Sellsword(30, 1);
+			break;
+		case "TUTO_FRUIT_ROOT1":
+			// The lobby plays the first root once the guardian's fourth tale is seen and neither root is.
+			answers["get_playercutscene"] = Unseen("TUTO_FRUIT_ROOT2");
+			break;
+		case "TUTO_FRUIT_ROOT2":
+			// The second root plays before the secret dungeon's tutorial, once the map's is seen.
+			answers["get_playercutscene"] = Unseen("TUTO_SECRET");
+			break;
 		}
 		return answers;
+	}
+
+	/// <summary>The sellsword (grade 2, one training step) the training and grade-up tutorials look for, at that level and step.</summary>
+	static Func<string, string> Sellsword(int level, int step)
+	{
+		return a => a.Replace("\"playercharacters\": [", "\"playercharacters\": [ { \"id\": \"u_71\", \"characterkey\": \"CHA_WA_2_6\", \"trainingstep\": " + step
+			+ ", \"maxtrainingstep\": 1, \"ex.pc\": { \"level\": " + level + ", \"maxlevel\": 30, \"exp_percent\": 0, \"cur_exp\": 0, \"max_exp\": 100 }, \"sell_lock\": false, \"created_datetime\": \"2020-01-05 00:00:00\", \"normalpassive\": \"\", \"ultimatepassive\": \"\" },");
+	}
+
+	/// <summary>The seen list without that cutscene.</summary>
+	static Func<string, string> Unseen(string cutscene)
+	{
+		return a => a.Replace("\"" + cutscene + "\", ", "").Replace(", \"" + cutscene + "\"", "");
 	}
 
 	static Func<string, string> Json(Action<JsonNode> change)
@@ -306,6 +336,8 @@ public class TutorialTests
 		case "TUTO_BOOKROOM":
 		case "TUTO_EXCEED_2":
 		case "TUTO_EXCEED_DATA":
+		case "TUTO_FRUIT_ROOT1":
+		case "TUTO_FRUIT_ROOT2":
 			// The last: every lobby tutorial behind.
 			return 10;
 		default:
@@ -357,6 +389,10 @@ public class TutorialTests
 	[InlineData("TUTO_EXCEED_2")]
 	[InlineData("TUTO_EXCEED_DATA")]
 	[InlineData("TUTO_EXCEED_1")]
+	[InlineData("TUTO_TRAIN_1")]
+	[InlineData("TUTO_GRADEUP_1")]
+	[InlineData("TUTO_FRUIT_ROOT1")]
+	[InlineData("TUTO_FRUIT_ROOT2")]
 	public void Each_tutorial_plays_for_a_new_player_to_its_end(string id, params string[] unseen)
 	{
 		CutsceneData data = CutsceneData.GetValue(id);
