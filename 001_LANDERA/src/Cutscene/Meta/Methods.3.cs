@@ -182,8 +182,9 @@ namespace Cutscene.Meta {
 				confirm.tk2dEvent_ConfirmForTuto();
 
 				// Progress is sent right after the upgrade request, before either callback has
-				// fired, without a loading overlay of its own: one still shown when the
-				// promotion scene opens keeps the hero detail from being put aside under it.
+				// fired, without a loading overlay of its own: both go in one batch, and an
+				// overlay still counted for this one when the upgrade's answer opens the
+				// promotion scene keeps the hero detail from being put aside under it.
 				NetRequest_SetPlayerCutscene(_cutsceneID, null, false);
 			});
 		}
@@ -210,10 +211,6 @@ namespace Cutscene.Meta {
 					// up only after the 0.5 s delay, with input blocked while waiting.
 					MuInterval.SetUnique(delegate(int runcount) {
 						tk2dUIManager.Instance.InputEnabled = true;
-						// The confirm opens the skill popup only for an SSS grade; below it the
-						// hero detail's guide, set when the confirm closed, goes on.
-						if (SimpleTargetFinder.GetTarget("UnitUpgradeRewardSkillUI_Confirm") == null)
-							return;
 						MetaTutorialEventBox rewardEventBox = GetEventBox();
 						rewardEventBox.SetEventBox(SimpleTargetFinder.GetTarget("UnitUpgradeRewardSkillUI_Confirm").renderer);
 
