@@ -14,8 +14,8 @@ public class BattleSettingData
 		public float lowBound;
 		public float highBound;
 		
-		public float[] normalAttacks = new float[7];
-		public float[] avgSkills = new float[7];
+		public float[] normalAttacks = new float[6];
+		public float[] avgSkills = new float[6];
 		public BattleInfo()
 		{
 		}
@@ -50,9 +50,6 @@ public class BattleSettingData
 					case "Normal_attack_6":
 						battle_info.normalAttacks[5] = (float)h[k];
 						break;
-					case "Normal_attack_7":
-						battle_info.normalAttacks[6] = (float)h[k];
-						break;
 					// One value fills only slot 0; slots 1 and 2 stay zero unless set elsewhere,
 					// although the key names skills 1 to 3.
 					case "Avg_skill_1to3":
@@ -66,9 +63,6 @@ public class BattleSettingData
 						break;
 					case "Avg_skill_6":
 						battle_info.avgSkills[5] = (float)h[k];
-						break;
-					case "Avg_skill_7":
-						battle_info.avgSkills[6] = (float)h[k];
 						break;
 					case "Diff_low_bound":
 						battle_info.lowBound = (float)h[k];

@@ -421,9 +421,9 @@ public class ManageTests : ScreenTests
 		CollectionUIManager collection = Opened<CollectionUIManager>(PopupType.CollectionUI);
 
 		CollectionUnitButton[] units = Shown<CollectionUnitButton>(collection);
-		// The knight's line and Leon are listed; the grade 1 class heroes and the sellsword and his sword master, of rarity NORMAL, are counted but not listed.
+		// The knight's line and Leon are listed; the grade 1 class heroes and the sellsword, of rarity NORMAL, are counted but not listed.
 		Assert.Equal(new[] { "cha_knight", "cha_knight_3", "cha_knight_4", "cha_knight_5", "cha_knight_6", "CHA_WA_3_9" }, units.Select(u => u.CharDefinition.keyname).OrderBy(k => k).ToArray());
-		Assert.EndsWith("1/23", collection.txtUnitCount.text);
+		Assert.EndsWith("1/22", collection.txtUnitCount.text);
 	}
 
 	[Fact]
@@ -487,9 +487,9 @@ public class ManageTests : ScreenTests
 
 		// Every hero with a portrait has a tile; the two collected ones take a tap, the others not.
 		IllustCollectionButton[] tiles = Shown<IllustCollectionButton>(illustrations);
-		Assert.Equal(23, tiles.Length);
+		Assert.Equal(22, tiles.Length);
 		Assert.Equal(new[] { "cha_knight", "cha_knight_3" }, tiles.Where(t => t.GetComponent<BoxCollider>().enabled).Select(t => t.CharDefinition.keyname).OrderBy(k => k).ToArray());
-		Assert.Equal("Collected 2/23", illustrations.txtUnitCount.text);
+		Assert.Equal("Collected 2/22", illustrations.txtUnitCount.text);
 
 		// A class tab lists that class only: the templar is the one paladin.
 		Press(illustrations, "tk2dEvent_Paladin");

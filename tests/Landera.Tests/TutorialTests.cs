@@ -320,7 +320,7 @@ public class TutorialTests
 			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && PopupUIManager.Shared.ExitButtonEnable, 300));
 			break;
 		case "TUTO_GRADEUP_1":
-			// The sellsword graded up to the sword master, of the SSS grade, whose skill popup the tutorial confirmed.
+			// The sellsword graded up to a knight of the SSS grade, whose skill popup the tutorial confirmed.
 			Assert.Equal(WeaponTypeAndGrade.HeroSSS, PlayerInfo.Shared.ownUnits.Single(u => u.key == "u_71").character.grade);
 			break;
 		}
