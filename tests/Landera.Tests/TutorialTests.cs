@@ -24,9 +24,9 @@ public class TutorialTests
 	/// <summary>
 	/// The server's answers about the tutorial guest (chosen by its player id): at the story's stage of that
 	/// number, hard mode closed, every cutscene of the sheet seen but the one played, the opening (a tap to start waits past it) and those
-	/// <paramref name="unseen"/> names. <paramref name="player"/> changes its player info. Returns the files written.
+	/// <paramref name="unseen"/> names; then changed as the tutorial's Answers say. Returns the files written.
 	/// </summary>
-	static List<string> WritePlayer(string id, int stage, Func<string, string> player = null, params string[] unseen)
+	static List<string> WritePlayer(string id, int stage, params string[] unseen)
 	{
 		int guest = HSPCore.Guest;
 		HSPCore.Guest = kTutorialGuest;
@@ -43,7 +43,6 @@ public class TutorialTests
 			string answer = action == "get_playercutscene" ? "{ \"playercutscene\": [ " + seen + " ] }"
 				: File.ReadAllText(Path.Combine(actions, action + ".json")).Replace("\"playable_stage\": 1", "\"playable_stage\": " + stage)
 					.Replace("\"hardmodable_chapter\": 1", "\"hardmodable_chapter\": 0").Replace("\"hardmodable_stage\": 1", "\"hardmodable_stage\": 0");
-			if (action == "get_playerinfo" && player != null) answer = player(answer);
 			if (answers.ContainsKey(action)) answer = answers[action](answer);
 			File.WriteAllText(file, answer);
 			files.Add(file);
@@ -60,6 +59,16 @@ public class TutorialTests
 		Dictionary<string, Func<string, string>> answers = new Dictionary<string, Func<string, string>>();
 		switch (id)
 		{
+		case "TUTO_GUARDIAN":
+			answers["get_playerinfo"] = HardModeAt(3, 1);
+			break;
+		case "TUTO_MAP":
+			answers["get_playerinfo"] = HardModeAt(3, 2);
+			break;
+		case "TUTO_GYPSI":
+			// The gypsy lays in the lobby for an hour.
+			answers["get_playerinfo"] = info => info.Replace("\"gypsi_activate\": false", "\"gypsi_activate\": true").Replace("\"gypsi_time\": 0", "\"gypsi_time\": 3600");
+			break;
 		case "TUTO_PARTY":
 			// Back from the first stage with the wizard in a party of two, the priest waiting in the list.
 			answers["get_playercharall"] = Json(j => { j["playercharacters"].AsArray().Add(Hero("u_81", "CHA_WI_1_2", "w_63")); j["playercharacters"].AsArray().Add(Hero("u_82", "CHA_PR_1_2", "w_64")); });
@@ -199,23 +208,6 @@ public class TutorialTests
 		}
 		Assert.True(Ended(id), id + " did not end: on top " + Top + ", input " + tk2dUIManager.Instance.InputEnabled + ", playing " + Cutscene.Meta.Methods.IsPlayingTutorial + ", seen " + PlayerCutsceneData.Contains(id));
 		return lines;
-	}
-
-	/// <summary>The player info a tutorial the lobby triggers needs (null where the stage alone reaches it).</summary>
-	static Func<string, string> Player(string id)
-	{
-		switch (id)
-		{
-		case "TUTO_GUARDIAN":
-			return HardModeAt(3, 1);
-		case "TUTO_MAP":
-			return HardModeAt(3, 2);
-		case "TUTO_GYPSI":
-			// The gypsy lays in the lobby for an hour.
-			return info => info.Replace("\"gypsi_activate\": false", "\"gypsi_activate\": true").Replace("\"gypsi_time\": 0", "\"gypsi_time\": 3600");
-		default:
-			return null;
-		}
 	}
 
 	/// <summary>Hard mode open up to that chapter and stage.</summary>
@@ -402,7 +394,7 @@ public class TutorialTests
 		CutsceneData data = CutsceneData.GetValue(id);
 		Assert.NotNull(data);
 		StageDefinition stage = data.Timing == ECUTSCENE_TIMING.AT_LOBBY ? LocalDatabase.Shared.GetDefinition<StageDefinition>(data.StageID) : null;
-		List<string> files = WritePlayer(id, stage != null ? stage.Priority : TriggerStage(id), Player(id), unseen);
+		List<string> files = WritePlayer(id, stage != null ? stage.Priority : TriggerStage(id), unseen);
 		int guest = HSPCore.Guest;
 		StringWriter errors = new StringWriter();
 		TextWriter console = Console.Error;
