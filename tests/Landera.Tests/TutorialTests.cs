@@ -76,19 +76,14 @@ public class TutorialTests
 			break;
 		case "TUTO_LEON_SET":
 			// At the fifth stage with Leon in the party.
-			answers["get_playerinfo"] = answers["get_simpleplayerinfo"] = AtStage(5);
 			answers["get_playercharall"] = Json(j => j["playercharacters"].AsArray().Add(Hero("u_83", "CHA_WA_3_9", "w_65")));
 			answers["get_playerpreset"] = Json(j => j["playerpreset"][0]["party"] = new JsonArray("u_1", "u_11", "u_83"));
 			break;
 		case "TUTO_FRIEND":
 			// At the seventh stage with a party of two, Rednas among the friends.
-			answers["get_playerinfo"] = answers["get_simpleplayerinfo"] = AtStage(7);
 			answers["get_playerpreset"] = Json(j => j["playerpreset"][0]["party"] = new JsonArray("u_1", "u_11", ""));
 			answers["get_playerfriendall"] = Json(j => j["playerfriends"].AsArray().Add(JsonNode.Parse("{ \"name\": \"Rednas\", \"away_day\": 0, \"level\": 10, \"vip_level\": 0, \"mascotchar\": "
 				+ Hero("f_rednas_1", "CHA_REDNAS", "w_1").ToJsonString() + ", \"is_npc\": true, \"gift_honor_remain_seconds\": 0 }")));
-			break;
-		case "TUTO_CLEAR_REWARD":
-			answers["get_playerinfo"] = answers["get_simpleplayerinfo"] = AtStage(10);
 			break;
 		case "TUTO_WEAPON_1":
 			// The sword the forge's tutorial finds, remodels and equips.
@@ -142,11 +137,6 @@ public class TutorialTests
 		return s => { JsonNode j = JsonNode.Parse(s); change(j); return j.ToJsonString(); };
 	}
 
-	static Func<string, string> AtStage(int stage)
-	{
-		return s => s.Replace("\"playable_stage\": 1", "\"playable_stage\": " + stage);
-	}
-
 	static JsonNode Hero(string key, string character, string weapon)
 	{
 		return JsonNode.Parse("{ \"id\": \"" + key + "\", \"characterkey\": \"" + character + "\", \"weaponkey\": \"" + weapon + "\", \"trainingstep\": 0, \"maxtrainingstep\": 0, "
@@ -171,16 +161,15 @@ public class TutorialTests
 
 	/// <summary>
 	/// Plays the tutorial on as the player does until it ends: taps through the talk on top, taps the guide box
-	/// once it takes input, confirms the message box. Returns the lines the talks showed.
+	/// once it takes input, confirms the message box.
 	/// </summary>
-	static List<string> PlayThrough(string id)
+	static void PlayThrough(string id)
 	{
-		List<string> lines = new List<string>();
 		for (int frame = 0; frame < 6000 && !Ended(id); frame++)
 		{
 			if (Top == PopupType.Dialogue)
 			{
-				lines.AddRange(StoryTests.TapThrough(PopupUIManager.Shared.PopupPool[PopupType.Dialogue].GetComponent<DialogueManager>()));
+				StoryTests.TapThrough(PopupUIManager.Shared.PopupPool[PopupType.Dialogue].GetComponent<DialogueManager>());
 				continue;
 			}
 			if (tk2dUIManager.Instance.InputEnabled)
@@ -207,7 +196,6 @@ public class TutorialTests
 			EngineHost.Frame();
 		}
 		Assert.True(Ended(id), id + " did not end: on top " + Top + ", input " + tk2dUIManager.Instance.InputEnabled + ", playing " + Cutscene.Meta.Methods.IsPlayingTutorial + ", seen " + PlayerCutsceneData.Contains(id));
-		return lines;
 	}
 
 	/// <summary>Hard mode open up to that chapter and stage.</summary>
@@ -269,24 +257,6 @@ public class TutorialTests
 		}
 	}
 
-	/// <summary>Where a tutorial that ends off the lobby leaves the player: the screen its last step opened.</summary>
-	static void CheckEnd(string id)
-	{
-		switch (id)
-		{
-		case "TUTO_GUARDIAN":
-			// Its last step enters three-waves: that screen stays open, its match not played.
-			Assert.Equal(PopupType.PvPWavesPartySelect, Top);
-			break;
-		case "TUTO_SECRET":
-			// Its last step shows the start button of the secret dungeon's floor select.
-			Assert.Equal(PopupType.SecretDungeonSelectUI, Top);
-			break;
-		default:
-			break;
-		}
-	}
-
 	/// <summary>The lobby's story button and the first season: the stage list.</summary>
 	static void OpenStages()
 	{
@@ -297,7 +267,7 @@ public class TutorialTests
 		EngineHost.Run(5);
 	}
 
-	/// <summary>What the tutorial left, where it leaves more than itself recorded.</summary>
+	/// <summary>What the tutorial left, where it leaves more than itself recorded: the screen its last step opened, its party, its hero.</summary>
 	static void Left(string id)
 	{
 		switch (id)
@@ -310,6 +280,14 @@ public class TutorialTests
 			Assert.Equal(id == "TUTO_PARTY" ? new[] { "u_1", "u_81", "u_82" } : new[] { "u_1", "u_11", "f_rednas_1" }, PlayerInfo.Shared.partyPreset[0].PartyIDList);
 			QuitBattle();
 			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && PopupUIManager.Shared.ExitButtonEnable, 300));
+			break;
+		case "TUTO_GUARDIAN":
+			// Its last step enters three-waves: that screen stays open, its match not played.
+			Assert.Equal(PopupType.PvPWavesPartySelect, Top);
+			break;
+		case "TUTO_SECRET":
+			// Its last step shows the start button of the secret dungeon's floor select.
+			Assert.Equal(PopupType.SecretDungeonSelectUI, Top);
 			break;
 		case "TUTO_GRADEUP_1":
 			// The sellsword graded up to a knight of the SSS grade, whose skill popup the tutorial confirmed.
@@ -334,8 +312,13 @@ public class TutorialTests
 		case "TUTO_EXCEED_DATA":
 		case "TUTO_FRUIT_ROOT1":
 		case "TUTO_FRUIT_ROOT2":
+		case "TUTO_CLEAR_REWARD":
 			// The last: every lobby tutorial behind.
 			return 10;
+		case "TUTO_LEON_SET":
+			return 5;
+		case "TUTO_FRIEND":
+			return 7;
 		default:
 			return 1;
 		}
@@ -406,7 +389,6 @@ public class TutorialTests
 			string printed = Printed(() => { Reach(id); PlayThrough(id); });
 			Assert.Contains("set_playercutscene", printed);
 			foreach (string other in unseen) Assert.True(PlayerCutsceneData.Contains(other), other + " played before " + id + " was not recorded");
-			CheckEnd(id);
 			foreach (string action in Sends(id)) Assert.Contains(action, printed);
 			Left(id);
 			Assert.DoesNotContain("Exception", errors.ToString());
