@@ -12,8 +12,8 @@ def zipped(entries):
 skins = ["cha_knight", "cos_knight_01", "cos_knight_02", "mon_slime", "NPC/npc_bread", "NPC/npc_gypsi_girl", "NPC/npc_gypsi_porter", "NPC/npc_pandora", "NPC/npc_rune", "NPC/npc_shop",
          "NPC/npc_sisroom", "NPC/npc_weapon", "NPC/SC@sis_dog", "NPC/sis_dog", "NPC/sis_spring", "NPC/sis_summer",
          "NPC/texture_npc_shop", "NPC/texture_npc_woodendummy"]
-# the images the jobs load by name under Etc/ (the illustration's picture frame, the quiz's background)
-etc = ["ui_ingame_picture_frame_01", "ui_ingame_picture_frame_02", "ui_bgimage_macro_01"]
+# the images the jobs load by name under Etc/ (the illustration's picture frame, the quiz's background, the portrait popups' light)
+etc = ["ui_ingame_picture_frame_01", "ui_ingame_picture_frame_02", "ui_bgimage_macro_01", "ui_pop_bg_light_01"]
 # the images the jobs load by name under Dungeon/ (the arena entrance's banners, the dungeons' doors from their sheets)
 dungeon = ["vsai", "vsplayer", "smash", "dungeon_1_open", "dungeon_1_close", "secret_1_open", "secret_1_close"]
 collections = ["BOWcollection", "GUNcollection", "HAMMERcollection", "ORBcollection", "STAFFcolldection", "SWORDcolldection"]

@@ -291,36 +291,50 @@ public class LobbyQuestTests
 		}
 	}
 
-	[Fact]
-	public void One_hero_draw_from_the_shop_plays_the_draw_scene_to_its_end_then_shows_the_hero_and_the_info_bar_again()
+	[Theory]
+	[InlineData("GACHA_CHA_C", "Hero scroll", PopupType.SQ_HERO_GACHA_A, PopupType.UnitGachaConfirmUI, "Knight", "tk2dEvent_Confirm")]
+	[InlineData("GACHA_WEP_FOR_PAYING", "Weapon box", PopupType.SQ_WEAPON_GACHA_03, PopupType.WeaponGachaGetConfirmUI, "Oathkeeper", "Exit")]
+	public void One_draw_from_the_shop_plays_the_draw_scene_to_its_end_then_shows_what_came_out_and_the_info_bar_again(string id, string title, PopupType scene, PopupType result, string drawn, string confirm)
 	{
 		Game.ToLobby();
-		int heroes = PlayerInfo.Shared.ownUnits.Count;
+		bool hero = scene == PopupType.SQ_HERO_GACHA_A;
+		int heroes = PlayerInfo.Shared.ownUnits.Count, weapons = PlayerInfo.Shared.ownWeapons.Count;
 		try
 		{
 			OpenShop();
-			GachaShopItem tile = DrawTile("GACHA_CHA_C");
-			Assert.Equal("Hero scroll", tile.itemName.text);
+			GachaShopItem tile = DrawTile(id);
+			Assert.Equal(title, tile.itemName.text);
 			Buy(tile);
 			Assert.Equal(40, PlayerInfo.Shared.Jewels);
-			Assert.Equal(heroes + 1, PlayerInfo.Shared.ownUnits.Count);
+			Assert.Equal(heroes + (hero ? 1 : 0), PlayerInfo.Shared.ownUnits.Count);
+			Assert.Equal(weapons + (hero ? 0 : 1), PlayerInfo.Shared.ownWeapons.Count);
 
-			// The hero's scene (a grade 1 hero: SQ_HERO_GACHA_A) stops at the arrow, the info bar hidden; the player pulls the arrow.
-			GameObject arrow = Field<TweenPosition>(LobbyUIManager.Shared, "gachaArrowAnim").gameObject;
-			Assert.True(Game.RunUntil(() => arrow.activeInHierarchy, 600), "the arrow is never shown");
-			Assert.NotNull(PopupUIManager.Shared.PopupPool[PopupType.SQ_HERO_GACHA_A]);
-			Assert.False(Bar.activeSelf);
-			EngineHost.Mouse(Vector2.zero, true);
-			EngineHost.Frame();
-			EngineHost.Mouse(Vector2.zero, false);
-			EngineHost.Frame();
+			if (hero)
+			{
+				// The hero's scene (a grade 1 hero: SQ_HERO_GACHA_A) stops at the arrow, the info bar hidden; the player pulls the arrow.
+				GameObject arrow = Field<TweenPosition>(LobbyUIManager.Shared, "gachaArrowAnim").gameObject;
+				Assert.True(Game.RunUntil(() => arrow.activeInHierarchy, 600), "the arrow is never shown");
+				Assert.NotNull(PopupUIManager.Shared.PopupPool[scene]);
+				Assert.False(Bar.activeSelf);
+				EngineHost.Mouse(Vector2.zero, true);
+				EngineHost.Frame();
+				EngineHost.Mouse(Vector2.zero, false);
+				EngineHost.Frame();
+			}
+			else
+			{
+				// A legendary weapon's box (SQ_WEAPON_GACHA_03) opens.
+				Assert.True(Game.RunUntil(() => Top == scene, 300), "the weapon's scene is never played");
+			}
 
-			// The scene plays on to its signal and shows the hero; confirmed, the shop is back with the info bar.
-			Assert.True(Game.RunUntil(() => Top == PopupType.UnitGachaConfirmUI, 600), "the hero is never shown");
-			GachaGetConfirmUI hero = Popup<GachaGetConfirmUI>();
-			Assert.Equal("Knight", Field<tk2dTextMesh>(hero, "_name").text);
-			Assert.Equal("Hero scroll", Field<tk2dTextMesh>(hero, "_title").text);
-			Assert.True(Press(hero.gameObject, "tk2dEvent_Confirm"));
+			// The scene plays on to its signal and shows what came out; its confirm (for the weapon, the one beside
+			// its draw again, as the answer's token offers that) brings the shop back with the info bar.
+			Assert.True(Game.RunUntil(() => Top == result, 600), drawn + " is never shown");
+			Component shown = PopupUIManager.Shared.PopupPool[result];
+			Assert.Equal(drawn, Field<tk2dTextMesh>(shown, "_name").text);
+			Assert.Equal(title, Field<tk2dTextMesh>(shown, "_title").text);
+			if (!hero) Assert.True(Field<GameObject>(shown, "_btnBuyAgain").activeSelf);
+			Assert.True(Press(shown.gameObject, confirm));
 			EngineHost.Run(30);
 			Assert.Equal(PopupType.Shop, Top);
 			Assert.True(Bar.activeSelf);
