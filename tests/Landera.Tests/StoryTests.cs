@@ -40,8 +40,8 @@ public class StoryTests
 		set { PlayerCutsceneData.ParseRemote(new ArrayList(value)); }
 	}
 
-	/// <summary>Taps the dialogue on top until it closes; returns the lines it showed.</summary>
-	internal static List<string> TapThrough(DialogueManager dm)
+	/// <summary>Taps the dialogue on top (or a scene's talk) until it closes; returns the lines it showed.</summary>
+	internal static List<string> TapThrough(Component dm)
 	{
 		List<string> lines = new List<string>();
 		DialogueTalkBox box = dm.GetComponentInChildren<DialogueTalkBox>();
@@ -177,6 +177,85 @@ public class StoryTests
 	}
 
 	/// <summary>
+	/// The story scene of that id on top: its talk (the sister's two lines) tapped through, then it ends and the server
+	/// records it.
+	/// </summary>
+	static void PlayScene(string id)
+	{
+		PopupType scene = (PopupType)Enum.Parse(typeof(PopupType), id);
+		Assert.True(Game.RunUntil(() => Top == scene, 3000), "no " + id + " but " + Top);
+		Dialogue talk = null;
+		Assert.True(Game.RunUntil(() => (talk = PopupUIManager.Shared.PopupPool[scene].GetComponentInChildren<Dialogue>()) != null, 300), "no talk in " + id);
+		Assert.Equal(new[] { 1, 2 }.Select(i => TextLocaleDefinition.GetCurrentLocaleText("TEXT_DIALOGUES_" + id + "_" + i)), TapThrough(talk));
+		Assert.True(Game.RunUntil(() => PlayerCutsceneData.Contains(id), 600), id + " is not recorded");
+	}
+
+	[Theory]
+	[InlineData("SQ_06")]
+	[InlineData("SQ_07")]
+	[InlineData("SQ_08")]
+	[InlineData("SQ_10")]
+	public void Stage_scene_plays_at_its_moment_for_a_player_who_has_not_seen_it_holding_the_fight_and_is_recorded(string id)
+	{
+		// The forest stage played: the scene's own, or for the scene on the way back to the lobby the stage before it (the
+		// one won, which leads to the scene's stage).
+		CutsceneData data = CutsceneData.GetValue(id);
+		bool homeward = data.Timing == ECUTSCENE_TIMING.RETURN_LOBBY_BEFORE;
+		int stage = LocalDatabase.Shared.GetDefinition<StageDefinition>(data.StageID).Priority - (homeward ? 1 : 0);
+		List<string> seen = Seen;
+		int reached = PlayerInfo.Shared.playableStageNumber;
+		try
+		{
+			Game.ToLobby();
+			Seen = seen.Where(c => c != id).ToList();
+			PlayerInfo.Shared.playableStageNumber = stage;
+			Press<LobbyUIManager>("tk2dEvent_StageSelect");
+			EngineHost.Run(5);
+			Press<EpisodeSeasonSelectItem>("OnStartBtnClick", i => i.transform.parent.name == "content");
+			EngineHost.Run(5);
+			Press<StageItem>("SelectStage", i => i.data.ID == "STAGE_FOREST_" + stage);
+			Press<StageSelectUIManager>("BtnPlay");
+			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null && tk2dUIManager.Instance.InputEnabled, 300));
+			Press<PartySelectUI>("BtnStart");
+			Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+			if (homeward)
+			{
+				// Won, the result's lobby button.
+				Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 3000));
+				Press<BattleResultUIManager>("BGClickEvent");
+				Press<BattleResultUIManager>("tk2dEvent_GoToLobby");
+			}
+
+			// The fight (or the way back) waits while the scene plays.
+			Assert.True(Game.RunUntil(() => Top.ToString() == id, 3000), "no " + id + " but " + Top);
+			Assert.True(BattleSceneController.isPause);
+			PlayScene(id);
+			switch (data.Timing)
+			{
+			case ECUTSCENE_TIMING.START_AFTER:
+			case ECUTSCENE_TIMING.BOSS_ALARM_AFTER:
+				// The fight goes on; the player leaves it.
+				Assert.True(Game.RunUntil(() => !BattleSceneController.isPause && BattleWorldManager.Shared.CurrentRunState == BattleWorldManager.RunState.RUNNING, 600));
+				QuitBattle();
+				break;
+			case ECUTSCENE_TIMING.CLEAR_BEFORE:
+				// The result follows, and its lobby button.
+				Assert.True(Game.RunUntil(() => !BattleSceneController.isPause && BattleController.Shared.CurrentState == BattleController.State.RESULT, 600));
+				Assert.True(BattleResultData.Get().isSucceed);
+				Press<BattleResultUIManager>("BGClickEvent");
+				Press<BattleResultUIManager>("tk2dEvent_GoToLobby");
+				break;
+			}
+			Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 600));
+		}
+		finally
+		{
+			Seen = seen;
+			PlayerInfo.Shared.playableStageNumber = reached;
+		}
+	}
+
+	/// <summary>
 	/// The first stage's battle tutorial, as a player goes through it: each step opens a talk the player taps
 	/// through, or waits for the blocks it spawned to be tapped; until it is recorded. Returns the lines shown.
 	/// </summary>
@@ -264,7 +343,13 @@ public class StoryTests
 			Assert.False(PlayerCutsceneData.Contains("TUTO_GAME_PLAY"));
 			Assert.Equal(1, PlayerInfo.Shared.PlayableStageNumber);
 
-			// The first lobby: the guide leads from the lobby's start to the story, the season, the stage, the party's start.
+			// The first lobby plays the scene after the opening (INTRO_AFTER) in place of the game start's guide, which waits
+			// for the next start (the server's seen list then holding the scene; the opening, not in it, plays again).
+			PlayScene("SQ_05");
+			File.WriteAllText(files.Single(f => f.Contains("get_playercutscene")), "{ \"playercutscene\": [ \"SQ_05\" ] }");
+			SignInAgainAs(kNewGuest);
+
+			// The next lobby: the guide leads from the lobby's start to the story, the season, the stage, the party's start.
 			TapGuide("GameStart");
 			TapGuide("EnterStory");
 			TapGuide("SeasonSelectItem");
