@@ -482,7 +482,10 @@ public class GearTests : ScreenTests
 			Dispose();
 
 			// A grade 3 sword (400 gold, 30 iron) becomes a grade 4 sword made for the knight, which the player may retry.
-			Click(OpenWeaponUpgrade("w_65"), "tk2dEvent_OnConfirm");
+			WeaponUpgradeUI upgrade = OpenWeaponUpgrade("w_65");
+			// The sword's grade and the grade it becomes, in stars.
+			Assert.Equal(new[] { 3, 4 }, new[] { "_prevWeaponGrade", "_newWeaponGrade" }.Select(g => Field<StarSetting>(upgrade, g).GetComponentsInChildren<tk2dSprite>(true).Count(s => s.gameObject.activeSelf)).ToArray());
+			Click(upgrade, "tk2dEvent_OnConfirm");
 			WeaponUpgradeConfirmUI confirm = Opened<WeaponUpgradeConfirmUI>(PopupType.WeaponUpgradeConfirmUI);
 			Assert.Equal("Blade of Valor", confirm.unitName.text);
 			Assert.Equal("Made for Knight", confirm.desc.text);

@@ -37,6 +37,8 @@ public class ManageTests : ScreenTests
 		UnitInfo detail = OpenHeroDetail("u_31");
 		Assert.Equal("Veteran Knight", Text(detail, "txtUnitName"));
 		Assert.Equal("0/100", Text(detail, "txtExp"));
+		// The hero's grade (3) in stars: as many shown.
+		Assert.Equal(new[] { 3, 3 }, new[] { PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").character.grade, Field<StarSetting>(detail, "star").GetComponentsInChildren<tk2dSprite>(true).Count(s => s.gameObject.activeSelf) });
 
 		// Level 1 of 40 and training 0 of 5: the game explains instead of opening the upgrade.
 		Press(detail, "tk2dEvent_Upgrade");
