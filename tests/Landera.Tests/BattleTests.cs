@@ -47,6 +47,7 @@ public class BattleTests
 		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
 
 		WinBattle(SceneType.Dungeon);
+		Assert.Equal("stage_dungeon_1_1", BattleFlowManager.Shared.StageManager.Definition.ID);
 		Assert.Equal(100, DungeonResultData.Get().Gold);
 		Assert.Null(UnityEngine.Object.FindObjectOfType<BattleResultUIManager>());
 		Assert.True(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>().gameObject.activeSelf);
@@ -98,6 +99,7 @@ public class BattleTests
 		WinBattle(SceneType.Secret);
 		var result = UnityEngine.Object.FindObjectOfType<SecretResultUIManager>();
 		Assert.True(result.gameObject.activeSelf);
+		Assert.True(Game.RunUntil(() => result.txtStageName.text == "Lair 1", 300), result.txtStageName.text);
 		Assert.Null(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>());
 		BackToLobby<SecretResultUIManager>();
 	}
