@@ -38,6 +38,8 @@ public class BattleTests
 		Game.ToLobby();
 		Press<LobbyUIManager>("tk2dEvent_DungeonSelect");
 		Assert.True(Game.RunUntil(() => DungeonMeta.Shared != null, 60));
+		// The dungeon's open period ends some weeks ahead (the server's done date).
+		Assert.Matches(@"^[1-9][0-9]? day\(s\) left$", Field<tk2dTextMesh>(UnityEngine.Object.FindObjectOfType<DungeonView>(), "_remainDays").text);
 		Press<DungeonView>("OnPlay");
 		EngineHost.Run(5);
 		Assert.Equal("stage_dungeon_1_1", DungeonSelectUI.stageID);
