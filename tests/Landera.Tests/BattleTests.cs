@@ -38,6 +38,8 @@ public class BattleTests
 		Game.ToLobby();
 		Press<LobbyUIManager>("tk2dEvent_DungeonSelect");
 		Assert.True(Game.RunUntil(() => DungeonMeta.Shared != null, 60));
+		// The dungeon's open period ends some weeks ahead (the server's done date).
+		Assert.Matches(@"^[1-9][0-9]? day\(s\) left$", Field<tk2dTextMesh>(UnityEngine.Object.FindObjectOfType<DungeonView>(), "_remainDays").text);
 		Press<DungeonView>("OnPlay");
 		EngineHost.Run(5);
 		Assert.Equal("stage_dungeon_1_1", DungeonSelectUI.stageID);
@@ -47,6 +49,7 @@ public class BattleTests
 		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
 
 		WinBattle(SceneType.Dungeon);
+		Assert.Equal("stage_dungeon_1_1", BattleFlowManager.Shared.StageManager.Definition.ID);
 		Assert.Equal(100, DungeonResultData.Get().Gold);
 		Assert.Null(UnityEngine.Object.FindObjectOfType<BattleResultUIManager>());
 		Assert.True(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>().gameObject.activeSelf);
@@ -98,6 +101,7 @@ public class BattleTests
 		WinBattle(SceneType.Secret);
 		var result = UnityEngine.Object.FindObjectOfType<SecretResultUIManager>();
 		Assert.True(result.gameObject.activeSelf);
+		Assert.True(Game.RunUntil(() => result.txtStageName.text == "Lair 1", 300), result.txtStageName.text);
 		Assert.Null(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>());
 		BackToLobby<SecretResultUIManager>();
 	}
