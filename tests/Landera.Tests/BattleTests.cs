@@ -248,6 +248,9 @@ public class BattleTests
 				seasons.Select(i => Field<tk2dTextMesh>(i, "_txtTitle").text + ": " + Field<tk2dTextMesh>(i, "_txtSubTitle").text).ToArray());
 			Press(seasons[0], "OnStartBtnClick");
 			EngineHost.Run(5);
+			// A tap on the fifth stage, not reached yet, meets its lock and selects nothing.
+			Program.Tap(StageSelectUIManager.Shared.GetComponentsInChildren<StageItem>().Single(i => i.data.ID == "STAGE_FOREST_5"));
+			Assert.Equal("STAGE_FOREST_4", StageSelectUIManager.stageID);
 			Press(StageSelectUIManager.Shared.GetComponentsInChildren<StageItem>().Single(i => i.data.ID == "STAGE_FOREST_4"), "SelectStage");
 			Assert.Equal("STAGE_FOREST_4", StageSelectUIManager.stageID);
 			Press<StageSelectUIManager>("BtnPlay");
