@@ -1,5 +1,5 @@
 // Stand-in for Unity's player loop: keeps the live objects and behaviours, calls their messages by name,
-// steps coroutines, Invokes and the physics triggers (Triggers), destroys, copies (Instantiate) and loads scenes. EngineHost drives it.
+// steps coroutines, Invokes and the physics triggers (Triggers), sends OnMouseDown to what the mouse presses, destroys, copies (Instantiate) and loads scenes. EngineHost drives it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -574,6 +574,7 @@ namespace UnityEngine
 				RunStarts();
 				RunInvokes();
 				Triggers.Step();
+				if (Input._mousePressed) MouseDown();
 				RunMessage("Update");
 				RunCoroutines(false);
 				RunMessage("LateUpdate");
@@ -591,6 +592,15 @@ namespace UnityEngine
 			Objects.RemoveAll(g => g._destroyed);
 			Behaviours.RemoveAll(b => b._destroyed);
 			Coroutines.RemoveAll(c => c._done);
+		}
+
+		// The button went down this frame: OnMouseDown to the object of the first collider the main camera's ray meets.
+		static void MouseDown()
+		{
+			RaycastHit hit;
+			Camera camera = Camera.main;
+			if (camera != null && Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out hit))
+				hit.collider.gameObject.SendMessage("OnMouseDown", SendMessageOptions.DontRequireReceiver);
 		}
 
 		static void LoadPendingScene()

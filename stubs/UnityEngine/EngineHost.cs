@@ -4,7 +4,7 @@
 // asks for; BuildScenes names the scenes by build index (for LoadLevel by number); ResourcesRoot is
 // where Resources.Load reads; HostMap sends WWW requests for a host name to a local "127.0.0.1:port";
 // Build makes a live object holding components, filled as a prefab is (or from the lines of a prefab
-// text, see Resources); Mouse moves and presses the mouse (letting it go is seen as the button's release in the next frame); PressKey presses a key for a frame; TypeOnKeyboard types on the on-screen keyboard
+// text, see Resources); Mouse moves and presses the mouse (pressing it sends OnMouseDown in the next frame; letting it go is seen as the button's release in the next frame); PressKey presses a key for a frame; TypeOnKeyboard types on the on-screen keyboard
 // shown and presses done; ExecutionOrder is the project's script execution order (scripts with a lower
 // number wake and start first when a scene or prefab is loaded; unlisted ones count 0); Reset clears everything
 // (for tests).
@@ -46,7 +46,7 @@ namespace UnityEngine
 		public static void Frame()
 		{
 			try { Engine.Frame(DeltaTime); }
-			finally { Input._mouseUp = false; }
+			finally { Input._mouseUp = Input._mousePressed = false; }
 		}
 
 		/// <summary>Moves the mouse to a screen point (pixels) and holds its left button down or lets it go.</summary>
@@ -55,6 +55,8 @@ namespace UnityEngine
 			Input._mousePosition = new Vector3(screenPosition.x, screenPosition.y, 0f);
 			// Let go after being held: the button is up for the next frame.
 			if (Input._mouseDown && !down) Input._mouseUp = true;
+			// Pressed after being up: OnMouseDown in the next frame.
+			if (!Input._mouseDown && down) Input._mousePressed = true;
 			Input._mouseDown = down;
 		}
 

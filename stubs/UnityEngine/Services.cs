@@ -15,6 +15,8 @@ namespace UnityEngine
 		// The mouse as a host or a test moves and presses it (EngineHost.Mouse).
 		internal static Vector3 _mousePosition;
 		internal static bool _mouseDown;
+		// Set when the button goes down; the engine sends OnMouseDown in the next frame only.
+		internal static bool _mousePressed;
 		// Set when the held button is let go; up for the next frame only.
 		internal static bool _mouseUp;
 		// The key a host or a test presses for one frame (EngineHost.PressKey), e.g. the phone's back button.

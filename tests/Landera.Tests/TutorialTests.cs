@@ -241,6 +241,15 @@ public class TutorialTests
 			// The stage list opens at the player's stage, the last of the chapter.
 			OpenStages();
 			Assert.Equal("STAGE_FOREST_10", StageSelectUIManager.stageID);
+			// After the first talk, the hint balloon closes at a tap once it takes one (it would close by itself 2 s later).
+			TutorialClearRewardInfo balloon = null;
+			Assert.True(RunUntil(() =>
+			{
+				if (Top == PopupType.Dialogue) StoryTests.TapThrough(PopupUIManager.Shared.PopupPool[PopupType.Dialogue].GetComponent<DialogueManager>());
+				return (balloon = Open<TutorialClearRewardInfo>()) != null && !Field<bool>(balloon, "blockClick");
+			}, 600));
+			Program.Tap(balloon);
+			Assert.True(balloon == null, "the balloon stays after a tap");
 			break;
 		case "TUTO_EXCEED_DATA":
 			// The first upgrade: the forge, a short sword's upgrade, the result's confirm (which plays TUTO_EXCEED_2).
