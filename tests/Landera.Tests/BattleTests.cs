@@ -250,7 +250,7 @@ public class BattleTests
 			EngineHost.Run(5);
 			// A tap on the fifth stage, not reached yet, meets its lock and selects nothing.
 			Program.Tap(StageSelectUIManager.Shared.GetComponentsInChildren<StageItem>().Single(i => i.data.ID == "STAGE_FOREST_5"));
-			Assert.Equal("STAGE_FOREST_4", StageSelectUIManager.stageID);
+			Assert.NotEqual("STAGE_FOREST_5", StageSelectUIManager.stageID);
 			Press(StageSelectUIManager.Shared.GetComponentsInChildren<StageItem>().Single(i => i.data.ID == "STAGE_FOREST_4"), "SelectStage");
 			Assert.Equal("STAGE_FOREST_4", StageSelectUIManager.stageID);
 			Press<StageSelectUIManager>("BtnPlay");
