@@ -166,6 +166,11 @@ public class LobbyTests
 			GipsyView[] views = UnityEngine.Object.FindObjectsOfType<GipsyView>().Where(v => v.Data != null).ToArray();
 			Assert.Equal(new[] { "GYPSI_HONOR", "GYPSI_TICKET" }, views.Select(v => v.Data.ID).OrderBy(id => id).ToArray());
 
+			// Her greeting: a tap on it ends its typing.
+			Dialogue talk = Popup<GipsyUIManager>().GetComponentInChildren<Dialogue>();
+			DialogueTalkBox box = talk.GetComponentInChildren<DialogueTalkBox>();
+			Assert.True(Press(talk, "NextHandler") && box.IsDone);
+
 			GipsyView honor = views.First(v => v.Data.ID == "GYPSI_HONOR");
 			Assert.True(Press(honor.gameObject, "BuyItem"));
 			Assert.Equal(PopupType.GipsyConfirmUI, Top);
@@ -173,6 +178,10 @@ public class LobbyTests
 			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.Golds == 800));
 			Assert.True(honor.Data.IsSold);
 			Assert.Equal(PopupType.Gipsy, Top);
+			// Her word on the sale, tapped through (the typing, then the line): her idle talk comes back.
+			Assert.Equal("A fine choice! Use it well.", box.Content);
+			Assert.True(Press(talk, "NextHandler") && Press(talk, "NextHandler"));
+			Assert.Contains(box.Content, new[] { "Rare goods from far away lands! Take a look.", "Prices change with my mood. Bargain if you dare!" });
 		}
 		finally
 		{
@@ -282,6 +291,11 @@ public class LobbyTests
 			BakeryItem[] ovens = UnityEngine.Object.FindObjectsOfType<BakeryItem>().Where(i => i.gameObject.activeInHierarchy && i.Data != null).ToArray();
 			Assert.Equal(new[] { "OVEN_2", "OVEN_SMALL" }, ovens.Select(i => i.Data.id).OrderBy(id => id).ToArray());
 			Assert.Equal(string.Empty, PlayerInfo.Shared.BakingID);
+			// The baker greets the player in the dialogue the popup made: one of her lines, shown whole at a tap on it.
+			Dialogue talk = Popup<BakeryUIManager>().GetComponentInChildren<Dialogue>();
+			Assert.True(Press(talk, "NextHandler") && talk.GetComponentInChildren<DialogueTalkBox>().IsDone);
+			Assert.Contains(talk.GetComponentInChildren<DialogueTalkBox>().Content, new[] { "Fresh bread, straight from the oven!", "Bread makes heroes strong. Bake some with me!",
+				"Have you seen this week's arena champions? The whole town talks of them." });
 		}
 		finally
 		{
