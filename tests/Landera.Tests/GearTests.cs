@@ -191,10 +191,27 @@ public class GearTests : ScreenTests
 				Assert.Equal("Veteran Knight", Text(detail, "txtUnitName"));
 				Dispose();
 			}
+
+			// The knight made learns a rune, though no answer is kept for him: the server answers for any hero, the lesson plays and the lobby takes input again.
+			AtLobby();
+			Click(LobbyUIManager.Shared, "tk2dEvent_Rune");
+			RuneUIController book = Opened<RuneUIController>(PopupType.Rune);
+			Click(Shown<Rune_UnitView>(book).Single(v => v.Def.key == "u_61"), "OnClick");
+			Rune_ItemView bash = Shown<Rune_ItemView>(book).Single(v => v.Def.Id == "WA_NORMAL_BASH_1");
+			if (!bash.IsOn) Click(bash, "OnToggle");
+			EngineHost.Run(60);
+			Click(bash, "OnEquip");
+			Opened<LearnRuneConfirmUI>(PopupType.LearnRuneConfirmUI);
+			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 120) && Rune("u_61") == "WA_NORMAL_BASH_1");
 		}
 		finally
 		{
 			PlayerInfo.Shared.Honor = honor;
+			// The server's heroes are fetched again: no other test finds the knights graded up or the rune learned.
+			Dispose();
+			bool fetched = false;
+			NetCommunicator.NewRequest("get_playercharall", NetHelper.PlayerIdParam, "playerdata", null, res => fetched = true).Call(true);
+			Assert.True(Game.RunUntil(() => fetched, 300));
 		}
 	}
 

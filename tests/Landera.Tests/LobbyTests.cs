@@ -193,14 +193,18 @@ public class LobbyTests
 	// ---- Settings
 
 	[Fact]
-	public void Settings_coupon_is_answered_by_the_server_and_an_unknown_code_gives_nothing()
+	public void Settings_coupon_is_answered_by_the_server_and_an_unknown_code_is_refused()
 	{
 		Game.ToLobby();
 		try
 		{
+			// The server refuses an unknown code: its message box, closed by its OK, and no jewels.
 			EnterCoupon("nocode");
-			EngineHost.Run(60);
-			Assert.Equal(PopupType.Setting, Top);
+			Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage));
+			SimpleMessageBoxPopup refusal = CoreServer.OpenMessageBox();
+			Assert.Equal(new[] { "Wrong code", "This coupon code does not exist." }, new[] { refusal.TitleStr, refusal.MessageStr });
+			Program.Tap(refusal.BtnSingleOk);
+			Assert.True(Game.RunUntil(() => Top == PopupType.Setting, 60));
 			Assert.Equal(50, PlayerInfo.Shared.Jewels);
 
 			EnterCoupon("welcome");
