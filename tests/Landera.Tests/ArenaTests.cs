@@ -302,6 +302,8 @@ public class ArenaTests
 			if (hero._unitDefinition != null && hero.IsPreset) characters.Add(hero._unitDefinition.characterKey);
 		foreach (PvPWavesUIItemUnitInfo hero in heroes)
 		{
+			// Nine heroes fill the three teams.
+			if (teams._presetMgr.GetPartyIDListTotalCount() == 9) break;
 			if (hero._unitDefinition == null || hero.IsPreset || !characters.Add(hero._unitDefinition.characterKey)) continue;
 			// The player picks the hero, then a team with room for it.
 			int team = 0;

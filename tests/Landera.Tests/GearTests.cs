@@ -735,6 +735,7 @@ public class GearTests : ScreenTests
 			AtLobby();
 			Click(LobbyUIManager.Shared, "tk2dEvent_Rune");
 			RuneUIController book = Opened<RuneUIController>(PopupType.Rune);
+			Click(Shown<Rune_UnitView>(book).Single(v => v.Def.key == "u_31"), "OnClick");
 			Rune_ItemView bash = Shown<Rune_ItemView>(book).Single(v => v.Def.Id == "WA_NORMAL_BASH_1");
 			Click(bash, "OnToggle");
 			EngineHost.Run(60);
@@ -747,6 +748,7 @@ public class GearTests : ScreenTests
 				Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
 				Click(LobbyUIManager.Shared, "tk2dEvent_Rune");
 				book = Opened<RuneUIController>(PopupType.Rune);
+				Click(Shown<Rune_UnitView>(book).Single(v => v.Def.key == "u_31"), "OnClick");
 				bash = Shown<Rune_ItemView>(book).Single(v => v.Def.Id == "WA_NORMAL_BASH_1");
 				if (!bash.IsOn) Click(bash, "OnToggle");
 				EngineHost.Run(60);

@@ -52,8 +52,7 @@ public class ManageTests : ScreenTests
 		UnitTrainUIManager training = Opened<UnitTrainUIManager>(PopupType.UnitTraining);
 		Assert.Equal("0/50", training.txtExp.text);
 
-		WeaponItem_UnitTrain bread = Shown<WeaponItem_UnitTrain>(training).Single(b => b.breadDefinition != null);
-		Assert.Equal("b_1", bread.breadDefinition.keyname);
+		WeaponItem_UnitTrain bread = Shown<WeaponItem_UnitTrain>(training).Single(b => b.breadDefinition != null && b.breadDefinition.keyname == "b_1");
 		Press(bread, "tk2dEvent_BGBtn");
 		// The bread's 60 points fill the first step (50); a grade 1 bread costs a grade 3 hero 100 gold.
 		Assert.Equal("60/50", training.txtExp.text);
@@ -387,8 +386,8 @@ public class ManageTests : ScreenTests
 		Press(LobbyUIManager.Shared, "tk2dEvent_Rune");
 		RuneUIController book = Opened<RuneUIController>(PopupType.Rune);
 
-		// Only heroes above grade 2 learn runes: the grade 3 knight, not the grade 1 one.
-		Assert.Equal(new[] { "u_31" }, Shown<Rune_UnitView>(book).Select(v => v.Def.key).ToArray());
+		// Only heroes above grade 2 learn runes: the grade 3 heroes (Leon, of the higher level, first; the knight), not the grade 1 or 2 ones.
+		Assert.Equal(new[] { "u_92", "u_31" }, Shown<Rune_UnitView>(book).Select(v => v.Def.key).ToArray());
 		Assert.Equal(new[] { "WA_NORMAL_BASH_1" }, Shown<Rune_ItemView>(book).Select(v => v.Def.Id).ToArray());
 	}
 
@@ -398,6 +397,7 @@ public class ManageTests : ScreenTests
 		AtLobby();
 		Press(LobbyUIManager.Shared, "tk2dEvent_Rune");
 		RuneUIController book = Opened<RuneUIController>(PopupType.Rune);
+		Press(Shown<Rune_UnitView>(book).Single(v => v.Def.key == "u_31"), "OnClick");
 		Rune_ItemView bash = Shown<Rune_ItemView>(book).Single(v => v.Def.Id == "WA_NORMAL_BASH_1");
 		Press(bash, "OnToggle");
 		// The rune's card slides open before it can be learned; the player waits for it.

@@ -418,6 +418,8 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 			if (hero._unitDefinition != null && hero.IsPreset) characters.Add(hero._unitDefinition.characterKey);
 		foreach (PvPWavesUIItemUnitInfo hero in teams.GetComponentsInChildren<PvPWavesUIItemUnitInfo>())
 		{
+			// Nine heroes fill the three teams.
+			if (teams._presetMgr.GetPartyIDListTotalCount() == 9) break;
 			if (hero._unitDefinition == null || hero.IsPreset || !characters.Add(hero._unitDefinition.characterKey)) continue;
 			int team = 0;
 			while (teams._presetMgr.GetPartyIDListCountByTeamIdx(team) >= 3) team++;

@@ -70,14 +70,12 @@ public class TutorialTests
 			answers["get_playerinfo"] = info => info.Replace("\"gypsi_activate\": false", "\"gypsi_activate\": true").Replace("\"gypsi_time\": 0", "\"gypsi_time\": 3600");
 			break;
 		case "TUTO_PARTY":
-			// Back from the first stage with the wizard in a party of two, the priest waiting in the list.
-			answers["get_playercharall"] = Json(j => { j["playercharacters"].AsArray().Add(Hero("u_81", "CHA_WI_1_2", "w_63")); j["playercharacters"].AsArray().Add(Hero("u_82", "CHA_PR_1_2", "w_64")); });
-			answers["get_playerpreset"] = Json(j => j["playerpreset"][0]["party"] = new JsonArray("u_1", "u_81", ""));
+			// Back from the first stage with the knight alone in the party, the wizard and the priest waiting in the list.
+			answers["get_playerpreset"] = Json(j => j["playerpreset"][0]["party"] = new JsonArray("u_1", "", ""));
 			break;
 		case "TUTO_LEON_SET":
 			// At the fifth stage with Leon in the party.
-			answers["get_playercharall"] = Json(j => j["playercharacters"].AsArray().Add(Hero("u_83", "CHA_WA_3_9", "w_65")));
-			answers["get_playerpreset"] = Json(j => j["playerpreset"][0]["party"] = new JsonArray("u_1", "u_11", "u_83"));
+			answers["get_playerpreset"] = Json(j => j["playerpreset"][0]["party"] = new JsonArray("u_1", "u_11", "u_92"));
 			break;
 		case "TUTO_FRIEND":
 			// At the seventh stage with a party of two, Rednas among the friends.
@@ -85,27 +83,14 @@ public class TutorialTests
 			answers["get_playerfriendall"] = Json(j => j["playerfriends"].AsArray().Add(JsonNode.Parse("{ \"name\": \"Rednas\", \"away_day\": 0, \"level\": 10, \"vip_level\": 0, \"mascotchar\": "
 				+ Hero("f_rednas_1", "CHA_REDNAS", "w_1").ToJsonString() + ", \"is_npc\": true, \"gift_honor_remain_seconds\": 0 }")));
 			break;
-		case "TUTO_WEAPON_1":
-			// The sword the forge's tutorial finds, remodels and equips.
-			answers["get_playerweaponall"] = s => s.Replace("\"playerweapons\": [", "\"playerweapons\": [ { \"id\": \"w_71\", \"weaponkey\": \"WEP_SW_2_2\", \"sell_lock\": false },");
-			break;
-		case "TUTO_SKILL_EQUIP":
-			// The warrior the rune tutorial equips, the book's first (of the best grade, the highest level).
-			answers["get_playercharall"] = s => s.Replace("\"playercharacters\": [", "\"playercharacters\": [ { \"id\": \"u_71\", \"characterkey\": \"CHA_WA_3_9\", \"weaponkey\": \"w_51\", \"ex.pc\": { \"level\": 5, \"maxlevel\": 40 }, \"normalpassive\": \"\", \"ultimatepassive\": \"\" },");
-			break;
 		case "TUTO_EXCEED_DATA":
 			// A player to whom the upgrade is open (TUTO_EXCEED_1 seen), who has not upgraded yet and has heard the
 			// smith's talk the forge plays once after SQ_82.
 			answers["get_playercutscene"] = s => s.Replace("\"TUTO_EXCEED_2\"", "\"EP6_NPC_WEAPON_WAR\"");
 			break;
-		case "TUTO_TRAIN_1":
-			// The sellsword at his first training step, and the training loaf the training feeds him.
-			answers["get_playercharall"] = Sellsword(1, 0);
-			answers["get_playerbreadall"] = s => s.Replace("\"playerbreads\": [", "\"playerbreads\": [ { \"id\": \"b_71\", \"breadkey\": \"BREAD_EXP_03\" },");
-			break;
 		case "TUTO_GRADEUP_1":
-			// The sellsword at his top level and training step.
-			answers["get_playercharall"] = Sellsword(30, 1);
+			// The sellsword as the training tutorial of the stage before left him: at his top training step.
+			answers["get_playercharall"] = Json(j => j["playercharacters"].AsArray().Single(h => (string)h["id"] == "u_91")["trainingstep"] = 1);
 			break;
 		case "TUTO_FRUIT_ROOT1":
 			// The lobby plays the first root once the guardian's fourth tale is seen and neither root is.
@@ -117,13 +102,6 @@ public class TutorialTests
 			break;
 		}
 		return answers;
-	}
-
-	/// <summary>The sellsword (grade 2, one training step) the training and grade-up tutorials look for, at that level and step.</summary>
-	static Func<string, string> Sellsword(int level, int step)
-	{
-		return a => a.Replace("\"playercharacters\": [", "\"playercharacters\": [ { \"id\": \"u_71\", \"characterkey\": \"CHA_WA_2_6\", \"trainingstep\": " + step
-			+ ", \"maxtrainingstep\": 1, \"ex.pc\": { \"level\": " + level + ", \"maxlevel\": 30, \"exp_percent\": 0, \"cur_exp\": 0, \"max_exp\": 100 }, \"sell_lock\": false, \"created_datetime\": \"2020-01-05 00:00:00\", \"normalpassive\": \"\", \"ultimatepassive\": \"\" },");
 	}
 
 	/// <summary>The seen list without that cutscene.</summary>
@@ -274,10 +252,10 @@ public class TutorialTests
 		{
 		case "TUTO_PARTY":
 		case "TUTO_FRIEND":
-			// The stage's battle began with the hero the guide pointed at in the party (the priest; the friend's
+			// The stage's battle began with the heroes the guide pointed at in the party (the wizard and the priest; the friend's
 			// leader); left, it leads back to the lobby, which takes input with the exit button on.
 			Assert.Equal(id == "TUTO_PARTY" ? "STAGE_FOREST_2" : "STAGE_FOREST_7", StageSelectUIManager.stageID);
-			Assert.Equal(id == "TUTO_PARTY" ? new[] { "u_1", "u_81", "u_82" } : new[] { "u_1", "u_11", "f_rednas_1" }, PlayerInfo.Shared.partyPreset[0].PartyIDList);
+			Assert.Equal(id == "TUTO_PARTY" ? new[] { "u_1", "u_93", "u_94" } : new[] { "u_1", "u_11", "f_rednas_1" }, PlayerInfo.Shared.partyPreset[0].PartyIDList);
 			QuitBattle();
 			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && PopupUIManager.Shared.ExitButtonEnable, 300));
 			break;
@@ -291,7 +269,7 @@ public class TutorialTests
 			break;
 		case "TUTO_GRADEUP_1":
 			// The sellsword graded up to a knight of the SSS grade, whose skill popup the tutorial confirmed.
-			Assert.Equal(WeaponTypeAndGrade.HeroSSS, PlayerInfo.Shared.ownUnits.Single(u => u.key == "u_71").character.grade);
+			Assert.Equal(WeaponTypeAndGrade.HeroSSS, PlayerInfo.Shared.ownUnits.Single(u => u.key == "u_91").character.grade);
 			break;
 		}
 	}
