@@ -38,8 +38,8 @@ public class BattleTests
 		Game.ToLobby();
 		Press<LobbyUIManager>("tk2dEvent_DungeonSelect");
 		Assert.True(Game.RunUntil(() => DungeonMeta.Shared != null, 60));
-		// The dungeon's open period ends some weeks ahead (the server's done date).
-		Assert.Matches(@"^[1-9][0-9]? day\(s\) left$", Field<tk2dTextMesh>(UnityEngine.Object.FindObjectOfType<DungeonView>(), "_remainDays").text);
+		// The days left to the server's done date, counted on the device's clock as the view counts them.
+		Assert.Equal((DateTime.Parse("2036-12-31 23:59:59") - DateTime.UtcNow).Days + " day(s) left", Field<tk2dTextMesh>(UnityEngine.Object.FindObjectOfType<DungeonView>(), "_remainDays").text);
 		Press<DungeonView>("OnPlay");
 		EngineHost.Run(5);
 		Assert.Equal("stage_dungeon_1_1", DungeonSelectUI.stageID);

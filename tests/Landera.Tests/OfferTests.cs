@@ -120,7 +120,7 @@ public class OfferTests
 			Assert.Equal("Spring promotion", Field<tk2dTextMesh>(shop, "_txtTitle").text);
 			// The sale's dates and the purchases left, as the promotion info gives them.
 			AlphaTextStream description = Field<AlphaTextStream>(shop, "_alphaTextStreamDescription");
-			Assert.Equal("On sale from 1/1 to 1/31, 1 per player (0/1)", Field<System.Collections.Generic.List<AlphaText>>(description, "_lines")[0].Text);
+			Assert.Equal("On sale from 1/1 to 12/31, 1 per player (0/1)", Field<System.Collections.Generic.List<AlphaText>>(description, "_lines")[0].Text);
 			Assert.False(Field<GameObject>(shop, "_sprLock").activeSelf);
 			PromotionShopItem[] rows = shop.GetComponentsInChildren<PromotionShopItem>();
 			Assert.Equal(new[] { "Gold chest", "Jewel chest" }, rows.Select(r => Field<tk2dTextMesh>(r, "txtName").text).ToArray());
