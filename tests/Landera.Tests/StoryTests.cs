@@ -220,10 +220,14 @@ public class StoryTests
 			Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
 			if (homeward)
 			{
-				// Won, the result's lobby button.
+				// Won, the result frees its lobby button; Next Stage stays locked while the scene waits: a tap meets its lock.
 				Assert.True(Game.RunUntil(() => BattleController.Shared.CurrentState == BattleController.State.RESULT, 3000));
 				Press<BattleResultUIManager>("BGClickEvent");
-				Press<BattleResultUIManager>("tk2dEvent_GoToLobby");
+				BattleResultUIManager result = UnityEngine.Object.FindObjectOfType<BattleResultUIManager>();
+				Assert.True(Game.RunUntil(() => !result.btnLobby.transform.Find("Lock").gameObject.activeSelf, 600));
+				Program.Tap(result.btnNextStage.transform);
+				Assert.Equal(SceneType.BATTLE, GlobalSceneManager.Shared.CurrentSceneType);
+				Program.Tap(result.btnLobby.transform);
 			}
 
 			// The fight (or the way back) waits while the scene plays.
