@@ -161,7 +161,8 @@ public static class Scenes
 			"RaidResult/_friendStarts1/s1: tk2dSprite", "RaidResult/_friendStarts1/s2: tk2dSprite", "RaidResult/_friendStarts1/s3: tk2dSprite", "RaidResult/_friendStarts1/s4: tk2dSprite", "RaidResult/_friendStarts1/s5: tk2dSprite", "RaidResult/_friendStarts1/s6: tk2dSprite", "RaidResult/_friendStarts1: StarSetting _stars=RaidResult/_friendStarts1/s1,RaidResult/_friendStarts1/s2,RaidResult/_friendStarts1/s3,RaidResult/_friendStarts1/s4,RaidResult/_friendStarts1/s5,RaidResult/_friendStarts1/s6",
 			"RaidResult/_friendStarts2/s1: tk2dSprite", "RaidResult/_friendStarts2/s2: tk2dSprite", "RaidResult/_friendStarts2/s3: tk2dSprite", "RaidResult/_friendStarts2/s4: tk2dSprite", "RaidResult/_friendStarts2/s5: tk2dSprite", "RaidResult/_friendStarts2/s6: tk2dSprite", "RaidResult/_friendStarts2: StarSetting _stars=RaidResult/_friendStarts2/s1,RaidResult/_friendStarts2/s2,RaidResult/_friendStarts2/s3,RaidResult/_friendStarts2/s4,RaidResult/_friendStarts2/s5,RaidResult/_friendStarts2/s6",
 			"RaidResult/_btnConfirm: tk2dUIItem sendMessageTarget=RaidResult SendMessageOnClickMethodName=ButtonConfirm",
-			"RaidResult/_btnDetail: tk2dUIItem sendMessageTarget=RaidResult SendMessageOnClickMethodName=ButtonDetail" } },
+			"RaidResult/_btnDetail: tk2dUIItem sendMessageTarget=RaidResult SendMessageOnClickMethodName=ButtonDetail",
+			"RaidResult/_btnRequestFriend: tk2dUIItem sendMessageTarget=RaidResult SendMessageOnClickMethodName=tk2dEvent_RequestFriend" } },
 		{ "Practice", new[] {
 			"SceneSharedObjectManager", "PracticeSceneController", "PracticeWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",

@@ -306,6 +306,14 @@ public class MultiTests : IClassFixture<MultiServers>, IDisposable
 		Assert.True(RunPaced(() => Scenes.Current == "Raid" && RaidController.Shared != null && RaidController.Shared.CurrentState == BattleController.State.RESULT, 90), _servers.Log);
 		RaidResultManager result = UnityEngine.Object.FindObjectOfType<RaidResultManager>();
 		Assert.True(result.gameObject.activeInHierarchy);
+		// The partner is no friend of the player: the result offers the friend request, which is sent, and the offer goes.
+		GameObject request = result.transform.Find("_btnRequestFriend").gameObject;
+		Assert.Contains("send_friendrequest", Printed(() =>
+		{
+			Assert.True(Press(result, "tk2dEvent_RequestFriend"));
+			ConfirmMessage();
+			Assert.True(RunPaced(() => !request.activeSelf, 10));
+		}));
 		Assert.True(RunPaced(() => _servers.HasAfter("rival [host] pressed ButtonPlay", "rival STAGE.MANAGER:FINISHED", "rival [host] pressed ButtonConfirm"), 60), _servers.Log);
 		Assert.True(RunPaced(() => TryPress(result, "ButtonConfirm"), 10));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
