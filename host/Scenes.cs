@@ -187,7 +187,7 @@ public static class Scenes
 			"SoulResult/bg: tk2dUIItem sendMessageTarget=SoulResult SendMessageOnClickMethodName=BGClickEvent",
 			"SoulResult/btnLobby: tk2dUIItem sendMessageTarget=SoulResult SendMessageOnClickMethodName=tk2dEvent_GoToLobby",
 			"SoulResult/btnLobby/ButtonGraphicDown: tk2dSlicedSprite", "SoulResult/btnLobby/ButtonGraphicUp: tk2dSlicedSprite", "SoulResult/btnLobby/Lock: tk2dSlicedSprite",
-			"SoulResult/btnLobby/Lock: BoxCollider size=160,50,10", "SoulResult/btnLobby/Lock: Transform _localPosition=0,0,-10",
+			"SoulResult/btnLobby: BoxCollider size=160,50,10", "SoulResult/btnLobby/Lock: BoxCollider size=160,50,10", "SoulResult/btnLobby/Lock: Transform _localPosition=0,0,-10",
 			"SoulResult/btnRestart: tk2dUIItem sendMessageTarget=SoulResult SendMessageOnClickMethodName=tk2dEvent_Retry",
 			"SoulResult/btnNextStage: tk2dUIItem sendMessageTarget=SoulResult SendMessageOnClickMethodName=tk2dEvent_GoToNextStage" } },
 		{ "threewaves", new[] {

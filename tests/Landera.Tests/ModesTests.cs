@@ -261,7 +261,10 @@ public class ModesTests
 		SoulResultUIManager result = UnityEngine.Object.FindObjectOfType<SoulResultUIManager>();
 		Assert.True(result.gameObject.activeInHierarchy);
 		Assert.True(Game.RunUntil(() => result.txtStageState.text == "Stage Clear" && result.transform.Find("_rewardNum").GetComponent<tk2dTextMesh>().text == "200", 300));
-		Assert.True(Press(result, "tk2dEvent_GoToLobby"));
+		// A tap on the background frees the lobby button (hides its lock); a tap then reaches it.
+		Assert.True(Press(result, "BGClickEvent"));
+		Assert.True(Game.RunUntil(() => !result.btnLobby.transform.Find("Lock").gameObject.activeSelf, 600));
+		Program.Tap(result.btnLobby.transform);
 		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null, 3000));
 		CloseAll();
 	}
