@@ -40,6 +40,10 @@ public class BattleTests
 		Assert.True(Game.RunUntil(() => DungeonMeta.Shared != null, 60));
 		// The dungeon's open period ends some weeks ahead (the server's done date).
 		Assert.Matches(@"^[1-9][0-9]? day\(s\) left$", Field<tk2dTextMesh>(UnityEngine.Object.FindObjectOfType<DungeonView>(), "_remainDays").text);
+		// The help beside the title opens the dungeons' help page.
+		int calls = SdkCalls.Log.Count;
+		Press<HelpButton>("tk2dEvent_HelpClick");
+		Assert.Contains("HSPUiLauncher.Launch(webview, weburl=http://cdn.example/help/ancient.html, _gnbShow=false)", SdkCalls.Log.Skip(calls));
 		Press<DungeonView>("OnPlay");
 		EngineHost.Run(5);
 		Assert.Equal("stage_dungeon_1_1", DungeonSelectUI.stageID);
