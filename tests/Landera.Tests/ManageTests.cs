@@ -469,6 +469,9 @@ public class ManageTests : ScreenTests
 		Assert.Equal(new[] { "The Squire's Vow", "The Desert Watch" }, chapters.Select(c => Text(c, "_textDesc")).ToArray());
 		Assert.Equal("100", Text(chapters[0], "_textReward"));
 		Assert.False(TryPress(chapters[1], "tk2dEvent_PlayCutscene"));
+		// Its condition, pressed, tells the stage to clear.
+		Press(chapters[1].transform.Find("cond0"), "tk2dEvent_OnDetailInfo");
+		Assert.Equal("Clear [Normal 1-3]Stage 1-3 to unlock", Text(CommonDescription.Inst, "_textDesc"));
 
 		// The chapter's scene plays; at its end the reward is claimed and the chapter is done.
 		Press(chapters[0], "tk2dEvent_PlayCutscene");
