@@ -181,6 +181,11 @@ public class ArenaTests
 		Assert.True(friends.gameObject.activeSelf);
 		Assert.False(total.gameObject.activeSelf);
 		Assert.Equal("02", Text(friends.Find("mine"), "_rankText"));
+
+		// The rewards' tab: its book tells how the rewards are given.
+		Assert.True(PressItem(ranks, "tabs/reward"));
+		Assert.True(PressItem(ranks, "reward/_book"));
+		Assert.Equal("Ranking rewards are given out each week by league and rank.", Text(ranks.transform.Find("reward/_book").GetComponentInChildren<IconDescription>(), "txtDesc"));
 		CloseAll();
 	}
 
