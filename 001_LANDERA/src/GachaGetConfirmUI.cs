@@ -249,6 +249,7 @@ public class GachaGetConfirmUI : Popup
 		#endregion
 
 		CollectionData.AddToCollection(definition);
+		_definition = new BattleUnitDefinition { key = definition.keyname, characterKey = definition.keyname, character = definition };
 		_title.text = title;
 		_desc.text = TextLocaleDefinition.GetCurrentLocaleText("TEXT_HERO_GET_DESC");
 		

@@ -1231,6 +1231,14 @@ public class GearTests : ScreenTests
 			Click(Opened<ShortGacha>(name == "Knight" ? PopupType.ShortGacha_A : PopupType.ShortGacha_B), "onPress");
 			GachaGetConfirmUI hero = Opened<GachaGetConfirmUI>(PopupType.UnitGachaConfirmUI);
 			Assert.Equal(name, Field<tk2dTextMesh>(hero, "_name").text);
+			if (name == "Knight Captain")
+			{
+				// The grade 4 captain's special skill opens the passive skills his grade unlocks.
+				Click(hero, "tk2dEvent_SPskill");
+				Assert.Equal("Passive Skills Unlocked", Field<tk2dTextMesh>(Opened<UnitUpgradeRewardSkillUI>(PopupType.UnitUpgradeRewardSkillUI), "title").text);
+				Click(Opened<UnitUpgradeRewardSkillUI>(PopupType.UnitUpgradeRewardSkillUI), "tk2dEvent_Confirm");
+				Opened<GachaGetConfirmUI>(PopupType.UnitGachaConfirmUI);
+			}
 			Click(hero, name == "Knight" ? "tk2dEvent_Confirm" : "tk2dEvent_Conseq_Confirm");
 		}
 	}
