@@ -86,11 +86,12 @@ public class CommonPartsTests : ScreenTests
 			WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
 
 			Press(forge.GetComponentsInChildren<WeaponUI_UnitView>().First(v => v.Def != null && v.Def.key == "u_12"), "OnSelect");
-			WeaponUI_WeaponView sword = forge.GetComponentsInChildren<WeaponUI_WeaponView>().First(v => !v.IsIncrease && v.Def != null && v.Def.keyname == "w_21");
+			// A spare sword no hero holds: a held one offers only its unequip.
+			WeaponUI_WeaponView sword = forge.GetComponentsInChildren<WeaponUI_WeaponView>().First(v => !v.IsIncrease && v.Def != null && v.Def.keyname == "w_69");
 			Press(sword, "OnSelect");
 			Press(sword, "OnEquip");
 
-			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == "u_12").weaponKey == "w_21", 300));
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == "u_12").weaponKey == "w_69", 300));
 			Assert.Equal("cha_knight", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_12").character.GetDefinitionKeyName());
 		}
 		finally

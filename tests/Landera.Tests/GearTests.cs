@@ -272,6 +272,8 @@ public class GearTests : ScreenTests
 		Assert.Equal(PopupType.WeaponManageUI, PopupUIManager.Shared.GetTopActivePopupType());
 
 		WeaponUI_WeaponView spare = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_51");
+		// In sell mode the tile's detail buttons are hidden: equip, convert and the upgrade's lock take no press.
+		Assert.DoesNotContain(new[] { "OnEquip", "OnRemodel", "tk2dEvent_OnUpgradeLock" }, m => TryPress(spare, m));
 		Click(spare, "OnSelect");
 		Assert.True(spare.IsOn);
 		Click(forge, "tk2dEvent_Sell");
@@ -481,56 +483,43 @@ public class GearTests : ScreenTests
 	}
 
 	[Fact]
-	public void Weapon_upgrade_forges_the_picked_swords_and_a_grade_four_result_is_retried_for_points_once_the_player_has_them()
+	public void Weapon_upgrade_forges_the_legendary_sword_into_its_next_grade_and_a_normal_swords_lock_tells_it_is_not_yet_upgradable()
 	{
-		long gold = PlayerInfo.Shared.Golds, iron = PlayerInfo.Shared.Iron, point = PlayerInfo.Shared.Point;
+		long gold = PlayerInfo.Shared.Golds, iron = PlayerInfo.Shared.Iron;
 		try
 		{
 			PlayerInfo.Shared.Golds = 1000;
-			PlayerInfo.Shared.Iron = 40;
+			PlayerInfo.Shared.Iron = 20;
 
-			// A grade 1 sword (100 gold, 10 iron): the smith's scene, then the result names the sword it became.
-			Click(OpenWeaponUpgrade("w_66"), "tk2dEvent_OnConfirm");
+			// The grade 4 legendary sword (500 gold, 20 iron): the smith's scene, then the result names the sword it became.
+			WeaponUpgradeUI upgrade = OpenWeaponUpgrade("w_67");
+			Assert.Equal(new[] { 4, 5 }, new[] { "_prevWeaponGrade", "_newWeaponGrade" }.Select(g => Field<StarSetting>(upgrade, g).GetComponentsInChildren<tk2dSprite>(true).Count(s => s.gameObject.activeSelf)).ToArray());
+			Click(upgrade, "tk2dEvent_OnConfirm");
 			ConfirmWithPortrait result = Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
-			Assert.Equal("Long Sword", Text(result, "_name"));
-			Assert.Equal(900, PlayerInfo.Shared.Golds);
-			Assert.Equal(30, PlayerInfo.Shared.Iron);
+			Assert.Equal("Oathkeeper+", Text(result, "_name"));
+			Assert.Equal("wpn_sword_L2", PlayerInfo.Shared.ownWeapons.First(w => w.keyname == "w_67").weaponDefinition.keyname);
+			Assert.Equal(500, PlayerInfo.Shared.Golds);
+			Assert.Equal(0, PlayerInfo.Shared.Iron);
 			Click(result, "tk2dEvent_Confirm");
 			Dispose();
 
-			// A grade 3 sword (400 gold, 30 iron) becomes a grade 4 sword made for the knight, which the player may retry.
-			WeaponUpgradeUI upgrade = OpenWeaponUpgrade("w_65");
-			// The sword's grade and the grade it becomes, in stars.
-			Assert.Equal(new[] { 3, 4 }, new[] { "_prevWeaponGrade", "_newWeaponGrade" }.Select(g => Field<StarSetting>(upgrade, g).GetComponentsInChildren<tk2dSprite>(true).Count(s => s.gameObject.activeSelf)).ToArray());
-			Click(upgrade, "tk2dEvent_OnConfirm");
-			WeaponUpgradeConfirmUI confirm = Opened<WeaponUpgradeConfirmUI>(PopupType.WeaponUpgradeConfirmUI);
-			Assert.Equal("Blade of Valor", confirm.unitName.text);
-			Assert.Equal("Made for Knight", confirm.desc.text);
-			Assert.Equal(500, PlayerInfo.Shared.Golds);
-			Assert.Equal(0, PlayerInfo.Shared.Iron);
-
-			// The retry costs 10 points: with 9 the game refuses before it asks the server.
-			PlayerInfo.Shared.Point = 9;
-			Click(confirm, "tkd2Event_Retry");
-			SimpleMessageBoxPopup refusal = Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage);
-			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOPOINT_ERROR_DESC"), refusal.MessageStr);
-			Program.Tap(refusal.BtnSingleOk);
-			Assert.Equal("Blade of Valor", confirm.unitName.text);
-
-			// With 10 the smith forges again, and the result is another grade 4 sword, made for the recruit.
-			PlayerInfo.Shared.Point = 10;
-			Click(confirm, "tkd2Event_Retry");
-			Assert.True(Game.RunUntil(() => confirm.unitName.text == "Recruit's Edge", 300));
-			Assert.Equal("Made for Recruit", confirm.desc.text);
-			Assert.Equal("wpn_sword_05", PlayerInfo.Shared.ownWeapons.First(w => w.keyname == "w_65").weaponDefinition.keyname);
-			Assert.Equal(0, PlayerInfo.Shared.Point);
-			Click(confirm, "Exit");
+			// A normal sword offers only the upgrade's lock: the smith says it is not yet, then the locked notice.
+			WeaponManageUI forge = OpenForge();
+			WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_66");
+			Click(sword, "OnSelect");
+			Assert.False(TryPress(sword, "OnUpgrade"));
+			Click(sword, "tk2dEvent_OnUpgradeLock");
+			Assert.Equal(new[] { TextLocaleDefinition.GetCurrentLocaleText("TEXT_DIALOGUES_WEAPON_NOTYET_EXCEED_1") }, StoryTests.TapThrough(Opened<DialogueManager>(PopupType.Dialogue)));
+			SimpleMessageBoxPopup notice = Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOTYET_EXCEED"), notice.MessageStr);
+			Program.Tap(notice.BtnSingleOk);
 		}
 		finally
 		{
 			PlayerInfo.Shared.Golds = gold;
 			PlayerInfo.Shared.Iron = iron;
-			PlayerInfo.Shared.Point = point;
+			// The player's weapons as the server holds them, for the tests that follow.
+			StoryTests.SignInAgainAs(HSPCore.Guest);
 		}
 	}
 
@@ -548,12 +537,16 @@ public class GearTests : ScreenTests
 			if (!ring.IsOn) Click(ring, "OnSelect");
 			if (!ring.Def.IsAppraise)
 			{
-				// An unappraised ring is not worn: nothing is sent; the player appraises it first.
-				Click(ring, "OnEquip");
-				EngineHost.Run(30);
-				Assert.NotEqual("r_1", PlayerInfo.Shared.ownUnits.First(u => u.key == hero).ringKey);
+				// An unappraised ring offers no equip: the player appraises it first.
+				Assert.False(TryPress(ring, "OnEquip"));
 				Click(ring, "OnAppraise");
 				Assert.True(Game.RunUntil(() => ring.IsEquipable, 300));
+			}
+			// A ring another hero wears offers only its unequip: the player takes it off first.
+			if (PlayerInfo.Shared.ownUnits.Any(u => u.ringKey == "r_1"))
+			{
+				Click(ring, "OnClear");
+				Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.All(u => u.ringKey != "r_1"), 300));
 			}
 			Click(ring, "OnEquip");
 			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == hero).ringKey == "r_1", 300), hero);
@@ -664,6 +657,11 @@ public class GearTests : ScreenTests
 			{
 				Click(ringView, "OnAppraise");
 				Assert.True(Game.RunUntil(() => ringView.IsEquipable, 300));
+			}
+			if (PlayerInfo.Shared.ownUnits.Any(u => u.ringKey == "r_1"))
+			{
+				Click(ringView, "OnClear");
+				Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.All(u => u.ringKey != "r_1"), 300));
 			}
 			Click(ringView, "OnEquip");
 			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == "u_1").ringKey == "r_1", 300));

@@ -294,14 +294,15 @@ public class ManageTests : ScreenTests
 		WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
 
 		Press(Shown<WeaponUI_UnitView>(forge).First(v => v.Def.key == "u_31"), "OnSelect");
-		WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_1");
+		// A spare sword no hero holds: a held one offers only its unequip.
+		WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_69");
 		Assert.True(sword.IsEquipable);
 		Press(sword, "OnSelect");
 		Assert.True(sword.IsOn);
 		Press(sword, "OnEquip");
 
 		// The server answers that the veteran knight holds the sword.
-		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").weaponKey == "w_1", 300));
+		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").weaponKey == "w_69", 300));
 	}
 
 	[Fact]
@@ -331,22 +332,22 @@ public class ManageTests : ScreenTests
 		long iron = PlayerInfo.Shared.Iron;
 		try
 		{
-			foreach (long have in new long[] { 0, 10 })
+			foreach (long have in new long[] { 0, 20 })
 			{
 				PlayerInfo.Shared.Iron = have;
 				AtLobby();
 				Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
 				WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
-				WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_1");
+				WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_68");
 				Press(sword, "OnSelect");
 				Press(sword, "OnUpgrade");
 				WeaponUpgradeUI upgrade = Opened<WeaponUpgradeUI>(PopupType.WeaponUpgrade);
 
-				Assert.Equal("Long Sword", Text(upgrade, "_newWeaponName"));
-				Assert.Equal("10", Text(upgrade, "_ironCost"));
-				Assert.Equal("100", Text(upgrade, "_goldCost"));
-				// Ten iron are needed: the confirm button is covered until the player has them.
-				Assert.Equal(have < 10, upgrade.transform.Find("_lock").gameObject.activeSelf);
+				Assert.Equal("Oathkeeper+", Text(upgrade, "_newWeaponName"));
+				Assert.Equal("20", Text(upgrade, "_ironCost"));
+				Assert.Equal("500", Text(upgrade, "_goldCost"));
+				// Twenty iron are needed: the confirm button is covered until the player has them.
+				Assert.Equal(have < 20, upgrade.transform.Find("_lock").gameObject.activeSelf);
 				Dispose();
 			}
 		}

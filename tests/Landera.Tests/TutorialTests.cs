@@ -230,13 +230,13 @@ public class TutorialTests
 			Assert.True(balloon == null, "the balloon stays after a tap");
 			break;
 		case "TUTO_EXCEED_DATA":
-			// The first upgrade: the forge, a short sword's upgrade, the result's confirm (which plays TUTO_EXCEED_2).
-			WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(FromLobby<WeaponManageUI>("tk2dEvent_WeaponManage")).First(v => !v.IsIncrease && v.Def.keyname == "w_66");
+			// The first upgrade: the forge, the legendary sword's upgrade, the result's confirm (which plays TUTO_EXCEED_2).
+			WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(FromLobby<WeaponManageUI>("tk2dEvent_WeaponManage")).First(v => !v.IsIncrease && v.Def.keyname == "w_67");
 			Press(sword, "OnSelect");
 			Press(sword, "OnUpgrade");
 			Press(Opened<WeaponUpgradeUI>(PopupType.WeaponUpgrade), "tk2dEvent_OnConfirm");
 			ConfirmWithPortrait result = Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
-			Assert.Equal("Long Sword", Text(result, "_name"));
+			Assert.Equal("Oathkeeper+", Text(result, "_name"));
 			Press(result, "tk2dEvent_Confirm");
 			break;
 		default:
