@@ -87,7 +87,7 @@ public static class Scenes
 			"playerInfoBar/CrystalLayer: MeshRenderer", "playerInfoBar/CrystalLayer: SimpleTargetFinder _key=PlayerInfoBar_Powder _target=playerInfoBar/CrystalLayer",
 			// The arrow a hero's draw scene stops at: the player pulls it (a tap, as the game reads the mouse).
 			"gachaArrowAnim: SimpleInputEvent",
-			"TopRankerStatue: TopRankerStatue", "TopRankerStatue: tk2dUIItem sendMessageTarget=TopRankerStatue SendMessageOnClickMethodName=tk2dEvent_ShowRanker" } },
+			"TopRankerStatue: TopRankerStatue", "TopRankerStatue: tk2dUIItem sendMessageTarget=TopRankerStatue SendMessageOnClickMethodName=tk2dEvent_ShowRanker SendMessageOnDownMethodName=tk2dEvent_OnDown SendMessageOnUpMethodName=tk2dEvent_OnUp" } },
 		{ "battle", new[] {
 			"SceneSharedObjectManager", "BattleSceneController", "BattleWorldManager", "ResourceManager", "SisterSkillHandler",
 			"tmStageTransition/sprBlackCurtain: tk2dSprite", "tmStageTransition/lblSmall: DynamicText", "tmStageTransition/lblLarge: DynamicText",

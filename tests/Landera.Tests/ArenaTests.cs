@@ -196,7 +196,12 @@ public class ArenaTests
 		CloseAll();
 		TopRankerStatue statue = LobbyUIManager.Shared.GetComponentInChildren<TopRankerStatue>();
 		Assert.Equal("Champion", statue.transform.Find("_name").GetComponent<DynamicText>().Text);
-		Assert.True(statue.GetComponent<tk2dUIItem>().SimulateClick());
+		// Pressed, the statue greys; let go, it is white again and opens the top rankers.
+		tk2dSlicedSprite frame = Field<tk2dSlicedSprite>(statue, "_sprite");
+		Assert.True(statue.GetComponent<tk2dUIItem>().SimulatePress());
+		Assert.NotEqual(Color.white, frame.color);
+		statue.GetComponent<tk2dUIItem>().SimulateRelease();
+		Assert.Equal(Color.white, frame.color);
 		Assert.True(Game.RunUntil(() => Open<TopRankerPopup>() != null));
 		TopRankerView[] rows = Open<TopRankerPopup>().GetComponentsInChildren<TopRankerView>();
 		Assert.Equal(new[] { "Champion", "Duelmaster", "Ironwall" }, Array.ConvertAll(rows, r => r.transform.Find("_nickName").GetComponent<DynamicText>().Text));
