@@ -226,11 +226,9 @@ public class ManageTests : ScreenTests
 		return Shown<PartySelectUIUnitInfo>(party).Single(i => i._unitDefinition != null && i._unitDefinition.key == unitKey);
 	}
 
-	[Fact]
-	public void Party_select_friend_tab_lists_the_friends_leaders_and_one_joins_the_party_once_a_place_is_free()
+	/// <summary>From the lobby, the first stage's party select, taking input.</summary>
+	static PartySelectUI StagePartySelect()
 	{
-		// The stage party (its goddess left unset) takes the place of the player's goddess: put back after.
-		string goddess = PlayerInfo.Shared.SelectedSister;
 		AtLobby();
 		Press(LobbyUIManager.Shared, "tk2dEvent_StageSelect");
 		EngineHost.Run(5);
@@ -239,7 +237,15 @@ public class ManageTests : ScreenTests
 		Press(StageSelectUIManager.Shared, "BtnPlay");
 		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null && tk2dUIManager.Instance.InputEnabled, 300));
 		EngineHost.Run(5);
-		PartySelectUI party = PartySelectUI.Shared;
+		return PartySelectUI.Shared;
+	}
+
+	[Fact]
+	public void Party_select_friend_tab_lists_the_friends_leaders_and_one_joins_the_party_once_a_place_is_free()
+	{
+		// The stage party (its goddess left unset) takes the place of the player's goddess: put back after.
+		string goddess = PlayerInfo.Shared.SelectedSister;
+		PartySelectUI party = StagePartySelect();
 		List<string> before = new List<string>(party._preset.PartyIDList);
 		try
 		{
@@ -267,6 +273,32 @@ public class ManageTests : ScreenTests
 		{
 			party._preset.PartyIDList.Clear();
 			party._preset.PartyIDList.AddRange(before);
+			party._preset.Apply();
+			PlayerInfo.Shared.SelectedSister = goddess;
+		}
+	}
+
+	[Fact]
+	public void Party_select_takes_the_heroes_of_the_named_party_chosen_from_its_presets_panel()
+	{
+		string goddess = PlayerInfo.Shared.SelectedSister;
+		PartySelectUI party = StagePartySelect();
+		List<string> before = new List<string>(party._preset.PartyIDList);
+		string sister = party._preset.SisterID;
+		try
+		{
+			// The panel opens; the named party pressed takes the party's places.
+			PartyPresetSelect presets = party.GetComponentInChildren<PartyPresetSelect>();
+			Press(presets, "Btn_Open");
+			PartyPresetSelectItem teamA = Shown<PartyPresetSelectItem>(party).Single(i => i.Preset != null);
+			Press(teamA, "OnSelectPreset");
+			Assert.Equal(teamA.Preset.PartyIDList.ToArray(), party._preset.PartyIDList.ToArray());
+		}
+		finally
+		{
+			party._preset.PartyIDList.Clear();
+			party._preset.PartyIDList.AddRange(before);
+			party._preset.SisterID = sister;
 			party._preset.Apply();
 			PlayerInfo.Shared.SelectedSister = goddess;
 		}
