@@ -39,6 +39,13 @@ public class ManageTests : ScreenTests
 		Assert.Equal("0/100", Text(detail, "txtExp"));
 		// The hero's grade (3) in stars: as many shown.
 		Assert.Equal(new[] { 3, 3 }, new[] { PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").character.grade, Field<StarSetting>(detail, "star").GetComponentsInChildren<tk2dSprite>(true).Count(s => s.gameObject.activeSelf) });
+		// The arrows page through the hero list: the right one to the next hero, the left one back.
+		List<BattleUnitDefinition> heroes = Field<List<BattleUnitDefinition>>(PopupUIManager.Shared.PopupPool[PopupType.Party].GetComponent<PartyManageUIManager>(), "_sortedUnitDefinitionList");
+		CharacterNavigator navigator = Field<CharacterNavigator>(detail, "navigator");
+		Press(navigator, "tk2d_OnBtnRight");
+		string next = Field<BattleUnitDefinition>(detail, "unitDefinition").key;
+		Press(navigator, "tk2d_OnBtnLeft");
+		Assert.Equal(new[] { heroes[heroes.FindIndex(u => u.key == "u_31") + 1].key, "u_31" }, new[] { next, Field<BattleUnitDefinition>(detail, "unitDefinition").key });
 
 		// Level 1 of 40 and training 0 of 5: the game explains instead of opening the upgrade.
 		Press(detail, "tk2dEvent_Upgrade");
