@@ -46,6 +46,10 @@ public class ManageTests : ScreenTests
 		string next = Field<BattleUnitDefinition>(detail, "unitDefinition").key;
 		Press(navigator, "tk2d_OnBtnLeft");
 		Assert.Equal(new[] { heroes[heroes.FindIndex(u => u.key == "u_31") + 1].key, "u_31" }, new[] { next, Field<BattleUnitDefinition>(detail, "unitDefinition").key });
+		// The story toggle shows the hero's history beside it.
+		Press(detail, "tk2dEvent_OnToggleStory");
+		StoryDescription story = Field<StoryDescription>(detail, "_storyDesc");
+		Assert.Equal("Story", story.gameObject.activeSelf ? Field<tk2dTextMesh>(story, "txtTitle").text : null);
 
 		// Level 1 of 40 and training 0 of 5: the game explains instead of opening the upgrade.
 		Press(detail, "tk2dEvent_Upgrade");
