@@ -66,6 +66,15 @@ public class ManageTests : ScreenTests
 		Assert.DoesNotContain(PlayerInfo.Shared.ownBreads, b => b.keyname == "b_1");
 		Press(result, "tk2dEvent_Confirm");
 		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.UnitTraining, 120));
+
+		// The sellsword eats the training loaf and reaches his one step.
+		Dispose();
+		Press(OpenHeroDetail("u_91"), "tk2dEvent_Trainning");
+		training = Opened<UnitTrainUIManager>(PopupType.UnitTraining);
+		Press(Shown<WeaponItem_UnitTrain>(training).Single(b => b.breadDefinition != null && b.breadDefinition.keyname == "b_91"), "tk2dEvent_BGBtn");
+		Press(training, "tk2dEvent_StartTraining");
+		Opened<TrainConfirmUI>(PopupType.TrainConfirmUI);
+		Assert.Equal(1, PlayerInfo.Shared.ownUnits.First(u => u.key == "u_91").trainingStep);
 	}
 
 	[Fact]
