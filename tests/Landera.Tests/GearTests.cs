@@ -192,7 +192,7 @@ public class GearTests : ScreenTests
 				Dispose();
 			}
 
-			// The knight made learns a rune, though no answer is kept for him: the server answers for any hero, the lesson plays and the lobby takes input again.
+			// The knight made learns a rune: the lesson plays, the lobby takes input again and he keeps his own sword.
 			AtLobby();
 			Click(LobbyUIManager.Shared, "tk2dEvent_Rune");
 			RuneUIController book = Opened<RuneUIController>(PopupType.Rune);
@@ -203,6 +203,7 @@ public class GearTests : ScreenTests
 			Click(bash, "OnEquip");
 			Opened<LearnRuneConfirmUI>(PopupType.LearnRuneConfirmUI);
 			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 120) && Rune("u_61") == "WA_NORMAL_BASH_1");
+			Assert.Equal("w_61", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_61").weaponKey);
 		}
 		finally
 		{
