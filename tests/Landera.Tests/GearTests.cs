@@ -192,7 +192,7 @@ public class GearTests : ScreenTests
 				Dispose();
 			}
 
-			// The knight made learns a rune, though no answer is kept for him: the server answers for any hero, the lesson plays and the lobby takes input again.
+			// The knight made learns a rune: the lesson plays, the lobby takes input again and he keeps his own sword.
 			AtLobby();
 			Click(LobbyUIManager.Shared, "tk2dEvent_Rune");
 			RuneUIController book = Opened<RuneUIController>(PopupType.Rune);
@@ -203,6 +203,7 @@ public class GearTests : ScreenTests
 			Click(bash, "OnEquip");
 			Opened<LearnRuneConfirmUI>(PopupType.LearnRuneConfirmUI);
 			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 120) && Rune("u_61") == "WA_NORMAL_BASH_1");
+			Assert.Equal("w_61", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_61").weaponKey);
 		}
 		finally
 		{
@@ -284,6 +285,8 @@ public class GearTests : ScreenTests
 
 		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownWeapons.All(w => w.keyname != "w_51"), 300));
 		Assert.DoesNotContain(Shown<WeaponUI_WeaponView>(forge), v => !v.IsIncrease && v.Def.keyname == "w_51");
+		// The sale keeps the other swords, the sellsword's w_91 among them.
+		Assert.Contains(PlayerInfo.Shared.ownWeapons, w => w.keyname == "w_91");
 	}
 
 	[Fact]
