@@ -529,11 +529,11 @@ public class GearTests : ScreenTests
 	// ---- Rings
 
 	[Fact]
-	public void Ring_is_equipped_on_the_picked_hero_then_on_another()
+	public void Ring_is_equipped_on_the_picked_hero_then_on_others()
 	{
 		WeaponManageUI forge = OpenForge();
 		Click(forge, "tk2dEvent_Ring");
-		foreach (string hero in new[] { "u_31", "u_1" })
+		foreach (string hero in new[] { "u_31", "u_1", "u_92" })
 		{
 			Click(Shown<WeaponUI_UnitView>(forge).First(v => v.Def.key == hero), "OnSelect");
 			WeaponUI_RingView ring = Shown<WeaponUI_RingView>(forge).Single(v => !v.IsIncrease);

@@ -58,7 +58,7 @@ public class ManageTests : ScreenTests
 	}
 
 	[Fact]
-	public void Training_feeds_a_bread_to_the_hero_and_the_hero_reaches_the_next_step()
+	public void Training_feeds_a_bread_to_the_hero_and_the_hero_reaches_the_next_step_and_the_trained_sellsword_grades_up()
 	{
 		UnitInfo detail = OpenHeroDetail("u_31");
 		Press(detail, "tk2dEvent_Trainning");
@@ -86,6 +86,32 @@ public class ManageTests : ScreenTests
 		Press(training, "tk2dEvent_StartTraining");
 		Opened<TrainConfirmUI>(PopupType.TrainConfirmUI);
 		Assert.Equal(1, PlayerInfo.Shared.ownUnits.First(u => u.key == "u_91").trainingStep);
+
+		// At his one step and top level he is offered the grade-up: for his grade's 200 honor he becomes a veteran knight.
+		long honor = PlayerInfo.Shared.Honor;
+		try
+		{
+			Dispose();
+			PlayerInfo.Shared.Honor = 200;
+			Press(OpenHeroDetail("u_91"), "tk2dEvent_Upgrade");
+			UnitUpgradeUI upgrade = Opened<UnitUpgradeUI>(PopupType.UnitUpgradeUI);
+			Assert.Equal("200", upgrade.cost.text);
+			Program.Tap(upgrade.transform.Find("btnConfirm"));
+			UnitUpgradeConfirmUI graded = Opened<UnitUpgradeConfirmUI>(PopupType.UnitUpgradeConfirmUI);
+			Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled, 120));
+			Press(graded, "Exit");
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == "u_91").characterKey == "cha_knight_3", 300));
+			Assert.Equal(0, PlayerInfo.Shared.Honor);
+		}
+		finally
+		{
+			PlayerInfo.Shared.Honor = honor;
+			// The server's heroes are fetched again: no other test finds the heroes trained or graded up.
+			Dispose();
+			bool fetched = false;
+			NetCommunicator.NewRequest("get_playercharall", NetHelper.PlayerIdParam, "playerdata", null, res => fetched = true).Call(true);
+			Assert.True(Game.RunUntil(() => fetched, 300));
+		}
 	}
 
 	[Fact]
@@ -345,16 +371,20 @@ public class ManageTests : ScreenTests
 		Press(LobbyUIManager.Shared, "tk2dEvent_WeaponManage");
 		WeaponManageUI forge = Opened<WeaponManageUI>(PopupType.WeaponManageUI);
 
-		Press(Shown<WeaponUI_UnitView>(forge).First(v => v.Def.key == "u_31"), "OnSelect");
-		// A spare sword no hero holds: a held one offers only its unequip.
-		WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_69");
-		Assert.True(sword.IsEquipable);
-		Press(sword, "OnSelect");
-		Assert.True(sword.IsOn);
-		Press(sword, "OnEquip");
+		// The veteran knight, then the paladin, each takes a spare sword no hero holds: a held one offers only its unequip.
+		foreach (var pick in new[] { new { Hero = "u_31", Sword = "w_69", Character = "cha_knight_3" }, new { Hero = "u_46", Sword = "w_65", Character = "cha_paladin" } })
+		{
+			Press(Shown<WeaponUI_UnitView>(forge).First(v => v.Def.key == pick.Hero), "OnSelect");
+			WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == pick.Sword);
+			Assert.True(sword.IsEquipable);
+			Press(sword, "OnSelect");
+			Assert.True(sword.IsOn);
+			Press(sword, "OnEquip");
 
-		// The server answers that the veteran knight holds the sword.
-		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").weaponKey == "w_69", 300));
+			// The server answers that the hero holds the sword and is still who he was.
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == pick.Hero).weaponKey == pick.Sword, 300), pick.Hero);
+			Assert.Equal(pick.Character, PlayerInfo.Shared.ownUnits.First(u => u.key == pick.Hero).characterKey);
+		}
 	}
 
 	[Fact]
@@ -631,7 +661,7 @@ public class ManageTests : ScreenTests
 	}
 
 	[Fact]
-	public void CostumeManage_lists_the_costumes_and_a_hero_wears_one()
+	public void CostumeManage_lists_the_costumes_and_two_knights_each_wear_one()
 	{
 		AtLobby();
 		Press(LobbyUIManager.Shared, "tk2dEvent_CostumeManage");
@@ -639,17 +669,21 @@ public class ManageTests : ScreenTests
 
 		CostumeInfo[] costumes = Shown<CostumeInfo>(wardrobe);
 		Assert.Equal(PlayerInfo.Shared.ownCostumes.Select(c => c.ID).OrderBy(k => k).ToArray(), costumes.Select(c => c.Definition.ID).OrderBy(k => k).ToArray());
-		Press(costumes.Single(c => c.Definition.ID == "c_1"), "OnClick");
+		// The first knight wears one costume, the knight at his top level another.
+		foreach (var pick in new[] { new { Costume = "c_1", Hero = "u_1" }, new { Costume = "c_3", Hero = "u_61" } })
+		{
+			Press(Shown<CostumeInfo>(wardrobe).Single(c => c.Definition.ID == pick.Costume), "OnClick");
 
-		// Only the heroes the costume fits are offered: the knights, not the veteran knight.
-		CostumeWearableCharItem[] heroes = Shown<CostumeWearableCharItem>(wardrobe).Where(h => h.Definition != null).ToArray();
-		Assert.Equal(PlayerInfo.Shared.ownUnits.Where(u => u.characterKey == "cha_knight").Select(u => u.key).OrderBy(k => k).ToArray(), heroes.Select(h => h.Definition.key).OrderBy(k => k).ToArray());
-		CostumeWearableCharItem knight = heroes.Single(h => h.Definition.key == "u_1");
-		Press(knight, "OnClick");
-		Press(wardrobe, "tk2dEvent_Eqiup");
+			// Only the heroes the costume fits are offered: the knights, not the veteran knight.
+			CostumeWearableCharItem[] heroes = Shown<CostumeWearableCharItem>(wardrobe).Where(h => h.Definition != null).ToArray();
+			Assert.Equal(PlayerInfo.Shared.ownUnits.Where(u => u.characterKey == "cha_knight").Select(u => u.key).OrderBy(k => k).ToArray(), heroes.Select(h => h.Definition.key).OrderBy(k => k).ToArray());
+			CostumeWearableCharItem knight = heroes.Single(h => h.Definition.key == pick.Hero);
+			Press(knight, "OnClick");
+			Press(wardrobe, "tk2dEvent_Eqiup");
 
-		Assert.True(Game.RunUntil(() => knight.IsWearing, 300));
-		Assert.Equal("c_1", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_1").costumeKey);
+			Assert.True(Game.RunUntil(() => knight.IsWearing, 300), pick.Hero);
+			Assert.Equal(pick.Costume, PlayerInfo.Shared.ownUnits.First(u => u.key == pick.Hero).costumeKey);
+		}
 	}
 
 	[Fact]
