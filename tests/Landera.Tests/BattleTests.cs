@@ -56,8 +56,15 @@ public class BattleTests
 		Assert.Equal("stage_dungeon_1_1", BattleFlowManager.Shared.StageManager.Definition.ID);
 		Assert.Equal(100, DungeonResultData.Get().Gold);
 		Assert.Null(UnityEngine.Object.FindObjectOfType<BattleResultUIManager>());
-		Assert.True(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>().gameObject.activeSelf);
-		BackToLobby<DungeonResultUIManager>();
+		DungeonResultUIManager result = UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>();
+		Assert.True(result.gameObject.activeSelf);
+		// Won, the result frees its buttons: a tap on Next Stage moves on to the next floor and leads to the lobby's floor select.
+		Press(result, "BGClickEvent");
+		Assert.True(Game.RunUntil(() => !result.btnNextStage.transform.Find("Lock").gameObject.activeSelf, 600));
+		Program.Tap(result.btnNextStage.transform);
+		Assert.Equal("stage_dungeon_1_2", DungeonSelectUI.stageID);
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null && Top == PopupType.DungeonSelect, 600));
+		CloseAll();
 	}
 
 	[Fact]
@@ -107,7 +114,23 @@ public class BattleTests
 		Assert.True(result.gameObject.activeSelf);
 		Assert.True(Game.RunUntil(() => result.txtStageName.text == "Lair 1", 300), result.txtStageName.text);
 		Assert.Null(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>());
-		BackToLobby<SecretResultUIManager>();
+		// Won by a player who has seen the guardian's tale (SQ_GUARDIAN_4, which else holds all but the lobby button), the result frees
+		// its buttons: a tap on Restart leads to the lobby's floor select at the floor just played.
+		var seen = StoryTests.Seen;
+		try
+		{
+			StoryTests.Seen = seen.Append("SQ_GUARDIAN_4").ToList();
+			Press(result, "BGClickEvent");
+			Assert.True(Game.RunUntil(() => !result.btnRestart.transform.Find("Lock").gameObject.activeSelf, 600));
+			Program.Tap(result.btnRestart.transform);
+			Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null && Top == PopupType.SecretDungeonSelectUI, 600));
+			Assert.Equal("stage_secret_1_1", SecretDungeonSelectUI.stageID);
+		}
+		finally
+		{
+			StoryTests.Seen = seen;
+			CloseAll();
+		}
 	}
 
 	[Fact]
