@@ -64,6 +64,8 @@ public class ManageTests : ScreenTests
 		Press(detail, "tk2dEvent_Trainning");
 		UnitTrainUIManager training = Opened<UnitTrainUIManager>(PopupType.UnitTraining);
 		Assert.Equal("0/50", training.txtExp.text);
+		// With no bread picked, the cover over the start button stops a tap: nothing is sent.
+		Assert.DoesNotContain("hero_training", Printed(() => { Program.Tap(training.transform.Find("btn_tk2dEvent_StartTraining")); EngineHost.Run(30); }));
 
 		WeaponItem_UnitTrain bread = Shown<WeaponItem_UnitTrain>(training).Single(b => b.breadDefinition != null && b.breadDefinition.keyname == "b_1");
 		Press(bread, "tk2dEvent_BGBtn");
@@ -71,7 +73,7 @@ public class ManageTests : ScreenTests
 		Assert.Equal("60/50", training.txtExp.text);
 		Assert.Equal("100", training.txtTrainCost.text);
 
-		Press(training, "tk2dEvent_StartTraining");
+		Program.Tap(training.transform.Find("btn_tk2dEvent_StartTraining"));
 		TrainConfirmUI result = Opened<TrainConfirmUI>(PopupType.TrainConfirmUI);
 		Assert.Equal(1, PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").trainingStep);
 		Assert.DoesNotContain(PlayerInfo.Shared.ownBreads, b => b.keyname == "b_1");
