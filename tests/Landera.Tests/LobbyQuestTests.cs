@@ -144,6 +144,14 @@ public class LobbyQuestTests
 		Game.ToLobby();
 		try
 		{
+			// Before the bakery's tutorial (BREAD_UNLOCK) the lobby's quest button tells that quests are not open yet.
+			var seen = StoryTests.Seen;
+			StoryTests.Seen = seen.Where(c => c != "BREAD_UNLOCK").ToList();
+			Lobby("tk2dEvent_Quest");
+			StoryTests.Seen = seen;
+			Assert.Equal(new[] { "Locked", "Quests open as you progress through the story." }, new[] { MessageTitle(), MessageBox().MessageStr });
+			ConfirmMessage();
+
 			LobbyQuestIcon icon = QuestIcon("Q_SHOP_1");
 			Assert.True(icon.ReadyIcon.gameObject.activeSelf);
 			Assert.True(Field<UITweener>(NPCManager.Shared.GetNPC("NPC_SHOP").QuestIcon, "readyIcon").gameObject.activeSelf);
