@@ -296,6 +296,8 @@ public class SocialTests
 			Assert.True(Tap(Popup<BakeryRewardConfirmManager>().gameObject, "Exit"));
 			Assert.True(Game.RunUntil(() => Top == PopupType.Bakery, 120));
 			Assert.Equal(EBAKERY_ITEM_STATE.READY, Oven("OVEN_SMALL").State);
+			// The ready oven hides the bake's time left and percent.
+			Assert.All(new[] { "_fontIngTime", "_fontPercent" }, f => Assert.False(Field<tk2dTextMesh>(Oven("OVEN_SMALL"), f).gameObject.activeInHierarchy));
 		}
 		finally
 		{
