@@ -486,9 +486,9 @@ public class GearTests : ScreenTests
 	}
 
 	[Fact]
-	public void Weapon_upgrade_forges_the_legendary_sword_into_its_next_grade_and_a_normal_swords_lock_tells_it_is_not_yet_upgradable()
+	public void Weapon_upgrade_forges_the_legendary_sword_into_its_next_grade_the_ancient_sword_into_a_grade_four_one_retried_for_points_and_a_normal_swords_lock_tells_it_is_not_yet_upgradable()
 	{
-		long gold = PlayerInfo.Shared.Golds, iron = PlayerInfo.Shared.Iron;
+		long gold = PlayerInfo.Shared.Golds, iron = PlayerInfo.Shared.Iron, point = PlayerInfo.Shared.Point;
 		try
 		{
 			PlayerInfo.Shared.Golds = 1000;
@@ -506,6 +506,34 @@ public class GearTests : ScreenTests
 			Click(result, "tk2dEvent_Confirm");
 			Dispose();
 
+			// The ancient sword (grade 3, 400 gold, 30 iron) becomes a random grade 4 weapon, here the legendary sword with
+			// its slots' kinds; the result offers a retry for 10 points, which the player, holding none, is refused before
+			// anything is sent; with 10 the smith forges again and the result is a new grade 4 sword, with other kinds.
+			PlayerInfo.Shared.Golds = 1000;
+			PlayerInfo.Shared.Iron = 30;
+			upgrade = OpenWeaponUpgrade("w_70");
+			Assert.Equal(new[] { 3, 4 }, new[] { "_prevWeaponGrade", "_newWeaponGrade" }.Select(g => Field<StarSetting>(upgrade, g).GetComponentsInChildren<tk2dSprite>(true).Count(s => s.gameObject.activeSelf)).ToArray());
+			Click(upgrade, "tk2dEvent_OnConfirm");
+			WeaponUpgradeConfirmUI confirm = Opened<WeaponUpgradeConfirmUI>(PopupType.WeaponUpgradeConfirmUI);
+			Assert.Equal(new[] { "Oathkeeper", "Made for Knight", "Attack option / Defense option", "10" }, new[] { confirm.unitName.text, confirm.desc.text, confirm.weaponSlotType.text, Field<tk2dTextMesh>(confirm, "_txtPrice").text });
+			Assert.Equal(600, PlayerInfo.Shared.Golds);
+			Assert.Equal(0, PlayerInfo.Shared.Iron);
+			Assert.Equal(0, PlayerInfo.Shared.Point);
+			Click(confirm, "tkd2Event_Retry");
+			SimpleMessageBoxPopup refusal = Opened<SimpleMessageBoxPopup>(PopupType.CommonMessage);
+			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOPOINT_ERROR_DESC"), refusal.MessageStr);
+			Program.Tap(refusal.BtnSingleOk);
+			Assert.Equal("Attack option / Defense option", confirm.weaponSlotType.text);
+			PlayerInfo.Shared.Point = 10;
+			Click(confirm, "tkd2Event_Retry");
+			Assert.True(Game.RunUntil(() => confirm.weaponSlotType.text == "Utility option / Defense option", 300));
+			Assert.Equal(new[] { "Oathkeeper", "Made for Knight" }, new[] { confirm.unitName.text, confirm.desc.text });
+			OwnedWeaponDefinition retried = PlayerInfo.Shared.ownWeapons.First(w => w.keyname == "w_70");
+			Assert.Equal(new object[] { "wpn_sword_L1", EWEAPON_SLOT_TYPE.UTILITY, EWEAPON_SLOT_TYPE.DEFENSE }, new object[] { retried.weaponDefinition.keyname, retried.Slot1Type, retried.Slot2Type });
+			Assert.Equal(0, PlayerInfo.Shared.Point);
+			Click(confirm, "Exit");
+			Dispose();
+
 			// A normal sword offers only the upgrade's lock: the smith says it is not yet, then the locked notice.
 			WeaponManageUI forge = OpenForge();
 			WeaponUI_WeaponView sword = Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == "w_66");
@@ -521,6 +549,7 @@ public class GearTests : ScreenTests
 		{
 			PlayerInfo.Shared.Golds = gold;
 			PlayerInfo.Shared.Iron = iron;
+			PlayerInfo.Shared.Point = point;
 			// The player's weapons as the server holds them, for the tests that follow.
 			StoryTests.SignInAgainAs(HSPCore.Guest);
 		}

@@ -490,7 +490,7 @@ public class ManageTests : ScreenTests
 
 		// The sword the player holds is collected (an upgrade adds what it forged).
 		Assert.Contains("wpn_sword_01", collection.collectedWeaponIDList);
-		Assert.Equal(new[] { "WEP_SW_2_2", "wpn_sword_01", "wpn_sword_02", "wpn_sword_03", "wpn_sword_04", "wpn_sword_05", "wpn_sword_L1", "wpn_sword_L2", "wpn_sword_L3" }, Shown<WeaponCollectionButton>(collection).Select(b => b.Definition.keyname).OrderBy(k => k).ToArray());
+		Assert.Equal(new[] { "WEP_SW_2_2", "wpn_sword_01", "wpn_sword_02", "wpn_sword_03", "wpn_sword_04", "wpn_sword_05", "wpn_sword_A1", "wpn_sword_L1", "wpn_sword_L2", "wpn_sword_L3" }, Shown<WeaponCollectionButton>(collection).Select(b => b.Definition.keyname).OrderBy(k => k).ToArray());
 	}
 
 	[Fact]
