@@ -46,6 +46,7 @@ public class BattleTests
 		Assert.Contains("HSPUiLauncher.Launch(webview, weburl=http://cdn.example/help/ancient.html, _gnbShow=false)", SdkCalls.Log.Skip(calls));
 		Press<DungeonView>("OnPlay");
 		EngineHost.Run(5);
+		UnityEngine.Object.FindObjectsOfType<DungeonSelectView>().Single(v => v.StageDef.ID == "stage_dungeon_1_1").GetComponent<tk2dUIItem>().SimulateClick();
 		Assert.Equal("stage_dungeon_1_1", DungeonSelectUI.stageID);
 		Press<DungeonSelectUI>("OnPlay");
 		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
@@ -64,6 +65,9 @@ public class BattleTests
 		Program.Tap(result.btnNextStage.transform);
 		Assert.Equal("stage_dungeon_1_2", DungeonSelectUI.stageID);
 		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null && Top == PopupType.DungeonSelect, 600));
+		// The floor select opens on the floor the server gives the player after the clear: floor 2.
+		EngineHost.Run(5);
+		Assert.Equal("stage_dungeon_1_2", DungeonSelectUI.stageID);
 		CloseAll();
 	}
 
