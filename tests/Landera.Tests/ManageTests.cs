@@ -74,6 +74,8 @@ public class ManageTests : ScreenTests
 		Press(training, "tk2dEvent_StartTraining");
 		TrainConfirmUI result = Opened<TrainConfirmUI>(PopupType.TrainConfirmUI);
 		Assert.Equal(1, PlayerInfo.Shared.ownUnits.First(u => u.key == "u_31").trainingStep);
+		// Each step adds the server's training bonus, 2%, to the hero's stats.
+		Assert.Equal("+2%", result.addPercent.text);
 		Assert.DoesNotContain(PlayerInfo.Shared.ownBreads, b => b.keyname == "b_1");
 		Press(result, "tk2dEvent_Confirm");
 		Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.UnitTraining, 120));
