@@ -288,6 +288,8 @@ public class ArenaTests
 		Assert.True(Press(soul, "OnReset"));
 		Assert.True(Game.RunUntil(() => Open<SoulReset>() != null));
 		Assert.Equal("50", Text(Open<SoulReset>(), "txtPriceValue"));
+		// The floor's first-clear and later rewards, 200 gold each.
+		Assert.Equal(new[] { "200", "200" }, new[] { Text(Open<SoulReset>(), "txtCurrentRewardValue"), Text(Open<SoulReset>(), "txtAfterRewardValue") });
 
 		Assert.True(Press(Open<SoulReset>(), "tk2dEvent_BtnOK"));
 		Assert.True(Game.RunUntil(() => Open<SoulReset>() == null));

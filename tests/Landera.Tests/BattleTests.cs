@@ -97,12 +97,15 @@ public class BattleTests
 		Press<SecretDungeonView>("OnPlay");
 		EngineHost.Run(5);
 		Assert.Equal("stage_secret_1_1", SecretDungeonSelectUI.stageID);
+		// The floor's reward, the fruit its clear gives.
+		Assert.Equal("Attack Essence", Field<MovingText>(UnityEngine.Object.FindObjectOfType<SecretDungeonSelectUI>(), "_txtMainReward_Moving").Text);
 		Press<SecretDungeonSelectUI>("OnPlay");
 		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
 		Press<PartySelectUI>("BtnStart");
 		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
 
 		WinBattle(SceneType.Secret);
+		Assert.Equal("addstat_atk_01", DungeonResultData.Get().Fruit);
 		var result = UnityEngine.Object.FindObjectOfType<SecretResultUIManager>();
 		Assert.True(result.gameObject.activeSelf);
 		Assert.True(Game.RunUntil(() => result.txtStageName.text == "Lair 1", 300), result.txtStageName.text);

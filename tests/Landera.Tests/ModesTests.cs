@@ -233,6 +233,8 @@ public class ModesTests
 		SoulSelectUI soul = FromLobby<SoulSelectUI>("tk2dEvent_Soul");
 		Assert.Equal("STAGE_SUBSCENARIO_SOUL_REGION_1", SoulSelectUI.stageID);
 		Assert.Equal("Wanderer", SoulSelectUI.nickName);
+		// The floor's first-clear reward: the gold its clear gives.
+		Assert.Equal("X200", Text(soul, "_txtRewardValue"));
 
 		Assert.True(Press(soul, "BtnPlay"));
 		PartySelectUI party = Open<PartySelectUI>();
