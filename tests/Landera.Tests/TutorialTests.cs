@@ -276,6 +276,10 @@ public class TutorialTests
 			// Its last step shows the start button of the secret dungeon's floor select.
 			Assert.Equal(PopupType.SecretDungeonSelectUI, Top);
 			break;
+		case "TUTO_EXCEED_2":
+			// The limit-break support's reward, as its popup shows it, in the purse: iron, pieces, crystals.
+			Assert.Equal(new long[] { 24000, 330, 270 }, new[] { PlayerInfo.Shared.Iron, PlayerInfo.Shared.Piece, PlayerInfo.Shared.Crystal });
+			break;
 		case "TUTO_GRADEUP_1":
 			// The sellsword graded up to a knight of the SSS grade, whose skill popup the tutorial confirmed.
 			Assert.Equal(WeaponTypeAndGrade.HeroSSS, PlayerInfo.Shared.ownUnits.Single(u => u.key == "u_91").character.grade);
@@ -296,7 +300,6 @@ public class TutorialTests
 		case "TUTO_LIBRARY":
 		case "TUTO_BOOKROOM":
 		case "TUTO_EXCEED_2":
-		case "TUTO_EXCEED_DATA":
 		case "TUTO_FRUIT_ROOT1":
 		case "TUTO_FRUIT_ROOT2":
 		case "TUTO_CLEAR_REWARD":
