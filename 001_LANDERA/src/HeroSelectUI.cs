@@ -404,10 +404,11 @@ public class HeroSelectUI : Popup
         // possible.
         LocalNewController.Shared.Refresh();
         
-        var result = PopupUIManager.Shared.CreatePopup(PopupType.UnitGachaConfirmUI).GetComponent<GachaGetConfirmUI>();
+        var result = PopupUIManager.Shared.CreatePopup(PopupType.UnitGachaConfirmUI, true).GetComponent<GachaGetConfirmUI>();
         result.OnSingleConfirm();
         // The result uses _selectedIndex as it is at response time.
         result.Set(_charList[_selectedIndex], TextLocaleDefinition.GetCurrentLocaleText(_goodsDef.Name));
+        result.OnClose += (p, r) => PopupUIManager.Shared.ExitButtonEnable = true;
         
         this.Exit();
     }

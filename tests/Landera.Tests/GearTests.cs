@@ -1040,6 +1040,14 @@ public class GearTests : ScreenTests
 				Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.Any(u => u.key == "u_choice"), 300), "no hero joined");
 				Assert.Equal("cha_recruit", PlayerInfo.Shared.ownUnits.First(u => u.key == "u_choice").characterKey);
 				Assert.Equal(0, PlayerInfo.Shared.Point);
+
+				// The hero's result stands in front of the shop; its confirm closes it and the back button then leaves the shop.
+				GachaGetConfirmUI result = PopupUIManager.Shared.PopupPool[PopupType.UnitGachaConfirmUI].GetComponent<GachaGetConfirmUI>();
+				Assert.True(result.gameObject.activeInHierarchy && result.IsFront, "the hero's result is not in front");
+				Click(result, "tk2dEvent_Confirm");
+				Assert.Equal(PopupType.Shop, Top);
+				EngineHost.PressKey(KeyCode.Escape);
+				Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup, 60), "the shop did not close");
 				Dispose();
 			}
 		}
