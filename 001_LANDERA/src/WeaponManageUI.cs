@@ -88,7 +88,6 @@ public class WeaponManageUI : Popup
 	public override void OnReactive()
 	{
 		base.OnReactive();
-		DeactivePrevPopup();
 		DataRefresh();
 	}
 

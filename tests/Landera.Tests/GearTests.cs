@@ -285,6 +285,8 @@ public class GearTests : ScreenTests
 
 		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownWeapons.All(w => w.keyname != "w_51"), 300));
 		Assert.DoesNotContain(Shown<WeaponUI_WeaponView>(forge), v => !v.IsIncrease && v.Def.keyname == "w_51");
+		// The gold it brought shows over the forge.
+		Assert.Contains("100", Shown<tk2dTextMesh>(PopupUIManager.Shared.PopupPool[PopupType.SingleReward]).Select(m => m.text));
 		// The sale keeps the other swords, the sellsword's w_91 among them.
 		Assert.Contains(PlayerInfo.Shared.ownWeapons, w => w.keyname == "w_91");
 	}
