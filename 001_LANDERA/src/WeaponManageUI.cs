@@ -180,7 +180,7 @@ public class WeaponManageUI : Popup
 	#region Lists
 	/// <summary>
 	/// Rebuilds both lists from the player's data, in detail mode, keeping the picked hero when it
-	/// is still listed.
+	/// is still listed, else picking the first one listed.
 	/// </summary>
 	public void Refresh()
 	{
@@ -286,6 +286,8 @@ public class WeaponManageUI : Popup
 
 		if (!selectedListed)
 			_selectedUnit = null;
+		if (_selectedUnit == null && _unitViews.Count > 0)
+			OnClickUnit(_unitViews[0]);
 
 		_unitScrollArea.ContentLength = _unitScrollArea.MeasureContentLength();
 	}

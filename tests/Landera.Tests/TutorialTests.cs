@@ -276,6 +276,10 @@ public class TutorialTests
 			// Its last step shows the start button of the secret dungeon's floor select.
 			Assert.Equal(PopupType.SecretDungeonSelectUI, Top);
 			break;
+		case "TUTO_WEAPON_1":
+			// The converted sword (w_91) worn by the hero the forge picked, the first it lists on the warriors' tab: the knight.
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.ownUnits.First(u => u.key == "u_1").weaponKey == "w_91", 300), "the sword is not worn");
+			break;
 		case "TUTO_GRADEUP_1":
 			// The sellsword graded up to a knight of the SSS grade, whose skill popup the tutorial confirmed.
 			Assert.Equal(WeaponTypeAndGrade.HeroSSS, PlayerInfo.Shared.ownUnits.Single(u => u.key == "u_91").character.grade);
