@@ -620,6 +620,7 @@ public class WeaponSelectUI : Popup
       w.OnClose += delegate
       {
         LocalNewController.Shared.Refresh();
+        PopupUIManager.Shared.ExitButtonEnable = true;
       };
 
       this.Exit();

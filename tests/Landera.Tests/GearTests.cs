@@ -1028,6 +1028,10 @@ public class GearTests : ScreenTests
 				Assert.True(Game.RunUntil(() => PopupUIManager.Shared.PopupPool.ContainsKey(PopupType.WeaponGachaGetConfirmUI) && PopupUIManager.Shared.PopupPool[PopupType.WeaponGachaGetConfirmUI] != null && PopupUIManager.Shared.PopupPool[PopupType.WeaponGachaGetConfirmUI].gameObject.activeInHierarchy, 300), "no result shown");
 				Assert.Equal("Recruit's Edge", Field<tk2dTextMesh>(PopupUIManager.Shared.PopupPool[PopupType.WeaponGachaGetConfirmUI].GetComponent<WeaponGachaGetConfirmUI>(), "_name").text);
 				Assert.Equal(owned + 1, PlayerInfo.Shared.ownWeapons.Count(w => w.weaponDefinition.keyname == "wpn_sword_05"));
+				// Its confirm closes the result; the back button then leaves the shop.
+				Click(PopupUIManager.Shared.PopupPool[PopupType.WeaponGachaGetConfirmUI], "Exit");
+				EngineHost.PressKey(KeyCode.Escape);
+				Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup, 60), "the shop did not close");
 				Dispose();
 			}
 		}
