@@ -185,7 +185,8 @@ public class ArenaTests
 		// The rewards' tab: its book tells how the rewards are given.
 		Assert.True(PressItem(ranks, "tabs/reward"));
 		Assert.True(PressItem(ranks, "reward/_book"));
-		Assert.Equal("Ranking rewards are given out each week by league and rank.", Text(ranks.transform.Find("reward/_book").GetComponentInChildren<IconDescription>(), "txtDesc"));
+		// The balloon's mesh stays hidden: its stream draws the text.
+		Assert.Equal("Ranking rewards are given out each week by league and rank.", Field<List<AlphaText>>(Field<AlphaTextStream>(ranks.transform.Find("reward/_book").GetComponentInChildren<IconDescription>(), "_descStream"), "_lines")[0].Text);
 		CloseAll();
 	}
 

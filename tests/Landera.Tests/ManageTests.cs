@@ -524,7 +524,7 @@ public class ManageTests : ScreenTests
 		Assert.False(TryPress(chapters[1], "tk2dEvent_PlayCutscene"));
 		// Its condition, pressed, tells the stage to clear.
 		Press(chapters[1].transform.Find("cond0"), "tk2dEvent_OnDetailInfo");
-		Assert.Equal("Clear [Normal 1-3]Stage 1-3 to unlock", Text(CommonDescription.Inst, "_textDesc"));
+		Assert.Equal("Clear [Normal 1-3]Stage 1-3 to unlock", Field<List<AlphaText>>(Field<AlphaTextStream>(CommonDescription.Inst, "_descStream"), "_lines")[0].Text);
 
 		// The chapter's scene plays; at its end the reward is claimed and the chapter is done.
 		Press(chapters[0], "tk2dEvent_PlayCutscene");
