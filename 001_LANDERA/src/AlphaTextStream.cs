@@ -33,10 +33,11 @@ public class AlphaTextStream : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Replaces the text; show_all shows it at once, and on_finished runs once all of it is shown.
+	/// Replaces the text; flow types it out (DialogueTalkBox passes its onFlow), else it shows at once, and
+	/// on_finished runs once all of it is shown.
 	/// speed scales the typing rate (2 streams twice as fast).
 	/// </summary>
-	public void SetText(string text, bool show_all = false, VoidDelegate on_finished = null, float speed = 1f)
+	public void SetText(string text, bool flow = true, VoidDelegate on_finished = null, float speed = 1f)
 	{
 		Clear();
 		_onFinished = on_finished;
@@ -68,10 +69,10 @@ public class AlphaTextStream : MonoBehaviour
 		}
 
 		_isStreaming = true;
-		if (show_all)
-			ShowAllText();
-		else
+		if (flow)
 			StartLine(0);
+		else
+			ShowAllText();
 	}
 
 	/// <summary>
