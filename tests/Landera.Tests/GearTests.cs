@@ -210,9 +210,7 @@ public class GearTests : ScreenTests
 			PlayerInfo.Shared.Honor = honor;
 			// The server's heroes are fetched again: no other test finds the knights graded up or the rune learned.
 			Dispose();
-			bool fetched = false;
-			NetCommunicator.NewRequest("get_playercharall", NetHelper.PlayerIdParam, "playerdata", null, res => fetched = true).Call(true);
-			Assert.True(Game.RunUntil(() => fetched, 300));
+			FetchHeroesAgain();
 		}
 	}
 
@@ -826,9 +824,7 @@ public class GearTests : ScreenTests
 			// The server's heroes hold no runes: the player's heroes are fetched again so no other test finds the rune learned.
 			PopupUIManager.Shared.AllExitPopup();
 			Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300);
-			bool fetched = false;
-			NetCommunicator.NewRequest("get_playercharall", NetHelper.PlayerIdParam, "playerdata", null, res => fetched = true).Call(true);
-			Assert.True(Game.RunUntil(() => fetched, 300));
+			FetchHeroesAgain();
 		}
 	}
 

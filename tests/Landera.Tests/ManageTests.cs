@@ -112,9 +112,7 @@ public class ManageTests : ScreenTests
 			PlayerInfo.Shared.Honor = honor;
 			// The server's heroes are fetched again: no other test finds the heroes trained or graded up.
 			Dispose();
-			bool fetched = false;
-			NetCommunicator.NewRequest("get_playercharall", NetHelper.PlayerIdParam, "playerdata", null, res => fetched = true).Call(true);
-			Assert.True(Game.RunUntil(() => fetched, 300));
+			FetchHeroesAgain();
 		}
 	}
 
