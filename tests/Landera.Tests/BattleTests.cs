@@ -65,9 +65,11 @@ public class BattleTests
 		Program.Tap(result.btnNextStage.transform);
 		Assert.Equal("stage_dungeon_1_2", DungeonSelectUI.stageID);
 		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null && Top == PopupType.DungeonSelect, 600));
-		// The floor select opens on the floor the server gives the player after the clear: floor 2.
+		// The floor select opens on the floor the server gives the player after the clear: floor 2, its first-clear gold still open.
 		EngineHost.Run(5);
 		Assert.Equal("stage_dungeon_1_2", DungeonSelectUI.stageID);
+		RewardInfo firstClear = Field<System.Collections.Generic.List<RewardInfo>>(UnityEngine.Object.FindObjectOfType<DungeonSelectUI>(), "_rewardInfos")[0];
+		Assert.Equal(("100", false), (Text(firstClear, "_txtGoldRewardValue"), Field<GameObject>(firstClear, "_goLock").activeSelf));
 		CloseAll();
 	}
 
