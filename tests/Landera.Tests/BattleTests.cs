@@ -168,18 +168,18 @@ public class BattleTests
 	{
 		StartStageBattle();
 		Func<ActionBlock[]> bar = () => ActionBlockManager.Shared.GetActiveBlocks()
-			.Where(b => b.CurrentBlockType == ActionBlockType.HERO_SKILL && b.CurrentMoveState == ActionBlock.MoveState.STOPPED)
-			.OrderBy(b => b.transform.position.x).ToArray();
+			.Where(b => b.CurrentBlockType == ActionBlockType.HERO_SKILL && b.CurrentMoveState == ActionBlock.MoveState.STOPPED).ToArray();
 		Assert.True(Game.RunUntil(() => BattleController.Shared != null && BattleController.Shared.CurrentState == BattleController.State.RUNNING && bar().Length >= 4, 900));
 
 		ActionBlock[] blocks = bar();
 		int chain = 1;
-		// The chain of the first skill block, once closed (three long or followed by another block), so a
-		// block arriving during the tap cannot lengthen it.
+		// The chain of the first skill block in the bar's order (the bar's front, at its left or right end
+		// as the player set it), once closed (three long or followed by another block), so a block
+		// arriving during the tap cannot lengthen it.
 		Func<bool> closed = () =>
 		{
 			ActionBlock[] stopped = ActionBlockManager.Shared.GetActiveBlocks()
-				.Where(b => b.CurrentMoveState == ActionBlock.MoveState.STOPPED).OrderBy(b => b.transform.position.x).ToArray();
+				.Where(b => b.CurrentMoveState == ActionBlock.MoveState.STOPPED).ToArray();
 			int at = Array.IndexOf(stopped, blocks[0]);
 			chain = 1;
 			while (chain < 3 && at + chain < stopped.Length && stopped[at + chain].CurrentBlockType == blocks[0].CurrentBlockType
