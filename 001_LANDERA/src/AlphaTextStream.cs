@@ -20,6 +20,7 @@ public class AlphaTextStream : MonoBehaviour
 	private int _current = 0;
 	private float _pauseLeft = 0f;
 	private bool _isStreaming = false;
+	private int _movedFrame = -1;
 	private VoidDelegate _onFinished;
 
 	private AlphaText LineTemplate
@@ -76,10 +77,12 @@ public class AlphaTextStream : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Moves the stream on; the owner calls it every frame.
+	/// Moves the stream on; an owner may call it every frame (from its Update). On a frame its owner
+	/// did not, the stream moves itself on in LateUpdate, so its text shows at its pace either way.
 	/// </summary>
 	public void AdvancedTime(float dt)
 	{
+		_movedFrame = Time.frameCount;
 		if (!_isStreaming)
 			return;
 
@@ -99,6 +102,12 @@ public class AlphaTextStream : MonoBehaviour
 			if (_pauseLeft <= 0f)
 				StartLine(_current + 1);
 		}
+	}
+
+	void LateUpdate()
+	{
+		if (_movedFrame != Time.frameCount)
+			AdvancedTime(Time.deltaTime);
 	}
 
 	public void ShowAllText()

@@ -331,9 +331,10 @@ public class ServicesTests
 			Assert.True(Game.RunUntil(() => Top == PopupType.AttendanceEventUI, 300));
 			AttendanceEventUI calendar = Popup<AttendanceEventUI>();
 			Assert.Equal("Spring attendance event", Field<tk2dTextMesh>(calendar, "_txtTitle").text);
-			// The period line, drawn by its stream without the pause marks.
-			Assert.Equal(string.Format("Event period {0:d} ~ {1:d}", AttendanceEventManager.Shared.EventStartTime, AttendanceEventManager.Shared.EventEndTime), Field<System.Collections.Generic.List<AlphaText>>(Field<AlphaTextStream>(calendar, "_txtSubTitle"), "_lines")[0].Text);
 			EngineHost.Run(30);
+			// The period line, drawn by its stream without the pause marks, shown in full within a second.
+			AlphaText period = Field<System.Collections.Generic.List<AlphaText>>(Field<AlphaTextStream>(calendar, "_txtSubTitle"), "_lines")[0];
+			Assert.Equal((string.Format("Event period {0:d} ~ {1:d}", AttendanceEventManager.Shared.EventStartTime, AttendanceEventManager.Shared.EventEndTime), true), (period.Text, period.IsShown));
 			AttendanceEventItem[] days = Field<AttendanceEventItem[]>(calendar, "_items").Take(7).ToArray();
 			Assert.Equal(Enumerable.Range(1, 7).Select(d => "Day " + d).ToArray(), days.Select(d => Field<tk2dTextMesh>(d, "_txtDay").text).ToArray());
 			Assert.Equal("20", Field<tk2dTextMesh>(days[1], "_txtDescriptionNumeric").text);
