@@ -226,6 +226,9 @@ public class TutorialTests
 				if (Top == PopupType.Dialogue) StoryTests.TapThrough(PopupUIManager.Shared.PopupPool[PopupType.Dialogue].GetComponent<DialogueManager>());
 				return (balloon = Open<TutorialClearRewardInfo>()) != null && !Field<bool>(balloon, "blockClick");
 			}, 600));
+			// Its balloon shows its first line, its second line taken from the sheet.
+			AlphaText first = Field<List<AlphaText>>(balloon.alphaTextStream, "_lines")[0];
+			Assert.Equal(("You cleared the first episode!", true, "Here is a reward for your journey so far."), (first.Text, first.IsShown, balloon.descText.text));
 			Program.Tap(balloon);
 			Assert.True(balloon == null, "the balloon stays after a tap");
 			break;
