@@ -363,6 +363,18 @@ public class ArenaTests
 		Assert.Equal(new[] { "SIS_FOREST", "SIS_SEA", "SIS_DOG" }, Array.ConvertAll(listed, g => g._sisterDef.Id));
 		// The guardian already chosen offers no confirm.
 		Assert.False(TryPress(guardians, "BtnConfirm"));
+		// The guardian's first skill, pressed four times: picked at level 1, then its levels 2 and 3, then 1 again.
+		string[] levels = new string[4];
+		for (int press = 0; press < 4; press++)
+		{
+			Assert.True(PressItem(guardians, "skill2"));
+			levels[press] = string.Join(" | ", Text(guardians, "txtLevel"), Text(guardians, "txtName"), Text(guardians, "txtDesc"), Text(guardians, "skill2/_txtLevel"));
+		}
+		Assert.Equal(new[] {
+			"LV 1 | Vine Arm | The forest guardian's arm binds the foe. | 1",
+			"LV 2 | Vine Arm II | The forest guardian's arm binds the foe for longer. | 2",
+			"LV 3 | Vine Arm III | The forest guardian's arm binds the foe for longest. | 3",
+			"LV 1 | Vine Arm | The forest guardian's arm binds the foe. | 1" }, levels);
 		try
 		{
 			Assert.True(listed[2].GetComponent<tk2dUIItem>().SimulateClick());
