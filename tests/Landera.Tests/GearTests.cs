@@ -492,12 +492,16 @@ public class GearTests : ScreenTests
 		try
 		{
 			PlayerInfo.Shared.Golds = 1000;
+			// With too little iron the lock over the confirm stops a tap: nothing is sent.
+			PlayerInfo.Shared.Iron = 0;
+			Assert.DoesNotContain("weapon_upgrade", Printed(() => { Program.Tap(OpenWeaponUpgrade("w_67").transform.Find("btn_tk2dEvent_OnConfirm")); EngineHost.Run(30); }));
+			Dispose();
 			PlayerInfo.Shared.Iron = 20;
 
 			// The grade 4 legendary sword (500 gold, 20 iron): the smith's scene, then the result names the sword it became.
 			WeaponUpgradeUI upgrade = OpenWeaponUpgrade("w_67");
 			Assert.Equal(new[] { 4, 5 }, new[] { "_prevWeaponGrade", "_newWeaponGrade" }.Select(g => Field<StarSetting>(upgrade, g).GetComponentsInChildren<tk2dSprite>(true).Count(s => s.gameObject.activeSelf)).ToArray());
-			Click(upgrade, "tk2dEvent_OnConfirm");
+			Program.Tap(upgrade.transform.Find("btn_tk2dEvent_OnConfirm"));
 			ConfirmWithPortrait result = Opened<ConfirmWithPortrait>(PopupType.ConfirmWithPortrait);
 			Assert.Equal("Oathkeeper+", Text(result, "_name"));
 			Assert.Equal("wpn_sword_L2", PlayerInfo.Shared.ownWeapons.First(w => w.keyname == "w_67").weaponDefinition.keyname);
