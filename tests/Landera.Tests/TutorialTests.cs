@@ -277,7 +277,10 @@ public class TutorialTests
 			Assert.Equal(PopupType.SecretDungeonSelectUI, Top);
 			break;
 		case "TUTO_EXCEED_2":
-			// The limit-break support's reward, as its popup shows it, in the purse: iron, pieces, crystals.
+			// The limit-break support's reward, its popup listing and naming it, in the purse: iron, pieces, crystals.
+			EpisodeBonusUI reward = Opened<EpisodeBonusUI>(PopupType.EpisodeBonusUI);
+			Assert.Equal(new[] { "Iron 24000", "Pieces 330", "Crystals 270", "Here are iron, pieces and crystals to help you break your weapons' limits." },
+				reward.itemArray.Select(i => i.Name.text + " " + i.DescText.text).Append(Field<List<AlphaText>>(reward.descAlphaText, "_lines")[0].Text));
 			Assert.Equal(new long[] { 24000, 330, 270 }, new[] { PlayerInfo.Shared.Iron, PlayerInfo.Shared.Piece, PlayerInfo.Shared.Crystal });
 			break;
 		case "TUTO_WEAPON_1":
