@@ -264,6 +264,8 @@ public class BattleTests
 		ChapterItem chapter = StageSelectUIManager.Shared.chapterItemList[StageSelectUIManager.Shared.chapterToggleGroup.SelectedIndex];
 		Assert.Equal(10, chapter.stageList.Count);
 		Assert.Equal("STAGE_FOREST_2", chapter.stageList[chapter.stageToggleGroups.SelectedIndex].data.ID);
+		// Its tile shows the episode reward the player has not claimed yet: its three rewards.
+		Assert.Equal(new[] { "Jewels 30", "Gold 5000", "Hearts 10" }, chapter.stageList[chapter.stageToggleGroups.SelectedIndex].item.Select(i => i.Name.text + " " + i.DescText.text));
 		Press<StageSelectUIManager>("BtnPlay");
 		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 300));
 		Press<PartySelectUI>("BtnStart");

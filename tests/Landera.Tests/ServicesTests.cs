@@ -464,6 +464,12 @@ public class ServicesTests
 			Assert.True(Game.RunUntil(() => Top == PopupType.CommonMessage, 60));
 			Assert.Equal("Reward received", MessageTitle());
 			Assert.Equal(string.Empty, PlayerPrefs.GetString(LevelUpRewardUI._kPENDING_NOVICE_REWARD_KEY));
+
+			// Closed, they give way to the stage's episode reward, which the server names as given with the win: its title and three rewards.
+			ConfirmMessage();
+			Assert.True(Game.RunUntil(() => { if (Top == PopupType.LevelUpRewardUI) TryPress(rewards, "Exit"); return Top == PopupType.EpisodeBonusUI; }, 300), "on top: " + Top);
+			EpisodeBonusUI bonus = Popup<EpisodeBonusUI>();
+			Assert.Equal(new[] { "Stage 1-2 Reward", "Jewels 30", "Gold 5000", "Hearts 10" }, new[] { bonus.titleText.text }.Concat(bonus.itemArray.Select(i => i.Name.text + " " + i.DescText.text)));
 		}
 		finally
 		{
@@ -475,6 +481,8 @@ public class ServicesTests
 				EngineHost.Run(5);
 			}
 			RefreshPlayerInfo();
+			// The episode reward unclaimed again, as the shipped player holds it.
+			PlayerInfo.ParseRewardedItem(StandIn("get_rewarded_item")["rewarded_items"]);
 		}
 	}
 
