@@ -10,7 +10,8 @@
 // One placeholder rule: a string value "$request.<param>" in an answer file is replaced by that parameter of
 // the request, as the request sent it (a number stays a number), so an answer names what the player picked.
 // One memory: data/actions/<action>/after=<earlier>.json is the answer once this server has answered <earlier>
-// for the same player (the request's "playerid"), so an answer follows what the player did before (a win).
+// for the same player (the request's "playerid"), so an answer follows what the player did before (a win); of
+// several such files, the one whose <earlier> was answered last.
 // Usage: GameServer --port 18080 [--data DIR]
 using System;
 using System.Collections.Generic;
@@ -32,7 +33,8 @@ public class GameServer
 	readonly string _data;
 	readonly JsonObject _cipher;
 	readonly WebApplication _app;
-	readonly HashSet<string> _answered = new HashSet<string>();
+	// The player|action pairs answered, the latest last.
+	readonly List<string> _answered = new List<string>();
 
 	/// <summary>Kestrel on 127.0.0.1 only; it answers whatever host name the request names.</summary>
 	public GameServer(int port, string dataDir)
@@ -195,7 +197,8 @@ public class GameServer
 				answer["status"] = "success";
 				foreach (KeyValuePair<string, JsonNode> f in fields) answer[f.Key] = f.Value == null ? null : f.Value.DeepClone();
 				seen.Add(name);
-				lock (_answered) _answered.Add(Player(action["params"] as JsonObject) + "|" + name);
+				string key = Player(action["params"] as JsonObject) + "|" + name;
+				lock (_answered) { _answered.Remove(key); _answered.Add(key); }
 			}
 			answers.Add(answer);
 		}
@@ -206,7 +209,7 @@ public class GameServer
 
 	/// <summary>
 	/// The answer file of the action: data/actions/&lt;action&gt;/after=&lt;earlier&gt;.json once the player's &lt;earlier&gt;
-	/// action was answered, else &lt;action&gt;/&lt;param&gt;=&lt;value&gt;.json when the request names that parameter value
+	/// action was answered (of several, the one whose earlier action was answered last), else &lt;action&gt;/&lt;param&gt;=&lt;value&gt;.json when the request names that parameter value
 	/// (an answer about one thing, such as one mail), else &lt;action&gt;.json.
 	/// </summary>
 	JsonObject LoadAnswer(string action, JsonObject parameters)
@@ -214,13 +217,16 @@ public class GameServer
 		string dirOfAction = Path.Combine(_data, "actions", action);
 		if (Directory.Exists(dirOfAction))
 		{
+			string latest = null;
+			int latestAt = -1;
 			foreach (string file in Directory.GetFiles(dirOfAction, "after=*.json").OrderBy(f => f, StringComparer.Ordinal))
 			{
 				string earlier = Path.GetFileNameWithoutExtension(file).Substring(6);
-				bool done;
-				lock (_answered) done = _answered.Contains(Player(parameters) + "|" + earlier);
-				if (done) return Fill(JsonNode.Parse(File.ReadAllText(file)), parameters).AsObject();
+				int at;
+				lock (_answered) at = _answered.IndexOf(Player(parameters) + "|" + earlier);
+				if (at > latestAt) { latest = file; latestAt = at; }
 			}
+			if (latest != null) return Fill(JsonNode.Parse(File.ReadAllText(latest)), parameters).AsObject();
 		}
 		if (parameters != null)
 		{

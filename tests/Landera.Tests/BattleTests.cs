@@ -109,37 +109,47 @@ public class BattleTests
 		Assert.True(Game.RunUntil(() => SecretDungeonUI.Shared != null, 60));
 		Press<SecretDungeonView>("OnPlay");
 		EngineHost.Run(5);
-		Assert.Equal("stage_secret_1_1", SecretDungeonSelectUI.stageID);
+		Assert.Equal("STAGE_SECRET_1_1", SecretDungeonSelectUI.stageID);
 		// The floor's reward, the fruit its clear gives.
 		Assert.Equal("Attack Essence", Field<MovingText>(UnityEngine.Object.FindObjectOfType<SecretDungeonSelectUI>(), "_txtMainReward_Moving").Text);
-		Press<SecretDungeonSelectUI>("OnPlay");
-		Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
-		Press<PartySelectUI>("BtnStart");
-		Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+		SecretResultUIManager PlayFloor()
+		{
+			Press<SecretDungeonSelectUI>("OnPlay");
+			Assert.True(Game.RunUntil(() => PartySelectUI.Shared != null, 60));
+			Press<PartySelectUI>("BtnStart");
+			Assert.True(Game.RunUntil(() => Scenes.Current == "battle", 600));
+			WinBattle(SceneType.Secret);
+			return UnityEngine.Object.FindObjectOfType<SecretResultUIManager>();
+		}
+		Func<GameObject, bool> locked = button => button.transform.Find("Lock").gameObject.activeSelf;
 
-		WinBattle(SceneType.Secret);
+		var result = PlayFloor();
 		Assert.Equal("addstat_atk_01", DungeonResultData.Get().Fruit);
-		var result = UnityEngine.Object.FindObjectOfType<SecretResultUIManager>();
 		Assert.True(result.gameObject.activeSelf);
 		Assert.True(Game.RunUntil(() => result.txtStageName.text == "Lair 1", 300), result.txtStageName.text);
 		Assert.Null(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>());
-		// Won by a player who has seen the guardian's tale (SQ_GUARDIAN_4, which else holds all but the lobby button), the result frees
-		// its buttons: a tap on Restart leads to the lobby's floor select at the floor just played.
-		var seen = StoryTests.Seen;
-		try
-		{
-			StoryTests.Seen = seen.Append("SQ_GUARDIAN_4").ToList();
-			Press(result, "BGClickEvent");
-			Assert.True(Game.RunUntil(() => !result.btnRestart.transform.Find("Lock").gameObject.activeSelf, 600));
-			Program.Tap(result.btnRestart.transform);
-			Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null && Top == PopupType.SecretDungeonSelectUI, 600));
-			Assert.Equal("stage_secret_1_1", SecretDungeonSelectUI.stageID);
-		}
-		finally
-		{
-			StoryTests.Seen = seen;
-			CloseAll();
-		}
+		Press(result, "BGClickEvent");
+		// The lair's first clear frees only the lobby, where the guardian's tale (SQ_GUARDIAN_4) plays, the server's tracking naming the floor cleared.
+		Assert.True(Game.RunUntil(() => !locked(result.btnLobby), 600));
+		bool othersLocked = locked(result.btnNextStage) && locked(result.btnRestart);
+		Program.Tap(result.btnLobby.transform);
+		Assert.Equal((true, true), (othersLocked, Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null && PlayerCutsceneData.Contains("SQ_GUARDIAN_4"), 900)));
+
+		// The tale seen, the floor played again frees Next Stage and Restart; Next Stage opens the lair's select on the floor the server gives next.
+		Assert.True(Game.RunUntil(() => tk2dUIManager.Instance.InputEnabled && !PopupUIManager.Shared.HasActivePopup, 600));
+		Press<LobbyUIManager>("tk2dEvent_SecretSelect");
+		Assert.True(Game.RunUntil(() => SecretDungeonUI.Shared != null, 60));
+		Press<SecretDungeonView>("OnPlay");
+		EngineHost.Run(5);
+		UnityEngine.Object.FindObjectsOfType<SecretDungeonSelectView>().Single(v => v.StageDef.ID == "STAGE_SECRET_1_1").GetComponent<tk2dUIItem>().SimulateClick();
+		result = PlayFloor();
+		Press(result, "BGClickEvent");
+		Assert.True(Game.RunUntil(() => !locked(result.btnNextStage) && !locked(result.btnRestart), 600));
+		Program.Tap(result.btnNextStage.transform);
+		Assert.True(Game.RunUntil(() => Scenes.Current == "UI_Home" && LobbyUIManager.Shared != null && Top == PopupType.SecretDungeonSelectUI, 600));
+		EngineHost.Run(5);
+		Assert.Equal("STAGE_SECRET_1_2", SecretDungeonSelectUI.stageID);
+		CloseAll();
 	}
 
 	[Fact]
@@ -219,8 +229,8 @@ public class BattleTests
 		Assert.True(Game.RunUntil(() => SecretDungeonUI.Shared != null, 60));
 		Press<SecretDungeonView>("OnPlay");
 		EngineHost.Run(5);
-		UnityEngine.Object.FindObjectsOfType<SecretDungeonSelectView>().Single(v => v.StageDef.ID == "stage_secret_1_2").GetComponent<tk2dUIItem>().SimulateClick();
-		Assert.Equal("stage_secret_1_2", SecretDungeonSelectUI.stageID);
+		UnityEngine.Object.FindObjectsOfType<SecretDungeonSelectView>().Single(v => v.StageDef.ID == "STAGE_SECRET_1_2").GetComponent<tk2dUIItem>().SimulateClick();
+		Assert.Equal("STAGE_SECRET_1_2", SecretDungeonSelectUI.stageID);
 		Assert.True(PlayerInfo.Shared.SecretMapCount < 9);
 		Press<SecretDungeonSelectUI>("OnPlay");
 		var message = UnityEngine.Object.FindObjectOfType<SimpleMessageBoxPopup>();
