@@ -129,6 +129,7 @@ public static class Scenes
 			"Result/_dungeon/btnRestart: BoxCollider size=160,50,10", "Result/_dungeon/btnRestart: Transform _localPosition=-200,-250,0",
 			"Result/_dungeon/btnRestart/Lock: BoxCollider size=160,50,10", "Result/_dungeon/btnRestart/Lock: Transform _localPosition=0,0,-10",
 			"Result/_secret/resultUnits0: ResultUnitInfo unit=-", "Result/_secret/resultUnits1: ResultUnitInfo unit=-", "Result/_secret/resultUnits2: ResultUnitInfo unit=-",
+			"Result/_secret/bigResultChest: ResultChest isFixedReward=true",
 			"Result/_secret/bg: tk2dUIItem sendMessageTarget=Result/_secret SendMessageOnClickMethodName=BGClickEvent",
 			"Result/_secret/btnLobby: tk2dUIItem sendMessageTarget=Result/_secret SendMessageOnClickMethodName=tk2dEvent_GoToLobby",
 			"Result/_secret/btnLobby: BoxCollider size=160,50,10", "Result/_secret/btnLobby: Transform _localPosition=0,-250,0",
