@@ -300,6 +300,17 @@ public class ManageTests : ScreenTests
 			Assert.DoesNotContain("", before);
 			Transform tabs = party.transform.Find("_toggleCategory");
 
+			// The knight held half a second shows his hero skill's balloon and stays in the party; let go, it closes.
+			tk2dUIItem held = Tile(party, "u_12").GetComponent<tk2dUIItem>();
+			Assert.True(held.SimulatePress());
+			EngineHost.Run(15);
+			IconDescriptionMoving balloon = party.GetComponentInChildren<IconDescriptionMoving>();
+			Assert.True(balloon != null, "no balloon after a hold");
+			Assert.Equal(new[] { "Slash", "Cuts the enemy in front for three times the attack damage." }, new[] { Field<tk2dTextMesh>(balloon, "txtName").text, Field<tk2dTextMesh>(balloon, "txtDesc").text });
+			held.SimulateRelease();
+			Assert.False(balloon.gameObject.activeInHierarchy);
+			Assert.Equal(before, party._preset.PartyIDList);
+
 			// The friend tab: the friend's leader, the knight Ria lends; the party is full, so it is refused.
 			Assert.True(tabs.Find("friend").GetComponent<tk2dUIItem>().SimulateClick());
 			Assert.True(Game.RunUntil(() => Shown<PartySelectUIUnitInfo>(party).Any(i => i._unitDefinition != null), 30));
