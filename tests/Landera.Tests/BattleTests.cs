@@ -128,8 +128,9 @@ public class BattleTests
 		Assert.True(result.gameObject.activeSelf);
 		Assert.True(Game.RunUntil(() => result.txtStageName.text == "Lair 1", 300), result.txtStageName.text);
 		Assert.Null(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>());
-		// A tap opens the big chest, the fixed reward: the fruit shows, its sprite and its name.
-		Press(result, "BGClickEvent");
+		// A tap on the lit big chest opens it, the fixed reward: the fruit shows, its sprite and its name.
+		Assert.True(Game.RunUntil(() => result.bigResultChest.chestCollider.enabled, 600));
+		Press(result.bigResultChest, "OpenChest");
 		Assert.Equal((true, "addstat_atk_01", "Attack Essence"), (result.bigResultReward.gameObject.activeSelf, result.bigResultReward.CurrentSprite.name, result.bigResultText_MovingText.Text));
 		// The lair's first clear frees only the lobby, where the guardian's tale (SQ_GUARDIAN_4) plays, the server's tracking naming the floor cleared.
 		Assert.True(Game.RunUntil(() => !locked(result.btnLobby), 600));
