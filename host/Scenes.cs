@@ -256,10 +256,10 @@ public static class Scenes
 		AddCameraParts(name, camera);
 	}
 
-	/// <summary>Every scene's main camera: a tk2d camera whose UIScreenHelper fits the UI to the screen.</summary>
+	/// <summary>Every scene's main camera: a tk2d camera whose UIScreenHelper fits the UI to the screen, and the tk2d UI manager whose mouse (a finger) taps the scene's items.</summary>
 	static GameObject BuildCamera()
 	{
-		GameObject camera = EngineHost.Build("Main Camera", typeof(Camera), typeof(tk2dCamera));
+		GameObject camera = EngineHost.Build("Main Camera", typeof(Camera), typeof(tk2dCamera), typeof(tk2dUIManager));
 		camera.tag = "MainCamera";
 		camera.AddComponent<UIScreenHelper>();
 		return camera;

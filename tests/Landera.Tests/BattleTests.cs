@@ -130,7 +130,7 @@ public class BattleTests
 		Assert.Null(UnityEngine.Object.FindObjectOfType<DungeonResultUIManager>());
 		// A tap on the lit big chest opens it, the fixed reward: the fruit shows, its sprite and its name.
 		Assert.True(Game.RunUntil(() => result.bigResultChest.chestCollider.enabled, 600));
-		Press(result.bigResultChest, "OpenChest");
+		Program.Tap(result.bigResultChest);
 		Assert.Equal((true, "addstat_atk_01", "Attack Essence"), (result.bigResultReward.gameObject.activeSelf, result.bigResultReward.CurrentSprite.name, result.bigResultText_MovingText.Text));
 		// The lair's first clear frees only the lobby, where the guardian's tale (SQ_GUARDIAN_4) plays, the server's tracking naming the floor cleared.
 		Assert.True(Game.RunUntil(() => !locked(result.btnLobby), 600));
