@@ -97,9 +97,7 @@ public class CommonPartsTests : ScreenTests
 		finally
 		{
 			// The player's heroes as the server holds them, for the tests that follow.
-			bool done = false;
-			NetCommunicator.NewRequest("get_playercharall", NetHelper.PlayerIdParam, "get_playercharall", null, delegate(NetCommunicator.Response res) { done = true; }).Call(true);
-			Assert.True(Game.RunUntil(() => done, 300));
+			FetchHeroesAgain();
 		}
 	}
 
