@@ -261,6 +261,9 @@ public class ActionBlock : ButtonBaseController, IPoolItem {
     if (IsGray) {
       SprIcon.renderer.sharedMaterial = GrayMaterial;
     } else {
+      if (NormalMaterial == null) {
+        NormalMaterial = SprIcon.renderer.sharedMaterial;
+      }
       SprIcon.renderer.sharedMaterial = NormalMaterial;
       // Assigning the block type to itself runs its setter again to restore the icon and material
       // after leaving grey.
