@@ -309,13 +309,13 @@ public class AdditionalPattern
 					break;
 					
 				case AdditionalPatternDefinition.PatternEffect.ChangeSkill:
-					// This replaces the list of buffs this pattern applied, so RemoveEffect
-					// afterwards only touches the old SKILL_CHANGE buffs.
-					buffs = unit.BuffManager.GetBuffwithName(BaseBuff.BuffNameType.SKILL_CHANGE);
+					// Any SKILL_CHANGE buffs already on the unit are removed before the new one is
+					// applied.
+					List<BaseBuff> oldBuffs = unit.BuffManager.GetBuffwithName(BaseBuff.BuffNameType.SKILL_CHANGE);
 					
-					if(buffs.Count != 0)
+					if(oldBuffs.Count != 0)
                     {
-						foreach(BaseBuff b in buffs)
+						foreach(BaseBuff b in oldBuffs)
                         {
 							unit.BuffManager.RemoveBuff(b.uniqueID);
 						}
@@ -344,6 +344,7 @@ public class AdditionalPattern
 							buff.level = handler.skillValue;
 							buff.isResistable = handler.isResistable;
 							unit.BuffManager.ApplyNewBuff(buff);
+							buffs.Add(buff);
 							// bufftype is set after ApplyNewBuff, so anything the apply step reads
 							// from it sees the default.
 							buff.bufftype = Definition.bufftype;
