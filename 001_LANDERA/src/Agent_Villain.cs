@@ -609,6 +609,9 @@ public class CameraTouchHelper : MonoBehaviour, ISceneSharedObject
             {
                 finger = touches[touch.fingerId];
                 finger.touch.phase = touch.phase;
+                finger.touch.position = touch.position;
+                finger.touch.deltaPosition = touch.deltaPosition;
+                finger.touch.deltaTime = touch.deltaTime;
                 finger.touchElapsedSec = Time.time - finger.touchedTime;
                 finger.totalDraggedLength += touch.deltaPosition.magnitude;
             }
