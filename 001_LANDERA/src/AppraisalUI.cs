@@ -137,6 +137,7 @@ public class AppraisalUI : MonoBehaviour
 
     IEnumerator EventFinished()
     {
+        isSkiped = true;
         _magniglAnimation.Stop();
         
         
