@@ -12,6 +12,7 @@ public class ArrowMover : MonoBehaviour {
 
 	private float coroutineTime			= 0f;
 	private Vector3 destinationPoint;
+	private bool bMoving				= false;
 
 	public bool bUseFirstPos			 = false;
 	private Vector3 firstPos;
@@ -31,6 +32,8 @@ public class ArrowMover : MonoBehaviour {
 
 	void OnEnable()
 	{
+		// Coroutines do not survive a disable, so no round is running now.
+		bMoving = false;
 		if(bUseFirstPos) {
 			transform.localPosition = firstPos;
 			coroutineTime = 0f;
@@ -46,7 +49,8 @@ public class ArrowMover : MonoBehaviour {
 	{
 		// A new round starts only when the timer runs out; the round itself sets it to 0 at its
 		// end, so rounds do not overlap.
-		if(coroutineTime <= 0) {
+		if(coroutineTime <= 0 && !bMoving) {
+			bMoving = true;
 			coroutineTime = duration;
 			StartCoroutine(StartMove(o, destPoint));
 		}
@@ -65,6 +69,7 @@ public class ArrowMover : MonoBehaviour {
 		// Snaps back to the exact start, since the interpolation can overshoot by a frame.
 		o.transform.localPosition = pointA;
 		coroutineTime = 0f;
+		bMoving = false;
 	}
 	
 	IEnumerator MoveObject(Transform thisTransform, Vector3 startPos, Vector3 endPos, float time)
