@@ -80,8 +80,11 @@ public class AttendanceEventUI : Popup
 		case 1:
 			
 			// 지금까지 받은 보상까지는 드러나게 체크 되도록
-			_items[AttendanceEventManager.Shared.Cumulated - 1].IsChecked = true;
-			_items[AttendanceEventManager.Shared.Cumulated - 1].PlayCheckAnimation();
+			if (AttendanceEventManager.Shared.Cumulated > 0)
+			{
+				_items[AttendanceEventManager.Shared.Cumulated - 1].IsChecked = true;
+				_items[AttendanceEventManager.Shared.Cumulated - 1].PlayCheckAnimation();
+			}
 			
 			index = index + 1;
 			break;
