@@ -260,14 +260,14 @@ public class AudioContext : MonoBehaviour, IPoolItem
 
 		switch(CurrentState) {
 		case State.WAIT_ACTIVATION:
-			// Delays and lengths are compared against DSP time, so they keep running while paused;
+			// Delays are compared against DSP time, so they keep running while paused;
 			// PlayClip returns early when paused, leaving the state as it is.
 			if(StateElapsedSec >= Definition.ActivationDelaySec) {
 				PlayClip();
 			}
 			break;
 		case State.PLAYING:
-			if(StateElapsedSec >= this.LengthSec) {
+			if(IsPause == false && StateElapsedSec >= this.LengthSec) {
 				FinishPlay();
 			}
 			break;
@@ -441,9 +441,13 @@ public class AudioContext : MonoBehaviour, IPoolItem
 		}
 	}
 	bool isPause = false;
+	double pauseBeginTime = 0;
 
 	public void Pause()
 	{
+		if(IsPause == false) {
+			pauseBeginTime = AudioSettings.dspTime;
+		}
 		IsPause = true;
 		AudioSource.Pause();
 	}
@@ -457,6 +461,7 @@ public class AudioContext : MonoBehaviour, IPoolItem
 		IsPause = false;
 		
 		if(CurrentState == State.PLAYING) {
+			stateBeginTime += AudioSettings.dspTime - pauseBeginTime;
 			// Only a context that was mid-clip restarts its source; a waiting one starts on the
 			// next timed check.
 			AudioSource.Play();
