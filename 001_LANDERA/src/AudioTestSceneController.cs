@@ -49,7 +49,7 @@ public class AudioTestSceneController : MonoBehaviour
 		Rect r = new Rect(10, 10, 100, 100);
 
 		clicked = GUI.Button(r, "PLAY NEXT");
-		if(clicked) {
+		if(clicked && defKeys.Count > 0) {
 			keyIndex ++;
 			// Wraps back to the first key after the last.
 			if(keyIndex >= defKeys.Count) {
@@ -61,11 +61,13 @@ public class AudioTestSceneController : MonoBehaviour
 			AudioContext c = AudioManager.Shared.Play(key);
 
 			// Play returns null when the category is off or the key is unknown.
-			txtAudio.text = string.Format("{0} {1} {2}sec {3}count {4}", c.Definition.Type, c.Definition.KeyName, c.LengthSec, c.Definition.PlayCount, c.Definition.ResourcePath); 
-			c.OnChangedActivity += c_OnChangedActivity;
-			c.OnFinished += c_OnFinished;
+			if(c != null) {
+				txtAudio.text = string.Format("{0} {1} {2}sec {3}count {4}", c.Definition.Type, c.Definition.KeyName, c.LengthSec, c.Definition.PlayCount, c.Definition.ResourcePath); 
+				c.OnChangedActivity += c_OnChangedActivity;
+				c.OnFinished += c_OnFinished;
 
-			currentPlaying = c;
+				currentPlaying = c;
+			}
 		}
 
 		r.x += 120;
