@@ -358,9 +358,9 @@ public class AutoBattleManager
                     }
                     
                     sampleTab = 0;
-                    // Restarts the scan one group later; the loop's own increment then skips
-                    // sampleIdx itself, so each new window begins at sampleIdx + 1.
-                    idx = ++sampleIdx;
+                    // Restarts the scan one group later; the loop's own increment then lands
+                    // on sampleIdx, so each new window begins at sampleIdx.
+                    idx = sampleIdx++;
                 }
             }
             
