@@ -13,4 +13,14 @@ public class AutoRendererOff : MonoBehaviour {
 		if(renderer != null)
 			renderer.enabled = false;
 	}
+	void Update(){
+		if(renderer != null && !renderer.enabled){
+			foreach(Camera cam in Camera.allCameras){
+				if(GeometryUtility.TestPlanesAABB(GeometryUtility.CalculateFrustumPlanes(cam), renderer.bounds)){
+					renderer.enabled = true;
+					break;
+				}
+			}
+		}
+	}
 }

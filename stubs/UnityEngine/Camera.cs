@@ -18,6 +18,7 @@ namespace UnityEngine
 				return null;
 			}
 		}
+		public static Camera[] allCameras { get { return System.Array.FindAll(FindObjectsOfType<Camera>(), c => c.isActiveAndEnabled); } }
 		// Nothing is drawn, so no camera is ever in the middle of drawing: the main camera stands for it.
 		public static Camera current { get { return main; } }
 

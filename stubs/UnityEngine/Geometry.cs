@@ -1,4 +1,4 @@
-// Stand-in for Unity's Rect, Bounds, Ray, RaycastHit and Physics: the value types compute for real;
+// Stand-in for Unity's Rect, Bounds, Ray, RaycastHit, Physics, Plane and GeometryUtility: the value types compute for real;
 // a raycast hits the colliders' boxes (see Triggers).
 namespace UnityEngine
 {
@@ -91,5 +91,42 @@ namespace UnityEngine
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit) { return Raycast(new Ray(origin, direction), out hit); }
 
 		static float At(Vector3 v, int axis) { return axis == 0 ? v.x : axis == 1 ? v.y : v.z; }
+	}
+
+	// The points p with Dot(normal, p) + distance == 0; the normal points to the plane's inner side.
+	public struct Plane
+	{
+		public Vector3 normal;
+		public float distance;
+		public Plane(Vector3 inNormal, Vector3 inPoint) { normal = inNormal.normalized; distance = -Vector3.Dot(normal, inPoint); }
+	}
+
+	public static class GeometryUtility
+	{
+		// An orthographic camera's view: its four sides and its near plane, facing inward. The view
+		// has no far end.
+		public static Plane[] CalculateFrustumPlanes(Camera camera)
+		{
+			Transform t = camera.transform;
+			Vector3 right = t.rotation * Vector3.right, up = t.rotation * Vector3.up, forward = t.rotation * Vector3.forward;
+			float h = camera.orthographicSize, w = h * camera.aspect;
+			Vector3 p = t.position;
+			return new Plane[] {
+				new Plane(right, p - right * w), new Plane(-right, p + right * w),
+				new Plane(up, p - up * h), new Plane(-up, p + up * h),
+				new Plane(forward, p + forward * camera.nearClipPlane) };
+		}
+
+		// A box is seen unless it lies wholly on the outer side of one of the planes.
+		public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
+		{
+			Vector3 e = bounds.extents;
+			foreach (Plane pl in planes)
+			{
+				float reach = e.x * Mathf.Abs(pl.normal.x) + e.y * Mathf.Abs(pl.normal.y) + e.z * Mathf.Abs(pl.normal.z);
+				if (Vector3.Dot(pl.normal, bounds.center) + pl.distance + reach < 0f) return false;
+			}
+			return true;
+		}
 	}
 }

@@ -76,7 +76,7 @@ namespace UnityEngine
 		{
 			return new Vector3(System.Math.Max(a.x, b.x), System.Math.Max(a.y, b.y), System.Math.Max(a.z, b.z));
 		}
-		static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
+		internal static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
 		// Mirrors the direction off the plane whose normal is given.
 		public static Vector3 Reflect(Vector3 direction, Vector3 normal)
 		{
