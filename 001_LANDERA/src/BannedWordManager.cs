@@ -356,17 +356,21 @@ public class BannedWordManager
         if (LangRegion_BannedWordAloneList.TryGetValue(langRegion.ToLower(), out wordListBuffer))
         {
             // Standalone words only count when a whole token, split on splitKey, matches them.
-            string[] strs = censoredText.ToString().Split(splitKey, StringSplitOptions.RemoveEmptyEntries);
+            string source = censoredText.ToString();
+            string[] strs = source.Split(splitKey, StringSplitOptions.RemoveEmptyEntries);
+            int pos = 0;
             for (int j = 0; j < strs.Length; j++)
             {
+                pos = source.IndexOf(strs[j], pos, StringComparison.Ordinal);
                 foreach (var node in wordListBuffer)
                 {
                     if (node.text.Equals(strs[j]))
                     {
-                        censoredText.Replace(node.text, node.starString);
+                        censoredText.Replace(node.text, node.starString, pos, node.text.Length);
                         break;
                     }
                 }
+                pos += strs[j].Length;
             }
         }
         foreach (int index in caseIndexList)
