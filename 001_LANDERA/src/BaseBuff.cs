@@ -297,8 +297,9 @@ public abstract class BaseBuff
 			
 			VFXDefinition vfxdata = LocalDatabase.Shared.GetDefinition<VFXDefinition>(vfx);
 
-			// Debuff visuals last as long as the remaining duration. The change is written into
-			// the shared definition object.
+			// Debuff visuals last as long as the remaining duration. The shared definition's
+			// lifetime is changed only while this visual is created.
+			var originalLifetime = vfxdata.lifetime;
 			if (this.effectRatio < 0 && this.leftActiveDurationSec > 0) {
 				vfxdata.lifetime = this.leftActiveDurationSec;
 			}
@@ -330,6 +331,8 @@ public abstract class BaseBuff
 				                                                 node);
 	
 			}
+
+			vfxdata.lifetime = originalLifetime;
 
 			// Unlimited (-1) buffs do not follow action speed, except those of the UNKNOWN type.
 			if (leftActiveDurationSec >= 0 || BuffName == BuffNameType.UNKNOWN) {
