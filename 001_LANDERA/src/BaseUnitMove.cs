@@ -308,14 +308,16 @@ public class BaseUnitMove : MonoBehaviour
             
             CurrentState = MoveState.STOP;
             
-            if (destMoveFinishCallback != null)
-            {
-                destMoveFinishCallback();
-            }
+            VoidDelegate finCallback = destMoveFinishCallback;
             
-            // Cleared after the call, so a callback that starts a new MoveToDest has its own
-            // callback cleared too.
+            // Cleared before the call, so a callback that starts a new MoveToDest keeps its own
+            // callback.
             destMoveFinishCallback = null;
+            
+            if (finCallback != null)
+            {
+                finCallback();
+            }
         }
         else
         {
@@ -622,10 +624,15 @@ public class BaseUnitMove : MonoBehaviour
             if (groundElapsedSec >= kMIN_GROUNDING_SEC)
             {
                 isFlying = false;
+                groundElapsedSec = 0f;
                 velocity.velocity.y = 0;
                 velocity.gravity_per_sec = Vector2.zero;
             }
 
+        }
+        else
+        {
+            groundElapsedSec = 0f;
         }
     }
     
