@@ -322,13 +322,14 @@ public class BattleActionSequentialPatternRunner : BattleActionPatternRunner
 						CurrentSequece.AdvanceTime ( 0f );
 
 						// A stun that broke into a skill throws away the charged SP.
-						if( this.prevState == PatternState.SKILL )
-						{
-							this.ChargedSP = 0;
-						}
+						bool wasSkill = this.prevState == PatternState.SKILL;
 						unit.FBXCharacter.Play( "idle");
 						this.prevState = this.currentState;
 						this.currentState = PatternState.WAIT;
+						if( wasSkill )
+						{
+							this.ChargedSP = 0;
+						}
 					}
 				break;
 			case PatternState.ANIMATION:
