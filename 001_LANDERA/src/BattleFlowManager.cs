@@ -139,8 +139,8 @@ public class BattleFlowManager
         StageManager.OnChangedRunState += HandleChangedStageRunState;
         StageManager.OnChangedWaveState += HandleChangedWaveState;
         
-        // This handler is never removed in Clear, so calling Init again adds it to the world a
-        // second time.
+        // This handler is removed again in Clear, so calling Init again keeps a single
+        // subscription.
         world.OnAllPlayerDead += HandleAllPlayerDead;
     }
     
@@ -154,6 +154,11 @@ public class BattleFlowManager
             StageManager.OnChangedWaveState -= HandleChangedWaveState;
         }
         catch {}
+        
+        if (world != null)
+        {
+            world.OnAllPlayerDead -= HandleAllPlayerDead;
+        }
         
         world = null;
     }
