@@ -72,15 +72,15 @@ public static class BattleLogic {
         MonsterUnitExData exdata)
     {
         int level = (exdata == null) ? 1 : exdata.level;
-        // Scales the base defense, not growthDefense, unlike the hero version.
-        return (cdef.defense * (level - 1));
+        // Scales growthDefense, like the hero version.
+        return (cdef.growthDefense * (level - 1));
     }
 
     public static float GetMonsterGrowthResist(BattleCharacterDefinition cdef,
         MonsterUnitExData exdata)
     {
         int level = (exdata == null) ? 1 : exdata.level;
-        return (cdef.resist * (level - 1));
+        return (cdef.growthResist * (level - 1));
     }
 
     public static BattleArmySide GetOppositeArmySide(BattleArmySide side)
