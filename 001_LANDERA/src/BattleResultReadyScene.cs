@@ -1091,7 +1091,7 @@ public class BattleResultReadyScene
 				if(raidchapterDef != null)
 				{
 					EventAnalysisManager.Inst.SendEvent(raidstageDef.ChapterID, EventAnalysisManager.EPARAM_TYPE.WorldBoss, raidstageDef.ID, BattleResultReadyScene.isFailed? "FAIL" : "CLEAR");
-					EventAnalysisManager.Inst.cgpCheck_worldboss(chapterDef.EpisodePriority, (int)chapterDef.SubType < 0 ? 0 : (int)chapterDef.SubType, chapterDef.Priority, chapterDef.ID, stageDef.Priority);
+					EventAnalysisManager.Inst.cgpCheck_worldboss(raidchapterDef.EpisodePriority, (int)raidchapterDef.SubType < 0 ? 0 : (int)raidchapterDef.SubType, raidchapterDef.Priority, raidchapterDef.ID, raidstageDef.Priority);
 				}
 			}
 			if(this.ResultVFX != null)
