@@ -281,7 +281,7 @@ public class BattleResultUIManager : MonoBehaviour
 
 	public void ResultEffect()
 	{ //호출되는 순서..// 최초에 시작하는 곳 
-		StartCoroutine(Co_ResultEffect());
+		StartCoroutine("Co_ResultEffect");
 	}
 
 	IEnumerator Co_ResultEffect()
@@ -1226,7 +1226,7 @@ public class BattleResultUIManager : MonoBehaviour
 					dungeon_confirm_pop.OnFinish += () => {
 						
 						// Each popup's close callback loads the lobby only when the other popups
-						// were never created; the local references are not cleared on close.
+						// are absent or already closed (a closed popup is destroyed, so it reads null).
 						if(sister_lock_confirm_pop == null && sister_reward_confirm_pop == null)
 							GlobalSceneManager.Shared.CurrentSceneType = SceneType.LOBBY;
 					};
