@@ -301,6 +301,11 @@ public class BattleUiManager : MonoBehaviour , ISceneSharedObject
 	//
 	protected void ClearActionBlock()
 	{
+		if ( ActionBlockManager.Shared != null ) {
+			ActionBlockManager.Shared.OnActionBlockInvoke		-= this.Shared_OnActionBlockInvoke;
+			ActionBlockManager.Shared.OnSkillActionInvoke		-= this.Shared_OnSkillActionInvoke;
+		}
+
 		if ( BotActionBlockManager.Shared == null )
 		{
 			return;
