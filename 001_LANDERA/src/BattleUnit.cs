@@ -2283,6 +2283,11 @@ public class BattleUnit : CollideObject {
 		OnStunEnded = null;
 		OnRebuildBodyScale = null;
 		OnChangedBodyColor = null;
+		OnMeterChanged = null;
+		OnHandleDamage = null;
+		OnRebuildBodyColor = null;
+		OnAdvance = null;
+		OnBeganDeadSnapshot = null;
 	}
 	
 	/// <summary>
