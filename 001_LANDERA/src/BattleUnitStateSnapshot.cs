@@ -344,12 +344,12 @@ public class BattleUnitStateSnapshot
         {
             if (this.unit.IsAlive)
             {
-                // The unit holds a single callback slot, so the snapshot hooked most recently
-                // replaces any earlier one and only it is told of the death. Exceptions from the
-                // assignment are swallowed.
+                // Every snapshot hooked to the unit is added to its callback, so each one is told
+                // of the death. Exceptions from the assignment are swallowed.
                 try
                 {
-                    this.unit.OnBeganDeadSnapshot = this.unit_OnBeganDead;
+                    this.unit.OnBeganDeadSnapshot -= this.unit_OnBeganDead;
+                    this.unit.OnBeganDeadSnapshot += this.unit_OnBeganDead;
                 }
                 catch
                 {
@@ -406,20 +406,19 @@ public class BattleUnitStateSnapshot
 
         this.unit = src.unit;
 
-        // Re-hooks the death callback, so a live-unit clone now owns the unit's single callback
-        // slot.
+        // Re-hooks the death callback, so a live-unit clone is also told of the unit's death.
         this.Init();
     }
 
     /// <summary>
-    /// Clears the unit's callback slot and drops the reference so the snapshot keeps only frozen
-    /// values.
+    /// Removes this snapshot from the unit's callback and drops the reference so the snapshot keeps
+    /// only frozen values.
     /// </summary>
     void unit_OnBeganDead(BattleUnit u)
     {
         if (this.unit != null)
         {
-            this.unit.OnBeganDeadSnapshot = null;
+            this.unit.OnBeganDeadSnapshot -= this.unit_OnBeganDead;
         }
         this.unit = null;
     }
