@@ -1377,9 +1377,9 @@ public class BattleWorldManager : MonoBehaviour, ISceneSharedObject
 
         foreach (var owner in GetAllAliveUnits()) {
             var buffs = owner.BuffManager.GetBuffwithName(BaseBuff.BuffNameType.AURA);
-            // Auras are applied only when an owner holds more than one AURA buff; an owner with
-            // exactly one is skipped by this check.
-            if (buffs.Count > 1) {
+            // Auras are applied only when an owner holds at least one AURA buff; an owner with
+            // none is skipped by this check.
+            if (buffs.Count > 0) {
                 foreach (AuraBuff buff in buffs) {
                     List<BattleUnit> targets;
                     if (buff.target == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.ALLY) {
