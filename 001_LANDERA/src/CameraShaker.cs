@@ -6,6 +6,8 @@ public class CameraShaker : MonoBehaviour {
     public float shake = 0;
     public float shakeAmount = 1.0f;   
     public float decreaseFactor = 1.0f;
+    private Vector3 originalPos;
+    private bool shaking = false;
     void Awake() {
         if (camTransform == null) {
             // With no transform assigned, the shaker moves its own object.
@@ -20,9 +22,16 @@ public class CameraShaker : MonoBehaviour {
     }
     void Update() {
         if (shake > 0){
-            // Each frame adds a fresh random offset of up to shakeAmount to the current position.
-            camTransform.localPosition = camTransform.localPosition + Random.insideUnitSphere * shakeAmount;
+            if (!shaking) {
+                originalPos = camTransform.localPosition;
+                shaking = true;
+            }
+            // Each frame adds a fresh random offset of up to shakeAmount to the position held when the shake began.
+            camTransform.localPosition = originalPos + Random.insideUnitSphere * shakeAmount;
             shake -= (Time.deltaTime * decreaseFactor);
+        } else if (shaking) {
+            camTransform.localPosition = originalPos;
+            shaking = false;
         }
     }
 }
