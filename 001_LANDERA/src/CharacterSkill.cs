@@ -140,7 +140,7 @@ public class CharacterSkillDefinition : IKeyDefinitionData
                 var sp_text = (string)json_obj[key_string];
 
                 // Unknown, empty or null type names are logged and become NORMAL.
-                if(Enum.IsDefined(typeof(DamageType), sp_text) == true && sp_text.IsNullStr() == false)
+                if(sp_text.IsNullStr() == false && Enum.IsDefined(typeof(DamageType), sp_text) == true)
                 {
                     skillProperty = (DamageType)Enum.Parse(typeof(DamageType), sp_text);
                 }
