@@ -76,6 +76,7 @@ public class ChatBroadcastManager : MonoBehaviour
 		// While disabled, lines stay queued and are shown once Enable is set again.
 		if (_messageQueue.Count > 0 && Enable) 
 		{
+			_broadcastList.RemoveAll(n => n == null);
 			if(_broadcastList.Count == 0)
 			{
 				_timer = 0f;
