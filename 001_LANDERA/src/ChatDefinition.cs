@@ -294,11 +294,10 @@ public class ChatSegmentDefinition
 	{
 		if (false == PlayerCutsceneData.Contains(CutsceneData.ETUTO_IDS.TUTO_FRIEND.ToString()))
 		{
-			// The sender is passed as the method name argument, and the whisper format string is
-			// left unformatted here.
+			// The sender is formatted into plain whisper text with no method link.
 			return new ChatSegmentDefinition(ECHAT_OBJECT.Text_Whisper,
-				TextLocaleDefinition.GetCurrentLocaleText("TEXT_CHAT_WHISPER_FROM"),
-				content, string.Empty);
+				string.Format(TextLocaleDefinition.GetCurrentLocaleText("TEXT_CHAT_WHISPER_FROM"), content),
+				string.Empty, string.Empty);
 		}
 
 		return new ChatSegmentDefinition(ECHAT_OBJECT.Text_Friend,
@@ -311,8 +310,8 @@ public class ChatSegmentDefinition
 		if (false == PlayerCutsceneData.Contains(CutsceneData.ETUTO_IDS.TUTO_FRIEND.ToString()))
 		{
 			return new ChatSegmentDefinition(ECHAT_OBJECT.Text_Whisper,
-				TextLocaleDefinition.GetCurrentLocaleText("TEXT_CHAT_WHISPER_TO"),
-				content, string.Empty);
+				string.Format(TextLocaleDefinition.GetCurrentLocaleText("TEXT_CHAT_WHISPER_TO"), content),
+				string.Empty, string.Empty);
 		}
 
 		return new ChatSegmentDefinition(ECHAT_OBJECT.Text_Friend,
