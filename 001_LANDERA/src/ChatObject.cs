@@ -82,7 +82,7 @@ public class ChatObject : MonoBehaviour
 				{
 					foreach (ChatObject_Base obj in chatObject._objList)
 					{
-						if (obj.LineIndex < lineIndex - 1)
+						if (obj.LineIndex < lineIndex)
 						{
 							obj.transform.AddLocalY(lineHeight);
 						}
