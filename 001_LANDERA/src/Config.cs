@@ -521,7 +521,6 @@ public static class Config
                 case "battle.nextwave.delay":
                     {
                         BattleSettingData.Shared.BattleNextWaveDelaySec = (float)globalVal[key];
-                        BattleSettingData.Shared.BattleNextWaveDelaySec = 0f;
                     }
                     break;
                 case "battle.result.delay":
