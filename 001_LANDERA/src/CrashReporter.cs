@@ -96,31 +96,38 @@ public class CrashReporter : MonoBehaviour
 			NetworkType = "Wi-Fi";
 		}
 		string CountryCode = HSPUtil.GetCountryCode();
-		// Takes the first stack-trace line as the location. IndexOf returns -1 when there is no
-		// newline, and then Substring throws.
-		string Location = stackTrace.Substring(0, stackTrace.IndexOf(Environment.NewLine));
+		// Takes the first stack-trace line as the location, or the whole trace when it has no
+		// newline.
+		int newLineIndex = stackTrace.IndexOf(Environment.NewLine);
+		string Location = newLineIndex < 0 ? stackTrace : stackTrace.Substring(0, newLineIndex);
 		string UserID = CrashReporter.UserID;
 		
-		// The JSON is built by concatenation, so quotes or backslashes inside the values are sent
-		// unescaped.
+		// The JSON is built by concatenation; each value is escaped with JsonEscape.
 		WWW www = new WWW(NELO_COLLETOR_URL, Encoding.UTF8.GetBytes(
 			"{" +
 			"\"logSource\":\"CrashDump\"," +
 			"\"NeloSDK\":\"Unity-HTTP\"," +
-			"\"projectName\":\"" + NELO_PROJECT_NAME + "\"," +
-			"\"projectVersion\":\"" + PROJECT_VER + "\"," +
-			"\"body\":\"" + logSource + "\n" + body + "\"," +
-			"\"Platform\":\"" + Platform + "\"," +
-			"\"DeviceModel\":\"" + DeviceModel + "\"," +
-			"\"Carrier\":\"" + Carrier + "\"," +
-			"\"NetworkType \":\"" + NetworkType + "\"," +
-			"\"CountryCode \":\"" + CountryCode + "\"," +
-			"\"Location \":\"" + Location + "\"," +
-			"\"ExceptionType\":\"" + ExceptionType + "\"," +
-			"\"UserID\":\"" + UserID + "\"," +
-			"\"DmpData\":\"" + DmpData + "\"" +
+			"\"projectName\":\"" + JsonEscape(NELO_PROJECT_NAME) + "\"," +
+			"\"projectVersion\":\"" + JsonEscape(PROJECT_VER) + "\"," +
+			"\"body\":\"" + JsonEscape(logSource + "\n" + body) + "\"," +
+			"\"Platform\":\"" + JsonEscape(Platform) + "\"," +
+			"\"DeviceModel\":\"" + JsonEscape(DeviceModel) + "\"," +
+			"\"Carrier\":\"" + JsonEscape(Carrier) + "\"," +
+			"\"NetworkType \":\"" + JsonEscape(NetworkType) + "\"," +
+			"\"CountryCode \":\"" + JsonEscape(CountryCode) + "\"," +
+			"\"Location \":\"" + JsonEscape(Location) + "\"," +
+			"\"ExceptionType\":\"" + JsonEscape(ExceptionType) + "\"," +
+			"\"UserID\":\"" + JsonEscape(UserID) + "\"," +
+			"\"DmpData\":\"" + JsonEscape(DmpData) + "\"" +
 			"}"));
 		StartCoroutine(WaitForRequest(www));
+	}
+
+	// A value as the content of a JSON string: the JSON library's encoding without its quotes.
+	private static string JsonEscape(string s)
+	{
+		string quoted = Procurios.Public.JSON.JsonEncode(s ?? "");
+		return quoted.Substring(1, quoted.Length - 2);
 	}
 
 	/// <summary>
