@@ -214,6 +214,12 @@ namespace Cutscene.Meta
                     // Only the first entry of the returned list is used; its weapon_id picks the
                     // weapon to show.
                     ArrayList weapon_id_list = r.JsonHash["exceed_weapon_tutorial"] as ArrayList;
+                    if (weapon_id_list == null || weapon_id_list.Count == 0)
+                    {
+                        tk2dUIManager.Instance.InputEnabled = true;
+                        this.TutoExceed01_04();
+                        return;
+                    }
                     Hashtable ticket_data = weapon_id_list[0] as Hashtable;
 
 
