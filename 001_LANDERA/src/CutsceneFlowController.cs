@@ -356,7 +356,7 @@ public class CutsceneFlowController : Popup
 
 	void tk2dEvent_OnQuitFlow()
 	{
-		if (OnQuit)
+		if (OnQuit && !AlreadySkiped)
 		{
 			if (onQuitCutsceneManagerDelegate != null)
 				onQuitCutsceneManagerDelegate();
