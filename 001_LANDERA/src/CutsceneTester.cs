@@ -14,6 +14,7 @@ public class CutsceneTester : MonoBehaviour
 
     public void StartAutoPlay()
     {
+        PrepareCutscene();
         selectedIndex = 0;
 
         PlayAt();
