@@ -226,6 +226,7 @@ public class Dialogue : MonoBehaviour
 		_onFinished = onFinished;
 		_progressData = data;
 		
+		ReleaseUnusedItems(0);
 		SetMenuActivate(false);
 		ShowDialogue();
 	}
@@ -423,10 +424,12 @@ public class Dialogue : MonoBehaviour
 				if (!IsActiveMenu)
 				{
 					// This returns from a chosen topic to the dialogue that was playing before it,
-					// so the menu's own lines play again.
+					// so the menu's own lines play again, once.
 					if (_prevData != null)
 					{
 						_progressData = _prevData;
+						_talkIndex = 0;
+						_prevData = null;
 					}
 					
 					SetMenuActivate(true);
