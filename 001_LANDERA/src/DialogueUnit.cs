@@ -165,7 +165,7 @@ public class DialogueUnit : MonoBehaviour
             }
             PortraitUnit = PortraitMaker.New(Handler.Texture, transform);
         }
-		if(Handler.Side != EUNIT_SIDE.MAX)
+		if(Handler.Side != EUNIT_SIDE.MAX && null != PortraitUnit)
 		{
 	        PortraitUnit.transform.localPosition = Sides[(int)Handler.Side];
 		}
@@ -191,7 +191,7 @@ public class DialogueUnit : MonoBehaviour
 			PortraitUnit = PortraitMaker.New(Handler.Texture, transform);
 		}
 		
-		if(Handler.Side != EUNIT_SIDE.MAX)
+		if(Handler.Side != EUNIT_SIDE.MAX && null != PortraitUnit)
 		{
 			PortraitUnit.transform.localPosition = Sides[(int)Handler.Side];
 		}
