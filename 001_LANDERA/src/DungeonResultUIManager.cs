@@ -1378,10 +1378,13 @@ public class DungeonResultUIManager : MonoBehaviour
 
         isClickedButton = true;
 
-        // A failed enterability check leaves isClickedButton set, so this screen's buttons stay
-        // disabled after that.
+        // A failed enterability check clears isClickedButton, so this screen's buttons respond
+        // again after that.
         if (!ChapterDefinition.CheckBattleEnterable(DungeonSelectUI.chapterID))
+        {
+            isClickedButton = false;
             return;
+        }
 
         var chapters = StageDefinition.GetStageList(DungeonSelectUI.chapterID);
 
@@ -1459,7 +1462,10 @@ public class DungeonResultUIManager : MonoBehaviour
         isClickedButton = true;
 
         if (!ChapterDefinition.CheckBattleEnterable(DungeonSelectUI.chapterID))
+        {
+            isClickedButton = false;
             return;
+        }
 
         LobbyUIManager.OnStart += () =>
         {
