@@ -185,18 +185,18 @@ public class DungeonSelectUI : Popup
 		_selectedStage = view.StageDef;
 		DungeonSelectUI.stageID = _selectedStage.ID;
 
-		// Both sides of the && repeat the same MaxPriority test, so the start button shows for
-		// every unlocked stage and the second branch never runs.
+		// An unlocked stage can start when the chapter is replayable or the stage is not yet cleared;
+		// a cleared stage of a non-replayable chapter shows the cleared button, a locked stage neither.
 		if ((PlayerDungeonData.GetValue(_selectedStage.ChapterID).MaxPriority >= _selectedStage.Priority) &&
-			(_chapterDef.IsReplayable || PlayerDungeonData.GetValue(_selectedStage.ChapterID).MaxPriority >= _selectedStage.Priority))
+			(_chapterDef.IsReplayable || PlayerDungeonData.GetValue(_selectedStage.ChapterID).Priority <= _selectedStage.Priority))
 		{
 			_btnCleared.SetActive(false);
 			_btnStart.SetActive(true);
 		}
-		else if (PlayerDungeonData.GetValue(_selectedStage.ChapterID).MaxPriority >= _selectedStage.Priority)
+		else
 		{
 			_btnStart.SetActive(false);
-			_btnCleared.SetActive(true);
+			_btnCleared.SetActive(PlayerDungeonData.GetValue(_selectedStage.ChapterID).MaxPriority >= _selectedStage.Priority);
 		}
 
 		// Boss image update
