@@ -252,8 +252,8 @@ public class DynamicTextInput : MonoBehaviour
         }
         foreach (char c in inputstring) {
             if (c == "\b"[0]) {
-                if (text.Length != 0) {
-                    tmpText = text.Substring(0, text.Length - 1);
+                if (tmpText.Length != 0) {
+                    tmpText = tmpText.Substring(0, tmpText.Length - 1);
                     isChanged = true;
                 }
             }
@@ -305,7 +305,7 @@ public class DynamicTextInput : MonoBehaviour
         // keyboard is also opened and mirrored.
         if (Application.platform != RuntimePlatform.WindowsEditor && Application.platform != RuntimePlatform.OSXEditor) {
             TouchScreenKeyboard.hideInput = false;
-            keyboard = TouchScreenKeyboard.Open(text, keyboardtype, false, false, false, false);
+            keyboard = TouchScreenKeyboard.Open(text, keyboardtype, false, false, isPasswordField, false);
             StartCoroutine(TouchScreenKeyboardLoop());
         }
 	}
