@@ -31,7 +31,11 @@ public class ECT_BGManager : MonoBehaviour {
 	
 	void BG_Create (int num)
 	{
-		// Earlier instances are not destroyed, so each step adds another stage under this object.
+		// The previous instance is destroyed before the next stage is created under this object.
+		if(SelectBG != null)
+		{
+			Destroy(SelectBG);
+		}
 		SelectBG = Instantiate(BG[num]) as GameObject;
 		SelectBG.name = BG[num].name;
 		SelectBG.transform.position = new Vector3(-250,0,0);
