@@ -419,9 +419,8 @@ public class ECT_CharManager : MonoBehaviour
                     // "_manteau". For example, skin "abc" matches "abc_manteau_01".
                     searchtexture = CharacterList[select_num].FBX_Tex.name + "_manteau";
                     // With an empty cloak list this loop never runs and the cloak keeps its
-                    // previous visibility. A PC class entry without a Manteau throws here whenever
-                    // the list is not empty.
-                    for (int i = 0; i < Manteau_Tex.Count; i++)
+                    // previous visibility. A PC class entry without a Manteau skips the loop.
+                    for (int i = 0; CharacterList[select_num].Manteau && i < Manteau_Tex.Count; i++)
                     {
                         if(Manteau_Tex[i].name.Contains(searchtexture))
                         {
@@ -444,7 +443,7 @@ public class ECT_CharManager : MonoBehaviour
                     CharacterList[select_num].Texture_Name = PA_Tex[select_grade][select_skin_num].name;
 
                     searchtexture = CharacterList[select_num].FBX_Tex.name + "_manteau";
-                    for (int i = 0; i < Manteau_Tex.Count; i++)
+                    for (int i = 0; CharacterList[select_num].Manteau && i < Manteau_Tex.Count; i++)
                     {
                         if(Manteau_Tex[i].name.Contains(searchtexture))
                         {
@@ -466,7 +465,7 @@ public class ECT_CharManager : MonoBehaviour
                     CharacterList[select_num].Texture_Name = AR_Tex[select_grade][select_skin_num].name;
 
                     searchtexture = CharacterList[select_num].FBX_Tex.name + "_manteau";
-                    for (int i = 0; i < Manteau_Tex.Count; i++)
+                    for (int i = 0; CharacterList[select_num].Manteau && i < Manteau_Tex.Count; i++)
                     {
                         if(Manteau_Tex[i].name.Contains(searchtexture))
                         {
@@ -488,7 +487,7 @@ public class ECT_CharManager : MonoBehaviour
                     CharacterList[select_num].Texture_Name = HU_Tex[select_grade][select_skin_num].name;
 
                     searchtexture = CharacterList[select_num].FBX_Tex.name + "_manteau";
-                    for (int i = 0; i < Manteau_Tex.Count; i++)
+                    for (int i = 0; CharacterList[select_num].Manteau && i < Manteau_Tex.Count; i++)
                     {
                         if(Manteau_Tex[i].name.Contains(searchtexture))
                         {
@@ -510,7 +509,7 @@ public class ECT_CharManager : MonoBehaviour
                     CharacterList[select_num].Texture_Name = WI_Tex[select_grade][select_skin_num].name;
 
                     searchtexture = CharacterList[select_num].FBX_Tex.name + "_manteau";
-                    for (int i = 0; i < Manteau_Tex.Count; i++)
+                    for (int i = 0; CharacterList[select_num].Manteau && i < Manteau_Tex.Count; i++)
                     {
                         if(Manteau_Tex[i].name.Contains(searchtexture))
                         {
@@ -532,7 +531,7 @@ public class ECT_CharManager : MonoBehaviour
                     CharacterList[select_num].Texture_Name = PR_Tex[select_grade][select_skin_num].name;
 
                     searchtexture = CharacterList[select_num].FBX_Tex.name + "_manteau";
-                    for (int i = 0; i < Manteau_Tex.Count; i++)
+                    for (int i = 0; CharacterList[select_num].Manteau && i < Manteau_Tex.Count; i++)
                     {
                         if(Manteau_Tex[i].name.Contains(searchtexture))
                         {
