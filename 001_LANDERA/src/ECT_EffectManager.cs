@@ -131,9 +131,15 @@ public class ECT_EffectManager : MonoBehaviour
 
 		//기존 이펙트 있으면 삭제
 		if(SaveEffect[select_num] != null)
+		{
+			if(Co_LifeTime[select_num] != null)
+				StopCoroutine(Co_LifeTime[select_num]);
+			if(Co_Move[select_num] != null)
+				StopCoroutine(Co_Move[select_num]);
 			Destroy(SaveEffect[select_num]);
+		}
 		
-		// An empty name clears the slot, leaving its position and coroutines untouched.
+		// An empty name clears the slot, leaving its position and delay coroutine untouched.
 		if(effect_name == string.Empty)
 		{
 			SaveEffect[select_num] = null;
