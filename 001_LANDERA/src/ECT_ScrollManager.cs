@@ -42,9 +42,9 @@ public class ECT_ScrollManager : MonoBehaviour
 						break;
 				}
 			}
-			// Integer division drops a partial last row: 7 matches give 1 row, so ContentLength is
-			// 75.
-			int btn_num = use_button / 5;
+			// Rounds up so a partial last row counts: 7 matches give 2 rows, so ContentLength is
+			// 150.
+			int btn_num = (use_button + 4) / 5;
 			
 			// ButtonList[0] is read even when nothing matched, so the list must hold at least one
 			// button.
@@ -110,7 +110,7 @@ public class ECT_ScrollManager : MonoBehaviour
 			return;
 		}
 		
-		int btn_num = create_list.Count / 5;
+		int btn_num = (create_list.Count + 4) / 5;
 		
 		tk2dUIScrollableArea AreaScrollpage = scroll.GetComponent<tk2dUIScrollableArea>();
 		tk2dUIScrollbar UpdownScroll = scroll.GetComponentInChildren<tk2dUIScrollbar>();
