@@ -208,8 +208,8 @@ public class EV_ButtonManager : MonoBehaviour {
 				start_Y ++;
 			}
 		}
-		// Integer division drops a partial row: 13 buttons give 2 rows, ContentLength 140.
-		Scroll.ContentLength = 70 * (sortButton.Count / 6);
+		// Rounds up so a partial row counts: 13 buttons give 3 rows, ContentLength 210.
+		Scroll.ContentLength = 70 * ((sortButton.Count + 5) / 6);
 	}
 	
 	public void EffectButtonSort()
