@@ -650,9 +650,11 @@ public class EV_CharManager : MonoBehaviour {
 
 		Debug.Log("search name : " + TextName);
 		// The child name is the class name plus "_HOOD", which matches the names FBX_Load gives
-		// the hoods, such as "WARRIOR_HOOD". Models without a hood child, like monsters, never
-		// reach this line, because their skin list is null.
+		// the hoods, such as "WARRIOR_HOOD". Models without a hood child only get the body skin.
 		GameObject SelectHoodObj = Select_FBX.GetChild(Select_FBX.name+"_HOOD");
+		if(SelectHoodObj == null) {
+			return;
+		}
 		
 		Texture SelectHoodTexture = HoodManager.getTexture(TextName);
 		// When there is no hood texture for this skin, the hood children are hidden instead of
