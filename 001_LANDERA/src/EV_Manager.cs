@@ -37,6 +37,8 @@ public class EV_Manager : MonoBehaviour
 	private int SelectObj_num=0;
 	
 	UnityEngine.Coroutine[] MoveCor = new UnityEngine.Coroutine[5];
+	UnityEngine.Coroutine[] DestroyCor = new UnityEngine.Coroutine[5];
+	UnityEngine.Coroutine[] F_DestroyCor = new UnityEngine.Coroutine[5];
 	
 	public UnityEngine.GameObject[] OffUIList;
 		
@@ -488,7 +490,11 @@ public class EV_Manager : MonoBehaviour
 				}
 				MoveCor[val] = StartCoroutine(EffectSet[val].Move(ForcingObj[val].transform, System.Convert.ToSingle(Input_Speed[val].value)));
 			 	
-				StartCoroutine(IE_F_EffectDestroy(val, System.Convert.ToSingle(Time[val].value)));
+				if(F_DestroyCor[val]!=null)
+				{
+					StopCoroutine(F_DestroyCor[val]);
+				}
+				F_DestroyCor[val] = StartCoroutine(IE_F_EffectDestroy(val, System.Convert.ToSingle(Time[val].value)));
 			}
 			else if(SelectObj[val]!=null)
 			{
@@ -503,7 +509,11 @@ public class EV_Manager : MonoBehaviour
 				SelectObj[val].transform.parent = SkillList.transform;
 				
 				StartCoroutine(EffectSet[val].Move(SelectObj[val].transform, System.Convert.ToSingle(Input_Speed[val].value)));
-				StartCoroutine(IE_EffectDestroy(val, System.Convert.ToSingle(Time[val].value)));
+				if(DestroyCor[val]!=null)
+				{
+					StopCoroutine(DestroyCor[val]);
+				}
+				DestroyCor[val] = StartCoroutine(IE_EffectDestroy(val, System.Convert.ToSingle(Time[val].value)));
 			}
 		}
 	}
@@ -532,7 +542,11 @@ public class EV_Manager : MonoBehaviour
 	{
 		yield return new WaitForSeconds(delayTime);
 		EffectPlay(val);
-		StartCoroutine(IE_EffectDestroy(val, lifeTime));
+		if(DestroyCor[val]!=null)
+		{
+			StopCoroutine(DestroyCor[val]);
+		}
+		DestroyCor[val] = StartCoroutine(IE_EffectDestroy(val, lifeTime));
 	}
 	
 	private IEnumerator IE_EffectDestroy(int val, float lifeTime)
