@@ -132,7 +132,11 @@ public class EnemyInfoUIController : MonoBehaviour
             }
 
             if (tempq.Count == 0)
+            {
+                shouldUpdate = false;
+                unitQueue.Clear();
                 return;
+            }
 
             unitQueue = tempq.Clone();
         }
