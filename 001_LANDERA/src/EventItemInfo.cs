@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// serverdb.event
@@ -74,8 +75,8 @@ public class EventItemInfo : IKeyDefinitionData {
 				// The format must match exactly, as in "2000-01-31 23:59:59"; any other shape
 				// throws FormatException. The result has DateTimeKind.Unspecified and is later
 				// compared against UtcNow.
-				case "start_time": def._startTime = DateTime.ParseExact(h[name] as string, "yyyy-MM-dd HH:mm:ss", null); break;
-				case "end_time": def._endTime = DateTime.ParseExact(h[name] as string, "yyyy-MM-dd HH:mm:ss", null); break;
+				case "start_time": def._startTime = DateTime.ParseExact(h[name] as string, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture); break;
+				case "end_time": def._endTime = DateTime.ParseExact(h[name] as string, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture); break;
 				case "user_level_limit": def._requiredLevel = (int)(float)h[name]; break;
                 case "event_item_skin": def._eventItemURLDynamicTextID = (string)h[name]; break;
 				case "id": def._id = (string)h[name]; break;
