@@ -180,6 +180,8 @@ public class FBXCharacterController : MonoBehaviour {
 
 		maxLoopCount = 0;
 		currentLoopCount = 0;
+		
+		MuInterval.Del( LoopIntervalKey );
 	}
 	
 	public void Dispose()
@@ -384,7 +386,7 @@ public class FBXCharacterController : MonoBehaviour {
 		
 		FBXAnimation.clip = CurrentAnimationState.clip;
 		
-		runAniDuration = CurrentAnimationState.length;
+		runAniDuration = CurrentAnimationState.length / play_speed;
 		
 		if( FBXAnimation.IsPlaying(action_name) )
 		{
@@ -656,6 +658,10 @@ public class FBXCharacterController : MonoBehaviour {
 	public void PlayVariableSpeedSkill( string aniname , float aniDurationLimit , float attackPerSec , out float time_multiplier )
 	{
 		aname = aniname;
+		
+		MuInterval.Del( LoopIntervalKey );
+		
+		maxLoopCount = currentLoopCount = 0;
 		
 		time_multiplier = GetSkillAnimationMultiplier( aname , aniDurationLimit , attackPerSec );
 
