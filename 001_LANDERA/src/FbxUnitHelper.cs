@@ -115,8 +115,8 @@ public static class FbxUnitHelper
 		{
 			if( t.gameObject.name == kWEAPON_GAMEOBJECT_NAME )
 			{
-				// This destroys the Transform component, not its GameObject.
-				Object.DestroyImmediate(t);
+				// This destroys the earlier weapon GameObject.
+				Object.DestroyImmediate(t.gameObject);
 			}
 			else if( t.gameObject.name == kWEAPON_NODE_NAME )
 			{
