@@ -70,6 +70,10 @@ public class FriendPartyUIManager : Popup {
 			item.gameObj.ReleasePoolItem();
 		}
 		scrollableArea.ContentLayoutContainer.layoutItems.Clear();
+		foreach (var view in _unitViews) {
+			view.gameObject.ReleasePoolItem();
+		}
+		_unitViews.Clear();
 		PopupUIManager.Shared.ListPop(this);
     }
 	
