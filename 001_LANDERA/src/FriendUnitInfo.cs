@@ -302,8 +302,8 @@ public class FriendUnitInfo : Popup
         }
         
         skillIcon.Init(definition);
-        // The passive icon is hidden when no definition is found but is never switched back on
-        // here, so it stays hidden when paging to a hero that has one.
+        // The passive icon is hidden when no definition is found and shown again when paging to a
+        // hero that has one.
         PassiveSkillDefinition pasDef = LocalDatabase.Shared.GetDefinition<PassiveSkillDefinition>(definition.normalPassiveKey);
         if (pasDef == null)
         {
@@ -311,6 +311,7 @@ public class FriendUnitInfo : Popup
         }
         else
         {
+            passiveIcon.gameObject.SetActive(true);
             passiveIcon.Init(LocalDatabase.Shared.GetDefinition<PassiveSkillDefinition>(definition.normalPassiveKey));
         }
 
