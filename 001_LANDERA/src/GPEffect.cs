@@ -33,8 +33,9 @@ public class GPEffect : TimingFuncActor, IPoolItem
             space_num = 0f;
         }
 
-        int num1 = (int)(space_num % 10);
-        int num2 = (int)((space_num % 1) * 10);
+        int tenths = (int)((decimal)space_num * 10);
+        int num1 = tenths / 10;
+        int num2 = tenths % 10;
 
         _sprs[0].SetSprite(string.Format("ui_ingame_damage01txt_{0}", num1));
         _sprs[1].SetSprite(string.Format("ui_ingame_damage01txt_{0}", num2));
