@@ -11,6 +11,7 @@ public class GameobjectMoveUtility : MonoBehaviour
     private float coroutineTime;
     private GameObject movingObject;
     private Vector3 destinationPoint;
+    private Coroutine moveRoutine;
 
     // Use this for initialization
     void Start()
@@ -24,8 +25,22 @@ public class GameobjectMoveUtility : MonoBehaviour
         MoveObjectUpDown(movingObject, destinationPoint);
     }
 
+    void OnDisable()
+    {
+        if (moveRoutine != null)
+        {
+            StopCoroutine(moveRoutine);
+            moveRoutine = null;
+        }
+    }
+
     public void NewMover(GameObject o, Vector3 destPoint)
     {
+        if (moveRoutine != null)
+        {
+            StopCoroutine(moveRoutine);
+            moveRoutine = null;
+        }
         movingObject = o;
         // The offset is taken from the current local position, so calling twice stacks offsets
         // rather than repeating one.
@@ -34,12 +49,13 @@ public class GameobjectMoveUtility : MonoBehaviour
     
     public void MoveObjectUpDown(GameObject o, Vector3 destPoint)
     {
-        // Runs every frame and starts a new endless bob loop about once a second; earlier loops
-        // are never stopped, so they keep running side by side.
+        // Runs every frame and, about once a second, starts the endless bob loop if none is
+        // running; only one loop runs at a time.
         if(coroutineTime <= 0)
         {
             coroutineTime = 1f;
-            StartCoroutine(StartMove(o, destPoint));
+            if (moveRoutine == null)
+                moveRoutine = StartCoroutine(StartMove(o, destPoint));
         }
         coroutineTime -= Time.deltaTime;        
     }
@@ -49,8 +65,8 @@ public class GameobjectMoveUtility : MonoBehaviour
         Vector3 pointA = o.transform.localPosition;
         while (true)
         {
-            yield return StartCoroutine(MoveObject(o.transform, pointA, pointB, 0.5f));
-            yield return StartCoroutine(MoveObject(o.transform, pointB, pointA, 0.5f));
+            yield return MoveObject(o.transform, pointA, pointB, 0.5f);
+            yield return MoveObject(o.transform, pointB, pointA, 0.5f);
         }
     }
 
