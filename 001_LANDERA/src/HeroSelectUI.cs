@@ -327,6 +327,7 @@ public class HeroSelectUI : Popup
     /// </summary>
     private void BtnConfirm()
     {
+        if (_charList.Count < 1) return;
         if (_goodsDef != null)
         {
             this.Buy();    
@@ -468,7 +469,7 @@ public class HeroSelectUI : Popup
     }
     
     private void BtnBook(tk2dUIToggleButton toggleBtn) {
-        if(toggleBtn.IsOn) {
+        if(toggleBtn.IsOn && _charList.Count > 0) {
             StoryDesc.SetText_NoTextID(TextLocaleDefinition.GetCurrentLocaleText("TEXT_CLT_DET_HISTORY"), TextLocaleDefinition.GetCurrentLocaleText(_charList[_selectedIndex].desc), toggleBtn.transform);
         }
         else {
@@ -478,12 +479,14 @@ public class HeroSelectUI : Popup
     
     private void BtnForum()
     {
+        if (_charList.Count < 1) return;
         var pop = PopupUIManager.Shared.CreatePopup(PopupType.UnitDiscussionUI).GetComponent<UnitDiscussionUI>();
         pop.Set(_charList[_selectedIndex]);
     }
 
     private void BtnSkill()
     {
+        if (_charList.Count < 1) return;
         var skillDef = _charList[_selectedIndex].GetAnyAdvanceSkillDefinition();
         this.IconDesc.SetText(skillDef.Name, skillDef.Description, skillDef.SubDescription, _skillBlock.transform, "02");
         this.IconDesc.SetPivot(-45f);
