@@ -109,9 +109,13 @@ public class HeroStoryUnlockUIItem : MonoBehaviour
                 break;
             case PlayerTrackingType.STAGE_CLEAR:
                 var stageDef = LocalDatabase.Shared.GetDefinition<StageDefinition>(Def.Target);
-                // Unlike the hero and weapon branches, the stage and chapter lookups are not
-                // null-checked.
-                var chapterDef = LocalDatabase.Shared.GetDefinition<ChapterDefinition>(stageDef.ChapterID);
+                // As in the hero and weapon branches, a missing stage or chapter leaves the
+                // tooltip text empty.
+                var chapterDef = stageDef != null ? LocalDatabase.Shared.GetDefinition<ChapterDefinition>(stageDef.ChapterID) : null;
+                if (chapterDef == null)
+                {
+                    break;
+                }
                 string difficultLocaleKey = chapterDef.SubType == ESUB_CHAPTER_TYPE.HARD ? "TEXT_STAGE_SELECT_HARD" : "TEXT_STAGE_SELECT_NORMAL";
                 // A hard chapter 3, stage 5 reads as "[<hard text> 3-5]<stage name>".
                 string stageText = string.Format("[{0} {1}-{2}]{3}", TextLocaleDefinition.GetCurrentLocaleText(difficultLocaleKey), chapterDef.Priority, stageDef.Priority, TextLocaleDefinition.GetCurrentLocaleText(stageDef.Name));
@@ -121,9 +125,17 @@ public class HeroStoryUnlockUIItem : MonoBehaviour
                 break;
             case PlayerTrackingType.STORY_CLEAR:
                 // The category id is the first 8 characters of the target id. Targets shorter than
-                // 8 characters make Substring throw.
+                // 8 characters, or unknown ids, leave the tooltip text empty.
+                if (Def.Target.Length < 8)
+                {
+                    break;
+                }
                 var storyCategoryDef = LocalDatabase.Shared.GetDefinition<HeroStoryCategoryDefinition>(Def.Target.Substring(0, 8));
                 var storyContentDef = LocalDatabase.Shared.GetDefinition<HeroStoryContentDefinition>(Def.Target);
+                if (storyCategoryDef == null || storyContentDef == null)
+                {
+                    break;
+                }
                 string storyText = string.Format("[{0}]\n{1}", TextLocaleDefinition.GetCurrentLocaleText(storyCategoryDef.Title), TextLocaleDefinition.GetCurrentLocaleText(storyContentDef.CutsceneName));
 
                 nameText = string.Format(TextLocaleDefinition.GetCurrentLocaleText("TEXT_HEROSTORY_UNLOCK_NOTICE_2"), storyText);
