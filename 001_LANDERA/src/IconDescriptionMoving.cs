@@ -56,7 +56,7 @@ public class IconDescriptionMoving : MonoBehaviour
 
             case Direction.Upper:
                 _trPoint.localPosition = new Vector3(0, 9, 0);
-                _trPoint.localRotation = Quaternion.EulerAngles(0, 0, 270);
+                _trPoint.localRotation = Quaternion.Euler(0, 0, 270);
                 break;
 
             default:
