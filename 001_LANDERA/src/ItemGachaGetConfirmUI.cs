@@ -460,16 +460,16 @@ public class ItemGachaGetConfirmUI : Popup
                     }
                     case MailData.EITEM_TYPE.ITEM_WEAPON_RESET_COUPON:
                         // The coupon and default cases keep this popup open. After the effect it
-                        // is set again with the stored type and value and the new token, not with
-                        // the reward from this reply.
+                        // is set again with the reward type and value from this reply and the new
+                        // token.
                         LobbyUIManager.Shared.StartWeaponGachaEvent("WEAPON_RESET_COUPON", delegate {
-                            this.Set(this._itemType, this._rewardItemValue, token, this._data);
+                            this.Set(rewardType, rewardValue, token, this._data);
                         });
                         break;
 
                     default:
                         LobbyUIManager.Shared.StartItemGachaEvent(delegate {
-                            this.Set(this._itemType, this._rewardItemValue, token, this._data);
+                            this.Set(rewardType, rewardValue, token, this._data);
                         });
                         break;
                 }
