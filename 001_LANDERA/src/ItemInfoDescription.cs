@@ -77,6 +77,7 @@ public class ItemInfoDescription : MonoBehaviour
         if (weapon != null)
             weapon.gameObject.SetActive(false);
     
+        bread.gameObject.SetActive(true);
         bread.SetBread(definition, collection);
 
         itemName.text = TextLocaleDefinition.GetCurrentLocaleText(definition.name);
