@@ -38,7 +38,7 @@ namespace JaltaVan
       {
         USEventBase _Event = timeEvent.Event(i);
       
-        if( _Event.GetComponent<USObjectMove>() || _Event.GetComponent<USObjectMove_Curve>())
+        if( _Event != null && (_Event.GetComponent<USObjectMove>() || _Event.GetComponent<USObjectMove_Curve>()))
         {
             if (_Event.FireTime < this.FireTime && _Event.Equals(this) == false)
             {
