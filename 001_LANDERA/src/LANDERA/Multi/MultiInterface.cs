@@ -345,7 +345,7 @@ public abstract class MultiInterface : MonoBehaviour
 					
 					if (MultiManager.Datas.isMyPulled && MultiManager.Datas.isAnotherPulled)
 					{
-						RPvPFlowManager.Shared.StageManager.CurrentRunState = BattleStageManager.RunState.TRANSITION_SHOWING;
+						TWFlowManager.Shared.StageManager.CurrentRunState = BattleStageManager.RunState.TRANSITION_SHOWING;
 					}
 					
 				}
