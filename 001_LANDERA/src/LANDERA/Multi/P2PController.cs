@@ -339,9 +339,9 @@ namespace LANDERA.Multi
 				return;
 			}
 			
-			// Example: 5 lobbies gives 2 links each. With 4 lobbies, even positions dial 2 and odd
-			// positions dial 1.
-			var connectToMinLobbyServerCount = ((count % 2 == 0) ? ((center % 2 == 0) ? count / 2 : count / 2 - 1) : (count - 1) / 2);
+			// Example: 5 lobbies gives 2 links each. With 4 lobbies, the first half dials 2 and the
+			// second half dials 1.
+			var connectToMinLobbyServerCount = ((count % 2 == 0) ? ((center < count / 2) ? count / 2 : count / 2 - 1) : (count - 1) / 2);
 			
 			if (_loadBalancer != null)
 				CreateConnection(_loadBalancer);
