@@ -158,7 +158,7 @@ namespace LANDERA.Multi
 		private int GetRandom(int from, int to)
 		{
 			var random = new System.Random(Environment.TickCount);
-			return random.Next(from, to);
+			return random.Next(from, to + 1);
 		}
 
 		/// <summary>
