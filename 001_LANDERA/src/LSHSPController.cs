@@ -416,6 +416,16 @@ public class LSHSPController : MonoBehaviour {
 					 _getServiceJsonCount = 0;
 					
 					Hashtable hash = Procurios.Public.JSON.JsonDecode(www.text) as Hashtable;
+					if(hash == null) {
+						ServerError.CreateErrorPopup(DynamicTextLocaleDefinition.GetCurrentLocaleText("TEXT_ERROR_TITLE"),
+						                             DynamicTextLocaleDefinition.GetCurrentLocaleText("TEXT_ERROR_UNABLE_TO_CONNECT"),
+						                             DynamicTextLocaleDefinition.GetCurrentLocaleText("TEXT_ERROR_DISCONNECT_BUTTON"),
+						                             DynamicTextLocaleDefinition.GetCurrentLocaleText("TEXT_EXIT_GAME_TITLE"),
+						                             SimpleMessageBoxPopup.Style.OK_CANCEL,
+						                             delegate () {StartCoroutine(GetServiceJson(url));},
+						                             delegate () {Application.Quit();});
+						yield break;
+					}
 					foreach(string k in hash.Keys) {
 						switch(k) {
 						case "IsReviewZone":
