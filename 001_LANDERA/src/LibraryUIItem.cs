@@ -33,9 +33,9 @@ public class LibraryUIItem : MonoBehaviour
 
         // Definition IDs are compared in upper case against the enum names. An unknown ID leaves
         // _id as NONE, so Refresh shows no badge and a click only logs an error.
-        if (Enum.IsDefined(typeof (LibraryDefinition.EIDS), Def.ID.ToUpper()))
+        if (Enum.IsDefined(typeof (LibraryDefinition.EIDS), Def.ID.ToUpperInvariant()))
         {
-            _id = (LibraryDefinition.EIDS) Enum.Parse(typeof (LibraryDefinition.EIDS), Def.ID.ToUpper());
+            _id = (LibraryDefinition.EIDS) Enum.Parse(typeof (LibraryDefinition.EIDS), Def.ID.ToUpperInvariant());
         }
         else
         {
