@@ -149,7 +149,7 @@ public class MCDFMultiManager : MultiInterface
     public override void CreateTWPrivateGame(int roomNumber)
     {
         base.CreateTWNormalGame(roomNumber);
-        ConnectToLobby(EMULTI_GAMETYPE.TW_PRIVATE, roomNumber);
+        ConnectToLobby(EMULTI_GAMETYPE.TW_PRIVATE, 0, roomNumber);
     }
 
     public override void LeaveRoom()
