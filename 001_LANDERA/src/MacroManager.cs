@@ -130,7 +130,7 @@ public class MacroManager {
 
                         if (Time.unscaledTime > GlobalSettingData.Shared.MacroTimer * 60 * _macroTimeCount)
                         {
-                            _macroTimeCount += (int)Time.unscaledTime / (60 * GlobalSettingData.Shared.MacroTimer);
+                            _macroTimeCount = (int)Time.unscaledTime / (60 * GlobalSettingData.Shared.MacroTimer) + 1;
                         }
 
                         _lastMacroTime = Time.unscaledTime + GlobalSettingData.Shared.MacroQuizCoolTime * 60;
