@@ -225,6 +225,7 @@ public class MacroUI : Popup {
                     if (limitTime < 0)
                     {
                         limitTime = 0;
+                        _btnClick = true;
                         MacroManager.Shared.IsClear = false; //시간만료
                         MacroManager.Shared.NetRequest_GetMacroReward(() => { Exit(); });
                     }
