@@ -67,10 +67,11 @@ public class MovieManager : MonoBehaviour
 	{
 		if (OnFinished != null)
 		{
-			OnFinished();
-			// The callback is cleared after it runs, so each one fires once and must be set again
+			VoidDelegate callback = OnFinished;
+			// The callback is cleared before it runs, so each one fires once and must be set again
 			// before the next Play.
 			OnFinished = null;
+			callback();
 		}
 	}
 }
