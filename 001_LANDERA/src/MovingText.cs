@@ -135,7 +135,8 @@ public class MovingText : MonoBehaviour
 			_length = 0;
 		}
 		Update_Mask();
-		Update_TextPosition();
+		// Reassigning the text recomputes scroll bounds, masks and position for the new length.
+		Text = _content.text;
 	}
 
 	void Update_Mask()
