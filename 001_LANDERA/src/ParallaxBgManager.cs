@@ -231,6 +231,10 @@ public class ParallaxBgManager : MonoBehaviour, ISceneSharedObject {
             }
         }
 
+        if (MovingCamera.Shared == null) {
+            return;
+        }
+
         switch ( CurrentScrollDirection )
         {
             case ScrollDirection.TO_RIGHT:
