@@ -67,7 +67,8 @@ public class PartyPreset
 			PlayerInfo.Shared.SelectedSister = null;
 		}
 		else {
-			PlayerInfo.Shared.SelectedSister = PlayerSisterData.GetValue_PlayerSisterID (sisterID).SisterID;
+			var sister = PlayerSisterData.GetValue_PlayerSisterID (sisterID);
+			PlayerInfo.Shared.SelectedSister = sister != null ? sister.SisterID : null;
 		}
 		PlayerInfo.Shared.RunOnChangedPartyIndexes();
 	}
