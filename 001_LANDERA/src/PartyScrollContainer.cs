@@ -53,7 +53,7 @@ public class PartyScrollContainer : tk2dUILayoutContainer {
 
 			// Used only when not expanding, to read the item's own cross-axis bounds in this
 			// container's space.
-			Matrix4x4 localToWorld = item.gameObj.transform.localToWorldMatrix * transform.worldToLocalMatrix;
+			Matrix4x4 localToWorld = transform.worldToLocalMatrix * item.gameObj.transform.localToWorldMatrix;
 
 			if (horizontal) {
 				if (expand) {
