@@ -383,11 +383,11 @@ public class PassiveSkillDefinition : IKeyDefinitionData
 			//달성!. 다음 스킬 unlock 조건에 걸렸는지 이후 검색.
 			if (!string.IsNullOrEmpty(current.Condition.NextID) && current.Condition.NextID != "MAX")
 			{
-				// A missing next id makes next null, which the recursive call then dereferences.
+				// A missing next id makes next null, which ends the walk at current.
 				PassiveSkillDefinition next = LocalDatabase.Shared.GetDefinition<PassiveSkillDefinition>(current.Condition.NextID);
 
 				//next_id형 사슬에서 자기자신을 가리키면 종료.
-				if (next == current)
+				if (next == null || next == current)
 				{
 					resultPSD = current;
 					isAvailable = true;
@@ -478,7 +478,7 @@ public class PassiveSkillDefinition : IKeyDefinitionData
 						PassiveSkillDefinition prev;
 						// Despite the name, prev holds the next level up; a met, not-yet-unlocked
 						// next level counts as new.
-						if(TryGetNextPassive(Passives[i], out prev) && IsAvailable(prev) && !PassiveUnlockData.Inst.IsUnlocked(prev.Id)) {
+						if(TryGetNextPassive(Passives[i], out prev) && prev != null && IsAvailable(prev) && !PassiveUnlockData.Inst.IsUnlocked(prev.Id)) {
 							return true;
 						}
 					}
