@@ -26,9 +26,9 @@ public static partial class PassiveSkillHandler
 			// so on) therefore affects those checks.
 			PassiveSkillHandler.UpdateWeaponExclusive(owner.unitDefinition.weaponExclusiveKey, function);
 		}
-		// Only single-target effects need the struck unit. Group effects pick their own units
-		// through GetTargets, so they still run when target is null.
-		if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET && target == null)
+		// Single-target effects and the checks that read the struck unit need it. Other group
+		// effects pick their own units through GetTargets, so they still run when target is null.
+		if ((function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET || function.Id == PassiveSkillID.CHECK_BUFF || function.Id == PassiveSkillID.BuffChecker || function.Id == PassiveSkillID.DebuffChecker || function.Id == PassiveSkillID.StunCheck || function.Id == PassiveSkillID.CHECK_RANGE) && target == null)
 		{
 			return;
 		}
