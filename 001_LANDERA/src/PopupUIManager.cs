@@ -490,7 +490,7 @@ public class PopupUIManager : MonoBehaviour
         // relies on Exit removing the popup, or the loop never ends.
         while (ActiveList.Count > 1)
         {
-            ExitPopup(0);
+            if (!ExitPopup(0)) { break; }
         }
         Reposition();
     }
@@ -549,7 +549,7 @@ public class PopupUIManager : MonoBehaviour
         string resourceName;
         if (CutsceneTypes.Contains(type))
         {
-            popup = CreateCutscenePopup(type.ToString());
+            popup = CreateCutscenePopup(type, is_front);
         }
         else if (ResourceNames.TryGetValue(type, out resourceName))
         {
