@@ -73,6 +73,11 @@ public class PracticeContext : BattleContext
         this.CurrentWaveCount = 0;
         this.CurrentGold = 0;
         this.CurrentScore = 0;
+        this.CurrentGainExp = 0;
+        this.CurrentHeroChestCount = 0;
+        this.CurrentWeaponChestCount = 0;
+        this.CurrentBreadChestCount = 0;
+        this.scoredChests.Clear();
         InitDelegate();
     }
 
@@ -87,6 +92,8 @@ public class PracticeContext : BattleContext
 
         this.actionBlockRateTable.Clear();
         this.ClearUserParty();
+        this.textPannels.Clear();
+        this.elapsedTime.Clear();
     }
 
     protected override void ClearDelegate()
@@ -232,12 +239,12 @@ public class PracticeContext : BattleContext
     }
 
     /// <summary>
-    /// Reads the stage definition from PvPFlowManager rather than PracticeFlowManager. An unknown
+    /// Reads the stage definition from PracticeFlowManager. An unknown
     /// chest type still adds an entry, with a null resource ID and no counter change.
     /// </summary>
     public override void ScoreChest(BattleChestType chest_type)
     {
-        BattleStageDefinition stage_definition = PvPFlowManager.Shared.StageManager.Definition;
+        BattleStageDefinition stage_definition = PracticeFlowManager.Shared.StageManager.Definition;
         string resource_id = null;
 
         switch(chest_type)
