@@ -182,8 +182,10 @@ public class PracticeController : BattleController
         BattleFlowManager.Shared.Init();
         this.CurrentState = State.START;
         BattleFlowManager.Shared.Run();
-        // These subscriptions run on every Run, so each Reset adds another copy of both handlers.
+        // These subscriptions run on every Run; each is removed first, so Reset keeps one copy of both handlers.
+        Context.OnChangedFeverState -= this.HandleContext_OnChangedFeverState;
         Context.OnChangedFeverState += this.HandleContext_OnChangedFeverState;
+        ActionBlockManager.Shared.OnActionBlockInvoke -= this.HandleActionBlockManager_OnActionBlockInvokeInFever;
         ActionBlockManager.Shared.OnActionBlockInvoke += this.HandleActionBlockManager_OnActionBlockInvokeInFever;
         this.CurrentState = State.READY_STAGE;
         MovingCamera.Shared.posX = -40f;
