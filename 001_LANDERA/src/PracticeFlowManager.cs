@@ -78,8 +78,8 @@ public class PracticeFlowManager : BattleFlowManager
 
         // world event handling
         this.world = PracticeWorldManager.Shared;
-        // Init adds handlers after Clear removes them, but the all-dead handler is not removed in
-        // Clear, so it builds up over repeated Init calls.
+        // Init adds handlers after Clear removes them, so they do not build up over repeated Init
+        // calls.
         this.StageManager.OnChangedRunState += this.HandleChangedStageRunState;
         this.StageManager.OnChangedWaveState += this.HandleChangedWaveState;
         this.world.OnAllPlayerDead += this.HandleAllPlayerDead;
@@ -96,6 +96,11 @@ public class PracticeFlowManager : BattleFlowManager
         catch
         {
             ;
+        }
+
+        if (this.world != null)
+        {
+            this.world.OnAllPlayerDead -= this.HandleAllPlayerDead;
         }
         
         this.world = null;
