@@ -271,6 +271,8 @@ public class PracticeSkillUI : Popup
         {
             if (_selectedRuneView.IsOn)
                 _selectedRuneView.IsOnDirect = false;
+            _selectedRuneView = null;
+            IsFinishedViewMove = true;
         }
 
         SortAndSetRuneView();
