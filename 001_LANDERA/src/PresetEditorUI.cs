@@ -323,6 +323,7 @@ public class PresetEditorUI : Popup
             // the lookup succeeds or when SisterID ends up null.
             if (!setted)
             {
+                var prev_sister_id = SelectedPresetItem.SisterID;
                 var sis_def_list = LocalDatabase.Shared.GetDefinitions<PlayerSisterData>();
                 if (sis_def_list.Length == 0)
                 {
@@ -334,9 +335,9 @@ public class PresetEditorUI : Popup
                     sis_data = sis_def_list[0];
                     SelectedPresetItem.SisterID = (sis_data == null) ? null : sis_data.PlayerSisterID;
                 }
-                // Recursing with a non-null ID that still fails to resolve would assign the first
-                // definition again; the loop ends only if that first definition resolves.
-                if (SelectedPresetItem.SisterID != null)
+                // Recursion happens only when the ID actually changed, so a first definition that
+                // does not resolve is tried once and then left without a sprite.
+                if (SelectedPresetItem.SisterID != null && !Equals(prev_sister_id, SelectedPresetItem.SisterID))
                 {
                     ReloadSisterInfo();
                 }
@@ -679,10 +680,14 @@ public class PresetEditorUI : Popup
             PlayerInfo.Shared.namedPreset.Remove(_deletingItem.PresetDef);
             // Deleting the selected preset or one above it moves the selection up by one, clamped
             // at 0: with index 2 selected and item 1 deleted, index becomes 1. If no presets
-            // remain the index is left unchanged and the getter returns null.
+            // remain the index is reset to -1 and the getter returns null.
             if (PlayerInfo.Shared.namedPreset.Count > 0 && SelectedPresetIndex >= _deletingItem.Index)
             {
                 SelectedPresetIndex = SelectedPresetIndex - 1 < 0 ? 0 : SelectedPresetIndex - 1;
+            }
+            else if (PlayerInfo.Shared.namedPreset.Count == 0)
+            {
+                SelectedPresetIndex = -1;
             }
             _deletingItem = null;
             SetPresets();
