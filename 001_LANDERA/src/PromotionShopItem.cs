@@ -164,9 +164,10 @@ public class PromotionShopItem : MonoBehaviour
             }
         }
 
-        // Needs one to three packages; zero packages indexes -1 and more than three runs past the
+        // Zero packages keeps the prefab position; more than three runs past the
         // array.
-        KyExtension.SetLocalY(parentItems, _kLOCAL_POSY_QUANTITY[mailPacketListCount - 1]);
+        if (mailPacketListCount > 0)
+            KyExtension.SetLocalY(parentItems, _kLOCAL_POSY_QUANTITY[mailPacketListCount - 1]);
         // With one item the point layer keeps its prefab position.
         if (mailPacketListCount == 2)
         {
