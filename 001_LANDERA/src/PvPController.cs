@@ -158,6 +158,7 @@ public class PvPController : BattleController {
         BattleFlowManager.Shared.Run();
 
         // 이벤트 등록.
+        this.Context.OnChangedFeverState -= this.HandleContext_OnChangedFeverState;
         this.Context.OnChangedFeverState += this.HandleContext_OnChangedFeverState;
 
         this.CurrentState = BattleController.State.READY_STAGE;
