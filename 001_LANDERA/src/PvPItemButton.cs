@@ -113,9 +113,9 @@ public class PvPItemButton : MonoBehaviour
                 // picks must be affordable.
                 return UserHelper.CheckLocalCost(GoodsType.GOLD, TotalCost[index] + cost);
             case PvPItemData.ECOST_TYPE.JEWEL:
-				// Jewel cost is checked against the WeaponLimitIncreasePrice setting, not the
-				// running total or the item's own cost.
-				return UserHelper.CheckLocalCost(GoodsType.JEWEL, GlobalSettingData.Shared.WeaponLimitIncreasePrice);
+				// Jewel is checked against the running total plus this item, so the sum of all
+				// picks must be affordable.
+				return UserHelper.CheckLocalCost(GoodsType.JEWEL, TotalCost[index] + cost);
             default:
                 return false;
         }
