@@ -322,8 +322,8 @@ public class PvPRankView : MonoBehaviour
         if (myData == null)
         {
             // The player is not in the downloaded list, so the server rank is used directly. It is
-            // still incremented on display, so rank 5 shows as 6.
-            myIndex = PvPPlayerInfo.Shared.Rank == 0 ? -1 : PvPPlayerInfo.Shared.Rank;
+            // one-based, so it is converted to an index before the increment on display.
+            myIndex = PvPPlayerInfo.Shared.Rank == 0 ? -1 : PvPPlayerInfo.Shared.Rank - 1;
         }
         else
         {
