@@ -57,11 +57,11 @@ public class PvPRankingData : IKeyDefinitionData
 	
 	public static PvPRankingData GetMyRank()
 	{
-		// A null array from the database would throw on Length here, unlike the null check in
+		// A null array from the database is treated as empty, like the null check in
 		// Count.
 		PvPRankingData[] datas = LocalDatabase.Shared.GetDefinitions<PvPRankingData>();
 		
-		for( int i=0, iend = datas.Length; i<iend; i++ )
+		for( int i=0, iend = datas == null ? 0 : datas.Length; i<iend; i++ )
 		{
 			// The player's row is found by matching the nickname, so a nickname change or a
 			// duplicate name changes which row is returned.
