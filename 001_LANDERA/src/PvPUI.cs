@@ -515,8 +515,9 @@ public class PvPUI : Popup
         // switches.
         CurrentPhase = WaitingPhase.Connected;
 
-        // Ready flags are cleared for a fresh match, but friendReady is not reset here.
+        // Ready flags are cleared for a fresh match.
         myReady = false;
+        friendReady = false;
         _waitingFriend.SetActive(false);
         _withFriendUI.SetActive(true);
         _myReady.SetActive(false);
