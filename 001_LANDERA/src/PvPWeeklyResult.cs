@@ -41,6 +41,8 @@ public class PvPWeeklyResult : IKeyDefinitionData
 	/// </summary>
 	public BattleUnitDefinition GetLeader()
 	{
+		if (Party == null)
+			return null;
 		foreach(BattleUnitDefinition unit in Party)
 		{
 			if (unit.key == LeaderKey)
