@@ -434,8 +434,8 @@ public class QuestDialogue : Popup
 		
 		float xPos = npc.transform.localPosition.x;
 		xPos += positionTransform == null ? 0f : positionTransform.localPosition.x;
-		// The exit button stays disabled until OnFinish runs from a reward popup. When no reward
-		// popup is shown, it stays disabled.
+		// The exit button stays disabled until OnFinish runs from a reward popup. When the response
+		// has no reward, OnFinish runs right after the completion dialogue.
 		PopupUIManager.Shared.ExitButtonEnable = false;
 		LobbyUIManager.Shared.MoveGrid(xPos, delegate() {
 			DialogueData data = LocalDatabase.Shared.GetDefinition<DialogueData>(eventData.completeDialogueID);
@@ -448,6 +448,7 @@ public class QuestDialogue : Popup
 				QuestUIController.Shared.SetQuest();
 				
 				if(!return_hash.ContainsKey("reward_type") || !return_hash.ContainsKey("reward_value")) {
+					OnFinish();
 					return;
 				}
 				
