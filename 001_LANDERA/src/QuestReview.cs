@@ -103,8 +103,8 @@ public class QuestReview : Popup
 	}
 
 	/// <summary>
-	/// Refresh rewrites only the existing rows, so it assumes the row count still matches the quest
-	/// count from the last SetQuestViews.
+	/// Refresh rewrites the existing rows, and rebuilds them through SetQuestViews when there are
+	/// fewer rows than quests.
 	/// </summary>
 	private void Refresh()
 	{
@@ -113,6 +113,12 @@ public class QuestReview : Popup
 
 		if (questViewCount > 0)
 		{
+			if (_scrollableArea.ContentLayoutContainer.layoutItems.Count < questViewCount)
+			{
+				SetQuestViews(GetQuestTypeByIndex(_questTypeToggleGroup.SelectedIndex));
+				return;
+			}
+
 			for (int i = 0; i < questViewCount; i++)
 			{
 				QuestReviewItem item = _scrollableArea.ContentLayoutContainer.layoutItems[i].layout.GetComponent<QuestReviewItem>();
