@@ -347,6 +347,11 @@ public class RPCEventHandler
         var var = NetCommunicator.NewRequest("get_pvpinfo", hashtable, "GetPvPInfo", null,
             new NetCommunicator.ResponseDelegate(res =>
             {
+                if (!res.IsSucceed)
+                {
+                    return;
+                }
+
                 RPvPData.Parse(res.JsonHash);
                 RPvPData.Get().nickname = nickname;
 
