@@ -38,8 +38,8 @@ public class RPCServer : RPCBase {
 
 	protected override void uLink_OnDisconnectedFromServer( uLink.NetworkDisconnection mode ) {
 		base.uLink_OnDisconnectedFromServer( mode );
-		// The entry is dropped on disconnect. OnDestroy does not remove it, so a destroyed object
-		// stays mapped until a disconnect arrives.
+		// The entry is dropped on disconnect. OnDestroy also removes it while it still maps
+		// to this object.
 		if ( _sessionToServerMapping.ContainsKey( SessionID ) ) {
 			_sessionToServerMapping.Remove( SessionID );
 		}
@@ -50,6 +50,10 @@ public class RPCServer : RPCBase {
 	 *	Unity Method
 	------------------------------------------*/
 	private void OnDestroy() {
+		RPCServer mapped;
+		if ( _sessionToServerMapping.TryGetValue( SessionID, out mapped ) && mapped == this ) {
+			_sessionToServerMapping.Remove( SessionID );
+		}
 		if ( Config.ShouldLogNet ) {
 			UnityEngine.Debug.LogError( string.Format( "[{0}:{1}] ({2})OnDestroy", ClientA, ClientB, SessionID ) );
 		}
