@@ -52,6 +52,10 @@ public class RPvPContext : BattleContext {
 		CurrentWaveCount = 0;
 		CurrentGold = 0;
 		CurrentScore = 0;
+		CurrentHeroChestCount = 0;
+		CurrentWeaponChestCount = 0;
+		CurrentBreadChestCount = 0;
+		scoredChests.Clear();
 		InitDelegate();
 	}
 
