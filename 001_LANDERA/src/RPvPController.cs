@@ -133,9 +133,11 @@ public class RPvPController : BattleController {
 		
 		BattleFlowManager.Shared.Run();
 
-		// Run subscribes these on every call, so each Reset adds another fever and action-block
+		// Run removes any earlier subscription first, so each Reset keeps one fever and action-block
 		// handler.
+		Context.OnChangedFeverState -= HandleContext_OnChangedFeverState;
 		Context.OnChangedFeverState += HandleContext_OnChangedFeverState;
+		ActionBlockManager.Shared.OnActionBlockInvoke -= HandleActionBlockManager_OnActionBlockInvokeInFever;
 		ActionBlockManager.Shared.OnActionBlockInvoke += HandleActionBlockManager_OnActionBlockInvokeInFever;
 		
 		CurrentState = BattleController.State.READY_STAGE;
