@@ -213,7 +213,7 @@ public class RaidContext : BattleContext
 	/// four cases.
 	/// </summary>
 	public override void ScoreChest(BattleChestType chest_type) {
-		BattleStageDefinition stage = PvPFlowManager.Shared.StageManager.Definition;
+		BattleStageDefinition stage = RaidFlowManager.Shared.StageManager.Definition;
 		
 		string res_id = null;
 		
