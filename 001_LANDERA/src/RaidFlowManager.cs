@@ -94,8 +94,7 @@ public class RaidFlowManager : BattleFlowManager
 		StageManager.OnChangedRunState += HandleChangedStageRunState;
 		StageManager.OnChangedWaveState += HandleChangedWaveState;
 
-		// OnAllPlayerDead is never unsubscribed in Clear, so each Init adds another handler to the
-		// same world.
+		// OnAllPlayerDead is unsubscribed in Clear, so each Init keeps a single handler on the world.
 		world.OnAllPlayerDead += HandleAllPlayerDead;
 	}
 	
@@ -108,6 +107,10 @@ public class RaidFlowManager : BattleFlowManager
 		// reference.
 		try
 		{
+			if (world != null)
+			{
+				world.OnAllPlayerDead -= HandleAllPlayerDead;
+			}
 			StageManager.OnChangedRunState -= HandleChangedStageRunState;
 			StageManager.OnChangedWaveState -= HandleChangedWaveState;
 		}
