@@ -337,6 +337,7 @@ public class RaidResultManager : Popup
         var stageResultVfxDef = LocalDatabase.Shared.GetDefinition<VFXDefinition>("VFX_RESULT_REWARD_EFFECT");
         VFXObject.NewGlobalPositionVFX(stageResultVfxDef, 1.0f, Vector2.zero, spr.transform);
         star.SetActive(false);
+        var slot = spr.gameObject;
 
         if (chest.HasGold)
         {
@@ -358,21 +359,21 @@ public class RaidResultManager : Popup
             grade.text = weapon.grade.ToString();
         }
 
-        // If a chest has both a weapon and a ring, spr was already destroyed in the weapon branch
-        // before this ring branch reads it.
+        // If a chest has both a weapon and a ring, spr was already destroyed in the weapon branch,
+        // so this ring branch reads the slot object instead.
         if (chest.HasRing)
         {
             var ring = LocalDatabase.Shared.GetDefinition<RingDefinition>(chest.ringId);
             var itemSprite = GameObject.Instantiate(_goRingReward) as GameObject;
             itemSprite.SetActive(true);
-            itemSprite.transform.parent = spr.transform;
+            itemSprite.transform.parent = slot.transform;
             itemSprite.transform.Reset();
             // The ring icon is placed as a child of the slot, offset to the upper right.
             itemSprite.transform.localPosition = new Vector3(1.5f, 1.5f, 0.0f);
             var itemAtlasSprite = itemSprite.GetComponent<tk2dSprite>();
             itemAtlasSprite.SetSprite(ring.textureName);
 
-            spr.renderer.enabled = false;
+            slot.renderer.enabled = false;
         }
     }
 
