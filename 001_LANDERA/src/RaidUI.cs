@@ -638,8 +638,15 @@ public class RaidUI : Popup
     {
         // Two requests share this handler, get_battlestage and raidplay, so the counter starts at
         // 2 and the scene switches to RAID only when the second response arrives, whichever order
-        // they come in. Failed responses count down too, because res is never checked. raidplay's
-        // pre-send callback sets the counter back to 2 before either reply can land.
+        // they come in. A failed response moves the counter below zero, so the scene does not
+        // switch for this attempt. raidplay's pre-send callback sets the counter back to 2 before
+        // either reply can land.
+        if (res.IsSucceed == false)
+        {
+            startResponseCount = -1;
+            return;
+        }
+
         if ((--startResponseCount) == 0)
         {
             DataCaches.LastChapterId = DungeonSelectUI.chapterID;
@@ -704,6 +711,8 @@ public class RaidUI : Popup
         }
 
         ResetFriendInfo();
+        friendReady = false;
+        this.isRandom = false;
         _btnStart.SetActive(false);
         _lockStart.SetActive(true);
         _myReady.SetActive(false);
