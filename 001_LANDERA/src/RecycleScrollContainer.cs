@@ -300,7 +300,7 @@ public class RecycleScrollContainer : MonoBehaviour
                 {
                     if( item._info == null ) continue;
 
-                    // Items after the growing one are pushed the other way along the scroll axis
+                    // Items after the growing one are pushed further along the layout direction
                     // by the same amount.
                     if (item._info._index > pair.Key )
                     {
@@ -310,7 +310,7 @@ public class RecycleScrollContainer : MonoBehaviour
                                 item.Tr.AddLocalY(-change);
                                 break;
                             case DirectionType.Horizontal:
-                                item.Tr.AddLocalX(-change);
+                                item.Tr.AddLocalX(change);
                                 break;
                         }
                     }
@@ -330,8 +330,7 @@ public class RecycleScrollContainer : MonoBehaviour
 	// 이 데이터 제거 후에 Refresh를 호출 해 줄 것.
 	public void RemoveItemInfo( int index )
 	{
-		// Only the upper bound is checked. _itemInfoList_Count is not reduced here, and the _index
-		// of later items is not renumbered.
+		// Only the upper bound is checked. The _index of later items is not renumbered.
 		if( _itemInfoList.Count <= index )
 			return;
 		
@@ -339,6 +338,7 @@ public class RecycleScrollContainer : MonoBehaviour
 		_scrollSize -= newInfo._size;
 		
 		_itemInfoList.RemoveAt( index );
+		--_itemInfoList_Count;
 	}
 	
 	#endregion
