@@ -34,8 +34,12 @@ public class ReferenceCounter : MonoBehaviour
 
 	void Awake()
 	{
-		// A scene-placed instance replaces the lazily created one. When Inst creates it, Awake
-		// runs inside AddComponent and sets the same value.
+		// A scene-placed instance removes itself when an instance already exists. When Inst creates
+		// it, Awake runs inside AddComponent and sets the same value.
+		if (_inst != null && _inst != this) {
+			Destroy(gameObject);
+			return;
+		}
 		_inst = this;
 		DontDestroyOnLoad(gameObject);
 	}
