@@ -899,11 +899,11 @@ public class ResourceManager : MonoBehaviour, ISceneSharedObject
             if (slot.type == SkillInvokeType.PASSIVE) continue;
 
             CharacterSkillDefinition sdef = CharacterSkillDefinition.Get(slot.keyname);
-            // A missing skill definition is only reported here; execution still goes on to the
-            // sdef calls below.
+            // A missing skill definition is reported here and its slot is skipped.
             if (sdef == null)
             {
                 lcLogNCrash.sendInfo(slot.keyname);
+                continue;
             }
 
             var hdefs = sdef.GetSkillHandlerDefinitions(SkillHandlerStrengthType.ALL);
@@ -986,7 +986,7 @@ public class ResourceManager : MonoBehaviour, ISceneSharedObject
     }
 
     /// <summary>
-    /// Unlike PoolingSkill, a missing definition is logged and skipped, and this path uses
+    /// As in PoolingSkill, a missing definition is logged and skipped; this path uses
     /// GetPoolingPrefabsOneSkill.
     /// </summary>
     public void PoolOneSkill(string skillname, GameObjectPoolManager pool_manager)
