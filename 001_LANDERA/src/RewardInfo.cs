@@ -196,7 +196,7 @@ public class RewardInfo : MonoBehaviour
                 // Each icon is shown or hidden through its parent object, which holds the icon's
                 // frame.
                 _struct = _sprIcons[i].transform.parent.gameObject;
-                if (classLabelList.Count <= i || string.IsNullOrEmpty(classLabelList[i]))
+                if (classLabelList.Count <= i || string.IsNullOrEmpty(classLabelList[lastIdx - i]))
                 {
                     _struct.SetActive(false);
                 }
@@ -204,8 +204,8 @@ public class RewardInfo : MonoBehaviour
                 {
                     _struct.SetActive(true);
                     // Labels fill the icons in reverse: icon 0 takes the last label. Example: with
-                    // labels [A,B], icon 0 shows B and icon 1 shows A. An empty label hides its
-                    // own slot, but the icon takes its label from the mirrored index.
+                    // labels [A,B], icon 0 shows B and icon 1 shows A. An empty label hides the
+                    // slot that would show it, the icon at the mirrored index.
                     _sprIcons[i].ChangeClassLabelByWeapon((UnitWeaponCategory)Enum.Parse(typeof(UnitWeaponCategory), (classLabelList[lastIdx - i])));
                 }
             }
