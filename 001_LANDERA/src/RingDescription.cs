@@ -62,8 +62,9 @@ public class RingDescription : MonoBehaviour
             if (null != _sprClass)
                 _sprClass.gameObject.SetActive(true);
 
-			// _sprClass is used here even when the null checks above skipped it.
-			_sprClass.ChangeClassLabelByClass(definition.ringDefinition.categoryType[0]);
+			// The class label is set only when _sprClass is assigned.
+			if (null != _sprClass)
+				_sprClass.ChangeClassLabelByClass(definition.ringDefinition.categoryType[0]);
         }
 
     }
