@@ -201,8 +201,8 @@ public class RingInfo : MonoBehaviour
             _convertOptions[a].Set(OwnedRingDef, a, false);
         }
 
-        // The first unit whose ringKey matches is shown as owner; the method returns there, so the
-        // legend/normal style below is applied only to unowned rings.
+        // The first unit whose ringKey matches is shown as owner; the method returns there after
+        // applying the legend/normal style.
         foreach(var def in PlayerInfo.Shared.ownUnits)
         {
             if(def.ringKey == OwnedRingDef.keyname)
@@ -217,7 +217,11 @@ public class RingInfo : MonoBehaviour
                     _ownerInfoLayer_LegendDefault.SetActive(false);
                 if (_ownerGrade != null)
                     _ownerGrade.SetStar(def.character.grade, StarSetting.Anchor.Center);
-                // Owned rings keep whichever legend or normal layer was active before.
+                // Owned rings get the legend or normal layer matching their rarity.
+                if (RingDef.IsLegendary())
+                    SetLegendWeaponStyle();
+                else
+                    SetNormalWeaponStyle();
                 return;
             }
         }
