@@ -821,8 +821,8 @@ public class RuneUIController : Popup
 	{
 		// Lowercases first, then drops the first four characters, giving the same class tag format
 		// as the rune definitions.
-		string value = this._selectedUnitView.Def.character.battleClass.unitClassType.ToString().ToLower().Remove(0, 4);
-		if (this._selectedRuneView.Def.Class == value && this.IsAvailableUnit(this._selectedUnitView.Def))
+		string value = (this._selectedUnitView != null) ? this._selectedUnitView.Def.character.battleClass.unitClassType.ToString().ToLower().Remove(0, 4) : null;
+		if (value != null && this._selectedRuneView.Def.Class == value && this.IsAvailableUnit(this._selectedUnitView.Def))
 		{
 			return true;
 		}
