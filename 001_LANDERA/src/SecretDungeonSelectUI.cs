@@ -147,12 +147,12 @@ public class SecretDungeonSelectUI : Popup
         _selectedStage = view.StageDef;
         stageID        = _selectedStage.ID;
 
-        // Start and Cleared are switched only for stages up to the highest cleared one; for later
-        // stages the buttons keep their previous state.
+        // Start and Cleared are switched only for unlocked stages (locked rows take no tap): Start
+        // when the chapter is replayable or the stage is not cleared yet, otherwise Cleared.
         if (PlayerDungeonData.GetValue(_selectedStage.ChapterID).MaxPriority >= _selectedStage.Priority)
         {
             if (_chapterDef.IsReplayable ||
-                PlayerDungeonData.GetValue(_selectedStage.ChapterID).MaxPriority >= _selectedStage.Priority)
+                PlayerDungeonData.GetValue(_selectedStage.ChapterID).Priority <= _selectedStage.Priority)
             {
                 _btnCleared.SetActive(false);
                 _btnStart.SetActive(true);
@@ -186,9 +186,12 @@ public class SecretDungeonSelectUI : Popup
     private void SetReward()
     {
                 // Only stat item rewards with a value of 0 set the icon and name. Other types hide
-                // the reward widgets, and nothing shows them again.
+                // the reward widgets, and stat item rewards show them again.
                 if (_selectedStage.FirstClearRewardType == EREWARD_TYPE.ADDSTATITEM)
                 {
+                    _sprMainReward.gameObject.SetActive(true);
+                    _txtMainReward.gameObject.SetActive(true);
+                    _txtMainReward_Moving.gameObject.SetActive(true);
                     if (_selectedStage.FirstClearRewardValue == 0)
                     {
                         AddStatItemDefinition statDef = LocalDatabase.Shared.GetDefinition<AddStatItemDefinition>(_selectedStage.FirstClearRewardValueKey);
