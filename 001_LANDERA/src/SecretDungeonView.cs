@@ -256,7 +256,7 @@ public class SecretDungeonView : MonoBehaviour
 
                     // Once the open period runs out, the local entry is dropped and the view
                     // redraws through the locked branch, which sets LOCKED.
-                    if (leftTime.Ticks <= 0)
+                    if (days < 0 || leftTime.Ticks <= 0)
                     {
                         PlayerDungeonData.RemoveKey(_data.ID);
                         // The recursive call sets the state itself, so return straight away and
