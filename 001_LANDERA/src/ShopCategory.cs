@@ -263,7 +263,7 @@ public class ShopCategoryDefinition : IKeyDefinitionData
 			GoodsType	type = GoodsType.UNKNOWN;
 			// Unknown or missing reward_type names map to UNKNOWN rather than throwing. Duplicates
 			// per id are dropped, so ids [A:GOLD, A:GOLD, A:JEWEL] give A -> [GOLD, JEWEL].
-			if( Enum.IsDefined( typeof(GoodsType), rewardType ) )
+			if( rewardType != null && Enum.IsDefined( typeof(GoodsType), rewardType ) )
 			{
 				type = (GoodsType)Enum.Parse( typeof(GoodsType), rewardType );
 			}
