@@ -199,7 +199,7 @@ public class ShopUIManager : Popup
         else if (ShopCategoryDefinition.GetGoods(Category.SHOP_CAT_SPECIAL) != null)
         {
             // With the point shop open, point is the sixth entry (index 5).
-            // Check_PointShop_Tutorial tests for that index.
+            // Check_PointShop_Tutorial looks up the point tab by its category.
             if (GlobalSettingData.Shared.isPointShopOpen)
                 SetCategories(Category.SHOP_CAT_GACHA, Category.SHOP_CAT_JEWEL, Category.SHOP_CAT_GOLD, Category.SHOP_CAT_ITEM, Category.SHOP_CAT_COS, Category.SHOP_CAT_POINT, Category.SHOP_CAT_SPECIAL);
             else
@@ -1101,7 +1101,7 @@ public class ShopUIManager : Popup
     private void Check_PointShop_Tutorial()
     {
         //포인트 탭인 경우
-        if(tabToggleGroup.SelectedIndex == 5)
+        if(_enabledCategories.Contains(Category.SHOP_CAT_POINT) && tabToggleGroup.SelectedIndex == _enabledCategories.IndexOf(Category.SHOP_CAT_POINT))
         {
             //튜토리얼을 진행하지 않았으면
             if (!PlayerCutsceneData.Contains(CutsceneData.ETUTO_IDS.TUTO_POINT_SHOP.ToString()))
