@@ -53,6 +53,7 @@ public class SimpleListingController : MonoBehaviour
 	// ウィンドウ表示
 	public void Show ()
 	{
+		gameObject.SetActive(true);
 		gameObject.transform.localPosition		= defaultPosition;
 	}
 	// ウィンドウクローズ
