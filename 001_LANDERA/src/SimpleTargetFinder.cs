@@ -42,10 +42,10 @@ public class SimpleTargetFinder : MonoBehaviour
     }
     void OnDestroy()
     {
-        // Whatever entry is under this key is removed, even if it belongs to another finder that
-        // replaced this one.
+        // The entry under this key is removed only if it still belongs to this finder, not to
+        // another finder that replaced this one.
         if (string.IsNullOrEmpty(_key) == false && 
-            _container.ContainsKey(_key)== true)
+            _container.ContainsKey(_key)== true && _container[_key] == this)
         {
             _container[_key]._target = null;
             _container.Remove(_key);
