@@ -43,14 +43,18 @@ public class SisterViewController : tk2dUIBaseDemoController {
 	{
 		SisterSkillDefinition[] ssds = LocalDatabase.Shared.GetDefinitions<SisterSkillDefinition>();
 		
-		// When a preset is being edited its companion is the starting selection; otherwise the
-		// player's current companion is.
+		// When a preset is being edited its companion is the starting selection; otherwise, or
+		// when the preset has no owned companion, the player's current companion is.
 		if (_owner.EditingPreset != null)
 		{
 			PlayerSisterData playerSister = PlayerSisterData.GetValue_PlayerSisterID(_owner.EditingPreset.SisterID);
 			if (playerSister != null)
 			{
 				_clickedSSD = LocalDatabase.Shared.GetDefinition<SisterSkillDefinition>(playerSister.SisterID);
+			}
+			else
+			{
+				_clickedSSD = LocalDatabase.Shared.GetDefinition<SisterSkillDefinition>(PlayerInfo.Shared.SelectedSister);
 			}
 		}
 		else
@@ -74,8 +78,7 @@ public class SisterViewController : tk2dUIBaseDemoController {
 			SisterView newView = go.GetComponent<SisterView>();
 			SisterView.ETYPE type;
 			
-			// _clickedSSD must be set by now; if the preset's companion cannot be found this line
-			// throws.
+			// _clickedSSD is set by now.
 			if (value.Id == _clickedSSD.Id)
 				type = SisterView.ETYPE.Selected;
 			else if (PlayerSisterData.ContainsSisterKey(value.Id) == true)
@@ -123,15 +126,16 @@ public class SisterViewController : tk2dUIBaseDemoController {
 				prevSelectedSister = LocalDatabase.Shared.GetDefinition<SisterSkillDefinition>(playerSister.SisterID);
 			}
 			// Preset editing only changes local state; nothing is sent to the server on this path.
-			if (prevSelectedSister.Id == _clickedSSD.Id)
+			if (prevSelectedSister != null && prevSelectedSister.Id == _clickedSSD.Id)
 				return;
 			EventAnalysisManager.Inst.SendEvent (EventAnalysisManager.EEVENT_ID.Goddess_Change, EventAnalysisManager.EPARAM_TYPE.Goddess, _clickedSSD.Id);
-			if (_views.ContainsKey(prevSelectedSister.Id) == true)
+			if (prevSelectedSister != null && _views.ContainsKey(prevSelectedSister.Id) == true)
 				_views[prevSelectedSister.Id].Type = SisterView.ETYPE.Unlocked;
 			if (_views.ContainsKey(_clickedSSD.Id) == true)
 				_views[_clickedSSD.Id].Type = SisterView.ETYPE.Selected;
 			Refresh();
 			_owner.SelectSister(_clickedSSD.Id);
+			_owner.EditingPreset.SisterID = PlayerSisterData.GetValue(_clickedSSD.Id).PlayerSisterID;
 			
 			
 		}
@@ -161,16 +165,11 @@ public class SisterViewController : tk2dUIBaseDemoController {
 						_views[_clickedSSD.Id].Type = SisterView.ETYPE.Selected;
 					Refresh();
 					_owner.SelectSister(_clickedSSD.Id);
+					PlayerInfo.Shared.partyPreset[PlayerInfo.Shared.PresetIndex].SisterID = PlayerSisterData.GetValue(_clickedSSD.Id).PlayerSisterID;
 				}
 			}).Call();
 		}
 			
-		// Runs right away, before the server reply, and looks up the owned record again; it throws
-		// if the companion is not owned.
-		if (_owner.EditingPreset != null)
-			_owner.EditingPreset.SisterID = PlayerSisterData.GetValue(_clickedSSD.Id).PlayerSisterID;
-		else
-			PlayerInfo.Shared.partyPreset[PlayerInfo.Shared.PresetIndex].SisterID = PlayerSisterData.GetValue(_clickedSSD.Id).PlayerSisterID;
 	}
 
 	void AddItem(string key, SisterView item)
