@@ -286,13 +286,12 @@ public abstract class SkillCodeHandler : IVFXSpawner
 			}
 		}
 
-		// Dictionary.Add throws on a duplicate key, so a second Run on the same instance fails
-		// here unless the counters were cleared; a definition listed twice in "vfx" fails the same
-		// way.
+		// The counters are reset for each definition, so a second Run on the same instance, or a
+		// definition listed twice in "vfx", starts again from zero.
 		foreach(VFXDefinition d in vfxDefinitions)
 		{
-			vfxElapsedSec.Add(d, 0f);
-			vfxSpawnedCount.Add(d, 0);
+			vfxElapsedSec[d] = 0f;
+			vfxSpawnedCount[d] = 0;
 		}
 
 		if(sfxDefinitions != null)
@@ -674,9 +673,8 @@ public abstract class SkillCodeHandler : IVFXSpawner
 					if(OnRunSkillHandler != null)
 					{
 						// Zero means "not set", so commands always run. Otherwise a roll above the
-						// chance, for example 0.7 against 0.5, returns from the whole method, so
-						// the remaining commands in this array, including KILL_PROJECTILE, are
-						// skipped too.
+						// chance, for example 0.7 against 0.5, skips only this handler call; the
+						// remaining commands in this array, including KILL_PROJECTILE, still run.
 						if(onHitProb != 0f) /* 0f is no value. 0f != 0% */
 						{
 							float p_ = UnityEngine.Random.Range(0f, 1f);
@@ -684,7 +682,7 @@ public abstract class SkillCodeHandler : IVFXSpawner
 							if(p_ > onHitProb)
 							{
 								//skip calling skill code-handler
-								return;
+								continue;
 							}
 						}
 
