@@ -526,7 +526,7 @@ public class SkillCodeHandler_defaultProjectileFire : SkillCodeHandler
 							int i = 0;
 							// Every entry equal to exString is replaced, not just the first. The
 							// index is tracked by hand because foreach provides no index.
-							foreach (string item in addstates) {
+							foreach (string item in addstates.ToArray()) {
 								if (item == wcDefinition.exString) {
 									addstates [i] = wcDefinition.changeString;
 								}
@@ -919,7 +919,7 @@ public class SkillCodeHandler_defaultProjectileFire : SkillCodeHandler
 		// The checked edges are the four sides of the camera rectangle grown by the margin, taking
 		// the first crossing in list order. If no edge crosses the line, an exception is thrown,
 		// so the fire line must cross the view.
-		float bottom = screenPos.y + screenSize.y/2.0f - outter_margin;
+		float bottom = screenPos.y - screenSize.y/2.0f - outter_margin;
 		
 		
 		Vector2 p1 = new Vector2(left, top);
