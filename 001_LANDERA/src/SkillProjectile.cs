@@ -50,6 +50,8 @@ public class SkillProjectile : IScaleAniApplier, IVFXSpawner
 	}
 
 	private static Dictionary<string, Type> factoryTable = new Dictionary<string, Type>();
+
+	private static HashSet<KeyValuePair<SkillProjectileDefinition, object>> appliedTickOptions = new HashSet<KeyValuePair<SkillProjectileDefinition, object>>();
 	
 	List<VFXObject> vfxs = new List<VFXObject>();
 
@@ -163,8 +165,8 @@ public class SkillProjectile : IScaleAniApplier, IVFXSpawner
 
 	/// <summary>
 	/// Changes the shared definition object in place, so the changes carry over to later
-	/// projectiles that use the same definition. tickInterval is added to each time, so it grows on
-	/// every Setup. Enum.Parse throws if changeString is not a member name.
+	/// projectiles that use the same definition. Each option's tickInterval value is added only once
+	/// per definition. Enum.Parse throws if changeString is not a member name.
 	/// </summary>
 	void UpdateWeaponExclusive(string key)
 	{
@@ -187,7 +189,8 @@ public class SkillProjectile : IScaleAniApplier, IVFXSpawner
 					Definition.timingMethod = (CollisionTimingMethod)Enum.Parse(typeof(CollisionTimingMethod), option.changeString);
 					break;
 				case WeaponContertDefinition.TargetObject.TICKINTERVAL:
-					Definition.tickInterval+= option.changeValue;
+					if (appliedTickOptions.Add(new KeyValuePair<SkillProjectileDefinition, object>(Definition, option)))
+						Definition.tickInterval+= option.changeValue;
 					break;				
 			}			
 		}		
