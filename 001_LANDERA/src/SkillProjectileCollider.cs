@@ -19,6 +19,8 @@ public class SkillProjectileCollider : CollideObject
 	float tickElapsedSec;
 	int tickCount;
 	int hitcount;
+	CollisionTimingMethod timingMethod;
+	CollisionTargetingMethod targetingMethod;
 
 	// 강제 종료 플래그
 	[HideInInspector]
@@ -66,6 +68,7 @@ public class SkillProjectileCollider : CollideObject
 		elapsedSec = 0.0f;
 		tickElapsedSec = 0.0f;
 		tickCount = 0;
+		hitcount = 0;
 		isForceFinished = false;
 		CollisionEffects = null;
 		actionManager = null;
@@ -111,21 +114,23 @@ public class SkillProjectileCollider : CollideObject
 	{
 		this.projectile = projectile;
 
+		this.timingMethod = this.projectile.Definition.timingMethod;
+		this.targetingMethod = this.projectile.Definition.targetingMethod;
+
 		// Under ONE_TIME_ONE_HIT_ALL, or ONE_TIME_ONE_HIT_ENEMY when the caster is on the player's
-		// foe side, this overwrites the shared definition, so every later projectile using that
-		// definition also becomes one-time, first-touch.
+		// foe side, this collider becomes one-time, first-touch.
 		if(BattleWorldManager.Shared.CurrentRule == WorldRule.ONE_TIME_ONE_HIT_ALL || BattleWorldManager.Shared.CurrentRule == WorldRule.ONE_TIME_ONE_HIT_ENEMY && this.projectile.UnitSnapshot.ArmySide == BattleWorldManager.Shared.PlayerFoeSide)
 		{
-			this.projectile.Definition.timingMethod = CollisionTimingMethod.ONETIME;
-			this.projectile.Definition.targetingMethod = CollisionTargetingMethod.ONE_FIRST_TOUCH;
+			this.timingMethod = CollisionTimingMethod.ONETIME;
+			this.targetingMethod = CollisionTargetingMethod.ONE_FIRST_TOUCH;
 		}
 	}
 
 	/// <summary>
-	/// True when there is no projectile yet or when the definition disables targeting or timing, in
+	/// True when there is no projectile yet or when targeting or timing is disabled, in
 	/// which case unit touches are ignored.
 	/// </summary>
-	public bool IsSkipCollision { get { return Projectile == null || Projectile.Definition.targetingMethod == CollisionTargetingMethod.NONE || Projectile.Definition.timingMethod == CollisionTimingMethod.NONE; } }
+	public bool IsSkipCollision { get { return Projectile == null || targetingMethod == CollisionTargetingMethod.NONE || timingMethod == CollisionTimingMethod.NONE; } }
 
 	/// <summary>
 	/// 해당 유닛이 충돌 유닛으로 판정되는지 확인
@@ -147,7 +152,7 @@ public class SkillProjectileCollider : CollideObject
 			break;
 		}
 		// 충돌 정의에 따라 체크
-		switch (Projectile.Definition.targetingMethod) {
+		switch (targetingMethod) {
 		case CollisionTargetingMethod.ALL_TOUCH:
 			// 모두 충돌 처리
 			return true;
@@ -183,7 +188,7 @@ public class SkillProjectileCollider : CollideObject
 		// 충돌 허용 대상 + 터치 충돌(실제 물리 트리거 엔진 이용)
 		List<BattleUnit> _hits = hitUnits.Clone();
 		// 충돌 허용 대상 추가(타겟팅 항상 더하기)
-		switch (Projectile.Definition.targetingMethod) {
+		switch (targetingMethod) {
 		case CollisionTargetingMethod.FORCE_ALL:
 			// 모든 유닛 다 더하기
 			_hits.AddRangeUnique(BattleWorldManager.Shared.GetAllUnits());
@@ -197,7 +202,7 @@ public class SkillProjectileCollider : CollideObject
 		}
 
 		// 충돌 객체 대상으로 충돌 타이밍 체크
-		switch (Projectile.Definition.timingMethod) {
+		switch (timingMethod) {
 		case CollisionTimingMethod.ONETIME:
 			// 본격적인 충돌처리 발동
 			if (_hits.Count > 0)
@@ -243,9 +248,9 @@ public class SkillProjectileCollider : CollideObject
 			// 충돌 유닛들에 충돌 효과(들) 적용
 			if (CollisionEffects != null) {
 				foreach (BattleEffect effect in CollisionEffects) {
-					// hitcount keeps counting across calls and is never reset by Clear, so the
+					// hitcount keeps counting across calls until Clear, so the
 					// damage variation keeps growing with every unit hit over the collider's
-					// lifetime, including after it is reused from the pool.
+					// lifetime.
 					effect.Apply(bunit, i, hitcount * Projectile.Definition.dmgVariation);
 				}
 			}
