@@ -58,6 +58,11 @@ public class SoulContext : BattleContext
         CurrentWaveCount = 0;
         CurrentGold = 0;
         CurrentScore = 0;
+        CurrentGainExp = 0;
+        CurrentHeroChestCount = 0;
+        CurrentWeaponChestCount = 0;
+        CurrentBreadChestCount = 0;
+        scoredChests.Clear();
 
         InitDelegate();
     }
@@ -74,6 +79,8 @@ public class SoulContext : BattleContext
         actionBlockRateTable.Clear();
 
         ClearUserParty();
+
+        enemyParty.Clear();
     }
 
     protected override void ClearDelegate()
