@@ -108,6 +108,11 @@ public class SoulFlowManager : BattleFlowManager
 		{
 		}
 		
+		if( this.world != null )
+		{
+			this.world.OnAllPlayerDead -= HandleAllPlayerDead;
+		}
+		
 		this.world = null;
 	}
 	
