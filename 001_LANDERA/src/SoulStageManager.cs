@@ -151,8 +151,11 @@ public class SoulStageManager : BattleStageManager {
                 SisterSkillHandler.Shared.AddSisterButton();
                 MovingCamera.Shared.IsFixedPosition = false;
 
+                CleansingHero = new List<BattleUnit>();
+
                 //컷씬의 재생 여부
                 currentRunState = RunState.RUNNING;
+                CheckWorldRuleWave(0f);
 
                 int cnt = 0;
                 // The loop returns early if the wave has left ACTIVE. That would also skip the
