@@ -340,7 +340,7 @@ public class StageDefinition : IKeyDefinitionData
                     return false;
                 }
 
-                if (PlayerInfo.Shared.playableChapterNumber > chapterPriority)
+                if (PlayerInfo.Shared.hardChapterNumber > chapterPriority)
                 { // 전 챕터, 스테이지 클리어 상태로 가정
                     string chapterID = set.HardOrderedList[chapterPriority - 1].GetDefinitionKeyName();
                     List<StageDefinition> stages = StageDefinition.GetStageList(chapterID);
@@ -350,13 +350,13 @@ public class StageDefinition : IKeyDefinitionData
                         return true;
                     }
                 }
-                else if (PlayerInfo.Shared.playableChapterNumber == chapterPriority)
+                else if (PlayerInfo.Shared.hardChapterNumber == chapterPriority)
                 { // 해당챕터 최신 스테이지로 가정해야함
-                    string chapterID = set.HardOrderedList[PlayerInfo.Shared.playableChapterNumber - 1].GetDefinitionKeyName();
+                    string chapterID = set.HardOrderedList[PlayerInfo.Shared.hardChapterNumber - 1].GetDefinitionKeyName();
                     List<StageDefinition> stages = StageDefinition.GetStageList(chapterID);
                     if (stages != null)
                     {
-                        def = stages[PlayerInfo.Shared.playableStageNumber - 1];
+                        def = stages[PlayerInfo.Shared.hardStageNumber - 1];
                         return true;
                     }
                 }
@@ -668,7 +668,7 @@ public class StageDefinition : IKeyDefinitionData
         {
             if (chapter_def.SubType == ESUB_CHAPTER_TYPE.HARD)
             {
-                var stage_list = _orderedListByChapter[chapter_def.ID];
+                var stage_list = GetOrderedListByChapter(chapter_def.ID);
 
                 if (chapter_def.Priority == PlayerInfo.Shared.hardChapterNumber)
                 {
@@ -684,7 +684,7 @@ public class StageDefinition : IKeyDefinitionData
             }
             else
             {
-                var stage_list = _orderedListByChapter[chapter_def.ID];
+                var stage_list = GetOrderedListByChapter(chapter_def.ID);
                 Debug.LogWarning(chapter_def.Priority + "," + chapter_def.ID);
                 if (chapter_def.Priority == PlayerInfo.Shared.PlayableChapterNumber)
                 {
