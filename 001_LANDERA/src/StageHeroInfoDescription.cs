@@ -72,6 +72,7 @@ public class StageHeroInfoDescription : MonoBehaviour
         if (!string.IsNullOrEmpty(definition.normalPassiveKey))
         {
             PassiveSkillDefinition passiveDefinition = LocalDatabase.Shared.GetDefinition<PassiveSkillDefinition>(definition.normalPassiveKey);
+            passiveSkillInfo.gameObject.SetActive(true);
             passiveSkillInfo.Init(passiveDefinition);
 
             DamageType passiveType = DamageType.UNKNOWN;
