@@ -233,7 +233,7 @@ public class StageSelectUIManager : Popup {
       {
         stageID = StageDefinition.GetOrderedListByChapter(chapterID).GetItemByPriority(PlayerInfo.Shared.PlayableStageNumber).ID;
       }
-      else if(chapterIndex <= PlayerInfo.Shared.PlayableChapterNumber && stageIndex < StageDefinition.GetStageList(chapterID).Count)
+      else if(chapterIndex <= PlayerInfo.Shared.PlayableChapterNumber && stageIndex <= StageDefinition.GetStageList(chapterID).Count)
       {
         stageID = StageDefinition.GetOrderedListByChapter(chapterID).GetItemByPriority(stageIndex).ID;
       }
