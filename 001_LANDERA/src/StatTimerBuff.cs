@@ -71,11 +71,7 @@ public class StatTimerBuff : BaseBuff {
 			
 			// Re-arms only on strict return below or above the threshold; a value equal to it
 			// stays latched.
-			if(valueGreater != -1 && value < valueGreater)
-			{
-				isActed = false;
-			}
-			else if(valueLess != -1 && value > valueLess)
+			if((valueGreater == -1 || value < valueGreater) && (valueLess == -1 || value > valueLess))
 			{
 				isActed = false;
 			}
