@@ -736,8 +736,7 @@ public class TWContext : BattleContext{
 			return;
 		
 		
-		// Every other living unit is marked leader and subscribes this handler, not only the first
-		// one found.
+		// The first other living unit found is marked leader and subscribes this handler.
 		for (int i = 0; i < enemyParty.Length; i ++) {
 			if (enemyParty[i] != u && enemyParty[i].IsAlive) {
 				u.battleUnitInfoUI.SetLeader(false);
@@ -745,6 +744,7 @@ public class TWContext : BattleContext{
 				enemyParty[i].battleUnitInfoUI.SetLeader(true);
 				enemyParty[i].isLeader = true;
 				enemyParty[i].OnBeganDead += BattleUnitDead_ChangeLeaderEnemy;
+				break;
 			}
 		}
 	}
