@@ -127,9 +127,11 @@ public class TWController : BattleController
             CurrentState = State.START;
             BattleFlowManager.Shared.Run();
 
-            // These subscriptions happen on every Run, so each Reset adds one more copy of each
-            // handler.
+            // These subscriptions happen on every Run; each handler is removed first so a Reset
+            // keeps a single copy.
+            Context.OnChangedFeverState -= HandleContext_OnChangedFeverState;
             Context.OnChangedFeverState += HandleContext_OnChangedFeverState;
+            ActionBlockManager.Shared.OnActionBlockInvoke -= HandleActionBlockManager_OnActionBlockInvokeInFever;
             ActionBlockManager.Shared.OnActionBlockInvoke += HandleActionBlockManager_OnActionBlockInvokeInFever;
 
 			CurrentState = State.READY_STAGE;
