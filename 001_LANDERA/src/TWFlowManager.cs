@@ -75,8 +75,8 @@ public class TWFlowManager : BattleFlowManager {
 
         StageManager.OnChangedRunState += HandleChangedStageRunState;
         StageManager.OnChangedWaveState += HandleChangedWaveState;
-        // World handlers are never removed in Clear, so a second Init on the same world adds them
-        // again.
+        // World handlers are removed in Clear, so a second Init on the same world does not double
+        // them.
         world.OnAllPlayerDead += HandleAllPlayerDead;
         world.OnAllPlayerFoeDead += HandleAllEnemyDead;
     }
@@ -88,6 +88,10 @@ public class TWFlowManager : BattleFlowManager {
         StageManager.OnChangedRunState -= HandleChangedStageRunState;
         StageManager.OnChangedWaveState -= HandleChangedWaveState;
         } catch{}
+        if( world != null ) {
+            world.OnAllPlayerDead -= HandleAllPlayerDead;
+            world.OnAllPlayerFoeDead -= HandleAllEnemyDead;
+        }
         world = null;
     }
 
@@ -172,6 +176,7 @@ public class TWFlowManager : BattleFlowManager {
 
     private void HandleAllEnemyDead() {
         if (!TWContext.Shared.enemyGuardian.IsAlive){
+            isEnemySpawning = false;
             TWController.Shared.TimeManager.AddMutiplier(TimeMultiplerLevel.HIGH, "battle.end", Config.dataOnLastEnemyDown.timeScale, Config.dataOnLastEnemyDown.scalingDurationSec);
             MuInterval.SetUnique( delegate(int run_count){
                 ShowResultScene();
