@@ -267,10 +267,11 @@ public class tk2dTextBoxHelper : MonoBehaviour {
 					// name, so boxes with the same values and font reuse one material.
 					string __nm = (StyleData==null)? 
 							stringBuilder.Append(EdgeIn).Append(EdgeOut).Append(tex.name).ToString() 
-							: StyleData.name;
+							: StyleData.name + tex.name;
 
 			    	// In play mode materials are shared through a static cache. With a style the
-			    	// key is the style asset's name, so every box using that style shares one
+			    	// key is the style asset's name with the font texture name, so every box using
+			    	// that style and font shares one
 			    	// material and later edits on one box do not reach a material already cached
 			    	// under that name.
 			    	if(!sharedMaterialList.TryGetValue(__nm, out mat)) {
@@ -288,7 +289,7 @@ public class tk2dTextBoxHelper : MonoBehaviour {
 				case TextBoxEffectType.OUTLINE: 
 					string __nm_o = (StyleData==null)? 
 							stringBuilder.Append(EdgeIn).Append(EdgeOut).Append(OutlineColor).Append(OutlineOut).Append(OutlineIn).Append(tex.name).ToString() 
-							: StyleData.name;
+							: StyleData.name + tex.name;
 			    	if(!sharedMaterialList.TryGetValue(__nm_o, out mat)) {						
 						mat = new Material( Shader.Find(_kOUTLINE) );
 							
@@ -316,7 +317,7 @@ public class tk2dTextBoxHelper : MonoBehaviour {
 							stringBuilder.Append(EdgeIn).Append(EdgeOut)
 							.Append(shadowColor).Append(ShadowOut).Append(ShadowIn).Append(ShadowOffsetU).Append(ShadowOffsetV)
 							.Append(tex.name).ToString() 
-							: StyleData.name;
+							: StyleData.name + tex.name;
 			    	if(!sharedMaterialList.TryGetValue(__nm_s, out mat)) {
 						mat = new Material( Shader.Find(_kSHADOW) );
 							
@@ -340,8 +341,8 @@ public class tk2dTextBoxHelper : MonoBehaviour {
 			
 			if (mat == null) return;
 			
-			// The font texture is set after the cache lookup, so a cached material takes the
-			// texture of whichever box used it last.
+			// The font texture is set after the cache lookup. The cache key includes the texture
+			// name, so a cached material is only shared by boxes using the same texture.
 			mat.mainTexture = tex;
 			Tk2dText.renderer.sharedMaterial = mat;
 			effectMaterial = mat;
@@ -475,9 +476,8 @@ public class tk2dTextBoxHelper : MonoBehaviour {
 	{
 		if (StyleData != null)
 		{
-			// Assigning the same style runs no setter work, because the setter applies only on
-			// change, so this call does not reapply the style.
-			StyleData = StyleData;
+			// The style is applied directly, because the setter applies only on change.
+			ApplyStyle();
 		}
 	}
 		
