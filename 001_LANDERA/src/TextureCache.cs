@@ -172,14 +172,16 @@ public class TextureCache : MonoBehaviour
             yield return www;
             if (www.isDone) {
                 if (Config.IsDebug) Debug.LogWarning(string.Format("WWW.Done:{0}", key));
-                if (string.IsNullOrEmpty(www.error) && null != www.texture) {
+                Texture2D downloaded = string.IsNullOrEmpty(www.error) ? www.texture : null;
+                if (null != downloaded) {
                     // An existing file is never overwritten. The stamp is written only when a new
                     // file is saved.
                     if (!Exist(GetImageFileName(key)))
                     {
-                        LocalDataSaveManager.Shared.FileWrite(GetImageFileName(key), www.texture.EncodeToPNG(), true, LocalDataSaveManager.EFILE_EXTENSION.png);
+                        LocalDataSaveManager.Shared.FileWrite(GetImageFileName(key), downloaded.EncodeToPNG(), true, LocalDataSaveManager.EFILE_EXTENSION.png);
                         SaveLastTime(key);
                     }
+                    Destroy(downloaded);
                 } else {
                     if (Config.IsDebug) Debug.LogError(string.Format("No texture file :{0}\n{1}", url, www.error));
                 }
