@@ -235,7 +235,7 @@ public class TimingFuncActor : MonoBehaviour
         {
             var fdataContext = fdata.context as InterpolateVector2EC;
             fdataContext.ip.AdvanceTime(_dt_sec);
-            base.transform.localPosition = fdataContext.ip.value;
+            base.transform.localPosition = new Vector3(fdataContext.ip.value.x, fdataContext.ip.value.y, z);
             return !fdataContext.ip.IsFinished;
         }, interpolateVector2EC, delegate {});
         InterpolateFloatEC interpolateFloatEC = new InterpolateFloatEC();
