@@ -178,7 +178,7 @@ public class TitleSceneController : MonoBehaviour
 		wifiPopup = false;
 
 		// Assigned with '=' so only this scene gets the callback; OnDestroy clears it. The
-		// remove-then-add keeps a reloaded scene from subscribing twice.
+		// remove-then-add keeps this controller from subscribing twice; OnDestroy removes it.
 		RemoteDataLoader.Shared.OnFinishedDynamicLoad = DownloadBundles;
 		RemoteDataLoader.Shared.OnFinishedRemoteDataLoad -= Shared_OnFinishedRemoteDataLoad;
 		RemoteDataLoader.Shared.OnFinishedRemoteDataLoad += Shared_OnFinishedRemoteDataLoad;
@@ -209,6 +209,7 @@ public class TitleSceneController : MonoBehaviour
 	private void OnDestroy()
 	{
 		RemoteDataLoader.Shared.OnFinishedDynamicLoad = null;
+		RemoteDataLoader.Shared.OnFinishedRemoteDataLoad -= Shared_OnFinishedRemoteDataLoad;
 	}
 
 	private void DownloadBundles()
