@@ -840,8 +840,9 @@ public class TutorialManager {
         LockUnitsMove();
         LockBlockGen();
         
-        // Tutorial5_1 calls sister.Fbx without checking that a sister exists, unlike Tutorial3.
-        BattleContext.Shared.sister.Fbx.Play("idle");
+        // The sister idle animation is played only when the battle has a sister.
+        if (BattleContext.Shared.sister != null)
+            BattleContext.Shared.sister.Fbx.Play("idle");
         ActionBlockManager.Shared.CurrentBlockInvokeState = ActionBlockManager.BlockInvokeState.INACTIVE;
         
         isDialogue = true;
@@ -891,7 +892,7 @@ public class TutorialManager {
         
         tutorialBox.transform.localPosition = new Vector3(0f, 10000f);
         
-        if (arrow == null) {
+        if (go_curtain == null) {
             GameObject go = GameObject.Find("PartyInfoUI");
             PartyInfoUiController ctrl = go.GetComponent<PartyInfoUiController>();
             // The party UI is indexed in reverse. With three slots, hero 0 maps to UI 2 and hero 2
@@ -899,7 +900,7 @@ public class TutorialManager {
             BattleUnitInfoUI ui = ctrl.GetBattleUnitInfoUI(2 - selectedIndex);
             GameObject go_bg = KyExtension.GetChild(ui.gameObject, "BG");
             GameObject go_bar = KyExtension.GetChild(go_bg, "Bar");
-            Popup go_curtain = PopupUIManager.Shared.CreatePopup(PopupType.MetaTutorialEventBox, false);
+            go_curtain = PopupUIManager.Shared.CreatePopup(PopupType.MetaTutorialEventBox, false);
             curtain = go_curtain.GetComponent<MetaTutorialEventBox>();
             curtain.SetEventBox(go_bar.renderer, TutorialTouchGuide.ETYPE.LOOK_FINGER_UP, true);
             
@@ -909,10 +910,7 @@ public class TutorialManager {
             // ends.
             targetUnit.SpManager.Sp = 0f;
             
-            // arrow is set to the PartyInfoUI object, not an arrow. This marks the setup as done
-            // so it runs once. It also means a later touch handler calls SetActive(false) on
-            // PartyInfoUI.
-            arrow = go;
+            // go_curtain marks the setup as done so it runs once. It is cleared after Exit.
         }
         
         time += Time.deltaTime;
@@ -926,6 +924,7 @@ public class TutorialManager {
         }
         
         curtain.Exit();
+        go_curtain = null;
         
         isDialogue = true;
         
@@ -1085,7 +1084,8 @@ public class TutorialManager {
             UnlockWaveSpawn();
             UnlockUnitsMove();
             UnlockBlockGen();
-            BattleContext.Shared.MoveSisterInRandom(BattleContext.Shared.sister);
+            if (BattleContext.Shared.sister != null)
+                BattleContext.Shared.MoveSisterInRandom(BattleContext.Shared.sister);
         });
         dm.SetBookMark(TextLocaleDefinition.GetCurrentLocaleText("TEXT_TUTORIAL_6"));
         // This is sent when the last dialogue of this tutorial opens.
