@@ -79,6 +79,9 @@ public class PvPFlowManager : BattleFlowManager {
             StageManager.OnChangedWaveState -= HandleChangedWaveState;
         }catch{}
 
+        if( world != null )
+            world.OnAllPlayerDead -= HandleAllPlayerDead;
+
         world = null;
     }
 
