@@ -97,6 +97,9 @@ public class RPvPFlowManager : BattleFlowManager {
 		catch {
 		}
 
+		if (world != null)
+			world.OnAllPlayerDead -= HandleAllPlayerDead;
+
 		world = null;
 	}
 
