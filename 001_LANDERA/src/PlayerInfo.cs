@@ -1395,16 +1395,16 @@ public class PlayerInfo {
                     temp_player_info.Point = (long)((float)h[keys[i]]);
                     break;
 
-                // ParseExact with this exact pattern and the current culture. A value in any other
+                // ParseExact with this exact pattern and the invariant culture. A value in any other
                 // shape throws and stops the rest of the parse.
                 case "created_datetime":
                     string createdDate = h[keys[i]] as string;
-                    temp_player_info.CreatedDateTime = DateTime.ParseExact(createdDate, "yyyy-MM-dd HH:mm:ss", null);
+                    temp_player_info.CreatedDateTime = DateTime.ParseExact(createdDate, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     break;
 
                 case "last_active_datetime":
                     string lastDate = h[keys[i]] as string;
-                    temp_player_info.LastGameDateTime = DateTime.ParseExact(lastDate, "yyyy-MM-dd HH:mm:ss", null);
+                    temp_player_info.LastGameDateTime = DateTime.ParseExact(lastDate, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     break;
 					
                 // Also seeds ChapterDefinition.SelectedEpisodeSeasonType, but only while it is
@@ -1435,7 +1435,7 @@ public class PlayerInfo {
 
                 case "macro_penalty_datetime":
                     string mpd = h[keys[i]] as string;
-                    temp_player_info.MacroPenaltyDatetime = DateTime.ParseExact(mpd, "yyyy-MM-dd HH:mm:ss", null);
+                    temp_player_info.MacroPenaltyDatetime = DateTime.ParseExact(mpd, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     break;
 
                 case "vip_level":
