@@ -435,9 +435,9 @@ public class LocalDatabase
 						PlayerInfoBar.isLinkRewarded = (bool)res.JsonHash[data_desc.fieldName];
 						break;
 					case "novice_time":
-						// Expects exactly "yyyy-MM-dd HH:mm:ss" with the current culture. Any
+						// Expects exactly "yyyy-MM-dd HH:mm:ss" with the invariant culture. Any
 						// other format throws, which aborts the rest of this response.
-						PlayerInfo.Shared.NoviceDateTime = DateTime.ParseExact((string)res.JsonHash[data_desc.fieldName], "yyyy-MM-dd HH:mm:ss", null);
+						PlayerInfo.Shared.NoviceDateTime = DateTime.ParseExact((string)res.JsonHash[data_desc.fieldName], "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 						break;
 					case "player_countrygroups":
 						PlayerInfo.ParsePlayerCountryGroups(res.JsonHash[data_desc.fieldName]);
