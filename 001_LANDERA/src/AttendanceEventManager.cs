@@ -175,12 +175,12 @@ public class AttendanceEventManager
                     // The time is parsed as-is with no zone, giving Kind Unspecified.
                     // CheckIsValidNowByUTCTime compares it against a UTC time, so the server must
                     // send UTC.
-                    _eventStartTime = System.DateTime.ParseExact(a_attendance_event["event_starttime"] as string, "yyyy-MM-dd HH:mm:ss", null);
+                    _eventStartTime = System.DateTime.ParseExact(a_attendance_event["event_starttime"] as string, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 if (a_attendance_event.Contains("event_endtime") == true)
                 {
-                    _eventEndTime = System.DateTime.ParseExact(a_attendance_event["event_endtime"] as string, "yyyy-MM-dd HH:mm:ss", null);
+                    _eventEndTime = System.DateTime.ParseExact(a_attendance_event["event_endtime"] as string, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
 
