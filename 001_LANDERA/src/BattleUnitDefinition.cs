@@ -810,7 +810,7 @@ public class BattleUnitDefinition : IKeyDefinitionData
 				break;
 			case "created_datetime":
 				// Throws if the value does not match this exact format.
-				args.createdDateTime = DateTime.ParseExact((string)h[pkeys[i]], "yyyy-MM-dd HH:mm:ss", null);
+				args.createdDateTime = DateTime.ParseExact((string)h[pkeys[i]], "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 				break;
 			
 			}
