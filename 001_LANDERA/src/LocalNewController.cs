@@ -498,7 +498,7 @@ public class LocalNewController
                         PassiveSkillDefinition pNextType;
                         if (false == PassiveSkillDefinition.TryGetNextPassive(passiveToCheck, out pNextType))
                             continue;
-                        if (PassiveSkillDefinition.IsAvailable(pNextType) == false)
+                        if (pNextType == null || PassiveSkillDefinition.IsAvailable(pNextType) == false)
                             continue;
 
                         // An unlocked passive whose next level is available but still locked
@@ -541,7 +541,7 @@ public class LocalNewController
                         PassiveSkillDefinition pNextType;
                         if (false == PassiveSkillDefinition.TryGetNextPassive(passiveToCheck, out pNextType))
                             continue; // Level.MAX일 때 false
-                        if (PassiveSkillDefinition.IsAvailable(pNextType) == false )
+                        if (pNextType == null || PassiveSkillDefinition.IsAvailable(pNextType) == false )
                             continue;
 
                         if (false == PassiveSkillDefinition.PassiveUnlockData.Inst.IsUnlocked(pNextType.Id))
