@@ -222,7 +222,7 @@ public class Rune_ItemView : MonoBehaviour
 			// it fails.
 			if(PassiveSkillDefinition.TryGetNextPassive(psd, out LockingDef))
 			{
-				if(PassiveSkillDefinition.IsAvailable(LockingDef) == true && PassiveSkillDefinition.PassiveUnlockData.Inst.IsUnlocked(LockingDef.Id) == false)
+				if(LockingDef != null && PassiveSkillDefinition.IsAvailable(LockingDef) == true && PassiveSkillDefinition.PassiveUnlockData.Inst.IsUnlocked(LockingDef.Id) == false)
 				{
 					LevelUp = LockingDef.Level == 1 ? false : true;
 					State = SimpleSkillInfo.ESKILL_STATE.Upgradable;
@@ -302,7 +302,7 @@ public class Rune_ItemView : MonoBehaviour
 		{
 			if(PassiveSkillDefinition.TryGetNextPassive(Def, out LockingDef))
 			{
-				if(PassiveSkillDefinition.IsAvailable(LockingDef) == true && PassiveSkillDefinition.PassiveUnlockData.Inst.IsUnlocked(LockingDef.Id) == false)
+				if(LockingDef != null && PassiveSkillDefinition.IsAvailable(LockingDef) == true && PassiveSkillDefinition.PassiveUnlockData.Inst.IsUnlocked(LockingDef.Id) == false)
 				{
 					State = SimpleSkillInfo.ESKILL_STATE.Upgradable;
 					LevelUp = LockingDef.Level == 1 ? false : true;
