@@ -191,6 +191,28 @@ public class ArenaTests
 	}
 
 	[Fact]
+	public void A_player_ranked_off_the_downloaded_list_is_pinned_at_the_servers_rank()
+	{
+		PvPEnterance entrance = FromLobby<PvPEnterance>("tk2dEvent_PVPSelect");
+		Assert.True(Press(entrance, "Btn_PvP"));
+		Assert.True(Game.RunUntil(() => Open<PvPMeta>() != null));
+		int rank = PvPPlayerInfo.Shared.Rank;
+		try
+		{
+			// The server ranks the player fifth, among none of the three rows it sent.
+			PvPPlayerInfo.Shared.Rank = 5;
+			Assert.True(Press(Open<PvPMeta>(), "OnRank"));
+			Assert.True(Game.RunUntil(() => Open<PvPRank>() != null));
+			Assert.Equal("05", Text(Open<PvPRank>().transform.Find("total/mine"), "_rankText"));
+		}
+		finally
+		{
+			PvPPlayerInfo.Shared.Rank = rank;
+			CloseAll();
+		}
+	}
+
+	[Fact]
 	public void The_lobby_statue_of_last_seasons_first_opens_the_top_rankers()
 	{
 		Game.ToLobby();
