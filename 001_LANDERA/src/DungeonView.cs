@@ -347,9 +347,9 @@ public class DungeonView : MonoBehaviour
 					DateTime done = DateTime.UtcNow.AddDays(1);
 					done = done.Add(-done.TimeOfDay); //자정;
 					TimeSpan remainTime = done-DateTime.UtcNow;
-					// Zero or negative time means the day has ended. The entry is dropped and the
-					// view redraws as locked.
-					if( remainTime.Ticks <= 0 )
+					// A day that is no longer an open weekday, or zero or negative time, means the
+					// open period has ended. The entry is dropped and the view redraws as locked.
+					if( days < 0 || remainTime.Ticks <= 0 )
 					{
 						PlayerDungeonData.RemoveKey(_data.ID);
 						Refresh();
