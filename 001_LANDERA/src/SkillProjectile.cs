@@ -528,11 +528,11 @@ public class SkillProjectile : IScaleAniApplier, IVFXSpawner
 		}
 
 		// These entries must exist before VFXObject.AdvanceVFXSpawn runs, because the spawn-count
-		// and elapsed accessors index the dictionaries directly and throw on a missing key.
-		// Calling Run twice would throw on the duplicate Add.
+		// and elapsed accessors index the dictionaries directly and throw on a missing key. A
+		// definition listed twice in "vfx" starts again from zero.
 		foreach(VFXDefinition d in vfxDefinitions) {
-			vfxElapsedSec.Add(d, 0f);
-			vfxSpawnedCount.Add(d, 0);
+			vfxElapsedSec[d] = 0f;
+			vfxSpawnedCount[d] = 0;
 		}
 		
 		if(sfxDefinitions != null)
