@@ -674,6 +674,41 @@ public class ManageTests : ScreenTests
 	}
 
 	[Fact]
+	public void SisterRoom_talk_plays_a_topic_then_her_greeting_again_and_her_topics_come_back()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_SisterRoom");
+		SisterRoomController room = Opened<SisterRoomController>(PopupType.SisterRoom);
+		Press(Shown<SisterView>(room).Single(v => v.Type == SisterView.ETYPE.Selected), "OnClick");
+		EngineHost.Run(5);
+		Press(room, "Talk");
+		Dialogue talk = Opened<DialogueManager>(PopupType.Dialogue).GetComponentInChildren<Dialogue>();
+		DialogueTalkBox box = talk.GetComponentInChildren<DialogueTalkBox>();
+		// Taps until her topics show; the lines read on the way.
+		System.Func<List<string>> tapToTopics = () =>
+		{
+			List<string> lines = new List<string>();
+			for (int taps = 0; taps < 12 && Shown<DialogueMenu>(talk).Length == 0; taps++)
+			{
+				if (lines.Count == 0 || lines[lines.Count - 1] != box.Content) lines.Add(box.Content);
+				Press(talk, "NextHandler");
+				EngineHost.Run(3);
+			}
+			Assert.True(Shown<DialogueMenu>(talk).Length > 0, "her topics do not come back");
+			return lines;
+		};
+		List<string> greeting = tapToTopics();
+		Assert.Equal(2, greeting.Count);
+
+		// A topic read to its end: her greeting plays once more, then her topics are offered again.
+		Press(Shown<DialogueMenu>(talk).Last(), "OnClick");
+		EngineHost.Run(3);
+		List<string> after = tapToTopics();
+		Assert.Equal(greeting, after.Skip(after.Count - 2));
+		Assert.Empty(after.Take(after.Count - 2).Intersect(greeting));
+	}
+
+	[Fact]
 	public void CostumeManage_lists_the_costumes_and_two_knights_each_wear_one()
 	{
 		AtLobby();
