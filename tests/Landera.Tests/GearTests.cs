@@ -1053,6 +1053,17 @@ public class GearTests : ScreenTests
 				BuyInPointShop("POINT_CHOICE_HERO_1");
 				HeroSelectUI select = Opened<HeroSelectUI>(PopupType.HeroSelectUI);
 
+				// With the points, the wolf tab offers no hero: its buy button asks nothing, then the whole list is back.
+				if (have == 20)
+				{
+					tk2dUIToggleButtonGroup classes = Field<tk2dUIToggleButtonGroup>(select, "_tgClass");
+					Assert.True(classes.ToggleBtns[1].uiItem.SimulateClick());
+					Assert.Empty(Shown<HeroSelectUIItem>(select));
+					Click(select, "BtnConfirm");
+					Assert.Equal(PopupType.HeroSelectUI, Top);
+					Assert.True(classes.ToggleBtns[0].uiItem.SimulateClick());
+				}
+
 				// The grade 1 heroes are offered (not the veteran knight); the player presses the recruit.
 				HeroSelectUIItem[] heroes = Shown<HeroSelectUIItem>(select);
 				System.Func<HeroSelectUIItem, string> key = h => Field<BattleCharacterDefinition>(h, "_definition").keyname;
