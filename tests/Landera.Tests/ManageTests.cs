@@ -201,6 +201,23 @@ public class ManageTests : ScreenTests
 		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.namedPreset.Count == 1, 300));
 		Assert.Equal("Team A", PlayerInfo.Shared.namedPreset[0].Name);
 		Assert.DoesNotContain(Shown<PresetEditorPresetItem>(editor), p => p.PresetDef != null && p.PresetDef.Name == "Raid Team");
+
+		// The last party deleted too: its goddess is no longer shown, and the goddess button opens nothing.
+		PartyPreset teamA = PlayerInfo.Shared.namedPreset[0];
+		try
+		{
+			Press(Shown<PresetEditorPresetItem>(editor).Single(p => p.PresetDef == teamA), "BtnX");
+			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+			ConfirmMessage();
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.namedPreset.Count == 0, 300));
+			Assert.False(Field<tk2dClippedSprite>(editor, "_sprSis").gameObject.activeSelf);
+			Press(editor, "BtnSister");
+			Assert.Equal(PopupType.PresetEditorUI, Top);
+		}
+		finally
+		{
+			if (!PlayerInfo.Shared.namedPreset.Contains(teamA)) PlayerInfo.Shared.namedPreset.Insert(0, teamA);
+		}
 	}
 
 	static string Body(UnitDiscussionItem post)
