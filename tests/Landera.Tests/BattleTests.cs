@@ -258,6 +258,8 @@ public class BattleTests
 		Press<BattleResultUIManager>("BGClickEvent");
 		Assert.Equal("Stage Clear", result.txtStageState.text);
 		Assert.Equal("60", result.txtEarnGoldValue.text);
+		// Skipped, the effects stay stopped: no hero's exp bar starts its climb again.
+		Assert.False(Game.RunUntil(() => result.resultUnits.Any(u => u.useAnimation), 120));
 
 		BackToLobby<BattleResultUIManager>();
 		Assert.Equal(new[] { "loader", "battle", "loader", "UI_Home" }, Scenes.Loaded.Skip(Scenes.Loaded.Count - 4).ToArray());
