@@ -201,6 +201,23 @@ public class ManageTests : ScreenTests
 		Assert.True(Game.RunUntil(() => PlayerInfo.Shared.namedPreset.Count == 1, 300));
 		Assert.Equal("Team A", PlayerInfo.Shared.namedPreset[0].Name);
 		Assert.DoesNotContain(Shown<PresetEditorPresetItem>(editor), p => p.PresetDef != null && p.PresetDef.Name == "Raid Team");
+
+		// The last party deleted too: its goddess is no longer shown, and the goddess button opens nothing.
+		PartyPreset teamA = PlayerInfo.Shared.namedPreset[0];
+		try
+		{
+			Press(Shown<PresetEditorPresetItem>(editor).Single(p => p.PresetDef == teamA), "BtnX");
+			Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 60));
+			ConfirmMessage();
+			Assert.True(Game.RunUntil(() => PlayerInfo.Shared.namedPreset.Count == 0, 300));
+			Assert.False(Field<tk2dClippedSprite>(editor, "_sprSis").gameObject.activeSelf);
+			Press(editor, "BtnSister");
+			Assert.Equal(PopupType.PresetEditorUI, Top);
+		}
+		finally
+		{
+			if (!PlayerInfo.Shared.namedPreset.Contains(teamA)) PlayerInfo.Shared.namedPreset.Insert(0, teamA);
+		}
 	}
 
 	static string Body(UnitDiscussionItem post)
@@ -671,6 +688,41 @@ public class ManageTests : ScreenTests
 		Assert.True(Game.RunUntil(() => views["SIS_SEA"].Type == SisterView.ETYPE.Selected, 300));
 		Assert.Equal(SisterView.ETYPE.Unlocked, views["SIS_FOREST"].Type);
 		Assert.Equal("ps_2", PlayerInfo.Shared.partyPreset[PlayerInfo.Shared.PresetIndex].SisterID);
+	}
+
+	[Fact]
+	public void SisterRoom_talk_plays_a_topic_then_her_greeting_again_and_her_topics_come_back()
+	{
+		AtLobby();
+		Press(LobbyUIManager.Shared, "tk2dEvent_SisterRoom");
+		SisterRoomController room = Opened<SisterRoomController>(PopupType.SisterRoom);
+		Press(Shown<SisterView>(room).Single(v => v.Type == SisterView.ETYPE.Selected), "OnClick");
+		EngineHost.Run(5);
+		Press(room, "Talk");
+		Dialogue talk = Opened<DialogueManager>(PopupType.Dialogue).GetComponentInChildren<Dialogue>();
+		DialogueTalkBox box = talk.GetComponentInChildren<DialogueTalkBox>();
+		// Taps until her topics show; the lines read on the way.
+		System.Func<List<string>> tapToTopics = () =>
+		{
+			List<string> lines = new List<string>();
+			for (int taps = 0; taps < 12 && Shown<DialogueMenu>(talk).Length == 0; taps++)
+			{
+				if (lines.Count == 0 || lines[lines.Count - 1] != box.Content) lines.Add(box.Content);
+				Press(talk, "NextHandler");
+				EngineHost.Run(3);
+			}
+			Assert.True(Shown<DialogueMenu>(talk).Length > 0, "her topics do not come back");
+			return lines;
+		};
+		List<string> greeting = tapToTopics();
+		Assert.Equal(2, greeting.Count);
+
+		// A topic read to its end: her greeting plays once more, then her topics are offered again.
+		Press(Shown<DialogueMenu>(talk).Last(), "OnClick");
+		EngineHost.Run(3);
+		List<string> after = tapToTopics();
+		Assert.Equal(greeting, after.Skip(after.Count - 2));
+		Assert.Empty(after.Take(after.Count - 2).Intersect(greeting));
 	}
 
 	[Fact]
