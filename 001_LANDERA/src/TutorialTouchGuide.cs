@@ -100,7 +100,7 @@ public class TutorialTouchGuide : MonoBehaviour {
 		}
 	}
 	/// <summary>
-	/// Write-only. The callback runs at most once, because Finish clears it after calling it.
+	/// Write-only. The callback runs at most once, because Finish clears it before calling it.
 	/// </summary>
 	public VoidDelegate OnLookFinish {
 		set {
@@ -114,10 +114,11 @@ public class TutorialTouchGuide : MonoBehaviour {
 	void Finish()
 	{
 		if(_onLookFinish != null) {
-			_onLookFinish();
-			// Cleared after the call so a second pending Invoke cannot fire the same callback
+			VoidDelegate callback = _onLookFinish;
+			// Cleared before the call so a second pending Invoke cannot fire the same callback
 			// again.
 			_onLookFinish = null;
+			callback();
 		}
 	}
 	
