@@ -729,9 +729,8 @@ public class UBundleManager : MonoBehaviour
 
         try
         {
-            // FullName already holds the extension, so the extension is appended twice, as in
-            // "x.unity3d.unity3d".
-            var ab = AssetBundle.CreateFromFile(file.FullName + file.Extension);
+            // FullName already holds the extension, so it is used as is.
+            var ab = AssetBundle.CreateFromFile(file.FullName);
             obj = ab.Load(assetName);
             ab.Unload(false);
         }
@@ -743,7 +742,7 @@ public class UBundleManager : MonoBehaviour
 
         if (obj == null)
         {
-            Debug.LogError(file.FullName + file.Extension + ":" + assetName);
+            Debug.LogError(file.FullName + ":" + assetName);
         }
 
         return obj;
@@ -762,7 +761,7 @@ public class UBundleManager : MonoBehaviour
 
         try
         {
-            var ab = AssetBundle.CreateFromFile(file.FullName + file.Extension);
+            var ab = AssetBundle.CreateFromFile(file.FullName);
             obj = ab.Load(assetName);
             ab.Unload(false);
         }
@@ -774,7 +773,7 @@ public class UBundleManager : MonoBehaviour
 
         if (obj == null)
         {
-            Debug.LogError(file.FullName + file.Extension + ":" + assetName);
+            Debug.LogError(file.FullName + ":" + assetName);
         }
 
         return obj;
