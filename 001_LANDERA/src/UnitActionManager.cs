@@ -58,6 +58,8 @@ public class UnitActionManager : MonoBehaviour
 	protected ObjectDelegate cbSkillFinished;
 	protected object paramSkillFinished;
 
+	protected Dictionary<CharacterSkillRunner, VoidDelegate> finishCallbacks = new Dictionary<CharacterSkillRunner, VoidDelegate>();
+
 	public event ObjectDelegate OnFinished;
 	public object OnFinishedObject;
 	
@@ -327,10 +329,10 @@ public class UnitActionManager : MonoBehaviour
 		run.OnDisposed += HandleSkillDisposed;
 		run.OnDisconnected += HandleSkillDisconnected;
 		
-		// The callback is added to the shared event and never removed here, so a callback from an
-		// earlier skill also fires when later skills finish. OnFinishedObject keeps only the
-		// latest parameter.
-		OnFinished += finish_callback;
+		// The callback is kept per runner, so it fires only when this skill finishes.
+		// OnFinishedObject keeps only the latest parameter.
+		if (finish_callback != null)
+			finishCallbacks[run] = delegate { finish_callback(finish_callback_param); };
 		OnFinishedObject = finish_callback_param;
 		
 		// Starting any skill resets the basic-attack cooldown.
@@ -402,11 +404,13 @@ public class UnitActionManager : MonoBehaviour
 		r.OnFinish -= HandleSkillFinished;
 		r.OnDisposed -= HandleSkillDisposed;
 		r.OnDisconnected -= HandleSkillDisconnected;
+		finishCallbacks.Remove(r);
 	}
 
 	protected void HandleSkillDisposed(CharacterSkillRunner r)
 	{
 		runSkills.Remove(r);
+		finishCallbacks.Remove(r);
 	}
 
 	protected void HandleSkillFinished(CharacterSkillRunner r)
@@ -421,6 +425,13 @@ public class UnitActionManager : MonoBehaviour
 
 		if (OnFinished != null)
 			OnFinished(OnFinishedObject);
+
+		VoidDelegate cb;
+		if (finishCallbacks.TryGetValue(r, out cb))
+		{
+			finishCallbacks.Remove(r);
+			cb();
+		}
 	}
 	
 	public Transform GetNode(string node_name)
