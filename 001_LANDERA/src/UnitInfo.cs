@@ -754,12 +754,12 @@ public class UnitInfo : Popup
 				float value = this.unitDefinition.Costume.AddstatTable[AddStatType.ALL];
 				this.costumeStatAttack += (this.baseAtkDmg + this.weaponAttack + this.ringStatAttack) * value;
 				this.costumeStatHp += (this.baseMaxHp + this.weaponHp + this.ringStatHp) * value;
-				this.costumeStatCritical += (this.baseCritical + this.weaponCritical + this.ringStatCritical) * value;
+				this.costumeStatCritical += (this.baseCritical + this.weaponCritical + this.ringStatCritical) * value / 100f;
 				this.costumeStatDefence += (this.baseDefence + this.weaponDefence + this.ringStatDefence) * value;
 				this.costumeStatResist += (this.baseResist + this.weaponResist + this.ringStatResist) * value;
-				this.costumeStatCriticaldmg += (this.baseCriticaldmg + this.weaponCriticaldmg + this.ringStatCriticaldmg) * value;
-				this.costumeStatAccuracy += (this.baseAccuracy + this.weaponAccuracy + this.ringStatAccuracy) * value;
-				this.costumeStatDodge += (this.baseDodge + this.weaponDodge + this.ringStatDodge) * value;
+				this.costumeStatCriticaldmg += (this.baseCriticaldmg + this.weaponCriticaldmg + this.ringStatCriticaldmg) * value / 100f;
+				this.costumeStatAccuracy += (this.baseAccuracy + this.weaponAccuracy + this.ringStatAccuracy) * value / 100f;
+				this.costumeStatDodge += (this.baseDodge + this.weaponDodge + this.ringStatDodge) * value / 100f;
 			}
 			// Ratio stats from the costume table are scaled by 100 only after the ALL share has
 			// been added, so they are shown as percentages like the base values.
