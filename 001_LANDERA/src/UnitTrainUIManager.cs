@@ -903,6 +903,14 @@ public class UnitTrainUIManager : Popup
 				this.StartCoroutine("Co_Training", this.sumPoint);
 			}
 		}
+		else
+		{
+			this.StopCoroutine("Co_TrainingBefore");
+			this.isTiming = false;
+			AudioManager.Shared.Stop("SND_TRAIN_RISING_FORCE");
+			this.SetState(TrainState.WaitBread);
+			this.SetUnit(this._unitDefinition);
+		}
 	}
 
 	private void tk2dEvent_StartTraining()
