@@ -78,11 +78,8 @@ public class UnitUpgradeRewardSkillUI : Popup
         else if (definition.character.grade == WeaponTypeAndGrade.HeroEX
         ||       definition.character.grade == WeaponTypeAndGrade.DestinyEX)
         {
-            // SetPopup_AdvanceSkill sets both texts itself; the next two lines then set them again
-            // with the keys the other way round.
+            // SetPopup_AdvanceSkill sets both texts itself.
             SetPopup_AdvanceSkill(definition);
-            desc.text = TextLocaleDefinition.GetCurrentLocaleText("TEXT_RANKUP_ADVBLK_TITLE");
-            title.text = TextLocaleDefinition.GetCurrentLocaleText("TEXT_RANKUP_INFO_ADVBLK");
         }
     }
 
