@@ -207,6 +207,6 @@ public class VIPDefinition : IKeyDefinitionData
             vipDefinitionTable.Add(vipDef.level, vipDef);
         }
 
-        return null;
+        return vipDef;
     }
 }
