@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 /// <summary>
 /// variable float types
@@ -93,7 +94,9 @@ public struct VarFloat
 			string str = (raw_value as string);
 			str = str.Replace(" ", string.Empty);
 			
-			// An empty string throws IndexOutOfRangeException here.
+			// An empty string leaves the type UNKNOWN, so Value returns 0.
+			if(str.Length == 0)
+				return val;
 			switch(str[0])
 			{
 			case '[':
@@ -106,8 +109,8 @@ public struct VarFloat
 					
 					float[] v = new float[2];
 					// An entry that fails to parse becomes 0, silently.
-					float.TryParse(values[0], out v[0]);
-					float.TryParse(values[1], out v[1]);
+					float.TryParse(values[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v[0]);
+					float.TryParse(values[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v[1]);
 					
 					val.currentValueType = ValueType.RANGE_RANDOM;
 					val.val = v;
@@ -121,7 +124,7 @@ public struct VarFloat
 					float[] v = new float[values.Length];
 					for(int i = 0; i < values.Length; i++)
 					{
-						float.TryParse(values[i], out v[i]);
+						float.TryParse(values[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v[i]);
 					}
 					
 					val.currentValueType = ValueType.LIST_RANDOM;
@@ -132,7 +135,7 @@ public struct VarFloat
 				{
 					// Unparsable plain text leaves the type UNKNOWN, so Value returns 0.
 					float v = 0f;
-					if(float.TryParse(str, out v))
+					if(float.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v))
 					{
 						val.currentValueType = ValueType.SINGLE_VALUE;
 						val.val = v;
