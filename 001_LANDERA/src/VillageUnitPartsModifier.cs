@@ -89,7 +89,8 @@ public class VillageUnitPartsModifier : VillageUnitModifier
 
         // Resources.Load returns null for an unknown prefab name; the null check below then stops
         // before any event handlers are attached.
-        this.goPart = UnityEngine.Object.Instantiate(Resources.Load(string.Format("accessory/{0}", this.part.ResourcePrefab))) as GameObject;
+        UnityEngine.Object prefab = Resources.Load(string.Format("accessory/{0}", this.part.ResourcePrefab));
+        this.goPart = prefab == null ? null : UnityEngine.Object.Instantiate(prefab) as GameObject;
         if (this.goPart == null)
         {
             return;
