@@ -41,8 +41,7 @@ public class LCFacebook {
 	private static bool islcFacebookInit                = false;
 
 	/// <summary>
-	/// Both lists only grow: each GetAllFriendList call appends, so calling it twice yields
-	/// duplicate entries.
+	/// Both lists are refilled on each GetAllFriendList call that returns a data field.
 	/// </summary>
 	private static List<string> idlist                  = new List<string>();
 	private static List<LCFacebookUserInfo> userList    = new List<LCFacebookUserInfo>();
@@ -274,6 +273,8 @@ public class LCFacebook {
 			if(hash != null && hash["data"] != null)
 			{
 				ArrayList _data = hash["data"] as ArrayList;
+				idlist.Clear();
+				userList.Clear();
 				
 				// Assumes every element is a Hashtable; a non-object entry makes _dat null and
 				// throws on the first lookup.
@@ -306,8 +307,7 @@ public class LCFacebook {
 				
 				if(callback != null)
 				{
-					// Passes the shared static list, which holds friends from every earlier call
-					// as well as this one.
+					// Passes the shared static list, which holds the friends from this call.
 					callback(true, result, userList);
 				}
 			}
@@ -333,7 +333,13 @@ public class LCFacebook {
 			null,null,
 			string.Empty,
 			string.Empty,
-			LogCallback);
+			delegate(FBResult result){
+				LogCallback(result);
+				if(callback != null)
+				{
+					callback(string.IsNullOrEmpty(result.Error), result, null);
+				}
+			});
 	}
 
 
