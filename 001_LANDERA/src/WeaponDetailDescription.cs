@@ -84,6 +84,7 @@ public class WeaponDetailDescription : MonoBehaviour
     public void Init(OwnedWeaponDefinition def)
     {
         Def = def;
+        SetWeaponData();
         // Slots are indexed 0 to 2; SetSlotData treats any index other than 0 or 1 as the third
         // slot.
         SetSlotData(0, ref _remodelTitle1, ref _remodelDesc1, ref _high1, ref _normal1);
@@ -92,8 +93,7 @@ public class WeaponDetailDescription : MonoBehaviour
     }
 
     /// <summary>
-    /// Init never calls this, so name, price, stats and owner icon stay as they were unless it is
-    /// called from elsewhere.
+    /// Called from Init to fill in name, price, stats and owner icon.
     /// </summary>
     private void SetWeaponData(){
         Name = TextLocaleDefinition.GetCurrentLocaleText(Def.weaponDefinition.name);
