@@ -113,18 +113,21 @@ public class WeaponDismantleUI : Popup
 
       NetCommunicator.NewRequest("dismantle_playerweapon", sendData, "dismantle_playerweapon", null, (res) =>
          {
-            // Exit and the local removal run before res.IsSucceed is checked, so the weapons leave
-            // the local inventory and database even when the response reports failure.
+            // Exit runs for every response, but the weapons leave the local inventory and database
+            // only when the response reports success.
             Exit();
-            foreach (OwnedWeaponDefinition owndef in Keys)
+            if (res.IsSucceed)
             {
-               PlayerInfo.Shared.ownWeapons.Remove(owndef);
-               LocalDatabase.Shared.RemoveDefinition<OwnedWeaponDefinition>(owndef.keyname);
-               // 무기 분해 이벤트
-               EventAnalysisManager.Inst.cgpCheck_weaponDismantle(
-                      owndef.weaponDefinition.grade, EventAnalysisManager.Inst.weaponCategoryToInt(owndef.weaponDefinition.category.categoryType));
+               foreach (OwnedWeaponDefinition owndef in Keys)
+               {
+                  PlayerInfo.Shared.ownWeapons.Remove(owndef);
+                  LocalDatabase.Shared.RemoveDefinition<OwnedWeaponDefinition>(owndef.keyname);
+                  // 무기 분해 이벤트
+                  EventAnalysisManager.Inst.cgpCheck_weaponDismantle(
+                         owndef.weaponDefinition.grade, EventAnalysisManager.Inst.weaponCategoryToInt(owndef.weaponDefinition.category.categoryType));
+               }
+               LocalNewController.Shared.RemoveOldList(LocalNewController.NewType.Weapon, remove_new_list.ToArray());
             }
-            LocalNewController.Shared.RemoveOldList(LocalNewController.NewType.Weapon, remove_new_list.ToArray());
             // Parent must be set by Set before confirmation, because the callback refreshes it
             // without a null check.
             Parent.Refresh();
