@@ -180,9 +180,12 @@ public class WeaponGachaGetConfirmUI : Popup
 
         if (definition.IsLegendary())
         {
-            // The effect is only ever switched on here and never off. A popup that is reused for a
-            // later non-legendary result keeps whatever state it had before.
+            // The effect is switched on here for a legendary result and off for any other result.
             _effectLegand.SetActive(true);
+        }
+        else
+        {
+            _effectLegand.SetActive(false);
         }
 
         _starOnImage.gameObject.SetActive(false);
@@ -236,6 +239,7 @@ public class WeaponGachaGetConfirmUI : Popup
         _sprRing.gameObject.SetActive(false);
 
         _sprItem.SetSprite("ui_item_hammer_01");
+        _effectLegand.SetActive(false);
 
         _star.gameObject.SetActive(false);
         _classLabel.gameObject.SetActive(false);
