@@ -39,10 +39,13 @@ public class WeaponRewardIcon : MonoBehaviour {
 
     /// <summary>
     /// The info panel is built once on first click and reused; it is shown with the weapon
-    /// definition, which stays null if only a ring was set.
+    /// definition, and not at all if only a ring was set.
     /// </summary>
     void tk2dEvent_Click()
     {
+        if (null == definition)
+            return;
+
         if (null == itemInfo)
         {
             itemInfo = (Instantiate(Resources.Load("UI/Common/ItemInfoDescription")) as GameObject).GetComponent<ItemInfoDescription>();
