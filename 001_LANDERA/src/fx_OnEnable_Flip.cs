@@ -15,8 +15,8 @@ public class fx_OnEnable_Flip : MonoBehaviour
 		while (true)
 		{
 			// Alternates the sign of the X scale for as long as the object stays enabled.
-			transform.SetScaleX(-1);	yield return flipSpeed;
-			transform.SetScaleX(1);		yield return flipSpeed;
+			transform.SetScaleX(-1);	yield return new WaitForSeconds(flipSpeed);
+			transform.SetScaleX(1);		yield return new WaitForSeconds(flipSpeed);
 		}
 	}
 }
