@@ -28,7 +28,7 @@ public class fx_UVRotate : MonoBehaviour {
 		// Frame m_StartCycle of a grid with m_SliceVal.x columns; rows count down from the top
 		// because UV y starts at the bottom. With 4x4 slices and start 0: (0, 0.75).
 		m_proto 
-			= new Vector2( (1/m_SliceVal.x) *  Mathf.Max(m_StartCycle-m_SliceVal.x, 0)
+			= new Vector2( (1/m_SliceVal.x) *  (m_StartCycle % m_SliceVal.x)
 			               , 1-(1/m_SliceVal.y) * (Mathf.Floor(m_StartCycle/m_SliceVal.x)+1));
 		
 		if (mat.shader.name == "FX/vertexMove_alphaBlend") {
