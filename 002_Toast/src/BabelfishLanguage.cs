@@ -134,7 +134,8 @@ public class BabelfishLanguage
 		// Empty chunks, as from "zh__CN", fail the length test and are dropped.
 		return str is string &&
 			(str.Length >= 2 && str.Length <= 3) &&
-			str == str.ToLower();
+			str == str.ToLower() &&
+			str != str.ToUpper();
 	}
 	
 	private bool IsScript(string str)
