@@ -327,8 +327,12 @@ namespace Toast.Chameleon
 				if ( Skin.TCMInvokeShell( _flags | (int)Skin.chameleon_flags_t.FUNCTION_FLAG_INDEX, _shell._record._record, new int[] { _pointer, k._pointer }, 1, type, ref ptr ) == (int)Skin.chameleon_result_t.CHAMELEON_RESULT_OK )
 				switch ( (Skin.chameleon_type_t)type )
 				{
+					case Skin.chameleon_type_t.CHAMELEON_TYPE_BOOLEAN:
+					case Skin.chameleon_type_t.CHAMELEON_TYPE_INTEGER:
 					case Skin.chameleon_type_t.CHAMELEON_TYPE_LONG:
+					case Skin.chameleon_type_t.CHAMELEON_TYPE_DOUBLE:
 					case Skin.chameleon_type_t.CHAMELEON_TYPE_STRING:
+					case Skin.chameleon_type_t.CHAMELEON_TYPE_RECORD:
 						v = new Var( _shell, ptr, _shell._flags );
 						break;
 					case Skin.chameleon_type_t.CHAMELEON_TYPE_OBJECT:
@@ -398,7 +402,7 @@ namespace Toast.Chameleon
 				using ( Var key = keyIter.Index( (int)Skin.chameleon_type_t.CHAMELEON_TYPE_OBJECT, i ) )
 				{
 					if ( key.IsNull() ) break;
-				using ( Var val = Index( type, (int)key ) )
+				using ( Var val = Index( type, (object)key ) )
 				{
 					if ( !val.IsNull() ) dict.Add( keyConv( key ), valConv( val ) );
 				} }
@@ -558,11 +562,12 @@ namespace Toast.Chameleon
 				else if ( args[i] is Double    ) arr[i + 2] = _shell._record.AddDouble( (Double)args[i] );
 				else if ( args[i] is IntPtr    ) arr[i + 2] = _shell._record.AddPointer( (IntPtr)args[i] );
 				else if ( args[i] is String    ) arr[i + 2] = _shell._record.AddString( (String)args[i] );
-				else if ( args[i] is Var ) arr[i + 2] = ((Var)args[i])._pointer; }
+				else if ( args[i] is Var ) arr[i + 2] = ((Var)args[i])._pointer;
+				else arr[i + 2] = -1; }
 				Skin.TCMInvokeShell( _flags, _shell._record._record, arr, args.Length, type, ref ptr );
 				// Slots made for plain values are freed right after the call. Var arguments belong
 				// to the caller and are left alone.
-				for ( int i = 0; i < args.Length; i++ ) if ( args[i] != null && !(args[i] is Var) ) _shell._record.RemoveAt( arr[i + 2] );
+				for ( int i = 0; i < args.Length; i++ ) if ( args[i] != null && !(args[i] is Var) && arr[i + 2] >= 0 ) _shell._record.RemoveAt( arr[i + 2] );
 				// A negative ptr means no result was produced, and NullVar is returned.
 				if ( ptr >= 0 ) switch ( (Skin.chameleon_type_t)type )
 				{
