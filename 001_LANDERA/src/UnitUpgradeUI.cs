@@ -170,7 +170,10 @@ public class UnitUpgradeUI : Popup
         else
         {
             if (upgradeUnit != null)
+            {
                 upgradeUnit.Dispose();
+                upgradeUnit = null;
+            }
 
             randomUnit.SetActive(true);
             upgradeUnitName.text = "???";
