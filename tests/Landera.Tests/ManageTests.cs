@@ -117,6 +117,36 @@ public class ManageTests : ScreenTests
 	}
 
 	[Fact]
+	public void Training_the_server_refuses_gives_the_screen_back_and_it_closes()
+	{
+		// The player's breads as the server holds them (another test may have fed them).
+		bool fetched = false;
+		NetCommunicator.NewRequest("get_playerbreadall", NetHelper.PlayerIdParam, "playerdata", null, res => fetched = true).Call(true);
+		Assert.True(RunUntil(() => fetched, 300));
+		Press(OpenHeroDetail("u_31"), "tk2dEvent_Trainning");
+		UnitTrainUIManager training = Opened<UnitTrainUIManager>(PopupType.UnitTraining);
+		WeaponItem_UnitTrain bread = Shown<WeaponItem_UnitTrain>(training).First(b => b.breadDefinition != null);
+		Press(bread, "tk2dEvent_BGBtn");
+		string url = Config.ServerUrl;
+		using (CoreServer server = new CoreServer { Answer = a => new System.Collections.Hashtable { { "status", "error" }, { "error", new System.Collections.Hashtable { { "id", "DO_NOTHING" } } } } })
+		{
+			Config.ServerUrl = server.Url;
+			try
+			{
+				Program.Tap(training.transform.Find("btn_tk2dEvent_StartTraining"));
+				Assert.True(RunUntil(() => server.Posts > 0, 300));
+				EngineHost.Run(30);
+			}
+			finally { Config.ServerUrl = url; }
+		}
+		// The bread is kept, the start button offers training again and the exit closes the screen.
+		Assert.Contains(bread.breadDefinition, PlayerInfo.Shared.ownBreads);
+		Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_TRAINING_START"), training.txtStartTraining.text);
+		Press(training, "tk2dEvent_Exit");
+		Assert.True(RunUntil(() => Top != PopupType.UnitTraining, 60));
+	}
+
+	[Fact]
 	public void Add_stat_refuses_an_empty_slot_then_feeds_a_stat_stone_to_the_hero()
 	{
 		UnitInfo detail = OpenHeroDetail("u_31");
