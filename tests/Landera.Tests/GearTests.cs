@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -301,6 +302,30 @@ public class GearTests : ScreenTests
 		Assert.False(locked.IsOn);
 
 		string[] spares = { "w_45", "w_46" };
+		string url = Config.ServerUrl;
+		// First the server refuses: the popup closes and the two spares stay the player's, in the list.
+		using (CoreServer server = new CoreServer())
+		{
+			server.Answer = action => action != "dismantle_playerweapon" ? StandIn(action)
+				: new Hashtable { { "status", "error" }, { "error", new Hashtable { { "id", "DO_NOTHING" }, { "refresh_db", new ArrayList() } } } };
+			Config.ServerUrl = server.Url;
+			try
+			{
+				foreach (string key in spares)
+					Click(Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == key), "OnSelect");
+				Click(forge, "tk2dEvent_Dismantle");
+				Click(Opened<WeaponDismantleUI>(PopupType.WeaponDismantle), "tk2dEvent_OnConfirm");
+				Assert.True(Game.RunUntil(() => PopupUIManager.Shared.GetTopActivePopupType() == PopupType.WeaponManageUI, 300));
+			}
+			finally
+			{
+				Config.ServerUrl = url;
+			}
+		}
+		Assert.Equal(2, PlayerInfo.Shared.ownWeapons.Count(w => spares.Contains(w.keyname)));
+		Assert.Equal(2, Shown<WeaponUI_WeaponView>(forge).Count(v => !v.IsIncrease && spares.Contains(v.Def.keyname)));
+
+		Click(forge, "tk2dEvent_SetMode_Dismantle");
 		foreach (string key in spares)
 			Click(Shown<WeaponUI_WeaponView>(forge).First(v => !v.IsIncrease && v.Def.keyname == key), "OnSelect");
 		Click(forge, "tk2dEvent_Dismantle");
