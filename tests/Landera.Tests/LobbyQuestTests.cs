@@ -356,6 +356,37 @@ public class LobbyQuestTests
 	}
 
 	[Fact]
+	public void Draw_again_after_a_legendary_weapon_shows_the_plain_one_drawn_without_the_legendary_glow()
+	{
+		Game.ToLobby();
+		string url = Config.ServerUrl;
+		try
+		{
+			OpenShop();
+			Buy(DrawTile("GACHA_WEP_FOR_PAYING"));
+			Assert.True(Game.RunUntil(() => Top == PopupType.WeaponGachaGetConfirmUI, 900));
+			WeaponGachaGetConfirmUI shown = Popup<WeaponGachaGetConfirmUI>();
+			Assert.True(Field<GameObject>(shown, "_effectLegand").activeSelf);
+			using (CoreServer server = new CoreServer())
+			{
+				// This time the box gives a plain sword.
+				server.Answer = action => action != "buy_gacha" ? StandIn(action) : (Hashtable)Procurios.Public.JSON.JsonDecode(
+					"{\"buy_gacha\":{\"item_type\":\"WEAPON\",\"item_key\":[{\"id\":\"w_82\"}],\"token\":\"weapon-token\"},\"update_playerweapons\":[{\"id\":\"w_82\",\"weaponkey\":\"wpn_sword_01\",\"sell_lock\":false}]}");
+				Config.ServerUrl = server.Url;
+				Assert.True(Press(shown.gameObject, "tk2dEvent_buyAgain"));
+				Assert.True(Game.RunUntil(() => Top == PopupType.WeaponGachaGetConfirmUI && Field<tk2dTextMesh>(shown, "_name").text == "Short Sword", 900));
+			}
+			Assert.False(Field<GameObject>(shown, "_effectLegand").activeSelf);
+		}
+		finally
+		{
+			Config.ServerUrl = url;
+			CloseAll();
+			RefreshOwned();
+		}
+	}
+
+	[Fact]
 	public void Weapon_ten_draw_from_the_shop_shows_ten_weapons_then_the_bonus_one()
 	{
 		Game.ToLobby();
