@@ -299,6 +299,7 @@ namespace Toast.Chameleon
 					case Skin.chameleon_type_t.CHAMELEON_TYPE_BOOLEAN:
 					case Skin.chameleon_type_t.CHAMELEON_TYPE_INTEGER:
 					case Skin.chameleon_type_t.CHAMELEON_TYPE_LONG:
+					case Skin.chameleon_type_t.CHAMELEON_TYPE_DOUBLE:
 					case Skin.chameleon_type_t.CHAMELEON_TYPE_STRING:
 					case Skin.chameleon_type_t.CHAMELEON_TYPE_RECORD:
 						return new Var( _shell, ptr, _shell._flags );
@@ -513,8 +514,7 @@ namespace Toast.Chameleon
 			public override int Type { get{ return _type; } }
 
 			/// <summary>
-			/// The requested type decides how the result is wrapped. Double is not accepted here,
-			/// unlike in MethodVar.Call.
+			/// The requested type decides how the result is wrapped, as in MethodVar.Call.
 			/// </summary>
 			protected override Var Get( int type )
 			{ int ptr = -1;
@@ -524,6 +524,7 @@ namespace Toast.Chameleon
 					case Skin.chameleon_type_t.CHAMELEON_TYPE_BOOLEAN:
 					case Skin.chameleon_type_t.CHAMELEON_TYPE_INTEGER:
 					case Skin.chameleon_type_t.CHAMELEON_TYPE_LONG:
+					case Skin.chameleon_type_t.CHAMELEON_TYPE_DOUBLE:
 					case Skin.chameleon_type_t.CHAMELEON_TYPE_STRING:
 					case Skin.chameleon_type_t.CHAMELEON_TYPE_RECORD:
 						return new Var( _shell, ptr, _shell._flags );
