@@ -291,6 +291,9 @@ sealed class CoreServer : IDisposable
 		_listener.Close();
 	}
 
+	/// <summary>A refusal as the stand-in server gives it: failed, with nothing to show or fetch again.</summary>
+	public static Hashtable Refusal() { return new Hashtable { { "status", "error" }, { "error", new Hashtable { { "id", "DO_NOTHING" }, { "refresh_db", new ArrayList() } } } }; }
+
 	/// <summary>The message box the game has open, if any.</summary>
 	public static SimpleMessageBoxPopup OpenMessageBox() { return Open<SimpleMessageBoxPopup>(); }
 }

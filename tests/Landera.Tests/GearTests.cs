@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -306,8 +305,7 @@ public class GearTests : ScreenTests
 		// First the server refuses: the popup closes and the two spares stay the player's, in the list.
 		using (CoreServer server = new CoreServer())
 		{
-			server.Answer = action => action != "dismantle_playerweapon" ? StandIn(action)
-				: new Hashtable { { "status", "error" }, { "error", new Hashtable { { "id", "DO_NOTHING" }, { "refresh_db", new ArrayList() } } } };
+			server.Answer = action => action != "dismantle_playerweapon" ? StandIn(action) : CoreServer.Refusal();
 			Config.ServerUrl = server.Url;
 			try
 			{

@@ -120,15 +120,13 @@ public class ManageTests : ScreenTests
 	public void Training_the_server_refuses_gives_the_screen_back_and_it_closes()
 	{
 		// The player's breads as the server holds them (another test may have fed them).
-		bool fetched = false;
-		NetCommunicator.NewRequest("get_playerbreadall", NetHelper.PlayerIdParam, "playerdata", null, res => fetched = true).Call(true);
-		Assert.True(RunUntil(() => fetched, 300));
+		FetchBreadsAgain();
 		Press(OpenHeroDetail("u_31"), "tk2dEvent_Trainning");
 		UnitTrainUIManager training = Opened<UnitTrainUIManager>(PopupType.UnitTraining);
 		WeaponItem_UnitTrain bread = Shown<WeaponItem_UnitTrain>(training).First(b => b.breadDefinition != null);
 		Press(bread, "tk2dEvent_BGBtn");
 		string url = Config.ServerUrl;
-		using (CoreServer server = new CoreServer { Answer = a => new System.Collections.Hashtable { { "status", "error" }, { "error", new System.Collections.Hashtable { { "id", "DO_NOTHING" } } } } })
+		using (CoreServer server = new CoreServer { Answer = a => CoreServer.Refusal() })
 		{
 			Config.ServerUrl = server.Url;
 			try

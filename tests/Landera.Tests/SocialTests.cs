@@ -304,9 +304,7 @@ public class SocialTests
 			CloseAll();
 			PlayerInfo.Shared.BakingID = "";
 			PlayerInfo.Shared.bakingRemainTime = 0;
-			bool done = false;
-			NetCommunicator.NewRequest("get_playerbreadall", NetHelper.PlayerIdParam, "playerdata", null, res => done = true).Call(true);
-			Assert.True(Game.RunUntil(() => done, 300));
+			FetchBreadsAgain();
 			RefreshPlayerInfo();
 		}
 	}
