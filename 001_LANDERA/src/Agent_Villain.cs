@@ -608,10 +608,7 @@ public class CameraTouchHelper : MonoBehaviour, ISceneSharedObject
             if (touches.ContainsKey(touch.fingerId))
             {
                 finger = touches[touch.fingerId];
-                finger.touch.phase = touch.phase;
-                finger.touch.position = touch.position;
-                finger.touch.deltaPosition = touch.deltaPosition;
-                finger.touch.deltaTime = touch.deltaTime;
+                finger.touch = new TouchData(touch);
                 finger.touchElapsedSec = Time.time - finger.touchedTime;
                 finger.totalDraggedLength += touch.deltaPosition.magnitude;
             }

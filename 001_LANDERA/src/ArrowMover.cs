@@ -47,8 +47,8 @@ public class ArrowMover : MonoBehaviour {
 
 	public void MoveObjectUpDown(GameObject o, Vector3 destPoint)
 	{
-		// A new round starts only when the timer runs out; the round itself sets it to 0 at its
-		// end, so rounds do not overlap.
+		// A new round starts only when the timer runs out and the round before has ended, so
+		// rounds do not overlap.
 		if(coroutineTime <= 0 && !bMoving) {
 			bMoving = true;
 			coroutineTime = duration;

@@ -22,7 +22,7 @@ public class CutsceneTester : MonoBehaviour
 
     void PlayAt()
     {
-        // prefabNames is only filled by PrepareCutscene; without it this throws.
+        // prefabNames is filled by PrepareCutscene, which StartAutoPlay runs first.
         if (prefabNames.Length <= selectedIndex)
         {
             return;

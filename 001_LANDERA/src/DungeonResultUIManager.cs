@@ -1376,15 +1376,12 @@ public class DungeonResultUIManager : MonoBehaviour
         if (isClickedButton)
             return;
 
-        isClickedButton = true;
-
-        // A failed enterability check clears isClickedButton, so this screen's buttons respond
-        // again after that.
+        // A failed enterability check leaves isClickedButton unset, so this screen's buttons still
+        // respond after that.
         if (!ChapterDefinition.CheckBattleEnterable(DungeonSelectUI.chapterID))
-        {
-            isClickedButton = false;
             return;
-        }
+
+        isClickedButton = true;
 
         var chapters = StageDefinition.GetStageList(DungeonSelectUI.chapterID);
 
@@ -1459,13 +1456,10 @@ public class DungeonResultUIManager : MonoBehaviour
         if (isClickedButton)
             return;
 
-        isClickedButton = true;
-
         if (!ChapterDefinition.CheckBattleEnterable(DungeonSelectUI.chapterID))
-        {
-            isClickedButton = false;
             return;
-        }
+
+        isClickedButton = true;
 
         LobbyUIManager.OnStart += () =>
         {
