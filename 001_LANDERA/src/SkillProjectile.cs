@@ -50,8 +50,6 @@ public class SkillProjectile : IScaleAniApplier, IVFXSpawner
 	}
 
 	private static Dictionary<string, Type> factoryTable = new Dictionary<string, Type>();
-
-	private static HashSet<KeyValuePair<SkillProjectileDefinition, object>> appliedTickOptions = new HashSet<KeyValuePair<SkillProjectileDefinition, object>>();
 	
 	List<VFXObject> vfxs = new List<VFXObject>();
 
@@ -164,9 +162,9 @@ public class SkillProjectile : IScaleAniApplier, IVFXSpawner
 	}
 
 	/// <summary>
-	/// Changes the shared definition object in place, so the changes carry over to later
-	/// projectiles that use the same definition. Each option's tickInterval value is added only once
-	/// per definition. Enum.Parse throws if changeString is not a member name.
+	/// Changes this projectile's definition in place. Setup is given a new definition from
+	/// SkillProjectileDefinition.Get for every shot, so tickInterval is added once per projectile.
+	/// Enum.Parse throws if changeString is not a member name.
 	/// </summary>
 	void UpdateWeaponExclusive(string key)
 	{
@@ -189,8 +187,7 @@ public class SkillProjectile : IScaleAniApplier, IVFXSpawner
 					Definition.timingMethod = (CollisionTimingMethod)Enum.Parse(typeof(CollisionTimingMethod), option.changeString);
 					break;
 				case WeaponContertDefinition.TargetObject.TICKINTERVAL:
-					if (appliedTickOptions.Add(new KeyValuePair<SkillProjectileDefinition, object>(Definition, option)))
-						Definition.tickInterval+= option.changeValue;
+					Definition.tickInterval+= option.changeValue;
 					break;				
 			}			
 		}		

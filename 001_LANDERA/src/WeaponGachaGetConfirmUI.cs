@@ -178,15 +178,8 @@ public class WeaponGachaGetConfirmUI : Popup
             }
        }
 
-        if (definition.IsLegendary())
-        {
-            // The effect is switched on here for a legendary result and off for any other result.
-            _effectLegand.SetActive(true);
-        }
-        else
-        {
-            _effectLegand.SetActive(false);
-        }
+        // The effect is switched on for a legendary result and off for any other.
+        _effectLegand.SetActive(definition.IsLegendary());
 
         _starOnImage.gameObject.SetActive(false);
     }
