@@ -35,10 +35,6 @@ public class HttpServer:MonoBehaviour {
 	}
 
 	private void OnDestroy() {
-		Destroy();
-	}
-
-	private void Destroy() {
 		if ( _listener != null ) {
 			_listener.Close();
 		}
