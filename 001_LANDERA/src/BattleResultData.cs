@@ -8,7 +8,7 @@ using System.Collections.Generic;
 public class BattleResultData : IKeyDefinitionData
 {
 	/// <summary>
-	/// The methods below use this same text as a literal, so a change here must be made there too.
+	/// The key the result is kept under; GetDefinitionKeyName, Get and Clear all use it.
 	/// </summary>
 	public const string kRESULT_DATA_KEY = "battle.result.data";
 	public bool isSucceed;
@@ -146,12 +146,11 @@ public class BattleResultData : IKeyDefinitionData
 		}
 	}
 	/// <summary>
-	/// Must return the same text as kRESULT_DATA_KEY, because Get and Clear look the entry up by
-	/// that literal.
+	/// Returns kRESULT_DATA_KEY, the key Get and Clear look the entry up by.
 	/// </summary>
 	public string GetDefinitionKeyName()
 	{
-		return "battle.result.data";
+		return kRESULT_DATA_KEY;
 	}
 	public void DisposeDefinition()
 	{
@@ -161,12 +160,12 @@ public class BattleResultData : IKeyDefinitionData
 	}
 	public static BattleResultData Get()
 	{
-		BattleResultData definition = LocalDatabase.Shared.GetDefinition<BattleResultData>("battle.result.data");
+		BattleResultData definition = LocalDatabase.Shared.GetDefinition<BattleResultData>(kRESULT_DATA_KEY);
 		return definition;
 	}
 	public static void Clear()
 	{
-		LocalDatabase.Shared.RemoveDefinition<BattleResultData>("battle.result.data");
+		LocalDatabase.Shared.RemoveDefinition<BattleResultData>(kRESULT_DATA_KEY);
 	}
 	/// <summary>
 	/// Keys may arrive in any order, since each case writes its own field. Unknown keys are
@@ -181,8 +180,7 @@ public class BattleResultData : IKeyDefinitionData
 		PlayerInfo.ParseRemote(h);
 		foreach (string text in h.Keys)
 		{
-			string text2 = text;
-			switch (text2)
+			switch (text)
 			{
 			case "golds":
 				// The unboxing cast needs a boxed float. A boxed int or double throws
@@ -204,9 +202,9 @@ public class BattleResultData : IKeyDefinitionData
 					{
 						// Each element is cast to string, so an element that is not a string
 						// throws.
-						foreach (string current in arrayList)
+						foreach (string sisterId in arrayList)
 						{
-							battleResultData.UnlockSisterIDList.Add(current);
+							battleResultData.UnlockSisterIDList.Add(sisterId);
 						}
 					}
 				}
@@ -220,9 +218,9 @@ public class BattleResultData : IKeyDefinitionData
 					ArrayList arrayList = h[text] as ArrayList;
 					if (arrayList != null)
 					{
-						foreach (string current2 in arrayList)
+						foreach (string sisterId in arrayList)
 						{
-							battleResultData.LockSisterIDList.Add(current2);
+							battleResultData.LockSisterIDList.Add(sisterId);
 						}
 					}
 				}
@@ -235,9 +233,9 @@ public class BattleResultData : IKeyDefinitionData
 				{
 					// The foreach cast makes every element a Hashtable, so any other element type
 					// throws.
-					foreach (Hashtable current3 in arrayList)
+					foreach (Hashtable weaponChest in arrayList)
 					{
-						battleResultData.weaponChestResults.Add(BattleResultData.WeaponChestResult.Parse(current3));
+						battleResultData.weaponChestResults.Add(BattleResultData.WeaponChestResult.Parse(weaponChest));
 					}
 				}
 				break;
@@ -249,9 +247,9 @@ public class BattleResultData : IKeyDefinitionData
 				{
 					// Elements are passed on as object. HeroChestResult.Parse gives a null heroId
 					// for anything that is not a string instead of throwing.
-					foreach (object current4 in arrayList)
+					foreach (object heroChest in arrayList)
 					{
-						battleResultData.heroChestResults.Add(BattleResultData.HeroChestResult.Parse(current4));
+						battleResultData.heroChestResults.Add(BattleResultData.HeroChestResult.Parse(heroChest));
 					}
 				}
 				break;
@@ -261,9 +259,9 @@ public class BattleResultData : IKeyDefinitionData
 				ArrayList arrayList = h[text] as ArrayList;
 				if (arrayList != null)
 				{
-					foreach (Hashtable current5 in arrayList)
+					foreach (Hashtable breadChest in arrayList)
 					{
-						battleResultData.breadChestResults.Add(BattleResultData.BreadChestResult.Parse(current5));
+						battleResultData.breadChestResults.Add(BattleResultData.BreadChestResult.Parse(breadChest));
 					}
 				}
 				break;
@@ -273,9 +271,9 @@ public class BattleResultData : IKeyDefinitionData
 				ArrayList arrayList = h[text] as ArrayList;
 				if (arrayList != null)
 				{
-					foreach (Hashtable current6 in arrayList)
+					foreach (Hashtable eventChest in arrayList)
 					{
-						battleResultData.eventChestResults.Add(BattleResultData.EventChestResult.Parse(current6));
+						battleResultData.eventChestResults.Add(BattleResultData.EventChestResult.Parse(eventChest));
 					}
 				}
 				break;
@@ -285,9 +283,9 @@ public class BattleResultData : IKeyDefinitionData
 				ArrayList arrayList = h[text] as ArrayList;
 				if (arrayList != null)
 				{
-					foreach (Hashtable current7 in arrayList)
+					foreach (Hashtable secretChest in arrayList)
 					{
-						battleResultData.secretChestResults.Add(BattleResultData.SecretChestResult.Parse(current7));
+						battleResultData.secretChestResults.Add(BattleResultData.SecretChestResult.Parse(secretChest));
 					}
 				}
 				break;
@@ -297,9 +295,9 @@ public class BattleResultData : IKeyDefinitionData
 				ArrayList arrayList = h[text] as ArrayList;
 				if (arrayList != null)
 				{
-					foreach (Hashtable current8 in arrayList)
+					foreach (Hashtable treasureChest in arrayList)
 					{
-						battleResultData.treasureChestResults.Add(BattleResultData.TreasureChestResult.Parse(current8));
+						battleResultData.treasureChestResults.Add(BattleResultData.TreasureChestResult.Parse(treasureChest));
 					}
 				}
 				break;
@@ -309,9 +307,9 @@ public class BattleResultData : IKeyDefinitionData
 				ArrayList arrayList = h[text] as ArrayList;
 				if (arrayList != null)
 				{
-					foreach (Hashtable current9 in arrayList)
+					foreach (Hashtable ringChest in arrayList)
 					{
-						battleResultData.ringChestResults.Add(BattleResultData.RingChestResult.Parse(current9));
+						battleResultData.ringChestResults.Add(BattleResultData.RingChestResult.Parse(ringChest));
 					}
 				}
 				break;
@@ -321,9 +319,9 @@ public class BattleResultData : IKeyDefinitionData
 				ArrayList arrayList = h[text] as ArrayList;
 				if (arrayList != null)
 				{
-					foreach (Hashtable current10 in arrayList)
+					foreach (Hashtable heroLevelup in arrayList)
 					{
-						battleResultData.heroLevelupResults.Add(BattleResultData.HeroLevelupResult.Parse(current10));
+						battleResultData.heroLevelupResults.Add(BattleResultData.HeroLevelupResult.Parse(heroLevelup));
 					}
 				}
 				break;
@@ -365,9 +363,9 @@ public class BattleResultData : IKeyDefinitionData
 					// Unlike the goddess lists, this list is created only when the value is an
 					// ArrayList, so blessed_heroes stays null otherwise.
 					battleResultData.blessed_heroes = new List<string>();
-					foreach (string current11 in arrayList)
+					foreach (string heroId in arrayList)
 					{
-						battleResultData.blessed_heroes.Add(current11);
+						battleResultData.blessed_heroes.Add(heroId);
 					}
 				}
 				break;
@@ -408,12 +406,11 @@ public class BattleResultData : IKeyDefinitionData
 			BattleResultData.WeaponChestResult weaponChestResult = new BattleResultData.WeaponChestResult();
 			foreach (string text in h.Keys)
 			{
-				string text2 = text;
-				if (text2 != null)
+				if (text != null)
 				{
-					if (!(text2 == "gold"))
+					if (!(text == "gold"))
 					{
-						if (text2 == "weapon")
+						if (text == "weapon")
 						{
 							// "as" gives null for a value that is not a string, so HasWeapon is
 							// then false instead of throwing.
@@ -453,10 +450,9 @@ public class BattleResultData : IKeyDefinitionData
 			BattleResultData.BreadChestResult breadChestResult = new BattleResultData.BreadChestResult();
 			foreach (string text in h.Keys)
 			{
-				string text2 = text;
-				if (text2 != null)
+				if (text != null)
 				{
-					if (text2 == "bread")
+					if (text == "bread")
 					{
 						breadChestResult.breadId = (string)h[text];
 					}
@@ -473,10 +469,9 @@ public class BattleResultData : IKeyDefinitionData
 			BattleResultData.EventChestResult eventChestResult = new BattleResultData.EventChestResult();
 			foreach (string text in h.Keys)
 			{
-				string text2 = text;
-				if (text2 != null)
+				if (text != null)
 				{
-					if (text2 == "event_item")
+					if (text == "event_item")
 					{
 						eventChestResult.eventNum = (int)((float)h[text]);
 					}
@@ -498,14 +493,13 @@ public class BattleResultData : IKeyDefinitionData
 			BattleResultData.SecretChestResult secretChestResult = new BattleResultData.SecretChestResult();
 			foreach (string text in h.Keys)
 			{
-				string text2 = text;
-				if (text2 != null)
+				if (text != null)
 				{
-					if (!(text2 == "addstatitem"))
+					if (!(text == "addstatitem"))
 					{
-						if (!(text2 == "addstatitem_count"))
+						if (!(text == "addstatitem_count"))
 						{
-							if (text2 == "map")
+							if (text == "map")
 							{
 								secretChestResult.mapAmount = (int)((float)h[text]);
 							}
@@ -543,16 +537,15 @@ public class BattleResultData : IKeyDefinitionData
 			BattleResultData.TreasureChestResult treasureChestResult = new BattleResultData.TreasureChestResult();
 			foreach (string text in h.Keys)
 			{
-				string text2 = text;
-				if (text2 != null)
+				if (text != null)
 				{
-					if (!(text2 == "bread"))
+					if (!(text == "bread"))
 					{
-						if (!(text2 == "weapon"))
+						if (!(text == "weapon"))
 						{
-							if (!(text2 == "gold"))
+							if (!(text == "gold"))
 							{
-								if (text2 == "honor")
+								if (text == "honor")
 								{
 									treasureChestResult.honor = (int)((float)h[text]);
 								}
@@ -603,12 +596,11 @@ public class BattleResultData : IKeyDefinitionData
 			BattleResultData.RingChestResult ringChestResult = new BattleResultData.RingChestResult();
 			foreach (string text in h.Keys)
 			{
-				string text2 = text;
-				if (text2 != null)
+				if (text != null)
 				{
-					if (!(text2 == "gold"))
+					if (!(text == "gold"))
 					{
-						if (text2 == "ring")
+						if (text == "ring")
 						{
 							ringChestResult.ringId = (h[text] as string);
 						}
@@ -643,8 +635,7 @@ public class BattleResultData : IKeyDefinitionData
 			BattleResultData.HeroLevelupResult heroLevelupResult = new BattleResultData.HeroLevelupResult();
 			foreach (string text in h.Keys)
 			{
-				string text2 = text;
-				switch (text2)
+				switch (text)
 				{
 				case "id":
 					heroLevelupResult.id = (h[text] as string);
@@ -710,8 +701,7 @@ public class BattleResultData : IKeyDefinitionData
 			BattleResultData.PlayerLevelupResult playerLevelupResult = new BattleResultData.PlayerLevelupResult();
 			foreach (string text in h.Keys)
 			{
-				string text2 = text;
-				switch (text2)
+				switch (text)
 				{
 				case "cur_exp":
 					playerLevelupResult.currentExp = (int)((float)h[text]);
