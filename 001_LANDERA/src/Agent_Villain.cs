@@ -88,20 +88,20 @@ public class WeaponContertDefinition {
 				{
 					// Names are upper-cased before lookup, so "onHit" matches ONHIT; unknown names
 					// leave the default, the first enum member.
-					string text2 = ((string)h[text]).ToUpper();
-					if (Enum.IsDefined(typeof(WeaponContertDefinition.TargetObject), text2))
+					string targetObjectName = ((string)h[text]).ToUpper();
+					if (Enum.IsDefined(typeof(WeaponContertDefinition.TargetObject), targetObjectName))
 					{
-						weaponContertDefinition.targetObject = (WeaponContertDefinition.TargetObject)((int)Enum.Parse(typeof(WeaponContertDefinition.TargetObject) , text2));
+						weaponContertDefinition.targetObject = (WeaponContertDefinition.TargetObject)((int)Enum.Parse(typeof(WeaponContertDefinition.TargetObject) , targetObjectName));
 					}
 				}
 			}
 			else
 			{
 				// An unknown handler name keeps the default ADDSTATE.
-				string text3 = ((string)h[text]).ToUpper();
-				if (Enum.IsDefined(typeof(WeaponContertDefinition.TargetHandler), text3))
+				string handlerName = ((string)h[text]).ToUpper();
+				if (Enum.IsDefined(typeof(WeaponContertDefinition.TargetHandler), handlerName))
 				{
-					weaponContertDefinition.handlerType = (WeaponContertDefinition.TargetHandler)((int)Enum.Parse(typeof(WeaponContertDefinition.TargetHandler) , text3));
+					weaponContertDefinition.handlerType = (WeaponContertDefinition.TargetHandler)((int)Enum.Parse(typeof(WeaponContertDefinition.TargetHandler) , handlerName));
 				}
 			}
 		}
@@ -177,22 +177,22 @@ public class WorldRuleDefinition : IKeyDefinitionData
     public static WorldRuleDefinition ParseRemote(Hashtable h)
     {
         WorldRuleDefinition worldRuleDefinition = new WorldRuleDefinition();
-        foreach (string str1 in (IEnumerable)h.Keys)
+        foreach (string key in (IEnumerable)h.Keys)
         {
-            if (str1 != null)
+            if (key != null)
             {
-                if (!(str1 == "id"))
+                if (!(key == "id"))
                 {
                     // Only an ArrayList is read; each entry must be a Hashtable or the loop cast
                     // throws.
-                    if (str1 == "handler_json" && h[str1] is ArrayList)
+                    if (key == "handler_json" && h[key] is ArrayList)
                     {
-                        foreach (Hashtable h1 in h[str1] as ArrayList)
-                            worldRuleDefinition.handlers.Add(WorldRuleDefinition.WorldRuleHandlerDefinition.Parse(h1));
+                        foreach (Hashtable handlerTable in h[key] as ArrayList)
+                            worldRuleDefinition.handlers.Add(WorldRuleDefinition.WorldRuleHandlerDefinition.Parse(handlerTable));
                     }
                 }
                 else
-                    worldRuleDefinition.keyname = (string)h[str1];
+                    worldRuleDefinition.keyname = (string)h[key];
             }
         }
         return worldRuleDefinition;
@@ -371,7 +371,7 @@ public class AccountLogRequests
     private static void acclogRequest(Hashtable h, VoidDelegate succ, VoidDelegate fail)
     {
         // Exactly one of succ or fail runs per response, and either may be null.
-        NetCommunicator.NewRequest("update_account_log", (Hashtable)h, "kupdate_account_log", null, (NetCommunicator.ResponseDelegate)((res) =>
+        NetCommunicator.NewRequest("update_account_log", h, "kupdate_account_log", null, (NetCommunicator.ResponseDelegate)((res) =>
         {
             if (res.IsSucceed)
             {
@@ -391,7 +391,7 @@ public class AccountLogRequests
     {
         // Logs the attempt number; the first call passes 0, so a limit of 5 allows up to 6 sends.
         Debug.Log((object)("#harlan infinite request " + (object)cnt + '/' + (object)limit));
-        NetCommunicator.NewRequest("update_account_log", (Hashtable)h, "kupdate_account_log", null, (NetCommunicator.ResponseDelegate)((res) =>
+        NetCommunicator.NewRequest("update_account_log", h, "kupdate_account_log", null, (NetCommunicator.ResponseDelegate)((res) =>
         {
             if (res.IsSucceed)
             {
