@@ -249,7 +249,7 @@ public class BattleDropItem : CollideObject
     /// </param>
     void OnTriggerEnter(Collider c)
     {
-        CollideObject obj = c.gameObject.GetComponent<CollideObject>() as CollideObject;
+        CollideObject obj = c.gameObject.GetComponent<CollideObject>();
         if (obj == null)
         {
             return;
@@ -283,7 +283,7 @@ public class BattleDropItem : CollideObject
     /// </param>
     void OnTriggerExit(Collider c)
     {
-        CollideObject obj = c.gameObject.GetComponent<CollideObject>() as CollideObject;
+        CollideObject obj = c.gameObject.GetComponent<CollideObject>();
         if (obj == null)
         {
             return;
