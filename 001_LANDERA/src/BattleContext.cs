@@ -272,13 +272,13 @@ public class BattleContext
 	// 골드만 추가
 	public virtual void AddGold(int amount)
 	{
-		CurrentGold += (int)amount;
+		CurrentGold += amount;
 	}
 	
 	//점수만 추가
 	public virtual void AddScore(int amount)
 	{
-		CurrentScore += (int)amount;
+		CurrentScore += amount;
 	}
 		
 	// 경험치만 추가
@@ -804,7 +804,7 @@ public class BattleContext
 		
 		for(int pos=0; pos<PlayerInfo.Shared.party.Count; pos++)
 		{
-			BattleUnitDefinition def = (BattleUnitDefinition)PlayerInfo.Shared.party[pos];
+			BattleUnitDefinition def = PlayerInfo.Shared.party[pos];
 			BattleUnit heroUnit = BattleWorldManager.Shared.SpawnUnitOnSide(BattleUnit.New(), BattleWorldManager.Shared.PlayerSide, "def.p_friend.party");
 			// The flag is reset for every hero and set only when a buff without a state ID
 			// applies, so the last hero processed decides its final value.
