@@ -203,7 +203,7 @@ public class BattleCharacterDefinition : IKeyDefinitionData
 	public float growthResist { get { return Stat == null ? 1 : (float)Stat.growthResist; }}
 	public float normalPenetrate { get { return Stat == null ? 0 : (float)Stat.normalPenetrate; }}
 	public float magicPenetrate { get { return Stat == null ? 0 : (float)Stat.magicPenetrate; }}
-	public int passiveSlotCount { get { return Stat == null ? 1 : (int)Stat.passiveSlotCount; }}
+	public int passiveSlotCount { get { return Stat == null ? 1 : Stat.passiveSlotCount; }}
 
 	public string GetAnyAdvanceSkillKeyname()
 	{
