@@ -131,7 +131,7 @@ public class CharacterEarnHelpUI : Popup
       //해당 스테이지로 감!!! 시나리오 스테이지다!!!
       tk2dUIManager.Instance.InputEnabled = false;
       PopupUIManager.Shared.AllExitPopup();
-      ((LobbyUIManager)LobbyUIManager.Shared).MoveGrid(LobbyUIManager.LobbyState.StageSelect, () =>
+      LobbyUIManager.Shared.MoveGrid(LobbyUIManager.LobbyState.StageSelect, () =>
       {
         StageSelectUIManager ui = PopupUIManager.Shared.CreatePopup(PopupType.StageSelect, false).GetComponent<StageSelectUIManager>();
         tk2dUIManager.Instance.InputEnabled = true;
@@ -164,7 +164,7 @@ public class CharacterEarnHelpUI : Popup
     ShopCategoryDefinition.Refresh( () =>
     {
       PopupUIManager.Shared.AllExitPopup();
-      ((LobbyUIManager)LobbyUIManager.Shared).MoveGrid(LobbyUIManager.LobbyState.Shop, () =>
+      LobbyUIManager.Shared.MoveGrid(LobbyUIManager.LobbyState.Shop, () =>
       {
         ShopUIManager shop = PopupUIManager.Shared.CreatePopup(PopupType.Shop, false).GetComponent<ShopUIManager>();
         shop.ChangeTab(Category.SHOP_CAT_GACHA);
