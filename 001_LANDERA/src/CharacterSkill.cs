@@ -146,7 +146,7 @@ public class CharacterSkillDefinition : IKeyDefinitionData
                 }
                 else
                 {
-                    Debug.LogError((string)sp_text);
+                    Debug.LogError(sp_text);
                     skillProperty = DamageType.NORMAL;
                 }
 
