@@ -223,7 +223,7 @@ public class CollectionDetailUI : Popup
         // Including the origin makes the bounds start at y = 0, so the scroll length covers from
         // the top of the text down, with 2% spare (100 high gives 102).
         az.Encapsulate(Vector3.zero);
-        scrollArea.ContentLength = (float)az.size.y * 1.02f;
+        scrollArea.ContentLength = az.size.y * 1.02f;
         scrollArea.Value = 0;
 
         this.unitStar.SetStar(charDefinition.grade, StarSetting.Anchor.Center);
