@@ -15,7 +15,7 @@ public class AdditionalPattern
     public bool isActivated;
     public bool isRepeatable;
     private float elapsedTime;
-	private int num = 0;
+	private int lastFiredNumReset = 0;
 	private int skillIndex = -1;
     List<BaseBuff> buffs = new List<BaseBuff>();
 
@@ -91,16 +91,16 @@ public class AdditionalPattern
 				break;
 			case AdditionalPatternDefinition.PatternCondition.SEQUENCE:
 				// Fires each time numReset reaches a multiple of conditionValue, e.g. 3 fires at
-				// 3, 6, 9; num keeps the same count from firing twice. A conditionValue of 0
-				// divides by zero.
-				if(runner.numReset%(int)handler.conditionValue == 0 && num != runner.numReset ) 
+				// 3, 6, 9; lastFiredNumReset keeps the same count from firing twice. A
+				// conditionValue of 0 divides by zero.
+				if(runner.numReset%(int)handler.conditionValue == 0 && lastFiredNumReset != runner.numReset ) 
                 {
-					num = runner.numReset;
+					lastFiredNumReset = runner.numReset;
 					return true;
 				}
 				break;
 			case AdditionalPatternDefinition.PatternCondition.SEQUENCE_LINK:
-				if(handler.conditionValueMax != 0 && runner.numReset != 0 && num != runner.numReset)
+				if(handler.conditionValueMax != 0 && runner.numReset != 0 && lastFiredNumReset != runner.numReset)
 				{
 					// Maps numReset onto a cycle of 1..max, e.g. max 4 with value 4 fires at 4, 8,
 					// 12 and value 1 fires at 1, 5, 9; a remainder of 0 counts as the max step.
@@ -110,7 +110,7 @@ public class AdditionalPattern
 
 					if(temp == handler.conditionValue)
                     {
-						num = runner.numReset;
+						lastFiredNumReset = runner.numReset;
 						return true;
 					}
 				}
