@@ -18,7 +18,7 @@ public class BattleScoredChestUI : MonoBehaviour
 	void Start()
 	{
 		BattleController.Shared.OnAdvanceTime		+= this.AdvanceTime;
-		this.boxNum.text	= string.Format( "{0}", num );
+		this.boxNum.text	= string.Format( "{0}", chestCount );
 	}
 
 	void AdvanceTime( float dt_sec )
@@ -33,15 +33,15 @@ public class BattleScoredChestUI : MonoBehaviour
 	List< BattleScoredChestItem >		chestItems	= new List<BattleScoredChestItem>();
 
 	public tk2dTextMesh					boxNum;
-	int 								num;
+	int 								chestCount;
 
 	public void AddItem( BattleChestType chest_type )
 	{
 		if ( chest_type == BattleChestType.UNKNOWN ) return;
 
 		// NONE was filtered out above, so only real chests raise the count.
-		num++;
-		boxNum.text		= string.Format("{0}", num);
+		chestCount++;
+		boxNum.text		= string.Format("{0}", chestCount);
 	}
 
 	public Vector2 GetNextItemPosition()
