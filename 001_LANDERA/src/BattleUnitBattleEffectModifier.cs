@@ -8,7 +8,7 @@ public class BattleUnitBattleEffectModifier : BattleUnitModifier
 {
 	public float elapsedTime;
 	const int shakeNum = 4;
-	int num;
+	int shakeCount;
 
 	Transform tm_root;
 
@@ -78,7 +78,7 @@ public class BattleUnitBattleEffectModifier : BattleUnitModifier
 		// e.g. 0.13 leaves 0.03.
 		if (elapsedTime >= 0.1f) {
 			// On the first step the color override is dropped, so the flash lasts about 0.1 s.
-			if (num == 0) {
+			if (shakeCount == 0) {
 				Unit.OnRebuildBodyColor -= Unit_OnUpdateBodyModifyColor;
 				Unit.UpdateBodyColor ();
 			}
@@ -93,8 +93,8 @@ public class BattleUnitBattleEffectModifier : BattleUnitModifier
 			}
 
 			isLeft = !isLeft;
-			num++;
-			if (num == shakeNum) {
+			shakeCount++;
+			if (shakeCount == shakeNum) {
 				Dispose ();
 			}
 		}
