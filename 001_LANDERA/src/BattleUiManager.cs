@@ -368,8 +368,7 @@ public class BattleUiManager : MonoBehaviour , ISceneSharedObject
 	{
         BattleUnit[] ownUnits = BattleContext.Shared.GetHeroes();
         try {
-            int i = subtype;
-            BattleUnit u = ownUnits[i];
+            BattleUnit u = ownUnits[subtype];
             if ( u != null && u.IsAlive )
             {
                 List< BaseBuff > buffs		= u.BuffManager.GetBuffwithName( BaseBuff.BuffNameType.CHANGE_POWER );
@@ -443,8 +442,7 @@ public class BattleUiManager : MonoBehaviour , ISceneSharedObject
 	void Shared_OnSkillActionInvokeBot( SkillInvokeType type, int subtype, int level )
 	{
 		try {
-			int i = subtype;
-			BattleUnit u = BotActionBlockManager.Shared.ownUnits[i];
+			BattleUnit u = BotActionBlockManager.Shared.ownUnits[subtype];
 			if ( u != null && u.IsAlive ) {
 				List< BaseBuff > buffs	= u.BuffManager.GetBuffwithName( BaseBuff.BuffNameType.CHANGE_POWER );
 				if( buffs.Count > 0 )
