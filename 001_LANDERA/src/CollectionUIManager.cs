@@ -168,12 +168,12 @@ public class CollectionUIManager : Popup
 					// to the last stage, which has an empty upgrade target.
 					if( unit.grade == 4 ) {
 						heroList.Add(unit);
-						BattleCharacterDefinition char4 = unit;
+						BattleCharacterDefinition chainUnit = unit;
 						do {
-							navigateHeroList.Add(char4);
-							char4 = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(char4.upgradeTargetCharacterID);
-						} while( !string.IsNullOrEmpty(char4.upgradeTargetCharacterID) );
-						navigateHeroList.Add(char4);
+							navigateHeroList.Add(chainUnit);
+							chainUnit = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(chainUnit.upgradeTargetCharacterID);
+						} while( !string.IsNullOrEmpty(chainUnit.upgradeTargetCharacterID) );
+						navigateHeroList.Add(chainUnit);
 					}
 					break;
 					
@@ -181,24 +181,24 @@ public class CollectionUIManager : Popup
 					// Destiny chains start at grade 1.
 					if( unit.grade == 1 ) {
 						destinyList.Add(unit);
-						BattleCharacterDefinition char1 = unit;
+						BattleCharacterDefinition chainUnit = unit;
 						do {
-							navigateDestinyHeroList.Add(char1);
-							char1 = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(char1.upgradeTargetCharacterID);
-						} while( !string.IsNullOrEmpty(char1.upgradeTargetCharacterID) );
-						navigateDestinyHeroList.Add(char1);
+							navigateDestinyHeroList.Add(chainUnit);
+							chainUnit = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(chainUnit.upgradeTargetCharacterID);
+						} while( !string.IsNullOrEmpty(chainUnit.upgradeTargetCharacterID) );
+						navigateDestinyHeroList.Add(chainUnit);
 					}
 					break;
 					
 				case UnitRarityType.LIMITED :
 					if( unit.grade == 4 ) {
 						limitedHighList.Add(unit);
-						BattleCharacterDefinition char3 = unit;
+						BattleCharacterDefinition chainUnit = unit;
 						do {
-							navigateLimitedHeroList.Add(char3);
-							char3 = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(char3.upgradeTargetCharacterID);
-						} while( !string.IsNullOrEmpty(char3.upgradeTargetCharacterID) );
-						navigateLimitedHeroList.Add(char3);
+							navigateLimitedHeroList.Add(chainUnit);
+							chainUnit = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(chainUnit.upgradeTargetCharacterID);
+						} while( !string.IsNullOrEmpty(chainUnit.upgradeTargetCharacterID) );
+						navigateLimitedHeroList.Add(chainUnit);
 					}
 					else if( unit.grade < 4 ) {
 						limitedLowList.Add(unit);
@@ -236,37 +236,37 @@ public class CollectionUIManager : Popup
 				if( unit.grade == 4 ) {
 					heroList.Add(unit);
 					
-					BattleCharacterDefinition char4 = unit;
+					BattleCharacterDefinition chainUnit = unit;
 					do {
-						navigateHeroList.Add( char4 );
-						char4 = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(char4.upgradeTargetCharacterID);
-					} while( !string.IsNullOrEmpty( char4.upgradeTargetCharacterID) );
+						navigateHeroList.Add( chainUnit );
+						chainUnit = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(chainUnit.upgradeTargetCharacterID);
+					} while( !string.IsNullOrEmpty( chainUnit.upgradeTargetCharacterID) );
 					
-					navigateHeroList.Add( char4 );
+					navigateHeroList.Add( chainUnit );
 				}
 				break;
 			case UnitRarityType.DESTINY :
 				if( unit.grade == 1 ) {
 					destinyList.Add(unit);
-					BattleCharacterDefinition char1 = unit;
+					BattleCharacterDefinition chainUnit = unit;
 					do {
-						navigateDestinyHeroList.Add(char1);
-						char1 = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(char1.upgradeTargetCharacterID);
-					} while( !string.IsNullOrEmpty(char1.upgradeTargetCharacterID) );
-					navigateDestinyHeroList.Add(char1);
+						navigateDestinyHeroList.Add(chainUnit);
+						chainUnit = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(chainUnit.upgradeTargetCharacterID);
+					} while( !string.IsNullOrEmpty(chainUnit.upgradeTargetCharacterID) );
+					navigateDestinyHeroList.Add(chainUnit);
 				}
 				break;
 			case UnitRarityType.LIMITED :
 				if( unit.grade == 4 ) {
 					limitedHighList.Add(unit);
 					
-					BattleCharacterDefinition char3 = unit;
+					BattleCharacterDefinition chainUnit = unit;
 					do {
-						navigateLimitedHeroList.Add(char3);
-						char3 = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(char3.upgradeTargetCharacterID);
-					} while( !string.IsNullOrEmpty(char3.upgradeTargetCharacterID) );
+						navigateLimitedHeroList.Add(chainUnit);
+						chainUnit = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(chainUnit.upgradeTargetCharacterID);
+					} while( !string.IsNullOrEmpty(chainUnit.upgradeTargetCharacterID) );
 					
-					navigateLimitedHeroList.Add( char3 );
+					navigateLimitedHeroList.Add( chainUnit );
 				}
 				else if( unit.grade < 4 ){
 					limitedLowList.Add(unit);
