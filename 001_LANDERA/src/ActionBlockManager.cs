@@ -563,13 +563,13 @@ public class ActionBlockManager : MonoBehaviour
 		switch (spawn_type)
 		{
 			case ActionBlockType.HERO_SKILL:
-				var h = heroes[subtype_index_calced];
-				ab.IsGray = !h.IsAlive;
+				var skillHero = heroes[subtype_index_calced];
+				ab.IsGray = !skillHero.IsAlive;
 				break;
 
 			case ActionBlockType.PASSIVE:
-				var h2 = heroes[subtype_index_calced];
-				ab.IsGray = !h2.IsAlive;
+				var passiveHero = heroes[subtype_index_calced];
+				ab.IsGray = !passiveHero.IsAlive;
 				break;
 
 			case ActionBlockType.GUARDIAN:
