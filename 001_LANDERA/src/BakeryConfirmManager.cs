@@ -75,9 +75,9 @@ public class BakeryConfirmManager : Popup
 			// so the request is sent once rather than every frame.
 			if (PlayerInfo.Shared.initializedImmediateResetRemainTime) {
 				if (PlayerInfo.Shared.bakeImmediateResetRemainTime > 0) {
-					TimeSpan span2 = TimeSpan.FromSeconds(PlayerInfo.Shared.bakeImmediateResetRemainTime);
+					TimeSpan resetSpan = TimeSpan.FromSeconds(PlayerInfo.Shared.bakeImmediateResetRemainTime);
 					_txtLeftTime.text = string.Format(
-						"{0:00}:{1:00}:{2:00}", span2.Hours, span2.Minutes, span2.Seconds
+						"{0:00}:{1:00}:{2:00}", resetSpan.Hours, resetSpan.Minutes, resetSpan.Seconds
 					);
 					
 					_txtLeftCount.text = string.Format( 
