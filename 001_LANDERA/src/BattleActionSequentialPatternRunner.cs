@@ -178,9 +178,9 @@ public class BattleActionSequentialPatternRunner : BattleActionPatternRunner
 				this.timeForceResetSec = (float)this.Definition.props[key];
 				break;
 			case "sequence":
-				ArrayList arr = this.Definition.props[key] as ArrayList;
+				ArrayList sequenceList = this.Definition.props[key] as ArrayList;
 
-				foreach( Hashtable item in arr )
+				foreach( Hashtable item in sequenceList )
 				{
 					SequenceBase sequence = SequenceBase.New(item);
 					this.sequences.Add(sequence);
@@ -193,9 +193,9 @@ public class BattleActionSequentialPatternRunner : BattleActionPatternRunner
 				if (isInitialized == true)
 					break;
 
-				ArrayList arr2 = this.Definition.props[key] as ArrayList;
+				ArrayList patternList = this.Definition.props[key] as ArrayList;
 
-				foreach( Hashtable item in arr2 )
+				foreach( Hashtable item in patternList )
 				{
 					string adp_id = (string)item["id"];
 					AdditionalPatternDefinition pattern = LocalDatabase.Shared.GetDefinition<AdditionalPatternDefinition>(adp_id);
