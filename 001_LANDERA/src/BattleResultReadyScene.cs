@@ -419,11 +419,11 @@ public class BattleResultReadyScene
 		
 		isSisterFinished ++;
 		RaidContext.Shared.friendsister.MovePerSec = 320;
-		Vector2[] path2 = new Vector2[1];
-		path2[0] = new Vector2(friendsarrPosX[1], -152);
+		Vector2[] friendPath = new Vector2[1];
+		friendPath[0] = new Vector2(friendsarrPosX[1], -152);
 		if(RaidContext.Shared.friendsister.IsMoveActorPause)
 			RaidContext.Shared.friendsister.ResumeMove();
-		RaidContext.Shared.friendsister.MoveTo(path2, false, 1,  (u)=>
+		RaidContext.Shared.friendsister.MoveTo(friendPath, false, 1,  (u)=>
 		                                   { this.isSisterFinished --;
 			this.HandleFinishedSisterMove();
 		});
