@@ -498,9 +498,9 @@ public class BattleResultUIManager : MonoBehaviour
 
 			if (!isOnExpBuff)
 			{
-				foreach (var webFriend1 in PlayerInfo.Shared.friendList)
+				foreach (var friend in PlayerInfo.Shared.friendList)
 				{
-					if (webFriend1.LeaderUnit.key == unitDefinition.key)
+					if (friend.LeaderUnit.key == unitDefinition.key)
 					{
 						isOnExpBuff = true;
 						break;
