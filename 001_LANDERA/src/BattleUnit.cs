@@ -1076,11 +1076,11 @@ public class BattleUnit : CollideObject {
 		switch (damageType) {
 		case DamageType.MAGIC:
 			actual_amount = BattleLogic.GetReducedDamage(Resist, penetration, damage_amount);
-			BattleUnitBattleEffectModifier fx = new BattleUnitBattleEffectModifier();
+			BattleUnitBattleEffectModifier magicFx = new BattleUnitBattleEffectModifier();
 			// The tint is applied only when mitigation leaves at most resist_ratio of the damage.
 			// The same test grays out the number later.
 			if (actual_amount/damage_amount <= BattleSettingData.Shared.resist_ratio) {
-				fx.Color = KyUtil.FromRGBA255(0, 255, 255, 150);
+				magicFx.Color = KyUtil.FromRGBA255(0, 255, 255, 150);
 			}
 			// Only one battle-effect modifier is kept. The old one is removed and the loop breaks
 			// at once, so the list is not modified while it is still being enumerated.
@@ -1090,7 +1090,7 @@ public class BattleUnit : CollideObject {
 					break;
 				}
 			}
-			AddModifier(fx);
+			AddModifier(magicFx);
 			
 			var magicCount = BuffManager.GetBuffwithName(BaseBuff.BuffNameType.MAGIC_COUNT);
 			if (magicCount.Count>0) {
@@ -1104,9 +1104,9 @@ public class BattleUnit : CollideObject {
 			break;
 		case DamageType.NORMAL:
 			actual_amount = BattleLogic.GetReducedDamage(Defense, penetration, damage_amount);
-			BattleUnitBattleEffectModifier fx2 = new BattleUnitBattleEffectModifier();
+			BattleUnitBattleEffectModifier normalFx = new BattleUnitBattleEffectModifier();
 			if (actual_amount/damage_amount <= BattleSettingData.Shared.resist_ratio) {
-				fx2.Color = KyUtil.FromRGBA255(255, 0, 0, 150);
+				normalFx.Color = KyUtil.FromRGBA255(255, 0, 0, 150);
 			}
 			foreach (BattleUnitModifier e in modifiers) {
 				if (e.GetType() == typeof(BattleUnitBattleEffectModifier)) {
@@ -1114,7 +1114,7 @@ public class BattleUnit : CollideObject {
 					break;
 				}
 			}
-			AddModifier(fx2);
+			AddModifier(normalFx);
 			
 			var normalCount = BuffManager.GetBuffwithName(BaseBuff.BuffNameType.NORMAL_COUNT);
 			if (normalCount.Count>0) {
@@ -1127,14 +1127,14 @@ public class BattleUnit : CollideObject {
 			}
 			break;
 		default:
-			BattleUnitBattleEffectModifier fx3 = new BattleUnitBattleEffectModifier();
+			BattleUnitBattleEffectModifier defaultFx = new BattleUnitBattleEffectModifier();
 			foreach (BattleUnitModifier e in modifiers) {
 				if (e.GetType() == typeof(BattleUnitBattleEffectModifier)) {
 					RemoveModifier(e);
 					break;
 				}
 			}
-			AddModifier(fx3);
+			AddModifier(defaultFx);
 			break;
 		}
 		
