@@ -780,7 +780,7 @@ public class BattleWorldManager : MonoBehaviour, ISceneSharedObject
     public BattleUnit GetNearestOtherSideUnit(BattleUnit self)
     {
         BattleUnit u = null;
-        float d = float.PositiveInfinity;
+        float nearestDistance = float.PositiveInfinity;
         foreach (var item in units)
         {
             if (!item.IsAlive)
@@ -789,13 +789,13 @@ public class BattleWorldManager : MonoBehaviour, ISceneSharedObject
             if (item.ArmySide == self.ArmySide)
                 continue;
 
-            float d1 = (item.Position - self.Position).magnitude;
+            float distance = (item.Position - self.Position).magnitude;
 
             // Using >= means that on equal distance the later unit in the list wins.
-            if (d >= d1)
+            if (nearestDistance >= distance)
             {
                 u = item;
-                d = d1;
+                nearestDistance = distance;
             }
         }
 
@@ -1499,10 +1499,10 @@ public class BattleWorldManager : MonoBehaviour, ISceneSharedObject
             }
 
             //활성화된 유닛쪽으로 파티클 효과 호출
-            VFXDefinition vfxDef = LocalDatabase.Shared.GetDefinition<VFXDefinition>("VFX_CONTINUE_UNIT");
-            VFXDefinition vfxDef2 = LocalDatabase.Shared.GetDefinition<VFXDefinition>("VFX_CONTINUE_BG");
-            var obj = VFXObject.NewGlobalPositionVFX(vfxDef2, 1f, Vector2.zero, MovingCamera.Shared.transform);
-            obj.transform.SetLocalZ(500);
+            VFXDefinition unitVfxDef = LocalDatabase.Shared.GetDefinition<VFXDefinition>("VFX_CONTINUE_UNIT");
+            VFXDefinition bgVfxDef = LocalDatabase.Shared.GetDefinition<VFXDefinition>("VFX_CONTINUE_BG");
+            var bgVfx = VFXObject.NewGlobalPositionVFX(bgVfxDef, 1f, Vector2.zero, MovingCamera.Shared.transform);
+            bgVfx.transform.SetLocalZ(500);
 
             int memberNumber = 0;
             int numberOfMember = 0;
@@ -1517,7 +1517,7 @@ public class BattleWorldManager : MonoBehaviour, ISceneSharedObject
                 // LB.x + 240, member 1 at +160, member 2 at +80 and member 3 at +0.
                 hero.PosX = MovingCamera.Shared.CameraScreen.LB().x + 80f * (3-memberNumber);
 
-                var vfx = VFXObject.NewGlobalPositionVFX(vfxDef, 1f, Vector2.zero, hero.transform);
+                var vfx = VFXObject.NewGlobalPositionVFX(unitVfxDef, 1f, Vector2.zero, hero.transform);
                 vfx.transform.SetLocalZ(-50);
 
                 if (hero.unitDefinition.key == PlayerInfo.Shared.LeaderUnitID) {
