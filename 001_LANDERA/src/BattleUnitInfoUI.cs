@@ -75,15 +75,15 @@ public class BattleUnitInfoUI : MonoBehaviour
     {
         // The list order ATK, DEF, SPD must match the tempbuff indices used in Update and the loop
         // in HandleUnitDead.
-        GameObject go = KyExtension.GetChild(gameObject, "ATKBuff");
-        bufficons.Add(go);
-        go.SetActive(false);
-        GameObject go2 = KyExtension.GetChild(gameObject, "DEFBuff");
-        bufficons.Add(go2);
-        go2.SetActive(false);
-        GameObject go3 = KyExtension.GetChild(gameObject, "SPDBuff");
-        bufficons.Add(go3);
-        go3.SetActive(false);
+        GameObject atkBuffIcon = KyExtension.GetChild(gameObject, "ATKBuff");
+        bufficons.Add(atkBuffIcon);
+        atkBuffIcon.SetActive(false);
+        GameObject defBuffIcon = KyExtension.GetChild(gameObject, "DEFBuff");
+        bufficons.Add(defBuffIcon);
+        defBuffIcon.SetActive(false);
+        GameObject spdBuffIcon = KyExtension.GetChild(gameObject, "SPDBuff");
+        bufficons.Add(spdBuffIcon);
+        spdBuffIcon.SetActive(false);
     }
 
     List<GameObject> bufficons = new List<GameObject>();
