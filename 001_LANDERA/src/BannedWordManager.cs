@@ -201,8 +201,8 @@ public class BannedWordManager
         }
         string unicode;
         string[] strs;
-        int unicode1 = 0;
-        int unicode2 = 0;
+        int rangeStart = 0;
+        int rangeEnd = 0;
         while ((unicode = sr.ReadLine()) != null)
         {
             // Each line is either "start~end" or a single value, both in hex. For example, "A0~FF"
@@ -211,18 +211,18 @@ public class BannedWordManager
             strs = unicode.Split('~');
             if (strs.Length == 2)
             {
-                if (int.TryParse(strs[0], System.Globalization.NumberStyles.AllowHexSpecifier, System.Globalization.CultureInfo.InvariantCulture, out unicode1)
-                    && int.TryParse(strs[1], System.Globalization.NumberStyles.AllowHexSpecifier, System.Globalization.CultureInfo.InvariantCulture, out unicode2)
-                    && !BannedUnicodeList.ContainsKey(unicode1))
+                if (int.TryParse(strs[0], System.Globalization.NumberStyles.AllowHexSpecifier, System.Globalization.CultureInfo.InvariantCulture, out rangeStart)
+                    && int.TryParse(strs[1], System.Globalization.NumberStyles.AllowHexSpecifier, System.Globalization.CultureInfo.InvariantCulture, out rangeEnd)
+                    && !BannedUnicodeList.ContainsKey(rangeStart))
                 {
-                    BannedUnicodeList.Add(unicode1, unicode2);
+                    BannedUnicodeList.Add(rangeStart, rangeEnd);
                 }
             }
             else if (strs.Length == 1)
             {
-                if (int.TryParse(strs[0], System.Globalization.NumberStyles.AllowHexSpecifier, System.Globalization.CultureInfo.InvariantCulture, out unicode1) && !BannedUnicodeList.ContainsKey(unicode1))
+                if (int.TryParse(strs[0], System.Globalization.NumberStyles.AllowHexSpecifier, System.Globalization.CultureInfo.InvariantCulture, out rangeStart) && !BannedUnicodeList.ContainsKey(rangeStart))
                 {
-                    BannedUnicodeList.Add(unicode1, unicode1);
+                    BannedUnicodeList.Add(rangeStart, rangeStart);
                 }
             }
         }
