@@ -527,12 +527,12 @@ public class CameraTouchHelper : MonoBehaviour, ISceneSharedObject
         RegisterToSceneSharedObjectManager();
         // World size of the full view: an orthographic size of 5 at aspect 1.6 gives 16 x 10 world
         // units.
-        Vector2 a = new Vector2(base.camera.orthographicSize * base.camera.aspect, base.camera.orthographicSize) * 2;
-        Vector2 b = new Vector2((float)Screen.width, (float)Screen.height);
+        Vector2 viewWorldSize = new Vector2(base.camera.orthographicSize * base.camera.aspect, base.camera.orthographicSize) * 2;
+        Vector2 screenPixelSize = new Vector2((float)Screen.width, (float)Screen.height);
         // Per-axis world units per pixel. Example: 16 x 10 units over 1600 x 1000 pixels gives
         // 0.01 each; the value is only set here, so later screen or camera size changes are not
         // picked up.
-        screenToWorldScale = KyExtension.DivEach(a, b);
+        screenToWorldScale = KyExtension.DivEach(viewWorldSize, screenPixelSize);
     }
 
     private void Update()
