@@ -308,7 +308,7 @@ public class ActionBlock : ButtonBaseController, IPoolItem {
     get { return RendererGroupBridge.enabled; }
     set {
       // The old visibility is read first so the event fires only on a real change.
-      bool v = GroupBridgeVisible;
+      bool wasVisible = GroupBridgeVisible;
       RendererGroupBridge.enabled = value;
       if (GroupBridgeVisible) {
         if (!BattleSettingData.Shared.ActionBlockMovingDirectionRight) {
@@ -322,7 +322,7 @@ public class ActionBlock : ButtonBaseController, IPoolItem {
         }
         col.size = new Vector3(128f, 102f, 2f);
       }
-      if (v != GroupBridgeVisible && OnChangedGroupBridgeVisible != null) {
+      if (wasVisible != GroupBridgeVisible && OnChangedGroupBridgeVisible != null) {
         OnChangedGroupBridgeVisible(this);
       }
     }
