@@ -324,18 +324,18 @@ public class BattleResultUIManager : MonoBehaviour
 
 	IEnumerator Co_TopInfo()
 	{ //첫번째 
-		string temp = TextLocaleDefinition.GetCurrentLocaleText(BattleFlowManager.Shared.StageManager.Definition.Name);
+		string stageName = TextLocaleDefinition.GetCurrentLocaleText(BattleFlowManager.Shared.StageManager.Definition.Name);
 		string showText = string.Empty;
 
 		// Reveals the stage name one character every 0.05 s; an empty name skips straight to the
 		// final set.
-		foreach (var character in temp)
+		foreach (var character in stageName)
 		{
 			showText += character;
 			SetStageName(showText);
 			yield return new WaitForSeconds(0.05f);
 		}
-		SetStageName(temp);
+		SetStageName(stageName);
 
 		yield return null;
 
