@@ -335,15 +335,15 @@ public class ActionBlock : ButtonBaseController, IPoolItem {
   {
     if( 1 < group.Count )
     {
-      foreach( ActionBlock go in group )
+      foreach( ActionBlock block in group )
       {
-        if( go == group.Last() )
+        if( block == group.Last() )
         {
-          go.GroupBridgeVisible = false;
+          block.GroupBridgeVisible = false;
         }
         else
         {
-          go.GroupBridgeVisible = true;
+          block.GroupBridgeVisible = true;
         }
       }
 
@@ -354,9 +354,9 @@ public class ActionBlock : ButtonBaseController, IPoolItem {
         if (group.Count != groupNum) {
           groupNum = group.Count;
 
-          foreach (ActionBlock go in group) {
-            go.effectAnimation.Stop();
-            go.effectAnimation.Play("Anim_ActionBlock_lv2", UnityEngine.PlayMode.StopAll);
+          foreach (ActionBlock block in group) {
+            block.effectAnimation.Stop();
+            block.effectAnimation.Play("Anim_ActionBlock_lv2", UnityEngine.PlayMode.StopAll);
           }
 
           if (BattleSettingData.Shared.ActionBlockMovingDirectionRight) {
@@ -370,9 +370,9 @@ public class ActionBlock : ButtonBaseController, IPoolItem {
       {
         if (group.Count != groupNum) {
           groupNum = group.Count;
-          foreach (ActionBlock go in group) {
-            go.effectAnimation.Stop();
-            go.effectAnimation.Play("Anim_ActionBlock_lv3", UnityEngine.PlayMode.StopAll);
+          foreach (ActionBlock block in group) {
+            block.effectAnimation.Stop();
+            block.effectAnimation.Play("Anim_ActionBlock_lv3", UnityEngine.PlayMode.StopAll);
           }
 
           group[0].fx2.SetActive(false);
