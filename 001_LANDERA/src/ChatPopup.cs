@@ -151,10 +151,10 @@ public class ChatPopup : Popup
 		Transform root = item.transform;
 		Collider col = item.collider;
 		Bounds bounds = GetRendererBoundsInChildren(root, ignoreItems, root, false);
-		foreach (Transform go in item.editorExtraBounds)
+		foreach (Transform extraRoot in item.editorExtraBounds)
 		{
-			if (go != null) {
-				Bounds b = GetRendererBoundsInChildren(root, ignoreItems, go, false);
+			if (extraRoot != null) {
+				Bounds b = GetRendererBoundsInChildren(root, ignoreItems, extraRoot, false);
 				// A zero-size result means nothing was found; encapsulating it would pull the
 				// origin into the bounds.
 				if (b.size != Vector3.zero) {
