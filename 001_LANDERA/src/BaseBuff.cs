@@ -263,8 +263,6 @@ public abstract class BaseBuff
 	}
 
 	public static FxImageController SpawnUnitFollowFx(BattleUnit bunit, string prefab_path) {
-		BattleUnit _unit = bunit;
-
 		GameObject goCast = Object.Instantiate(ResourceManager.GetPrefabByPath (prefab_path)) as GameObject;
 
 		FxImageController new_fx = FxImageController.pool.New();
@@ -279,11 +277,11 @@ public abstract class BaseBuff
 			);
 
 		new_fx.OnAdvanceTimingFunc += (float dt_sec) => {
-			new_fx.Position = new Vector2(_unit.PosX, _unit.PosY + _unit.CharacterDefinition.bodyHeight * 100 + _unit.CharacterDefinition.uiHpOffsetY * 2);
+			new_fx.Position = new Vector2(bunit.PosX, bunit.PosY + bunit.CharacterDefinition.bodyHeight * 100 + bunit.CharacterDefinition.uiHpOffsetY * 2);
 		};
 
 		// unit disposing
-		_unit.OnDisposed += (BattleUnit u) => {
+		bunit.OnDisposed += (BattleUnit u) => {
 			FxImageController.pool.Release(new_fx);
 
 
