@@ -29,11 +29,10 @@ public class BattleUnitFaceModifier : BattleUnitModifier
 		
 		Transform head = Unit.FBXCharacter.GetNode ("head");
 		
-		GameObject prvObj = obj;
 		// Reparents the node under the head, which may be null if there is no head node, and
 		// pushes it to local Z 100; nothing is restored on clear.
-		prvObj.transform.parent = head;
-		prvObj.transform.localPosition = new Vector3 (0, 0, 100);
+		obj.transform.parent = head;
+		obj.transform.localPosition = new Vector3 (0, 0, 100);
 	}
 
 	public override void AdvanceTime (float dt_sec)
