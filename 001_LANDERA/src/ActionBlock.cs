@@ -308,7 +308,7 @@ public class ActionBlock : ButtonBaseController, IPoolItem {
     get { return RendererGroupBridge.enabled; }
     set {
       // The old visibility is read first so the event fires only on a real change.
-      bool v = GroupBridgeVisible;
+      bool wasVisible = GroupBridgeVisible;
       RendererGroupBridge.enabled = value;
       if (GroupBridgeVisible) {
         if (!BattleSettingData.Shared.ActionBlockMovingDirectionRight) {
@@ -322,7 +322,7 @@ public class ActionBlock : ButtonBaseController, IPoolItem {
         }
         col.size = new Vector3(128f, 102f, 2f);
       }
-      if (v != GroupBridgeVisible && OnChangedGroupBridgeVisible != null) {
+      if (wasVisible != GroupBridgeVisible && OnChangedGroupBridgeVisible != null) {
         OnChangedGroupBridgeVisible(this);
       }
     }
@@ -335,15 +335,15 @@ public class ActionBlock : ButtonBaseController, IPoolItem {
   {
     if( 1 < group.Count )
     {
-      foreach( ActionBlock go in group )
+      foreach( ActionBlock block in group )
       {
-        if( go == group.Last() )
+        if( block == group.Last() )
         {
-          go.GroupBridgeVisible = false;
+          block.GroupBridgeVisible = false;
         }
         else
         {
-          go.GroupBridgeVisible = true;
+          block.GroupBridgeVisible = true;
         }
       }
 
@@ -354,9 +354,9 @@ public class ActionBlock : ButtonBaseController, IPoolItem {
         if (group.Count != groupNum) {
           groupNum = group.Count;
 
-          foreach (ActionBlock go in group) {
-            go.effectAnimation.Stop();
-            go.effectAnimation.Play("Anim_ActionBlock_lv2", UnityEngine.PlayMode.StopAll);
+          foreach (ActionBlock block in group) {
+            block.effectAnimation.Stop();
+            block.effectAnimation.Play("Anim_ActionBlock_lv2", UnityEngine.PlayMode.StopAll);
           }
 
           if (BattleSettingData.Shared.ActionBlockMovingDirectionRight) {
@@ -370,9 +370,9 @@ public class ActionBlock : ButtonBaseController, IPoolItem {
       {
         if (group.Count != groupNum) {
           groupNum = group.Count;
-          foreach (ActionBlock go in group) {
-            go.effectAnimation.Stop();
-            go.effectAnimation.Play("Anim_ActionBlock_lv3", UnityEngine.PlayMode.StopAll);
+          foreach (ActionBlock block in group) {
+            block.effectAnimation.Stop();
+            block.effectAnimation.Play("Anim_ActionBlock_lv3", UnityEngine.PlayMode.StopAll);
           }
 
           group[0].fx2.SetActive(false);

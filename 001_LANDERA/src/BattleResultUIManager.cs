@@ -324,18 +324,18 @@ public class BattleResultUIManager : MonoBehaviour
 
 	IEnumerator Co_TopInfo()
 	{ //첫번째 
-		string temp = TextLocaleDefinition.GetCurrentLocaleText(BattleFlowManager.Shared.StageManager.Definition.Name);
+		string stageName = TextLocaleDefinition.GetCurrentLocaleText(BattleFlowManager.Shared.StageManager.Definition.Name);
 		string showText = string.Empty;
 
 		// Reveals the stage name one character every 0.05 s; an empty name skips straight to the
 		// final set.
-		foreach (var character in temp)
+		foreach (var character in stageName)
 		{
 			showText += character;
 			SetStageName(showText);
 			yield return new WaitForSeconds(0.05f);
 		}
-		SetStageName(temp);
+		SetStageName(stageName);
 
 		yield return null;
 
@@ -498,9 +498,9 @@ public class BattleResultUIManager : MonoBehaviour
 
 			if (!isOnExpBuff)
 			{
-				foreach (var webFriend1 in PlayerInfo.Shared.friendList)
+				foreach (var friend in PlayerInfo.Shared.friendList)
 				{
-					if (webFriend1.LeaderUnit.key == unitDefinition.key)
+					if (friend.LeaderUnit.key == unitDefinition.key)
 					{
 						isOnExpBuff = true;
 						break;
