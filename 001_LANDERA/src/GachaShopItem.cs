@@ -369,58 +369,58 @@ public class GachaShopItem : MonoBehaviour
 		if (res.IsSucceed)
 		{
 			Hashtable jsonHash = res.JsonHash;
-			List<string> list = new List<string>();
+			List<string> heroIds = new List<string>();
 			List<string> weapon_ids = new List<string>();
 			List<bool> isbreads = new List<bool>();
 			string buy_again_token = string.Empty;
-			ArrayList arrayList = new ArrayList();
+			ArrayList drawnItems = new ArrayList();
 			// The result table is read before the Contains check, so a response without
 			// "buy_gacha" fails here rather than being skipped.
-			Hashtable hashtable = jsonHash["buy_gacha"] as Hashtable;
-			string text = (string)hashtable["item_type"];
+			Hashtable gachaResult = jsonHash["buy_gacha"] as Hashtable;
+			string itemType = (string)gachaResult["item_type"];
 			if (jsonHash.Contains("buy_gacha"))
 			{
-				if (hashtable.Contains("item_key"))
+				if (gachaResult.Contains("item_key"))
 				{
-					arrayList = (hashtable["item_key"] as ArrayList);
+					drawnItems = (gachaResult["item_key"] as ArrayList);
 					// The hero list is pre-filled with one empty slot per result so each hero can
 					// be written at its "priority" index, which must lie in 0..count-1.
-					for (int i = 0; i < arrayList.Count; i++)
+					for (int i = 0; i < drawnItems.Count; i++)
 					{
-						list.Add(string.Empty);
+						heroIds.Add(string.Empty);
 					}
-					foreach (Hashtable hashtable2 in arrayList)
+					foreach (Hashtable drawnItem in drawnItems)
 					{
-						if (text == "HERO")
+						if (itemType == "HERO")
 						{
 							GooglePlayManager.Shared.IncrementAchievement("ACHIEVEMENT_ID_PLACEHOLDER");
 							// JSON numbers arrive as floats and are cast down to an int index.
-							int num = (int)((float)hashtable2["priority"]);
-							list[num] = (string)hashtable2["id"];
-							bool flag = (bool)hashtable2["is_bread"];
-							isbreads.Add(flag);
-							string text2 = string.Empty;
-							if (hashtable2.ContainsKey("weapon_id"))
+							int priority = (int)((float)drawnItem["priority"]);
+							heroIds[priority] = (string)drawnItem["id"];
+							bool hasBreadBonus = (bool)drawnItem["is_bread"];
+							isbreads.Add(hasBreadBonus);
+							string bonusWeaponId = string.Empty;
+							if (drawnItem.ContainsKey("weapon_id"))
 							{
-								text2 = (hashtable2["weapon_id"] as string);
+								bonusWeaponId = (drawnItem["weapon_id"] as string);
 							}
-							weapon_ids.Add(text2);
+							weapon_ids.Add(bonusWeaponId);
 							// A bread bonus or an attached weapon is delivered by mail, so the
 							// mail badge is raised.
-							if (flag || !string.IsNullOrEmpty(text2))
+							if (hasBreadBonus || !string.IsNullOrEmpty(bonusWeaponId))
 							{
 								PlayerInfo.Shared.HasNewMail = true;
 							}
 						}
-						else if (text == "WEAPON")
+						else if (itemType == "WEAPON")
 						{
-							weapon_ids.Add((string)hashtable2["id"]);
+							weapon_ids.Add((string)drawnItem["id"]);
 						}
 					}
 				}
-				if (hashtable.Contains("token"))
+				if (gachaResult.Contains("token"))
 				{
-					buy_again_token = (string)hashtable["token"];
+					buy_again_token = (string)gachaResult["token"];
 				}
 			}
 			EventAnalysisManager.Inst.SendEvent(EventAnalysisManager.EEVENT_ID.Shop_Buy, EventAnalysisManager.EPARAM_TYPE.Shop, new object[]
@@ -431,12 +431,12 @@ public class GachaShopItem : MonoBehaviour
 			EventAnalysisManager.Inst.checkCgpReward("iap_item", this.data.parseOrder);
 			// A single result plays the full draw scene; several results go to the short summary
 			// popups below.
-			if (arrayList.Count == 1)
+			if (drawnItems.Count == 1)
 			{
-				if (text == "HERO")
+				if (itemType == "HERO")
 				{
-					BattleUnitDefinition unit = LocalDatabase.Shared.GetDefinition<BattleUnitDefinition>(list[0]);
-					LobbyUIManager.Shared.StartGachaEvent(list[0]);
+					BattleUnitDefinition unit = LocalDatabase.Shared.GetDefinition<BattleUnitDefinition>(heroIds[0]);
+					LobbyUIManager.Shared.StartGachaEvent(heroIds[0]);
 					// The result popup is deferred until the lobby's draw scene fires this
 					// callback.
 					LobbyUIManager.OnGachaPopupEvent = delegate()
@@ -444,38 +444,38 @@ public class GachaShopItem : MonoBehaviour
 						AudioManager.Shared.Play("SND_SHOP_GACHA_GET", false);
 						if (this.data.CostType == GoodsType.HONOR)
 						{
-							Popup popup = PopupUIManager.Shared.CreatePopup(PopupType.UnitGachaConfirmUI, true);
-							GachaGetConfirmUI component = popup.GetComponent<GachaGetConfirmUI>();
-							component.OnSingleConfirm();
-							component.Set(unit, TextLocaleDefinition.GetCurrentLocaleText(this.data.Name));
+							Popup confirmPopup = PopupUIManager.Shared.CreatePopup(PopupType.UnitGachaConfirmUI, true);
+							GachaGetConfirmUI confirmUI = confirmPopup.GetComponent<GachaGetConfirmUI>();
+							confirmUI.OnSingleConfirm();
+							confirmUI.Set(unit, TextLocaleDefinition.GetCurrentLocaleText(this.data.Name));
 							if (unit.character.grade >= GlobalSettingData.Shared.BroadCastLimit)
 							{
 								ChatCommunicator.Broadcast_LinkedText_Hero(unit.character.keyname, this.data.Name, false);
 							}
-							component.OnClose += delegate(Popup p, PopupResult result)
+							confirmUI.OnClose += delegate(Popup p, PopupResult result)
 							{
 								LocalNewController.Shared.Refresh();
 							};
 						}
 						else
 						{
-							Popup popup2 = PopupUIManager.Shared.CreatePopup(PopupType.UnitGachaConfirmUI, true);
-							GachaGetConfirmUI component2 = popup2.GetComponent<GachaGetConfirmUI>();
-							component2.Set(unit, buy_again_token, this.data);
+							Popup confirmPopup = PopupUIManager.Shared.CreatePopup(PopupType.UnitGachaConfirmUI, true);
+							GachaGetConfirmUI confirmUI = confirmPopup.GetComponent<GachaGetConfirmUI>();
+							confirmUI.Set(unit, buy_again_token, this.data);
 							if (this.data.CostType == GoodsType.POINT)
 							{
-								component2.OnSingleConfirm();
+								confirmUI.OnSingleConfirm();
 							}
 							if (isbreads[0])
 							{
-								component2.SetBreadBonus(unit.character.grade);
+								confirmUI.SetBreadBonus(unit.character.grade);
 							}
 							if (unit.character.grade >= GlobalSettingData.Shared.BroadCastLimit)
 							{
 								ChatCommunicator.Broadcast_LinkedText_Hero(unit.character.keyname, this.data.Name, false);
 							}
-							component2.SetWeaponBonus(weapon_ids[0]);
-							component2.OnClose += delegate(Popup p, PopupResult result)
+							confirmUI.SetWeaponBonus(weapon_ids[0]);
+							confirmUI.OnClose += delegate(Popup p, PopupResult result)
 							{
 								LocalNewController.Shared.Refresh();
 								PlayerInfoBar.Shared.gameObject.SetActive(true);
@@ -484,57 +484,57 @@ public class GachaShopItem : MonoBehaviour
 						}
 					};
 				}
-				else if (text == "WEAPON")
+				else if (itemType == "WEAPON")
 				{
-					string text3 = weapon_ids[0];
-					OwnedWeaponDefinition weapon = LocalDatabase.Shared.GetDefinition<OwnedWeaponDefinition>(text3);
+					string weaponId = weapon_ids[0];
+					OwnedWeaponDefinition weapon = LocalDatabase.Shared.GetDefinition<OwnedWeaponDefinition>(weaponId);
 					// "WEAPON_RESET_COUPON" has no weapon definition but is still shown;
 					// OpenWeaponPopup gets null for it and shows the hammer view.
-					if (weapon != null || text3 == "WEAPON_RESET_COUPON")
+					if (weapon != null || weaponId == "WEAPON_RESET_COUPON")
 					{
 						weapon_ids.RemoveAt(0);
-						LobbyUIManager.Shared.StartWeaponGachaEvent(text3, delegate
+						LobbyUIManager.Shared.StartWeaponGachaEvent(weaponId, delegate
 						{
 							this.OpenWeaponPopup((weapon == null) ? null : weapon.weaponDefinition, buy_again_token, this.data);
 						});
 					}
 				}
 			}
-			else if (text == "HERO")
+			else if (itemType == "HERO")
 			{
-				BattleUnitDefinition definition = LocalDatabase.Shared.GetDefinition<BattleUnitDefinition>(list[0]);
-				list.RemoveAt(0);
+				BattleUnitDefinition definition = LocalDatabase.Shared.GetDefinition<BattleUnitDefinition>(heroIds[0]);
+				heroIds.RemoveAt(0);
 				bool isbread = isbreads[0];
 				isbreads.RemoveAt(0);
 				string weaponId = weapon_ids[0];
 				weapon_ids.RemoveAt(0);
 				// Grades above 3, the normal grade, get the B layout; the first hero is taken out
 				// of the lists and passed on its own as the lead result.
-				if (definition.character.grade > 3)
+				if (definition.character.grade > kNORMAL_GRADE)
 				{
-					Popup popup = PopupUIManager.Shared.CreatePopup(PopupType.ShortGacha_B, true);
-					ShortGacha component = popup.GetComponent<ShortGacha>();
-					component.Set(list, definition, isbreads, isbread, weapon_ids, weaponId, this.data);
+					Popup shortGachaPopup = PopupUIManager.Shared.CreatePopup(PopupType.ShortGacha_B, true);
+					ShortGacha shortGacha = shortGachaPopup.GetComponent<ShortGacha>();
+					shortGacha.Set(heroIds, definition, isbreads, isbread, weapon_ids, weaponId, this.data);
 				}
 				else
 				{
-					Popup popup2 = PopupUIManager.Shared.CreatePopup(PopupType.ShortGacha_A, true);
-					ShortGacha component2 = popup2.GetComponent<ShortGacha>();
-					component2.Set(list, definition, isbreads, isbread, weapon_ids, weaponId, this.data);
+					Popup shortGachaPopup = PopupUIManager.Shared.CreatePopup(PopupType.ShortGacha_A, true);
+					ShortGacha shortGacha = shortGachaPopup.GetComponent<ShortGacha>();
+					shortGacha.Set(heroIds, definition, isbreads, isbread, weapon_ids, weaponId, this.data);
 				}
 			}
-			else if (text == "WEAPON")
+			else if (itemType == "WEAPON")
 			{
-				string text4 = weapon_ids[0];
-				OwnedWeaponDefinition definition2 = LocalDatabase.Shared.GetDefinition<OwnedWeaponDefinition>(text4);
-				if (definition2 != null || text4 == "WEAPON_RESET_COUPON")
+				string weaponId = weapon_ids[0];
+				OwnedWeaponDefinition weapon = LocalDatabase.Shared.GetDefinition<OwnedWeaponDefinition>(weaponId);
+				if (weapon != null || weaponId == "WEAPON_RESET_COUPON")
 				{
 					weapon_ids.RemoveAt(0);
 					// The static draw counter is reset before a new multi-weapon box opens.
 					WeaponGachaGetConfirmUI._gachaCount = 0;
-					Popup popup3 = PopupUIManager.Shared.CreatePopup(PopupType.RandomBoxOpenAni, true);
-					RandomBoxOpenAni component3 = popup3.GetComponent<RandomBoxOpenAni>();
-					component3.SetWeaponGacha(weapon_ids, definition2, null, this.data);
+					Popup boxOpenPopup = PopupUIManager.Shared.CreatePopup(PopupType.RandomBoxOpenAni, true);
+					RandomBoxOpenAni boxOpenAni = boxOpenPopup.GetComponent<RandomBoxOpenAni>();
+					boxOpenAni.SetWeaponGacha(weapon_ids, weapon, null, this.data);
 				}
 			}
 			// The local purchase count mirrors the server: a new record starts at 1 for the
