@@ -34,11 +34,11 @@ public class GPEffect : TimingFuncActor, IPoolItem
         }
 
         int tenths = (int)((decimal)space_num * 10);
-        int num1 = tenths / 10;
-        int num2 = tenths % 10;
+        int whole_digit = tenths / 10;
+        int tenth_digit = tenths % 10;
 
-        _sprs[0].SetSprite(string.Format("ui_ingame_damage01txt_{0}", num1));
-        _sprs[1].SetSprite(string.Format("ui_ingame_damage01txt_{0}", num2));
+        _sprs[0].SetSprite(string.Format("ui_ingame_damage01txt_{0}", whole_digit));
+        _sprs[1].SetSprite(string.Format("ui_ingame_damage01txt_{0}", tenth_digit));
 
         for (int i = 0; i < _sprs.Length; ++i) {
             // The sprites stay hidden from ResetPoolItem until a number has been set.
