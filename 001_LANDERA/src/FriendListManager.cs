@@ -79,9 +79,9 @@ public class FriendListManager : MonoBehaviour
 			// Rows are pushed to z -1, in front of the scroll area.
 			layout.transform.SetLocalZ(-1);
 
-			var item2 = layout.GetComponent<FriendListItem>();
-			item2.Set(data, this);
-			friendList.Add(item2);
+			var friendItem = layout.GetComponent<FriendListItem>();
+			friendItem.Set(data, this);
+			friendList.Add(friendItem);
 
 			++idx;
 		}
