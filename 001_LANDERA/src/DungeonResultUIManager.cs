@@ -978,7 +978,7 @@ public class DungeonResultUIManager : MonoBehaviour
         // The step is sized so the count finishes in about one second at the current frame time.
         // For example, 600 gold at 0.016 s per frame gives steps of 9. The step is at least 1, so
         // small amounts still advance, and the final call sets the exact total.
-        var gold = (int)Mathf.FloorToInt(data.GainGoldAmount * Time.deltaTime);
+        var gold = Mathf.FloorToInt(data.GainGoldAmount * Time.deltaTime);
         gold = Mathf.Max(gold, 1);
 
         var sum = 0;
@@ -998,7 +998,7 @@ public class DungeonResultUIManager : MonoBehaviour
     {
         // This uses the same one-second count-up sizing as gold, based on the number of event
         // chests.
-        var event_chest = (int)Mathf.FloorToInt(data.EventChestResults.Count * Time.deltaTime);
+        var event_chest = Mathf.FloorToInt(data.EventChestResults.Count * Time.deltaTime);
         event_chest = Mathf.Max(event_chest, 1);
 
         var sum = 0;
