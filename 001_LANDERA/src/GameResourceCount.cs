@@ -151,8 +151,8 @@ public class GameResourceCount : MonoBehaviour {
 			gameObject.SetActive(true);
 			// Seconds are split into minutes and seconds, for example 125 gives 02:05. Negative
 			// parts show as 0.
-			int MM = (int)Mathf.FloorToInt(PlayerInfo.Shared.GipsyRemainTime / 60);
-			int SS = (int)Mathf.FloorToInt(PlayerInfo.Shared.GipsyRemainTime % 60);
+			int MM = Mathf.FloorToInt(PlayerInfo.Shared.GipsyRemainTime / 60);
+			int SS = Mathf.FloorToInt(PlayerInfo.Shared.GipsyRemainTime % 60);
 			RemainTime = string.Format("{0:00}:{1:00}",
 			                           MM < 0 ? 0 : MM, SS < 0 ? 0 : SS);
 		}
