@@ -79,7 +79,7 @@ public class CutsceneControlBox : MonoBehaviour
 		if(GlobalSceneManager.Shared.CurrentSceneType == SceneType.LOBBY || 
 			GlobalSceneManager.Shared.CurrentSceneType == SceneType.Logo ||
 			GlobalSceneManager.Shared.CurrentSceneType == SceneType.TITLE ||
-			(int)GlobalSceneManager.Shared.CurrentSceneType == 0)
+			GlobalSceneManager.Shared.CurrentSceneType == SceneType.UNKNOWN)
 		{
 			// The margin and ratio values are used in a fixed 480×320 half-extent layout for these
 			// scenes.
