@@ -25,7 +25,7 @@ public class GPEffect : TimingFuncActor, IPoolItem
         // GP is shown as spaces with one decimal, clamped to 0–9.9. For example, 250 GP at 100 GP
         // per space shows "2" and "5". With GPPerSpace at 0 and positive GP, the quotient is
         // infinity and clamps to 9.9.
-        float space_num = (float)num / BattleSettingData.Shared.guardianSetting.GPPerSpace;
+        float space_num = num / BattleSettingData.Shared.guardianSetting.GPPerSpace;
         if (space_num > 9.9f) {
             space_num = 9.9f;
         }
