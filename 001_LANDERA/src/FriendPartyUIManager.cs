@@ -172,16 +172,16 @@ public class FriendPartyUIManager : Popup {
     {
         if (PlayerInfo.Shared.HeroMaxCount >= GlobalSettingData.Shared.MaxHeroLimit)
         {
-            scrollableArea.ContentLength = _unitViews.Count / 6 * (_ySize + _kY_MARGIN);
+            scrollableArea.ContentLength = _unitViews.Count / kX_AXIS_MAX_UNIT * (_ySize + _kY_MARGIN);
 
-            if (_unitViews.Count % 6 > 0)
+            if (_unitViews.Count % kX_AXIS_MAX_UNIT > 0)
                 scrollableArea.ContentLength += _ySize + _kY_MARGIN;
         }
         else
         {
-            scrollableArea.ContentLength = _unitViews.Count / 6 * (_ySize + _kY_MARGIN);
+            scrollableArea.ContentLength = _unitViews.Count / kX_AXIS_MAX_UNIT * (_ySize + _kY_MARGIN);
 
-            if (_unitViews.Count % 6 > 0)
+            if (_unitViews.Count % kX_AXIS_MAX_UNIT > 0)
                 scrollableArea.ContentLength += _ySize + _kY_MARGIN;
         }
 
