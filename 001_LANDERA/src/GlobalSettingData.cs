@@ -1552,8 +1552,8 @@ public class GlobalSettingData
 						// IMAGE3 or TEXT field stays at RandomBoxData's default.
 						if (t.ContainsKey("KEY"))
 						{
-							string key2 = (string)t["KEY"];
-							if (!Shared.RandomboxTable.ContainsKey(key2))
+							string boxKey = (string)t["KEY"];
+							if (!Shared.RandomboxTable.ContainsKey(boxKey))
 							{
 								RandomBoxData tmp = new RandomBoxData();
 
@@ -1566,7 +1566,7 @@ public class GlobalSettingData
 								if (t.ContainsKey("TEXT"))
 								    tmp.Text = (string)t["TEXT"];
 
-								Shared.RandomboxTable.Add(key2, tmp);
+								Shared.RandomboxTable.Add(boxKey, tmp);
 							}
 						}
 						// 기본 이미지
@@ -1646,9 +1646,9 @@ public class GlobalSettingData
 			{
 				// Converted to upper case so "spring" matches SPRING. IsDefined guards Parse, so
 				// an unknown name leaves the season unchanged.
-				string val2 = ((string)h[key]).ToUpper();
-				if (System.Enum.IsDefined(typeof(ESEASON), val2))
-					Shared._season = (ESEASON)System.Enum.Parse(typeof(ESEASON), val2);
+				string seasonName = ((string)h[key]).ToUpper();
+				if (System.Enum.IsDefined(typeof(ESEASON), seasonName))
+					Shared._season = (ESEASON)System.Enum.Parse(typeof(ESEASON), seasonName);
 				break;
 			}
 				
