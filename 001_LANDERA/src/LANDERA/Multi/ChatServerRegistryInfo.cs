@@ -31,18 +31,18 @@ namespace LANDERA.Multi {
 					// "activechannel" replaces the whole set, while "addchannel" only appends. If
 					// both come in one message, the result depends on the Hashtable's key order.
 					_activatedSet.Clear();
-					ArrayList ja = jsonHash[key] as ArrayList;
-					foreach ( string channel in ja ) {
+					ArrayList activeChannels = jsonHash[key] as ArrayList;
+					foreach ( string channel in activeChannels ) {
 						if ( _activatedSet.Contains( channel ) == false ) {
 							_activatedSet.Add( channel );
 						}
 					}
 					break;
 				case "addchannel":
-					ArrayList ja2 = jsonHash[key] as ArrayList;
-					foreach ( string channel2 in ja2 ) {
-						if ( _activatedSet.Contains( channel2 ) == false ) {
-							_activatedSet.Add( channel2 );
+					ArrayList addedChannels = jsonHash[key] as ArrayList;
+					foreach ( string channel in addedChannels ) {
+						if ( _activatedSet.Contains( channel ) == false ) {
+							_activatedSet.Add( channel );
 						}
 					}
 					break;
