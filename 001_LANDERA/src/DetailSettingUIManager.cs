@@ -787,10 +787,10 @@ public class DetailSettingUIManager : Popup {
 	/// The toggles' order is what GetCurrentIndex and GetSelectedType count against.
 	/// </summary>
 	private void SetLanguages() {
-		GameObject go = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
-		DetailSettingItem di = go.GetComponent<DetailSettingItem>();
-		di.SetTitle( "TEXT_OPTION_SUBTITLE_LANGUAGE" );
-		AddLanguageTitle( di );
+		GameObject titleGo = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
+		DetailSettingItem titleItem = titleGo.GetComponent<DetailSettingItem>();
+		titleItem.SetTitle( "TEXT_OPTION_SUBTITLE_LANGUAGE" );
+		AddLanguageTitle( titleItem );
 		
 		List<tk2dUIToggleButton> tbs = new List<tk2dUIToggleButton>();
 		
@@ -798,12 +798,12 @@ public class DetailSettingUIManager : Popup {
 			
 			if( Config.EnableLanguage(type) ) {
 
-				GameObject go2 = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
-				DetailSettingItem di2 = go2.GetComponent<DetailSettingItem>();
-				di2.SetLanguage( type );
-				AddLanguageItem( di2 );
+				GameObject rowGo = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
+				DetailSettingItem rowItem = rowGo.GetComponent<DetailSettingItem>();
+				rowItem.SetLanguage( type );
+				AddLanguageItem( rowItem );
 				
-				tbs.Add( di2.tb_Language );
+				tbs.Add( rowItem.tb_Language );
 			}
 		}
 		
@@ -875,14 +875,14 @@ public class DetailSettingUIManager : Popup {
 	
 	
 	private void SetDetailSettings() {
- 		GameObject go = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
-		DetailSettingItem di = go.GetComponent<DetailSettingItem>();
-		di.SetTitle( "TEXT_OPTION_SUBTITLE_SYSTEM" );
-		AddDetailTitle( di );
+ 		GameObject titleGo = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
+		DetailSettingItem titleItem = titleGo.GetComponent<DetailSettingItem>();
+		titleItem.SetTitle( "TEXT_OPTION_SUBTITLE_SYSTEM" );
+		AddDetailTitle( titleItem );
 		
-		GameObject go2 = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
-		DetailSettingItem di2 = go2.GetComponent<DetailSettingItem>();
-		di2.SetDetail( "TEXT_OPTION_D_POWER_SAVING",
+		GameObject rowGo = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
+		DetailSettingItem rowItem = rowGo.GetComponent<DetailSettingItem>();
+		rowItem.SetDetail( "TEXT_OPTION_D_POWER_SAVING",
 			PlayerPrefs.GetInt( kSAVE_POWER, kSAVE_POWER_DEFAULT ) == kSAVE_POWER_ON,
 			(bool isSelected) => {
 				if( isSelected ) {
@@ -895,20 +895,20 @@ public class DetailSettingUIManager : Popup {
 					PlayerPrefs.SetInt( kSAVE_POWER, kSAVE_POWER_OFF );
 				}
 			});
-		AddDetailItem( di2 );
+		AddDetailItem( rowItem );
 		
 		
-		go = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
-		di = go.GetComponent<DetailSettingItem>();
-		di.SetTitle( "TEXT_OPTION_SUBTITLE_STAGE" );
-		AddDetailTitle( di );
+		titleGo = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
+		titleItem = titleGo.GetComponent<DetailSettingItem>();
+		titleItem.SetTitle( "TEXT_OPTION_SUBTITLE_STAGE" );
+		AddDetailTitle( titleItem );
 		
 		
-		go2 = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
-		di2 = go2.GetComponent<DetailSettingItem>();
+		rowGo = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
+		rowItem = rowGo.GetComponent<DetailSettingItem>();
 		// The toggle shows the inverse of ActionBlockMovingDirectionRight, so selecting it sets
 		// the direction flag to false. The analytics labels follow the flag, not the toggle.
-		di2.SetDetail( "TEXT_OPTION_D_INVERSE_BLOCK",
+		rowItem.SetDetail( "TEXT_OPTION_D_INVERSE_BLOCK",
 			!BattleSettingData.Shared.ActionBlockMovingDirectionRight,
 			(bool isSelected) => {
 				if( isSelected ) {
@@ -920,11 +920,11 @@ public class DetailSettingUIManager : Popup {
 				}
 				BattleSettingData.Shared.ActionBlockMovingDirectionRight = !isSelected;
 			} );
-		AddDetailItem( di2 );
+		AddDetailItem( rowItem );
 		
-		go2 = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
-		di2 = go2.GetComponent<DetailSettingItem>();
-		di2.SetDetail( "TEXT_OPTION_D_BATTLE_DETAIL",
+		rowGo = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
+		rowItem = rowGo.GetComponent<DetailSettingItem>();
+		rowItem.SetDetail( "TEXT_OPTION_D_BATTLE_DETAIL",
 						BattleSettingData.Shared.BattleMeterInformation,
 					 	(bool isSelected) => {
 							if( isSelected ) {
@@ -936,20 +936,20 @@ public class DetailSettingUIManager : Popup {
 							}
 							BattleSettingData.Shared.BattleMeterInformation = isSelected;
 				       } );
-		AddDetailItem( di2 );
+		AddDetailItem( rowItem );
 		
-		go = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
-		di = go.GetComponent<DetailSettingItem>();
-		di.SetTitle( "TEXT_OPTION_SUBTITLE_PUSH" );
-		AddDetailTitle( di );
+		titleGo = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
+		titleItem = titleGo.GetComponent<DetailSettingItem>();
+		titleItem.SetTitle( "TEXT_OPTION_SUBTITLE_PUSH" );
+		AddDetailTitle( titleItem );
 		
 		
 		// 고기, PVP
-		go2 = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
-		di2 = go2.GetComponent<DetailSettingItem>();
+		rowGo = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
+		rowItem = rowGo.GetComponent<DetailSettingItem>();
 		// One toggle drives both the MEAT_FULL and PVP_FULL notifications, but its shown state
 		// reads only MEAT_FULL.
-		di2.SetDetail( "TEXT_OPTION_PUSH_MEAT_TICKET_FRIEND",
+		rowItem.SetDetail( "TEXT_OPTION_PUSH_MEAT_TICKET_FRIEND",
 						LocalNotificationManager.IsOn( LocalNotificationManager.EPUSH_TYPE.MEAT_FULL ),
 					 	(bool isSelected) => {
 							if( isSelected ) {
@@ -964,11 +964,11 @@ public class DetailSettingUIManager : Popup {
 								LocalNotificationManager.Off( LocalNotificationManager.EPUSH_TYPE.PVP_FULL );
 							}
 				       } );
-		AddDetailItem( di2 );
+		AddDetailItem( rowItem );
 		
-		go2 = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
-		di2 = go2.GetComponent<DetailSettingItem>();
-		di2.SetDetail( "TEXT_OPTION_PUSH_OVEN",
+		rowGo = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
+		rowItem = rowGo.GetComponent<DetailSettingItem>();
+		rowItem.SetDetail( "TEXT_OPTION_PUSH_OVEN",
 						LocalNotificationManager.IsOn( LocalNotificationManager.EPUSH_TYPE.BREAD_FULL ),
 					 	(bool isSelected) => {
 							if( isSelected ) {
@@ -981,30 +981,30 @@ public class DetailSettingUIManager : Popup {
 								LocalNotificationManager.Off( LocalNotificationManager.EPUSH_TYPE.BREAD_FULL );
 							}
 				       } );
-		AddDetailItem( di2 );
+		AddDetailItem( rowItem );
 		
 		
 		
 		// 광고푸쉬수신여부/야간푸쉬수신여부
 		if ( PlayerInfo.Shared.CountryGroupList.Contains( PlayerInfo.CountryGroupType.NHNKR ) ) {
-			go2 = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
-			di2 = go2.GetComponent<DetailSettingItem>();
-			di2.SetDetail( "TEXT_SETTING_ADV_PUSH_RECV",
+			rowGo = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
+			rowItem = rowGo.GetComponent<DetailSettingItem>();
+			rowItem.SetDetail( "TEXT_SETTING_ADV_PUSH_RECV",
 						LSHSPController.Shared.AdAgree,
 					 	(bool isSelected) => {
 							LSHSPController.Shared.setAdPushAgree( isSelected );
 						} );
-			AddDetailItem( di2 );
+			AddDetailItem( rowItem );
 			
 			
-			go2 = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
-			di2 = go2.GetComponent<DetailSettingItem>();
-			di2.SetDetail( "TEXT_SETTING_NIGHT_PUSH_RECV",
+			rowGo = Instantiate( Resources.Load( "UI/DetailSettingItem" ) ) as GameObject;
+			rowItem = rowGo.GetComponent<DetailSettingItem>();
+			rowItem.SetDetail( "TEXT_SETTING_NIGHT_PUSH_RECV",
 						LSHSPController.Shared.AdNight,
 					 	(bool isSelected) => {
 							 LSHSPController.Shared.setAdPushNight( isSelected );
 						} );
-			AddDetailItem( di2 );
+			AddDetailItem( rowItem );
 		}
 		
 		// The withdraw button is placed 22 units below the last detail row. The extra 109 in
