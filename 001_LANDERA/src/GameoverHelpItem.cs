@@ -150,8 +150,8 @@ public class GameoverHelpItem : MonoBehaviour
                 break;
             case GAMEOVER_HELP_LINK.UNIT_TRAINING:
                 // Opens the first unit in the first party whose training is not finished.
-                PartyPreset party1 = PlayerInfo.Shared.partyPreset[0];
-                foreach(string id in party1.PartyIDList)
+                PartyPreset firstParty = PlayerInfo.Shared.partyPreset[0];
+                foreach(string id in firstParty.PartyIDList)
                 {
                     BattleUnitDefinition unit = LocalDatabase.Shared.GetDefinition<BattleUnitDefinition>(id);
                     if(unit == null)
