@@ -54,17 +54,17 @@ public class DungeonResultConfirmUI : Popup
             // Grade above 2 adds the normal skill popup and grade above 3 adds the advance skill
             // popup too, so a grade 4 hero queues two popups and a grade 2 hero none.
             if (UnitDefinition.character.grade > 2) {
-                UnitUpgradeRewardSkillUI skillReward0 = PopupUIManager.Shared.CreatePopup(PopupType.UnitUpgradeRewardSkillUI, true).GetComponent<UnitUpgradeRewardSkillUI>();
-                skillReward0.SetPopup_Normal(UnitDefinition);
+                UnitUpgradeRewardSkillUI normalSkillReward = PopupUIManager.Shared.CreatePopup(PopupType.UnitUpgradeRewardSkillUI, true).GetComponent<UnitUpgradeRewardSkillUI>();
+                normalSkillReward.SetPopup_Normal(UnitDefinition);
                 // Created hidden so ViewSkillReward can show them one at a time in list order.
-                skillReward0.gameObject.SetActive(false);
-                skillRewardList.Add(skillReward0);
+                normalSkillReward.gameObject.SetActive(false);
+                skillRewardList.Add(normalSkillReward);
             }
             if (UnitDefinition.character.grade > 3) {
-                UnitUpgradeRewardSkillUI skillReward1 = PopupUIManager.Shared.CreatePopup(PopupType.UnitUpgradeRewardSkillUI_AdvanceSkill, true).GetComponent<UnitUpgradeRewardSkillUI>();
-                skillReward1.SetPopup_AdvanceSkill(UnitDefinition);
-                skillReward1.gameObject.SetActive(false);
-                skillRewardList.Add(skillReward1);
+                UnitUpgradeRewardSkillUI advanceSkillReward = PopupUIManager.Shared.CreatePopup(PopupType.UnitUpgradeRewardSkillUI_AdvanceSkill, true).GetComponent<UnitUpgradeRewardSkillUI>();
+                advanceSkillReward.SetPopup_AdvanceSkill(UnitDefinition);
+                advanceSkillReward.gameObject.SetActive(false);
+                skillRewardList.Add(advanceSkillReward);
             }
         }
 
