@@ -106,23 +106,23 @@ public class FeverModeVisualController
         // Text slides from the left edge to the centre, waits, then leaves to the right edge,
         // fading alpha in and out.
         ipFevertimeAlpha = new InterpolateFloatEC();
-        Vector2 pos0 = new Vector2(ScreenHelper.Shared.ScreenLeft, 81f);
-        Vector2 pos1 = new Vector2(0f, 81f);
-        Vector2 pos2 = new Vector2(ScreenHelper.Shared.ScreenRight, 81f);
+        Vector2 startPos = new Vector2(ScreenHelper.Shared.ScreenLeft, 81f);
+        Vector2 centerPos = new Vector2(0f, 81f);
+        Vector2 endPos = new Vector2(ScreenHelper.Shared.ScreenRight, 81f);
         goFevertimeText = GameObject.Instantiate(Resources.Load("Battle/Fever/feverTxtFevertime")) as GameObject;
         goFevertimeText.transform.parent = goRoot.transform;
         goFevertimeText.transform.Reset();
-        goFevertimeText.transform.SetLocalZ(((Component)BattleWorldManager.Shared.tmLayerVfx).transform.localPosition.z);
+        goFevertimeText.transform.SetLocalZ(BattleWorldManager.Shared.tmLayerVfx.transform.localPosition.z);
 
         actor = new PatternActionManager();
 
-        PatternActionMoveEase action1 = new PatternActionMoveEase(goFevertimeText);
-        goFevertimeText.transform.localPosition = pos0.ToXY0();
+        PatternActionMoveEase slideIn = new PatternActionMoveEase(goFevertimeText);
+        goFevertimeText.transform.localPosition = startPos.ToXY0();
         goFevertimeText.SetChildAlpha(0f);
-        action1.ipPos.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseOutCirc);
-        action1.ipPos.end = pos1.ToXY0();
-        action1.ipPos.durationSec = kFEVERTIME_FADEINOUT_DURATION_SEC;
-        action1.OnActivated += (o) =>
+        slideIn.ipPos.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseOutCirc);
+        slideIn.ipPos.end = centerPos.ToXY0();
+        slideIn.ipPos.durationSec = kFEVERTIME_FADEINOUT_DURATION_SEC;
+        slideIn.OnActivated += (o) =>
         {
             ipFevertimeAlpha.ip.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseOutCirc);
             ipFevertimeAlpha.ip.begin = 0f;
@@ -130,34 +130,34 @@ public class FeverModeVisualController
             // The fade finishes 0.105 s before the 0.35 s slide, i.e. in 0.245 s.
             ipFevertimeAlpha.ip.ResetTime(kFEVERTIME_FADEINOUT_DURATION_SEC - 0.105f);
         };
-        action1.OnBeforeAdvanceTime += (float dt_sec) =>
+        slideIn.OnBeforeAdvanceTime += (float dt_sec) =>
         {
             ipFevertimeAlpha.ip.AdvanceTime(dt_sec);
             goFevertimeText.SetChildAlpha(ipFevertimeAlpha.ip.value);
         };
-        actor.Add(action1);
-        PatternActionWait action2 = new PatternActionWait(goFevertimeText);
-        action2.waitDurationSec = kFEVERTIME_CENTER_WAIT_DURATION_SEC;
-        actor.Add(action2);
+        actor.Add(slideIn);
+        PatternActionWait centerWait = new PatternActionWait(goFevertimeText);
+        centerWait.waitDurationSec = kFEVERTIME_CENTER_WAIT_DURATION_SEC;
+        actor.Add(centerWait);
 
-        PatternActionMoveEase action3 = new PatternActionMoveEase(goFevertimeText);
-        action3.ipPos.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseOutCirc);
-        action3.ipPos.end = pos2.ToXY0();
-        action3.ipPos.durationSec = kFEVERTIME_FADEINOUT_DURATION_SEC;
-        action3.OnActivated += (o) =>
+        PatternActionMoveEase slideOut = new PatternActionMoveEase(goFevertimeText);
+        slideOut.ipPos.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseOutCirc);
+        slideOut.ipPos.end = endPos.ToXY0();
+        slideOut.ipPos.durationSec = kFEVERTIME_FADEINOUT_DURATION_SEC;
+        slideOut.OnActivated += (o) =>
         {
             ipFevertimeAlpha.ip.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseOutCirc);
             ipFevertimeAlpha.ip.begin = 1f;
             ipFevertimeAlpha.ip.end = 0f;
             ipFevertimeAlpha.ip.ResetTime(kFEVERTIME_FADEINOUT_DURATION_SEC - 0.105f);
         };
-        action3.OnBeforeAdvanceTime += (float dt_sec) =>
+        slideOut.OnBeforeAdvanceTime += (float dt_sec) =>
         {
             ipFevertimeAlpha.ip.AdvanceTime(dt_sec);
             goFevertimeText.SetChildAlpha(ipFevertimeAlpha.ip.value);
         };
 
-        actor.Add(action3);
+        actor.Add(slideOut);
         actor.ResetSequence();
 
 
