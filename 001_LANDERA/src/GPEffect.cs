@@ -25,7 +25,7 @@ public class GPEffect : TimingFuncActor, IPoolItem
         // GP is shown as spaces with one decimal, clamped to 0–9.9. For example, 250 GP at 100 GP
         // per space shows "2" and "5". With GPPerSpace at 0 and positive GP, the quotient is
         // infinity and clamps to 9.9.
-        float space_num = (float)num / BattleSettingData.Shared.guardianSetting.GPPerSpace;
+        float space_num = num / BattleSettingData.Shared.guardianSetting.GPPerSpace;
         if (space_num > 9.9f) {
             space_num = 9.9f;
         }
@@ -34,11 +34,11 @@ public class GPEffect : TimingFuncActor, IPoolItem
         }
 
         int tenths = (int)((decimal)space_num * 10);
-        int num1 = tenths / 10;
-        int num2 = tenths % 10;
+        int whole_digit = tenths / 10;
+        int tenth_digit = tenths % 10;
 
-        _sprs[0].SetSprite(string.Format("ui_ingame_damage01txt_{0}", num1));
-        _sprs[1].SetSprite(string.Format("ui_ingame_damage01txt_{0}", num2));
+        _sprs[0].SetSprite(string.Format("ui_ingame_damage01txt_{0}", whole_digit));
+        _sprs[1].SetSprite(string.Format("ui_ingame_damage01txt_{0}", tenth_digit));
 
         for (int i = 0; i < _sprs.Length; ++i) {
             // The sprites stay hidden from ResetPoolItem until a number has been set.
