@@ -146,8 +146,8 @@ public static partial class PassiveSkillHandler
 				// StatBuff default.
 				statBuff.hashcode = function.hashcode;
 				// SetIsRatio decides whether EffectValue is a ratio of the stat or a flat amount.
-				bool flag = PassiveSkillHandler.SetIsRatio(statBuff, function);
-				if (flag)
+				bool isRatio = PassiveSkillHandler.SetIsRatio(statBuff, function);
+				if (isRatio)
 				{
 					// Ratio buffs keep EffectValue as given and are applied as a proportion by the
 					// buff itself.
@@ -170,34 +170,34 @@ public static partial class PassiveSkillHandler
 					while (enumerator.MoveNext())
 					{
 						BattleUnit battleUnit = enumerator.Current;
-						string stuniqueID2 = function.keyId + function.label;
-						StatBuff statBuff2 = new StatBuff(function.EffectValue, function.Duration, stuniqueID2);
+						string stuniqueID = function.keyId + function.label;
+						StatBuff statBuff = new StatBuff(function.EffectValue, function.Duration, stuniqueID);
 						// The base stat is taken per group member, so each unit's buff is scaled
 						// by its own value (or by the owner's value when isOwner is set).
-						float baseStat2 = PassiveSkillHandler.GetBaseStat(owner, battleUnit, function.valueTarget, function.isOwner);
+						float baseStat = PassiveSkillHandler.GetBaseStat(owner, battleUnit, function.valueTarget, function.isOwner);
 						if (function.Vfx != null)
 						{
-							statBuff2.vfx = function.Vfx;
-							statBuff2.vfxnode = function.vfxnode;
+							statBuff.vfx = function.Vfx;
+							statBuff.vfxnode = function.vfxnode;
 						}
-						statBuff2.bufficon = function.Bufficon;
-						statBuff2.bufftype = function.bufftype;
-						statBuff2.isResistable = function.isResistable;
-						statBuff2.isAntiResist = function.isAntiResist;
-						statBuff2.isStackable = function.isStackable;
-						statBuff2.stringValue = function.StringValue;
-						statBuff2.hashcode = function.hashcode;
-						bool flag2 = PassiveSkillHandler.SetIsRatio(statBuff2, function);
-						if (flag2)
+						statBuff.bufficon = function.Bufficon;
+						statBuff.bufftype = function.bufftype;
+						statBuff.isResistable = function.isResistable;
+						statBuff.isAntiResist = function.isAntiResist;
+						statBuff.isStackable = function.isStackable;
+						statBuff.stringValue = function.StringValue;
+						statBuff.hashcode = function.hashcode;
+						bool isRatio = PassiveSkillHandler.SetIsRatio(statBuff, function);
+						if (isRatio)
 						{
-							statBuff2.isRatioBuff = true;
+							statBuff.isRatioBuff = true;
 						}
 						else
 						{
-							statBuff2.isRatioBuff = false;
-							statBuff2.effectRatio *= baseStat2;
+							statBuff.isRatioBuff = false;
+							statBuff.effectRatio *= baseStat;
 						}
-						battleUnit.BuffManager.ApplyNewBuff(statBuff2, false);
+						battleUnit.BuffManager.ApplyNewBuff(statBuff, false);
 					}
 				}
 			}
@@ -212,8 +212,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID3 = function.keyId + function.label;
-				DamageManipulateBuff damageManipulateBuff = new DamageManipulateBuff(function.EffectValue, function.Duration, stuniqueID3);
+				string stuniqueID = function.keyId + function.label;
+				DamageManipulateBuff damageManipulateBuff = new DamageManipulateBuff(function.EffectValue, function.Duration, stuniqueID);
 				// When valueTarget is UNDEFINED, the constructor's effectRatio is left unchanged.
 				// Otherwise effectRatio becomes the base stat times EffectValue. For example, a
 				// stat of 1000 times 0.05 gives 50.
@@ -263,50 +263,50 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets2 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator2 = targets2.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator2.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit2 = enumerator2.Current;
-						string stuniqueID4 = function.keyId + function.label;
-						DamageManipulateBuff damageManipulateBuff2 = new DamageManipulateBuff(function.EffectValue, function.Duration, stuniqueID4);
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						DamageManipulateBuff damageManipulateBuff = new DamageManipulateBuff(function.EffectValue, function.Duration, stuniqueID);
 						if (function.valueTarget != PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillValueTarget.UNKNOWN)
 						{
-							damageManipulateBuff2.effectRatio = PassiveSkillHandler.GetBaseStat(owner, battleUnit2, function.valueTarget, function.isOwner) * function.EffectValue;
+							damageManipulateBuff.effectRatio = PassiveSkillHandler.GetBaseStat(owner, battleUnit, function.valueTarget, function.isOwner) * function.EffectValue;
 						}
 						if (function.Vfx != null)
 						{
-							damageManipulateBuff2.vfx = function.Vfx;
-							damageManipulateBuff2.vfxnode = function.vfxnode;
+							damageManipulateBuff.vfx = function.Vfx;
+							damageManipulateBuff.vfxnode = function.vfxnode;
 						}
-						damageManipulateBuff2.bufficon = function.Bufficon;
-						damageManipulateBuff2.bufftype = function.bufftype;
-						damageManipulateBuff2.activeTime = function.active_time;
-						damageManipulateBuff2.isResistable = function.isResistable;
-						damageManipulateBuff2.isAntiResist = function.isAntiResist;
-						damageManipulateBuff2.isStackable = function.isStackable;
-						damageManipulateBuff2.delayTime = function.delayTime;
-						damageManipulateBuff2.stringValue = function.StringValue;
+						damageManipulateBuff.bufficon = function.Bufficon;
+						damageManipulateBuff.bufftype = function.bufftype;
+						damageManipulateBuff.activeTime = function.active_time;
+						damageManipulateBuff.isResistable = function.isResistable;
+						damageManipulateBuff.isAntiResist = function.isAntiResist;
+						damageManipulateBuff.isStackable = function.isStackable;
+						damageManipulateBuff.delayTime = function.delayTime;
+						damageManipulateBuff.stringValue = function.StringValue;
 						switch (function.Id)
 						{
 						case PassiveSkillID.DmgManipulateValue:
-							damageManipulateBuff2.isValue = true;
+							damageManipulateBuff.isValue = true;
 							break;
 						case PassiveSkillID.DmgManipulateNormal:
-							damageManipulateBuff2.dmgtype = DamageType.NORMAL;
+							damageManipulateBuff.dmgtype = DamageType.NORMAL;
 							break;
 						case PassiveSkillID.DmgManipulateMagic:
-							damageManipulateBuff2.dmgtype = DamageType.MAGIC;
+							damageManipulateBuff.dmgtype = DamageType.MAGIC;
 							break;
 						case PassiveSkillID.DmgManipulateNeutral:
-							damageManipulateBuff2.dmgtype = DamageType.TRUEONLY;
+							damageManipulateBuff.dmgtype = DamageType.TRUEONLY;
 							break;
 						case PassiveSkillID.DmgManipulateHero:
-							damageManipulateBuff2.jobtype = UnitJobType.Hero;
+							damageManipulateBuff.jobtype = UnitJobType.Hero;
 							break;
 						}
-						battleUnit2.BuffManager.ApplyNewBuff(damageManipulateBuff2, false);
+						battleUnit.BuffManager.ApplyNewBuff(damageManipulateBuff, false);
 					}
 				}
 			}
@@ -316,8 +316,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID5 = function.keyId + function.label;
-				HPBuff hpbuff = new HPBuff(function.EffectValue, function.Duration, stuniqueID5);
+				string stuniqueID = function.keyId + function.label;
+				HPBuff hpbuff = new HPBuff(function.EffectValue, function.Duration, stuniqueID);
 				// The HP buff records the owner's id so that ticks can be attributed to the
 				// attacker.
 				hpbuff.userId = owner.UniqueID;
@@ -348,34 +348,34 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets3 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator3 = targets3.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator3.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit3 = enumerator3.Current;
-						string stuniqueID6 = function.keyId + function.label;
-						HPBuff hpbuff2 = new HPBuff(function.EffectValue, function.Duration, stuniqueID6);
-						hpbuff2.userId = owner.UniqueID;
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						HPBuff hpbuff = new HPBuff(function.EffectValue, function.Duration, stuniqueID);
+						hpbuff.userId = owner.UniqueID;
 						// The owner's crit rate is snapshotted here for the group path. The
 						// single-target HP path above leaves ownerCritRate at its default.
-						hpbuff2.ownerCritRate = owner.CriticalRate;
-						hpbuff2.enemyResilience = battleUnit3.Resilience;
-						hpbuff2.ownerCritPower = criticalPower;
-						hpbuff2.additiveVamp = additiveVamp;
-						hpbuff2.baseStat = PassiveSkillHandler.GetBaseStat(owner, battleUnit3, function.valueTarget, function.isOwner);
+						hpbuff.ownerCritRate = owner.CriticalRate;
+						hpbuff.enemyResilience = battleUnit.Resilience;
+						hpbuff.ownerCritPower = criticalPower;
+						hpbuff.additiveVamp = additiveVamp;
+						hpbuff.baseStat = PassiveSkillHandler.GetBaseStat(owner, battleUnit, function.valueTarget, function.isOwner);
 						if (function.Vfx != null)
 						{
-							hpbuff2.vfx = function.Vfx;
-							hpbuff2.vfxnode = function.vfxnode;
+							hpbuff.vfx = function.Vfx;
+							hpbuff.vfxnode = function.vfxnode;
 						}
-						hpbuff2.bufficon = function.Bufficon;
-						hpbuff2.bufftype = function.bufftype;
-						hpbuff2.isResistable = function.isResistable;
-						hpbuff2.tickdelta = function.tickDelta;
-						hpbuff2.isAntiResist = function.isAntiResist;
-						hpbuff2.isStackable = function.isStackable;
-						battleUnit3.BuffManager.ApplyNewBuff(hpbuff2, false);
+						hpbuff.bufficon = function.Bufficon;
+						hpbuff.bufftype = function.bufftype;
+						hpbuff.isResistable = function.isResistable;
+						hpbuff.tickdelta = function.tickDelta;
+						hpbuff.isAntiResist = function.isAntiResist;
+						hpbuff.isStackable = function.isStackable;
+						battleUnit.BuffManager.ApplyNewBuff(hpbuff, false);
 					}
 				}
 			}
@@ -385,65 +385,65 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID7 = function.keyId + function.label;
-				HPBuff hpbuff3 = new HPBuff(function.EffectValue, function.Duration, stuniqueID7);
-				hpbuff3.userId = owner.UniqueID;
-				hpbuff3.ownerCritRate = owner.CriticalRate;
-				hpbuff3.enemyResilience = target.Resilience;
-				hpbuff3.ownerCritPower = criticalPower;
-				hpbuff3.additiveVamp = additiveVamp;
-				hpbuff3.baseStat = PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, function.isOwner);
+				string stuniqueID = function.keyId + function.label;
+				HPBuff hpbuff = new HPBuff(function.EffectValue, function.Duration, stuniqueID);
+				hpbuff.userId = owner.UniqueID;
+				hpbuff.ownerCritRate = owner.CriticalRate;
+				hpbuff.enemyResilience = target.Resilience;
+				hpbuff.ownerCritPower = criticalPower;
+				hpbuff.additiveVamp = additiveVamp;
+				hpbuff.baseStat = PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, function.isOwner);
 				if (function.Vfx != null)
 				{
-					hpbuff3.vfx = function.Vfx;
-					hpbuff3.vfxnode = function.vfxnode;
+					hpbuff.vfx = function.Vfx;
+					hpbuff.vfxnode = function.vfxnode;
 				}
-				hpbuff3.bufficon = function.Bufficon;
-				hpbuff3.bufftype = function.bufftype;
-				hpbuff3.isResistable = function.isResistable;
-				hpbuff3.tickdelta = function.tickDelta;
-				hpbuff3.valueMax = function.valueGreater;
-				hpbuff3.valueMin = function.valueLess;
-				hpbuff3.isAntiResist = function.isAntiResist;
-				hpbuff3.isStackable = function.isStackable;
-				hpbuff3.hashcode = function.hashcode;
+				hpbuff.bufficon = function.Bufficon;
+				hpbuff.bufftype = function.bufftype;
+				hpbuff.isResistable = function.isResistable;
+				hpbuff.tickdelta = function.tickDelta;
+				hpbuff.valueMax = function.valueGreater;
+				hpbuff.valueMin = function.valueLess;
+				hpbuff.isAntiResist = function.isAntiResist;
+				hpbuff.isStackable = function.isStackable;
+				hpbuff.hashcode = function.hashcode;
 				// Damage-over-time of the normal kind uses the owner's normal penetration,
 				// captured when the buff is applied.
-				hpbuff3.dmgType = DamageType.NORMAL;
-				hpbuff3.penetration = owner.NormalPenetrate;
-				target.BuffManager.ApplyNewBuff(hpbuff3, false);
+				hpbuff.dmgType = DamageType.NORMAL;
+				hpbuff.penetration = owner.NormalPenetrate;
+				target.BuffManager.ApplyNewBuff(hpbuff, false);
 			}
 			else
 			{
-				List<BattleUnit> targets4 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator4 = targets4.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator4.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit4 = enumerator4.Current;
-						string stuniqueID8 = function.keyId + function.label;
-						HPBuff hpbuff4 = new HPBuff(function.EffectValue, function.Duration, stuniqueID8);
-						hpbuff4.userId = owner.UniqueID;
-						hpbuff4.ownerCritRate = owner.CriticalRate;
-						hpbuff4.enemyResilience = battleUnit4.Resilience;
-						hpbuff4.ownerCritPower = criticalPower;
-						hpbuff4.additiveVamp = additiveVamp;
-						hpbuff4.baseStat = PassiveSkillHandler.GetBaseStat(owner, battleUnit4, function.valueTarget, function.isOwner);
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						HPBuff hpbuff = new HPBuff(function.EffectValue, function.Duration, stuniqueID);
+						hpbuff.userId = owner.UniqueID;
+						hpbuff.ownerCritRate = owner.CriticalRate;
+						hpbuff.enemyResilience = battleUnit.Resilience;
+						hpbuff.ownerCritPower = criticalPower;
+						hpbuff.additiveVamp = additiveVamp;
+						hpbuff.baseStat = PassiveSkillHandler.GetBaseStat(owner, battleUnit, function.valueTarget, function.isOwner);
 						if (function.Vfx != null)
 						{
-							hpbuff4.vfx = function.Vfx;
-							hpbuff4.vfxnode = function.vfxnode;
+							hpbuff.vfx = function.Vfx;
+							hpbuff.vfxnode = function.vfxnode;
 						}
-						hpbuff4.bufficon = function.Bufficon;
-						hpbuff4.bufftype = function.bufftype;
-						hpbuff4.isResistable = function.isResistable;
-						hpbuff4.tickdelta = function.tickDelta;
-						hpbuff4.isAntiResist = function.isAntiResist;
-						hpbuff4.isStackable = function.isStackable;
-						hpbuff4.hashcode = function.hashcode;
-						hpbuff4.dmgType = DamageType.NORMAL;
-						hpbuff4.penetration = owner.NormalPenetrate;
-						battleUnit4.BuffManager.ApplyNewBuff(hpbuff4, false);
+						hpbuff.bufficon = function.Bufficon;
+						hpbuff.bufftype = function.bufftype;
+						hpbuff.isResistable = function.isResistable;
+						hpbuff.tickdelta = function.tickDelta;
+						hpbuff.isAntiResist = function.isAntiResist;
+						hpbuff.isStackable = function.isStackable;
+						hpbuff.hashcode = function.hashcode;
+						hpbuff.dmgType = DamageType.NORMAL;
+						hpbuff.penetration = owner.NormalPenetrate;
+						battleUnit.BuffManager.ApplyNewBuff(hpbuff, false);
 					}
 				}
 			}
@@ -453,64 +453,64 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID9 = function.keyId + function.label;
-				HPBuff hpbuff5 = new HPBuff(function.EffectValue, function.Duration, stuniqueID9);
-				hpbuff5.userId = owner.UniqueID;
-				hpbuff5.ownerCritRate = owner.CriticalRate;
-				hpbuff5.enemyResilience = target.Resilience;
-				hpbuff5.ownerCritPower = criticalPower;
-				hpbuff5.additiveVamp = additiveVamp;
-				hpbuff5.baseStat = PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, function.isOwner);
+				string stuniqueID = function.keyId + function.label;
+				HPBuff hpbuff = new HPBuff(function.EffectValue, function.Duration, stuniqueID);
+				hpbuff.userId = owner.UniqueID;
+				hpbuff.ownerCritRate = owner.CriticalRate;
+				hpbuff.enemyResilience = target.Resilience;
+				hpbuff.ownerCritPower = criticalPower;
+				hpbuff.additiveVamp = additiveVamp;
+				hpbuff.baseStat = PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, function.isOwner);
 				if (function.Vfx != null)
 				{
-					hpbuff5.vfx = function.Vfx;
-					hpbuff5.vfxnode = function.vfxnode;
+					hpbuff.vfx = function.Vfx;
+					hpbuff.vfxnode = function.vfxnode;
 				}
-				hpbuff5.bufficon = function.Bufficon;
-				hpbuff5.bufftype = function.bufftype;
-				hpbuff5.isResistable = function.isResistable;
-				hpbuff5.tickdelta = function.tickDelta;
-				hpbuff5.valueMax = function.valueGreater;
-				hpbuff5.valueMin = function.valueLess;
-				hpbuff5.isAntiResist = function.isAntiResist;
-				hpbuff5.isStackable = function.isStackable;
-				hpbuff5.hashcode = function.hashcode;
+				hpbuff.bufficon = function.Bufficon;
+				hpbuff.bufftype = function.bufftype;
+				hpbuff.isResistable = function.isResistable;
+				hpbuff.tickdelta = function.tickDelta;
+				hpbuff.valueMax = function.valueGreater;
+				hpbuff.valueMin = function.valueLess;
+				hpbuff.isAntiResist = function.isAntiResist;
+				hpbuff.isStackable = function.isStackable;
+				hpbuff.hashcode = function.hashcode;
 				// Damage-over-time of the magic kind uses the owner's magic penetration instead.
-				hpbuff5.dmgType = DamageType.MAGIC;
-				hpbuff5.penetration = owner.MagicPenetrate;
-				target.BuffManager.ApplyNewBuff(hpbuff5, false);
+				hpbuff.dmgType = DamageType.MAGIC;
+				hpbuff.penetration = owner.MagicPenetrate;
+				target.BuffManager.ApplyNewBuff(hpbuff, false);
 			}
 			else
 			{
-				List<BattleUnit> targets5 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator5 = targets5.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator5.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit5 = enumerator5.Current;
-						string stuniqueID10 = function.keyId + function.label;
-						HPBuff hpbuff6 = new HPBuff(function.EffectValue, function.Duration, stuniqueID10);
-						hpbuff6.userId = owner.UniqueID;
-						hpbuff6.ownerCritRate = owner.CriticalRate;
-						hpbuff6.enemyResilience = battleUnit5.Resilience;
-						hpbuff6.ownerCritPower = criticalPower;
-						hpbuff6.additiveVamp = additiveVamp;
-						hpbuff6.baseStat = PassiveSkillHandler.GetBaseStat(owner, battleUnit5, function.valueTarget, function.isOwner);
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						HPBuff hpbuff = new HPBuff(function.EffectValue, function.Duration, stuniqueID);
+						hpbuff.userId = owner.UniqueID;
+						hpbuff.ownerCritRate = owner.CriticalRate;
+						hpbuff.enemyResilience = battleUnit.Resilience;
+						hpbuff.ownerCritPower = criticalPower;
+						hpbuff.additiveVamp = additiveVamp;
+						hpbuff.baseStat = PassiveSkillHandler.GetBaseStat(owner, battleUnit, function.valueTarget, function.isOwner);
 						if (function.Vfx != null)
 						{
-							hpbuff6.vfx = function.Vfx;
-							hpbuff6.vfxnode = function.vfxnode;
+							hpbuff.vfx = function.Vfx;
+							hpbuff.vfxnode = function.vfxnode;
 						}
-						hpbuff6.bufficon = function.Bufficon;
-						hpbuff6.bufftype = function.bufftype;
-						hpbuff6.isResistable = function.isResistable;
-						hpbuff6.tickdelta = function.tickDelta;
-						hpbuff6.isAntiResist = function.isAntiResist;
-						hpbuff6.isStackable = function.isStackable;
-						hpbuff6.hashcode = function.hashcode;
-						hpbuff6.dmgType = DamageType.MAGIC;
-						hpbuff6.penetration = owner.MagicPenetrate;
-						battleUnit5.BuffManager.ApplyNewBuff(hpbuff6, false);
+						hpbuff.bufficon = function.Bufficon;
+						hpbuff.bufftype = function.bufftype;
+						hpbuff.isResistable = function.isResistable;
+						hpbuff.tickdelta = function.tickDelta;
+						hpbuff.isAntiResist = function.isAntiResist;
+						hpbuff.isStackable = function.isStackable;
+						hpbuff.hashcode = function.hashcode;
+						hpbuff.dmgType = DamageType.MAGIC;
+						hpbuff.penetration = owner.MagicPenetrate;
+						battleUnit.BuffManager.ApplyNewBuff(hpbuff, false);
 					}
 				}
 			}
@@ -531,18 +531,18 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets6 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator6 = targets6.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator6.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit6 = enumerator6.Current;
-						StunDebuff stunDebuff2 = new StunDebuff();
-						stunDebuff2.stunDurationSec = function.Duration;
-						stunDebuff2.isAntiResist = function.isAntiResist;
-						stunDebuff2.leftActiveDurationSec = function.Duration;
-						stunDebuff2.bufftype = function.bufftype;
-						battleUnit6.BuffManager.ApplyNewBuff(stunDebuff2, false);
+						BattleUnit battleUnit = enumerator.Current;
+						StunDebuff stunDebuff = new StunDebuff();
+						stunDebuff.stunDurationSec = function.Duration;
+						stunDebuff.isAntiResist = function.isAntiResist;
+						stunDebuff.leftActiveDurationSec = function.Duration;
+						stunDebuff.bufftype = function.bufftype;
+						battleUnit.BuffManager.ApplyNewBuff(stunDebuff, false);
 					}
 				}
 			}
@@ -578,24 +578,24 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets7 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator7 = targets7.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator7.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit7 = enumerator7.Current;
-						if (battleUnit7.SpManager != null)
+						BattleUnit battleUnit = enumerator.Current;
+						if (battleUnit.SpManager != null)
 						{
 							// For group members, the stat lookup still passes the struck unit as
 							// the second argument.
-							battleUnit7.SpManager.Sp += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * num;
+							battleUnit.SpManager.Sp += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * num;
 						}
-						else if (battleUnit7.ActionManager.GetType() == typeof(BattleActionSequentialPatternRunner))
+						else if (battleUnit.ActionManager.GetType() == typeof(BattleActionSequentialPatternRunner))
 						{
-							BattleActionSequentialPatternRunner battleActionSequentialPatternRunner2 = battleUnit7.ActionManager as BattleActionSequentialPatternRunner;
-							if (battleActionSequentialPatternRunner2 != null)
+							BattleActionSequentialPatternRunner battleActionSequentialPatternRunner = battleUnit.ActionManager as BattleActionSequentialPatternRunner;
+							if (battleActionSequentialPatternRunner != null)
 							{
-								battleActionSequentialPatternRunner2.ChargedSP += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * num;
+								battleActionSequentialPatternRunner.ChargedSP += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * num;
 							}
 						}
 					}
@@ -615,31 +615,31 @@ public static partial class PassiveSkillHandler
 				}
 				else if (target.ActionManager.GetType() == typeof(BattleActionSequentialPatternRunner))
 				{
-					BattleActionSequentialPatternRunner battleActionSequentialPatternRunner3 = target.ActionManager as BattleActionSequentialPatternRunner;
-					if (battleActionSequentialPatternRunner3 != null)
+					BattleActionSequentialPatternRunner battleActionSequentialPatternRunner = target.ActionManager as BattleActionSequentialPatternRunner;
+					if (battleActionSequentialPatternRunner != null)
 					{
-						battleActionSequentialPatternRunner3.ChargedSP += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * function.EffectValue * (float)level;
+						battleActionSequentialPatternRunner.ChargedSP += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * function.EffectValue * (float)level;
 					}
 				}
 			}
 			else
 			{
-				List<BattleUnit> targets8 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator8 = targets8.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator8.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit8 = enumerator8.Current;
-						if (battleUnit8.SpManager != null)
+						BattleUnit battleUnit = enumerator.Current;
+						if (battleUnit.SpManager != null)
 						{
-							battleUnit8.SpManager.Sp += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * function.EffectValue * (float)level;
+							battleUnit.SpManager.Sp += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * function.EffectValue * (float)level;
 						}
-						else if (battleUnit8.ActionManager.GetType() == typeof(BattleActionSequentialPatternRunner))
+						else if (battleUnit.ActionManager.GetType() == typeof(BattleActionSequentialPatternRunner))
 						{
-							BattleActionSequentialPatternRunner battleActionSequentialPatternRunner4 = battleUnit8.ActionManager as BattleActionSequentialPatternRunner;
-							if (battleActionSequentialPatternRunner4 != null)
+							BattleActionSequentialPatternRunner battleActionSequentialPatternRunner = battleUnit.ActionManager as BattleActionSequentialPatternRunner;
+							if (battleActionSequentialPatternRunner != null)
 							{
-								battleActionSequentialPatternRunner4.ChargedSP += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * function.EffectValue * (float)level;
+								battleActionSequentialPatternRunner.ChargedSP += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * function.EffectValue * (float)level;
 							}
 						}
 					}
@@ -692,24 +692,24 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				TimerBuff timer2 = target.BuffManager.GetTimer(function.checkHashcode);
-				if (timer2 != null)
+				TimerBuff timer = target.BuffManager.GetTimer(function.checkHashcode);
+				if (timer != null)
 				{
-					if (timer2.activeTime != -1f)
+					if (timer.activeTime != -1f)
 					{
-						timer2.activeTime -= 1;
+						timer.activeTime -= 1;
 					}
 					// On the group path, the timer is decremented only once per hit, not once per
 					// group member.
-					List<BattleUnit> targets9 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-					using (List<BattleUnit>.Enumerator enumerator9 = targets9.GetEnumerator())
+					List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+					using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 					{
-						while (enumerator9.MoveNext())
+						while (enumerator.MoveNext())
 						{
-							BattleUnit target2 = enumerator9.Current;
+							BattleUnit battleUnit = enumerator.Current;
 							if (!function.isOwner)
 							{
-								PassiveSkillHandler.InvokeOtherAddstate(function.StringValue, target2, target, level, userId, isCritical, criticalPower, additiveVamp);
+								PassiveSkillHandler.InvokeOtherAddstate(function.StringValue, battleUnit, target, level, userId, isCritical, criticalPower, additiveVamp);
 							}
 							else
 							{
@@ -717,22 +717,22 @@ public static partial class PassiveSkillHandler
 							}
 						}
 					}
-					if (timer2.activeTime == 0f)
+					if (timer.activeTime == 0f)
 					{
-						target.BuffManager.RemoveBuff(timer2.uniqueID);
+						target.BuffManager.RemoveBuff(timer.uniqueID);
 					}
 				}
 				else
 				{
-					List<BattleUnit> targets10 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-					using (List<BattleUnit>.Enumerator enumerator10 = targets10.GetEnumerator())
+					List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+					using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 					{
-						while (enumerator10.MoveNext())
+						while (enumerator.MoveNext())
 						{
-							BattleUnit target3 = enumerator10.Current;
+							BattleUnit battleUnit = enumerator.Current;
 							if (!function.isOwner)
 							{
-								PassiveSkillHandler.InvokeOtherAddstate(function.ElseStringValue, target3, target, level, userId, isCritical, criticalPower, additiveVamp);
+								PassiveSkillHandler.InvokeOtherAddstate(function.ElseStringValue, battleUnit, target, level, userId, isCritical, criticalPower, additiveVamp);
 							}
 							else
 							{
@@ -751,18 +751,18 @@ public static partial class PassiveSkillHandler
 				// CheckStat treats -1 in valueGreater or valueLess as "bound not set". The
 				// greater-or-equal check is tried first, so a stat that meets both bounds takes
 				// the same branch.
-				float baseStat3 = PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, function.isOwner);
-				bool flag3 = false;
+				float baseStat = PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, function.isOwner);
+				bool statMatches = false;
 				// The bounds are inclusive. For example, valueGreater 0.5 fires at exactly 0.5.
-				if (function.valueGreater != -1f && baseStat3 >= function.valueGreater)
+				if (function.valueGreater != -1f && baseStat >= function.valueGreater)
 				{
-					flag3 = true;
+					statMatches = true;
 				}
-				else if (function.valueLess != -1f && baseStat3 <= function.valueLess)
+				else if (function.valueLess != -1f && baseStat <= function.valueLess)
 				{
-					flag3 = true;
+					statMatches = true;
 				}
-				if (flag3)
+				if (statMatches)
 				{
 					if (!function.isOwner)
 					{
@@ -787,37 +787,37 @@ public static partial class PassiveSkillHandler
 				// On the group path, the stat is read once from the owner and struck unit, and
 				// every group member gets the same branch. isOwner affects only the stat lookup
 				// here, not who casts.
-				float baseStat4 = PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, function.isOwner);
-				bool flag4 = false;
-				if (function.valueGreater != -1f && baseStat4 >= function.valueGreater)
+				float baseStat = PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, function.isOwner);
+				bool statMatches = false;
+				if (function.valueGreater != -1f && baseStat >= function.valueGreater)
 				{
-					flag4 = true;
+					statMatches = true;
 				}
-				else if (function.valueLess != -1f && baseStat4 <= function.valueLess)
+				else if (function.valueLess != -1f && baseStat <= function.valueLess)
 				{
-					flag4 = true;
+					statMatches = true;
 				}
-				if (flag4)
+				if (statMatches)
 				{
-					List<BattleUnit> targets11 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-					using (List<BattleUnit>.Enumerator enumerator11 = targets11.GetEnumerator())
+					List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+					using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 					{
-						while (enumerator11.MoveNext())
+						while (enumerator.MoveNext())
 						{
-							BattleUnit target4 = enumerator11.Current;
-							PassiveSkillHandler.InvokeOtherAddstate(function.StringValue, target4, target, level, userId, isCritical, criticalPower, additiveVamp);
+							BattleUnit battleUnit = enumerator.Current;
+							PassiveSkillHandler.InvokeOtherAddstate(function.StringValue, battleUnit, target, level, userId, isCritical, criticalPower, additiveVamp);
 						}
 					}
 				}
 				else
 				{
-					List<BattleUnit> targets12 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-					using (List<BattleUnit>.Enumerator enumerator12 = targets12.GetEnumerator())
+					List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+					using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 					{
-						while (enumerator12.MoveNext())
+						while (enumerator.MoveNext())
 						{
-							BattleUnit target5 = enumerator12.Current;
-							PassiveSkillHandler.InvokeOtherAddstate(function.ElseStringValue, target5, target, level, userId, isCritical, criticalPower, additiveVamp);
+							BattleUnit battleUnit = enumerator.Current;
+							PassiveSkillHandler.InvokeOtherAddstate(function.ElseStringValue, battleUnit, target, level, userId, isCritical, criticalPower, additiveVamp);
 						}
 					}
 				}
@@ -846,8 +846,8 @@ public static partial class PassiveSkillHandler
 				}
 				else if (target.ActionManager.GetType() == typeof(BattleActionSequentialPatternRunner))
 				{
-					BattleActionSequentialPatternRunner battleActionSequentialPatternRunner5 = target.ActionManager as BattleActionSequentialPatternRunner;
-					if (battleActionSequentialPatternRunner5 != null && battleActionSequentialPatternRunner5.ChargedSP >= function.EffectValue)
+					BattleActionSequentialPatternRunner battleActionSequentialPatternRunner = target.ActionManager as BattleActionSequentialPatternRunner;
+					if (battleActionSequentialPatternRunner != null && battleActionSequentialPatternRunner.ChargedSP >= function.EffectValue)
 					{
 						if (!function.isOwner)
 						{
@@ -864,15 +864,15 @@ public static partial class PassiveSkillHandler
 			{
 				// For group members, each member's own SP is tested, but the follow-up is still
 				// cast on or from the struck unit.
-				List<BattleUnit> targets13 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator13 = targets13.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator13.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit9 = enumerator13.Current;
-						if (battleUnit9.SpManager != null)
+						BattleUnit battleUnit = enumerator.Current;
+						if (battleUnit.SpManager != null)
 						{
-							if (battleUnit9.SpManager.Sp >= function.EffectValue)
+							if (battleUnit.SpManager.Sp >= function.EffectValue)
 							{
 								if (!function.isOwner)
 								{
@@ -884,10 +884,10 @@ public static partial class PassiveSkillHandler
 								}
 							}
 						}
-						else if (battleUnit9.ActionManager.GetType() == typeof(BattleActionSequentialPatternRunner))
+						else if (battleUnit.ActionManager.GetType() == typeof(BattleActionSequentialPatternRunner))
 						{
-							BattleActionSequentialPatternRunner battleActionSequentialPatternRunner6 = battleUnit9.ActionManager as BattleActionSequentialPatternRunner;
-							if (battleActionSequentialPatternRunner6 != null && battleActionSequentialPatternRunner6.ChargedSP >= function.EffectValue)
+							BattleActionSequentialPatternRunner battleActionSequentialPatternRunner = battleUnit.ActionManager as BattleActionSequentialPatternRunner;
+							if (battleActionSequentialPatternRunner != null && battleActionSequentialPatternRunner.ChargedSP >= function.EffectValue)
 							{
 								if (!function.isOwner)
 								{
@@ -924,8 +924,8 @@ public static partial class PassiveSkillHandler
 				}
 				else if (target.ActionManager.GetType() == typeof(BattleActionSequentialPatternRunner))
 				{
-					BattleActionSequentialPatternRunner battleActionSequentialPatternRunner7 = target.ActionManager as BattleActionSequentialPatternRunner;
-					if (battleActionSequentialPatternRunner7 != null && battleActionSequentialPatternRunner7.ChargedSP <= function.EffectValue)
+					BattleActionSequentialPatternRunner battleActionSequentialPatternRunner = target.ActionManager as BattleActionSequentialPatternRunner;
+					if (battleActionSequentialPatternRunner != null && battleActionSequentialPatternRunner.ChargedSP <= function.EffectValue)
 					{
 						if (!function.isOwner)
 						{
@@ -951,16 +951,16 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets14 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator14 = targets14.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator14.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit10 = enumerator14.Current;
-						if (battleUnit10.SpManager != null)
+						BattleUnit battleUnit = enumerator.Current;
+						if (battleUnit.SpManager != null)
 						{
 							// SPCheckBelow fires when SP is at or below EffectValue, inclusive.
-							if (battleUnit10.SpManager.Sp <= function.EffectValue)
+							if (battleUnit.SpManager.Sp <= function.EffectValue)
 							{
 								if (!function.isOwner)
 								{
@@ -972,10 +972,10 @@ public static partial class PassiveSkillHandler
 								}
 							}
 						}
-						else if (battleUnit10.ActionManager.GetType() == typeof(BattleActionSequentialPatternRunner))
+						else if (battleUnit.ActionManager.GetType() == typeof(BattleActionSequentialPatternRunner))
 						{
-							BattleActionSequentialPatternRunner battleActionSequentialPatternRunner8 = battleUnit10.ActionManager as BattleActionSequentialPatternRunner;
-							if (battleActionSequentialPatternRunner8 != null && battleActionSequentialPatternRunner8.ChargedSP <= function.EffectValue)
+							BattleActionSequentialPatternRunner battleActionSequentialPatternRunner = battleUnit.ActionManager as BattleActionSequentialPatternRunner;
+							if (battleActionSequentialPatternRunner != null && battleActionSequentialPatternRunner.ChargedSP <= function.EffectValue)
 							{
 								if (!function.isOwner)
 								{
@@ -987,7 +987,7 @@ public static partial class PassiveSkillHandler
 								}
 							}
 						}
-						else if (battleUnit10.SpManager == null)
+						else if (battleUnit.SpManager == null)
 						{
 							if (!function.isOwner)
 							{
@@ -1069,48 +1069,48 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets15 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator15 = targets15.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator15.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target6 = enumerator15.Current;
-						ChangeBlockBuff buff2 = new ChangeBlockBuff(function.EffectValue, function.Duration, function.keyId + function.label);
-						List<BaseBuff> buffwithName2 = target6.BuffManager.GetBuffwithName(BaseBuff.BuffNameType.CHANGE_BLOCK);
-						if (buffwithName2.Count > 0)
+						BattleUnit battleUnit = enumerator.Current;
+						ChangeBlockBuff buff = new ChangeBlockBuff(function.EffectValue, function.Duration, function.keyId + function.label);
+						List<BaseBuff> buffwithName = battleUnit.BuffManager.GetBuffwithName(BaseBuff.BuffNameType.CHANGE_BLOCK);
+						if (buffwithName.Count > 0)
 						{
-							foreach (ChangeBlockBuff changeBlockBuff2 in buffwithName2)
+							foreach (ChangeBlockBuff changeBlockBuff in buffwithName)
 							{
-								target6.BuffManager.RemoveBuff(changeBlockBuff2.uniqueID);
-								changeBlockBuff2.HandleActiveEnded();
+								battleUnit.BuffManager.RemoveBuff(changeBlockBuff.uniqueID);
+								changeBlockBuff.HandleActiveEnded();
 							}
 						}
 						// On the group path, the passive wrapper is built around the struck unit
 						// rather than around each group member, and the buff is applied without
 						// the motion-speed scaling.
-						Passive passive2 = new Passive(target);
-						buff2.p = passive2;
+						Passive passive = new Passive(target);
+						buff.p = passive;
 						if (function.Vfx != null)
 						{
-							buff2.vfx = function.Vfx;
-							buff2.vfxnode = function.vfxnode;
+							buff.vfx = function.Vfx;
+							buff.vfxnode = function.vfxnode;
 						}
-						buff2.bufficon = function.Bufficon;
-						buff2.bufftype = function.bufftype;
-						buff2.limit_count = function.limit_count;
-						buff2.isResistable = function.isResistable;
-						buff2.isAntiResist = function.isAntiResist;
-						buff2.isIgnoreTimescale = function.isIgnoreTimeScale;
-						if (target6.BuffManager.ApplyNewBuff(buff2, false))
+						buff.bufficon = function.Bufficon;
+						buff.bufftype = function.bufftype;
+						buff.limit_count = function.limit_count;
+						buff.isResistable = function.isResistable;
+						buff.isAntiResist = function.isAntiResist;
+						buff.isIgnoreTimescale = function.isIgnoreTimeScale;
+						if (battleUnit.BuffManager.ApplyNewBuff(buff, false))
 						{
-							foreach (UnitActionManager.SkillSlotData skillSlotData2 in target6.ActionManager.skillSlots)
+							foreach (UnitActionManager.SkillSlotData skillSlotData in battleUnit.ActionManager.skillSlots)
 							{
-								if (skillSlotData2.invoketype == SkillInvokeType.AB_HERO_SKILL)
+								if (skillSlotData.invoketype == SkillInvokeType.AB_HERO_SKILL)
 								{
-									CharacterSkillDefinition characterSkillDefinition2 = CharacterSkillDefinition.Get(function.SkillName);
-									if (characterSkillDefinition2.KeyName != skillSlotData2.definition.KeyName)
+									CharacterSkillDefinition characterSkillDefinition = CharacterSkillDefinition.Get(function.SkillName);
+									if (characterSkillDefinition.KeyName != skillSlotData.definition.KeyName)
 									{
-										skillSlotData2.definitionChanged = characterSkillDefinition2;
+										skillSlotData.definitionChanged = characterSkillDefinition;
 									}
 									break;
 								}
@@ -1129,19 +1129,19 @@ public static partial class PassiveSkillHandler
 				// branch if at least one of them counts as a buff, otherwise ElseStringValue. An
 				// empty buff list takes the else branch.
 				List<BaseBuff> buffs = target.BuffManager.GetBuffs();
-				bool flag5 = false;
+				bool hasBuff = false;
 				if (buffs.Count > 0)
 				{
 					foreach (BaseBuff baseBuff in buffs)
 					{
 						if (baseBuff.IsBuff)
 						{
-							flag5 = true;
+							hasBuff = true;
 							break;
 						}
 					}
 				}
-				if (flag5)
+				if (hasBuff)
 				{
 					if (!function.isOwner)
 					{
@@ -1165,20 +1165,20 @@ public static partial class PassiveSkillHandler
 			{
 				// The group path makes the same check and the same calls as the single-target
 				// path. GetTargets is not consulted here.
-				List<BaseBuff> buffs2 = target.BuffManager.GetBuffs();
-				bool flag6 = false;
-				if (buffs2.Count > 0)
+				List<BaseBuff> buffs = target.BuffManager.GetBuffs();
+				bool hasBuff = false;
+				if (buffs.Count > 0)
 				{
-					foreach (BaseBuff baseBuff2 in buffs2)
+					foreach (BaseBuff baseBuff in buffs)
 					{
-						if (baseBuff2.IsBuff)
+						if (baseBuff.IsBuff)
 						{
-							flag6 = true;
+							hasBuff = true;
 							break;
 						}
 					}
 				}
-				if (flag6)
+				if (hasBuff)
 				{
 					if (!function.isOwner)
 					{
@@ -1205,20 +1205,20 @@ public static partial class PassiveSkillHandler
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
 				// DebuffChecker mirrors BuffChecker but tests IsDebuff.
-				List<BaseBuff> buffs3 = target.BuffManager.GetBuffs();
-				bool flag7 = false;
-				if (buffs3.Count > 0)
+				List<BaseBuff> buffs = target.BuffManager.GetBuffs();
+				bool hasDebuff = false;
+				if (buffs.Count > 0)
 				{
-					foreach (BaseBuff baseBuff3 in buffs3)
+					foreach (BaseBuff baseBuff in buffs)
 					{
-						if (baseBuff3.IsDebuff)
+						if (baseBuff.IsDebuff)
 						{
-							flag7 = true;
+							hasDebuff = true;
 							break;
 						}
 					}
 				}
-				if (flag7)
+				if (hasDebuff)
 				{
 					if (!function.isOwner)
 					{
@@ -1240,20 +1240,20 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BaseBuff> buffs4 = target.BuffManager.GetBuffs();
-				bool flag8 = false;
-				if (buffs4.Count > 0)
+				List<BaseBuff> buffs = target.BuffManager.GetBuffs();
+				bool hasDebuff = false;
+				if (buffs.Count > 0)
 				{
-					foreach (BaseBuff baseBuff4 in buffs4)
+					foreach (BaseBuff baseBuff in buffs)
 					{
-						if (baseBuff4.IsDebuff)
+						if (baseBuff.IsDebuff)
 						{
-							flag8 = true;
+							hasDebuff = true;
 							break;
 						}
 					}
 				}
-				if (flag8)
+				if (hasDebuff)
 				{
 					if (!function.isOwner)
 					{
@@ -1279,10 +1279,10 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID11 = function.keyId + function.label;
+				string stuniqueID = function.keyId + function.label;
 				// TIMER places a TimerBuff carrying this passive's hashcode. CHECK_BUFF and
 				// ForceRemoveBuffs find the timer again by that hashcode.
-				TimerBuff timerBuff = new TimerBuff(function.EffectValue, function.Duration, stuniqueID11);
+				TimerBuff timerBuff = new TimerBuff(function.EffectValue, function.Duration, stuniqueID);
 				if (function.Vfx != null)
 				{
 					timerBuff.vfx = function.Vfx;
@@ -1300,26 +1300,26 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets16 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator16 = targets16.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator16.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target7 = enumerator16.Current;
-						string stuniqueID12 = function.keyId + function.label;
-						TimerBuff timerBuff2 = new TimerBuff(function.EffectValue, function.Duration, stuniqueID12);
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						TimerBuff timerBuff = new TimerBuff(function.EffectValue, function.Duration, stuniqueID);
 						if (function.Vfx != null)
 						{
-							timerBuff2.vfx = function.Vfx;
-							timerBuff2.vfxnode = function.vfxnode;
+							timerBuff.vfx = function.Vfx;
+							timerBuff.vfxnode = function.vfxnode;
 						}
-						timerBuff2.bufficon = function.Bufficon;
-						timerBuff2.bufftype = function.bufftype;
-						timerBuff2.isResistable = function.isResistable;
-						timerBuff2.activeTime = function.active_time;
-						timerBuff2.isAntiResist = function.isAntiResist;
-						timerBuff2.hashcode = function.hashcode;
-						target7.BuffManager.ApplyNewBuff(timerBuff2, false);
+						timerBuff.bufficon = function.Bufficon;
+						timerBuff.bufftype = function.bufftype;
+						timerBuff.isResistable = function.isResistable;
+						timerBuff.activeTime = function.active_time;
+						timerBuff.isAntiResist = function.isAntiResist;
+						timerBuff.hashcode = function.hashcode;
+						battleUnit.BuffManager.ApplyNewBuff(timerBuff, false);
 					}
 				}
 			}
@@ -1329,44 +1329,44 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID13 = function.keyId + function.label;
-				TimerBuff timerBuff3 = new TimerBuff(function.EffectValue, function.Duration, stuniqueID13);
+				string stuniqueID = function.keyId + function.label;
+				TimerBuff timerBuff = new TimerBuff(function.EffectValue, function.Duration, stuniqueID);
 				if (function.Vfx != null)
 				{
-					timerBuff3.vfx = function.Vfx;
-					timerBuff3.vfxnode = function.vfxnode;
+					timerBuff.vfx = function.Vfx;
+					timerBuff.vfxnode = function.vfxnode;
 				}
-				timerBuff3.bufficon = function.Bufficon;
-				timerBuff3.bufftype = function.bufftype;
-				timerBuff3.isResistable = function.isResistable;
+				timerBuff.bufficon = function.Bufficon;
+				timerBuff.bufftype = function.bufftype;
+				timerBuff.isResistable = function.isResistable;
 				// TIMER_ONCE always has a single charge, regardless of active_time.
-				timerBuff3.activeTime = 1;
-				timerBuff3.isAntiResist = function.isAntiResist;
-				timerBuff3.hashcode = function.hashcode;
-				target.BuffManager.ApplyNewBuff(timerBuff3, false);
+				timerBuff.activeTime = 1;
+				timerBuff.isAntiResist = function.isAntiResist;
+				timerBuff.hashcode = function.hashcode;
+				target.BuffManager.ApplyNewBuff(timerBuff, false);
 			}
 			else
 			{
-				List<BattleUnit> targets17 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator17 = targets17.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator17.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target8 = enumerator17.Current;
-						string stuniqueID14 = function.keyId + function.label;
-						TimerBuff timerBuff4 = new TimerBuff(function.EffectValue, function.Duration, stuniqueID14);
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						TimerBuff timerBuff = new TimerBuff(function.EffectValue, function.Duration, stuniqueID);
 						if (function.Vfx != null)
 						{
-							timerBuff4.vfx = function.Vfx;
-							timerBuff4.vfxnode = function.vfxnode;
+							timerBuff.vfx = function.Vfx;
+							timerBuff.vfxnode = function.vfxnode;
 						}
-						timerBuff4.bufficon = function.Bufficon;
-						timerBuff4.bufftype = function.bufftype;
-						timerBuff4.isResistable = function.isResistable;
-						timerBuff4.activeTime = 1;
-						timerBuff4.isAntiResist = function.isAntiResist;
-						timerBuff4.hashcode = function.hashcode;
-						target8.BuffManager.ApplyNewBuff(timerBuff4, false);
+						timerBuff.bufficon = function.Bufficon;
+						timerBuff.bufftype = function.bufftype;
+						timerBuff.isResistable = function.isResistable;
+						timerBuff.activeTime = 1;
+						timerBuff.isAntiResist = function.isAntiResist;
+						timerBuff.hashcode = function.hashcode;
+						battleUnit.BuffManager.ApplyNewBuff(timerBuff, false);
 					}
 				}
 			}
@@ -1376,8 +1376,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID15 = function.keyId + function.label;
-				ChainTimerBuff chainTimerBuff = new ChainTimerBuff(function.EffectValue, function.Duration, stuniqueID15);
+				string stuniqueID = function.keyId + function.label;
+				ChainTimerBuff chainTimerBuff = new ChainTimerBuff(function.EffectValue, function.Duration, stuniqueID);
 				if (function.Vfx != null)
 				{
 					chainTimerBuff.vfx = function.Vfx;
@@ -1411,39 +1411,39 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets18 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator18 = targets18.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator18.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target9 = enumerator18.Current;
-						string stuniqueID16 = function.keyId + function.label;
-						ChainTimerBuff chainTimerBuff2 = new ChainTimerBuff(function.EffectValue, function.Duration, stuniqueID16);
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						ChainTimerBuff chainTimerBuff = new ChainTimerBuff(function.EffectValue, function.Duration, stuniqueID);
 						if (function.Vfx != null)
 						{
-							chainTimerBuff2.vfx = function.Vfx;
-							chainTimerBuff2.vfxnode = function.vfxnode;
+							chainTimerBuff.vfx = function.Vfx;
+							chainTimerBuff.vfxnode = function.vfxnode;
 						}
-						chainTimerBuff2.bufficon = function.Bufficon;
-						chainTimerBuff2.bufftype = function.bufftype;
-						chainTimerBuff2.isResistable = function.isResistable;
-						chainTimerBuff2.isAntiResist = function.isAntiResist;
-						chainTimerBuff2.activeTime = function.active_time;
-						chainTimerBuff2.stringValue = function.StringValue;
-						chainTimerBuff2.delayTime = function.delayTime;
-						chainTimerBuff2.effectFrom = function.effectFrom;
+						chainTimerBuff.bufficon = function.Bufficon;
+						chainTimerBuff.bufftype = function.bufftype;
+						chainTimerBuff.isResistable = function.isResistable;
+						chainTimerBuff.isAntiResist = function.isAntiResist;
+						chainTimerBuff.activeTime = function.active_time;
+						chainTimerBuff.stringValue = function.StringValue;
+						chainTimerBuff.delayTime = function.delayTime;
+						chainTimerBuff.effectFrom = function.effectFrom;
 						if (function.skillPowerAR != null)
 						{
-							chainTimerBuff2.skillpower = function.skillPowerAR;
+							chainTimerBuff.skillpower = function.skillPowerAR;
 						}
 						else
 						{
-							chainTimerBuff2.skillpower = new int[]
+							chainTimerBuff.skillpower = new int[]
 							{
 								function.SkillPower
 							};
 						}
-						target9.BuffManager.ApplyNewBuff(chainTimerBuff2, false);
+						battleUnit.BuffManager.ApplyNewBuff(chainTimerBuff, false);
 					}
 				}
 			}
@@ -1454,8 +1454,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID17 = function.keyId + function.label;
-				BuffTimerBuff buffTimerBuff = new BuffTimerBuff(function.EffectValue, function.Duration, stuniqueID17);
+				string stuniqueID = function.keyId + function.label;
+				BuffTimerBuff buffTimerBuff = new BuffTimerBuff(function.EffectValue, function.Duration, stuniqueID);
 				if (function.Vfx != null)
 				{
 					buffTimerBuff.vfx = function.Vfx;
@@ -1482,35 +1482,35 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets19 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator19 = targets19.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator19.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target10 = enumerator19.Current;
-						string stuniqueID18 = function.keyId + function.label;
-						BuffTimerBuff buffTimerBuff2 = new BuffTimerBuff(function.EffectValue, function.Duration, stuniqueID18);
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						BuffTimerBuff buffTimerBuff = new BuffTimerBuff(function.EffectValue, function.Duration, stuniqueID);
 						if (function.Vfx != null)
 						{
-							buffTimerBuff2.vfx = function.Vfx;
-							buffTimerBuff2.vfxnode = function.vfxnode;
+							buffTimerBuff.vfx = function.Vfx;
+							buffTimerBuff.vfxnode = function.vfxnode;
 						}
-						buffTimerBuff2.bufficon = function.Bufficon;
-						buffTimerBuff2.bufftype = function.bufftype;
-						buffTimerBuff2.isResistable = function.isResistable;
-						buffTimerBuff2.isAntiResist = function.isAntiResist;
-						buffTimerBuff2.activeTime = function.active_time;
-						buffTimerBuff2.stringValue = function.StringValue;
-						buffTimerBuff2.delayTime = function.delayTime;
+						buffTimerBuff.bufficon = function.Bufficon;
+						buffTimerBuff.bufftype = function.bufftype;
+						buffTimerBuff.isResistable = function.isResistable;
+						buffTimerBuff.isAntiResist = function.isAntiResist;
+						buffTimerBuff.activeTime = function.active_time;
+						buffTimerBuff.stringValue = function.StringValue;
+						buffTimerBuff.delayTime = function.delayTime;
 						if (function.Id == PassiveSkillID.BuffTimer)
 						{
-							buffTimerBuff2.isBuff = true;
+							buffTimerBuff.isBuff = true;
 						}
 						else if (function.Id == PassiveSkillID.DebuffTimer)
 						{
-							buffTimerBuff2.isBuff = false;
+							buffTimerBuff.isBuff = false;
 						}
-						target10.BuffManager.ApplyNewBuff(buffTimerBuff2, false);
+						battleUnit.BuffManager.ApplyNewBuff(buffTimerBuff, false);
 					}
 				}
 			}
@@ -1521,8 +1521,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID19 = function.keyId + function.label;
-				EnemyBuffTimerBuff enemyBuffTimerBuff = new EnemyBuffTimerBuff(function.EffectValue, function.Duration, stuniqueID19);
+				string stuniqueID = function.keyId + function.label;
+				EnemyBuffTimerBuff enemyBuffTimerBuff = new EnemyBuffTimerBuff(function.EffectValue, function.Duration, stuniqueID);
 				if (function.Vfx != null)
 				{
 					enemyBuffTimerBuff.vfx = function.Vfx;
@@ -1548,35 +1548,35 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets20 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator20 = targets20.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator20.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target11 = enumerator20.Current;
-						string stuniqueID20 = function.keyId + function.label;
-						EnemyBuffTimerBuff enemyBuffTimerBuff2 = new EnemyBuffTimerBuff(function.EffectValue, function.Duration, stuniqueID20);
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						EnemyBuffTimerBuff enemyBuffTimerBuff = new EnemyBuffTimerBuff(function.EffectValue, function.Duration, stuniqueID);
 						if (function.Vfx != null)
 						{
-							enemyBuffTimerBuff2.vfx = function.Vfx;
-							enemyBuffTimerBuff2.vfxnode = function.vfxnode;
+							enemyBuffTimerBuff.vfx = function.Vfx;
+							enemyBuffTimerBuff.vfxnode = function.vfxnode;
 						}
-						enemyBuffTimerBuff2.bufficon = function.Bufficon;
-						enemyBuffTimerBuff2.bufftype = function.bufftype;
-						enemyBuffTimerBuff2.isResistable = function.isResistable;
-						enemyBuffTimerBuff2.isAntiResist = function.isAntiResist;
-						enemyBuffTimerBuff2.activeTime = function.active_time;
-						enemyBuffTimerBuff2.stringValue = function.StringValue;
-						enemyBuffTimerBuff2.delayTime = function.delayTime;
+						enemyBuffTimerBuff.bufficon = function.Bufficon;
+						enemyBuffTimerBuff.bufftype = function.bufftype;
+						enemyBuffTimerBuff.isResistable = function.isResistable;
+						enemyBuffTimerBuff.isAntiResist = function.isAntiResist;
+						enemyBuffTimerBuff.activeTime = function.active_time;
+						enemyBuffTimerBuff.stringValue = function.StringValue;
+						enemyBuffTimerBuff.delayTime = function.delayTime;
 						if (function.Id == PassiveSkillID.EnemyBuffTimer)
 						{
-							enemyBuffTimerBuff2.isBuff = true;
+							enemyBuffTimerBuff.isBuff = true;
 						}
 						else if (function.Id == PassiveSkillID.EnemyDebuffTimer)
 						{
-							enemyBuffTimerBuff2.isBuff = false;
+							enemyBuffTimerBuff.isBuff = false;
 						}
-						target11.BuffManager.ApplyNewBuff(enemyBuffTimerBuff2, false);
+						battleUnit.BuffManager.ApplyNewBuff(enemyBuffTimerBuff, false);
 					}
 				}
 			}
@@ -1588,8 +1588,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID21 = function.keyId + function.label;
-				AttackTimerBuff attackTimerBuff = new AttackTimerBuff(function.EffectValue, function.Duration, stuniqueID21);
+				string stuniqueID = function.keyId + function.label;
+				AttackTimerBuff attackTimerBuff = new AttackTimerBuff(function.EffectValue, function.Duration, stuniqueID);
 				if (function.Vfx != null)
 				{
 					attackTimerBuff.vfx = function.Vfx;
@@ -1626,40 +1626,40 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets21 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator21 = targets21.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator21.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target12 = enumerator21.Current;
-						string stuniqueID22 = function.keyId + function.label;
-						AttackTimerBuff attackTimerBuff2 = new AttackTimerBuff(function.EffectValue, function.Duration, stuniqueID22);
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						AttackTimerBuff attackTimerBuff = new AttackTimerBuff(function.EffectValue, function.Duration, stuniqueID);
 						if (function.Vfx != null)
 						{
-							attackTimerBuff2.vfx = function.Vfx;
-							attackTimerBuff2.vfxnode = function.vfxnode;
+							attackTimerBuff.vfx = function.Vfx;
+							attackTimerBuff.vfxnode = function.vfxnode;
 						}
-						attackTimerBuff2.bufficon = function.Bufficon;
-						attackTimerBuff2.bufftype = function.bufftype;
-						attackTimerBuff2.isResistable = function.isResistable;
-						attackTimerBuff2.isAntiResist = function.isAntiResist;
-						attackTimerBuff2.activeTime = function.active_time;
-						attackTimerBuff2.stringValue = function.StringValue;
-						attackTimerBuff2.delayTime = function.delayTime;
-						attackTimerBuff2.isOwner = function.isOwner;
+						attackTimerBuff.bufficon = function.Bufficon;
+						attackTimerBuff.bufftype = function.bufftype;
+						attackTimerBuff.isResistable = function.isResistable;
+						attackTimerBuff.isAntiResist = function.isAntiResist;
+						attackTimerBuff.activeTime = function.active_time;
+						attackTimerBuff.stringValue = function.StringValue;
+						attackTimerBuff.delayTime = function.delayTime;
+						attackTimerBuff.isOwner = function.isOwner;
 						if (function.Id != PassiveSkillID.AttackTimer)
 						{
-							attackTimerBuff2.isAll = false;
+							attackTimerBuff.isAll = false;
 							if (function.Id == PassiveSkillID.CritAttackTimer)
 							{
-								attackTimerBuff2.isCrit = true;
+								attackTimerBuff.isCrit = true;
 							}
 						}
 						if (function.Id == PassiveSkillID.BaseAttack_Timer)
 						{
-							attackTimerBuff2.isRangedFoe = true;
+							attackTimerBuff.isRangedFoe = true;
 						}
-						target12.BuffManager.ApplyNewBuff(attackTimerBuff2, false);
+						battleUnit.BuffManager.ApplyNewBuff(attackTimerBuff, false);
 					}
 				}
 			}
@@ -1669,8 +1669,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID23 = function.keyId + function.label;
-				HealTimerBuff healTimerBuff = new HealTimerBuff(function.EffectValue, function.Duration, stuniqueID23);
+				string stuniqueID = function.keyId + function.label;
+				HealTimerBuff healTimerBuff = new HealTimerBuff(function.EffectValue, function.Duration, stuniqueID);
 				if (function.Vfx != null)
 				{
 					healTimerBuff.vfx = function.Vfx;
@@ -1687,27 +1687,27 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets22 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator22 = targets22.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator22.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target13 = enumerator22.Current;
-						string stuniqueID24 = function.keyId + function.label;
-						HealTimerBuff healTimerBuff2 = new HealTimerBuff(function.EffectValue, function.Duration, stuniqueID24);
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						HealTimerBuff healTimerBuff = new HealTimerBuff(function.EffectValue, function.Duration, stuniqueID);
 						if (function.Vfx != null)
 						{
-							healTimerBuff2.vfx = function.Vfx;
-							healTimerBuff2.vfxnode = function.vfxnode;
+							healTimerBuff.vfx = function.Vfx;
+							healTimerBuff.vfxnode = function.vfxnode;
 						}
-						healTimerBuff2.bufficon = function.Bufficon;
-						healTimerBuff2.bufftype = function.bufftype;
-						healTimerBuff2.isResistable = function.isResistable;
-						healTimerBuff2.isAntiResist = function.isAntiResist;
-						healTimerBuff2.activeTime = function.active_time;
-						healTimerBuff2.stringValue = function.StringValue;
-						healTimerBuff2.delayTime = function.delayTime;
-						target13.BuffManager.ApplyNewBuff(healTimerBuff2, false);
+						healTimerBuff.bufficon = function.Bufficon;
+						healTimerBuff.bufftype = function.bufftype;
+						healTimerBuff.isResistable = function.isResistable;
+						healTimerBuff.isAntiResist = function.isAntiResist;
+						healTimerBuff.activeTime = function.active_time;
+						healTimerBuff.stringValue = function.StringValue;
+						healTimerBuff.delayTime = function.delayTime;
+						battleUnit.BuffManager.ApplyNewBuff(healTimerBuff, false);
 					}
 				}
 			}
@@ -1717,8 +1717,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID25 = function.keyId + function.label;
-				SisTimerBuff sisTimerBuff = new SisTimerBuff(function.EffectValue, function.Duration, stuniqueID25);
+				string stuniqueID = function.keyId + function.label;
+				SisTimerBuff sisTimerBuff = new SisTimerBuff(function.EffectValue, function.Duration, stuniqueID);
 				if (function.Vfx != null)
 				{
 					sisTimerBuff.vfx = function.Vfx;
@@ -1736,28 +1736,28 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets23 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator23 = targets23.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator23.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target14 = enumerator23.Current;
-						string stuniqueID26 = function.keyId + function.label;
-						SisTimerBuff sisTimerBuff2 = new SisTimerBuff(function.EffectValue, function.Duration, stuniqueID26);
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						SisTimerBuff sisTimerBuff = new SisTimerBuff(function.EffectValue, function.Duration, stuniqueID);
 						if (function.Vfx != null)
 						{
-							sisTimerBuff2.vfx = function.Vfx;
-							sisTimerBuff2.vfxnode = function.vfxnode;
+							sisTimerBuff.vfx = function.Vfx;
+							sisTimerBuff.vfxnode = function.vfxnode;
 						}
-						sisTimerBuff2.bufficon = function.Bufficon;
-						sisTimerBuff2.bufftype = function.bufftype;
-						sisTimerBuff2.isResistable = function.isResistable;
-						sisTimerBuff2.isAntiResist = function.isAntiResist;
-						sisTimerBuff2.activeTime = function.active_time;
-						sisTimerBuff2.stringValue = function.StringValue;
-						sisTimerBuff2.delayTime = function.delayTime;
-						sisTimerBuff2.effectFrom = function.effectFrom;
-						target14.BuffManager.ApplyNewBuff(sisTimerBuff2, false);
+						sisTimerBuff.bufficon = function.Bufficon;
+						sisTimerBuff.bufftype = function.bufftype;
+						sisTimerBuff.isResistable = function.isResistable;
+						sisTimerBuff.isAntiResist = function.isAntiResist;
+						sisTimerBuff.activeTime = function.active_time;
+						sisTimerBuff.stringValue = function.StringValue;
+						sisTimerBuff.delayTime = function.delayTime;
+						sisTimerBuff.effectFrom = function.effectFrom;
+						battleUnit.BuffManager.ApplyNewBuff(sisTimerBuff, false);
 					}
 				}
 			}
@@ -1770,13 +1770,13 @@ public static partial class PassiveSkillHandler
 				// COUNT keeps one CountBuff per unit for each keyId. A buff whose uniqueID
 				// contains keyId counts as the same counter, so keyIds that are substrings of one
 				// another share a match.
-				List<BaseBuff> buffwithName3 = target.BuffManager.GetBuffwithName(BaseBuff.BuffNameType.COUNT);
-				bool flag9 = false;
-				foreach (BaseBuff baseBuff5 in buffwithName3)
+				List<BaseBuff> buffwithName = target.BuffManager.GetBuffwithName(BaseBuff.BuffNameType.COUNT);
+				bool counterFound = false;
+				foreach (BaseBuff baseBuff in buffwithName)
 				{
-					if (baseBuff5.uniqueID.Contains(function.keyId))
+					if (baseBuff.uniqueID.Contains(function.keyId))
 					{
-						CountBuff countBuff = baseBuff5 as CountBuff;
+						CountBuff countBuff = baseBuff as CountBuff;
 						if (function.Vfx != null)
 						{
 							countBuff.vfx = function.Vfx;
@@ -1793,65 +1793,65 @@ public static partial class PassiveSkillHandler
 							countBuff.count = 0;
 						}
 						// Only the first matching counter is advanced.
-						flag9 = true;
+						counterFound = true;
 						break;
 					}
 				}
-				if (!flag9)
+				if (!counterFound)
 				{
 					// The first hit creates the counter with a count of 1, so that hit already
 					// counts toward activateCount.
-					CountBuff countBuff2 = new CountBuff(function.EffectValue, function.Duration, function.keyId + function.label);
-					countBuff2.activateCount = function.active_time;
-					countBuff2.isResistable = function.isResistable;
-					countBuff2.isAntiResist = function.isAntiResist;
-					countBuff2.bufficon = function.Bufficon;
-					countBuff2.bufftype = function.bufftype;
-					countBuff2.count = 1;
-					target.BuffManager.ApplyNewBuff(countBuff2, false);
+					CountBuff countBuff = new CountBuff(function.EffectValue, function.Duration, function.keyId + function.label);
+					countBuff.activateCount = function.active_time;
+					countBuff.isResistable = function.isResistable;
+					countBuff.isAntiResist = function.isAntiResist;
+					countBuff.bufficon = function.Bufficon;
+					countBuff.bufftype = function.bufftype;
+					countBuff.count = 1;
+					target.BuffManager.ApplyNewBuff(countBuff, false);
 				}
 			}
 			else
 			{
-				List<BattleUnit> targets24 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator24 = targets24.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator24.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit11 = enumerator24.Current;
-						List<BaseBuff> buffwithName4 = battleUnit11.BuffManager.GetBuffwithName(BaseBuff.BuffNameType.COUNT);
-						bool flag10 = false;
-						foreach (BaseBuff baseBuff6 in buffwithName4)
+						BattleUnit battleUnit = enumerator.Current;
+						List<BaseBuff> buffwithName = battleUnit.BuffManager.GetBuffwithName(BaseBuff.BuffNameType.COUNT);
+						bool counterFound = false;
+						foreach (BaseBuff baseBuff in buffwithName)
 						{
-							if (baseBuff6.uniqueID.Contains(function.keyId))
+							if (baseBuff.uniqueID.Contains(function.keyId))
 							{
-								CountBuff countBuff3 = baseBuff6 as CountBuff;
+								CountBuff countBuff = baseBuff as CountBuff;
 								if (function.Vfx != null)
 								{
-									countBuff3.vfx = function.Vfx;
+									countBuff.vfx = function.Vfx;
 								}
-								countBuff3.count++;
-								if (countBuff3.count == countBuff3.activateCount)
+								countBuff.count++;
+								if (countBuff.count == countBuff.activateCount)
 								{
 									// On the group path, each member advances its own counter and
 									// casts the follow-up when that counter fills.
-									PassiveSkillHandler.InvokeOtherAddstate(function.StringValue, battleUnit11, target, level, userId, isCritical, criticalPower, additiveVamp);
-									countBuff3.count = 0;
+									PassiveSkillHandler.InvokeOtherAddstate(function.StringValue, battleUnit, target, level, userId, isCritical, criticalPower, additiveVamp);
+									countBuff.count = 0;
 								}
-								flag10 = true;
+								counterFound = true;
 								break;
 							}
 						}
-						if (!flag10)
+						if (!counterFound)
 						{
-							CountBuff countBuff4 = new CountBuff(function.EffectValue, function.Duration, function.keyId + function.label);
-							countBuff4.activateCount = function.active_time;
-							countBuff4.isResistable = function.isResistable;
-							countBuff4.isAntiResist = function.isAntiResist;
-							countBuff4.bufficon = function.Bufficon;
-							countBuff4.bufftype = function.bufftype;
-							countBuff4.count = 1;
-							battleUnit11.BuffManager.ApplyNewBuff(countBuff4, false);
+							CountBuff countBuff = new CountBuff(function.EffectValue, function.Duration, function.keyId + function.label);
+							countBuff.activateCount = function.active_time;
+							countBuff.isResistable = function.isResistable;
+							countBuff.isAntiResist = function.isAntiResist;
+							countBuff.bufficon = function.Bufficon;
+							countBuff.bufftype = function.bufftype;
+							countBuff.count = 1;
+							battleUnit.BuffManager.ApplyNewBuff(countBuff, false);
 						}
 					}
 				}
@@ -1880,25 +1880,25 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets25 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator25 = targets25.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator25.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target15 = enumerator25.Current;
-						DodgeCountBuff dodgeCountBuff2 = new DodgeCountBuff(function.EffectValue, function.Duration, function.keyId + function.label);
-						dodgeCountBuff2.bufficon = function.Bufficon;
-						dodgeCountBuff2.bufftype = function.bufftype;
-						dodgeCountBuff2.isResistable = function.isResistable;
-						dodgeCountBuff2.isStackable = function.isStackable;
+						BattleUnit battleUnit = enumerator.Current;
+						DodgeCountBuff dodgeCountBuff = new DodgeCountBuff(function.EffectValue, function.Duration, function.keyId + function.label);
+						dodgeCountBuff.bufficon = function.Bufficon;
+						dodgeCountBuff.bufftype = function.bufftype;
+						dodgeCountBuff.isResistable = function.isResistable;
+						dodgeCountBuff.isStackable = function.isStackable;
 						if (function.Vfx != null)
 						{
-							dodgeCountBuff2.vfx = function.Vfx;
-							dodgeCountBuff2.vfxnode = function.vfxnode;
+							dodgeCountBuff.vfx = function.Vfx;
+							dodgeCountBuff.vfxnode = function.vfxnode;
 						}
-						dodgeCountBuff2.stringValue = function.StringValue;
-						dodgeCountBuff2.activecount = function.active_time;
-						target15.BuffManager.ApplyNewBuff(dodgeCountBuff2, false);
+						dodgeCountBuff.stringValue = function.StringValue;
+						dodgeCountBuff.activecount = function.active_time;
+						battleUnit.BuffManager.ApplyNewBuff(dodgeCountBuff, false);
 					}
 				}
 			}
@@ -1924,25 +1924,25 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets26 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator26 = targets26.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator26.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target16 = enumerator26.Current;
-						NormalCountBuff normalCountBuff2 = new NormalCountBuff(function.EffectValue, function.Duration, function.keyId + function.label);
-						normalCountBuff2.bufficon = function.Bufficon;
-						normalCountBuff2.bufftype = function.bufftype;
-						normalCountBuff2.isResistable = function.isResistable;
-						normalCountBuff2.isStackable = function.isStackable;
+						BattleUnit battleUnit = enumerator.Current;
+						NormalCountBuff normalCountBuff = new NormalCountBuff(function.EffectValue, function.Duration, function.keyId + function.label);
+						normalCountBuff.bufficon = function.Bufficon;
+						normalCountBuff.bufftype = function.bufftype;
+						normalCountBuff.isResistable = function.isResistable;
+						normalCountBuff.isStackable = function.isStackable;
 						if (function.Vfx != null)
 						{
-							normalCountBuff2.vfx = function.Vfx;
-							normalCountBuff2.vfxnode = function.vfxnode;
+							normalCountBuff.vfx = function.Vfx;
+							normalCountBuff.vfxnode = function.vfxnode;
 						}
-						normalCountBuff2.stringValue = function.StringValue;
-						normalCountBuff2.activecount = function.active_time;
-						target16.BuffManager.ApplyNewBuff(normalCountBuff2, false);
+						normalCountBuff.stringValue = function.StringValue;
+						normalCountBuff.activecount = function.active_time;
+						battleUnit.BuffManager.ApplyNewBuff(normalCountBuff, false);
 					}
 				}
 			}
@@ -1968,25 +1968,25 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets27 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator27 = targets27.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator27.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target17 = enumerator27.Current;
-						MagicCountBuff magicCountBuff2 = new MagicCountBuff(function.EffectValue, function.Duration, function.keyId + function.label);
-						magicCountBuff2.bufficon = function.Bufficon;
-						magicCountBuff2.bufftype = function.bufftype;
-						magicCountBuff2.isResistable = function.isResistable;
-						magicCountBuff2.isStackable = function.isStackable;
+						BattleUnit battleUnit = enumerator.Current;
+						MagicCountBuff magicCountBuff = new MagicCountBuff(function.EffectValue, function.Duration, function.keyId + function.label);
+						magicCountBuff.bufficon = function.Bufficon;
+						magicCountBuff.bufftype = function.bufftype;
+						magicCountBuff.isResistable = function.isResistable;
+						magicCountBuff.isStackable = function.isStackable;
 						if (function.Vfx != null)
 						{
-							magicCountBuff2.vfx = function.Vfx;
-							magicCountBuff2.vfxnode = function.vfxnode;
+							magicCountBuff.vfx = function.Vfx;
+							magicCountBuff.vfxnode = function.vfxnode;
 						}
-						magicCountBuff2.stringValue = function.StringValue;
-						magicCountBuff2.activecount = function.active_time;
-						target17.BuffManager.ApplyNewBuff(magicCountBuff2, false);
+						magicCountBuff.stringValue = function.StringValue;
+						magicCountBuff.activecount = function.active_time;
+						battleUnit.BuffManager.ApplyNewBuff(magicCountBuff, false);
 					}
 				}
 			}
@@ -2012,24 +2012,24 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets28 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator28 = targets28.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator28.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target18 = enumerator28.Current;
-						ThornsBuff thornsBuff2 = new ThornsBuff(function.EffectValue, function.Duration, function.keyId + function.label);
-						thornsBuff2.bufficon = function.Bufficon;
-						thornsBuff2.bufftype = function.bufftype;
-						thornsBuff2.isResistable = function.isResistable;
-						thornsBuff2.isStackable = function.isStackable;
+						BattleUnit battleUnit = enumerator.Current;
+						ThornsBuff thornsBuff = new ThornsBuff(function.EffectValue, function.Duration, function.keyId + function.label);
+						thornsBuff.bufficon = function.Bufficon;
+						thornsBuff.bufftype = function.bufftype;
+						thornsBuff.isResistable = function.isResistable;
+						thornsBuff.isStackable = function.isStackable;
 						if (function.Vfx != null)
 						{
-							thornsBuff2.vfx = function.Vfx;
-							thornsBuff2.vfxnode = function.vfxnode;
+							thornsBuff.vfx = function.Vfx;
+							thornsBuff.vfxnode = function.vfxnode;
 						}
-						thornsBuff2.activeTime = (float)function.active_time;
-						target18.BuffManager.ApplyNewBuff(thornsBuff2, false);
+						thornsBuff.activeTime = (float)function.active_time;
+						battleUnit.BuffManager.ApplyNewBuff(thornsBuff, false);
 					}
 				}
 			}
@@ -2056,24 +2056,24 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets29 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator29 = targets29.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator29.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit12 = enumerator29.Current;
-						BarrierBuff barrierBuff2 = new BarrierBuff(function.EffectValue, function.Duration, function.keyId + function.label);
-						barrierBuff2.baseStat = PassiveSkillHandler.GetBaseStat(owner, battleUnit12, function.valueTarget, true);
-						barrierBuff2.bufficon = function.Bufficon;
-						barrierBuff2.bufftype = function.bufftype;
-						barrierBuff2.isResistable = function.isResistable;
-						barrierBuff2.isStackable = function.isStackable;
+						BattleUnit battleUnit = enumerator.Current;
+						BarrierBuff barrierBuff = new BarrierBuff(function.EffectValue, function.Duration, function.keyId + function.label);
+						barrierBuff.baseStat = PassiveSkillHandler.GetBaseStat(owner, battleUnit, function.valueTarget, true);
+						barrierBuff.bufficon = function.Bufficon;
+						barrierBuff.bufftype = function.bufftype;
+						barrierBuff.isResistable = function.isResistable;
+						barrierBuff.isStackable = function.isStackable;
 						if (function.Vfx != null)
 						{
-							barrierBuff2.vfx = function.Vfx;
-							barrierBuff2.vfxnode = function.vfxnode;
+							barrierBuff.vfx = function.Vfx;
+							barrierBuff.vfxnode = function.vfxnode;
 						}
-						battleUnit12.BuffManager.ApplyNewBuff(barrierBuff2, false);
+						battleUnit.BuffManager.ApplyNewBuff(barrierBuff, false);
 					}
 				}
 			}
@@ -2104,28 +2104,28 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets30 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator30 = targets30.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator30.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit13 = enumerator30.Current;
-						string str2 = "ENTANGLE_DEBUFF";
-						string text2 = function.keyId + function.label;
-						EntangleDebuff entangleDebuff2 = new EntangleDebuff();
-						entangleDebuff2.entangleDuration = function.Duration;
-						entangleDebuff2.effectRatio = function.EffectValue;
-						entangleDebuff2.uniqueID = str2 + text2;
-						entangleDebuff2.bufficon = function.Bufficon;
-						entangleDebuff2.bufftype = function.bufftype;
-						entangleDebuff2.isResistable = function.isResistable;
-						entangleDebuff2.isAntiResist = function.isAntiResist;
+						BattleUnit battleUnit = enumerator.Current;
+						string str = "ENTANGLE_DEBUFF";
+						string text = function.keyId + function.label;
+						EntangleDebuff entangleDebuff = new EntangleDebuff();
+						entangleDebuff.entangleDuration = function.Duration;
+						entangleDebuff.effectRatio = function.EffectValue;
+						entangleDebuff.uniqueID = str + text;
+						entangleDebuff.bufficon = function.Bufficon;
+						entangleDebuff.bufftype = function.bufftype;
+						entangleDebuff.isResistable = function.isResistable;
+						entangleDebuff.isAntiResist = function.isAntiResist;
 						if (function.Vfx != null)
 						{
-							entangleDebuff2.vfx = function.Vfx;
-							entangleDebuff2.vfxnode = function.vfxnode;
+							entangleDebuff.vfx = function.Vfx;
+							entangleDebuff.vfxnode = function.vfxnode;
 						}
-						battleUnit13.BuffManager.ApplyNewBuff(entangleDebuff2, false);
+						battleUnit.BuffManager.ApplyNewBuff(entangleDebuff, false);
 					}
 				}
 			}
@@ -2135,8 +2135,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID27 = function.keyId + function.label;
-				SisExceptDebuff sisExceptDebuff = new SisExceptDebuff(function.EffectValue, function.Duration, stuniqueID27);
+				string stuniqueID = function.keyId + function.label;
+				SisExceptDebuff sisExceptDebuff = new SisExceptDebuff(function.EffectValue, function.Duration, stuniqueID);
 				sisExceptDebuff.bufficon = function.Bufficon;
 				sisExceptDebuff.bufftype = function.bufftype;
 				sisExceptDebuff.isResistable = function.isResistable;
@@ -2151,25 +2151,25 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets31 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator31 = targets31.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator31.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit14 = enumerator31.Current;
-						string stuniqueID28 = function.keyId + function.label;
-						SisExceptDebuff sisExceptDebuff2 = new SisExceptDebuff(function.EffectValue, function.Duration, stuniqueID28);
-						sisExceptDebuff2.bufficon = function.Bufficon;
-						sisExceptDebuff2.bufftype = function.bufftype;
-						sisExceptDebuff2.isResistable = function.isResistable;
-						sisExceptDebuff2.isAntiResist = function.isAntiResist;
-						sisExceptDebuff2.isStackable = function.isStackable;
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						SisExceptDebuff sisExceptDebuff = new SisExceptDebuff(function.EffectValue, function.Duration, stuniqueID);
+						sisExceptDebuff.bufficon = function.Bufficon;
+						sisExceptDebuff.bufftype = function.bufftype;
+						sisExceptDebuff.isResistable = function.isResistable;
+						sisExceptDebuff.isAntiResist = function.isAntiResist;
+						sisExceptDebuff.isStackable = function.isStackable;
 						if (function.Vfx != null)
 						{
-							sisExceptDebuff2.vfx = function.Vfx;
-							sisExceptDebuff2.vfxnode = function.vfxnode;
+							sisExceptDebuff.vfx = function.Vfx;
+							sisExceptDebuff.vfxnode = function.vfxnode;
 						}
-						battleUnit14.BuffManager.ApplyNewBuff(sisExceptDebuff2, false);
+						battleUnit.BuffManager.ApplyNewBuff(sisExceptDebuff, false);
 					}
 				}
 			}
@@ -2179,8 +2179,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID29 = function.keyId + function.label;
-				NearDeathBuff nearDeathBuff = new NearDeathBuff(function.EffectValue, function.Duration, stuniqueID29);
+				string stuniqueID = function.keyId + function.label;
+				NearDeathBuff nearDeathBuff = new NearDeathBuff(function.EffectValue, function.Duration, stuniqueID);
 				nearDeathBuff.stringvalue = function.StringValue;
 				// The near-death buff receives limit_time as its own limit. The cooldown check at
 				// the top does not skip this kind, so a positive limit_time also starts the shared
@@ -2199,26 +2199,26 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets32 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator32 = targets32.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator32.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target19 = enumerator32.Current;
-						string stuniqueID30 = function.keyId + function.label;
-						NearDeathBuff nearDeathBuff2 = new NearDeathBuff(function.EffectValue, function.Duration, stuniqueID30);
-						nearDeathBuff2.stringvalue = function.StringValue;
-						nearDeathBuff2.limitTime = function.limit_time;
-						nearDeathBuff2.isResistable = function.isResistable;
-						nearDeathBuff2.isAntiResist = function.isAntiResist;
-						nearDeathBuff2.bufficon = function.Bufficon;
-						nearDeathBuff2.bufftype = function.bufftype;
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						NearDeathBuff nearDeathBuff = new NearDeathBuff(function.EffectValue, function.Duration, stuniqueID);
+						nearDeathBuff.stringvalue = function.StringValue;
+						nearDeathBuff.limitTime = function.limit_time;
+						nearDeathBuff.isResistable = function.isResistable;
+						nearDeathBuff.isAntiResist = function.isAntiResist;
+						nearDeathBuff.bufficon = function.Bufficon;
+						nearDeathBuff.bufftype = function.bufftype;
 						if (function.Vfx != null)
 						{
-							nearDeathBuff2.vfx = function.Vfx;
-							nearDeathBuff2.vfxnode = function.vfxnode;
+							nearDeathBuff.vfx = function.Vfx;
+							nearDeathBuff.vfxnode = function.vfxnode;
 						}
-						target19.BuffManager.ApplyNewBuff(nearDeathBuff2, false);
+						battleUnit.BuffManager.ApplyNewBuff(nearDeathBuff, false);
 					}
 				}
 			}
@@ -2228,8 +2228,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID31 = function.keyId + function.label;
-				DeathCheckBuff deathCheckBuff = new DeathCheckBuff(function.EffectValue, function.Duration, stuniqueID31);
+				string stuniqueID = function.keyId + function.label;
+				DeathCheckBuff deathCheckBuff = new DeathCheckBuff(function.EffectValue, function.Duration, stuniqueID);
 				deathCheckBuff.bufficon = function.Bufficon;
 				deathCheckBuff.bufftype = function.bufftype;
 				deathCheckBuff.isResistable = function.isResistable;
@@ -2244,25 +2244,25 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets33 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator33 = targets33.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator33.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target20 = enumerator33.Current;
-						string stuniqueID32 = function.keyId + function.label;
-						DeathCheckBuff deathCheckBuff2 = new DeathCheckBuff(function.EffectValue, function.Duration, stuniqueID32);
-						deathCheckBuff2.bufficon = function.Bufficon;
-						deathCheckBuff2.bufftype = function.bufftype;
-						deathCheckBuff2.isResistable = function.isResistable;
-						deathCheckBuff2.isAntiResist = function.isAntiResist;
-						deathCheckBuff2.stringvalue = function.StringValue;
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						DeathCheckBuff deathCheckBuff = new DeathCheckBuff(function.EffectValue, function.Duration, stuniqueID);
+						deathCheckBuff.bufficon = function.Bufficon;
+						deathCheckBuff.bufftype = function.bufftype;
+						deathCheckBuff.isResistable = function.isResistable;
+						deathCheckBuff.isAntiResist = function.isAntiResist;
+						deathCheckBuff.stringvalue = function.StringValue;
 						if (function.Vfx != null)
 						{
-							deathCheckBuff2.vfx = function.Vfx;
-							deathCheckBuff2.vfxnode = function.vfxnode;
+							deathCheckBuff.vfx = function.Vfx;
+							deathCheckBuff.vfxnode = function.vfxnode;
 						}
-						target20.BuffManager.ApplyNewBuff(deathCheckBuff2, false);
+						battleUnit.BuffManager.ApplyNewBuff(deathCheckBuff, false);
 					}
 				}
 			}
@@ -2278,13 +2278,13 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets34 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator34 = targets34.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator34.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit15 = enumerator34.Current;
-						battleUnit15.BuffManager.ClearBuffs();
+						BattleUnit battleUnit = enumerator.Current;
+						battleUnit.BuffManager.ClearBuffs();
 					}
 				}
 			}
@@ -2298,13 +2298,13 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets35 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator35 = targets35.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator35.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit16 = enumerator35.Current;
-						battleUnit16.BuffManager.ClearDebuffs();
+						BattleUnit battleUnit = enumerator.Current;
+						battleUnit.BuffManager.ClearDebuffs();
 					}
 				}
 			}
@@ -2314,8 +2314,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID33 = function.keyId + function.label;
-				ApplyBuff applyBuff = new ApplyBuff(function.EffectValue, function.Duration, stuniqueID33);
+				string stuniqueID = function.keyId + function.label;
+				ApplyBuff applyBuff = new ApplyBuff(function.EffectValue, function.Duration, stuniqueID);
 				// activateCount is a float copy of active_time.
 				applyBuff.activateCount = function.active_time;
 				// ApplyBuff stores the struck unit as its target even on the group path. The buff
@@ -2336,28 +2336,28 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets36 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator36 = targets36.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator36.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target21 = enumerator36.Current;
-						string stuniqueID34 = function.keyId + function.label;
-						ApplyBuff applyBuff2 = new ApplyBuff(function.EffectValue, function.Duration, stuniqueID34);
-						applyBuff2.activateCount = function.active_time;
-						applyBuff2.target = target;
-						applyBuff2.level = level;
-						applyBuff2.stringvalue = function.StringValue;
-						applyBuff2.isResistable = function.isResistable;
-						applyBuff2.isAntiResist = function.isAntiResist;
-						applyBuff2.bufficon = function.Bufficon;
-						applyBuff2.bufftype = function.bufftype;
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						ApplyBuff applyBuff = new ApplyBuff(function.EffectValue, function.Duration, stuniqueID);
+						applyBuff.activateCount = function.active_time;
+						applyBuff.target = target;
+						applyBuff.level = level;
+						applyBuff.stringvalue = function.StringValue;
+						applyBuff.isResistable = function.isResistable;
+						applyBuff.isAntiResist = function.isAntiResist;
+						applyBuff.bufficon = function.Bufficon;
+						applyBuff.bufftype = function.bufftype;
 						if (function.Vfx != null)
 						{
-							applyBuff2.vfx = function.Vfx;
-							applyBuff2.vfxnode = function.vfxnode;
+							applyBuff.vfx = function.Vfx;
+							applyBuff.vfxnode = function.vfxnode;
 						}
-						target21.BuffManager.ApplyNewBuff(applyBuff2, false);
+						battleUnit.BuffManager.ApplyNewBuff(applyBuff, false);
 					}
 				}
 			}
@@ -2375,13 +2375,13 @@ public static partial class PassiveSkillHandler
 				}
 				else
 				{
-					List<BattleUnit> targets37 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-					using (List<BattleUnit>.Enumerator enumerator37 = targets37.GetEnumerator())
+					List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+					using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 					{
-						while (enumerator37.MoveNext())
+						while (enumerator.MoveNext())
 						{
-							BattleUnit target22 = enumerator37.Current;
-							PassiveSkillHandler.InvokeOtherAddstate(function.StringValue, target22, target, level, userId, isCritical, criticalPower, additiveVamp);
+							BattleUnit battleUnit = enumerator.Current;
+							PassiveSkillHandler.InvokeOtherAddstate(function.StringValue, battleUnit, target, level, userId, isCritical, criticalPower, additiveVamp);
 						}
 					}
 				}
@@ -2392,13 +2392,13 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets38 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator38 = targets38.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator38.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target23 = enumerator38.Current;
-						PassiveSkillHandler.InvokeOtherAddstate(function.ElseStringValue, target23, target, level, userId, isCritical, criticalPower, additiveVamp);
+						BattleUnit battleUnit = enumerator.Current;
+						PassiveSkillHandler.InvokeOtherAddstate(function.ElseStringValue, battleUnit, target, level, userId, isCritical, criticalPower, additiveVamp);
 					}
 				}
 			}
@@ -2415,13 +2415,13 @@ public static partial class PassiveSkillHandler
 				}
 				else
 				{
-					List<BattleUnit> targets39 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-					using (List<BattleUnit>.Enumerator enumerator39 = targets39.GetEnumerator())
+					List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+					using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 					{
-						while (enumerator39.MoveNext())
+						while (enumerator.MoveNext())
 						{
-							BattleUnit target24 = enumerator39.Current;
-							PassiveSkillHandler.InvokeOtherAddstate(function.StringValue, target24, target, level, userId, isCritical, criticalPower, additiveVamp);
+							BattleUnit battleUnit = enumerator.Current;
+							PassiveSkillHandler.InvokeOtherAddstate(function.StringValue, battleUnit, target, level, userId, isCritical, criticalPower, additiveVamp);
 						}
 					}
 				}
@@ -2457,13 +2457,13 @@ public static partial class PassiveSkillHandler
 						}
 						else
 						{
-							List<BattleUnit> targets40 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-							using (List<BattleUnit>.Enumerator enumerator40 = targets40.GetEnumerator())
+							List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+							using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 							{
-								while (enumerator40.MoveNext())
+								while (enumerator.MoveNext())
 								{
-									BattleUnit target25 = enumerator40.Current;
-									PassiveSkillHandler.InvokeOtherAddstate(function.StringValue, target25, target, level, userId, isCritical, criticalPower, additiveVamp);
+									BattleUnit battleUnit = enumerator.Current;
+									PassiveSkillHandler.InvokeOtherAddstate(function.StringValue, battleUnit, target, level, userId, isCritical, criticalPower, additiveVamp);
 								}
 							}
 						}
@@ -2476,13 +2476,13 @@ public static partial class PassiveSkillHandler
 						}
 						else
 						{
-							List<BattleUnit> targets41 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-							using (List<BattleUnit>.Enumerator enumerator41 = targets41.GetEnumerator())
+							List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+							using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 							{
-								while (enumerator41.MoveNext())
+								while (enumerator.MoveNext())
 								{
-									BattleUnit target26 = enumerator41.Current;
-									PassiveSkillHandler.InvokeOtherAddstate(function.StringValue, target26, target, level, userId, isCritical, criticalPower, additiveVamp);
+									BattleUnit battleUnit = enumerator.Current;
+									PassiveSkillHandler.InvokeOtherAddstate(function.StringValue, battleUnit, target, level, userId, isCritical, criticalPower, additiveVamp);
 								}
 							}
 						}
@@ -2495,10 +2495,10 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID35 = function.keyId + function.label;
+				string stuniqueID = function.keyId + function.label;
 				// The delay buff stores all context from the hit (owner, level, crit data,
 				// vampirism) so that the delayed skill runs later as if it came from this hit.
-				DelayBuff delayBuff = new DelayBuff(function.EffectValue, function.Duration, stuniqueID35);
+				DelayBuff delayBuff = new DelayBuff(function.EffectValue, function.Duration, stuniqueID);
 				delayBuff.bufficon = function.Bufficon;
 				delayBuff.bufftype = function.bufftype;
 				delayBuff.isResistable = function.isResistable;
@@ -2527,33 +2527,33 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets42 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator42 = targets42.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator42.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target27 = enumerator42.Current;
-						string stuniqueID36 = function.keyId + function.label;
-						DelayBuff delayBuff2 = new DelayBuff(function.EffectValue, function.Duration, stuniqueID36);
-						delayBuff2.bufficon = function.Bufficon;
-						delayBuff2.bufftype = function.bufftype;
-						delayBuff2.isResistable = function.isResistable;
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						DelayBuff delayBuff = new DelayBuff(function.EffectValue, function.Duration, stuniqueID);
+						delayBuff.bufficon = function.Bufficon;
+						delayBuff.bufftype = function.bufftype;
+						delayBuff.isResistable = function.isResistable;
 						if (function.Vfx != null)
 						{
-							delayBuff2.vfx = function.Vfx;
-							delayBuff2.vfxnode = function.vfxnode;
+							delayBuff.vfx = function.Vfx;
+							delayBuff.vfxnode = function.vfxnode;
 						}
-						delayBuff2.delayAddstate = function.StringValue;
-						delayBuff2.owner = owner;
-						delayBuff2.target = target27;
-						delayBuff2.level = level;
-						delayBuff2.userId = userId;
-						delayBuff2.isCritical = isCritical;
-						delayBuff2.criticalPower = criticalPower;
-						delayBuff2.additiveVamp = additiveVamp;
-						delayBuff2.isAntiResist = function.isAntiResist;
-						delayBuff2.hashcode = function.hashcode;
-						target27.BuffManager.ApplyNewBuff(delayBuff2, false);
+						delayBuff.delayAddstate = function.StringValue;
+						delayBuff.owner = owner;
+						delayBuff.target = battleUnit;
+						delayBuff.level = level;
+						delayBuff.userId = userId;
+						delayBuff.isCritical = isCritical;
+						delayBuff.criticalPower = criticalPower;
+						delayBuff.additiveVamp = additiveVamp;
+						delayBuff.isAntiResist = function.isAntiResist;
+						delayBuff.hashcode = function.hashcode;
+						battleUnit.BuffManager.ApplyNewBuff(delayBuff, false);
 					}
 				}
 			}
@@ -2563,8 +2563,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID37 = function.keyId + function.label;
-				UnknownBuff unknownBuff = new UnknownBuff(function.EffectValue, function.Duration, stuniqueID37);
+				string stuniqueID = function.keyId + function.label;
+				UnknownBuff unknownBuff = new UnknownBuff(function.EffectValue, function.Duration, stuniqueID);
 				unknownBuff.bufficon = function.Bufficon;
 				unknownBuff.bufftype = function.bufftype;
 				unknownBuff.isResistable = function.isResistable;
@@ -2577,23 +2577,23 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets43 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator43 = targets43.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator43.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target28 = enumerator43.Current;
-						string stuniqueID38 = function.keyId + function.label;
-						UnknownBuff unknownBuff2 = new UnknownBuff(function.EffectValue, function.Duration, stuniqueID38);
-						unknownBuff2.bufficon = function.Bufficon;
-						unknownBuff2.bufftype = function.bufftype;
-						unknownBuff2.isResistable = function.isResistable;
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						UnknownBuff unknownBuff = new UnknownBuff(function.EffectValue, function.Duration, stuniqueID);
+						unknownBuff.bufficon = function.Bufficon;
+						unknownBuff.bufftype = function.bufftype;
+						unknownBuff.isResistable = function.isResistable;
 						if (function.Vfx != null)
 						{
-							unknownBuff2.vfx = function.Vfx;
-							unknownBuff2.vfxnode = function.vfxnode;
+							unknownBuff.vfx = function.Vfx;
+							unknownBuff.vfxnode = function.vfxnode;
 						}
-						target28.BuffManager.ApplyNewBuff(unknownBuff2, false);
+						battleUnit.BuffManager.ApplyNewBuff(unknownBuff, false);
 					}
 				}
 			}
@@ -2603,8 +2603,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID39 = function.keyId + function.label;
-				VFXBuff vfxbuff = new VFXBuff(function.EffectValue, function.Duration, stuniqueID39);
+				string stuniqueID = function.keyId + function.label;
+				VFXBuff vfxbuff = new VFXBuff(function.EffectValue, function.Duration, stuniqueID);
 				vfxbuff.bufficon = function.Bufficon;
 				vfxbuff.bufftype = function.bufftype;
 				vfxbuff.isResistable = function.isResistable;
@@ -2617,23 +2617,23 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets44 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator44 = targets44.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator44.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target29 = enumerator44.Current;
-						string stuniqueID40 = function.keyId + function.label;
-						VFXBuff vfxbuff2 = new VFXBuff(function.EffectValue, function.Duration, stuniqueID40);
-						vfxbuff2.bufficon = function.Bufficon;
-						vfxbuff2.bufftype = function.bufftype;
-						vfxbuff2.isResistable = function.isResistable;
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						VFXBuff vfxbuff = new VFXBuff(function.EffectValue, function.Duration, stuniqueID);
+						vfxbuff.bufficon = function.Bufficon;
+						vfxbuff.bufftype = function.bufftype;
+						vfxbuff.isResistable = function.isResistable;
 						if (function.Vfx != null)
 						{
-							vfxbuff2.vfx = function.Vfx;
-							vfxbuff2.vfxnode = function.vfxnode;
+							vfxbuff.vfx = function.Vfx;
+							vfxbuff.vfxnode = function.vfxnode;
 						}
-						target29.BuffManager.ApplyNewBuff(vfxbuff2, false);
+						battleUnit.BuffManager.ApplyNewBuff(vfxbuff, false);
 					}
 				}
 			}
@@ -2675,36 +2675,36 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets45 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator45 = targets45.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator45.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target30 = enumerator45.Current;
-						string stuniqueID41 = function.keyId + function.label;
-						StatTimerBuff statTimerBuff2 = new StatTimerBuff(function.EffectValue, function.Duration, stuniqueID41);
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						StatTimerBuff statTimerBuff = new StatTimerBuff(function.EffectValue, function.Duration, stuniqueID);
 						if (function.Vfx != null)
 						{
-							statTimerBuff2.vfx = function.Vfx;
-							statTimerBuff2.vfxnode = function.vfxnode;
+							statTimerBuff.vfx = function.Vfx;
+							statTimerBuff.vfxnode = function.vfxnode;
 						}
-						statTimerBuff2.bufficon = function.Bufficon;
-						statTimerBuff2.bufftype = function.bufftype;
-						statTimerBuff2.isResistable = function.isResistable;
-						statTimerBuff2.isAntiResist = function.isAntiResist;
+						statTimerBuff.bufficon = function.Bufficon;
+						statTimerBuff.bufftype = function.bufftype;
+						statTimerBuff.isResistable = function.isResistable;
+						statTimerBuff.isAntiResist = function.isAntiResist;
 						if (function.Id == PassiveSkillID.StatTimer)
 						{
-							statTimerBuff2.activeTime = function.active_time;
+							statTimerBuff.activeTime = function.active_time;
 						}
 						else
 						{
-							statTimerBuff2.activeTime = 1;
+							statTimerBuff.activeTime = 1;
 						}
-						statTimerBuff2.stringValue = function.StringValue;
-						statTimerBuff2.valueLess = function.valueLess;
-						statTimerBuff2.valueGreater = function.valueGreater;
-						statTimerBuff2.valueTarget = function.valueTarget;
-						target30.BuffManager.ApplyNewBuff(statTimerBuff2, false);
+						statTimerBuff.stringValue = function.StringValue;
+						statTimerBuff.valueLess = function.valueLess;
+						statTimerBuff.valueGreater = function.valueGreater;
+						statTimerBuff.valueTarget = function.valueTarget;
+						battleUnit.BuffManager.ApplyNewBuff(statTimerBuff, false);
 					}
 				}
 			}
@@ -2715,42 +2715,42 @@ public static partial class PassiveSkillHandler
 			// The horizontal distance between front edges is divided by 80 to convert to range
 			// units. For example, a gap of 240 gives 3. The comparison is strict, so a distance
 			// exactly equal to EffectValue counts as out of range.
-			float num3 = Mathf.Abs(target.FrontPosX - owner.FrontPosX) / 80f;
-			string text3;
-			if (num3 < function.EffectValue)
+			float distance = Mathf.Abs(target.FrontPosX - owner.FrontPosX) / 80f;
+			string addstateKey;
+			if (distance < function.EffectValue)
 			{
-				text3 = function.inRange;
+				addstateKey = function.inRange;
 			}
 			else
 			{
-				text3 = function.outRange;
+				addstateKey = function.outRange;
 			}
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
 				if (!function.isOwner)
 				{
-					PassiveSkillHandler.InvokeOtherAddstate(text3, target, target, level, userId, isCritical, criticalPower, additiveVamp);
+					PassiveSkillHandler.InvokeOtherAddstate(addstateKey, target, target, level, userId, isCritical, criticalPower, additiveVamp);
 				}
 				else
 				{
-					PassiveSkillHandler.InvokeOtherAddstate(text3, owner, target, level, userId, isCritical, criticalPower, additiveVamp);
+					PassiveSkillHandler.InvokeOtherAddstate(addstateKey, owner, target, level, userId, isCritical, criticalPower, additiveVamp);
 				}
 			}
 			else
 			{
-				List<BattleUnit> targets46 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator46 = targets46.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator46.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target31 = enumerator46.Current;
+						BattleUnit battleUnit = enumerator.Current;
 						if (!function.isOwner)
 						{
-							PassiveSkillHandler.InvokeOtherAddstate(text3, target31, target, level, userId, isCritical, criticalPower, additiveVamp);
+							PassiveSkillHandler.InvokeOtherAddstate(addstateKey, battleUnit, target, level, userId, isCritical, criticalPower, additiveVamp);
 						}
 						else
 						{
-							PassiveSkillHandler.InvokeOtherAddstate(text3, owner, target, level, userId, isCritical, criticalPower, additiveVamp);
+							PassiveSkillHandler.InvokeOtherAddstate(addstateKey, owner, target, level, userId, isCritical, criticalPower, additiveVamp);
 						}
 					}
 				}
@@ -2761,8 +2761,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID42 = function.keyId + function.label;
-				RangeTimer rangeTimer = new RangeTimer(function.EffectValue, function.Duration, stuniqueID42);
+				string stuniqueID = function.keyId + function.label;
+				RangeTimer rangeTimer = new RangeTimer(function.EffectValue, function.Duration, stuniqueID);
 				rangeTimer.bufficon = function.Bufficon;
 				rangeTimer.bufftype = function.bufftype;
 				rangeTimer.isResistable = function.isResistable;
@@ -2782,26 +2782,26 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets47 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator47 = targets47.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator47.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target32 = enumerator47.Current;
-						string stuniqueID43 = function.keyId + function.label;
-						RangeTimer rangeTimer2 = new RangeTimer(function.EffectValue, function.Duration, stuniqueID43);
-						rangeTimer2.bufficon = function.Bufficon;
-						rangeTimer2.bufftype = function.bufftype;
-						rangeTimer2.isResistable = function.isResistable;
-						rangeTimer2.isAntiResist = function.isAntiResist;
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						RangeTimer rangeTimer = new RangeTimer(function.EffectValue, function.Duration, stuniqueID);
+						rangeTimer.bufficon = function.Bufficon;
+						rangeTimer.bufftype = function.bufftype;
+						rangeTimer.isResistable = function.isResistable;
+						rangeTimer.isAntiResist = function.isAntiResist;
 						if (function.Vfx != null)
 						{
-							rangeTimer2.vfx = function.Vfx;
+							rangeTimer.vfx = function.Vfx;
 						}
-						rangeTimer2.range = function.EffectValue;
-						rangeTimer2.inRange = function.inRange;
-						rangeTimer2.outRange = function.outRange;
-						target32.BuffManager.ApplyNewBuff(rangeTimer2, false);
+						rangeTimer.range = function.EffectValue;
+						rangeTimer.inRange = function.inRange;
+						rangeTimer.outRange = function.outRange;
+						battleUnit.BuffManager.ApplyNewBuff(rangeTimer, false);
 					}
 				}
 			}
@@ -2812,8 +2812,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID44 = function.keyId + function.label;
-				IgnoreDebuff ignoreDebuff = new IgnoreDebuff(function.EffectValue, function.Duration, stuniqueID44);
+				string stuniqueID = function.keyId + function.label;
+				IgnoreDebuff ignoreDebuff = new IgnoreDebuff(function.EffectValue, function.Duration, stuniqueID);
 				ignoreDebuff.bufficon = function.Bufficon;
 				ignoreDebuff.bufftype = function.bufftype;
 				ignoreDebuff.isResistable = function.isResistable;
@@ -2839,31 +2839,31 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets48 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator48 = targets48.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator48.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target33 = enumerator48.Current;
-						string stuniqueID45 = function.keyId + function.label;
-						IgnoreDebuff ignoreDebuff2 = new IgnoreDebuff(function.EffectValue, function.Duration, stuniqueID45);
-						ignoreDebuff2.bufficon = function.Bufficon;
-						ignoreDebuff2.bufftype = function.bufftype;
-						ignoreDebuff2.isResistable = function.isResistable;
-						ignoreDebuff2.isAntiResist = function.isAntiResist;
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						IgnoreDebuff ignoreDebuff = new IgnoreDebuff(function.EffectValue, function.Duration, stuniqueID);
+						ignoreDebuff.bufficon = function.Bufficon;
+						ignoreDebuff.bufftype = function.bufftype;
+						ignoreDebuff.isResistable = function.isResistable;
+						ignoreDebuff.isAntiResist = function.isAntiResist;
 						if (function.Vfx != null)
 						{
-							ignoreDebuff2.vfx = function.Vfx;
+							ignoreDebuff.vfx = function.Vfx;
 						}
 						if (function.Id == PassiveSkillID.IGNORE_DEF)
 						{
-							ignoreDebuff2.valueTarget = PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillValueTarget.Def;
+							ignoreDebuff.valueTarget = PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillValueTarget.Def;
 						}
 						else
 						{
-							ignoreDebuff2.valueTarget = PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillValueTarget.Rst;
+							ignoreDebuff.valueTarget = PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillValueTarget.Rst;
 						}
-						target33.BuffManager.ApplyNewBuff(ignoreDebuff2, false);
+						battleUnit.BuffManager.ApplyNewBuff(ignoreDebuff, false);
 					}
 				}
 			}
@@ -2873,8 +2873,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID46 = function.keyId + function.label;
-				CriticalTimer criticalTimer = new CriticalTimer(function.EffectValue, function.Duration, stuniqueID46);
+				string stuniqueID = function.keyId + function.label;
+				CriticalTimer criticalTimer = new CriticalTimer(function.EffectValue, function.Duration, stuniqueID);
 				criticalTimer.bufficon = function.Bufficon;
 				criticalTimer.bufftype = function.bufftype;
 				criticalTimer.isResistable = function.isResistable;
@@ -2892,26 +2892,26 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets49 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator49 = targets49.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator49.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target34 = enumerator49.Current;
-						string stuniqueID47 = function.keyId + function.label;
-						CriticalTimer criticalTimer2 = new CriticalTimer(function.EffectValue, function.Duration, stuniqueID47);
-						criticalTimer2.bufficon = function.Bufficon;
-						criticalTimer2.bufftype = function.bufftype;
-						criticalTimer2.isResistable = function.isResistable;
-						criticalTimer2.isAntiResist = function.isAntiResist;
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						CriticalTimer criticalTimer = new CriticalTimer(function.EffectValue, function.Duration, stuniqueID);
+						criticalTimer.bufficon = function.Bufficon;
+						criticalTimer.bufftype = function.bufftype;
+						criticalTimer.isResistable = function.isResistable;
+						criticalTimer.isAntiResist = function.isAntiResist;
 						if (function.Vfx != null)
 						{
-							criticalTimer2.vfx = function.Vfx;
+							criticalTimer.vfx = function.Vfx;
 						}
-						criticalTimer2.stringValue = function.StringValue;
-						criticalTimer2.elseStringValue = function.ElseStringValue;
-						criticalTimer2.delayTime = function.delayTime;
-						target34.BuffManager.ApplyNewBuff(criticalTimer2, false);
+						criticalTimer.stringValue = function.StringValue;
+						criticalTimer.elseStringValue = function.ElseStringValue;
+						criticalTimer.delayTime = function.delayTime;
+						battleUnit.BuffManager.ApplyNewBuff(criticalTimer, false);
 					}
 				}
 			}
@@ -2921,8 +2921,8 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				string stuniqueID48 = function.keyId + function.label;
-				HPExtnedBuff hpextnedBuff = new HPExtnedBuff(function.EffectValue, function.Duration, stuniqueID48);
+				string stuniqueID = function.keyId + function.label;
+				HPExtnedBuff hpextnedBuff = new HPExtnedBuff(function.EffectValue, function.Duration, stuniqueID);
 				// The HP extension is scaled by the base stat. isOwner chooses whose stat is used.
 				hpextnedBuff.baseStat = PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, function.isOwner);
 				if (function.Vfx != null)
@@ -2938,25 +2938,25 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets50 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator50 = targets50.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator50.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit17 = enumerator50.Current;
-						string stuniqueID49 = function.keyId + function.label;
-						HPExtnedBuff hpextnedBuff2 = new HPExtnedBuff(function.EffectValue, function.Duration, stuniqueID49);
-						hpextnedBuff2.baseStat = PassiveSkillHandler.GetBaseStat(owner, battleUnit17, function.valueTarget, function.isOwner);
+						BattleUnit battleUnit = enumerator.Current;
+						string stuniqueID = function.keyId + function.label;
+						HPExtnedBuff hpextnedBuff = new HPExtnedBuff(function.EffectValue, function.Duration, stuniqueID);
+						hpextnedBuff.baseStat = PassiveSkillHandler.GetBaseStat(owner, battleUnit, function.valueTarget, function.isOwner);
 						if (function.Vfx != null)
 						{
-							hpextnedBuff2.vfx = function.Vfx;
+							hpextnedBuff.vfx = function.Vfx;
 						}
-						hpextnedBuff2.bufficon = function.Bufficon;
-						hpextnedBuff2.bufftype = function.bufftype;
-						hpextnedBuff2.isResistable = function.isResistable;
-						hpextnedBuff2.isAntiResist = function.isAntiResist;
-						hpextnedBuff2.isStackable = function.isStackable;
-						battleUnit17.BuffManager.ApplyNewBuff(hpextnedBuff2, false);
+						hpextnedBuff.bufficon = function.Bufficon;
+						hpextnedBuff.bufftype = function.bufftype;
+						hpextnedBuff.isResistable = function.isResistable;
+						hpextnedBuff.isAntiResist = function.isAntiResist;
+						hpextnedBuff.isStackable = function.isStackable;
+						battleUnit.BuffManager.ApplyNewBuff(hpextnedBuff, false);
 					}
 				}
 			}
@@ -2971,13 +2971,13 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets51 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator51 = targets51.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator51.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit battleUnit18 = enumerator51.Current;
-						battleUnit18.ForceKill();
+						BattleUnit battleUnit = enumerator.Current;
+						battleUnit.ForceKill();
 					}
 				}
 			}
@@ -2993,28 +2993,28 @@ public static partial class PassiveSkillHandler
 				List<BaseBuff> buffsWithHash = target.BuffManager.GetBuffsWithHash(function.checkHashcode);
 				if (buffsWithHash.Count > 0)
 				{
-					foreach (BaseBuff baseBuff7 in buffsWithHash)
+					foreach (BaseBuff baseBuff in buffsWithHash)
 					{
-						baseBuff7.leftActiveDurationSec = 0f;
-						baseBuff7.currentState = BaseBuff.State.DEAD;
+						baseBuff.leftActiveDurationSec = 0f;
+						baseBuff.currentState = BaseBuff.State.DEAD;
 					}
 				}
 			}
 			else
 			{
-				List<BattleUnit> targets52 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator52 = targets52.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator52.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target35 = enumerator52.Current;
-						List<BaseBuff> buffsWithHash2 = target35.BuffManager.GetBuffsWithHash(function.checkHashcode);
-						if (buffsWithHash2.Count > 0)
+						BattleUnit battleUnit = enumerator.Current;
+						List<BaseBuff> buffsWithHash = battleUnit.BuffManager.GetBuffsWithHash(function.checkHashcode);
+						if (buffsWithHash.Count > 0)
 						{
-							foreach (BaseBuff baseBuff8 in buffsWithHash2)
+							foreach (BaseBuff baseBuff in buffsWithHash)
 							{
-								baseBuff8.leftActiveDurationSec = 0f;
-								baseBuff8.currentState = BaseBuff.State.DEAD;
+								baseBuff.leftActiveDurationSec = 0f;
+								baseBuff.currentState = BaseBuff.State.DEAD;
 							}
 						}
 					}
@@ -3035,15 +3035,15 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets53 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator53 = targets53.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator53.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target36 = enumerator53.Current;
-						if (target36.MoveManager != null)
+						BattleUnit battleUnit = enumerator.Current;
+						if (battleUnit.MoveManager != null)
 						{
-							target36.MoveManager.HandlePulled(function.EffectValue, function.isAntiResist);
+							battleUnit.MoveManager.HandlePulled(function.EffectValue, function.isAntiResist);
 						}
 					}
 				}
@@ -3061,15 +3061,15 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets54 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator54 = targets54.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator54.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target37 = enumerator54.Current;
-						if (target37.MoveManager != null)
+						BattleUnit battleUnit = enumerator.Current;
+						if (battleUnit.MoveManager != null)
 						{
-							target37.MoveManager.HandlePushed(function.EffectValue, function.isAntiResist);
+							battleUnit.MoveManager.HandlePushed(function.EffectValue, function.isAntiResist);
 						}
 					}
 				}
@@ -3087,15 +3087,15 @@ public static partial class PassiveSkillHandler
 			}
 			else
 			{
-				List<BattleUnit> targets55 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator55 = targets55.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator55.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target38 = enumerator55.Current;
-						if (target38.MoveManager != null)
+						BattleUnit battleUnit = enumerator.Current;
+						if (battleUnit.MoveManager != null)
 						{
-							target38.MoveManager.HandleFlying(function.EffectValue, function.isAntiResist);
+							battleUnit.MoveManager.HandleFlying(function.EffectValue, function.isAntiResist);
 						}
 					}
 				}
@@ -3106,39 +3106,39 @@ public static partial class PassiveSkillHandler
 		{
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
-				List<BaseBuff> buffsWithHash3 = target.BuffManager.GetBuffsWithHash(function.checkHashcode);
-				if (buffsWithHash3.Count > 0)
+				List<BaseBuff> buffsWithHash = target.BuffManager.GetBuffsWithHash(function.checkHashcode);
+				if (buffsWithHash.Count > 0)
 				{
-					foreach (BaseBuff baseBuff9 in buffsWithHash3)
+					foreach (BaseBuff baseBuff in buffsWithHash)
 					{
 						// Only buffs with time left are changed, so expired buffs and buffs at
 						// zero or below are not revived. A negative EffectValue shortens
 						// durations.
-						if (baseBuff9.leftActiveDurationSec > 0f)
+						if (baseBuff.leftActiveDurationSec > 0f)
 						{
 							// For example, 4 seconds left plus an EffectValue of 2 gives 6
 							// seconds.
-							baseBuff9.leftActiveDurationSec += function.EffectValue;
+							baseBuff.leftActiveDurationSec += function.EffectValue;
 						}
 					}
 				}
 			}
 			else
 			{
-				List<BattleUnit> targets56 = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
-				using (List<BattleUnit>.Enumerator enumerator56 = targets56.GetEnumerator())
+				List<BattleUnit> targets = PassiveSkillHandler.GetTargets(owner, function.effectTarget, null);
+				using (List<BattleUnit>.Enumerator enumerator = targets.GetEnumerator())
 				{
-					while (enumerator56.MoveNext())
+					while (enumerator.MoveNext())
 					{
-						BattleUnit target39 = enumerator56.Current;
-						List<BaseBuff> buffsWithHash4 = target39.BuffManager.GetBuffsWithHash(function.checkHashcode);
-						if (buffsWithHash4.Count > 0)
+						BattleUnit battleUnit = enumerator.Current;
+						List<BaseBuff> buffsWithHash = battleUnit.BuffManager.GetBuffsWithHash(function.checkHashcode);
+						if (buffsWithHash.Count > 0)
 						{
-							foreach (BaseBuff baseBuff10 in buffsWithHash4)
+							foreach (BaseBuff baseBuff in buffsWithHash)
 							{
-								if (baseBuff10.leftActiveDurationSec > 0f)
+								if (baseBuff.leftActiveDurationSec > 0f)
 								{
-									baseBuff10.leftActiveDurationSec += function.EffectValue;
+									baseBuff.leftActiveDurationSec += function.EffectValue;
 								}
 							}
 						}
