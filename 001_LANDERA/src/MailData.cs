@@ -118,12 +118,12 @@ public class MailData : IKeyDefinitionData
 					break;
 				case "item_type":
 				{
-					string text2 = h[text] as string;
+					string itemTypeName = h[text] as string;
 					// Enum.IsDefined stops Enum.Parse from throwing on a name this client lacks;
 					// an unknown or mismatched name keeps ItemType at its default, ITEM_JEWEL.
-					if (Enum.IsDefined(typeof(EITEM_TYPE), text2))
+					if (Enum.IsDefined(typeof(EITEM_TYPE), itemTypeName))
 					{
-						mailData.ItemType = (EITEM_TYPE)Enum.Parse(typeof(EITEM_TYPE), text2);
+						mailData.ItemType = (EITEM_TYPE)Enum.Parse(typeof(EITEM_TYPE), itemTypeName);
 					}
 					break;
 				}
@@ -132,11 +132,11 @@ public class MailData : IKeyDefinitionData
 					break;
 				case "mail_type":
 				{
-					string text3 = h[text] as string;
+					string mailTypeName = h[text] as string;
 					// An unknown mail type leaves MailType at its default, CMS.
-					if (Enum.IsDefined(typeof(EMAIL_TYPE), text3))
+					if (Enum.IsDefined(typeof(EMAIL_TYPE), mailTypeName))
 					{
-						mailData.MailType = (EMAIL_TYPE)Enum.Parse(typeof(EMAIL_TYPE), text3);
+						mailData.MailType = (EMAIL_TYPE)Enum.Parse(typeof(EMAIL_TYPE), mailTypeName);
 					}
 					break;
 				}
