@@ -65,10 +65,10 @@ public class MailResultData : IKeyDefinitionData
 					break;
 				case "reward_type":
 				{
-					string text2 = h[text] as string;
-					if (Enum.IsDefined(typeof(MailData.EITEM_TYPE), text2))
+					string rewardTypeName = h[text] as string;
+					if (Enum.IsDefined(typeof(MailData.EITEM_TYPE), rewardTypeName))
 					{
-						mailResultData.ItemType = (MailData.EITEM_TYPE)Enum.Parse(typeof(MailData.EITEM_TYPE), text2);
+						mailResultData.ItemType = (MailData.EITEM_TYPE)Enum.Parse(typeof(MailData.EITEM_TYPE), rewardTypeName);
 					}
 					break;
 				}
