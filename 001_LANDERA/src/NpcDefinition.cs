@@ -159,21 +159,21 @@ public class NpcDefinition : IKeyDefinitionData
 					if (h[text] != null && h[text] is ArrayList)
 					{
 						System.Collections.Generic.List<CharacterPartsDefinition> list = new System.Collections.Generic.List<CharacterPartsDefinition>();
-						IEnumerator enumerator2 = (h[text] as ArrayList).GetEnumerator();
+						IEnumerator partEnumerator = (h[text] as ArrayList).GetEnumerator();
 						try
 						{
-							while (enumerator2.MoveNext())
+							while (partEnumerator.MoveNext())
 							{
 								// Every element must be a Hashtable; any other element makes this
 								// cast throw.
-								Hashtable h2 = (Hashtable)enumerator2.Current;
-								list.Add(CharacterPartsDefinition.Parse(h2));
+								Hashtable partTable = (Hashtable)partEnumerator.Current;
+								list.Add(CharacterPartsDefinition.Parse(partTable));
 							}
 						}
 						finally
 						{
 							IDisposable disposable;
-							if ((disposable = (enumerator2 as IDisposable)) != null)
+							if ((disposable = (partEnumerator as IDisposable)) != null)
 							{
 								disposable.Dispose();
 							}
