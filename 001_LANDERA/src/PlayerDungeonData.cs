@@ -60,26 +60,26 @@ public class PlayerDungeonData
 			{
 				while (enumerator.MoveNext())
 				{
-					string text = (string)enumerator.Current;
+					string dungeonKey = (string)enumerator.Current;
 					PlayerDungeonData playerDungeonData = new PlayerDungeonData();
-					Hashtable hashtable2 = hashtable[text] as Hashtable;
-					IEnumerator enumerator2 = hashtable2.Keys.GetEnumerator();
+					Hashtable dungeonTable = hashtable[dungeonKey] as Hashtable;
+					IEnumerator fieldEnumerator = dungeonTable.Keys.GetEnumerator();
 					try
 					{
-						while (enumerator2.MoveNext())
+						while (fieldEnumerator.MoveNext())
 						{
-							string text2 = (string)enumerator2.Current;
-							switch (text2)
+							string fieldKey = (string)fieldEnumerator.Current;
+							switch (fieldKey)
 							{
 							case "priority":
 								// Numbers are unboxed as float and truncated toward zero.
-								playerDungeonData.Priority = (int)(float)hashtable2[text2];
+								playerDungeonData.Priority = (int)(float)dungeonTable[fieldKey];
 								break;
 							case "max_priority":
-								playerDungeonData.MaxPriority = (int)(float)hashtable2[text2];
+								playerDungeonData.MaxPriority = (int)(float)dungeonTable[fieldKey];
 								break;
 							case "point":
-								playerDungeonData.point = (int)(float)hashtable2[text2];
+								playerDungeonData.point = (int)(float)dungeonTable[fieldKey];
 								break;
 							}
 						}
@@ -87,23 +87,23 @@ public class PlayerDungeonData
 					finally
 					{
 						IDisposable disposable;
-						if ((disposable = (enumerator2 as IDisposable)) != null)
+						if ((disposable = (fieldEnumerator as IDisposable)) != null)
 						{
 							disposable.Dispose();
 						}
 					}
-					if (!_dic.ContainsKey(text))
+					if (!_dic.ContainsKey(dungeonKey))
 					{
-						_dic.Add(text, playerDungeonData);
+						_dic.Add(dungeonKey, playerDungeonData);
 					}
 				}
 			}
 			finally
 			{
-				IDisposable disposable2;
-				if ((disposable2 = (enumerator as IDisposable)) != null)
+				IDisposable disposable;
+				if ((disposable = (enumerator as IDisposable)) != null)
 				{
-					disposable2.Dispose();
+					disposable.Dispose();
 				}
 			}
 		}
