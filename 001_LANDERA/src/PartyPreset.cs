@@ -84,8 +84,7 @@ public class PartyPreset
 				party.Add (null);
 		}
 
-		string sisterid = sisterID;
-		result.Add ("sister", sisterid);
+		result.Add ("sister", sisterID);
 		// A null leader falls back to the player's current leader, so the server never gets a null
 		// leader from this path.
 		result.Add ("leader", leaderUnitID == null ? PlayerInfo.Shared.LeaderUnitID : leaderUnitID);
