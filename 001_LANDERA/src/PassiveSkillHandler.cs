@@ -552,10 +552,10 @@ public static partial class PassiveSkillHandler
 		{
 			// In PVP and RPvP, the SP change is scaled by damage_revise, matching the damage
 			// scaling in those modes. Other scenes use EffectValue as it is.
-			float num = function.EffectValue;
+			float scaledEffectValue = function.EffectValue;
 			if (GlobalSceneManager.Shared.CurrentSceneType == SceneType.PVP || GlobalSceneManager.Shared.CurrentSceneType == SceneType.RPvP)
 			{
-				num *= BattleSettingData.Shared.damage_revise;
+				scaledEffectValue *= BattleSettingData.Shared.damage_revise;
 			}
 			if (function.effectTarget == PassiveSkillDefinition.PassiveSkillHandlerDefinition.PassiveSkillTarget.TARGET)
 			{
@@ -565,14 +565,14 @@ public static partial class PassiveSkillHandler
 				{
 					// GetBaseStat is called with isOwner forced true, so the amount is read from
 					// the owner's stat. It is then multiplied by the mode-scaled EffectValue.
-					target.SpManager.Sp += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * num;
+					target.SpManager.Sp += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * scaledEffectValue;
 				}
 				else if (target.ActionManager.GetType() == typeof(BattleActionSequentialPatternRunner))
 				{
 					BattleActionSequentialPatternRunner battleActionSequentialPatternRunner = target.ActionManager as BattleActionSequentialPatternRunner;
 					if (battleActionSequentialPatternRunner != null)
 					{
-						battleActionSequentialPatternRunner.ChargedSP += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * num;
+						battleActionSequentialPatternRunner.ChargedSP += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * scaledEffectValue;
 					}
 				}
 			}
@@ -588,14 +588,14 @@ public static partial class PassiveSkillHandler
 						{
 							// For group members, the stat lookup still passes the struck unit as
 							// the second argument.
-							battleUnit.SpManager.Sp += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * num;
+							battleUnit.SpManager.Sp += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * scaledEffectValue;
 						}
 						else if (battleUnit.ActionManager.GetType() == typeof(BattleActionSequentialPatternRunner))
 						{
 							BattleActionSequentialPatternRunner battleActionSequentialPatternRunner = battleUnit.ActionManager as BattleActionSequentialPatternRunner;
 							if (battleActionSequentialPatternRunner != null)
 							{
-								battleActionSequentialPatternRunner.ChargedSP += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * num;
+								battleActionSequentialPatternRunner.ChargedSP += PassiveSkillHandler.GetBaseStat(owner, target, function.valueTarget, true) * scaledEffectValue;
 							}
 						}
 					}
