@@ -1084,13 +1084,13 @@ public class PartySelectUI : Popup, CQ.IForceTouch
                 // added and the loop stops. No more rows are needed for owned units.
                 if (_recommendFriendUnitList_Count > 0 && i + partyItemCount >= _unitList_Count)
                 {
-                    this._recycleScrollContainer.AddItemInfo(126f + _yLengthDescription + _yMargin * 2);
+                    this._recycleScrollContainer.AddItemInfo(_yLengthPartySelectUIItem + _yLengthDescription + _yMargin * 2);
                     // This break also stops the hasUpdateable scan for the remaining units. Units
                     // after this row are then never checked for updateable skills or weapons.
                     break;
                 }
                 else
-                    this._recycleScrollContainer.AddItemInfo(126f + _yMargin);
+                    this._recycleScrollContainer.AddItemInfo(_yLengthPartySelectUIItem + _yMargin);
             }
 
             ++i;
@@ -1103,7 +1103,7 @@ public class PartySelectUI : Popup, CQ.IForceTouch
             {
                 if (i % partyItemCount == 0)
                 {
-                    this._recycleScrollContainer.AddItemInfo(126f + _yMargin);
+                    this._recycleScrollContainer.AddItemInfo(_yLengthPartySelectUIItem + _yMargin);
                 }
 
                 ++i;
