@@ -701,10 +701,10 @@ public class LSHSPController : MonoBehaviour {
 		NetCommunicator.NewRequest("init", ht, "initinit", null, delegate(NetCommunicator.Response res) {
 
 				if(res.IsSucceed){
-					Hashtable ht1 = new Hashtable();
-					ht1["playerid"] = deletePlayerID;
-					NetCommunicator.NewRequest("delete_player", ht1, "deleteplayer", null, delegate(NetCommunicator.Response res1) {
-							if(res1.IsSucceed && on_success != null) {
+					Hashtable deleteParam = new Hashtable();
+					deleteParam["playerid"] = deletePlayerID;
+					NetCommunicator.NewRequest("delete_player", deleteParam, "deleteplayer", null, delegate(NetCommunicator.Response deleteRes) {
+							if(deleteRes.IsSucceed && on_success != null) {
 								on_success();
 							}				
 				}).Call(true);
