@@ -851,11 +851,11 @@ public class LobbyUIManager : MonoBehaviour
             var tuto_popup = PopupUIManager.Shared.CreatePopup(PopupType.Tutorial, false).GetComponent<TutorialUIManager>();
             tuto_popup.tutorialEndEvent += delegate()
             {
-                var msg_popup_2 = PopupUIManager.Shared.CreatePopup(PopupType.CommonMessage, false).GetComponent<SimpleMessageBoxPopup>();
-                msg_popup_2.TitleStr = TextLocaleDefinition.GetCurrentLocaleText("TEXT_TUTO_OUT_NAME");
-                msg_popup_2.MessageStr = TextLocaleDefinition.GetCurrentLocaleText("TEXT_TUTO_OUT_DESC");
-                msg_popup_2.CurrentStyle = SimpleMessageBoxPopup.Style.CONFIRM;
-                msg_popup_2.OnClose += delegate(Popup p2, PopupResult result2)
+                var end_msg_popup = PopupUIManager.Shared.CreatePopup(PopupType.CommonMessage, false).GetComponent<SimpleMessageBoxPopup>();
+                end_msg_popup.TitleStr = TextLocaleDefinition.GetCurrentLocaleText("TEXT_TUTO_OUT_NAME");
+                end_msg_popup.MessageStr = TextLocaleDefinition.GetCurrentLocaleText("TEXT_TUTO_OUT_DESC");
+                end_msg_popup.CurrentStyle = SimpleMessageBoxPopup.Style.CONFIRM;
+                end_msg_popup.OnClose += delegate(Popup end_popup, PopupResult end_result)
                 {
                     PlayerInfo.Shared.IsTutorial = true;
 
@@ -864,7 +864,7 @@ public class LobbyUIManager : MonoBehaviour
                     NetCommunicator.NewRequest("set_tutorial", param, "Tutorial_End",
                     null, delegate(NetCommunicator.Response res)
                     {
-                        p2.Exit();
+                        end_popup.Exit();
                     }).Call(true);
                 };
             };
