@@ -458,8 +458,7 @@ if (baseUnitDef.key == PlayerInfo.Shared.LeaderUnitID)
 				if (!textPannels[unitNum].gameObject.activeSelf) {
 					textPannels[unitNum].gameObject.SetActive (true);
 				}
-		  	string str = text;
-		  	textPannels[unitNum].text = str;
+		  	textPannels[unitNum].text = text;
 	    
     }
     
