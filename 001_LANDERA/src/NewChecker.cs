@@ -50,14 +50,14 @@ public class NewChecker : MonoBehaviour
 						PassiveSkillDefinition.RefreshCollectionData ();
 				}
 
-				bool b = LocalNewController.Shared.IsNew (type);
+				bool isNew = LocalNewController.Shared.IsNew (type);
 				// The Weapon badge also lights up for new rings.
-				if (b == false && type == LocalNewController.NewType.Weapon)
-						b = LocalNewController.Shared.IsNew (LocalNewController.NewType.Ring);
+				if (isNew == false && type == LocalNewController.NewType.Weapon)
+						isNew = LocalNewController.Shared.IsNew (LocalNewController.NewType.Ring);
 				// Set runs only when the state flips, so tweens do not restart on repeated
 				// notifications.
-				if (b != _enabled) {
-						_enabled = b;
+				if (isNew != _enabled) {
+						_enabled = isNew;
 						Set ();
 				}
 		}
