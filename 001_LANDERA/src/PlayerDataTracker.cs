@@ -13,7 +13,7 @@ public class PlayerDataTracker:MonoBehaviour
 {
 	#region vars & delegates
 
-	private string temp = string.Empty;
+	private string trackingDataSnapshot = string.Empty;
 	public event VoidDelegate OnUpdate;
 	public event VoidDelegate OnUpdateFromServer;
 
@@ -68,11 +68,11 @@ public class PlayerDataTracker:MonoBehaviour
 		if(!pause)// 되돌아 왔을 때
 		{
 			AddPlayerTrackingList ();
-			temp = JSON.JsonEncode(PlayerTrackingData.Get().GetJSONData(),false);
+			trackingDataSnapshot = JSON.JsonEncode(PlayerTrackingData.Get().GetJSONData(),false);
 		}
 		else // 빠져 나갔을 때
 		{
-			PlayerTrackingData.ResetTrackingData(JSON.JsonDecode(temp) as Hashtable);
+			PlayerTrackingData.ResetTrackingData(JSON.JsonDecode(trackingDataSnapshot) as Hashtable);
 		}
 	}
 
