@@ -617,7 +617,7 @@ public class PartyManageUIManager : Popup
                     // The honor value is read as a boxed float and then truncated to int. For
                     // example, 12.9 becomes 12.
                     int honor = (int)((float)jsonHash["honor"]);
-                    string temp = EtcUtils.GetSingleRewardTextureName(EREWARD_TYPE.HONOR,honor);
+                    string texName = EtcUtils.GetSingleRewardTextureName(EREWARD_TYPE.HONOR,honor);
                     // Sales of 1 to 3 heroes first play the lobby sell event, and the reward popup
                     // is deferred until that event calls back. Larger sales show the popup right
                     // away.
@@ -632,7 +632,7 @@ public class PartyManageUIManager : Popup
                                 .SetTitle( TextLocaleDefinition.GetCurrentLocaleText( "TEXT_REWARD_HONOR_TITLE" ) )
                                 .SetUpperLabel( string.Empty )
                                 .SetDesc( string.Format(TextLocaleDefinition.GetCurrentLocaleText( "TEXT_REWARD_HONOR_DESC" )))
-                                .SetImage( temp, Vector2.one )
+                                .SetImage( texName, Vector2.one )
                                 .SetLowerLabel( honor, EtcUtils.GetRewardTextStyle27(EREWARD_TYPE.HONOR) )
                             .SetOnExit(delegate {
                                 LocalNewController.Shared.Refresh();
@@ -650,7 +650,7 @@ public class PartyManageUIManager : Popup
                             .SetTitle( TextLocaleDefinition.GetCurrentLocaleText( "TEXT_REWARD_HONOR_TITLE" ) )
                             .SetUpperLabel( string.Empty )
                             .SetDesc( string.Format(TextLocaleDefinition.GetCurrentLocaleText( "TEXT_REWARD_HONOR_DESC" )))
-                            .SetImage( temp, Vector2.one )
+                            .SetImage( texName, Vector2.one )
                             .SetLowerLabel( honor, EtcUtils.GetRewardTextStyle27(EREWARD_TYPE.HONOR) );
                     }
                 }
