@@ -1338,9 +1338,9 @@ public class LobbyUIManager : MonoBehaviour
         }).Call(true);
 
         NetCommunicator.NewRequest("get_playable_dungeon", NetHelper.PlayerIdParam, "get_playable_dungeon",
-        null, delegate (NetCommunicator.Response res1)
+        null, delegate (NetCommunicator.Response res)
         {
-            if (res1.IsSucceed == true)
+            if (res.IsSucceed == true)
             {
                 HandleResponseDungeon();
             }
@@ -1364,9 +1364,9 @@ public class LobbyUIManager : MonoBehaviour
             }).Call(true);
 
             NetCommunicator.NewRequest("get_playable_dungeon", NetHelper.PlayerIdParam, "get_playable_dungeon",
-            null, delegate (NetCommunicator.Response res1)
+            null, delegate (NetCommunicator.Response res)
             {
-                if (res1.IsSucceed == true)
+                if (res.IsSucceed == true)
                 {
                     HandleResponseDungeon();
                 }
@@ -1413,9 +1413,9 @@ public class LobbyUIManager : MonoBehaviour
         }).Call(true);
 
         NetCommunicator.NewRequest("get_playable_dungeon", NetHelper.PlayerIdParam, "get_playable_dungeon",
-        null, delegate (NetCommunicator.Response res1)
+        null, delegate (NetCommunicator.Response res)
         {
-            if (res1.IsSucceed == true)
+            if (res.IsSucceed == true)
             {
                 HandleResponseDungeon(false);
             }
@@ -3281,9 +3281,9 @@ public class LobbyUIManager : MonoBehaviour
         }).Call(true);
 
         NetCommunicator.NewRequest("get_playable_dungeon", NetHelper.PlayerIdParam, "get_playable_secret",
-        null, delegate (NetCommunicator.Response res1)
+        null, delegate (NetCommunicator.Response res)
         {
-            if (res1.IsSucceed == true)
+            if (res.IsSucceed == true)
             {
                 resCount_Secret++;
 
