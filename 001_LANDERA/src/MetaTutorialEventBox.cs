@@ -129,13 +129,13 @@ public class MetaTutorialEventBox : Popup
 				// The darkened window follows the visible area plus margins, not the target
 				// itself. For a visible width of 4 with left and right margins of 0.5, x is 5 and
 				// the corners sit at ±2.5 from the center.
-				Vector3 vector = new Vector3(_targetVisibleArea.bounds.center.x, _targetVisibleArea.bounds.center.y, base.transform.position.z);
+				Vector3 visibleCenter = new Vector3(_targetVisibleArea.bounds.center.x, _targetVisibleArea.bounds.center.y, base.transform.position.z);
 				x = _targetVisibleArea.bounds.size.x + _marginLeft + _marginRight;
 				y = _targetVisibleArea.bounds.size.y + _marginTop + _marginBottom;
-				_left.transform.position = vector + Vector3.left * x / 2f + Vector3.down * y / 2f;
-				_right.transform.position = vector + Vector3.right * x / 2f + Vector3.up * y / 2f;
-				_top.transform.position = vector + Vector3.up * y / 2f + Vector3.left * x / 2f;
-				_bottom.transform.position = vector + Vector3.down * y / 2f + Vector3.right * x / 2f;
+				_left.transform.position = visibleCenter + Vector3.left * x / 2f + Vector3.down * y / 2f;
+				_right.transform.position = visibleCenter + Vector3.right * x / 2f + Vector3.up * y / 2f;
+				_top.transform.position = visibleCenter + Vector3.up * y / 2f + Vector3.left * x / 2f;
+				_bottom.transform.position = visibleCenter + Vector3.down * y / 2f + Vector3.right * x / 2f;
 				_right.size = (_left.size = (_top.size = (_bottom.size = new Vector2(10000f, 10000f))));
 				// The colour is re-applied every frame so the blind follows _onBlind. It has no
 				// effect while _onCollider is false, because this block is then skipped.
@@ -164,13 +164,13 @@ public class MetaTutorialEventBox : Popup
 		_eventCollider.size = _target.bounds.size;
 		if (onCollider)
 		{
-			Vector3 vector = new Vector3(_targetVisibleArea.bounds.center.x, _targetVisibleArea.bounds.center.y, base.transform.position.z);
+			Vector3 visibleCenter = new Vector3(_targetVisibleArea.bounds.center.x, _targetVisibleArea.bounds.center.y, base.transform.position.z);
 			float x = _target.bounds.size.x;
 			float y = _target.bounds.size.y;
-			_leftCollider.transform.localPosition = vector + Vector3.left * x / 2f + Vector3.down * y / 2f;
-			_rightCollider.transform.localPosition = vector + Vector3.right * x / 2f + Vector3.up * y / 2f;
-			_topCollider.transform.localPosition = vector + Vector3.up * y / 2f + Vector3.left * x / 2f;
-			_bottomCollider.transform.localPosition = vector + Vector3.down * y / 2f + Vector3.right * x / 2f;
+			_leftCollider.transform.localPosition = visibleCenter + Vector3.left * x / 2f + Vector3.down * y / 2f;
+			_rightCollider.transform.localPosition = visibleCenter + Vector3.right * x / 2f + Vector3.up * y / 2f;
+			_topCollider.transform.localPosition = visibleCenter + Vector3.up * y / 2f + Vector3.left * x / 2f;
+			_bottomCollider.transform.localPosition = visibleCenter + Vector3.down * y / 2f + Vector3.right * x / 2f;
 			_rightCollider.size = (_leftCollider.size = (_topCollider.size = (_bottomCollider.size = new Vector2(10000f, 10000f))));
 			_leftCollider.Build();
 			_rightCollider.Build();
