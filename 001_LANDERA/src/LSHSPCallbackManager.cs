@@ -1783,10 +1783,10 @@ public class LSHSPCallbackManager
     {
         public void OnHSPMemberNosReceive(List<HSPFacebookProfile> fbFriendList, HSPResult result)
         {
-            foreach (HSPFacebookProfile m01 in fbFriendList)
+            foreach (HSPFacebookProfile friendProfile in fbFriendList)
             {
-                snos.Add(m01.GetMemberNo().ToString());
-                Debug.LogWarning("FBID!!!!:" + m01.GetFacebookId() + ", HSPSNO!:" + m01.GetMemberNo());
+                snos.Add(friendProfile.GetMemberNo().ToString());
+                Debug.LogWarning("FBID!!!!:" + friendProfile.GetFacebookId() + ", HSPSNO!:" + friendProfile.GetMemberNo());
             }
             result.Dispose();
         }
