@@ -160,24 +160,24 @@ public class RuneUIController : Popup
 		{
 			this._noUnit.SetActive(false);
 			this._unitScrollArea.gameObject.SetActive(true);
-			tk2dUIToggleButton[] array = new tk2dUIToggleButton[count];
+			tk2dUIToggleButton[] toggleButtons = new tk2dUIToggleButton[count];
 			for (int i = 0; i < count; i++)
 			{
-				tk2dUILayout tk2dUILayout;
+				tk2dUILayout row;
 				if (this._unitScrollArea.ContentLayoutContainer.layoutItems.Count <= i)
 				{
-					tk2dUILayout = ResourceManager.Shared.GrabPoolObject("rune.unit.ui.pool").GetComponent<tk2dUILayout>();
-					this._unitScrollArea.ContentLayoutContainer.AddLayout(tk2dUILayout, tk2dUILayoutItem.AddPartyItem(0f));
-					tk2dUILayout.transform.SetLocalZ(0f);
+					row = ResourceManager.Shared.GrabPoolObject(RuneUIController.kRUNE_UNIT_UI_POOL_KEY).GetComponent<tk2dUILayout>();
+					this._unitScrollArea.ContentLayoutContainer.AddLayout(row, tk2dUILayoutItem.AddPartyItem(0f));
+					row.transform.SetLocalZ(0f);
 				}
 				else
 				{
-					tk2dUILayout = this._unitScrollArea.ContentLayoutContainer.layoutItems[i].layout;
+					row = this._unitScrollArea.ContentLayoutContainer.layoutItems[i].layout;
 				}
-				Rune_UnitView component = tk2dUILayout.GetComponent<Rune_UnitView>();
-				component.Init(this, this._sortedUnitDefinitionList[i]);
-				this._unitViews.Add(component);
-				array[i] = component.GetComponent<tk2dUIToggleButton>();
+				Rune_UnitView unitView = row.GetComponent<Rune_UnitView>();
+				unitView.Init(this, this._sortedUnitDefinitionList[i]);
+				this._unitViews.Add(unitView);
+				toggleButtons[i] = unitView.GetComponent<tk2dUIToggleButton>();
 			}
 			// Row pitch is the first row's layout height plus a 3-unit gap, and every row is
 			// assumed to be that tall. For example, bounds of 97 give a pitch of 100, so row 4
@@ -185,13 +185,13 @@ public class RuneUIController : Popup
 			this._kUnitViewYSize = (this._unitViews[0].GetComponent<tk2dUILayout>().GetMaxBounds() - this._unitViews[0].GetComponent<tk2dUILayout>().GetMinBounds()).y + 3f;
 			for (int j = this._unitScrollArea.ContentLayoutContainer.layoutItems.Count - 1; j >= count; j--)
 			{
-				tk2dUILayout tk2dUILayout2 = this._unitScrollArea.ContentLayoutContainer.layoutItems[j].layout;
-				this._unitScrollArea.ContentLayoutContainer.RemoveLayout(tk2dUILayout2);
-				tk2dUILayout2.gameObject.ReleasePoolItem();
+				tk2dUILayout row = this._unitScrollArea.ContentLayoutContainer.layoutItems[j].layout;
+				this._unitScrollArea.ContentLayoutContainer.RemoveLayout(row);
+				row.gameObject.ReleasePoolItem();
 			}
 			this.RepositionUnitView();
 			this._unitScrollArea.scrollBar.Value = 0f;
-			this._unitViewToggleGroup.AddNewToggleButtons(array);
+			this._unitViewToggleGroup.AddNewToggleButtons(toggleButtons);
 			// Rebuilding always selects the first hero and scrolls to the top.
 			this._unitViewToggleGroup.SelectedIndex = 0;
 			this._selectedUnitView = this._unitViews[0];
@@ -242,11 +242,11 @@ public class RuneUIController : Popup
 		}
 		else
 		{
-			if (a.Id.Contains("WA_SPECIAL_WIND_CLEAVE") && !b.Id.Contains("WA_SPECIAL_WIND_CLEAVE"))
+			if (a.Id.Contains(RuneUIController._kWIND_CLEAVE) && !b.Id.Contains(RuneUIController._kWIND_CLEAVE))
 			{
 				return -1;
 			}
-			if (!a.Id.Contains("WA_SPECIAL_WIND_CLEAVE") && b.Id.Contains("WA_SPECIAL_WIND_CLEAVE"))
+			if (!a.Id.Contains(RuneUIController._kWIND_CLEAVE) && b.Id.Contains(RuneUIController._kWIND_CLEAVE))
 			{
 				return 1;
 			}
@@ -279,7 +279,7 @@ public class RuneUIController : Popup
 		// Drops the four-character "CLA_" prefix, so CLA_WARRIOR becomes "warrior", which matches
 		// PassiveSkillDefinition.Class.
 		string sourceTag = this._listUpClassType.ToString().Remove(0, 4).ToLower();
-		int num = 0;
+		int rowCount = 0;
 		this._runeViews.Clear();
 		// The list is built three times below from the same sorted definitions: owned SPECIAL
 		// runes first, then owned ULTIMATE runes, then runes not owned. Changing the pass order
@@ -290,105 +290,105 @@ public class RuneUIController : Popup
 		// before each pass. Without the reset, later passes would skip every id the earlier pass
 		// touched.
 		PassiveSkillDefinition.InitSearchingData();
-		foreach (PassiveSkillDefinition passiveSkillDefinition in list)
+		foreach (PassiveSkillDefinition passive in list)
 		{
-			if (passiveSkillDefinition.Class == sourceTag)
+			if (passive.Class == sourceTag)
 			{
-				if (!PassiveSkillDefinition.AlreadyChecked(passiveSkillDefinition.Id))
+				if (!PassiveSkillDefinition.AlreadyChecked(passive.Id))
 				{
 					PassiveSkillDefinition def = null;
 					bool isOwn = false;
-					PassiveSkillDefinition.FindValidPassive(passiveSkillDefinition, ref def, ref isOwn);
+					PassiveSkillDefinition.FindValidPassive(passive, ref def, ref isOwn);
 					if (def != null)
 					{
-						if (isOwn && passiveSkillDefinition.Type == PassiveSkillDefinition.ETYPE.NORMAL)
+						if (isOwn && passive.Type == PassiveSkillDefinition.ETYPE.NORMAL)
 						{
-							tk2dUILayout tk2dUILayout;
+							tk2dUILayout row;
 							// Pooled rows are reused by position. A row is grabbed from the pool
-							// only when the container has fewer than num+1 rows, and surplus rows
+							// only when the container has fewer than rowCount+1 rows, and surplus rows
 							// are returned to the pool after all three passes.
-							if (this._runeScrollArea.ContentLayoutContainer.layoutItems.Count <= num)
+							if (this._runeScrollArea.ContentLayoutContainer.layoutItems.Count <= rowCount)
 							{
-								tk2dUILayout = ResourceManager.Shared.GrabPoolObject("rune.item.ui.pool").GetComponent<tk2dUILayout>();
-								this._runeScrollArea.ContentLayoutContainer.AddLayout(tk2dUILayout, tk2dUILayoutItem.AddPartyItem(0f));
-								tk2dUILayout.transform.SetLocalZ(0f);
+								row = ResourceManager.Shared.GrabPoolObject(RuneUIController.kRUNE_ITEM_UI_POOL_KEY).GetComponent<tk2dUILayout>();
+								this._runeScrollArea.ContentLayoutContainer.AddLayout(row, tk2dUILayoutItem.AddPartyItem(0f));
+								row.transform.SetLocalZ(0f);
 							}
 							else
 							{
-								tk2dUILayout = this._runeScrollArea.ContentLayoutContainer.layoutItems[num].layout;
+								row = this._runeScrollArea.ContentLayoutContainer.layoutItems[rowCount].layout;
 							}
-							Rune_ItemView component = tk2dUILayout.GetComponent<Rune_ItemView>();
-							component.Init(this, def, isOwn);
-							this._runeViews.Add(component);
-							num++;
+							Rune_ItemView runeView = row.GetComponent<Rune_ItemView>();
+							runeView.Init(this, def, isOwn);
+							this._runeViews.Add(runeView);
+							rowCount++;
 						}
 					}
 				}
 			}
 		}
 		PassiveSkillDefinition.InitSearchingData();
-		foreach (PassiveSkillDefinition passiveSkillDefinition2 in list)
+		foreach (PassiveSkillDefinition passive in list)
 		{
-			if (passiveSkillDefinition2.Class == sourceTag)
+			if (passive.Class == sourceTag)
 			{
-				if (!PassiveSkillDefinition.AlreadyChecked(passiveSkillDefinition2.Id))
+				if (!PassiveSkillDefinition.AlreadyChecked(passive.Id))
 				{
-					PassiveSkillDefinition def2 = null;
-					bool isOwn2 = false;
-					PassiveSkillDefinition.FindValidPassive(passiveSkillDefinition2, ref def2, ref isOwn2);
-					if (def2 != null)
+					PassiveSkillDefinition def = null;
+					bool isOwn = false;
+					PassiveSkillDefinition.FindValidPassive(passive, ref def, ref isOwn);
+					if (def != null)
 					{
-						if (isOwn2 && passiveSkillDefinition2.Type == PassiveSkillDefinition.ETYPE.ULTIMATE)
+						if (isOwn && passive.Type == PassiveSkillDefinition.ETYPE.ULTIMATE)
 						{
-							tk2dUILayout tk2dUILayout2;
-							if (this._runeScrollArea.ContentLayoutContainer.layoutItems.Count <= num)
+							tk2dUILayout row;
+							if (this._runeScrollArea.ContentLayoutContainer.layoutItems.Count <= rowCount)
 							{
-								tk2dUILayout2 = ResourceManager.Shared.GrabPoolObject("rune.item.ui.pool").GetComponent<tk2dUILayout>();
-								this._runeScrollArea.ContentLayoutContainer.AddLayout(tk2dUILayout2, tk2dUILayoutItem.AddPartyItem(0f));
-								tk2dUILayout2.transform.SetLocalZ(0f);
+								row = ResourceManager.Shared.GrabPoolObject(RuneUIController.kRUNE_ITEM_UI_POOL_KEY).GetComponent<tk2dUILayout>();
+								this._runeScrollArea.ContentLayoutContainer.AddLayout(row, tk2dUILayoutItem.AddPartyItem(0f));
+								row.transform.SetLocalZ(0f);
 							}
 							else
 							{
-								tk2dUILayout2 = this._runeScrollArea.ContentLayoutContainer.layoutItems[num].layout;
+								row = this._runeScrollArea.ContentLayoutContainer.layoutItems[rowCount].layout;
 							}
-							Rune_ItemView component2 = tk2dUILayout2.GetComponent<Rune_ItemView>();
-							component2.Init(this, def2, isOwn2);
-							this._runeViews.Add(component2);
-							num++;
+							Rune_ItemView runeView = row.GetComponent<Rune_ItemView>();
+							runeView.Init(this, def, isOwn);
+							this._runeViews.Add(runeView);
+							rowCount++;
 						}
 					}
 				}
 			}
 		}
 		PassiveSkillDefinition.InitSearchingData();
-		foreach (PassiveSkillDefinition passiveSkillDefinition3 in list)
+		foreach (PassiveSkillDefinition passive in list)
 		{
-			if (passiveSkillDefinition3.Class == sourceTag)
+			if (passive.Class == sourceTag)
 			{
-				if (!PassiveSkillDefinition.AlreadyChecked(passiveSkillDefinition3.Id))
+				if (!PassiveSkillDefinition.AlreadyChecked(passive.Id))
 				{
-					PassiveSkillDefinition def3 = null;
-					bool isOwn3 = false;
-					PassiveSkillDefinition.FindValidPassive(passiveSkillDefinition3, ref def3, ref isOwn3);
-					if (def3 != null)
+					PassiveSkillDefinition def = null;
+					bool isOwn = false;
+					PassiveSkillDefinition.FindValidPassive(passive, ref def, ref isOwn);
+					if (def != null)
 					{
-						if (!isOwn3)
+						if (!isOwn)
 						{
-							tk2dUILayout tk2dUILayout3;
-							if (this._runeScrollArea.ContentLayoutContainer.layoutItems.Count <= num)
+							tk2dUILayout row;
+							if (this._runeScrollArea.ContentLayoutContainer.layoutItems.Count <= rowCount)
 							{
-								tk2dUILayout3 = ResourceManager.Shared.GrabPoolObject("rune.item.ui.pool").GetComponent<tk2dUILayout>();
-								this._runeScrollArea.ContentLayoutContainer.AddLayout(tk2dUILayout3, tk2dUILayoutItem.AddPartyItem(0f));
-								tk2dUILayout3.transform.SetLocalZ(0f);
+								row = ResourceManager.Shared.GrabPoolObject(RuneUIController.kRUNE_ITEM_UI_POOL_KEY).GetComponent<tk2dUILayout>();
+								this._runeScrollArea.ContentLayoutContainer.AddLayout(row, tk2dUILayoutItem.AddPartyItem(0f));
+								row.transform.SetLocalZ(0f);
 							}
 							else
 							{
-								tk2dUILayout3 = this._runeScrollArea.ContentLayoutContainer.layoutItems[num].layout;
+								row = this._runeScrollArea.ContentLayoutContainer.layoutItems[rowCount].layout;
 							}
-							Rune_ItemView component3 = tk2dUILayout3.GetComponent<Rune_ItemView>();
-							component3.Init(this, def3, isOwn3);
-							this._runeViews.Add(component3);
-							num++;
+							Rune_ItemView runeView = row.GetComponent<Rune_ItemView>();
+							runeView.Init(this, def, isOwn);
+							this._runeViews.Add(runeView);
+							rowCount++;
 						}
 					}
 				}
@@ -401,13 +401,13 @@ public class RuneUIController : Popup
 			this.GetAllHeroes(this._listUpClassType).ToString()
 		});
 		this._kRuneViewYSize = (this._runeViews[0].GetComponent<tk2dUILayout>().GetMaxBounds() - this._runeViews[0].GetComponent<tk2dUILayout>().GetMinBounds()).y + 3f;
-		// Removes rows from the end down to num, so the indices still to be visited stay valid
+		// Removes rows from the end down to rowCount, so the indices still to be visited stay valid
 		// while removing.
-		for (int i = this._runeScrollArea.ContentLayoutContainer.layoutItems.Count - 1; i >= num; i--)
+		for (int i = this._runeScrollArea.ContentLayoutContainer.layoutItems.Count - 1; i >= rowCount; i--)
 		{
-			tk2dUILayout tk2dUILayout4 = this._runeScrollArea.ContentLayoutContainer.layoutItems[i].layout;
-			this._runeScrollArea.ContentLayoutContainer.RemoveLayout(tk2dUILayout4);
-			tk2dUILayout4.gameObject.ReleasePoolItem();
+			tk2dUILayout row = this._runeScrollArea.ContentLayoutContainer.layoutItems[i].layout;
+			this._runeScrollArea.ContentLayoutContainer.RemoveLayout(row);
+			row.gameObject.ReleasePoolItem();
 		}
 		this.RepositionRuneView();
 		this._runeScrollArea.scrollBar.Value = 0f;
@@ -536,10 +536,10 @@ public class RuneUIController : Popup
 			// visible the scroll range is 600, and row 3 maps to 300/600 = 0.5. The last row maps
 			// to 1.
 			this._runeScrollArea.ContentLength = (float)this._runeViews.Count * this._kRuneViewYSize;
-			int num = this._runeViews.IndexOf(this._selectedRuneView);
-			float num2 = this._runeScrollArea.ContentLength - this._runeScrollArea.VisibleAreaLength;
-			float num3 = (this._runeViews.Count != num + 1) ? (this._kRuneViewYSize * (float)num) : num2;
-			this._runeScrollArea.scrollBar.Value = num3 / num2;
+			int selectedIndex = this._runeViews.IndexOf(this._selectedRuneView);
+			float scrollRange = this._runeScrollArea.ContentLength - this._runeScrollArea.VisibleAreaLength;
+			float scrollOffset = (this._runeViews.Count != selectedIndex + 1) ? (this._kRuneViewYSize * (float)selectedIndex) : scrollRange;
+			this._runeScrollArea.scrollBar.Value = scrollOffset / scrollRange;
 		}
 		// Starts the open/close animation that AdvanceTime runs. Selection and learning are
 		// ignored until it finishes.
@@ -627,9 +627,9 @@ public class RuneUIController : Popup
 			// sent only on OK.
 			if (definition.Level == PassiveSkillDefinition.FindMaxLevel(definition) + 1)
 			{
-				MaxLevelSkillWarning component = PopupUIManager.Shared.CreatePopup(PopupType.MaxLevelSkillWarning, true).GetComponent<MaxLevelSkillWarning>();
-				component.Set(definition);
-				component.OnClose = delegate(Popup p, PopupResult result)
+				MaxLevelSkillWarning warningPopup = PopupUIManager.Shared.CreatePopup(PopupType.MaxLevelSkillWarning, true).GetComponent<MaxLevelSkillWarning>();
+				warningPopup.Set(definition);
+				warningPopup.OnClose = delegate(Popup p, PopupResult result)
 				{
 					switch (result)
 					{
@@ -643,13 +643,13 @@ public class RuneUIController : Popup
 			}
 			else
 			{
-				SimpleMessageBoxPopup component2 = PopupUIManager.Shared.CreatePopup(PopupType.CommonMessage, true).GetComponent<SimpleMessageBoxPopup>();
-				component2.TitleStr = TextLocaleDefinition.GetCurrentLocaleText("TEXT_RUNE_CONFIRM_TITLE");
-				component2.MessageStr = TextLocaleDefinition.GetCurrentLocaleText("TEXT_RUNE_CONFIRM_DESC");
-				component2.OkStr = TextLocaleDefinition.GetCurrentLocaleText("TEXT_BUTTON_CHECK_LONG");
-				component2.CancelStr = TextLocaleDefinition.GetCurrentLocaleText("TEXT_BUTTON_CANCEL_LONG");
-				component2.CurrentStyle = SimpleMessageBoxPopup.Style.OK_CANCEL;
-				component2.OnClose += delegate(Popup p, PopupResult result)
+				SimpleMessageBoxPopup confirmPopup = PopupUIManager.Shared.CreatePopup(PopupType.CommonMessage, true).GetComponent<SimpleMessageBoxPopup>();
+				confirmPopup.TitleStr = TextLocaleDefinition.GetCurrentLocaleText("TEXT_RUNE_CONFIRM_TITLE");
+				confirmPopup.MessageStr = TextLocaleDefinition.GetCurrentLocaleText("TEXT_RUNE_CONFIRM_DESC");
+				confirmPopup.OkStr = TextLocaleDefinition.GetCurrentLocaleText("TEXT_BUTTON_CHECK_LONG");
+				confirmPopup.CancelStr = TextLocaleDefinition.GetCurrentLocaleText("TEXT_BUTTON_CANCEL_LONG");
+				confirmPopup.CurrentStyle = SimpleMessageBoxPopup.Style.OK_CANCEL;
+				confirmPopup.OnClose += delegate(Popup p, PopupResult result)
 				{
 					p.Exit();
 					switch (result)
@@ -673,7 +673,7 @@ public class RuneUIController : Popup
 
 	private void NetRequestLearnSkill(bool ispoint = false)
 	{
-		PassiveSkillDefinition request = this._selectedRuneView.Def;
+		PassiveSkillDefinition rune = this._selectedRuneView.Def;
 		Hashtable playerIdParam = NetHelper.PlayerIdParam;
 		playerIdParam["charid"] = this._selectedUnitView.Def.key;
 		playerIdParam["runeid"] = this._selectedRuneView.Def.Id;
@@ -690,7 +690,7 @@ public class RuneUIController : Popup
 			{
 				rune_UnitView.DataRefresh();
 			}
-			LobbyUIManager.Shared.ShowLearnSkillEffect(this._selectedUnitView.Def, request);
+			LobbyUIManager.Shared.ShowLearnSkillEffect(this._selectedUnitView.Def, rune);
 		}).Call(true);
 		PlayerDataTracker.Shared.UpdatePlayerTrackingList(new PlayerTrackingType[]
 		{
@@ -712,7 +712,7 @@ public class RuneUIController : Popup
 		Hashtable playerIdParam = NetHelper.PlayerIdParam;
 		playerIdParam["charid"] = this._selectedUnitView.Def.key;
 		playerIdParam["runeid"] = this._selectedRuneView.Def.Id;
-		PassiveSkillDefinition request = this._selectedRuneView.Def;
+		PassiveSkillDefinition rune = this._selectedRuneView.Def;
 		NetCommunicator.NewRequest("set_playerrune_tutorial", playerIdParam, "set_playerrune", null, delegate(NetCommunicator.Response res)
 		{
 			PlayerInfo.Shared.UpdateUnit();
@@ -720,7 +720,7 @@ public class RuneUIController : Popup
 			{
 				rune_UnitView.DataRefresh();
 			}
-			LobbyUIManager.Shared.ShowLearnSkillEffect(this._selectedUnitView.Def, request);
+			LobbyUIManager.Shared.ShowLearnSkillEffect(this._selectedUnitView.Def, rune);
 			if (this.OnRequestSetRune != null)
 			{
 				this.OnRequestSetRune();
@@ -740,42 +740,42 @@ public class RuneUIController : Popup
 	/// </summary>
 	private int GetAllHeroes(UnitClassType type)
 	{
-		List<string> list = new List<string>();
-		list = CollectionData.Get().UnitIDList;
+		List<string> collectedIds = new List<string>();
+		collectedIds = CollectionData.Get().UnitIDList;
 		BattleCharacterDefinition[] definitions = LocalDatabase.Shared.GetDefinitions<BattleCharacterDefinition>();
-		int num = definitions.Length;
-		int num2 = 0;
-		for (int i = 0; i < num; i++)
+		int length = definitions.Length;
+		int heroCount = 0;
+		for (int i = 0; i < length; i++)
 		{
 			if (definitions[i].Type == BattleUnitType.HERO)
 			{
-				num2++;
+				heroCount++;
 			}
 		}
-		BattleCharacterDefinition[] array = new BattleCharacterDefinition[num2];
-		int num3 = 0;
-		for (int j = 0; j < num; j++)
+		BattleCharacterDefinition[] heroes = new BattleCharacterDefinition[heroCount];
+		int heroIndex = 0;
+		for (int j = 0; j < length; j++)
 		{
 			if (definitions[j].Type == BattleUnitType.HERO)
 			{
-				array[num3++] = definitions[j];
+				heroes[heroIndex++] = definitions[j];
 			}
 		}
-		int num4 = 0;
-		List<BattleCharacterDefinition> list2 = new List<BattleCharacterDefinition>();
-		num = array.Length;
-		for (int k = 0; k < num; k++)
+		int collectedCount = 0;
+		List<BattleCharacterDefinition> classHeroes = new List<BattleCharacterDefinition>();
+		length = heroes.Length;
+		for (int k = 0; k < length; k++)
 		{
-			if (array[k].battleClass.unitClassType == type)
+			if (heroes[k].battleClass.unitClassType == type)
 			{
-				list2.Add(array[k]);
-				if (list.Contains(array[k].keyname))
+				classHeroes.Add(heroes[k]);
+				if (collectedIds.Contains(heroes[k].keyname))
 				{
-					num4++;
+					collectedCount++;
 				}
 			}
 		}
-		return num4;
+		return collectedCount;
 	}
 
 	private bool CheckCost()
@@ -791,24 +791,24 @@ public class RuneUIController : Popup
 		}
 		// The gold multiplier starts at 1. A discount benefit of 0.2 makes it 0.8, so a 1000 gold
 		// cost is checked as 800. A zero or negative benefit leaves the full price.
-		float num = 1f;
-		object obj;
-		if (VIPDefinition.CurrentVIP.GetBenefit(VIP_BENEFIT_TYPE.SKILL_GOLD_DISCOUNT, out obj))
+		float goldRate = 1f;
+		object benefit;
+		if (VIPDefinition.CurrentVIP.GetBenefit(VIP_BENEFIT_TYPE.SKILL_GOLD_DISCOUNT, out benefit))
 		{
-			float num2 = (float)obj;
-			if (num2 > 0f)
+			float discount = (float)benefit;
+			if (discount > 0f)
 			{
-				num = 1f - num2;
+				goldRate = 1f - discount;
 			}
 		}
-		foreach (PassiveSkillDefinition.LearnCost learnCost2 in this._selectedRuneView.Def.Cost)
+		foreach (PassiveSkillDefinition.LearnCost learnCost in this._selectedRuneView.Def.Cost)
 		{
-			if (learnCost2.Type == PassiveSkillDefinition.LearnCost.ETYPE.GOLD)
+			if (learnCost.Type == PassiveSkillDefinition.LearnCost.ETYPE.GOLD)
 			{
 				// The float-to-long cast truncates, so a price of 999 at 0.8 (799.2) is checked as
 				// 799.
-				long num3 = (long)((float)learnCost2.Value * num);
-				if (!UserHelper.CheckLocalCost(GoodsType.GOLD, num3, null))
+				long goldCost = (long)((float)learnCost.Value * goldRate);
+				if (!UserHelper.CheckLocalCost(GoodsType.GOLD, goldCost, null))
 				{
 					return false;
 				}
@@ -872,33 +872,33 @@ public class RuneUIController : Popup
 	/// </summary>
 	public static void Pooling(GameObjectPoolManager pool_manager)
 	{
-		if (!pool_manager.ExistPoolContext("rune.item.ui.pool"))
+		if (!pool_manager.ExistPoolContext(RuneUIController.kRUNE_ITEM_UI_POOL_KEY))
 		{
-			GameObjectPoolManager.PoolContext orNewPoolContext = pool_manager.GetOrNewPoolContext("rune.item.ui.pool", null, null);
-			orNewPoolContext.ResourceKey = "UI/RuneUI/Rune_ItemView";
-			orNewPoolContext.UserTag = null;
-			orNewPoolContext.OnGrabItem += new GameObjectDelegate(RuneUIController.HandlePool_OnGrabItem);
-			orNewPoolContext.OnReleaseItem += new GameObjectDelegate(RuneUIController.HandlePool_OnReleaseItem);
-			orNewPoolContext.InstantiateFunc = delegate(GameObjectPoolManager.PoolContext _c)
+			GameObjectPoolManager.PoolContext itemContext = pool_manager.GetOrNewPoolContext(RuneUIController.kRUNE_ITEM_UI_POOL_KEY, null, null);
+			itemContext.ResourceKey = "UI/RuneUI/Rune_ItemView";
+			itemContext.UserTag = null;
+			itemContext.OnGrabItem += new GameObjectDelegate(RuneUIController.HandlePool_OnGrabItem);
+			itemContext.OnReleaseItem += new GameObjectDelegate(RuneUIController.HandlePool_OnReleaseItem);
+			itemContext.InstantiateFunc = delegate(GameObjectPoolManager.PoolContext _c)
 			{
 				GameObject gameObject = UnityEngine.Object.Instantiate(Resources.Load(_c.ResourceKey)) as GameObject;
 				return gameObject;
 			};
-			orNewPoolContext.Pooling(5);
+			itemContext.Pooling(5);
 		}
-		if (!pool_manager.ExistPoolContext("rune.unit.ui.pool"))
+		if (!pool_manager.ExistPoolContext(RuneUIController.kRUNE_UNIT_UI_POOL_KEY))
 		{
-			GameObjectPoolManager.PoolContext orNewPoolContext2 = pool_manager.GetOrNewPoolContext("rune.unit.ui.pool", null, null);
-			orNewPoolContext2.ResourceKey = "UI/RuneUI/Rune_UnitView";
-			orNewPoolContext2.UserTag = null;
-			orNewPoolContext2.OnGrabItem += new GameObjectDelegate(RuneUIController.HandlePool_OnGrabItem);
-			orNewPoolContext2.OnReleaseItem += new GameObjectDelegate(RuneUIController.HandlePool_OnReleaseItem);
-			orNewPoolContext2.InstantiateFunc = delegate(GameObjectPoolManager.PoolContext _c)
+			GameObjectPoolManager.PoolContext unitContext = pool_manager.GetOrNewPoolContext(RuneUIController.kRUNE_UNIT_UI_POOL_KEY, null, null);
+			unitContext.ResourceKey = "UI/RuneUI/Rune_UnitView";
+			unitContext.UserTag = null;
+			unitContext.OnGrabItem += new GameObjectDelegate(RuneUIController.HandlePool_OnGrabItem);
+			unitContext.OnReleaseItem += new GameObjectDelegate(RuneUIController.HandlePool_OnReleaseItem);
+			unitContext.InstantiateFunc = delegate(GameObjectPoolManager.PoolContext _c)
 			{
 				GameObject gameObject = UnityEngine.Object.Instantiate(Resources.Load(_c.ResourceKey)) as GameObject;
 				return gameObject;
 			};
-			orNewPoolContext2.Pooling(20);
+			unitContext.Pooling(20);
 		}
 	}
 
@@ -932,10 +932,10 @@ public class RuneUIController : Popup
 		// 0.6. That snap ends the animation on the next frame.
 		this._time += Time.smoothDeltaTime * 2f;
 		this._time = ((this._time >= 0.6f) ? 1f : this._time);
-		int num = this._runeViews.IndexOf(this._selectedRuneView);
+		int selectedIndex = this._runeViews.IndexOf(this._selectedRuneView);
 		if (this._selectedRuneView.IsOn)
 		{
-			for (int i = num + 1; i < this._runeViews.Count; i++)
+			for (int i = selectedIndex + 1; i < this._runeViews.Count; i++)
 			{
 				// An open rune pushes every row after it down by 192 units to make room for its
 				// expanded details.
@@ -944,9 +944,9 @@ public class RuneUIController : Popup
 			this._runeScrollArea.ContentLength = Mathf.Lerp(this._runeScrollArea.ContentLength, (float)this._runeViews.Count * this._kRuneViewYSize + 192f, this._time);
 			if (this._runeScrollArea.ContentLength > this._runeScrollArea.VisibleAreaLength)
 			{
-				float num2 = this._runeScrollArea.ContentLength - this._runeScrollArea.VisibleAreaLength;
-				float num3 = (this._runeViews.Count != num + 1) ? (this._kRuneViewYSize * (float)num) : num2;
-				this._runeScrollArea.scrollBar.Value = Mathf.Lerp(this._runeScrollArea.scrollBar.Value, num3 / num2, this._time);
+				float scrollRange = this._runeScrollArea.ContentLength - this._runeScrollArea.VisibleAreaLength;
+				float scrollOffset = (this._runeViews.Count != selectedIndex + 1) ? (this._kRuneViewYSize * (float)selectedIndex) : scrollRange;
+				this._runeScrollArea.scrollBar.Value = Mathf.Lerp(this._runeScrollArea.scrollBar.Value, scrollOffset / scrollRange, this._time);
 			}
 			if (this._time >= 1f)
 			{
@@ -955,7 +955,7 @@ public class RuneUIController : Popup
 		}
 		else
 		{
-			for (int j = num + 1; j < this._runeViews.Count; j++)
+			for (int j = selectedIndex + 1; j < this._runeViews.Count; j++)
 			{
 				this._runeViews[j].transform.SetLocalY(Mathf.Lerp(this._runeViews[j].transform.localPosition.y, -this._kRuneViewYSize * (float)j, this._time));
 			}
@@ -982,17 +982,17 @@ public class RuneUIController : Popup
 		{
 			// Relies on the container holding at least as many rows as the sorted list, which
 			// SetUnitViews leaves true.
-			tk2dUILayout tk2dUILayout = this._unitScrollArea.ContentLayoutContainer.layoutItems[i].layout;
-			Rune_UnitView component = tk2dUILayout.GetComponent<Rune_UnitView>();
-			if (component.Def == def)
+			tk2dUILayout row = this._unitScrollArea.ContentLayoutContainer.layoutItems[i].layout;
+			Rune_UnitView unitView = row.GetComponent<Rune_UnitView>();
+			if (unitView.Def == def)
 			{
-				float num = this._unitScrollArea.ContentLength - this._unitScrollArea.VisibleAreaLength;
+				float scrollRange = this._unitScrollArea.ContentLength - this._unitScrollArea.VisibleAreaLength;
 				// Uses the same scroll mapping as the rune list: row index times pitch over the
 				// scroll range, with the last row pinned to 1.
-				float num2 = (this._unitViews.Count != i + 1) ? (this._kUnitViewYSize * (float)i) : num;
-				this._unitScrollArea.scrollBar.Value = num2 / num;
+				float scrollOffset = (this._unitViews.Count != i + 1) ? (this._kUnitViewYSize * (float)i) : scrollRange;
+				this._unitScrollArea.scrollBar.Value = scrollOffset / scrollRange;
 				this._unitViewToggleGroup.SelectedIndex = i;
-				this._selectedUnitView = component;
+				this._selectedUnitView = unitView;
 				break;
 			}
 		}
@@ -1003,9 +1003,9 @@ public class RuneUIController : Popup
 		int count = this._sortedUnitDefinitionList.Count;
 		for (int i = 0; i < count; i++)
 		{
-			tk2dUILayout tk2dUILayout = this._unitScrollArea.ContentLayoutContainer.layoutItems[i].layout;
-			Rune_UnitView component = tk2dUILayout.GetComponent<Rune_UnitView>();
-			if (component.FindTutorialBattleUnit_Grade(grade))
+			tk2dUILayout row = this._unitScrollArea.ContentLayoutContainer.layoutItems[i].layout;
+			Rune_UnitView unitView = row.GetComponent<Rune_UnitView>();
+			if (unitView.FindTutorialBattleUnit_Grade(grade))
 			{
 				// Scrolls by the plain row fraction, so the row at index 5 of 10 is scrolled to
 				// 0.5.
@@ -1020,9 +1020,9 @@ public class RuneUIController : Popup
 		int count = this._sortedUnitDefinitionList.Count;
 		for (int i = 0; i < count; i++)
 		{
-			tk2dUILayout tk2dUILayout = this._unitScrollArea.ContentLayoutContainer.layoutItems[i].layout;
-			Rune_UnitView component = tk2dUILayout.GetComponent<Rune_UnitView>();
-			if (component.FindTutorialBattleUnit_Key(key))
+			tk2dUILayout row = this._unitScrollArea.ContentLayoutContainer.layoutItems[i].layout;
+			Rune_UnitView unitView = row.GetComponent<Rune_UnitView>();
+			if (unitView.FindTutorialBattleUnit_Key(key))
 			{
 				this._unitScrollArea.scrollBar.Value = (float)i / (float)count;
 				break;
@@ -1034,9 +1034,9 @@ public class RuneUIController : Popup
 	{
 		if (this._runeScrollArea.ContentLayoutContainer.layoutItems.Count > 0)
 		{
-			tk2dUILayout tk2dUILayout = this._runeScrollArea.ContentLayoutContainer.layoutItems[0].layout;
-			Rune_ItemView component = tk2dUILayout.GetComponent<Rune_ItemView>();
-			component.OnTutorialRune();
+			tk2dUILayout row = this._runeScrollArea.ContentLayoutContainer.layoutItems[0].layout;
+			Rune_ItemView runeView = row.GetComponent<Rune_ItemView>();
+			runeView.OnTutorialRune();
 		}
 	}
 
