@@ -35,9 +35,9 @@ public class QuestUIController : MonoBehaviour
         public void SetQuest()
         {
             NPCManager.Shared.CreateAllQuestNPC();
-            int num = 0;
-            bool flag = false;
-            bool flag2 = true;
+            int iconIndex = 0;
+            bool anyAccepted = false;
+            bool noQuest = true;
             for (int i = 0; i < PlayerInfo.Shared.quest.Count; i++)
             {
                 QuestEventData questEventData = PlayerInfo.Shared.quest[i];
@@ -45,31 +45,31 @@ public class QuestUIController : MonoBehaviour
                 {
                     // If there are more non-null quests than icons, this indexing goes past the
                     // end of the array and throws.
-                    this._questIconList[num].gameObject.SetActive(true);
-                    this._questIconList[num].Set(questEventData);
+                    this._questIconList[iconIndex].gameObject.SetActive(true);
+                    this._questIconList[iconIndex].Set(questEventData);
                     // A quest icon is usable only when its remaining time has run out, that is, at
                     // zero or below. Null entries in the quest list are skipped, and they use up
                     // no icon.
-                    this._questIconList[num++].QuestEnable = (questEventData.remainTime <= 0f);
+                    this._questIconList[iconIndex++].QuestEnable = (questEventData.remainTime <= 0f);
                     if (questEventData.isAccepted)
                     {
-                        flag = true;
+                        anyAccepted = true;
                     }
-                    flag2 = false;
+                    noQuest = false;
                 }
             }
             // Icons left over after the last quest are hidden, so an earlier, longer list leaves
             // nothing behind.
-            for (; num < this._questIconList.Length; num++)
+            for (; iconIndex < this._questIconList.Length; iconIndex++)
             {
-                this._questIconList[num].gameObject.SetActive(false);
+                this._questIconList[iconIndex].gameObject.SetActive(false);
             }
             // The guide is shown only outside a cutscene, after one tutorial step is done but
             // before a later one. Even then it needs at least one quest, with none of them
             // accepted yet.
             if (string.IsNullOrEmpty(Cutscene.Meta.Methods.CurrentCutSceneID) && PlayerCutsceneData.Contains(CutsceneData.ETUTO_IDS.BREAD_UNLOCK.ToString()) && !PlayerCutsceneData.Contains(CutsceneData.ETUTO_IDS.TUTO_SISROOM.ToString()))
             {
-                SimpleTargetFinder.GetTarget("Quest_Guide").SetActive(!flag && !flag2);
+                SimpleTargetFinder.GetTarget("Quest_Guide").SetActive(!anyAccepted && !noQuest);
             }
             else
             {
