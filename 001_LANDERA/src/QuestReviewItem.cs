@@ -156,8 +156,8 @@ public class QuestReviewItem : MonoBehaviour
                             this._rewardLayer.SetActive(false);
                             this._receiveRewardLayer.SetActive(true);
                             this._completeLayer.SetActive(true);
-                            this._txtTitle.renderer.material.SetFloat("_Alpha", 0.4f);
-                            this._txtGoal.renderer.material.SetFloat("_Alpha", 0.4f);
+                            this._txtTitle.renderer.material.SetFloat("_Alpha", QuestReviewItem._kGAIN_ALPHA);
+                            this._txtGoal.renderer.material.SetFloat("_Alpha", QuestReviewItem._kGAIN_ALPHA);
                             this._questNPC.color = this._kGAIN_COLOR;
                             this._progressSprite.color = this._kGAIN_COLOR;
                             this._progressBGSprite.color = this._kGAIN_COLOR;
@@ -353,22 +353,22 @@ public class QuestReviewItem : MonoBehaviour
         {
             if (res.IsSucceed)
             {
-                EREWARD_TYPE reward_TYPE = EREWARD_TYPE.NONE;
+                EREWARD_TYPE rewardType = EREWARD_TYPE.NONE;
                 string reward_value = null;
-                bool flag = false;
+                bool succeeded = false;
                 Hashtable hashtable = res.JsonHash["periodquest_success"] as Hashtable;
                 // The reply keys can come in any order, so each one is read into a local first.
                 // The popup decision is made only after the whole table has been scanned.
-                foreach (string text in hashtable.Keys)
+                foreach (string key in hashtable.Keys)
                 {
-                    switch (text)
+                    switch (key)
                     {
                         case "reward_type":
                             {
-                                string text2 = (string)hashtable["reward_type"];
-                                if (Enum.IsDefined(typeof(EREWARD_TYPE), text2))
+                                string rewardTypeName = (string)hashtable["reward_type"];
+                                if (Enum.IsDefined(typeof(EREWARD_TYPE), rewardTypeName))
                                 {
-                                    reward_TYPE = (EREWARD_TYPE)Enum.Parse(typeof(EREWARD_TYPE), text2);
+                                    rewardType = (EREWARD_TYPE)Enum.Parse(typeof(EREWARD_TYPE), rewardTypeName);
                                 }
                                 break;
                             }
@@ -378,17 +378,17 @@ public class QuestReviewItem : MonoBehaviour
                                 break;
                             }
                         // This key is matched exactly as the server spells it. Changing the
-                        // spelling here would leave flag false, and every claim would fall through
+                        // spelling here would leave succeeded false, and every claim would fall through
                         // to the failure message.
                         case "suceess":
                             {
-                                flag = (bool)hashtable["suceess"];
-                                if (flag)
+                                succeeded = (bool)hashtable["suceess"];
+                                if (succeeded)
                                 {
                                     // Only a true reply marks the quest cleared. A false reply
                                     // leaves IsCleared as it was, so the SetState call further
                                     // down shows the same state as before.
-                                    this._playerDailyQuestData.IsCleared = flag;
+                                    this._playerDailyQuestData.IsCleared = succeeded;
                                 }
                                 break;
                             }
@@ -397,7 +397,7 @@ public class QuestReviewItem : MonoBehaviour
                 // The reward popup needs all three parts: success, a value and a known reward
                 // type. If any part is missing, the code refreshes the state and shows the fail
                 // message instead.
-                if (flag && !string.IsNullOrEmpty(reward_value) && reward_TYPE != EREWARD_TYPE.NONE)
+                if (succeeded && !string.IsNullOrEmpty(reward_value) && rewardType != EREWARD_TYPE.NONE)
                 {
                     // The box to open comes from the quest definition's reward_value. The item
                     // shown after the opening animation uses the value the server sent back.
@@ -407,12 +407,12 @@ public class QuestReviewItem : MonoBehaviour
                         pop.Set(this._questData.reward_value, delegate()
                         {
                             pop.Exit();
-                            this.SetRewardPopup(reward_TYPE, reward_value);
+                            this.SetRewardPopup(rewardType, reward_value);
                         });
                     }
                     else
                     {
-                        this.SetRewardPopup(reward_TYPE, reward_value);
+                        this.SetRewardPopup(rewardType, reward_value);
                     }
                     return;
                 }
@@ -442,11 +442,11 @@ public class QuestReviewItem : MonoBehaviour
                         // Heroes, breads and rings are matched against what the player already
                         // owns. The server grant must already be in PlayerInfo, or no popup
                         // appears.
-                        foreach (BattleUnitDefinition current in PlayerInfo.Shared.ownUnits)
+                        foreach (BattleUnitDefinition ownedUnit in PlayerInfo.Shared.ownUnits)
                         {
-                            if (current.key == reward_value)
+                            if (ownedUnit.key == reward_value)
                             {
-                                battleUnitDefinition = current;
+                                battleUnitDefinition = ownedUnit;
                                 break;
                             }
                         }
@@ -485,11 +485,11 @@ public class QuestReviewItem : MonoBehaviour
                 case EREWARD_TYPE.BREAD:
                     {
                         OwnedBreadDefinition ownedBreadDefinition = null;
-                        foreach (OwnedBreadDefinition current2 in PlayerInfo.Shared.ownBreads)
+                        foreach (OwnedBreadDefinition ownedBread in PlayerInfo.Shared.ownBreads)
                         {
-                            if (current2.keyname == reward_value)
+                            if (ownedBread.keyname == reward_value)
                             {
-                                ownedBreadDefinition = current2;
+                                ownedBreadDefinition = ownedBread;
                                 break;
                             }
                         }
@@ -509,28 +509,28 @@ public class QuestReviewItem : MonoBehaviour
                     }
                 case EREWARD_TYPE.ADDSTATITEM:
                     {
-                        AddStatItemData definition2 = LocalDatabase.Shared.GetDefinition<AddStatItemData>(reward_value);
-                        if (definition2 != null)
+                        AddStatItemData addStatItem = LocalDatabase.Shared.GetDefinition<AddStatItemData>(reward_value);
+                        if (addStatItem != null)
                         {
                             PopupUIManager.Shared.CreatePopup(PopupType.SingleReward, false)
                                 .GetComponent<SingleRewardPopup>()
 
                                 .SetTitle(TextLocaleDefinition.GetCurrentLocaleText("TEXT_QUEST_COMPLETE_TITLE"))
 
-                                .SetUpperLabel(TextLocaleDefinition.GetCurrentLocaleText(definition2.Definition.Name))
+                                .SetUpperLabel(TextLocaleDefinition.GetCurrentLocaleText(addStatItem.Definition.Name))
                                 .SetDesc(TextLocaleDefinition.GetCurrentLocaleText("TEXT_QUEST_COMPLETE_DESC"))
-                                .SetImage(definition2.Definition.Texture, LobbyUIManager.Shared.allAddStatCollection, Vector2.one);
+                                .SetImage(addStatItem.Definition.Texture, LobbyUIManager.Shared.allAddStatCollection, Vector2.one);
                         }
                         break;
                     }
                 case EREWARD_TYPE.RING:
                     {
                         OwnedRingDefinition ownedRingDefinition = null;
-                        foreach (OwnedRingDefinition current3 in PlayerInfo.Shared.ownRings)
+                        foreach (OwnedRingDefinition ownedRing in PlayerInfo.Shared.ownRings)
                         {
-                            if (current3.GetDefinitionKeyName() == reward_value)
+                            if (ownedRing.GetDefinitionKeyName() == reward_value)
                             {
-                                ownedRingDefinition = current3;
+                                ownedRingDefinition = ownedRing;
                                 break;
                             }
                         }
