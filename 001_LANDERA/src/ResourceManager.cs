@@ -841,16 +841,16 @@ public class ResourceManager : MonoBehaviour, ISceneSharedObject
 
         var enemyGd = LocalDatabase.Shared.GetDefinition<GuardianData>(TWData.Get().sister);
 
-        string key1 = enemyGd.visualID;
+        string enemyKey = enemyGd.visualID;
 
-        if (!stagePoolManager.ExistPoolContext(key1))
+        if (!stagePoolManager.ExistPoolContext(enemyKey))
         {
-            GameObjectPoolManager.PoolContext context1 = stagePoolManager.GetOrNewPoolContext(key1);
-            context1.ResourceKey = enemyGd.visualID;
-            context1.UserTag = ResourceManager.kFOE_UNIT;
-            context1.OnGrabItem += EnemyUnitOnGrabItem;
-            context1.OnReleaseItem += EnemyUnitOnReleaseItem;
-            context1.InstantiateFunc = (_c) =>
+            GameObjectPoolManager.PoolContext enemyContext = stagePoolManager.GetOrNewPoolContext(enemyKey);
+            enemyContext.ResourceKey = enemyGd.visualID;
+            enemyContext.UserTag = ResourceManager.kFOE_UNIT;
+            enemyContext.OnGrabItem += EnemyUnitOnGrabItem;
+            enemyContext.OnReleaseItem += EnemyUnitOnReleaseItem;
+            enemyContext.InstantiateFunc = (_c) =>
             {
 
                 BattleUnit u = BattleUnit.New(BattleWorldManager.Shared.PlayerFoeSide);
@@ -862,24 +862,24 @@ public class ResourceManager : MonoBehaviour, ISceneSharedObject
 
 
 
-            BattleUnitDefinition cdef1 = LocalDatabase.Shared.GetDefinition<BattleUnitDefinition>(context1.ResourceKey);
-            if (cdef1 == null)
+            BattleUnitDefinition enemyCdef = LocalDatabase.Shared.GetDefinition<BattleUnitDefinition>(enemyContext.ResourceKey);
+            if (enemyCdef == null)
             {
                 BattleCharacterDefinition.BuildMonsterUnitDefinition();
-                cdef1 = LocalDatabase.Shared.GetDefinition<BattleUnitDefinition>(context1.ResourceKey);
+                enemyCdef = LocalDatabase.Shared.GetDefinition<BattleUnitDefinition>(enemyContext.ResourceKey);
             }
 
-            if (cdef1 != null && cdef1.MonsterUnitExData != null && cdef1.character.Type == BattleUnitType.BOSS)
+            if (enemyCdef != null && enemyCdef.MonsterUnitExData != null && enemyCdef.character.Type == BattleUnitType.BOSS)
             {
-                context1.PoolingLimitCount = 1;
+                enemyContext.PoolingLimitCount = 1;
             }
 
-            BattleUnit poolingUnit1 = BattleUnit.New(BattleArmySide.UNKNOWN);
-            var porolingDefinition1 = LocalDatabase.Shared.GetDefinition<BattleUnitDefinition>(enemyGd.visualID);
-            poolingUnit1.Setup(porolingDefinition1);
-            PoolingSkill(poolingUnit1, stagePoolManager);
-            poolingUnit1.Dispose();
-            poolingUnit1 = null;
+            BattleUnit enemyPoolingUnit = BattleUnit.New(BattleArmySide.UNKNOWN);
+            var enemyPoolingDefinition = LocalDatabase.Shared.GetDefinition<BattleUnitDefinition>(enemyGd.visualID);
+            enemyPoolingUnit.Setup(enemyPoolingDefinition);
+            PoolingSkill(enemyPoolingUnit, stagePoolManager);
+            enemyPoolingUnit.Dispose();
+            enemyPoolingUnit = null;
         }
 
         stagePoolManager.Pooling(null, 5);
