@@ -13,7 +13,7 @@ public class SisterGaugeController : MonoBehaviour {
 	private List<TweenAlpha> alphas;
 	float GaugeValue;
 	private int feverNumber;
-	int num = 3;
+	int gaugeCount = 3;
 
 	#region -=-=-=- Unity Event Method -=-=-=-=-
 	void Start () {
@@ -27,7 +27,7 @@ public class SisterGaugeController : MonoBehaviour {
 
 
 		gauges = new List<tk2dUIProgressBar>();
-		for(int i = 1; i <= num; i++)
+		for(int i = 1; i <= gaugeCount; i++)
 		{
 			// Children are named FeverBar1 through FeverBar3, so list index i maps to
 			// FeverBar(i+1).
@@ -37,16 +37,16 @@ public class SisterGaugeController : MonoBehaviour {
 		}
 		glows = new List<GameObject>();
 
-		for(int j = 0; j < num; j++)
+		for(int j = 0; j < gaugeCount; j++)
 		{
 			GameObject go = gauges[j].gameObject.GetChild("Glow");
 			glows.Add (go);
 		}
 		alphas = new List<TweenAlpha>();
-		for(int i = 0; i < num; i++)
+		for(int i = 0; i < gaugeCount; i++)
 		{
-			TweenAlpha t1 = glows[i].GetComponent<TweenAlpha>();
-			alphas.Add (t1);
+			TweenAlpha glowAlpha = glows[i].GetComponent<TweenAlpha>();
+			alphas.Add (glowAlpha);
 			glows[i].SetActive(false);
 		}
 		BattleController.Shared.OnAdvanceTime += this.AdvanceTime;
@@ -126,7 +126,7 @@ public class SisterGaugeController : MonoBehaviour {
 		// amount of 150, gauge two shows 0.5.
 		float gauge = GaugeValue - BattleContext.Shared.sisAmount * FeverNumber;
 		// With every gauge full there is no next gauge to fill.
-		if(FeverNumber != num)
+		if(FeverNumber != gaugeCount)
 			gauges[FeverNumber].Value = gauge / BattleContext.Shared.sisAmount;
 	}
 
@@ -148,9 +148,9 @@ public class SisterGaugeController : MonoBehaviour {
 		// is emptied.
 		if(fever_number - FeverNumber < 0)
 		{
-			if(FeverNumber == num)
+			if(FeverNumber == gaugeCount)
 			{
-				gauges[num - 1].Value = 0;
+				gauges[gaugeCount - 1].Value = 0;
 			}
 			else
 			{
