@@ -508,11 +508,11 @@ public abstract class SkillCodeHandler : IVFXSpawner
 					}
 					else if(raw_v is ArrayList)
 					{
-						ArrayList l1 = (ArrayList)props[key];
-						onSpawnedCommands = new ProjectileHandlerValue[l1.Count];
-						for(int i = 0; i < l1.Count; i++)
+						ArrayList commandList = (ArrayList)props[key];
+						onSpawnedCommands = new ProjectileHandlerValue[commandList.Count];
+						for(int i = 0; i < commandList.Count; i++)
 						{
-							onSpawnedCommands[i] = ProjectileHandlerValue.Parse(l1[i]);
+							onSpawnedCommands[i] = ProjectileHandlerValue.Parse(commandList[i]);
 						}
 					}
 				}
@@ -527,11 +527,11 @@ public abstract class SkillCodeHandler : IVFXSpawner
 					}
 					else if(raw_v is ArrayList)
 					{
-						ArrayList l1 = (ArrayList)props[key];
-						onStayAliveCommands = new ProjectileHandlerValue[l1.Count];
-						for(int i = 0; i < l1.Count; i++)
+						ArrayList commandList = (ArrayList)props[key];
+						onStayAliveCommands = new ProjectileHandlerValue[commandList.Count];
+						for(int i = 0; i < commandList.Count; i++)
 						{
-							onStayAliveCommands[i] = ProjectileHandlerValue.Parse(l1[i]);
+							onStayAliveCommands[i] = ProjectileHandlerValue.Parse(commandList[i]);
 						}
 					}
 				}
@@ -546,11 +546,11 @@ public abstract class SkillCodeHandler : IVFXSpawner
 					}
 					else if(raw_v is ArrayList)
 					{
-						ArrayList l1 = (ArrayList)props[key];
-						onHitCommands = new ProjectileHandlerValue[l1.Count];
-						for(int i = 0; i < l1.Count; i++)
+						ArrayList commandList = (ArrayList)props[key];
+						onHitCommands = new ProjectileHandlerValue[commandList.Count];
+						for(int i = 0; i < commandList.Count; i++)
 						{
-							onHitCommands[i] = ProjectileHandlerValue.Parse(l1[i]);
+							onHitCommands[i] = ProjectileHandlerValue.Parse(commandList[i]);
 						}
 					}
 				}
@@ -572,11 +572,11 @@ public abstract class SkillCodeHandler : IVFXSpawner
 					}
 					else if(raw_v is ArrayList)
 					{
-						ArrayList l1 = (ArrayList)props[key];
-						onScaleAniFinCommands = new ProjectileHandlerValue[l1.Count];
-						for(int i = 0; i < l1.Count; i++)
+						ArrayList commandList = (ArrayList)props[key];
+						onScaleAniFinCommands = new ProjectileHandlerValue[commandList.Count];
+						for(int i = 0; i < commandList.Count; i++)
 						{
-							onScaleAniFinCommands[i] = ProjectileHandlerValue.Parse(l1[i]);
+							onScaleAniFinCommands[i] = ProjectileHandlerValue.Parse(commandList[i]);
 						}
 					}
 				}
@@ -591,11 +591,11 @@ public abstract class SkillCodeHandler : IVFXSpawner
 					}
 					else if(raw_v is ArrayList)
 					{
-						ArrayList l1 = (ArrayList)props[key];
-						onDieingCommands = new ProjectileHandlerValue[l1.Count];
-						for(int i = 0; i < l1.Count; i++)
+						ArrayList commandList = (ArrayList)props[key];
+						onDieingCommands = new ProjectileHandlerValue[commandList.Count];
+						for(int i = 0; i < commandList.Count; i++)
 						{
-							onDieingCommands[i] = ProjectileHandlerValue.Parse(l1[i]);
+							onDieingCommands[i] = ProjectileHandlerValue.Parse(commandList[i]);
 						}
 					}
 				}
@@ -610,11 +610,11 @@ public abstract class SkillCodeHandler : IVFXSpawner
 					}
 					else if(raw_v is ArrayList)
 					{
-						ArrayList l1 = (ArrayList)props[key];
-						onDestroyCommands = new ProjectileHandlerValue[l1.Count];
-						for(int i = 0; i < l1.Count; i++)
+						ArrayList commandList = (ArrayList)props[key];
+						onDestroyCommands = new ProjectileHandlerValue[commandList.Count];
+						for(int i = 0; i < commandList.Count; i++)
 						{
-							onDestroyCommands[i] = ProjectileHandlerValue.Parse(l1[i]);
+							onDestroyCommands[i] = ProjectileHandlerValue.Parse(commandList[i]);
 						}
 					}
 				}
@@ -629,11 +629,11 @@ public abstract class SkillCodeHandler : IVFXSpawner
 					}
 					else if(raw_v is ArrayList)
 					{
-						ArrayList l1 = (ArrayList)props[key];
-						onStunCommands = new ProjectileHandlerValue[l1.Count];
-						for(int i = 0; i < l1.Count; i++)
+						ArrayList commandList = (ArrayList)props[key];
+						onStunCommands = new ProjectileHandlerValue[commandList.Count];
+						for(int i = 0; i < commandList.Count; i++)
 						{
-							onStunCommands[i] = ProjectileHandlerValue.Parse(l1[i]);
+							onStunCommands[i] = ProjectileHandlerValue.Parse(commandList[i]);
 						}
 					}
 				}
