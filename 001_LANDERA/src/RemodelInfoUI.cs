@@ -54,27 +54,27 @@ public class RemodelInfoUI : Popup
             switch (d.convertType)
             {
                 case EWEAPON_SLOT_TYPE.ATTACK:
-                    GameObject newPrefab = Instantiate(_prefab) as GameObject;
-                    tk2dUILayout layout = newPrefab.GetComponent<tk2dUILayout>();
+                    GameObject attackRow = Instantiate(_prefab) as GameObject;
+                    tk2dUILayout attackLayout = attackRow.GetComponent<tk2dUILayout>();
                     // The same 30.0f item value is used for every category so rows in all three
                     // lists match.
-                    _attackScrollArea.ContentLayoutContainer.AddLayout(layout, tk2dUILayoutItem.AddPartyItem(30.0f));
-                    layout.transform.SetLocalZ(0);
-                    newPrefab.GetComponent<RemodelInfoView>().Init(d);   
+                    _attackScrollArea.ContentLayoutContainer.AddLayout(attackLayout, tk2dUILayoutItem.AddPartyItem(30.0f));
+                    attackLayout.transform.SetLocalZ(0);
+                    attackRow.GetComponent<RemodelInfoView>().Init(d);   
                     break;
                 case EWEAPON_SLOT_TYPE.DEFENSE:
-                    GameObject newPrefab2 = Instantiate(_prefab) as GameObject;
-                    tk2dUILayout layout2 = newPrefab2.GetComponent<tk2dUILayout>();
-                    _deffenceScrollArea.ContentLayoutContainer.AddLayout(layout2, tk2dUILayoutItem.AddPartyItem(30.0f));
-                    layout2.transform.SetLocalZ(0);
-                    newPrefab2.GetComponent<RemodelInfoView>().Init(d);
+                    GameObject defenseRow = Instantiate(_prefab) as GameObject;
+                    tk2dUILayout defenseLayout = defenseRow.GetComponent<tk2dUILayout>();
+                    _deffenceScrollArea.ContentLayoutContainer.AddLayout(defenseLayout, tk2dUILayoutItem.AddPartyItem(30.0f));
+                    defenseLayout.transform.SetLocalZ(0);
+                    defenseRow.GetComponent<RemodelInfoView>().Init(d);
                     break;
                 case EWEAPON_SLOT_TYPE.UTILITY:
-                    GameObject newPrefab3 = Instantiate(_prefab) as GameObject;
-                    tk2dUILayout layout3 = newPrefab3.GetComponent<tk2dUILayout>();
-                    _utilityScrollArea.ContentLayoutContainer.AddLayout(layout3, tk2dUILayoutItem.AddPartyItem(30.0f));
-                    layout3.transform.SetLocalZ(0);
-                    newPrefab3.GetComponent<RemodelInfoView>().Init(d);
+                    GameObject utilityRow = Instantiate(_prefab) as GameObject;
+                    tk2dUILayout utilityLayout = utilityRow.GetComponent<tk2dUILayout>();
+                    _utilityScrollArea.ContentLayoutContainer.AddLayout(utilityLayout, tk2dUILayoutItem.AddPartyItem(30.0f));
+                    utilityLayout.transform.SetLocalZ(0);
+                    utilityRow.GetComponent<RemodelInfoView>().Init(d);
                     break;
             }
         }
