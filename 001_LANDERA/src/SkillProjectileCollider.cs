@@ -165,8 +165,8 @@ public class SkillProjectileCollider : CollideObject
 			return tar == u && hitUnits.Count == 0;
 		case CollisionTargetingMethod.ALL_TARGETS_TOUCH:
 			// 타겟은 모두 터치 처리
-			BattleUnit tar2 = Projectile.GetSkillTaret();
-			return tar2 == u;
+			BattleUnit skillTarget = Projectile.GetSkillTaret();
+			return skillTarget == u;
 		default:
 			return false;
 		}
