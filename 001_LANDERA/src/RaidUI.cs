@@ -609,16 +609,16 @@ public class RaidUI : Popup
             return;
         }
 
-        Hashtable param = NetHelper.PlayerIdParam;
-        param.Add("chapter", DungeonSelectUI.chapterID);
-        param.Add("stage", DungeonSelectUI.stageID);
-        param.Add("country", EtcUtils.GetCountryCode());
-        NetCommunicator.NewRequest("get_battlestage", param, "GetBattleStage", null, this.HandleResponse).Call(true);
+        Hashtable stageParam = NetHelper.PlayerIdParam;
+        stageParam.Add("chapter", DungeonSelectUI.chapterID);
+        stageParam.Add("stage", DungeonSelectUI.stageID);
+        stageParam.Add("country", EtcUtils.GetCountryCode());
+        NetCommunicator.NewRequest("get_battlestage", stageParam, "GetBattleStage", null, this.HandleResponse).Call(true);
 
-        Hashtable param2 = NetHelper.PlayerIdParam;
-        param2.Add("chapter", DungeonSelectUI.chapterID);
-        param2.Add("stage", DungeonSelectUI.stageID);
-        NetCommunicator.NewRequest("raidplay", param2, "RaidPlay", (req) =>
+        Hashtable playParam = NetHelper.PlayerIdParam;
+        playParam.Add("chapter", DungeonSelectUI.chapterID);
+        playParam.Add("stage", DungeonSelectUI.stageID);
+        NetCommunicator.NewRequest("raidplay", playParam, "RaidPlay", (req) =>
         {
             // This runs when the raidplay request is built, after get_battlestage was already
             // sent. It restores the count of 2 in case an earlier start attempt left it at 0 or 1.
