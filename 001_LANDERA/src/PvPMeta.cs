@@ -392,15 +392,15 @@ public class PvPMeta : Popup
 		PvPFriendRankingData.RemoveAll();
 	
         Hashtable owner = NetHelper.PlayerIdParam;
-        NetCommunicator.Request com1 = NetCommunicator.NewRequest
+        NetCommunicator.Request friendRankingRequest = NetCommunicator.NewRequest
         (
             "pvpranking_friend", owner, string.Empty
             , null
             ,null
         );
-        com1.Call(false);
+        friendRankingRequest.Call(false);
 
-        NetCommunicator.Request com2 = NetCommunicator.NewRequest
+        NetCommunicator.Request remainTimeRequest = NetCommunicator.NewRequest
         (
             "get_settle_remaintime", owner, string.Empty
             , null
@@ -412,14 +412,14 @@ public class PvPMeta : Popup
 				}
 			}
         );
-        com2.Call(false);
+        remainTimeRequest.Call(false);
 
         // Offset is the ranking count just after clearing. "country" is added with Add, which
         // throws if owner already holds that key.
         owner["offset"] = PvPRankingData.Count;
         owner.Add("country", EtcUtils.GetCountryCode());
         
-		NetCommunicator.Request com = NetCommunicator.NewRequest
+		NetCommunicator.Request rankingRequest = NetCommunicator.NewRequest
         (
             "pvpranking", owner, "pvpranking"
             , null
@@ -437,7 +437,7 @@ public class PvPMeta : Popup
                 }
             }
         );
-        com.Call(true);
+        rankingRequest.Call(true);
     }
 
     //============================================================
