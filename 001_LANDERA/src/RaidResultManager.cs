@@ -227,8 +227,8 @@ public class RaidResultManager : Popup
         var friendsisterUnit = VillageUnit.New("PC/PC@SISTER", "NPC/" + friendsisterSkillDefinition.FbxTexture, null,
             null,
             _friendSiststerParent.transform, Vector3.zero);
-        var npcDef1 = LocalDatabase.Shared.GetDefinition<NpcDefinition>(friendsisterSkillDefinition.Id);
-        friendsisterUnit.Parts = npcDef1.parts;
+        var friendsisterNpcDef = LocalDatabase.Shared.GetDefinition<NpcDefinition>(friendsisterSkillDefinition.Id);
+        friendsisterUnit.Parts = friendsisterNpcDef.parts;
         friendsisterUnit.Fbx.Play("fly_idle", use_fade: false);
 
         _friendName.Text = RaidData.Get().nickname;
