@@ -514,8 +514,8 @@ public class QuestDialogue : Popup
 					break;
 				default:
 					string textureName = EtcUtils.GetSingleRewardTextureName(REWARD_TYPE, REWARD_VALUE);
-					var popup2 = PopupUIManager.Shared.CreatePopup(PopupType.SingleReward, false).GetComponent<SingleRewardPopup>();
-					popup2.SetTitle(TextLocaleDefinition.GetCurrentLocaleText("TEXT_QUEST_COMPLETE_TITLE"))
+					var rewardPopup = PopupUIManager.Shared.CreatePopup(PopupType.SingleReward, false).GetComponent<SingleRewardPopup>();
+					rewardPopup.SetTitle(TextLocaleDefinition.GetCurrentLocaleText("TEXT_QUEST_COMPLETE_TITLE"))
 						.SetDesc(TextLocaleDefinition.GetCurrentLocaleText("TEXT_QUEST_COMPLETE_DESC"))
 							.SetUpperLabel(string.Empty)
 								.SetImage(textureName, new Vector2(1f, 1f))
