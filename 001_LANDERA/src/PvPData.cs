@@ -141,9 +141,9 @@ public class PvPData : IKeyDefinitionData {
                             // list, Dictionary.Add throws on a repeated keyname.
                             case "weapons" :
                                 _d.OwnWeapon.Clear();
-                                ArrayList _list2 = _h[_k] as ArrayList;
-                                foreach (Hashtable _h2 in _list2) {
-                                    OwnedWeaponDefinition _def = OwnedWeaponDefinition.Parse(_h2);
+                                ArrayList _list_w = _h[_k] as ArrayList;
+                                foreach (Hashtable _h_w in _list_w) {
+                                    OwnedWeaponDefinition _def = OwnedWeaponDefinition.Parse(_h_w);
                                     _d.OwnWeapon.Add(_def.keyname, _def);
                                 }
                                 break;
@@ -153,8 +153,8 @@ public class PvPData : IKeyDefinitionData {
                             case "costumes" :
                                 _d.OwnCostume.Clear();
                                 ArrayList _list_c = _h[_k] as ArrayList;
-                                foreach (Hashtable _h2 in _list_c) {
-                                    OwnedCostumeDefinition _def = OwnedCostumeDefinition.ParseRemote(_h2);
+                                foreach (Hashtable _h_c in _list_c) {
+                                    OwnedCostumeDefinition _def = OwnedCostumeDefinition.ParseRemote(_h_c);
                                     _d.OwnCostume.Add(_def.ID, _def);
                                 }
                                 break;
