@@ -35,8 +35,8 @@ public class RPvPResult {
 				if(h_weapons != null) {
 					data.weaponchests = new List<BattleResultData.WeaponChestResult>();
 					
-					foreach (Hashtable h2 in h_weapons) {
-						data.weaponchests.Add(BattleResultData.WeaponChestResult.Parse(h2));
+					foreach (Hashtable chestTable in h_weapons) {
+						data.weaponchests.Add(BattleResultData.WeaponChestResult.Parse(chestTable));
 					}
 				}
 				break;
