@@ -54,8 +54,8 @@ public class RPvPWavesData : IKeyDefinitionData {
 			case "party": {
 					def.party = new List<BattleUnitDefinition>();
 					ArrayList h_party = h[key] as ArrayList;
-					foreach(Hashtable h2 in h_party) {
-						def.party.Add(BattleUnitDefinition.Parse(h2));
+					foreach(Hashtable unitTable in h_party) {
+						def.party.Add(BattleUnitDefinition.Parse(unitTable));
 					}
 				} break;
 			case "weapon":
@@ -64,8 +64,8 @@ public class RPvPWavesData : IKeyDefinitionData {
 			case "weapons": {
 				def.weapons.Clear();
 				ArrayList h_weapons = h[key] as ArrayList;
-				foreach (Hashtable h2 in h_weapons) {
-					OwnedWeaponDefinition weapon = OwnedWeaponDefinition.Parse(h2);
+				foreach (Hashtable weaponTable in h_weapons) {
+					OwnedWeaponDefinition weapon = OwnedWeaponDefinition.Parse(weaponTable);
 					def.weapons.Add(weapon.keyname, weapon);
 				}
 				} break;
@@ -73,8 +73,8 @@ public class RPvPWavesData : IKeyDefinitionData {
 			case "costumes": {
 				def.costumes.Clear();
 				ArrayList h_costumes = h[key] as ArrayList;
-				foreach (Hashtable h2 in h_costumes) {
-					OwnedCostumeDefinition costume = OwnedCostumeDefinition.ParseRemote(h2);
+				foreach (Hashtable costumeTable in h_costumes) {
+					OwnedCostumeDefinition costume = OwnedCostumeDefinition.ParseRemote(costumeTable);
 					def.costumes.Add(costume.ID, costume);
 				}
 				} break;
