@@ -127,7 +127,7 @@ public class RingDefinition : IKeyDefinitionData
 							// leaves the ring usable by fewer classes without an error.
 							if (System.Enum.IsDefined(typeof(UnitClassType), unit))
 							{
-								UnitClassType ty = (UnitClassType)System.Enum.Parse(typeof(UnitClassType), (string)unit);
+								UnitClassType ty = (UnitClassType)System.Enum.Parse(typeof(UnitClassType), unit);
 								def.categoryType.Add(ty);
 							}
 						}
