@@ -43,8 +43,8 @@ public class RPCEventHandler
             }
         });
 
-        var var = NetCommunicator.NewRequest("get_raidinfo", hashtable, "GetRaidInfo", null, onResponse);
-        var.Call(true);
+        var request = NetCommunicator.NewRequest("get_raidinfo", hashtable, "GetRaidInfo", null, onResponse);
+        request.Call(true);
     }
 
     public void RPC_Request_Nickname()
@@ -344,7 +344,7 @@ public class RPCEventHandler
         Hashtable hashtable = new Hashtable();
         hashtable.Add("nickname", nickname);
 
-        var var = NetCommunicator.NewRequest("get_pvpinfo", hashtable, "GetPvPInfo", null,
+        var request = NetCommunicator.NewRequest("get_pvpinfo", hashtable, "GetPvPInfo", null,
             new NetCommunicator.ResponseDelegate(res =>
             {
                 if (!res.IsSucceed)
@@ -374,7 +374,7 @@ public class RPCEventHandler
                     PvPUI.Shared.HandleFriendReady();
                 }
             }));
-        var.Call(true);
+        request.Call(true);
     }
 
     public void PVP_Request_Nickname()
