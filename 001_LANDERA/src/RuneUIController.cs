@@ -85,13 +85,13 @@ public class RuneUIController : Popup
 	{
 		// Returns every pooled row before the popup closes, so the pools can hand them out again
 		// next time.
-		foreach (tk2dUILayoutItem tk2dUILayoutItem in this._unitScrollArea.ContentLayoutContainer.layoutItems)
+		foreach (tk2dUILayoutItem layoutItem in this._unitScrollArea.ContentLayoutContainer.layoutItems)
 		{
-			tk2dUILayoutItem.gameObj.ReleasePoolItem();
+			layoutItem.gameObj.ReleasePoolItem();
 		}
-		foreach (tk2dUILayoutItem tk2dUILayoutItem2 in this._runeScrollArea.ContentLayoutContainer.layoutItems)
+		foreach (tk2dUILayoutItem layoutItem in this._runeScrollArea.ContentLayoutContainer.layoutItems)
 		{
-			tk2dUILayoutItem2.gameObj.ReleasePoolItem();
+			layoutItem.gameObj.ReleasePoolItem();
 		}
 		if (GlobalSettingData.Shared.isPointSkillOpen)
 		{
