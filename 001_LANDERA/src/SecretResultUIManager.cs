@@ -499,8 +499,8 @@ public class SecretResultUIManager : BattleResultUIManager
         // A failed request never increments, so the popups then never open.
         if (resCount_Secret == 2)
         {
-            SecretDungeonUI SecretDungeonUI = ((Component)PopupUIManager.Shared.CreatePopup(PopupType.SecretDungeonUI, false)).GetComponent<SecretDungeonUI>();
-            SecretDungeonUI.SetViews();
+            SecretDungeonUI secretDungeonUI = ((Component)PopupUIManager.Shared.CreatePopup(PopupType.SecretDungeonUI, false)).GetComponent<SecretDungeonUI>();
+            secretDungeonUI.SetViews();
             SecretDungeonSelectUI SecretSelect = ((Component)PopupUIManager.Shared.CreatePopup(PopupType.SecretDungeonSelectUI, false)).GetComponent<SecretDungeonSelectUI>();
             SecretSelect.Set(LocalDatabase.Shared.GetDefinition<ChapterDefinition>(SecretDungeonSelectUI.chapterID));
         }
