@@ -814,14 +814,13 @@ public class SoulResultUIManager : MonoBehaviour
   /// </summary>
   IEnumerator Co_TopInfo()
   {
-    var name = TextLocaleDefinition.GetCurrentLocaleText("TEXT_SUBSCENARIO_SOUL_REGION");
-    var temp = name;
-    foreach (var c in temp)
+    var regionName = TextLocaleDefinition.GetCurrentLocaleText("TEXT_SUBSCENARIO_SOUL_REGION");
+    foreach (var c in regionName)
     {
       SetStageName(txtStageName.text + c);
       yield return new WaitForSeconds(0.05f);
     }
-    SetStageName(name);
+    SetStageName(regionName);
 
     if (isSucceed)
     {
