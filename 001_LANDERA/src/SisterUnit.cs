@@ -111,10 +111,10 @@ public class SisterUnit : VillageUnit
 	private static SisterUnit NewBaseGameObject(Transform parent, Vector3 position, string go_name)
 	{
 		// The fallback name is used only when no name is passed.
-		GameObject gameObject = new GameObject(go_name ?? "VallageUnit");
-		gameObject.transform.parent = parent;
-		gameObject.transform.localPosition = position;
-		return gameObject.AddComponent<SisterUnit>();
+		GameObject go = new GameObject(go_name ?? "VallageUnit");
+		go.transform.parent = parent;
+		go.transform.localPosition = position;
+		return go.AddComponent<SisterUnit>();
 	}
 
 	public static SisterUnit NewSister(string ani_prefab_name, string skin_texture_name, string weapon_category_name, string weapon_texture_name, Transform parent, Vector3 position, string go_name = null)
