@@ -881,8 +881,8 @@ public class RuneUIController : Popup
 			itemContext.OnReleaseItem += new GameObjectDelegate(RuneUIController.HandlePool_OnReleaseItem);
 			itemContext.InstantiateFunc = delegate(GameObjectPoolManager.PoolContext _c)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate(Resources.Load(_c.ResourceKey)) as GameObject;
-				return gameObject;
+				GameObject go = UnityEngine.Object.Instantiate(Resources.Load(_c.ResourceKey)) as GameObject;
+				return go;
 			};
 			itemContext.Pooling(5);
 		}
@@ -895,8 +895,8 @@ public class RuneUIController : Popup
 			unitContext.OnReleaseItem += new GameObjectDelegate(RuneUIController.HandlePool_OnReleaseItem);
 			unitContext.InstantiateFunc = delegate(GameObjectPoolManager.PoolContext _c)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate(Resources.Load(_c.ResourceKey)) as GameObject;
-				return gameObject;
+				GameObject go = UnityEngine.Object.Instantiate(Resources.Load(_c.ResourceKey)) as GameObject;
+				return go;
 			};
 			unitContext.Pooling(20);
 		}
