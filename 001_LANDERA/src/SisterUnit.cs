@@ -156,7 +156,7 @@ public class SisterUnit : VillageUnit
 	{
 		// Distance is measured to the player's front line, or to the foe side's front line when
 		// isEnemy is set.
-		float frontLineDistance = ((!isEnemy) ? (Mathf.Abs(base.transform.localPosition.x - (float)BattleWorldManager.Shared.GetFrontLineX(BattleWorldManager.Shared.PlayerSide))) : (Mathf.Abs(base.transform.localPosition.x - (float)BattleWorldManager.Shared.GetFrontLineX(BattleWorldManager.Shared.PlayerFoeSide))));
+		float frontLineDistance = ((!isEnemy) ? (Mathf.Abs(base.transform.localPosition.x - BattleWorldManager.Shared.GetFrontLineX(BattleWorldManager.Shared.PlayerSide))) : (Mathf.Abs(base.transform.localPosition.x - BattleWorldManager.Shared.GetFrontLineX(BattleWorldManager.Shared.PlayerFoeSide))));
 		// Far from the front line the unit moves five times faster so it catches up; for example
 		// 600 units away gives 960 per second, 400 away gives 192.
 		MovePerSec = ((frontLineDistance < 500f) ? 192f : 960f);
