@@ -71,19 +71,18 @@ public class RandomLootcrateBoxOpenAni : Popup {
 		{
 			// Jewels are shown with Amount as the count and the texture picked by Amount.
 			EREWARD_TYPE rtype = EREWARD_TYPE.JEWEL;
-			// Amount is cast to int. A value outside int range is not guarded.
-			string textureName = EtcUtils.GetSingleRewardTextureName(rtype, (int)_resultData.Amount);
+			string textureName = EtcUtils.GetSingleRewardTextureName(rtype, _resultData.Amount);
 			SingleRewardPopup pop = PopupUIManager.Shared.CreatePopup(PopupType.SingleReward, false).GetComponent<SingleRewardPopup>();
 			pop.SetTitle(TextLocaleDefinition.GetCurrentLocaleText("TEXT_REWARD_ITEM_TITLE"))
 				.SetDesc(TextLocaleDefinition.GetCurrentLocaleText("TEXT_LOOTCRATE_HELP"))  
 				.SetUpperLabel(string.Empty)
 				.SetImage(textureName, Vector2.one)
-				.SetLowerLabel((int)_resultData.Amount, EtcUtils.GetRewardTextStyle27(rtype));
+				.SetLowerLabel(_resultData.Amount, EtcUtils.GetRewardTextStyle27(rtype));
 		}
 		else if (_resultData.ItemType == MailData.EITEM_TYPE.ITEM_GACHA_WEAPON)
 		{
 			EREWARD_TYPE rtype = EREWARD_TYPE.GACHA_WEAPON;
-			string textureName = EtcUtils.GetSingleRewardTextureName(rtype, (int)_resultData.Amount);
+			string textureName = EtcUtils.GetSingleRewardTextureName(rtype, _resultData.Amount);
 			SingleRewardPopup pop = PopupUIManager.Shared.CreatePopup(PopupType.SingleReward, false).GetComponent<SingleRewardPopup>();
 			pop.SetTitle(TextLocaleDefinition.GetCurrentLocaleText("TEXT_REWARD_ITEM_TITLE"))
 				.SetDesc(TextLocaleDefinition.GetCurrentLocaleText("TEXT_LOOTCRATE_HELP"))  
@@ -94,7 +93,7 @@ public class RandomLootcrateBoxOpenAni : Popup {
 		else if (_resultData.ItemType == MailData.EITEM_TYPE.ITEM_GACHA_HERO)
 		{
 			EREWARD_TYPE rtype = EREWARD_TYPE.GACHA_HERO;
-			string textureName = EtcUtils.GetSingleRewardTextureName(rtype, (int)_resultData.Amount);
+			string textureName = EtcUtils.GetSingleRewardTextureName(rtype, _resultData.Amount);
 			SingleRewardPopup pop = PopupUIManager.Shared.CreatePopup(PopupType.SingleReward, false).GetComponent<SingleRewardPopup>();
 			pop.SetTitle(TextLocaleDefinition.GetCurrentLocaleText("TEXT_REWARD_ITEM_TITLE"))
 				.SetDesc(TextLocaleDefinition.GetCurrentLocaleText("TEXT_LOOTCRATE_HELP"))  
@@ -105,7 +104,7 @@ public class RandomLootcrateBoxOpenAni : Popup {
 		else if (_resultData.ItemType == MailData.EITEM_TYPE.ITEM_EXP_BUFF)
 		{
 			EREWARD_TYPE rtype = EREWARD_TYPE.EXP_BUFF;
-			string textureName = EtcUtils.GetSingleRewardTextureName(rtype, (int)_resultData.Amount);
+			string textureName = EtcUtils.GetSingleRewardTextureName(rtype, _resultData.Amount);
 			SingleRewardPopup pop = PopupUIManager.Shared.CreatePopup(PopupType.SingleReward, false).GetComponent<SingleRewardPopup>();
 			pop.SetTitle(TextLocaleDefinition.GetCurrentLocaleText("TEXT_REWARD_ITEM_TITLE"))
 				.SetDesc(TextLocaleDefinition.GetCurrentLocaleText("TEXT_LOOTCRATE_HELP"))  
