@@ -486,9 +486,9 @@ public class SecretResultUIManager : BattleResultUIManager
                                            HandleResponseSecretDungeon();
                                    }).Call(true);
         NetCommunicator.NewRequest("get_playable_dungeon", NetHelper.PlayerIdParam, "get_playable_secret",
-                                   null, (NetCommunicator.Response res1) =>
+                                   null, (NetCommunicator.Response res) =>
                                    {
-                                       if (res1.IsSucceed)
+                                       if (res.IsSucceed)
                                            HandleResponseSecretDungeon();
                                    }).Call(true);
     }
