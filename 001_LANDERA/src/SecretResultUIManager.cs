@@ -486,9 +486,9 @@ public class SecretResultUIManager : BattleResultUIManager
                                            HandleResponseSecretDungeon();
                                    }).Call(true);
         NetCommunicator.NewRequest("get_playable_dungeon", NetHelper.PlayerIdParam, "get_playable_secret",
-                                   null, (NetCommunicator.Response res1) =>
+                                   null, (NetCommunicator.Response res) =>
                                    {
-                                       if (res1.IsSucceed)
+                                       if (res.IsSucceed)
                                            HandleResponseSecretDungeon();
                                    }).Call(true);
     }
@@ -499,8 +499,8 @@ public class SecretResultUIManager : BattleResultUIManager
         // A failed request never increments, so the popups then never open.
         if (resCount_Secret == 2)
         {
-            SecretDungeonUI SecretDungeonUI = ((Component)PopupUIManager.Shared.CreatePopup(PopupType.SecretDungeonUI, false)).GetComponent<SecretDungeonUI>();
-            SecretDungeonUI.SetViews();
+            SecretDungeonUI secretDungeonUI = ((Component)PopupUIManager.Shared.CreatePopup(PopupType.SecretDungeonUI, false)).GetComponent<SecretDungeonUI>();
+            secretDungeonUI.SetViews();
             SecretDungeonSelectUI SecretSelect = ((Component)PopupUIManager.Shared.CreatePopup(PopupType.SecretDungeonSelectUI, false)).GetComponent<SecretDungeonSelectUI>();
             SecretSelect.Set(LocalDatabase.Shared.GetDefinition<ChapterDefinition>(SecretDungeonSelectUI.chapterID));
         }
