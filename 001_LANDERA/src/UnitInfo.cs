@@ -557,13 +557,13 @@ public class UnitInfo : Popup
 		{
 			this.btnUnitDiscussion.SetActive(true);
 			this.attentionUpgrade.SetActive(PlayerInfo.Shared.CheckUpgradable(this.unitDefinition));
-			bool flag = PlayerInfo.Shared.CheckUpgradable(this.unitDefinition.key);
+			bool isUpgradable = PlayerInfo.Shared.CheckUpgradable(this.unitDefinition.key);
 			if (this.upgradableLabel != null)
 			{
-				this.upgradableLabel.SetActive(flag);
+				this.upgradableLabel.SetActive(isUpgradable);
 			}
-			this._upgradeLayer.SetActive(flag);
-			this._upgradeLockLayer.SetActive(!flag);
+			this._upgradeLayer.SetActive(isUpgradable);
+			this._upgradeLockLayer.SetActive(!isUpgradable);
 			this.btnLock.SetActive(true);
 			// The max-level mark shows only when growth tracking lists this character.
 			if (PlayerTrackingData.Get().PlayerTrackingList.ContainsKey(PlayerTrackingType.GROWTH_HERO) && PlayerTrackingData.Get().PlayerTrackingList[PlayerTrackingType.GROWTH_HERO].ContainsKey(definition.character.keyname))
@@ -888,43 +888,43 @@ public class UnitInfo : Popup
 	{
 		// This is the same formula as SetStatBase, but it uses the character's max level and
 		// maxTrainingStep. It gives the denominator for each progress bar.
-		float num = this.unitDefinition.character.initialAttackDamage + this.unitDefinition.character.growthAttackDamage * (float)(this.unitDefinition.character.GetMaxLevel() - 1);
-		float num2 = this.unitDefinition.character.initialHp + this.unitDefinition.character.growthHp * (float)(this.unitDefinition.character.GetMaxLevel() - 1);
-		float num3 = this.unitDefinition.character.criticalRate * 100f;
-		float num4 = this.unitDefinition.character.defense + this.unitDefinition.character.growthDefense * (float)(this.unitDefinition.character.GetMaxLevel() - 1);
-		float num5 = this.unitDefinition.character.resist + this.unitDefinition.character.growthResist * (float)(this.unitDefinition.character.GetMaxLevel() - 1);
-		float num6 = this.unitDefinition.character.criticalPower * 100f;
-		float num7 = 0f;
-		float num8 = 0f;
-		num += num * GlobalSettingData.Shared.ReinforceFactor * (float)this.unitDefinition.maxTrainingStep * 0.01f;
-		num2 += num2 * GlobalSettingData.Shared.ReinforceFactor * (float)this.unitDefinition.maxTrainingStep * 0.01f;
-		num4 += num4 * GlobalSettingData.Shared.ReinforceFactor * (float)this.unitDefinition.maxTrainingStep * 0.01f;
-		num5 += num5 * GlobalSettingData.Shared.ReinforceFactor * (float)this.unitDefinition.maxTrainingStep * 0.01f;
+		float maxAttack = this.unitDefinition.character.initialAttackDamage + this.unitDefinition.character.growthAttackDamage * (float)(this.unitDefinition.character.GetMaxLevel() - 1);
+		float maxHp = this.unitDefinition.character.initialHp + this.unitDefinition.character.growthHp * (float)(this.unitDefinition.character.GetMaxLevel() - 1);
+		float maxCritical = this.unitDefinition.character.criticalRate * 100f;
+		float maxDefence = this.unitDefinition.character.defense + this.unitDefinition.character.growthDefense * (float)(this.unitDefinition.character.GetMaxLevel() - 1);
+		float maxResist = this.unitDefinition.character.resist + this.unitDefinition.character.growthResist * (float)(this.unitDefinition.character.GetMaxLevel() - 1);
+		float maxCriticalDmg = this.unitDefinition.character.criticalPower * 100f;
+		float maxAccuracy = 0f;
+		float maxDodge = 0f;
+		maxAttack += maxAttack * GlobalSettingData.Shared.ReinforceFactor * (float)this.unitDefinition.maxTrainingStep * 0.01f;
+		maxHp += maxHp * GlobalSettingData.Shared.ReinforceFactor * (float)this.unitDefinition.maxTrainingStep * 0.01f;
+		maxDefence += maxDefence * GlobalSettingData.Shared.ReinforceFactor * (float)this.unitDefinition.maxTrainingStep * 0.01f;
+		maxResist += maxResist * GlobalSettingData.Shared.ReinforceFactor * (float)this.unitDefinition.maxTrainingStep * 0.01f;
 		// The max add stat counts toward the bar only at or above AddStatUnlockGrade. Below that
 		// grade, the bar's max is level and training alone.
 		if (this.unitDefinition.character.grade >= GlobalSettingData.Shared.AddStatUnlockGrade)
 		{
 			AddStatMaxDefinition definition = LocalDatabase.Shared.GetDefinition<AddStatMaxDefinition>(this.unitDefinition.character.Stat.AddStatMaxId);
-			num += definition.AttackPower;
-			num2 += definition.Hp;
-			num3 += definition.CriticalChance * 100f;
-			num4 += definition.Armor;
-			num5 += definition.Resistance;
-			num6 += definition.CriticalDamage * 100f;
-			num7 += definition.Accuracy * 100f;
-			num8 += definition.Dodge * 100f;
+			maxAttack += definition.AttackPower;
+			maxHp += definition.Hp;
+			maxCritical += definition.CriticalChance * 100f;
+			maxDefence += definition.Armor;
+			maxResist += definition.Resistance;
+			maxCriticalDmg += definition.CriticalDamage * 100f;
+			maxAccuracy += definition.Accuracy * 100f;
+			maxDodge += definition.Dodge * 100f;
 		}
 		// Each bar shows base plus over stat against the stat at max level, max training step and,
 		// once the grade unlocks it, the max add stat. A max of zero shows a full bar so that it
 		// never divides by zero.
-		this.progressBarAttackValue.Value = ((num == 0f) ? 1f : ((this.baseAtkDmg + this.overStatAttack) / num));
-		this.progressBarHPValue.Value = ((num2 == 0f) ? 1f : ((this.baseMaxHp + this.overStatHp) / num2));
-		this.progressBarCriticalValue.Value = ((num3 == 0f) ? 1f : ((this.baseCritical + this.overStatCritical) / num3));
-		this.progressBarDefenceValue.Value = ((num4 == 0f) ? 1f : ((this.baseDefence + this.overStatDefence) / num4));
-		this.progressBarResistValue.Value = ((num5 == 0f) ? 1f : ((this.baseResist + this.overStatResist) / num5));
-		this.progressBarCriticalDmgValue.Value = ((num6 == 0f) ? 1f : ((this.baseCriticaldmg + this.overStatCriticaldmg) / num6));
-		this.progressBarAccuracyValue.Value = ((num7 == 0f) ? 1f : ((this.baseAccuracy + this.overStatAccuracy) / num7));
-		this.progressBarDodgeValue.Value = ((num8 == 0f) ? 1f : ((this.baseDodge + this.overStatDodge) / num8));
+		this.progressBarAttackValue.Value = ((maxAttack == 0f) ? 1f : ((this.baseAtkDmg + this.overStatAttack) / maxAttack));
+		this.progressBarHPValue.Value = ((maxHp == 0f) ? 1f : ((this.baseMaxHp + this.overStatHp) / maxHp));
+		this.progressBarCriticalValue.Value = ((maxCritical == 0f) ? 1f : ((this.baseCritical + this.overStatCritical) / maxCritical));
+		this.progressBarDefenceValue.Value = ((maxDefence == 0f) ? 1f : ((this.baseDefence + this.overStatDefence) / maxDefence));
+		this.progressBarResistValue.Value = ((maxResist == 0f) ? 1f : ((this.baseResist + this.overStatResist) / maxResist));
+		this.progressBarCriticalDmgValue.Value = ((maxCriticalDmg == 0f) ? 1f : ((this.baseCriticaldmg + this.overStatCriticaldmg) / maxCriticalDmg));
+		this.progressBarAccuracyValue.Value = ((maxAccuracy == 0f) ? 1f : ((this.baseAccuracy + this.overStatAccuracy) / maxAccuracy));
+		this.progressBarDodgeValue.Value = ((maxDodge == 0f) ? 1f : ((this.baseDodge + this.overStatDodge) / maxDodge));
 	}
 
     /// <summary>
@@ -986,36 +986,36 @@ public class UnitInfo : Popup
 	/// </summary>
 	public void ChangeClassLabel(UnitClassType type)
 	{
-		string text = "ui_classlabel_mini_2_";
-		string text2 = "ui_classlabel_";
+		string miniLabelSprite = "ui_classlabel_mini_2_";
+		string labelSprite = "ui_classlabel_";
 		switch (type)
 		{
 		case UnitClassType.CLA_ARCHER:
-			text2 += "archer";
-			text += "archer";
+			labelSprite += "archer";
+			miniLabelSprite += "archer";
 			break;
 		case UnitClassType.CLA_HUNTER:
-			text2 += "hunter";
-			text += "hunter";
+			labelSprite += "hunter";
+			miniLabelSprite += "hunter";
 			break;
 		case UnitClassType.CLA_PALADIN:
-			text2 += "paladin";
-			text += "paladin";
+			labelSprite += "paladin";
+			miniLabelSprite += "paladin";
 			break;
 		case UnitClassType.CLA_PRIEST:
-			text2 += "priest";
-			text += "priest";
+			labelSprite += "priest";
+			miniLabelSprite += "priest";
 			break;
 		case UnitClassType.CLA_WARRIOR:
-			text2 += "warrior";
-			text += "warrior";
+			labelSprite += "warrior";
+			miniLabelSprite += "warrior";
 			break;
 		case UnitClassType.CLA_WIZARD:
-			text2 += "wizard";
-			text += "wizard";
+			labelSprite += "wizard";
+			miniLabelSprite += "wizard";
 			break;
 		}
-		this.classLabelMini.SetSprite(text);
+		this.classLabelMini.SetSprite(miniLabelSprite);
 	}
 
 	#region Button Events
