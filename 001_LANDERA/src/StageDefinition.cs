@@ -55,39 +55,39 @@ public class StageDefinition : IKeyDefinitionData
         {
             StageDefinition.BossInfo.Info info = default(StageDefinition.BossInfo.Info);
             string[] keyArray = DashExtension.GetKeyArray(table);
-            int num = 0;
-            int num2 = keyArray.Length;
-            while (num < num2)
+            int index = 0;
+            int keyCount = keyArray.Length;
+            while (index < keyCount)
             {
-                string text = keyArray[num];
-                switch (text)
+                string key = keyArray[index];
+                switch (key)
                 {
                     case "icon":
-                        info.icon = (table[text] as string);
+                        info.icon = (table[key] as string);
                         break;
                     case "desc":
-                        info.desc = (table[text] as string);
+                        info.desc = (table[key] as string);
                         break;
                         case "level":
                         // Numbers arrive as boxed floats, so the value is unboxed as float before
                         // truncating; a direct (int) cast of a boxed float throws. For example,
                         // 12.9 becomes 12.
-                        info.level = (int)(float)table[text];
+                        info.level = (int)(float)table[key];
                         break;
                 }
-                num++;
+                index++;
             }
             return info;
         }
 
         public static List<StageDefinition.BossInfo.Info> ParseInfo(ArrayList list)
         {
-            List<StageDefinition.BossInfo.Info> list2 = new List<StageDefinition.BossInfo.Info>();
-            foreach (Hashtable current in list)
+            List<StageDefinition.BossInfo.Info> infos = new List<StageDefinition.BossInfo.Info>();
+            foreach (Hashtable infoTable in list)
             {
-                list2.Add(BossInfo.ParseInfo(current));
+                infos.Add(BossInfo.ParseInfo(infoTable));
             }
-            return list2;
+            return infos;
         }
 
         public struct Info
@@ -416,8 +416,8 @@ public class StageDefinition : IKeyDefinitionData
 
                 if (recordChapterID == chapterID)
                 {
-                    StageDefinition item = LocalDatabase.Shared.GetDefinitionFromRecordCache<StageDefinition>(record);
-                    keys.Add(item.GetDefinitionKeyName());
+                    StageDefinition stage = LocalDatabase.Shared.GetDefinitionFromRecordCache<StageDefinition>(record);
+                    keys.Add(stage.GetDefinitionKeyName());
                 }
             }
 
