@@ -73,15 +73,15 @@ public class TWTopTimeUIManager : MonoBehaviour {
             return;
         }
 
-        int num1 = (int)(num / 100);
+        int hundreds = (int)(num / 100);
         // Not reduced mod 10 here; GetSpriteNameOfNumber keeps only the last digit, e.g. 123.7
         // gives 1, 12 -> 2, 3.
-        int num2 = (int)(num / 10);
-        int num3 = (int)(num % 10);
+        int tens = (int)(num / 10);
+        int ones = (int)(num % 10);
 
-        _sprTimes[0].SetSprite(GetSpriteNameOfNumber(num1));
-        _sprTimes[1].SetSprite(GetSpriteNameOfNumber(num2));
-        _sprTimes[2].SetSprite(GetSpriteNameOfNumber(num3));
+        _sprTimes[0].SetSprite(GetSpriteNameOfNumber(hundreds));
+        _sprTimes[1].SetSprite(GetSpriteNameOfNumber(tens));
+        _sprTimes[2].SetSprite(GetSpriteNameOfNumber(ones));
     }
 
     string GetSpriteNameOfNumber(int i) {
