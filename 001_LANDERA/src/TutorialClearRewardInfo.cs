@@ -32,13 +32,13 @@ public class TutorialClearRewardInfo : MonoBehaviour
 		// Input stays off while scrolling and for delayTime afterwards; it is switched back on
 		// when the background appears.
 		tk2dUIManager.Instance.InputEnabled = false;
-		string str = TextLocaleDefinition.GetCurrentLocaleText("TEXT_EP1CLEAR_TUTO_DESC");
-		string str2= TextLocaleDefinition.GetCurrentLocaleText("TEXT_EP1CLEAR_TUTO_DESC2");
+		string title = TextLocaleDefinition.GetCurrentLocaleText("TEXT_EP1CLEAR_TUTO_DESC");
+		string desc= TextLocaleDefinition.GetCurrentLocaleText("TEXT_EP1CLEAR_TUTO_DESC2");
 
-		Bounds bounds = titleText.GetEstimatedMeshBoundsForString(str);
-		Bounds bounds2 = descText.GetEstimatedMeshBoundsForString(str2);
+		Bounds titleBounds = titleText.GetEstimatedMeshBoundsForString(title);
+		Bounds descBounds = descText.GetEstimatedMeshBoundsForString(desc);
 
-		float length = bounds.extents.x > bounds2.extents.x ? bounds.extents.x : bounds2.extents.x;
+		float length = titleBounds.extents.x > descBounds.extents.x ? titleBounds.extents.x : descBounds.extents.x;
 		// The balloon is sized from the wider of the two strings plus 120, then divided by 3. For
 		// example, an extent of 90 gives (180 + 120) / 3 = 100.
 		balloon.dimensions = new Vector2((length * 2.0f + 120.0f) / 3.0f, 37.0f);
