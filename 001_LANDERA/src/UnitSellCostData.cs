@@ -91,33 +91,33 @@ public class UnitSellCostData : IKeyDefinitionData
 	/// </summary>
 	public static int GetReward(int level, int grade)
 	{
-		Dictionary<int, int> value = new Dictionary<int, int>();
-		int value2 = -1;
-		if (unitSellCosts.TryGetValue(grade, out value))
+		Dictionary<int, int> costByLevel = new Dictionary<int, int>();
+		int cost = -1;
+		if (unitSellCosts.TryGetValue(grade, out costByLevel))
 		{
-			value.TryGetValue(level, out value2);
+			costByLevel.TryGetValue(level, out cost);
 		}
-		return value2;
+		return cost;
 	}
 
 	public static UnitSellCostData ParseRemote(Hashtable h)
 	{
 		UnitSellCostData unitSellCostData = new UnitSellCostData();
-		foreach (string current in h.Keys)
+		foreach (string key in h.Keys)
 		{
-			switch (current)
+			switch (key)
 			{
 			case "id":
-				unitSellCostData.ID = h[current] as string;
+				unitSellCostData.ID = h[key] as string;
 				break;
 			case "grade":
-				unitSellCostData.Grade = (int)(float)h[current];
+				unitSellCostData.Grade = (int)(float)h[key];
 				break;
 			case "level":
-				unitSellCostData.Level = (int)(float)h[current];
+				unitSellCostData.Level = (int)(float)h[key];
 				break;
 			case "honorcost":
-				unitSellCostData.HonorReward = (int)(float)h[current];
+				unitSellCostData.HonorReward = (int)(float)h[key];
 				break;
 			}
 		}
