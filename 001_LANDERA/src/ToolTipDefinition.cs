@@ -96,25 +96,25 @@ public class ToolTipDefinition : IKeyDefinitionData
 	public static ToolTipDefinition ParseRemote(Hashtable h)
 	{
 		ToolTipDefinition toolTipDefinition = new ToolTipDefinition();
-		foreach (string current in h.Keys)
+		foreach (string key in h.Keys)
 		{
-			switch (current)
+			switch (key)
 			{
 			case "id":
-				toolTipDefinition.id = h[current] as string;
+				toolTipDefinition.id = h[key] as string;
 				break;
 			case "userLevelLimit_min":
-				toolTipDefinition.minLvl = (int)(float)h[current];
+				toolTipDefinition.minLvl = (int)(float)h[key];
 				break;
 			case "userLevelLimit_max":
-				toolTipDefinition.maxLvl = (int)(float)h[current];
+				toolTipDefinition.maxLvl = (int)(float)h[key];
 				break;
 			// Every other column is tried as a locale name; names that do not parse are skipped.
 			default:
 				try
 				{
-					TextLocalType key = (TextLocalType)Enum.Parse(typeof(TextLocalType), current.ToUpper());
-					toolTipDefinition.toolTipTable[key] = h[current] as string;
+					TextLocalType localType = (TextLocalType)Enum.Parse(typeof(TextLocalType), key.ToUpper());
+					toolTipDefinition.toolTipTable[localType] = h[key] as string;
 				}
 				catch
 				{
