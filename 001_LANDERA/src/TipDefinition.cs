@@ -52,15 +52,15 @@ public class TipDefinition : IKeyDefinitionData
 	public static TipDefinition ParseRemote(Hashtable h)
 	{
 		TipDefinition tipDefinition = new TipDefinition();
-		foreach (string current in h.Keys)
+		foreach (string key in h.Keys)
 		{
-			switch (current)
+			switch (key)
 			{
 			case "id":
-				tipDefinition.id = h[current] as string;
+				tipDefinition.id = h[key] as string;
 				break;
 			case "text_tip":
-				tipDefinition.tipTextId = h[current] as string;
+				tipDefinition.tipTextId = h[key] as string;
 				break;
 			}
 		}
