@@ -76,18 +76,18 @@ public class UnitUpgradeCostData : IKeyDefinitionData
 	public static UnitUpgradeCostData ParseRemote(Hashtable h)
 	{
 		UnitUpgradeCostData unitUpgradeCostData = new UnitUpgradeCostData();
-		foreach (string current in h.Keys)
+		foreach (string key in h.Keys)
 		{
-			switch (current)
+			switch (key)
 			{
 			case "id":
-				unitUpgradeCostData.ID = h[current] as string;
+				unitUpgradeCostData.ID = h[key] as string;
 				break;
 			case "grade":
-				unitUpgradeCostData.Grade = (int)(float)h[current];
+				unitUpgradeCostData.Grade = (int)(float)h[key];
 				break;
 			case "requirehonorcost":
-				unitUpgradeCostData.RequireHonorCost = (int)(float)h[current];
+				unitUpgradeCostData.RequireHonorCost = (int)(float)h[key];
 				break;
 			}
 		}
