@@ -47,14 +47,14 @@ public class WeaponCollectionData : IKeyDefinitionData
 	public static WeaponCollectionData ParseRemote(Hashtable h)
 	{
 		WeaponCollectionData weaponCollectionData = new WeaponCollectionData();
-		foreach (string current in h.Keys)
+		foreach (string key in h.Keys)
 		{
-			switch (current)
+			switch (key)
 			{
 			// Each collectionlist column appends to the list, so ids are not deduplicated at parse
 			// time.
 			case "collectionlist":
-				weaponCollectionData.weaponIDList.AddRange(KyUtil.ArrayList2Array<string>(h[current] as ArrayList));
+				weaponCollectionData.weaponIDList.AddRange(KyUtil.ArrayList2Array<string>(h[key] as ArrayList));
 				break;
 			}
 		}
