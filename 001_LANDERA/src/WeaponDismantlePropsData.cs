@@ -164,25 +164,25 @@ public class WeaponDismantlePropsData : IKeyDefinitionData
 	public static WeaponDismantlePropsData ParseRemote(Hashtable h)
 	{
 		WeaponDismantlePropsData weaponDismantlePropsData = new WeaponDismantlePropsData();
-		foreach (string current in h.Keys)
+		foreach (string key in h.Keys)
 		{
-			switch (current)
+			switch (key)
 			{
 			case "id":
-				weaponDismantlePropsData.ID = h[current] as string;
+				weaponDismantlePropsData.ID = h[key] as string;
 				break;
 			case "grade":
-				weaponDismantlePropsData.Grade = (int)(float)h[current];
+				weaponDismantlePropsData.Grade = (int)(float)h[key];
 				break;
 			case "rewardiron":
-				weaponDismantlePropsData.RewardIron = (int)(float)h[current];
+				weaponDismantlePropsData.RewardIron = (int)(float)h[key];
 				break;
 			case "bait_id":
-				weaponDismantlePropsData.BaitID = h[current] as string;
+				weaponDismantlePropsData.BaitID = h[key] as string;
 				break;
 			case "rarity":
 			{
-				string value = h[current] as string;
+				string value = h[key] as string;
 				if (System.Enum.IsDefined(typeof(EWEAPON_RARITY_TYPE), value))
 				{
 					weaponDismantlePropsData._rarity = (EWEAPON_RARITY_TYPE)System.Enum.Parse(typeof(EWEAPON_RARITY_TYPE), value);
