@@ -107,22 +107,22 @@ public class WeaponTrainingPointDefinition : IKeyDefinitionData
 	public static WeaponTrainingPointDefinition ParseRemote(Hashtable h)
 	{
 		WeaponTrainingPointDefinition weaponTrainingPointDefinition = new WeaponTrainingPointDefinition();
-		foreach (string current in h.Keys)
+		foreach (string key in h.Keys)
 		{
-			switch (current)
+			switch (key)
 			{
 			case "id":
-				weaponTrainingPointDefinition.ID = h[current] as string;
+				weaponTrainingPointDefinition.ID = h[key] as string;
 				break;
 			case "grade":
-				weaponTrainingPointDefinition.Grade = (int)(float)h[current];
+				weaponTrainingPointDefinition.Grade = (int)(float)h[key];
 				break;
 			// GoldCost is not filled here and stays 0.
 			case "trainingcost_normal":
-				weaponTrainingPointDefinition.IncreaseValue = (int)(float)h[current];
+				weaponTrainingPointDefinition.IncreaseValue = (int)(float)h[key];
 				break;
 			case "trainingcost_exp":
-				weaponTrainingPointDefinition.IncreaseEXPValue = (int)(float)h[current];
+				weaponTrainingPointDefinition.IncreaseEXPValue = (int)(float)h[key];
 				break;
 			}
 		}
