@@ -90,29 +90,29 @@ public class UnitTrainingStepPointDefinition : IKeyDefinitionData
 	public static UnitTrainingStepPointDefinition ParseRemote(Hashtable h)
 	{
 		UnitTrainingStepPointDefinition unitTrainingStepPointDefinition = new UnitTrainingStepPointDefinition();
-		foreach (string current in h.Keys)
+		foreach (string key in h.Keys)
 		{
-			switch (current)
+			switch (key)
 			{
 			case "id":
-				unitTrainingStepPointDefinition.ID = h[current] as string;
+				unitTrainingStepPointDefinition.ID = h[key] as string;
 				break;
 			case "trainingstep":
-				unitTrainingStepPointDefinition.TrainingStep = (int)(float)h[current];
+				unitTrainingStepPointDefinition.TrainingStep = (int)(float)h[key];
 				break;
 			case "requirecost":
-				unitTrainingStepPointDefinition.RequirePoint = (int)(float)h[current];
+				unitTrainingStepPointDefinition.RequirePoint = (int)(float)h[key];
 				break;
 			case "requiregold":
 			{
 				// A missing or non-list requiregold leaves the list empty.
-				if (h[current] == null || !(h[current] is ArrayList))
+				if (h[key] == null || !(h[key] is ArrayList))
 				{
 					break;
 				}
-				foreach (float num in h[current] as ArrayList)
+				foreach (float gold in h[key] as ArrayList)
 				{
-					unitTrainingStepPointDefinition.requireGoldToGrade.Add((int)num);
+					unitTrainingStepPointDefinition.requireGoldToGrade.Add((int)gold);
 				}
 				break;
 			}
