@@ -442,8 +442,8 @@ public class tk2dHpGaugeController : MonoBehaviour
         }
         set
         {
-            float value2 = Mathf.Clamp(value, this.valueRange.begin, this.valueRange.end);
-            this.gaugeValue = this.valueRange.GetV2R(value2);
+            float clampedValue = Mathf.Clamp(value, this.valueRange.begin, this.valueRange.end);
+            this.gaugeValue = this.valueRange.GetV2R(clampedValue);
             this.UpdateSprite();
         }
     }
