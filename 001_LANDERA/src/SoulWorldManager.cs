@@ -73,8 +73,8 @@ public class SoulWorldManager : BattleWorldManager
 			return;
 
 		// Iterates a copy because a printer may leave the active list while advancing.
-		System.Collections.Generic.List<BattleEffectNumericPrinter> list1 = BattleEffectNumericPrinter.pool.ActiveList.Clone();
-		foreach (BattleEffectNumericPrinter printer in list1)
+		System.Collections.Generic.List<BattleEffectNumericPrinter> printers = BattleEffectNumericPrinter.pool.ActiveList.Clone();
+		foreach (BattleEffectNumericPrinter printer in printers)
 		{
 			printer.AdvanceTime(dt_sec);
 		}
