@@ -86,13 +86,13 @@ public class TextLocaleDefinition : IKeyDefinitionData
 						// Chinese is split by the reported language list: "CN" or "HANS" gives
 						// simplified, "ZH_TW" or "HANT" traditional, otherwise English.
 						string allLanguages = Babelfish.GetAllLanguages();
-						string text = allLanguages.ToUpper();
-						if (text.Contains("CN") || text.Contains("HANS"))
+						string upperLanguages = allLanguages.ToUpper();
+						if (upperLanguages.Contains("CN") || upperLanguages.Contains("HANS"))
 						{
 							textLocalType = TextLocalType.ZH_CN;
 							break;
 						}
-						if (text.Contains("ZH_TW") || text.Contains("HANT"))
+						if (upperLanguages.Contains("ZH_TW") || upperLanguages.Contains("HANT"))
 						{
 							textLocalType = TextLocalType.ZH_TW;
 							break;
