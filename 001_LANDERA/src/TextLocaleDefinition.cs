@@ -208,10 +208,10 @@ public class TextLocaleDefinition : IKeyDefinitionData
 		{
 			// In CDN mode each entry is id to text; with several entries, the last one enumerated
 			// wins.
-			foreach (string text in h.Keys)
+			foreach (string textId in h.Keys)
 			{
-				textLocaleDefinition.id = text;
-				textLocaleDefinition.Text = h[text] as string;
+				textLocaleDefinition.id = textId;
+				textLocaleDefinition.Text = h[textId] as string;
 			}
 		}
 		return textLocaleDefinition;
