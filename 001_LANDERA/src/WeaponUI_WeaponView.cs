@@ -226,8 +226,7 @@ public class WeaponUI_WeaponView : MonoBehaviour
 		_increaseLayer.SetActive(false);
 		_isIncrease = false;
 		_newIcon.SetActive(LocalNewController.Shared.IsNew(LocalNewController.NewType.Weapon, Def.keyname));
-		WeaponInfo[] infos = _infos;
-		foreach (WeaponInfo weaponInfo in infos)
+		foreach (WeaponInfo weaponInfo in _infos)
 		{
 			weaponInfo.Set(Def);
 		}
@@ -311,8 +310,7 @@ public class WeaponUI_WeaponView : MonoBehaviour
 
 	public void InitIncreaseLayer(WeaponManageUI owner)
 	{
-		WeaponInfo[] infos = _infos;
-		foreach (WeaponInfo weaponInfo in infos)
+		foreach (WeaponInfo weaponInfo in _infos)
 		{
 			weaponInfo.gameObject.SetActive(false);
 		}
@@ -346,8 +344,7 @@ public class WeaponUI_WeaponView : MonoBehaviour
 		{
 			return;
 		}
-		WeaponInfo[] infos = _infos;
-		foreach (WeaponInfo weaponInfo in infos)
+		foreach (WeaponInfo weaponInfo in _infos)
 		{
 			weaponInfo.Set(Def);
 		}
@@ -477,11 +474,11 @@ public class WeaponUI_WeaponView : MonoBehaviour
 	{
 		if (!IsIncrease)
 		{
-			RemodelUI component = PopupUIManager.Shared.CreatePopup(PopupType.RemodelUI).GetComponent<RemodelUI>();
-			component.Set(this, Def);
+			RemodelUI remodelUI = PopupUIManager.Shared.CreatePopup(PopupType.RemodelUI).GetComponent<RemodelUI>();
+			remodelUI.Set(this, Def);
 			// Once the remodel popup closes, the whole inventory refreshes so the changed weapon
 			// is shown.
-			component.OnClose = delegate
+			remodelUI.OnClose = delegate
 			{
 				Owner.DataRefresh();
 			};
@@ -498,13 +495,13 @@ public class WeaponUI_WeaponView : MonoBehaviour
 		// rare weapons then get a locked notice.
 		if (PlayerCutsceneData.Contains("TUTO_EXCEED_1"))
 		{
-			WeaponUpgradeUI component = PopupUIManager.Shared.CreatePopup(PopupType.WeaponUpgrade).GetComponent<WeaponUpgradeUI>();
-			component.Set(this, Def);
+			WeaponUpgradeUI upgradeUI = PopupUIManager.Shared.CreatePopup(PopupType.WeaponUpgrade).GetComponent<WeaponUpgradeUI>();
+			upgradeUI.Set(this, Def);
 			return;
 		}
 		DialogueManager dm = PopupUIManager.Shared.CreatePopup(PopupType.Dialogue, is_front: true).GetComponent<DialogueManager>();
-		string text = ((!Def.weaponDefinition.IsLegendary()) ? "DIALOGUES_WEAPON_YET_EXCEED" : "DIALOGUES_WEAPON_NOTYET_BUTGET");
-		dm.Play(text, delegate
+		string dialogueKey = ((!Def.weaponDefinition.IsLegendary()) ? "DIALOGUES_WEAPON_YET_EXCEED" : "DIALOGUES_WEAPON_NOTYET_BUTGET");
+		dm.Play(dialogueKey, delegate
 		{
 			dm.Exit();
 			if (Def.weaponDefinition.Rarity == EWEAPON_RARITY_TYPE.ANTIQUE || Def.weaponDefinition.Rarity == EWEAPON_RARITY_TYPE.LEGENDARY || Def.weaponDefinition.Rarity == EWEAPON_RARITY_TYPE.LIMITED)
@@ -520,12 +517,12 @@ public class WeaponUI_WeaponView : MonoBehaviour
 		{
 			return;
 		}
-		string text = string.Empty;
+		string dialogueKey = string.Empty;
 		// Grade 6 legendaries get the "max" message. Every other locked weapon gets the general
 		// not-yet message.
-		text = ((!(Def.weaponDefinition.IsLegendary() && Def.weaponDefinition.grade == 6)) ? "DIALOGUES_WEAPON_NOTYET_EXCEED" : "DIALOGUES_WEAPON_NOTYET_BUTGET_MAX");
+		dialogueKey = ((!(Def.weaponDefinition.IsLegendary() && Def.weaponDefinition.grade == 6)) ? "DIALOGUES_WEAPON_NOTYET_EXCEED" : "DIALOGUES_WEAPON_NOTYET_BUTGET_MAX");
 		DialogueManager dm = PopupUIManager.Shared.CreatePopup(PopupType.Dialogue, is_front: true).GetComponent<DialogueManager>();
-		dm.Play(text, delegate
+		dm.Play(dialogueKey, delegate
 		{
 			dm.Exit();
 			if (Def.weaponDefinition.IsLegendary() && Def.weaponDefinition.grade == 6)
@@ -547,9 +544,9 @@ public class WeaponUI_WeaponView : MonoBehaviour
 	{
 		if (!IsIncrease)
 		{
-			Hashtable hashtable = NetHelper.PlayerIdParam;
-			hashtable.Add("weaponid", Def.keyname);
-			NetCommunicator.NewRequest("set_weapon_lock", hashtable, "weapon_lock", null, HandleResponse).Call(true);
+			Hashtable parameters = NetHelper.PlayerIdParam;
+			parameters.Add("weaponid", Def.keyname);
+			NetCommunicator.NewRequest("set_weapon_lock", parameters, "weapon_lock", null, HandleResponse).Call(true);
 		}
 	}
 
@@ -563,25 +560,25 @@ public class WeaponUI_WeaponView : MonoBehaviour
 		{
 			return;
 		}
-		Hashtable hashtable = res.JsonHash["set_weapon_lock"] as Hashtable;
-		bool flag = false;
-		string text = null;
-		if (hashtable.ContainsKey("lock_stat"))
+		Hashtable lockResult = res.JsonHash["set_weapon_lock"] as Hashtable;
+		bool locked = false;
+		string weaponId = null;
+		if (lockResult.ContainsKey("lock_stat"))
 		{
-			flag = (bool)hashtable["lock_stat"];
+			locked = (bool)lockResult["lock_stat"];
 		}
-		if (hashtable.ContainsKey("weaponid"))
+		if (lockResult.ContainsKey("weaponid"))
 		{
-			text = (string)hashtable["weaponid"];
+			weaponId = (string)lockResult["weaponid"];
 		}
-		IsLock = flag;
-		// The flag is written to both this tile's Def and the database entry named in the reply,
+		IsLock = locked;
+		// The lock state is written to both this tile's Def and the database entry named in the reply,
 		// so a reload keeps the new lock state.
-		Def.SellLock = flag;
-		OwnedWeaponDefinition definition = LocalDatabase.Shared.GetDefinition<OwnedWeaponDefinition>(text);
+		Def.SellLock = locked;
+		OwnedWeaponDefinition definition = LocalDatabase.Shared.GetDefinition<OwnedWeaponDefinition>(weaponId);
 		if (definition != null)
 		{
-			definition.SellLock = flag;
+			definition.SellLock = locked;
 		}
 	}
 
@@ -594,8 +591,7 @@ public class WeaponUI_WeaponView : MonoBehaviour
 
 	private void ShowSellCostInfo()
 	{
-		WeaponInfo[] infos = _infos;
-		foreach (WeaponInfo weaponInfo in infos)
+		foreach (WeaponInfo weaponInfo in _infos)
 		{
 			weaponInfo.OnSellLayer();
 		}
@@ -607,8 +603,7 @@ public class WeaponUI_WeaponView : MonoBehaviour
 
 	private void ShowDisassembleCostInfo()
 	{
-		WeaponInfo[] infos = _infos;
-		foreach (WeaponInfo weaponInfo in infos)
+		foreach (WeaponInfo weaponInfo in _infos)
 		{
 			weaponInfo.OnDisassembleLayer();
 		}
