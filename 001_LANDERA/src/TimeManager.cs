@@ -11,7 +11,7 @@ public class TimeManager
     private class LevelTimeMultiplierData
     {
         public TimeMultiplerLevel level;
-        public string key = (string)null;
+        public string key = null;
         public float multiplier;
         public float duration_sec;
         public float elapsed_sec = (float)0.0;
