@@ -131,7 +131,7 @@ public class TransferSettingUI : MonoBehaviour
 
         // Minutes are total minutes, not wrapped at 60, so 601 seconds shows 00:10:01 and 3700
         // shows 01:61:40.
-        watch.text = String.Format("{0:00}:{1:00}:{2:00}", (int)(remainTimeInt / 3600), (int)(remainTimeInt / 60), (int)(remainTimeInt % 60));
+        watch.text = String.Format("{0:00}:{1:00}:{2:00}", remainTimeInt / 3600, remainTimeInt / 60, remainTimeInt % 60);
         // When time runs out the remainder is clamped to zero and generation is offered again.
         if (remainTime <= 0)
         {
