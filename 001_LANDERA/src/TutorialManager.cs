@@ -1189,7 +1189,7 @@ public class TutorialManager {
     public BattleUnit SpawnEnemy(string name = "MON_SM_SLIME", float dest = 300f) {
         BattleUnit enemy;
         
-        GameObject go = (GameObject) ResourceManager.Shared.GrabPoolObject(name);
+        GameObject go = ResourceManager.Shared.GrabPoolObject(name);
         enemy = go.GetComponent<BattleUnit>();
         BattleWorldManager.Shared.SpawnUnitOnSide(enemy, 
 			BattleWorldManager.Shared.PlayerFoeSide, "def.p_foe.party");
