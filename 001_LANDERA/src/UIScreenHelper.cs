@@ -52,7 +52,7 @@ public class UIScreenHelper : MonoBehaviour
             screen_size_margin_x = ((float)Screen.width - ((float)Screen.height * (kLOGICAL_GUIDE_SCREEN_WIDTH / kLOGICAL_SCREEN_HEIGHT))) / 2f;
             screen_size_margin_y = 0f;
 
-            screen_size_ratio = (float)kLOGICAL_SCREEN_HEIGHT / (float)Screen.height;
+            screen_size_ratio = kLOGICAL_SCREEN_HEIGHT / (float)Screen.height;
         }
         else
         {// 검은 줄이 상하에 보임.
