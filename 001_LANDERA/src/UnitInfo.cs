@@ -544,7 +544,7 @@ public class UnitInfo : Popup
 		}
 		else
 		{
-			this.expProgress.Value = (float)definition.PlayerUnitExData.expPercent / 100f;
+			this.expProgress.Value = definition.PlayerUnitExData.expPercent / 100f;
 			this.txtExp.text = string.Format("{0}/{1}", definition.PlayerUnitExData.currentExp, definition.PlayerUnitExData.maxExp);
 		}
 		this.classLabelMini.ChangeClassLabelByClass(definition.character.battleClass.unitClassType);
