@@ -477,7 +477,7 @@ namespace Toast.Chameleon
 		{
 			public   ObjectVar( Shell shell, int pointer, int flags ) : base( shell, pointer, flags ) { }
 			public override void Dispose()
-			{ if ( _shell._record._record != IntPtr.Zero ) Skin.TCMClearShell( (int)_flags, _shell._record._record, _pointer ); base.Dispose(); }
+			{ if ( _shell._record._record != IntPtr.Zero ) Skin.TCMClearShell( _flags, _shell._record._record, _pointer ); base.Dispose(); }
 
 			public override Var Move() { return ( ( _shell != null ) ? new ObjectVar( new Shell( _shell ), _shell._record.DuplicateField( _pointer ), _flags ) : _null ); }
 
