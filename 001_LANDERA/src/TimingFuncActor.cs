@@ -225,61 +225,61 @@ public class TimingFuncActor : MonoBehaviour
     public virtual void ShowScaleMoveTopAlphaFade(Vector2 dest, float scale_end, float duration_sec, float z = (float)0.0)
     {
         ResetAllTimings();
-        InterpolateVector2EC interpolateVector2EC = new InterpolateVector2EC();
-        interpolateVector2EC.ip.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseOutCirc);
-        interpolateVector2EC.ip.begin = this.gameObject.LocalXY();
-        interpolateVector2EC.ip.end = dest;
-        interpolateVector2EC.ip.value = Vector3.zero;
-        interpolateVector2EC.ip.ResetTime(duration_sec);
+        InterpolateVector2EC moveContext = new InterpolateVector2EC();
+        moveContext.ip.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseOutCirc);
+        moveContext.ip.begin = this.gameObject.LocalXY();
+        moveContext.ip.end = dest;
+        moveContext.ip.value = Vector3.zero;
+        moveContext.ip.ResetTime(duration_sec);
         this.AddTimingFunc((float)0.0, delegate(float _dt_sec, TimingFuncActor _f, TimingFuncData fdata)
         {
             var fdataContext = fdata.context as InterpolateVector2EC;
             fdataContext.ip.AdvanceTime(_dt_sec);
             base.transform.localPosition = new Vector3(fdataContext.ip.value.x, fdataContext.ip.value.y, z);
             return !fdataContext.ip.IsFinished;
-        }, interpolateVector2EC, delegate {});
-        InterpolateFloatEC interpolateFloatEC = new InterpolateFloatEC();
-        interpolateFloatEC.ip.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseOutCubic);
-        interpolateFloatEC.ip.begin = (float)0.0;
-        interpolateFloatEC.ip.end = scale_end;
-        interpolateFloatEC.ip.ResetTime(duration_sec * (float)0.2);
+        }, moveContext, delegate {});
+        InterpolateFloatEC scaleContext = new InterpolateFloatEC();
+        scaleContext.ip.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseOutCubic);
+        scaleContext.ip.begin = (float)0.0;
+        scaleContext.ip.end = scale_end;
+        scaleContext.ip.ResetTime(duration_sec * (float)0.2);
         this.AddTimingFunc((float)0.0, delegate (float _dt_sec, TimingFuncActor _f, TimingFuncData fdata)
         {
             var fdataContext = fdata.context as InterpolateFloatEC;
             fdataContext.ip.AdvanceTime(_dt_sec);
             base.transform.localScale = new Vector3(fdataContext.ip.value, fdataContext.ip.value, (float)1.0);
             return !fdataContext.ip.IsFinished;
-        }, interpolateFloatEC, null);
-        InterpolateFloatEC interpolateFloatEC2 = new InterpolateFloatEC();
-        interpolateFloatEC2.ip.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseInCirc);
-        interpolateFloatEC2.ip.begin = (float)1.0;
-        interpolateFloatEC2.ip.end = (float)0.0;
-        interpolateFloatEC2.ip.ResetTime(duration_sec * (float)0.3);
+        }, scaleContext, null);
+        InterpolateFloatEC fadeContext = new InterpolateFloatEC();
+        fadeContext.ip.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseInCirc);
+        fadeContext.ip.begin = (float)1.0;
+        fadeContext.ip.end = (float)0.0;
+        fadeContext.ip.ResetTime(duration_sec * (float)0.3);
         // The fade starts at the duration minus its own length, so it ends together with the move.
-        this.AddTimingFunc(duration_sec - interpolateFloatEC2.ip.durationSec, delegate (float _dt_sec, TimingFuncActor _f, TimingFuncData fdata)
+        this.AddTimingFunc(duration_sec - fadeContext.ip.durationSec, delegate (float _dt_sec, TimingFuncActor _f, TimingFuncData fdata)
         {
             var fdataContext = fdata.context as InterpolateFloatEC;
             fdataContext.ip.AdvanceTime(_dt_sec);
             this.gameObject.SetChildAlpha(fdataContext.ip.value);
             return !fdataContext.ip.IsFinished;
-        }, interpolateFloatEC2, null);
+        }, fadeContext, null);
     }
 
     public virtual void ShowScaling(float begin_scale, float end_scale, float duration_sec, Interpolate.Function easingFunc, VoidDelegate fin_func = null)
     {
         this.ResetAllTimings();
-        InterpolateFloatEC interpolateFloatEC = new InterpolateFloatEC();
-        interpolateFloatEC.ip.easingFunc = easingFunc;
-        interpolateFloatEC.ip.begin = begin_scale;
-        interpolateFloatEC.ip.end = end_scale;
-        interpolateFloatEC.ip.ResetTime(duration_sec);
+        InterpolateFloatEC scaleContext = new InterpolateFloatEC();
+        scaleContext.ip.easingFunc = easingFunc;
+        scaleContext.ip.begin = begin_scale;
+        scaleContext.ip.end = end_scale;
+        scaleContext.ip.ResetTime(duration_sec);
         this.AddTimingFunc((float)0.0, delegate (float _dt_sec, TimingFuncActor _f, TimingFuncData fdata)
         {
-            InterpolateFloatEC interpolateFloatEC2 = fdata.context as InterpolateFloatEC;
-            interpolateFloatEC2.ip.AdvanceTime(_dt_sec);
-            base.transform.localScale = new Vector3(interpolateFloatEC2.ip.value, interpolateFloatEC2.ip.value, (float)1.0);
-            return !interpolateFloatEC2.ip.IsFinished;
-        }, interpolateFloatEC, delegate
+            InterpolateFloatEC fdataContext = fdata.context as InterpolateFloatEC;
+            fdataContext.ip.AdvanceTime(_dt_sec);
+            base.transform.localScale = new Vector3(fdataContext.ip.value, fdataContext.ip.value, (float)1.0);
+            return !fdataContext.ip.IsFinished;
+        }, scaleContext, delegate
         {
             if (fin_func != null)
             {
@@ -299,30 +299,30 @@ public class TimingFuncActor : MonoBehaviour
     public virtual void ShowShakingScalingAlphaFade(float end_scale, float duration_sec, VoidDelegate fin_func = null)
     {
         ResetAllTimings();
-        InterpolateFloatEC interpolateFloatEC = new InterpolateFloatEC();
-        interpolateFloatEC.ip.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseElasticOut);
-        interpolateFloatEC.ip.begin = end_scale * (float)4.0;
-        interpolateFloatEC.ip.end = end_scale;
-        interpolateFloatEC.ip.ResetTime(duration_sec * (float)0.5);
+        InterpolateFloatEC scaleContext = new InterpolateFloatEC();
+        scaleContext.ip.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseElasticOut);
+        scaleContext.ip.begin = end_scale * (float)4.0;
+        scaleContext.ip.end = end_scale;
+        scaleContext.ip.ResetTime(duration_sec * (float)0.5);
         this.AddTimingFunc((float)0.0, delegate (float _dt_sec, TimingFuncActor _f, TimingFuncData fdata)
         {
             InterpolateFloatEC fdataContext = fdata.context as InterpolateFloatEC;
             fdataContext.ip.AdvanceTime(_dt_sec);
             base.transform.localScale = new Vector3(fdataContext.ip.value, fdataContext.ip.value, (float)1.0);
             return !fdataContext.ip.IsFinished;
-        }, interpolateFloatEC, null);
-        InterpolateFloatEC interpolateFloatEC2 = new InterpolateFloatEC();
-        interpolateFloatEC2.ip.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseInCirc);
-        interpolateFloatEC2.ip.begin = (float)1.0;
-        interpolateFloatEC2.ip.end = (float)0.0;
-        interpolateFloatEC2.ip.ResetTime(duration_sec * (float)0.3);
+        }, scaleContext, null);
+        InterpolateFloatEC fadeContext = new InterpolateFloatEC();
+        fadeContext.ip.easingFunc = Interpolate.Ease(Interpolate.EaseType.EaseInCirc);
+        fadeContext.ip.begin = (float)1.0;
+        fadeContext.ip.end = (float)0.0;
+        fadeContext.ip.ResetTime(duration_sec * (float)0.3);
         this.AddTimingFunc(duration_sec * (float)0.7, delegate (float _dt_sec, TimingFuncActor _f, TimingFuncData fdata)
         {
             InterpolateFloatEC fdataContext = fdata.context as InterpolateFloatEC;
             fdataContext.ip.AdvanceTime(_dt_sec);
             this.gameObject.SetChildAlpha(fdataContext.ip.value);
             return !fdataContext.ip.IsFinished;
-        }, interpolateFloatEC2, delegate
+        }, fadeContext, delegate
         {
             if (fin_func != null)
             {
