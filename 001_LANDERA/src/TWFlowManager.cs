@@ -272,31 +272,31 @@ public class TWFlowManager : BattleFlowManager {
     /// options come first. Common options are used only once maxLevel is reached.
     /// </summary>
     private void UpgradeEnemyGuardianAuto(){
-        List<int> list = new List<int>();
+        List<int> affordableIndexes = new List<int>();
         GuardianUpgradeDefinition def = null;
         int index = 0;
         if(TWContext.Shared.EnemyGuardianLevel < BattleSettingData.Shared.guardianSetting.maxLevel){
             for(int i = 2 ; i < 5; i++){
-                GuardianUpgradeDefinition def2 = GetDefinition(TWContext.Shared.e_selectedGuardian.GetPrivateSisCategory(), i - 1, TWContext.Shared.e_guardianUpgradeLevelList[i]+1);
-                if(def2 != null && def2.cost*BattleSettingData.Shared.guardianSetting.GPPerSpace <= TWContext.Shared.EnemyGP){
-                    list.Add(i);
+                GuardianUpgradeDefinition candidate = GetDefinition(TWContext.Shared.e_selectedGuardian.GetPrivateSisCategory(), i - 1, TWContext.Shared.e_guardianUpgradeLevelList[i]+1);
+                if(candidate != null && candidate.cost*BattleSettingData.Shared.guardianSetting.GPPerSpace <= TWContext.Shared.EnemyGP){
+                    affordableIndexes.Add(i);
                 }
             }
-            if(list.Count >0){
-                index = UnityEngine.Random.Range(0, list.Count);
-                index = list[index];
+            if(affordableIndexes.Count >0){
+                index = UnityEngine.Random.Range(0, affordableIndexes.Count);
+                index = affordableIndexes[index];
                 def = GetDefinition(TWContext.Shared.e_selectedGuardian.GetPrivateSisCategory(), index - 1, TWContext.Shared.e_guardianUpgradeLevelList[index]+1);
             }
         }else{
             for(int i = 0; i < 2; i++){
-                GuardianUpgradeDefinition def2 = GetDefinition(SisterSkillDefinition.Category.COMMON, i+1, TWContext.Shared.e_guardianUpgradeLevelList[i]+1);
-                if(def2 != null && def2.cost*BattleSettingData.Shared.guardianSetting.GPPerSpace <= TWContext.Shared.EnemyGP){
-                    list.Add(i);
+                GuardianUpgradeDefinition candidate = GetDefinition(SisterSkillDefinition.Category.COMMON, i+1, TWContext.Shared.e_guardianUpgradeLevelList[i]+1);
+                if(candidate != null && candidate.cost*BattleSettingData.Shared.guardianSetting.GPPerSpace <= TWContext.Shared.EnemyGP){
+                    affordableIndexes.Add(i);
                 }
             }
-            if(list.Count >0){
-                index = UnityEngine.Random.Range(0, list.Count);
-                index = list[index];
+            if(affordableIndexes.Count >0){
+                index = UnityEngine.Random.Range(0, affordableIndexes.Count);
+                index = affordableIndexes[index];
                 def = GetDefinition(SisterSkillDefinition.Category.COMMON, index + 1, TWContext.Shared.e_guardianUpgradeLevelList[index]+1);
             }
         }
