@@ -482,12 +482,12 @@ public class UnitInfo : Popup
 		}
 		if (!string.IsNullOrEmpty(definition.normalPassiveKey))
 		{
-			PassiveSkillDefinition definition2 = LocalDatabase.Shared.GetDefinition<PassiveSkillDefinition>(definition.normalPassiveKey);
-			if (definition2 != null)
+			PassiveSkillDefinition passiveDefinition = LocalDatabase.Shared.GetDefinition<PassiveSkillDefinition>(definition.normalPassiveKey);
+			if (passiveDefinition != null)
 			{
 				// The passive colour sets the special-skill label: RED is physical, BLUE is
 				// magical and YELLOW is support.
-				switch (definition2.Property)
+				switch (passiveDefinition.Property)
 				{
 				case PassiveSkillDefinition.EPROPERTY.RED:
 					this._textSpecialSkillType.GetComponent<tk2dTextBoxHelper>().StyleData = this._1623;
