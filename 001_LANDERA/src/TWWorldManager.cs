@@ -63,8 +63,8 @@ public class TWWorldManager : BattleWorldManager {
             o.AdvanceTime(dt_sec);
         }
 
-        List<GPEffect> printers2 = GPEffect.pool.ActiveList.Clone();
-        foreach (GPEffect o in printers2) {
+        List<GPEffect> gpEffects = GPEffect.pool.ActiveList.Clone();
+        foreach (GPEffect o in gpEffects) {
             o.AdvanceTime(dt_sec);
         }
 
