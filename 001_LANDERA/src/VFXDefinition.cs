@@ -99,9 +99,9 @@ public class VFXDefinition : IKeyDefinitionData
 				// Builds the same wrapper as LoadPrefab: an empty parent holding the VFXObject,
 				// with the prefab instance as its child.
 				var go = new GameObject (string.Format ("VFX_{0}", def.prefab)); 
-				GameObject go2 = GameObject.Instantiate (ResourceManager.GetPrefabByPath (VFXObject.GetPrefabPath (def))) as GameObject;
-				go2.transform.parent = go.transform;
-				go2.transform.Reset ();
+				GameObject prefabInstance = GameObject.Instantiate (ResourceManager.GetPrefabByPath (VFXObject.GetPrefabPath (def))) as GameObject;
+				prefabInstance.transform.parent = go.transform;
+				prefabInstance.transform.Reset ();
 				var vfx = go.AddComponent<VFXObject> ();
 				return vfx.gameObject;
 			}
