@@ -385,14 +385,14 @@ public class SoulSelectUI : Popup
 
 		NetCommunicator.NewRequest				("subscenarioplay", parameters, "play_sub", null, HandleResponseSoul).Call(true);
 
-		Hashtable parameters2			= NetHelper.PlayerIdParam;
-		parameters2.Add							("chapter", chapterID);
-		parameters2.Add							("stage", stageID);
-		parameters2.Add							("country", EtcUtils.GetCountryCode());
+		Hashtable battleStageParameters			= NetHelper.PlayerIdParam;
+		battleStageParameters.Add							("chapter", chapterID);
+		battleStageParameters.Add							("stage", stageID);
+		battleStageParameters.Add							("country", EtcUtils.GetCountryCode());
 		
 		// Two requests share HandleResponseSoul; rescount is set to 2 in this request's callback,
 		// so the screen exits only after both have succeeded.
-		NetCommunicator.NewRequest				("get_battlestage", parameters2, "GetBattleStage", (req) => { rescount = 2; }, HandleResponseSoul).Call(true);
+		NetCommunicator.NewRequest				("get_battlestage", battleStageParameters, "GetBattleStage", (req) => { rescount = 2; }, HandleResponseSoul).Call(true);
 	}
 
 	private void HandleResponseSoul(NetCommunicator.Response res) {
