@@ -133,9 +133,9 @@ public class WeaponUpgradeConfirmUI : Popup
 		}
 		else
 		{
-			Hashtable hashtable = NetHelper.PlayerIdParam;
-			hashtable.Add("weaponid", _definition.keyname);
-			NetCommunicator.NewRequest("weapon_refresh", hashtable, "retryupgrade", null, Handler_Upgrade).Call(true);
+			Hashtable parameters = NetHelper.PlayerIdParam;
+			parameters.Add("weaponid", _definition.keyname);
+			NetCommunicator.NewRequest("weapon_refresh", parameters, "retryupgrade", null, Handler_Upgrade).Call(true);
 			PlayerDataTracker.Shared.UpdatePlayerTrackingList(PlayerTrackingType.GET_WEAPON);
 		}
 	}
@@ -145,13 +145,13 @@ public class WeaponUpgradeConfirmUI : Popup
 		string id = string.Empty;
 		if (res.IsSucceed && res.JsonHash.ContainsKey("weapon_refresh"))
 		{
-			Hashtable hashtable = res.JsonHash["weapon_refresh"] as Hashtable;
-			if (hashtable.ContainsKey("refresh_weapon"))
+			Hashtable refreshResult = res.JsonHash["weapon_refresh"] as Hashtable;
+			if (refreshResult.ContainsKey("refresh_weapon"))
 			{
 				// The old weapon leaves the collection now. The new one is added only once the
 				// cutscene signals or is skipped.
 				WeaponCollectionData.RemoveToCollection(Definition.weaponDefinition);
-				id = hashtable["refresh_weapon"] as string;
+				id = refreshResult["refresh_weapon"] as string;
 				CutsceneFlowController sq = PopupUIManager.Shared.CreatePopup(PopupType.SQ_WEAPONUPGRADE_3).GetComponent<CutsceneFlowController>();
 				// The signal and skip handlers do the same work, and each disables input so the
 				// swap runs once per path.
