@@ -1275,16 +1275,16 @@ public class UnitInfo : Popup
 	{
 		if (res.IsSucceed && res.JsonHash.ContainsKey("set_sell_lock"))
 		{
-			System.Collections.Hashtable hashtable = res.JsonHash["set_sell_lock"] as System.Collections.Hashtable;
+			System.Collections.Hashtable lockResult = res.JsonHash["set_sell_lock"] as System.Collections.Hashtable;
 			bool isLock = false;
 			string definitionKeyName = null;
-			if (hashtable.ContainsKey("lock_stat"))
+			if (lockResult.ContainsKey("lock_stat"))
 			{
-				isLock = (bool)hashtable["lock_stat"];
+				isLock = (bool)lockResult["lock_stat"];
 			}
-			if (hashtable.ContainsKey("charid"))
+			if (lockResult.ContainsKey("charid"))
 			{
-				definitionKeyName = (string)hashtable["charid"];
+				definitionKeyName = (string)lockResult["charid"];
 			}
 			this.IsLock = isLock;
 			LocalDatabase.Shared.GetDefinition<BattleUnitDefinition>(definitionKeyName).sellLock = isLock;
