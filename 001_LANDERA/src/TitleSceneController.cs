@@ -544,7 +544,7 @@ public class TitleSceneController : MonoBehaviour
 			dotTimer = 0f;
 		}
 		string dot = string.Empty;
-		for (int i = 0; i < 3; i++)
+		for (int i = 0; i < kMAX_DOT; i++)
 		{
 			if (dotTimer >= (float)i)
 			{
