@@ -96,7 +96,7 @@ public class WeaponUpgradeConfirmUI : Popup
 		weaponSlotType.text = TextLocaleDefinition.GetCurrentLocaleText(BattleWeaponDefinition.GetTextData(_definition.Slot1Type)) + " / " + TextLocaleDefinition.GetCurrentLocaleText(BattleWeaponDefinition.GetTextData(_definition.Slot2Type));
 		_btnRetry.SetActive(true);
 		_goDesc2BG.SetActive(true);
-		_btnExit.transform.SetLocalX(136f);
+		_btnExit.transform.SetLocalX(_kXPOS_EXIT_BTN);
 	}
 
 	/// <summary>
