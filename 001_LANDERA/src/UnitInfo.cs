@@ -1098,8 +1098,8 @@ public class UnitInfo : Popup
 	/// </summary>
 	public void tk2dEvent_Trainning()
 	{
-		UnitTrainUIManager component = PopupUIManager.Shared.CreatePopup(PopupType.UnitTraining, false).GetComponent<UnitTrainUIManager>();
-		component.SetUnit(this.unit.UnitDefinition, delegate
+		UnitTrainUIManager trainUI = PopupUIManager.Shared.CreatePopup(PopupType.UnitTraining, false).GetComponent<UnitTrainUIManager>();
+		trainUI.SetUnit(this.unit.UnitDefinition, delegate
 		{
 			EventAnalysisManager.Inst.cgpCheck_heroTrain(this.unit.UnitDefinition.character.grade, EventAnalysisManager.Inst.unitClassToInt(this.unit.UnitDefinition.character.battleClass.unitClassType));
 			PlayerInfo.Shared.UpdateUnit();
@@ -1108,14 +1108,14 @@ public class UnitInfo : Popup
 
     public void tk2dEvent_OverStat()
     {
-        UnitOverStatUI component = PopupUIManager.Shared.CreatePopup(PopupType.UnitOverStatUI, false).GetComponent<UnitOverStatUI>();
-        component.Set(this.unit.UnitDefinition);
+        UnitOverStatUI overStatUI = PopupUIManager.Shared.CreatePopup(PopupType.UnitOverStatUI, false).GetComponent<UnitOverStatUI>();
+        overStatUI.Set(this.unit.UnitDefinition);
     }
 
     public void tk2dEvent_OverStat_ForTutorial()
     {
-        UnitOverStatUI component = PopupUIManager.Shared.CreatePopup(PopupType.UnitOverStatUI, false).GetComponent<UnitOverStatUI>();
-        component.Set_forTutorial(this.unit.UnitDefinition);
+        UnitOverStatUI overStatUI = PopupUIManager.Shared.CreatePopup(PopupType.UnitOverStatUI, false).GetComponent<UnitOverStatUI>();
+        overStatUI.Set_forTutorial(this.unit.UnitDefinition);
     }
 
     /// <summary>
