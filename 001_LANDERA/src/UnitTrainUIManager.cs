@@ -508,10 +508,10 @@ public class UnitTrainUIManager : Popup
 					LobbyUIManager.Shared.MoveGrid(LobbyUIManager.LobbyState.BakeryPos, () =>
 					{
 						var popup = PopupUIManager.Shared.CreatePopup(PopupType.Bakery, false);
-						var temp = popup.GetComponent<BakeryUIManager>();
+						var bakeryUI = popup.GetComponent<BakeryUIManager>();
 						fromTrain = true;
 						fromTrainunit = _unitDefinition;
-						temp.Setup();
+						bakeryUI.Setup();
 					});
 				}
 			}).Call(true);
@@ -893,8 +893,8 @@ public class UnitTrainUIManager : Popup
 
 			this.ParseReult(res.JsonHash);
 
-			var temp = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(this._unitDefinition.characterKey);
-			EventAnalysisManager.Inst.SendEvent(EventAnalysisManager.EEVENT_ID.Hero_Train, EventAnalysisManager.EPARAM_TYPE.Hero, temp.keyname);
+			var characterDefinition = LocalDatabase.Shared.GetDefinition<BattleCharacterDefinition>(this._unitDefinition.characterKey);
+			EventAnalysisManager.Inst.SendEvent(EventAnalysisManager.EEVENT_ID.Hero_Train, EventAnalysisManager.EPARAM_TYPE.Hero, characterDefinition.keyname);
 
 			// If the 2.5 second intro is still running, Co_TrainingBefore starts Co_Training when
 			// it ends; this call covers the case where the reply arrives last.
@@ -981,10 +981,10 @@ public class UnitTrainUIManager : Popup
 			}
 		}).Call(true);
 
-		Hashtable param2 = NetHelper.PlayerIdParam;
-		param2["cutscene_id"] = cutsceneID;
+		Hashtable cutsceneParam = NetHelper.PlayerIdParam;
+		cutsceneParam["cutscene_id"] = cutsceneID;
 
-		NetCommunicator.NewRequest("set_playercutscene", param2, "set_player_cutscene", null, r =>
+		NetCommunicator.NewRequest("set_playercutscene", cutsceneParam, "set_player_cutscene", null, r =>
 		{
 			if (r.IsSucceed)
 			{
@@ -1479,9 +1479,9 @@ public class UnitTrainUIManager : Popup
 		// Only the first entry of training_hero is read. If the reply has no "critical" key,
 		// isCritical keeps its value from the last training.
 		ArrayList training_hero = hash["training_hero"] as ArrayList;
-		Hashtable temp = training_hero[0] as Hashtable;
+		Hashtable trainingResult = training_hero[0] as Hashtable;
 
-		foreach (string key in temp.Keys)
+		foreach (string key in trainingResult.Keys)
 		{
 			UnityEngine.Debug.Log("Key : " + key);
 			switch (key)
@@ -1490,7 +1490,7 @@ public class UnitTrainUIManager : Popup
 					break;
 
 				case "critical":
-					isCritical = (bool)temp[key];
+					isCritical = (bool)trainingResult[key];
 					break;
 			}
 		}
@@ -1502,8 +1502,8 @@ public class UnitTrainUIManager : Popup
 
 	public void FindTutorialTarget(string key)
 	{
-		int temp = this.weaponListScrollArea.ContentLayoutContainer.ItemCount;
-		for (int i = 0; i < temp; i++)
+		int itemCount = this.weaponListScrollArea.ContentLayoutContainer.ItemCount;
+		for (int i = 0; i < itemCount; i++)
 		{
 			var tempLayout = this.weaponListScrollArea.ContentLayoutContainer.layoutItems[i].layout;
 			var item = tempLayout.GetComponent<WeaponItem_UnitTrain>();
@@ -1511,7 +1511,7 @@ public class UnitTrainUIManager : Popup
 			{
 				// Scrolls to where the matching row sits in the list. Example: row 3 of 10 gives a
 				// scroll value of 0.3.
-				this.weaponListScrollArea.scrollBar.Value = (float)i / (float)temp;
+				this.weaponListScrollArea.scrollBar.Value = (float)i / (float)itemCount;
 				break;
 			}
 		}
