@@ -410,9 +410,9 @@ public class FriendData_fb : IKeyDefinitionData
                 case "mascotcostume":
                     if(h[keys[j]] != null)
                     {
-						OwnedCostumeDefinition tempWeapon = new OwnedCostumeDefinition() { ID = "temp"};
-						tempWeapon.CostumeKey = h[keys[j]] as string;
-						ret.leaderCostume = tempWeapon;
+						OwnedCostumeDefinition mascotCostume = new OwnedCostumeDefinition() { ID = "temp"};
+						mascotCostume.CostumeKey = h[keys[j]] as string;
+						ret.leaderCostume = mascotCostume;
                     }
                     break;
 				
