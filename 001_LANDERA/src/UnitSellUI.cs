@@ -21,7 +21,7 @@ public class UnitSellUI : Popup {
 	public tk2dSprite rewardType;
 	public tk2dSprite smallRewardType;
 
-	private ArrayList list = new ArrayList();
+	private ArrayList soldCharIds = new ArrayList();
 
 	public event VoidDelegate OnSellSuccess;
 
@@ -119,9 +119,9 @@ public class UnitSellUI : Popup {
 		
 		// The list is kept in a field because HandleResponse walks it to drop the sold units
 		// locally.
-		list.Clear();
-		list.Add(unitDefinition.key);
-		parameter.Add("charids", list);
+		soldCharIds.Clear();
+		soldCharIds.Add(unitDefinition.key);
+		parameter.Add("charids", soldCharIds);
 		NetCommunicator.NewRequest("sell_playerchar", parameter, "SellUnit", null, HandleResponse).Call(true);
 		NetCommunicator.NewRequest("get_playerpreset", parameter, "refreshPreset", null).Call(false);
 		NetCommunicator.NewRequest("get_player_namedpresets", NetHelper.PlayerIdParam, "refreshNamedPreset", null).Call(false);
@@ -138,9 +138,9 @@ public class UnitSellUI : Popup {
 
 		if(res.IsSucceed)
 		{
-			foreach (string key in list) {
-				BattleUnitDefinition def_speed = LocalDatabase.Shared.GetDefinition<BattleUnitDefinition>(key);
-				PlayerInfo.Shared.ownUnits.Remove(def_speed);
+			foreach (string key in soldCharIds) {
+				BattleUnitDefinition soldUnit = LocalDatabase.Shared.GetDefinition<BattleUnitDefinition>(key);
+				PlayerInfo.Shared.ownUnits.Remove(soldUnit);
 				LocalDatabase.Shared.RemoveDefinition<BattleUnitDefinition>(key);
 			}	
 
