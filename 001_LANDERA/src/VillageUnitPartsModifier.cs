@@ -148,12 +148,12 @@ public class VillageUnitPartsModifier : VillageUnitModifier
             }
         }
 
-        FBXCharacterController go = goPart.GetComponentInChildren<FBXCharacterController>();
-        if (go != null)
+        FBXCharacterController partController = goPart.GetComponentInChildren<FBXCharacterController>();
+        if (partController != null)
         {
             // Marks a nested character controller as an accessory; PlayPartAnimation leaves such
             // parts alone.
-            go.IsAccesoryMode = true;
+            partController.IsAccesoryMode = true;
         }
 
         // Both handlers are removed in ClearModification; the part must be cleared before the unit
