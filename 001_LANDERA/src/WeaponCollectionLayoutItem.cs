@@ -37,22 +37,22 @@ public class WeaponCollectionLayoutItem : tk2dUILayout
     /// </summary>
     public void SetLegendaryWeapon(GameObject parent, BattleWeaponDefinition[] weapons, WeaponCollectionUIManager owner)
     {
-        var temp = new BattleWeaponDefinition[this.collectionWeapons.Length];
+        var chainWeapons = new BattleWeaponDefinition[this.collectionWeapons.Length];
         //set 1
         if (weapons[0] != null)
         {
-            temp[0] = weapons[0];            
-            temp[1] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(weapons[0].UpgradeTargetWeapon);
-            temp[2] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(temp[1].UpgradeTargetWeapon);
+            chainWeapons[0] = weapons[0];            
+            chainWeapons[1] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(weapons[0].UpgradeTargetWeapon);
+            chainWeapons[2] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(chainWeapons[1].UpgradeTargetWeapon);
         }
         //set 2
         if (weapons[1] != null)
         {
             // The split line is shown only when a second chain fills the right half.
             this.splitLine.SetActive(true);
-            temp[3] = weapons[1];
-            temp[4] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(weapons[1].UpgradeTargetWeapon);
-            temp[5] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(temp[4].UpgradeTargetWeapon);
+            chainWeapons[3] = weapons[1];
+            chainWeapons[4] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(weapons[1].UpgradeTargetWeapon);
+            chainWeapons[5] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(chainWeapons[4].UpgradeTargetWeapon);
         }
         else
         {
@@ -60,14 +60,14 @@ public class WeaponCollectionLayoutItem : tk2dUILayout
         }
 
         // Null slots hide their cell, so a missing first chain leaves the left half blank.
-        for (int i = 0; i < temp.Length; ++i)
+        for (int i = 0; i < chainWeapons.Length; ++i)
         {
-            if (temp[i] == null)
+            if (chainWeapons[i] == null)
                 this.collectionWeapons[i].gameObject.SetActive(false);
             else
             {
                 this.collectionWeapons[i].gameObject.SetActive(true);
-                this.collectionWeapons[i].Init(temp[i], owner);
+                this.collectionWeapons[i].Init(chainWeapons[i], owner);
             }
         }
     }
@@ -77,26 +77,26 @@ public class WeaponCollectionLayoutItem : tk2dUILayout
     /// </summary>
     public void SetDestinyWeapon(GameObject parent, BattleWeaponDefinition weapon, WeaponCollectionUIManager owner)
     {
-        var temp = new BattleWeaponDefinition[this.collectionWeapons.Length];
+        var chainWeapons = new BattleWeaponDefinition[this.collectionWeapons.Length];
 
         if (weapon != null)
         {
-            temp[0] = weapon;
-            temp[1] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(weapon.UpgradeTargetWeapon);
-            temp[2] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(temp[1].UpgradeTargetWeapon);
-            temp[3] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(temp[2].UpgradeTargetWeapon);
-            temp[4] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(temp[3].UpgradeTargetWeapon);
-            temp[5] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(temp[4].UpgradeTargetWeapon);
+            chainWeapons[0] = weapon;
+            chainWeapons[1] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(weapon.UpgradeTargetWeapon);
+            chainWeapons[2] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(chainWeapons[1].UpgradeTargetWeapon);
+            chainWeapons[3] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(chainWeapons[2].UpgradeTargetWeapon);
+            chainWeapons[4] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(chainWeapons[3].UpgradeTargetWeapon);
+            chainWeapons[5] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(chainWeapons[4].UpgradeTargetWeapon);
         }
 
-        for (int i = 0; i < temp.Length; ++i)
+        for (int i = 0; i < chainWeapons.Length; ++i)
         {
-            if (temp[i] == null)
+            if (chainWeapons[i] == null)
                 this.collectionWeapons[i].gameObject.SetActive(false);
             else
             {
                 this.collectionWeapons[i].gameObject.SetActive(true);
-                this.collectionWeapons[i].Init(temp[i], owner);
+                this.collectionWeapons[i].Init(chainWeapons[i], owner);
             }
         }
     }
