@@ -122,21 +122,21 @@ public class WeaponCollectionScrollItem : RecycleScrollItem
         this.legend.transform.SetLocalY(- this._height - 66.0f);
         this._height += _COLLECTION_ITEM_HEIGHT;
 
-        var temp = new BattleWeaponDefinition[6];
+        var chainWeapons = new BattleWeaponDefinition[6];
         //set 1
         if (first != null)
         {
-            temp[0] = first;
-            temp[1] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(first.UpgradeTargetWeapon);
-            temp[2] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(temp[1].UpgradeTargetWeapon);
+            chainWeapons[0] = first;
+            chainWeapons[1] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(first.UpgradeTargetWeapon);
+            chainWeapons[2] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(chainWeapons[1].UpgradeTargetWeapon);
         }
         //set 2
         if (second != null)
         {
             this.legend.splitLine.SetActive(true);
-            temp[3] = second;
-            temp[4] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(second.UpgradeTargetWeapon);
-            temp[5] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(temp[4].UpgradeTargetWeapon);
+            chainWeapons[3] = second;
+            chainWeapons[4] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(second.UpgradeTargetWeapon);
+            chainWeapons[5] = LocalDatabase.Shared.GetDefinition<BattleWeaponDefinition>(chainWeapons[4].UpgradeTargetWeapon);
         }
         else
         {
@@ -149,7 +149,7 @@ public class WeaponCollectionScrollItem : RecycleScrollItem
         for (int i = 0; i < count; ++i)
         {
             this.legend.collectionWeapons[k].gameObject.SetActive(true);
-            this.legend.collectionWeapons[k].Init(temp[i]);
+            this.legend.collectionWeapons[k].Init(chainWeapons[i]);
             // Cells are unlocked only if the weapon is in the collected list, and only unlocked
             // cells can show the new marker.
             if (collectedWeaponIDList.Contains(this.legend.collectionWeapons[i].Definition.keyname))
