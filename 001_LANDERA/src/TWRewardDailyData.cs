@@ -31,62 +31,62 @@ public class TWRewardDailyData : IKeyDefinitionData
 	
 	public static TWRewardDailyData ParseRemote(Hashtable h)
 	{
-		TWRewardDailyData tmp = new TWRewardDailyData();
+		TWRewardDailyData rewardData = new TWRewardDailyData();
 		
 		foreach(string key in h.Keys)
 		{
 			switch (key)
 			{
 			case "id":
-				tmp.id = (string)h[key];
+				rewardData.id = (string)h[key];
 				break;
 			case "reward_grade":
 				// Numbers arrive as floats, so each is unboxed as float before being cast to int.
-				tmp.grade = (int)(float)h[key];
+				rewardData.grade = (int)(float)h[key];
 				break;
 			case "reward_value":
-				tmp.val = (int)(float)h[key];
+				rewardData.val = (int)(float)h[key];
 				break;
 			case "reward_type":
 				// An unknown reward type leaves the field at the enum's default value instead of
 				// throwing.
 				if(System.Enum.IsDefined(typeof(EREWARD_TYPE), (string)h[key]))
-					tmp.type = (EREWARD_TYPE)System.Enum.Parse(typeof(EREWARD_TYPE), (string)h[key]);
+					rewardData.type = (EREWARD_TYPE)System.Enum.Parse(typeof(EREWARD_TYPE), (string)h[key]);
 				break;
 			case "day":
 				string day = (string)h[key];
 				switch(day)
 				{
 				case "MON":
-					tmp.day = System.DayOfWeek.Monday;
+					rewardData.day = System.DayOfWeek.Monday;
 					break;
 				case "TUE":
-					tmp.day = System.DayOfWeek.Tuesday;
+					rewardData.day = System.DayOfWeek.Tuesday;
 					break;
 				case "WED":
-					tmp.day = System.DayOfWeek.Wednesday;
+					rewardData.day = System.DayOfWeek.Wednesday;
 					break;
 				case "THU":
-					tmp.day = System.DayOfWeek.Thursday;
+					rewardData.day = System.DayOfWeek.Thursday;
 					break;
 				case "FRI":
-					tmp.day = System.DayOfWeek.Friday;
+					rewardData.day = System.DayOfWeek.Friday;
 					break;
 				case "SAT":
-					tmp.day = System.DayOfWeek.Saturday;
+					rewardData.day = System.DayOfWeek.Saturday;
 					break;
 				case "SUN":
-					tmp.day = System.DayOfWeek.Sunday;
+					rewardData.day = System.DayOfWeek.Sunday;
 					break;
 				// Any day code not listed falls back to Sunday, as does an entry with no "day"
 				// key, since Sunday is the enum default.
 				default:
-					tmp.day = System.DayOfWeek.Sunday;
+					rewardData.day = System.DayOfWeek.Sunday;
 					break;
 				}
 				break;
 			}
 		}
-		return tmp;
+		return rewardData;
 	}
 }
