@@ -163,7 +163,7 @@ public class VFXObject : MonoBehaviour, IScaleAniApplier
 	public static VFXObject NewGlobalPositionVFX(VFXDefinition def, float direction, Vector2 pos, Transform parent = null)
 	{
 		// 최초 나타나는 VFX는 VFXObject의 전역 컨테이너 하위
-		var tmp = VFXObject.tmVFXGroup;
+		var previousGroup = VFXObject.tmVFXGroup;
 		if (parent != null) {
 			// Temporarily swaps the global group so New and the dummy spawner parent the effect
 			// under the given parent; the old group is restored after Run.
@@ -174,7 +174,7 @@ public class VFXObject : MonoBehaviour, IScaleAniApplier
 		vfx.IsForceNoAttach = true; // 글로벌은 무조건 붙이지 않음
 		vfx.Run();
 		GlobalPositionDummySpawner.Shared.direction = 1;
-		VFXObject.tmVFXGroup = tmp;
+		VFXObject.tmVFXGroup = previousGroup;
 		// Set after Run, replacing the offset position Run computed, and placed in the parent's
 		// local space.
 		vfx.transform.localPosition = pos.ToXYN (def.zPosition);
