@@ -85,17 +85,17 @@ public class WeaponSellUI : Popup
 			
 			if(res.JsonHash.ContainsKey("sell_playerweapon") == true)
 			{
-				Hashtable tempRes = res.JsonHash["sell_playerweapon"] as Hashtable;
+				Hashtable sellResult = res.JsonHash["sell_playerweapon"] as Hashtable;
 				int rewardGold = -1;
-				if(tempRes.ContainsKey("gold") == true)
+				if(sellResult.ContainsKey("gold") == true)
 				{
 					// The gold value is boxed as a float. It is unboxed as a float and then
 					// truncated, for example 150.0 becomes 150.
-					rewardGold = (int)(float)tempRes["gold"];
+					rewardGold = (int)(float)sellResult["gold"];
 					string imgName = EtcUtils.GetSingleRewardTextureName(EREWARD_TYPE.GOLD, rewardGold);
-					SingleRewardPopup t = PopupUIManager.Shared.CreatePopup(PopupType.SingleReward, true).GetComponent<SingleRewardPopup>();
+					SingleRewardPopup rewardPopup = PopupUIManager.Shared.CreatePopup(PopupType.SingleReward, true).GetComponent<SingleRewardPopup>();
 					
-					t.SetTitle(TextLocaleDefinition.GetCurrentLocaleText("TEXT_REWARD_GOLD_TITLE"))
+					rewardPopup.SetTitle(TextLocaleDefinition.GetCurrentLocaleText("TEXT_REWARD_GOLD_TITLE"))
 					.SetUpperLabel(string.Empty)
 					.SetDesc(string.Format(TextLocaleDefinition.GetCurrentLocaleText("TEXT_REWARD_GOLD_DESC")))
 					.SetImage(imgName, Vector2.one)
