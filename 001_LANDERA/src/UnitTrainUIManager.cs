@@ -1330,7 +1330,7 @@ public class UnitTrainUIManager : Popup
 
 	private IEnumerator Co_TrainingText()
 	{
-		var temp = this.txtInTrainingMsg.text;
+		var baseMessage = this.txtInTrainingMsg.text;
 		var dot = ".";
 
 		while(true)
@@ -1343,8 +1343,8 @@ public class UnitTrainUIManager : Popup
 					dots += dot;
 				}
 
-				this.txtInTrainingMsg.text = temp + dots;
-				this.txtStartTraining.text = temp + dots;
+				this.txtInTrainingMsg.text = baseMessage + dots;
+				this.txtStartTraining.text = baseMessage + dots;
 				yield return new WaitForSeconds(0.25f);
 			}
 		}
