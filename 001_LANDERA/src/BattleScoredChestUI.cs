@@ -39,7 +39,7 @@ public class BattleScoredChestUI : MonoBehaviour
 	{
 		if ( chest_type == BattleChestType.UNKNOWN ) return;
 
-		// NONE was filtered out above, so only real chests raise the count.
+		// UNKNOWN was filtered out above, so only real chests raise the count.
 		chestCount++;
 		boxNum.text		= string.Format("{0}", chestCount);
 	}
