@@ -86,13 +86,13 @@ public class TextLocaleDefinition : IKeyDefinitionData
 						// Chinese is split by the reported language list: "CN" or "HANS" gives
 						// simplified, "ZH_TW" or "HANT" traditional, otherwise English.
 						string allLanguages = Babelfish.GetAllLanguages();
-						string text = allLanguages.ToUpper();
-						if (text.Contains("CN") || text.Contains("HANS"))
+						string upperLanguages = allLanguages.ToUpper();
+						if (upperLanguages.Contains("CN") || upperLanguages.Contains("HANS"))
 						{
 							textLocalType = TextLocalType.ZH_CN;
 							break;
 						}
-						if (text.Contains("ZH_TW") || text.Contains("HANT"))
+						if (upperLanguages.Contains("ZH_TW") || upperLanguages.Contains("HANT"))
 						{
 							textLocalType = TextLocalType.ZH_TW;
 							break;
@@ -208,10 +208,10 @@ public class TextLocaleDefinition : IKeyDefinitionData
 		{
 			// In CDN mode each entry is id to text; with several entries, the last one enumerated
 			// wins.
-			foreach (string text in h.Keys)
+			foreach (string textId in h.Keys)
 			{
-				textLocaleDefinition.id = text;
-				textLocaleDefinition.Text = h[text] as string;
+				textLocaleDefinition.id = textId;
+				textLocaleDefinition.Text = h[textId] as string;
 			}
 		}
 		return textLocaleDefinition;
