@@ -432,7 +432,7 @@ public class LSHSPController : MonoBehaviour {
 							Config.isReview = Convert.ToBoolean(hash[k]);
 							break;
 						case "GameServer":
-							Config.ServerUrl = string.Format("http://{0}/game/action/", hash[k]);
+							Config.ServerUrl = string.Format("https://{0}/game/action/", hash[k]);
 							break;
 						case "RedirectURI":
 							Config.RedirectURI = (string)hash[k];

@@ -13,6 +13,8 @@ public class BootTests
 		Assert.Equal(new[] { "Logo", "loader", "title", "loader", "UI_Home" }, Scenes.Loaded.GetRange(0, 5).ToArray());
 		Assert.NotNull(LobbyUIManager.Shared);
 		Assert.True(LSHSPController.Shared.IsLogin);
+		// The service config names the game server's host; the game's requests go to it over https.
+		Assert.Equal("https://game.example/game/action/", Config.ServerUrl);
 		Assert.Equal("Guest", PlayerInfo.Shared.NickName);
 		Assert.Equal(1000, PlayerInfo.Shared.Golds);
 		Assert.DoesNotContain("Exception:", _game.BootLog);
