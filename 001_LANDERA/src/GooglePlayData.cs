@@ -19,10 +19,10 @@ public class GooglePlayData
     public const string kACHIVEMENT_8 = "GPG_ACHIEVEMENT_ID_ACHIVEMENT_8";
     
     /// <summary>
-    /// Leaderboard ids; both ReportScore and ReportDPSScore pass kRANKING_ID.
+    /// Leaderboard ids: ReportScore passes kRANKING_ID, ReportDPSScore kDPSRANKING_ID.
     /// </summary>
     public const string kRANKING_ID = "GPG_LEADERBOARD_ID_RANKING";
-    public const string kDPSRANKING_ID = "GPG_LEADERBOARD_ID_RANKING";
+    public const string kDPSRANKING_ID = "GPG_LEADERBOARD_ID_DPSRANKING";
     
     /// <summary>
     /// One-time milestones: character creation and level thresholds.

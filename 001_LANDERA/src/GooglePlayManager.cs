@@ -322,7 +322,7 @@ public class GooglePlayManager : MonoBehaviour {
             return;
         }
 
-        Social.ReportScore(bestdps, GooglePlayData.kRANKING_ID, (success) =>
+        Social.ReportScore(bestdps, GooglePlayData.kDPSRANKING_ID, (success) =>
         {
         });
     }

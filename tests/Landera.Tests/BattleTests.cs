@@ -172,8 +172,11 @@ public class BattleTests
 		Assert.True(dummy.IsAlive);
 		Assert.Equal(3, BattleContext.Shared.GetHeroes().Count(h => h.IsAlive));
 
+		int calls = SdkCalls.Log.Count;
 		QuitBattle();
 		Assert.Equal(new[] { "loader", "Practice", "loader", "UI_Home" }, Scenes.Loaded.Skip(Scenes.Loaded.Count - 4).ToArray());
+		// The best damage goes to the damage leaderboard, not to the ranking one.
+		Assert.Contains(SdkCalls.Log.Skip(calls), c => c.StartsWith("PlayGamesPlatform.ReportScore(") && c.EndsWith(", GPG_LEADERBOARD_ID_DPSRANKING)"));
 	}
 
 	[Fact]
