@@ -91,10 +91,7 @@ public class PlayerDataTracker:MonoBehaviour
 		List<string> typeList =new List<string>();
 		foreach (PlayerTrackingType pType in addList.Keys)
 		{
-			foreach (string tracking_target in addList[pType].Keys)
-			{
-				typeList.Add(tracking_target);
-			}
+			typeList.Add(pType.ToString());
 		}
 		// Pending deltas are pushed before the fetch so the server list includes them.
 		if(addList.Count>0)AddPlayerTrackingList();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -207,6 +208,32 @@ public class LobbyQuestTests
 		finally
 		{
 			CloseAll();
+			RefreshQuests();
+		}
+	}
+
+	[Fact]
+	public void Progress_counted_before_a_plain_refresh_is_sent_and_the_refresh_asks_for_its_types()
+	{
+		Game.ToLobby();
+		FieldInfo logNet = typeof(Config).GetField("logNet", BindingFlags.NonPublic | BindingFlags.Static);
+		logNet.SetValue(null, true);
+		try
+		{
+			string printed = Game.Printed(() =>
+			{
+				PlayerDataTracker.Shared.UpdateData(PlayerTrackingType.STAGE_CLEAR, "STAGE_FOREST_1", 1);
+				PlayerDataTracker.Shared.UpdateData(PlayerTrackingType.STAGE_CLEAR, "STAGE_FOREST_2", 1);
+				PlayerDataTracker.Shared.UpdatePlayerTrackingList();
+				EngineHost.Run(10);
+			});
+			Assert.Contains("add_playertrackinglist, get_playertrackinglist", printed);
+			// The refresh names the counted type once, not the counted stages.
+			Assert.Contains("\"typelist\":[\"STAGE_CLEAR\"]", printed);
+		}
+		finally
+		{
+			logNet.SetValue(null, false);
 			RefreshQuests();
 		}
 	}
