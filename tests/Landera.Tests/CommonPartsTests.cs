@@ -171,6 +171,16 @@ public class CommonPartsTests : ScreenTests
 		Assert.Contains("POST /v2/log INFO LogNCrash Init", _game.BootLog);
 		// The chat's connection error holds a newline: valid JSON, the server prints its body (newline as a space).
 		Assert.Contains("POST /v2/log INFO Chatting Connection Error ConnectionFailed", _game.BootLog);
+
+		// A report kept while offline, its message holding a quote, a backslash and a carriage return,
+		// is read back from the queue's file and sent.
+		string printed = Game.Printed(() =>
+		{
+			Toast.LogNCrash.Implementation.LogNCrashQueue.Instance.Enqueue("ERROR", "Saved to \"C:\\data\"\r", "at A\r\nat B");
+			Toast.LogNCrash.Implementation.LogNCrashQueue.Instance.Dequeue();
+			EngineHost.Run(5);
+		});
+		Assert.Contains("POST /v2/log ERROR Saved to \"C:\\data\"", printed);
 	}
 
 	[Fact]

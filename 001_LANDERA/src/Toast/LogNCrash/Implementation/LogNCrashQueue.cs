@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Web;
 using UnityEngine;
 
 namespace Toast.LogNCrash.Implementation
@@ -51,8 +52,8 @@ namespace Toast.LogNCrash.Implementation
                 stacktrace = stacktrace.Replace("\n", "<br>");
 
             string msg = "{\"type\":\"" + type + "\"," + 
-                "\"condition\":\"" + condition + "\"," + 
-                "\"stacktrace\":\"" + stacktrace + "\"}";
+                "\"condition\":\"" + HttpUtility.JavaScriptStringEncode(condition) + "\"," + 
+                "\"stacktrace\":\"" + HttpUtility.JavaScriptStringEncode(stacktrace) + "\"}";
 
             sw.WriteLine(msg);
             sw.Flush();
