@@ -181,6 +181,8 @@ public class CommonPartsTests : ScreenTests
 			EngineHost.Run(5);
 		});
 		Assert.Contains("POST /v2/log ERROR Saved to \"C:\\data\"", printed);
+		// It goes with its trace, as a crash report: a new session starts after it.
+		Assert.Contains("POST /v2/log INFO LogNCrash Auto Init", printed);
 	}
 
 	[Fact]

@@ -115,7 +115,7 @@ namespace Toast.LogNCrash.Implementation
                         LogNCrashManager.Instance.exceptionReport(json["type"], json["condition"]);
                     }
                     else
-                        LogNCrashManager.Instance.exceptionReport(json["type"], json["condition"], strack);
+                        LogNCrashManager.Instance.exceptionReport(json["type"], json["condition"], json["condition"], strack);
 
                     // Progress is saved after every record, before the coroutine started for it
                     // completes, so a record counts as sent once its report has been started.
