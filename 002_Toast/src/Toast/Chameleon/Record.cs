@@ -1077,6 +1077,7 @@ namespace Toast.Chameleon
             switch (otype) {
             case 0:
                 IntPtr record = Skin.TCMCreateRecord(0, ref val, 0);
+                val.p = record;
                 if (_cache == null)
                     _cache = new Dictionary<IntPtr, object> ();
 
