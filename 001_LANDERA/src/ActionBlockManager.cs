@@ -490,10 +490,10 @@ public class ActionBlockManager : MonoBehaviour
 		while (this.spawnElapsedSec >= calc_spawn_sec)
 		{
 			// Reset to zero rather than subtracting, so leftover time is dropped; the loop only
-			// repeats when calc_spawn_sec is zero or less, and Spawn then returns null once the
-			// bar holds 8 blocks.
+			// repeats when calc_spawn_sec is zero or less, and then ends once Spawn returns null
+			// (the bar holds 8 blocks or spawning is inactive).
 			this.spawnElapsedSec = 0;
-			this.Spawn();
+			if (this.Spawn() == null) break;
 		}
 	}
 

@@ -294,7 +294,7 @@ public class BotActionBlockManager : ActionBlockManager
 		// can spawn several blocks, up to the cap.
 		while (spawnElapsedSec >= spawn_sec) {
 			spawnElapsedSec -= spawn_sec;
-			Spawn();
+			if (Spawn() == null) break;
 		}
 	}
 

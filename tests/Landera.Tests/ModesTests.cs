@@ -243,14 +243,25 @@ public class ModesTests
 		int picked = 0;
 		foreach (PartySelectUIUnitInfo hero in party.GetComponentsInChildren<PartySelectUIUnitInfo>())
 			if (hero._unitDefinition != null && !hero.transform.Find("_sprLockLayer").gameObject.activeSelf && picked++ < 3) Assert.True(ArenaTests.TapHero(hero));
+		// The floor's first rule, faster blocks, as a server may send it: no delay between blocks.
+		WorldRuleDefinition.WorldRuleHandlerDefinition boost = LocalDatabase.Shared.GetDefinition<WorldRuleDefinition>("WR_SOUL_REGION_1").handlers.Find(h => h.rule == WorldRule.BOOST_BLOCK);
+		float delay = boost.blockValue;
+		boost.blockValue = 0f;
 		Assert.True(Press(party, "BtnStart"));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "Soul", 300));
 		Assert.True(Game.RunUntil(() => SoulController.Shared != null && SoulController.Shared.CurrentState == BattleController.State.RUNNING, 600));
 		// The world rules the server rolled for this fight, all of them in force.
 		Assert.Equal(new List<int> { 0, 1 }, WorldRuleDefinition.wrProbData);
-		// The floor's first rule, faster blocks, is told by its banner, then in force.
+		// The floor's first rule, faster blocks, is told by its banner, then in force: a block the player
+		// uses is made up at once.
 		Assert.True(Game.RunUntil(() => UnityEngine.Object.FindObjectOfType<WorldRuleDesc>() != null, 300));
 		Assert.True(Game.RunUntil(() => BattleWorldManager.Shared.CurrentRule == WorldRule.BOOST_BLOCK, 600));
+		ActionBlock used = ActionBlockManager.Shared.GetActiveBlocks()[0];
+		Program.Tap(used);
+		Assert.True(Game.RunUntil(() => !ActionBlockManager.Shared.GetActiveBlocks().Contains(used), 60));
+		EngineHost.Run(1);
+		Assert.Equal(ActionBlockManager.kMAX_ACTION_BLOCK_COUNT, ActionBlockManager.Shared.GetActiveBlockCount());
+		boost.blockValue = delay;
 
 		DateTime midnight = DateTime.UtcNow.Date.AddDays(1);
 		List<BattleUnitDefinition> heroes = PlayerInfo.Shared.partyPreset[4].GetPartyList();
