@@ -570,9 +570,9 @@ public class PvPContext : BattleContext {
 		enemysister.transform.position = new Vector3(
 			BattleWorldManager.Shared.GetBackLineUnit(BattleWorldManager.Shared.PlayerFoeSide).PosX + kHERO_SPAWN_GAP, -152f, 200f);
 
-        // The variation comes from the player's selected sister name. Enum.Parse throws if the
-        // string matches no SisterVariation member.
-        enemysister.Variation = (SisterUnit.SisterVariation)Enum.Parse(typeof(SisterUnit.SisterVariation), PlayerInfo.Shared.SelectedSister);
+        // The variation comes from the opponent's sister key. Enum.Parse throws if the string
+        // matches no SisterVariation member.
+        enemysister.Variation = (SisterUnit.SisterVariation)Enum.Parse(typeof(SisterUnit.SisterVariation), PvPData.Get().sister);
 		// 画面に描かれる向きを表示のため
 		enemysister.FacedSide = VillageFacedSide.FACED_LEFT;
 

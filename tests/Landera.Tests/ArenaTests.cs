@@ -89,10 +89,16 @@ public class ArenaTests
 		Assert.False(arena.transform.Find("enemy0").GetComponent<tk2dUIToggleButton>().IsOn);
 		Assert.True(arena.transform.Find("enemy1").GetComponent<tk2dUIToggleButton>().IsOn);
 
+		// The server names the opponent's goddess: the sea's.
+		PvPEnemyData.List.Find(e => e.Name == "Challenger").DataHash["sisterid"] = "SIS_SEA";
 		Assert.True(Press(arena, "BtnPlay"));
 		Assert.True(Press(Open<PartySelectUI>(), "BtnStart"));
 		Assert.True(Game.RunUntil(() => Scenes.Current == "pvp", 300));
 		Assert.Equal("Challenger", PvPData.Get().Name);
+		// The opponent's goddess is the one the server names for the opponent, not the player's own.
+		Assert.True(Game.RunUntil(() => PvPContext.Shared.enemysister != null, 300));
+		Assert.Equal("SIS_DOG", PlayerInfo.Shared.SelectedSister);
+		Assert.Equal(SisterUnit.SisterVariation.SIS_SEA, PvPContext.Shared.enemysister.Variation);
 
 		// The player's heroes beat the weaker opponent; the server's answer to the win moves the rating.
 		Assert.True(Fight(() => Open<PVPResult>() != null, 3000));
