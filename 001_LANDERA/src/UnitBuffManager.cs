@@ -205,8 +205,8 @@ public class UnitBuffManager : MonoBehaviour
 		int count = _buffs.Count;
 		int i = 0;
 
-		// j only bounds the number of passes and i indexes; i does not move on a match, so on a
-		// match the same entry is read again on the next pass.
+		// j only bounds the number of passes and i indexes; nothing leaves the list here, so i
+		// moves on after each entry, a match included.
 		for (int j = 0; j < count; ++j) {
 			BaseBuff buff = _buffs[i];
 
@@ -219,9 +219,8 @@ public class UnitBuffManager : MonoBehaviour
 				if (_buffs[i].GetType() == typeof(TimerBuff)) {
 					_buffs[i].HandleActiveEnded();
 				}
-			} else {
-				i++;
 			}
+			i++;
 		}
 	}
 

@@ -172,6 +172,21 @@ public class BattleTests
 		Assert.True(dummy.IsAlive);
 		Assert.Equal(3, BattleContext.Shared.GetHeroes().Count(h => h.IsAlive));
 
+		// A hero's timers taken off by id: each of that id ends once and leaves, the one after them stays.
+		UnitBuffManager buffs = BattleContext.Shared.GetHeroes()[0].BuffManager;
+		int ended = 0;
+		foreach (string id in new[] { "_A", "_A", "_B" })
+		{
+			TimerBuff timer = new TimerBuff(0f, 60f, id) { isStackable = true };
+			timer.onFinished += () => ended++;
+			Assert.True(buffs.ApplyNewBuff(timer));
+		}
+		buffs.RemoveBuff("TIMER_BUFF_A");
+		EngineHost.Run(1);
+		Assert.Equal(2, ended);
+		Assert.False(buffs.FindBuff("TIMER_BUFF_A"));
+		Assert.True(buffs.FindBuff("TIMER_BUFF_B"));
+
 		QuitBattle();
 		Assert.Equal(new[] { "loader", "Practice", "loader", "UI_Home" }, Scenes.Loaded.Skip(Scenes.Loaded.Count - 4).ToArray());
 	}
