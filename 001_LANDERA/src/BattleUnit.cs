@@ -2938,9 +2938,8 @@ public class BattleUnit : CollideObject {
 			if (owner != null && owner.IsAlive) {
 				var summonBuffs = owner.BuffManager.GetBuffwithName(BaseBuff.BuffNameType.SUMMON);
 				foreach (SummonBuff e in summonBuffs) {
-					// The summon buff is matched by a substring of this ID. Example: ID 1 also
-					// matches a buff ID containing 12.
-					if (e.uniqueID.Contains(this.UniqueID.ToString())) {
+					// Only the buff that holds this summon is removed; other summons keep theirs.
+					if (e.summonUnit == this) {
 						owner.BuffManager.RemoveBuff(e.uniqueID);
 					}
 				}
