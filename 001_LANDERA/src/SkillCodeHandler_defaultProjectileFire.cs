@@ -1029,8 +1029,9 @@ public class SkillCodeHandler_defaultProjectileFire : SkillCodeHandler
 	private float repeatAccumSpeed;
 
 	private void Fire() {
-		// A dead unit still fires NODE-positioned shots, using the snapshot. Any other dead or
-		// missing unit skips the shot but still counts it, so the repeat sequence still ends.
+		// A dead unit's NODE-positioned shots, like any other dead or missing unit's, are counted
+		// but not fired (with its unit gone the snapshot has no node position and no critical rate),
+		// so the repeat sequence still ends.
 		bool forceFire = UnitSnapshot.IsDead && firePosType == SkillPosType.NODE;
 
 		if (forceFire == false) {
