@@ -45,15 +45,15 @@ public class AttendanceManagerUI : Popup
 		_kTEXT_ATTENDANCE.text = TextLocaleDefinition.GetCurrentLocaleText("TEXT_DAILY_REWARD_ATTENDANCE");
 		_kTEXT_ATTENDANCE_DAY.text = TextLocaleDefinition.GetCurrentLocaleText("TEXT_DAILY_REWARD_ATTENDANCE2");
 		_title.text = TextLocaleDefinition.GetCurrentLocaleText("TEXT_DAILY_REWARD_TITLE");
-		// With no basic reward type the panel is shown and the number, icon and label are left as
-		// they were.
+		// With no basic reward type the panel is hidden; otherwise it is shown with the number, icon
+		// and label filled in.
 		if (GlobalSettingData.Shared.DailyBasicRewardType == "NONE")
 		{
-			_basicRewardPanel.gameObject.SetActive(true);
+			_basicRewardPanel.gameObject.SetActive(false);
 		}
 		else
 		{
-			_basicRewardPanel.gameObject.SetActive(false);
+			_basicRewardPanel.gameObject.SetActive(true);
 			float addvar = 6f;
 			_textBasicReward.text = TextLocaleDefinition.GetCurrentLocaleText("TEXT_DAILY_REWARD_BASIC_REWARD");
 			TextFontChanger textNumFC = _textBasicRewardNumber.GetComponent<TextFontChanger>();

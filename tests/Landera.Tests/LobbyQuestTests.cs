@@ -551,11 +551,13 @@ public class LobbyQuestTests
 		}
 	}
 
-	/// <summary>The calendar shows the day count and one cell a day with the server's rewards, the days before today checked.</summary>
+	/// <summary>The calendar shows the day count, the server's daily basic reward and one cell a day with the server's rewards, the days before today checked.</summary>
 	static void AssertCalendar(int day)
 	{
 		AttendanceManagerUI calendar = Popup<AttendanceManagerUI>();
 		Assert.Equal(day.ToString(), Field<tk2dTextMesh>(calendar, "_textAttencanceDay").text);
+		Assert.True(Field<tk2dSlicedSprite>(calendar, "_basicRewardPanel").gameObject.activeSelf);
+		Assert.Equal("100", Field<tk2dTextMesh>(calendar, "_textBasicRewardNumber").text);
 		AttendanceGrid[] cells = calendar.GetComponentsInChildren<AttendanceGrid>().Where(c => c.transform.parent == Field<Transform>(calendar, "_gridRoot")).ToArray();
 		Assert.Equal(new[] { "500", "5", "10", "1000", "50", "20", "" }, cells.Select(c => Field<tk2dTextMesh>(c, "_rewardValue").text).ToArray());
 		Assert.Equal(Enumerable.Range(1, 7).Select(d => d < day).ToArray(), cells.Select(c => Field<GameObject>(c, "_checkedLayer").activeSelf).ToArray());
