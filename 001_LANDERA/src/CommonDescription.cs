@@ -142,8 +142,6 @@ public class CommonDescription : MonoBehaviour
 	{
 		gameObject.SetActive( true );
 		
-		SetGradeClass( grade, type );
-		
 		if( null != parent )
 		{
 			transform.parent = parent;
@@ -177,6 +175,7 @@ public class CommonDescription : MonoBehaviour
 			_descStream.SetText(string.Empty, false, null);
 		}
 		_bg.dimensions = new Vector2(_bg.dimensions.x, _kDIMENSION_MARGIN_Y + Mathf.Abs(targetY-11)/3f);
+		SetGradeClass( grade, type );
 		halfWidth = _bg.dimensions.y*3.0f/2.0f;
 		if( halfWidth < Mathf.Abs(transform.position.y) + _kMINIMUM_TERM_Y )
 		{
