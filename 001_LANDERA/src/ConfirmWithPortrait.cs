@@ -43,10 +43,8 @@ public class ConfirmWithPortrait : Popup {
 		if(lightBg!=null){
 			_light.renderer.enabled=true;
 			_light.texture = (Texture2D) lightBg;
-			_light.ForceBuild();
-			// pixelsPerMeter is changed after ForceBuild, so it does not affect the sprite already
-			// built.
 			_light.spriteCollectionSize.pixelsPerMeter = 1;
+			_light.ForceBuild();
 			_light.GetComponent<tk2dSprite>().color = new Color(1,1,1,0.5f);
 			_light.GetComponent<tk2dSprite>().scale = new Vector3(4,4,1);
 		}
