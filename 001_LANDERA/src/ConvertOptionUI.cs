@@ -483,9 +483,7 @@ public class ConvertOptionUI : MonoBehaviour
         {
             switch (def.optionCategory)
             {
-            // Rare, empty and unknown categories all show the needed-grade note instead of a
-            // value.
-            case RING_OPTION_CATEGORY.RARE:
+            // Empty and unknown categories show the needed-grade note instead of a value.
             case RING_OPTION_CATEGORY.NONE:
             default:
                 {
@@ -508,6 +506,7 @@ public class ConvertOptionUI : MonoBehaviour
             case RING_OPTION_CATEGORY.ATTACK:
             case RING_OPTION_CATEGORY.DEFENSE:
             case RING_OPTION_CATEGORY.UTILITY:
+            case RING_OPTION_CATEGORY.RARE:
                 if (!_ignoreDescSize)
                 {
                     _textConvertDesc.TextStyleData = _1806;
