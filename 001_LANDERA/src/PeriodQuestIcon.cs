@@ -17,14 +17,11 @@ public class PeriodQuestIcon : MonoBehaviour
 
 	private void Awake()
 	{
-		OnUpdatePlayerQuest();
-	}
-
-	private void Start()
-	{
-		// Subscribed in Start and removed in OnDestroy so a destroyed icon is never called back by
-		// the static event.
+		// Subscribed in Awake, before the first refresh may hide the icon (a hidden icon never
+		// starts), and removed in OnDestroy so a destroyed icon is never called back by the static
+		// event.
 		QuestEventManager.OnUpdatePlayerPeriodQuest += OnUpdatePlayerQuest;
+		OnUpdatePlayerQuest();
 	}
 
 	private void OnDestroy()

@@ -30,7 +30,16 @@ public class LobbyQuestTests
 		ArenaTests.OwnServer server = new ArenaTests.OwnServer();
 		try
 		{
-			GameObject icon = PeriodIcon();
+			// A lobby opened while the server lists no period quests hides the icon; the quests a later refresh brings show it.
+			LobbyUIManager lobby = LobbyUIManager.Shared;
+			LocalDatabase.Shared.RemoveDefinitions<PlayerPeriodQuestData>();
+			GlobalSceneManager.Shared.CurrentSceneType = SceneType.LOBBY;
+			Assert.True(Game.RunUntil(() => LobbyUIManager.Shared != null && LobbyUIManager.Shared != lobby, 3000));
+			EngineHost.Run(30);
+			GameObject icon = LobbyUIManager.Shared.transform.Find("questPeriod").gameObject;
+			Assert.False(icon.activeSelf);
+			RefreshQuests();
+			Assert.True(Game.RunUntil(() => icon.activeSelf, 300));
 			Assert.True(icon.transform.Find("_hasRewardIcon").gameObject.activeSelf);
 			Assert.False(icon.transform.Find("_progressIcon").gameObject.activeSelf);
 
