@@ -8,14 +8,10 @@ public class DailyQuestIcon : MonoBehaviour
     #region LIFECYCLE
     private void Awake()
     {
-        this.SetIcon();
-    }
-
-    private void Start()
-    {
-        // Subscribed in Start and removed in OnDestroy so the static event never holds a destroyed
-        // icon.
+        // Subscribed in Awake, before the first SetIcon may hide the icon (a hidden icon never
+        // starts), and removed in OnDestroy so the static event never holds a destroyed icon.
         QuestEventManager.OnUpdatePlayerPeriodQuest += this.SetIcon;
+        this.SetIcon();
     }
 
     private void OnDestroy()
