@@ -127,16 +127,17 @@ public class ChatPopup : Popup
 
 	public override void Exit()
 	{
-		// The toggle button is reset even when this popup has already been destroyed.
+		// The toggle button is reset and the notice handler removed even when this popup has
+		// already been destroyed.
 		if( manager != null )
 			manager.toggleBtn.IsOn = false;
+		ChatCommunicator.OnNoticeUpdate -= CheckNotice;
 
-		// Unity's bool check is false once the object is destroyed, so the pop and the unsubscribe
-		// run only on a live popup.
+		// Unity's bool check is false once the object is destroyed, so the pop runs only on a live
+		// popup.
 		if( this )
 		{
 			PopupUIManager.Shared.ListPop(this, true);
-			ChatCommunicator.OnNoticeUpdate -= CheckNotice;
 		}	
 	}
 	
