@@ -82,24 +82,6 @@ public class SkillProjectile_arrow : SkillProjectile_flyObject
 	
 	public override void AdvanceTime (float dt_sec)
 	{
-		//유닛 아동
-		if( moveSpeed != 0f && UnitSnapshot.Unit != null && UnitSnapshot.Unit.IsAlive && !UnitSnapshot.Unit.IsMoveLock )
-		{
-			if( UnitSnapshot.Unit.ArmySide == BattleArmySide.LEFT_SIDE )
-			{
-				if ( UnitSnapshot.Unit.collisionFoes.Count == 0 )
-				{
-					UnitSnapshot.Unit.PosX += moveSpeed;
-				}
-			}
-			else if ( UnitSnapshot.Unit.ArmySide == BattleArmySide.RIGHT_SIDE )
-			{
-				if(UnitSnapshot.Unit.collisionFoes.Count == 0 )
-				{
-					UnitSnapshot.Unit.PosX -= moveSpeed;
-				}
-			}
-		}
 		base.AdvanceTime(dt_sec);
 	}
 	
