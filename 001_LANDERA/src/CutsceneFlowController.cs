@@ -492,17 +492,11 @@ public class CutsceneFlowController : Popup
 	{
 		Hashtable param = NetHelper.PlayerIdParam;
 		param["cutscene_id"] = _cutsceneID;
-		// On failure it retries with no limit or delay; Exit runs only after a successful report.
+		// A lost answer is retried by the network layer. A refused report is not resent: the
+		// cutscene closes as seen here, and the server's list replays it at the next login.
 		NetCommunicator.NewRequest("set_playercutscene", param, "set_player_cutscene", null, (NetCommunicator.Response res) =>
 		{
-			if (res.IsSucceed == false)
-			{
-				RequestFinished();
-				return;
-			}
-
-			// Recorded locally only after the server accepts, so IsDoneOrNone and PlaySequencial
-			// skip it next time.
+			// Recorded locally, so IsDoneOrNone and PlaySequencial skip it next time.
 			PlayerCutsceneData.Add(_cutsceneID);
 			Exit();
 		}).Call(false);

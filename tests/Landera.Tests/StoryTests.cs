@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 using static Game;
@@ -160,8 +161,21 @@ public class StoryTests
 		List<string> seen = Seen;
 		// A player who has not fought the third floor yet.
 		Seen = seen.Where(id => id != "SQ_01").ToList();
+		string refusal = Path.Combine(AppContext.BaseDirectory, "data", "actions", "set_playercutscene", "cutscene_id=SQ_01.json");
 		try
 		{
+			// The server refuses to record the intro: it is not sent again, it closes and the fight runs.
+			Directory.CreateDirectory(Path.GetDirectoryName(refusal));
+			File.WriteAllText(refusal, "{ \"status\": \"error\", \"error\": { \"id\": \"DO_NOTHING\", \"refresh_db\": [] } }");
+			StartDungeonFloor("stage_dungeon_1_3");
+			Assert.True(Game.RunUntil(() => Top == PopupType.SQ_01, 120), "no intro but " + Top);
+			string printed = Game.Printed(() => Assert.True(Game.RunUntil(() => !BattleSceneController.isPause && BattleController.Shared.CurrentState == BattleController.State.RUNNING, 600)));
+			Assert.Single(Regex.Matches(printed, "set_playercutscene"));
+			QuitBattle();
+			File.Delete(refusal);
+
+			// Accepted, it is recorded.
+			Seen = seen.Where(id => id != "SQ_01").ToList();
 			StartDungeonFloor("stage_dungeon_1_3");
 			Assert.True(Game.RunUntil(() => Top == PopupType.SQ_01, 120), "no intro but " + Top);
 			Assert.True(BattleSceneController.isPause);
@@ -171,6 +185,7 @@ public class StoryTests
 		}
 		finally
 		{
+			File.Delete(refusal);
 			Seen = seen.Union(new[] { "SQ_01" }).ToList();
 		}
 		LoseFloorToLobby();
