@@ -508,7 +508,7 @@ public class PlayerInfo {
                 }
                 else
                 {
-                    return episodeSet.HardOrderedList.Count;
+                    return episodeSet.NormalOrderedList.Count;
                 }
             }
 

@@ -293,8 +293,22 @@ public class BattleTests
 	public void Stage_select_names_its_season_cards_and_a_bosss_bread_chest_shows_the_bread_on_the_result()
 	{
 		int reached = PlayerInfo.Shared.playableStageNumber;
+		int season = PlayerInfo.Shared.playableEpisodeSeasonNumber;
 		try
 		{
+			// A player of the third season: the second season's chapter is open, at its first stage.
+			ToLobby();
+			PlayerInfo.Shared.playableEpisodeSeasonNumber = 3;
+			Press<LobbyUIManager>("tk2dEvent_StageSelect");
+			EngineHost.Run(5);
+			Press<EpisodeSeasonSelectItem>("OnStartBtnClick", i => i.transform.parent.name == "content" && Field<EpisodeSeasonType>(i, "_episodeSeasonType") == EpisodeSeasonType.EPISODE_5);
+			EngineHost.Run(5);
+			Assert.Equal("stage_2_1", StageSelectUIManager.stageID);
+			Assert.False(Open<ChapterItem>().chapterLocks.activeSelf);
+			Press<StageSelectUIManager>("Exit");
+			EngineHost.Run(5);
+			PlayerInfo.Shared.playableEpisodeSeasonNumber = season;
+
 			// A player who has reached the fourth forest stage, whose boss drops a bread chest.
 			ToLobby();
 			PlayerInfo.Shared.playableStageNumber = 4;
@@ -327,6 +341,7 @@ public class BattleTests
 		}
 		finally
 		{
+			PlayerInfo.Shared.playableEpisodeSeasonNumber = season;
 			PlayerInfo.Shared.playableStageNumber = reached;
 		}
 	}
