@@ -350,10 +350,6 @@ public class RequestRecovery : MonoBehaviour
         foreach (var key in result.WeaponGrade)
             AddToWeapon(key);
 
-        // BreadGrade is walked twice in a row, so each bread key here is added twice.
-        foreach (var key in result.BreadGrade)
-            AddToBread(key);
-
         foreach (var key in result.BreadGrade)
             AddToBread(key);
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
@@ -102,6 +103,7 @@ public class CoreTests
 	{
 		Game.ToLobby();
 		string url = Config.ServerUrl;
+		string resent = Path.Combine(AppContext.BaseDirectory, "data", "actions", "dungeondone", "bread_chest=1.json");
 		using (CoreServer server = new CoreServer())
 		{
 			server.FailFirst = 3;
@@ -123,9 +125,25 @@ public class CoreTests
 				Assert.Equal(4, server.Posts);
 				Assert.True(answer.IsSucceed);
 				Assert.Null(CoreServer.OpenMessageBox());
+
+				// A floor's result lost so, the box's restart: the login sends it again, and the lobby lists once what it gave.
+				File.WriteAllText(resent, "{ \"dungeondone\": { \"reward\": { \"gold\": 100, \"BREAD_GRADE\": [ \"bread_01\" ] } } }");
+				server.FailFirst = 7;
+				Hashtable result = NetHelper.PlayerIdParam;
+				result["bread_chest"] = 1;
+				NetCommunicator.NewRequest("dungeondone", result, "dungeon_done").Call(true);
+				Assert.True(Game.RunUntil(() => CoreServer.OpenMessageBox() != null, 600));
+				int loaded = Scenes.Loaded.Count;
+				Program.Tap(CoreServer.OpenMessageBox().BtnCancel);
+				Config.ServerUrl = url;
+				Assert.True(Game.RunUntil(() => { Program.CloseNotices(); return Scenes.Loaded.Count >= loaded + 4 && Scenes.Current == "UI_Home" && Open<MultiRewardPopup>() != null; }, 3000));
+				Assert.Equal(new[] { "Butter roll", "100 gold" }, Open<MultiRewardPopup>().GetComponentsInChildren<MultiRewardView>().Select(v => Field<tk2dTextMesh>(v, "_itemName").text));
+				Press(Open<MultiRewardPopup>(), "Exit");
+				Assert.True(Game.RunUntil(() => !PopupUIManager.Shared.HasActivePopup && tk2dUIManager.Instance.InputEnabled, 300));
 			}
 			finally
 			{
+				File.Delete(resent);
 				Config.ServerUrl = url;
 			}
 		}
