@@ -670,6 +670,7 @@ public class ECT_CharManager : MonoBehaviour
         float moveTime = System.Convert.ToSingle(MoveTime.value);
 
         yield return new WaitForSeconds(moveDelay);
+        UP_Time = Time.time;
         while (IE_Time < moveTime)
         {
             // Elapsed time is measured from Time.time, not assumed to be 0.02, because
