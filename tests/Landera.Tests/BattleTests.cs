@@ -172,8 +172,26 @@ public class BattleTests
 		Assert.True(dummy.IsAlive);
 		Assert.Equal(3, BattleContext.Shared.GetHeroes().Count(h => h.IsAlive));
 
+		// A hero's timers taken off by id: each of that id ends once and leaves, the one after them stays.
+		UnitBuffManager buffs = BattleContext.Shared.GetHeroes()[0].BuffManager;
+		int ended = 0;
+		foreach (string id in new[] { "_A", "_A", "_B" })
+		{
+			TimerBuff timer = new TimerBuff(0f, 60f, id) { isStackable = true };
+			timer.onFinished += () => ended++;
+			Assert.True(buffs.ApplyNewBuff(timer));
+		}
+		buffs.RemoveBuff("TIMER_BUFF_A");
+		EngineHost.Run(1);
+		Assert.Equal(2, ended);
+		Assert.False(buffs.FindBuff("TIMER_BUFF_A"));
+		Assert.True(buffs.FindBuff("TIMER_BUFF_B"));
+
+		int calls = SdkCalls.Log.Count;
 		QuitBattle();
 		Assert.Equal(new[] { "loader", "Practice", "loader", "UI_Home" }, Scenes.Loaded.Skip(Scenes.Loaded.Count - 4).ToArray());
+		// The best damage goes to the damage leaderboard, not to the ranking one.
+		Assert.Contains(SdkCalls.Log.Skip(calls), c => c.StartsWith("PlayGamesPlatform.ReportScore(") && c.EndsWith(", GPG_LEADERBOARD_ID_DPSRANKING)"));
 	}
 
 	[Fact]
@@ -293,8 +311,22 @@ public class BattleTests
 	public void Stage_select_names_its_season_cards_and_a_bosss_bread_chest_shows_the_bread_on_the_result()
 	{
 		int reached = PlayerInfo.Shared.playableStageNumber;
+		int season = PlayerInfo.Shared.playableEpisodeSeasonNumber;
 		try
 		{
+			// A player of the third season: the second season's chapter is open, at its first stage.
+			ToLobby();
+			PlayerInfo.Shared.playableEpisodeSeasonNumber = 3;
+			Press<LobbyUIManager>("tk2dEvent_StageSelect");
+			EngineHost.Run(5);
+			Press<EpisodeSeasonSelectItem>("OnStartBtnClick", i => i.transform.parent.name == "content" && Field<EpisodeSeasonType>(i, "_episodeSeasonType") == EpisodeSeasonType.EPISODE_5);
+			EngineHost.Run(5);
+			Assert.Equal("stage_2_1", StageSelectUIManager.stageID);
+			Assert.False(Open<ChapterItem>().chapterLocks.activeSelf);
+			Press<StageSelectUIManager>("Exit");
+			EngineHost.Run(5);
+			PlayerInfo.Shared.playableEpisodeSeasonNumber = season;
+
 			// A player who has reached the fourth forest stage, whose boss drops a bread chest.
 			ToLobby();
 			PlayerInfo.Shared.playableStageNumber = 4;
@@ -327,6 +359,7 @@ public class BattleTests
 		}
 		finally
 		{
+			PlayerInfo.Shared.playableEpisodeSeasonNumber = season;
 			PlayerInfo.Shared.playableStageNumber = reached;
 		}
 	}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -30,7 +31,16 @@ public class LobbyQuestTests
 		ArenaTests.OwnServer server = new ArenaTests.OwnServer();
 		try
 		{
-			GameObject icon = PeriodIcon();
+			// A lobby opened while the server lists no period quests hides the icon; the quests a later refresh brings show it.
+			LobbyUIManager lobby = LobbyUIManager.Shared;
+			LocalDatabase.Shared.RemoveDefinitions<PlayerPeriodQuestData>();
+			GlobalSceneManager.Shared.CurrentSceneType = SceneType.LOBBY;
+			Assert.True(Game.RunUntil(() => LobbyUIManager.Shared != null && LobbyUIManager.Shared != lobby, 3000));
+			EngineHost.Run(30);
+			GameObject icon = LobbyUIManager.Shared.transform.Find("questPeriod").gameObject;
+			Assert.False(icon.activeSelf);
+			RefreshQuests();
+			Assert.True(Game.RunUntil(() => icon.activeSelf, 300));
 			Assert.True(icon.transform.Find("_hasRewardIcon").gameObject.activeSelf);
 			Assert.False(icon.transform.Find("_progressIcon").gameObject.activeSelf);
 
@@ -207,6 +217,32 @@ public class LobbyQuestTests
 		finally
 		{
 			CloseAll();
+			RefreshQuests();
+		}
+	}
+
+	[Fact]
+	public void Progress_counted_before_a_plain_refresh_is_sent_and_the_refresh_asks_for_its_types()
+	{
+		Game.ToLobby();
+		FieldInfo logNet = typeof(Config).GetField("logNet", BindingFlags.NonPublic | BindingFlags.Static);
+		logNet.SetValue(null, true);
+		try
+		{
+			string printed = Game.Printed(() =>
+			{
+				PlayerDataTracker.Shared.UpdateData(PlayerTrackingType.STAGE_CLEAR, "STAGE_FOREST_1", 1);
+				PlayerDataTracker.Shared.UpdateData(PlayerTrackingType.STAGE_CLEAR, "STAGE_FOREST_2", 1);
+				PlayerDataTracker.Shared.UpdatePlayerTrackingList();
+				EngineHost.Run(10);
+			});
+			Assert.Contains("add_playertrackinglist, get_playertrackinglist", printed);
+			// The refresh names the counted type once, not the counted stages.
+			Assert.Contains("\"typelist\":[\"STAGE_CLEAR\"]", printed);
+		}
+		finally
+		{
+			logNet.SetValue(null, false);
 			RefreshQuests();
 		}
 	}
@@ -551,11 +587,13 @@ public class LobbyQuestTests
 		}
 	}
 
-	/// <summary>The calendar shows the day count and one cell a day with the server's rewards, the days before today checked.</summary>
+	/// <summary>The calendar shows the day count, the server's daily basic reward and one cell a day with the server's rewards, the days before today checked.</summary>
 	static void AssertCalendar(int day)
 	{
 		AttendanceManagerUI calendar = Popup<AttendanceManagerUI>();
 		Assert.Equal(day.ToString(), Field<tk2dTextMesh>(calendar, "_textAttencanceDay").text);
+		Assert.True(Field<tk2dSlicedSprite>(calendar, "_basicRewardPanel").gameObject.activeSelf);
+		Assert.Equal("100", Field<tk2dTextMesh>(calendar, "_textBasicRewardNumber").text);
 		AttendanceGrid[] cells = calendar.GetComponentsInChildren<AttendanceGrid>().Where(c => c.transform.parent == Field<Transform>(calendar, "_gridRoot")).ToArray();
 		Assert.Equal(new[] { "500", "5", "10", "1000", "50", "20", "" }, cells.Select(c => Field<tk2dTextMesh>(c, "_rewardValue").text).ToArray());
 		Assert.Equal(Enumerable.Range(1, 7).Select(d => d < day).ToArray(), cells.Select(c => Field<GameObject>(c, "_checkedLayer").activeSelf).ToArray());

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Web;
 using UnityEngine;
 
 namespace Toast.LogNCrash.Implementation
@@ -51,8 +52,8 @@ namespace Toast.LogNCrash.Implementation
                 stacktrace = stacktrace.Replace("\n", "<br>");
 
             string msg = "{\"type\":\"" + type + "\"," + 
-                "\"condition\":\"" + condition + "\"," + 
-                "\"stacktrace\":\"" + stacktrace + "\"}";
+                "\"condition\":\"" + HttpUtility.JavaScriptStringEncode(condition) + "\"," + 
+                "\"stacktrace\":\"" + HttpUtility.JavaScriptStringEncode(stacktrace) + "\"}";
 
             sw.WriteLine(msg);
             sw.Flush();
@@ -114,7 +115,7 @@ namespace Toast.LogNCrash.Implementation
                         LogNCrashManager.Instance.exceptionReport(json["type"], json["condition"]);
                     }
                     else
-                        LogNCrashManager.Instance.exceptionReport(json["type"], json["condition"], strack);
+                        LogNCrashManager.Instance.exceptionReport(json["type"], json["condition"], json["condition"], strack);
 
                     // Progress is saved after every record, before the coroutine started for it
                     // completes, so a record counts as sent once its report has been started.
