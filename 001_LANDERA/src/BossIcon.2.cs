@@ -4,7 +4,7 @@ using UnityEngine;
 /// Boss portrait: sizes an invisible hit area from the monster's sprite width and scales the
 /// visible sprite to fit.
 /// </summary>
-public class BossIcon : MonoBehaviour {
+public partial class BossIcon : MonoBehaviour {
 
   public tk2dSprite invisibleSprite;
   public tk2dSprite orbitSprite;

@@ -4,7 +4,7 @@ using UnityEngine;
 /// Stage boss portrait with level, grade, class and up to infoIconList.Length info icons. Clicking
 /// it opens a details panel.
 /// </summary>
-public class BossIcon : MonoBehaviour {
+public partial class BossIcon : MonoBehaviour {
 
     [SerializeField]
     private BossInfoDescription.Anchor anchor;
