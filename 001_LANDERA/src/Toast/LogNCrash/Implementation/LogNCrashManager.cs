@@ -276,8 +276,8 @@ namespace Toast.LogNCrash.Implementation
         }
 
         /// <summary>
-        /// Runs once per process from the first report; it starts a new SessionID and reads carrier
-        /// and country through the Android Java plugin, so this path needs an Android player.
+        /// Runs once per process from the first report; it starts a new SessionID and, on an Android
+        /// player only, reads carrier and country through the Android Java plugin.
         /// </summary>
         public void FillDeviceInfo()
         {
@@ -293,7 +293,7 @@ namespace Toast.LogNCrash.Implementation
             AndroidJavaObject context = null;
             AndroidJavaObject neloPlugin = null;
 
-            if (neloPlugin == null)
+            if (neloPlugin == null && Application.platform == RuntimePlatform.Android)
             {
                 using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 {
