@@ -80,9 +80,8 @@ namespace Toast.LogNCrash.Implementation
             if (args == null || args.ExceptionObject == null)
                 return;
 
-            // Only an exception whose runtime type is exactly System.Exception passes; any
-            // subclass such as NullReferenceException returns here without a report.
-            if (args.ExceptionObject.GetType() != typeof(System.Exception))
+            // Any System.Exception passes, subclasses such as NullReferenceException included.
+            if (!(args.ExceptionObject is System.Exception))
                 return;
 
             var e = (System.Exception)args.ExceptionObject;
