@@ -178,9 +178,12 @@ public class CommonPartsTests : ScreenTests
 		{
 			Toast.LogNCrash.Implementation.LogNCrashQueue.Instance.Enqueue("ERROR", "Saved to \"C:\\data\"\r", "at A\r\nat B");
 			Toast.LogNCrash.Implementation.LogNCrashQueue.Instance.Dequeue();
+			// An exception logged with a message: one never thrown, its trace empty.
+			lcLogNCrash.sendInfo("Not saved", new IOException("disk"));
 			EngineHost.Run(5);
 		});
 		Assert.Contains("POST /v2/log ERROR Saved to \"C:\\data\"", printed);
+		Assert.Contains("POST /v2/log INFO Not saved", printed);
 		// It goes with its trace, as a crash report: a new session starts after it.
 		Assert.Contains("POST /v2/log INFO LogNCrash Auto Init", printed);
 	}

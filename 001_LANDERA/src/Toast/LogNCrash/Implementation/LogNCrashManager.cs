@@ -144,10 +144,6 @@ namespace Toast.LogNCrash.Implementation
             // "System.IO.IOException" yields "IO", and a type with no namespace throws
             // IndexOutOfRangeException.
             ExceptionType = ExceptionType.Split('.')[1];
-            // Takes the fifth space-separated token of the formatted trace; a trace with fewer
-            // than five tokens, such as an exception that was never thrown, throws
-            // IndexOutOfRangeException.
-            details = details.Split(' ')[4];
             string condition = ExceptionType + ":" + message;
 
             Instance.AddSystemField("logType", "HANDLED");
@@ -167,7 +163,6 @@ namespace Toast.LogNCrash.Implementation
             string message = e.Message.ToString();
             string details = st.ToString();
             ExceptionType = ExceptionType.Split('.')[1];
-            details = details.Split(' ')[4];
             string condition = ExceptionType + ":" + message;
 
             Instance.AddSystemField("logType", "HANDLED");
@@ -187,7 +182,6 @@ namespace Toast.LogNCrash.Implementation
             string message = e.Message.ToString();
             string details = st.ToString();
             ExceptionType = ExceptionType.Split('.')[1];
-            details = details.Split(' ')[4];
             string condition = ExceptionType + ":" + message;
 
             Instance.AddSystemField("logType", "HANDLED");
@@ -207,7 +201,6 @@ namespace Toast.LogNCrash.Implementation
             string message = e.Message.ToString();
             string details = st.ToString();
             ExceptionType = ExceptionType.Split('.')[1];
-            details = details.Split(' ')[4];
             string condition = ExceptionType + ":" + message;
 
             Instance.AddSystemField("logType", "HANDLED");
@@ -227,7 +220,6 @@ namespace Toast.LogNCrash.Implementation
             string message = e.Message.ToString();
             string details = st.ToString();
             ExceptionType = ExceptionType.Split('.')[1];
-            details = details.Split(' ')[4];
             string condition = ExceptionType + ":" + message;
 
             Instance.AddSystemField("logType", "HANDLED");
