@@ -178,15 +178,20 @@ public class CommonPartsTests : ScreenTests
 		{
 			Toast.LogNCrash.Implementation.LogNCrashQueue.Instance.Enqueue("ERROR", "Saved to \"C:\\data\"\r", "at A\r\nat B");
 			Toast.LogNCrash.Implementation.LogNCrashQueue.Instance.Dequeue();
-			// An exception logged with a message: one never thrown, its trace empty.
+			// Exceptions logged with a message, never thrown (their trace empty), one of a type with no namespace.
 			lcLogNCrash.sendInfo("Not saved", new IOException("disk"));
+			lcLogNCrash.sendInfo("Not found", new Lost());
 			EngineHost.Run(5);
 		});
 		Assert.Contains("POST /v2/log ERROR Saved to \"C:\\data\"", printed);
-		Assert.Contains("POST /v2/log INFO Not saved", printed);
 		// It goes with its trace, as a crash report: a new session starts after it.
 		Assert.Contains("POST /v2/log INFO LogNCrash Auto Init", printed);
+		Assert.Contains("POST /v2/log INFO Not saved", printed);
+		Assert.Contains("POST /v2/log INFO Not found", printed);
 	}
+
+	// An exception type with no namespace.
+	class Lost : Exception { }
 
 	[Fact]
 	public void The_lobby_shows_its_texts()

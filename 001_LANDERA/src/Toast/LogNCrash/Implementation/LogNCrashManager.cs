@@ -137,13 +137,9 @@ namespace Toast.LogNCrash.Implementation
         public void Info(string strMsg, System.Exception e)
         {
             System.Diagnostics.StackTrace st = new System.Diagnostics.StackTrace(e, true);
-            string ExceptionType = e.GetType().ToString();
+            string ExceptionType = e.GetType().Name;
             string message = e.Message.ToString();
             string details = st.ToString();
-            // Split('.')[1] keeps only the second segment of the full type name, so
-            // "System.IO.IOException" yields "IO", and a type with no namespace throws
-            // IndexOutOfRangeException.
-            ExceptionType = ExceptionType.Split('.')[1];
             string condition = ExceptionType + ":" + message;
 
             Instance.AddSystemField("logType", "HANDLED");
@@ -159,10 +155,9 @@ namespace Toast.LogNCrash.Implementation
         public void Debug(string strMsg, System.Exception e)
         {
             System.Diagnostics.StackTrace st = new System.Diagnostics.StackTrace(e, true);
-            string ExceptionType = e.GetType().ToString();
+            string ExceptionType = e.GetType().Name;
             string message = e.Message.ToString();
             string details = st.ToString();
-            ExceptionType = ExceptionType.Split('.')[1];
             string condition = ExceptionType + ":" + message;
 
             Instance.AddSystemField("logType", "HANDLED");
@@ -178,10 +173,9 @@ namespace Toast.LogNCrash.Implementation
         public void Warn(string strMsg, System.Exception e)
         {
             System.Diagnostics.StackTrace st = new System.Diagnostics.StackTrace(e, true);
-            string ExceptionType = e.GetType().ToString();
+            string ExceptionType = e.GetType().Name;
             string message = e.Message.ToString();
             string details = st.ToString();
-            ExceptionType = ExceptionType.Split('.')[1];
             string condition = ExceptionType + ":" + message;
 
             Instance.AddSystemField("logType", "HANDLED");
@@ -197,10 +191,9 @@ namespace Toast.LogNCrash.Implementation
         public void Fatal(string strMsg, System.Exception e)
         {
             System.Diagnostics.StackTrace st = new System.Diagnostics.StackTrace(e, true);
-            string ExceptionType = e.GetType().ToString();
+            string ExceptionType = e.GetType().Name;
             string message = e.Message.ToString();
             string details = st.ToString();
-            ExceptionType = ExceptionType.Split('.')[1];
             string condition = ExceptionType + ":" + message;
 
             Instance.AddSystemField("logType", "HANDLED");
@@ -216,10 +209,9 @@ namespace Toast.LogNCrash.Implementation
         public void Error(string strMsg, System.Exception e)
         {
             System.Diagnostics.StackTrace st = new System.Diagnostics.StackTrace(e, true);
-            string ExceptionType = e.GetType().ToString();
+            string ExceptionType = e.GetType().Name;
             string message = e.Message.ToString();
             string details = st.ToString();
-            ExceptionType = ExceptionType.Split('.')[1];
             string condition = ExceptionType + ":" + message;
 
             Instance.AddSystemField("logType", "HANDLED");
