@@ -188,6 +188,8 @@ public class CommonPartsTests : ScreenTests
 		Assert.Contains("POST /v2/log INFO LogNCrash Auto Init", printed);
 		Assert.Contains("POST /v2/log INFO Not saved", printed);
 		Assert.Contains("POST /v2/log INFO Not found", printed);
+		// Plain logs after them are no crash dumps.
+		Assert.Equal("logncrash-log", Toast.LogNCrash.LogNCrash.GetLogSource());
 	}
 
 	// An exception type with no namespace.

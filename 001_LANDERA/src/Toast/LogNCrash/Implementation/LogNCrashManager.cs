@@ -269,8 +269,8 @@ namespace Toast.LogNCrash.Implementation
             AddSystemField("SessionID", Guid.NewGuid().ToString());
             AddSystemField("Unity", Application.unityVersion.ToString());
 
-            // logSource is a custom field and may be swapped to CrashDump by a report with a stack
-            // trace; it is not restored afterwards.
+            // logSource is a custom field, swapped to CrashDump by a report with a stack trace only
+            // while that report's payload is built.
             AddCustomField("logSource", "logncrash-log");
 
             AndroidJavaObject context = null;
@@ -371,8 +371,8 @@ namespace Toast.LogNCrash.Implementation
                     string encodedText = Convert.ToBase64String(bytesToEncode);
 
                     // DmpData carries Base64 of condition, a newline and the trace, so arbitrary
-                    // characters in the trace cannot break the JSON; it is removed again after the
-                    // payload is built.
+                    // characters in the trace cannot break the JSON; it is removed again, and
+                    // logSource set back, after the payload is built.
                     AddSystemField("DmpData", encodedText);
                     RemoveSystemField("logSource");
                     AddCustomField("logSource", "CrashDump");
@@ -398,6 +398,7 @@ namespace Toast.LogNCrash.Implementation
                 {
                     bCrash = true;
                     RemoveSystemField("DmpData");
+                    AddCustomField("logSource", "logncrash-log");
                 }
 
                 var header = new Dictionary<string, string>();
