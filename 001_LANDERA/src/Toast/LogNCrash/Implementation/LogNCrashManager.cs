@@ -326,10 +326,9 @@ namespace Toast.LogNCrash.Implementation
 
             if (Application.internetReachability == NetworkReachability.NotReachable)
             {
-                // Offline reports keep only type, condition and stack trace; body is not stored,
-                // and reports without a trace lose their message on resend unless condition was
-                // given.
-                LogNCrashQueue.Instance.Enqueue(type, condition, stackTrace);
+                // Offline reports keep only type, condition and stack trace; a report without a
+                // condition keeps its body in its place, so its message is resent.
+                LogNCrashQueue.Instance.Enqueue(type, condition ?? body, stackTrace);
 
                 yield break;
             }
