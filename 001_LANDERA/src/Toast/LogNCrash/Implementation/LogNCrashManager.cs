@@ -80,9 +80,8 @@ namespace Toast.LogNCrash.Implementation
             if (args == null || args.ExceptionObject == null)
                 return;
 
-            // Only an exception whose runtime type is exactly System.Exception passes; any
-            // subclass such as NullReferenceException returns here without a report.
-            if (args.ExceptionObject.GetType() != typeof(System.Exception))
+            // Any System.Exception passes, subclasses such as NullReferenceException included.
+            if (!(args.ExceptionObject is System.Exception))
                 return;
 
             var e = (System.Exception)args.ExceptionObject;
@@ -138,17 +137,9 @@ namespace Toast.LogNCrash.Implementation
         public void Info(string strMsg, System.Exception e)
         {
             System.Diagnostics.StackTrace st = new System.Diagnostics.StackTrace(e, true);
-            string ExceptionType = e.GetType().ToString();
+            string ExceptionType = e.GetType().Name;
             string message = e.Message.ToString();
             string details = st.ToString();
-            // Split('.')[1] keeps only the second segment of the full type name, so
-            // "System.IO.IOException" yields "IO", and a type with no namespace throws
-            // IndexOutOfRangeException.
-            ExceptionType = ExceptionType.Split('.')[1];
-            // Takes the fifth space-separated token of the formatted trace; a trace with fewer
-            // than five tokens, such as an exception that was never thrown, throws
-            // IndexOutOfRangeException.
-            details = details.Split(' ')[4];
             string condition = ExceptionType + ":" + message;
 
             Instance.AddSystemField("logType", "HANDLED");
@@ -164,11 +155,9 @@ namespace Toast.LogNCrash.Implementation
         public void Debug(string strMsg, System.Exception e)
         {
             System.Diagnostics.StackTrace st = new System.Diagnostics.StackTrace(e, true);
-            string ExceptionType = e.GetType().ToString();
+            string ExceptionType = e.GetType().Name;
             string message = e.Message.ToString();
             string details = st.ToString();
-            ExceptionType = ExceptionType.Split('.')[1];
-            details = details.Split(' ')[4];
             string condition = ExceptionType + ":" + message;
 
             Instance.AddSystemField("logType", "HANDLED");
@@ -184,11 +173,9 @@ namespace Toast.LogNCrash.Implementation
         public void Warn(string strMsg, System.Exception e)
         {
             System.Diagnostics.StackTrace st = new System.Diagnostics.StackTrace(e, true);
-            string ExceptionType = e.GetType().ToString();
+            string ExceptionType = e.GetType().Name;
             string message = e.Message.ToString();
             string details = st.ToString();
-            ExceptionType = ExceptionType.Split('.')[1];
-            details = details.Split(' ')[4];
             string condition = ExceptionType + ":" + message;
 
             Instance.AddSystemField("logType", "HANDLED");
@@ -204,11 +191,9 @@ namespace Toast.LogNCrash.Implementation
         public void Fatal(string strMsg, System.Exception e)
         {
             System.Diagnostics.StackTrace st = new System.Diagnostics.StackTrace(e, true);
-            string ExceptionType = e.GetType().ToString();
+            string ExceptionType = e.GetType().Name;
             string message = e.Message.ToString();
             string details = st.ToString();
-            ExceptionType = ExceptionType.Split('.')[1];
-            details = details.Split(' ')[4];
             string condition = ExceptionType + ":" + message;
 
             Instance.AddSystemField("logType", "HANDLED");
@@ -224,11 +209,9 @@ namespace Toast.LogNCrash.Implementation
         public void Error(string strMsg, System.Exception e)
         {
             System.Diagnostics.StackTrace st = new System.Diagnostics.StackTrace(e, true);
-            string ExceptionType = e.GetType().ToString();
+            string ExceptionType = e.GetType().Name;
             string message = e.Message.ToString();
             string details = st.ToString();
-            ExceptionType = ExceptionType.Split('.')[1];
-            details = details.Split(' ')[4];
             string condition = ExceptionType + ":" + message;
 
             Instance.AddSystemField("logType", "HANDLED");
@@ -276,8 +259,8 @@ namespace Toast.LogNCrash.Implementation
         }
 
         /// <summary>
-        /// Runs once per process from the first report; it starts a new SessionID and reads carrier
-        /// and country through the Android Java plugin, so this path needs an Android player.
+        /// Runs once per process from the first report; it starts a new SessionID and, on an Android
+        /// player only, reads carrier and country through the Android Java plugin.
         /// </summary>
         public void FillDeviceInfo()
         {
@@ -286,14 +269,14 @@ namespace Toast.LogNCrash.Implementation
             AddSystemField("SessionID", Guid.NewGuid().ToString());
             AddSystemField("Unity", Application.unityVersion.ToString());
 
-            // logSource is a custom field and may be swapped to CrashDump by a report with a stack
-            // trace; it is not restored afterwards.
+            // logSource is a custom field, swapped to CrashDump by a report with a stack trace only
+            // while that report's payload is built.
             AddCustomField("logSource", "logncrash-log");
 
             AndroidJavaObject context = null;
             AndroidJavaObject neloPlugin = null;
 
-            if (neloPlugin == null)
+            if (neloPlugin == null && Application.platform == RuntimePlatform.Android)
             {
                 using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 {
@@ -343,10 +326,9 @@ namespace Toast.LogNCrash.Implementation
 
             if (Application.internetReachability == NetworkReachability.NotReachable)
             {
-                // Offline reports keep only type, condition and stack trace; body is not stored,
-                // and reports without a trace lose their message on resend unless condition was
-                // given.
-                LogNCrashQueue.Instance.Enqueue(type, condition, stackTrace);
+                // Offline reports keep only type, condition and stack trace; a report without a
+                // condition keeps its body in its place, so its message is resent.
+                LogNCrashQueue.Instance.Enqueue(type, condition ?? body, stackTrace);
 
                 yield break;
             }
@@ -388,8 +370,8 @@ namespace Toast.LogNCrash.Implementation
                     string encodedText = Convert.ToBase64String(bytesToEncode);
 
                     // DmpData carries Base64 of condition, a newline and the trace, so arbitrary
-                    // characters in the trace cannot break the JSON; it is removed again after the
-                    // payload is built.
+                    // characters in the trace cannot break the JSON; it is removed again, and
+                    // logSource set back, after the payload is built.
                     AddSystemField("DmpData", encodedText);
                     RemoveSystemField("logSource");
                     AddCustomField("logSource", "CrashDump");
@@ -415,6 +397,7 @@ namespace Toast.LogNCrash.Implementation
                 {
                     bCrash = true;
                     RemoveSystemField("DmpData");
+                    AddCustomField("logSource", "logncrash-log");
                 }
 
                 var header = new Dictionary<string, string>();
