@@ -1149,13 +1149,10 @@ public class LocalDatabase
 				this.UpdateDefinition( r_result.GetDefinitionKeyName(), r_result );
 				updateList.Add(r_result);
 			}
-			
-			// This sits inside the loop, so listeners get the growing list once per parsed entry.
-			// Three entries give calls with 1, 2 and 3 items.
-			if( updateList.Count > 0 && OnFinishedUpdateDefinitions != null )
-			{
-				OnFinishedUpdateDefinitions( KyExtension.ToObjectArray<T>( updateList ) );
-			}
+		}
+		if( updateList.Count > 0 && OnFinishedUpdateDefinitions != null )
+		{
+			OnFinishedUpdateDefinitions( KyExtension.ToObjectArray<T>( updateList ) );
 		}
 		return updateList.ToArray();
 	}

@@ -427,12 +427,17 @@ public class LobbyQuestTests
 	{
 		Game.ToLobby();
 		int weapons = PlayerInfo.Shared.ownWeapons.Count;
+		// The drawn weapons' list is announced once, whole.
+		var lists = new System.Collections.Generic.List<int>();
+		LocalDatabase.DefinitionListDelegate listed = defs => { if (defs[0] is OwnedWeaponDefinition) lists.Add(defs.Length); };
+		LocalDatabase.Shared.OnFinishedUpdateDefinitions += listed;
 		try
 		{
 			OpenShop();
 			Buy(DrawTile("GACHA_WEP_REPEAT10"));
 			Assert.Equal(10, PlayerInfo.Shared.Jewels);
 			Assert.Equal(weapons + 11, PlayerInfo.Shared.ownWeapons.Count);
+			Assert.Equal(new[] { 11 }, lists);
 
 			// Each weapon comes out of its box; the tenth offers the bonus weapon.
 			WeaponGachaGetConfirmUI shown = null;
@@ -455,6 +460,7 @@ public class LobbyQuestTests
 		}
 		finally
 		{
+			LocalDatabase.Shared.OnFinishedUpdateDefinitions -= listed;
 			CloseAll();
 			RefreshOwned();
 		}
