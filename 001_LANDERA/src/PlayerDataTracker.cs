@@ -70,10 +70,6 @@ public class PlayerDataTracker:MonoBehaviour
 			AddPlayerTrackingList ();
 			trackingDataSnapshot = JSON.JsonEncode(PlayerTrackingData.Get().GetJSONData(),false);
 		}
-		else // 빠져 나갔을 때
-		{
-			PlayerTrackingData.ResetTrackingData(JSON.JsonDecode(trackingDataSnapshot) as Hashtable);
-		}
 	}
 
 	private void OnApplicationQuit()
