@@ -195,10 +195,14 @@ namespace Toast.Chameleon
 
         public static Record FromPort (Resource resource, Consts cid, int tag, out int port)
         {
-            // This value is overwritten by the string overload, which resets port to -1, so the
-            // constant never reaches the import.
+            // An empty key with the constant as port names the constant entry, as an empty name
+            // with the constant as index does for fields.
+            IntPtr key = Marshal.StringToHGlobalAnsi (string.Empty);
             port = (int) cid;
-            return FromPort (resource, string.Empty, tag, out port);
+            Record record = FromPort (resource, key, tag, ref port);
+            Marshal.FreeHGlobal (key);
+
+            return record;
         }
 
         /// <summary>
