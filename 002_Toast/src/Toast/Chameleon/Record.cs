@@ -835,14 +835,15 @@ namespace Toast.Chameleon
         }
 
         /// <summary>
-        /// A string is copied to unmanaged memory and freed after the call. An IntPtr is passed
-        /// as-is and stays owned by the caller. Any other value is unboxed as int and stored as a
-        /// constant (-3), so a boxed non-int throws InvalidCastException.
+        /// A string is copied to unmanaged memory and freed after the call, and null goes as a
+        /// zero pointer. An IntPtr is passed as-is and stays owned by the caller. Any other value
+        /// is unboxed as int and stored as a constant (-3), so a boxed non-int throws
+        /// InvalidCastException.
         /// </summary>
         public int SetString (string name, int index, object value)
         {
             Skin.TCMValue val = Skin.NULL;
-            if (value is string) {
+            if (value is string || value == null) {
                 val.p = Marshal.StringToHGlobalAnsi ((string) value);
                 Skin.TCMSetField (_record, name, ref index, 10, ref val);
                 Marshal.FreeHGlobal (val.p);
@@ -888,7 +889,7 @@ namespace Toast.Chameleon
         public int AddString (string name, int index, object value)
         {
             Skin.TCMValue val = Skin.NULL;
-            if (value is string) {
+            if (value is string || value == null) {
                 val.p = Marshal.StringToHGlobalAnsi ((string) value);
                 Skin.TCMAddField (_record, name, ref index, 10, ref val);
                 Marshal.FreeHGlobal (val.p);
