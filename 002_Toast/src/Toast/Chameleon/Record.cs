@@ -195,10 +195,14 @@ namespace Toast.Chameleon
 
         public static Record FromPort (Resource resource, Consts cid, int tag, out int port)
         {
-            // This value is overwritten by the string overload, which resets port to -1, so the
-            // constant never reaches the import.
+            // An empty key with the constant as port names the constant entry, as an empty name
+            // with the constant as index does for fields.
+            IntPtr key = Marshal.StringToHGlobalAnsi (string.Empty);
             port = (int) cid;
-            return FromPort (resource, string.Empty, tag, out port);
+            Record record = FromPort (resource, key, tag, ref port);
+            Marshal.FreeHGlobal (key);
+
+            return record;
         }
 
         /// <summary>
@@ -831,14 +835,15 @@ namespace Toast.Chameleon
         }
 
         /// <summary>
-        /// A string is copied to unmanaged memory and freed after the call. An IntPtr is passed
-        /// as-is and stays owned by the caller. Any other value is unboxed as int and stored as a
-        /// constant (-3), so a boxed non-int throws InvalidCastException.
+        /// A string is copied to unmanaged memory and freed after the call, and null goes as a
+        /// zero pointer. An IntPtr is passed as-is and stays owned by the caller. Any other value
+        /// is unboxed as int and stored as a constant (-3), so a boxed non-int throws
+        /// InvalidCastException.
         /// </summary>
         public int SetString (string name, int index, object value)
         {
             Skin.TCMValue val = Skin.NULL;
-            if (value is string) {
+            if (value is string || value == null) {
                 val.p = Marshal.StringToHGlobalAnsi ((string) value);
                 Skin.TCMSetField (_record, name, ref index, 10, ref val);
                 Marshal.FreeHGlobal (val.p);
@@ -884,7 +889,7 @@ namespace Toast.Chameleon
         public int AddString (string name, int index, object value)
         {
             Skin.TCMValue val = Skin.NULL;
-            if (value is string) {
+            if (value is string || value == null) {
                 val.p = Marshal.StringToHGlobalAnsi ((string) value);
                 Skin.TCMAddField (_record, name, ref index, 10, ref val);
                 Marshal.FreeHGlobal (val.p);
