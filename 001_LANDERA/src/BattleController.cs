@@ -256,7 +256,7 @@ public class BattleController
 	public virtual void AdvanceTime(float dt_sec)
 	{
 		var realDTSec = dt_sec;
-		// 타임 매니저가 있으면 타임 매니저를 기반으로 시간을 다시 계산한다.
+		// 타임 매니저가 있으면 타임 매니저를 기반으로 게임 속도(timeScale)를 다시 정한다.
 		if (this.TimeManager != null)
 		{
 			// 실제 경과 시간에 게임의 속도를 나눈다
@@ -271,8 +271,6 @@ public class BattleController
 			else{
 				Time.timeScale = this.TimeManager.TimeMultiplier;
 			}
-			// 타임 매니저에서 계산한 값을 기준으로
-			dt_sec = realDTSec * this.TimeManager.TimeMultiplier;
 		}
 
 		if (MovingCamera.Shared != null)

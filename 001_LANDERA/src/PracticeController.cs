@@ -228,9 +228,8 @@ public class PracticeController : BattleController
                 Time.timeScale = this.TimeManager.TimeMultiplier;
             }
 
-            // Downstream systems get the real delta times the multiplier. For example, 0.016 s at
-            // a multiplier of 2 gives 0.032 s.
-            dt_sec = realtime_dt_sec * this.TimeManager.TimeMultiplier;
+            // Downstream systems get the delta as it arrives, already scaled by timeScale, the
+            // multiplier. For example, 0.016 s of real time at a multiplier of 2 arrives as 0.032 s.
         }
 
         if (PracticeFlowManager.Shared != null)

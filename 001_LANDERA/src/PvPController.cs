@@ -195,8 +195,8 @@ public class PvPController : BattleController {
                 // held at 0.
                 Time.timeScale = this.TimeManager.TimeMultiplier;
             }
-            // Everything below this point receives dt scaled by the multiplier.
-            dt_sec = tm_dt_sec * this.TimeManager.TimeMultiplier;
+            // Everything below this point receives dt as it arrives, already scaled by timeScale,
+            // the multiplier.
 
         }
 

@@ -176,8 +176,7 @@ public class RPvPController : BattleController {
 				}
 			}
 			else	Time.timeScale = TimeManager.TimeMultiplier;
-			// Game systems get dt scaled by the multiplier: dt 0.1 with multiplier 2 becomes 0.2.
-			dt_sec = realdt * this.TimeManager.TimeMultiplier;
+			// Game systems get dt as it arrives, already scaled by timeScale, the multiplier.
 		}
 
 		if (RPvPFlowManager.Shared != null) RPvPFlowManager.Shared.AdvanceTime(dt_sec);

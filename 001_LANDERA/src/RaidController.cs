@@ -168,8 +168,8 @@ public class RaidController : BattleController
 
 	/// <summary>
 	/// The time manager is advanced with dt divided by timeScale, so it runs on unscaled time.
-	/// Unless the battle is paused, timeScale is then set to the manager's multiplier and dt is
-	/// scaled by the same factor.
+	/// Unless the battle is paused, timeScale is then set to the manager's multiplier, so dt arrives
+	/// scaled by it and goes on to the systems below as it is.
 	/// </summary>
 	public override void AdvanceTime(float dt_sec)
 	{
@@ -193,7 +193,6 @@ public class RaidController : BattleController
 			} else {
 				Time.timeScale = TimeManager.TimeMultiplier;
 			}
-			dt_sec = prevSec * TimeManager.TimeMultiplier;
 		}
 		
 		// update flow manager

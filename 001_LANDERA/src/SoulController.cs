@@ -251,8 +251,7 @@ public class SoulController : BattleController
 		{
 			Time.timeScale = this.TimeManager.TimeMultiplier;
 		}
-		// Game systems below get the scaled step: at multiplier 1.5, 0.02 s becomes 0.03 s.
-		dt_sec = dt_standard * this.TimeManager.TimeMultiplier;
+		// Game systems below get dt as it arrives, already scaled by timeScale, the multiplier.
 		
 		
 		SoulFlowManager.Shared.AdvanceTime(dt_sec);

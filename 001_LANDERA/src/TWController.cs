@@ -184,9 +184,8 @@ public class TWController : BattleController
 				    Time.timeScale = TimeManager.TimeMultiplier;
 				}
 
-				// Downstream systems get the frame delta scaled by the game speed multiplier; at a
-				// multiplier of 2, a 0.016 s input becomes 0.032 s.
-				dt_sec = prev * TimeManager.TimeMultiplier;
+				// Downstream systems get the frame delta as it arrives, already scaled by timeScale,
+				// which is the game speed multiplier; at a multiplier of 2, it is 0.032 s.
 			}
 
 			if(TWFlowManager.Shared != null) {
