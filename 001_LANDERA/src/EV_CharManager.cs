@@ -101,8 +101,8 @@ public class EV_CharManager : MonoBehaviour {
 	private void animLoad() {
 
 		// Each folder path builds one more copy of the base model and strips its own clips, so
-		// that only the clips from that folder stay on it. All copies share one instance name, and
-		// Char_List.Add throws on a duplicate key, so this only works with a single path.
+		// that only the clips from that folder stay on it. Each copy is named after its folder
+		// path, so the copies' keys in Char_List and Skin_List differ.
 		foreach(string path in AnimPolderPath) {
 			AnimationClip[] getAniClips = Resources.LoadAll<AnimationClip>(path);
 			foreach(AnimationClip clip in getAniClips) {
@@ -110,6 +110,7 @@ public class EV_CharManager : MonoBehaviour {
 			}
 
 			GameObject charFBX = Instantiate(Resources.Load<GameObject>("Fbx/PC/PC@BASE")) as GameObject;
+			charFBX.name = path;
 			charFBX.GetComponentInChildren<Renderer>().material.shader = UseShader;
 			charFBX.GetComponentInChildren<Renderer>().material.mainTexture = WA_Skin[0];
 			Animation charAni = charFBX.GetComponent<Animation>();
