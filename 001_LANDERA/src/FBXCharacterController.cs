@@ -493,6 +493,8 @@ public class FBXCharacterController : MonoBehaviour {
 		
 		if( FBXAnimation.IsPlaying(action_name) || !use_fade  )
 		{
+			// Play does not rewind a clip already playing, so it is rewound to match the counters.
+			CurrentAnimationState.time = 0f;
 			FBXAnimation.Play( action_name );
 		}
 		else
