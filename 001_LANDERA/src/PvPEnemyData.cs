@@ -9,7 +9,7 @@ public class PvPEnemyData {
 
 	public static List<PvPEnemyData> List = new List<PvPEnemyData>();
 	
-	public List<BattleUnitDefinition> Party;
+	public List<BattleUnitDefinition> Party = new List<BattleUnitDefinition>();
 	public string Name;
 	public ELEAGUE_TYPE League;
 	public int  Win;

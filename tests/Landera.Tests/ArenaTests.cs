@@ -133,6 +133,7 @@ public class ArenaTests
 	public void PvP_items_are_taken_while_the_gold_lasts_and_one_past_it_is_refused()
 	{
 		long gold = PlayerInfo.Shared.Golds;
+		string opponents = System.IO.Path.Combine(AppContext.BaseDirectory, "data", "actions", "pvpmatching", "playerid=" + HSPCore.GuestMemberNo + ".json");
 		try
 		{
 			PlayerInfo.Shared.Golds = 1000;
@@ -155,9 +156,17 @@ public class ArenaTests
 			Assert.True(PressItem(arena, "item2"));
 			Assert.Equal(TextLocaleDefinition.GetCurrentLocaleText("TEXT_NOGOLD_NAME"), CoreServer.OpenMessageBox().TitleStr);
 			Assert.Equal(new[] { "PVP_ITEM_1_ADDBLOCK" }, PvPWorldManager.ItemKeys.ToArray());
+
+			// An opponent the server sends without a party is listed with none, and the list goes on.
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(opponents));
+			System.IO.File.WriteAllText(opponents, "{\"pvpmatching\": [{\"name\": \"Loner\"}, {\"name\": \"Rival\"}], \"pvp_playerinfo\": {\"remaintime\": 600}}");
+			Program.Tap(CoreServer.OpenMessageBox().BtnCancel);
+			Match(arena);
+			Assert.Empty(PvPEnemyData.List[0].Party);
 		}
 		finally
 		{
+			System.IO.File.Delete(opponents);
 			PlayerInfo.Shared.Golds = gold;
 			CloseAll();
 		}
