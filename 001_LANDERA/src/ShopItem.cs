@@ -1597,9 +1597,7 @@ public class ShopItem : MonoBehaviour
 				if (PlayerInfo.Shared.AddStatItemMaxCount < GlobalSettingData.Shared.AddStatItemInvenMax)
 				{
 					var popup = PopupUIManager.Shared.CreatePopup(PopupType.ConseqMaxLimitUI).GetComponent<ConseqMaxLimitUI>();
-					// The add-stat capacity check uses the BREAD inventory type for its expansion
-					// popup.
-					popup.InvenType = ConseqMaxLimitUI.ETYPE.BREAD;
+					popup.InvenType = ConseqMaxLimitUI.ETYPE.ADDSTAT_ITEM;
 					return;
 				}
 				else

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -170,6 +171,12 @@ public class OfferTests
 	public void Special_box_from_the_shop_opens_after_its_scene_and_shows_the_gold_that_came_out()
 	{
 		Game.ToLobby();
+		// The server names the box's rewards: gold or stat items.
+		string actions = Path.Combine(AppContext.BaseDirectory, "data", "actions"), player = "playerid=" + HSPCore.GuestMemberNo + ".json";
+		string[] files = { Path.Combine(actions, "get_specialshop", player), Path.Combine(actions, "get_special_gacha", player) };
+		foreach (string file in files) Directory.CreateDirectory(Path.GetDirectoryName(file));
+		File.WriteAllText(files[0], File.ReadAllText(Path.Combine(actions, "get_specialshop.json")).Replace("\"info\":", "\"gacha_id\": \"BOX\", \"info\":"));
+		File.WriteAllText(files[1], "{\"specialgacha\": [{\"id\": \"BOX\", \"reward_type\": \"GOLD\"}, {\"id\": \"BOX\", \"reward_type\": \"ADDSTATITEM\"}]}");
 		try
 		{
 			Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Shop"));
@@ -195,9 +202,15 @@ public class OfferTests
 			EngineHost.Run(5);
 			Assert.Null(Popup<ItemGachaGetConfirmUI>());
 			Assert.Equal(PopupType.Shop, Top);
+
+			// The stat item bag full but able to grow: buying the box offers to expand that bag.
+			PlayerInfo.Shared.AddStatItemMaxCount = 3;
+			Assert.True(Press(SpecialTile().gameObject, "tk2dEvent_BuyItem"));
+			Assert.Equal("Stat Items Full", Field<tk2dTextMesh>(Popup<ConseqMaxLimitUI>(), "_txtTitle").text);
 		}
 		finally
 		{
+			foreach (string file in files) File.Delete(file);
 			CloseAll();
 			RefreshPlayerInfo();
 		}
