@@ -357,8 +357,7 @@ public class ItemGachaGetConfirmUI : Popup
                     if (PlayerInfo.Shared.AddStatItemMaxCount < GlobalSettingData.Shared.AddStatItemInvenMax)
                     {
                         ConseqMaxLimitUI component = PopupUIManager.Shared.CreatePopup(PopupType.ConseqMaxLimitUI, base.IsFront).GetComponent<ConseqMaxLimitUI>();
-                        // This opens the expand popup with the BREAD inventory type.
-                        component.InvenType = ConseqMaxLimitUI.ETYPE.BREAD;
+                        component.InvenType = ConseqMaxLimitUI.ETYPE.ADDSTAT_ITEM;
                         return;
                     }
                     ServerError.CreateErrorPopup(TextLocaleDefinition.GetCurrentLocaleText("TEXT_ERROR_UNABLE_TO_START_MAX_ADDSTAT_ITEM_TITLE"), TextLocaleDefinition.GetCurrentLocaleText("TEXT_ERROR_UNABLE_TO_GACHA_MAX_ADDSTAT"), TextLocaleDefinition.GetCurrentLocaleText("TEXT_BUTTON_CHECK_LONG"), TextLocaleDefinition.GetCurrentLocaleText("TEXT_BUTTON_CANCEL_LONG"), SimpleMessageBoxPopup.Style.OK_CANCEL, ServerError.ErrorHandler.GO_TO_ADDSTAT_OF_LEADER, ServerError.ErrorHandler.None, null);

@@ -173,7 +173,7 @@ public class OfferTests
 		Game.ToLobby();
 		// The server names the box's rewards: gold or stat items.
 		string actions = Path.Combine(AppContext.BaseDirectory, "data", "actions"), player = "playerid=" + HSPCore.GuestMemberNo + ".json";
-		string[] files = { Path.Combine(actions, "get_specialshop", player), Path.Combine(actions, "get_special_gacha", player) };
+		string[] files = { Path.Combine(actions, "get_specialshop", player), Path.Combine(actions, "get_special_gacha", player), Path.Combine(actions, "buy_special", player) };
 		foreach (string file in files) Directory.CreateDirectory(Path.GetDirectoryName(file));
 		File.WriteAllText(files[0], File.ReadAllText(Path.Combine(actions, "get_specialshop.json")).Replace("\"info\":", "\"gacha_id\": \"BOX\", \"info\":"));
 		File.WriteAllText(files[1], "{\"specialgacha\": [{\"id\": \"BOX\", \"reward_type\": \"GOLD\"}, {\"id\": \"BOX\", \"reward_type\": \"ADDSTATITEM\"}]}");
@@ -203,10 +203,25 @@ public class OfferTests
 			Assert.Null(Popup<ItemGachaGetConfirmUI>());
 			Assert.Equal(PopupType.Shop, Top);
 
-			// The stat item bag full but able to grow: buying the box offers to expand that bag.
+			// The stat item bag full but able to grow: buying the box offers to expand that bag, and so does buying it
+			// again from the gold that came out of it, bought with room in the bag.
 			PlayerInfo.Shared.AddStatItemMaxCount = 3;
 			Assert.True(Press(SpecialTile().gameObject, "tk2dEvent_BuyItem"));
 			Assert.Equal("Stat Items Full", Field<tk2dTextMesh>(Popup<ConseqMaxLimitUI>(), "_txtTitle").text);
+			foreach (PopupType result in new[] { PopupType.ItemGachaGetConfirmUI })
+			{
+				CloseAll();
+				PlayerInfo.Shared.AddStatItemMaxCount = 50;
+				File.WriteAllText(files[2], "{\"buy_special\": {\"item_list\": [{\"reward_type\": \"ITEM_GOLD\", \"item_list\": [5000]}], \"token\": \"special-token\"}}");
+				Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Shop"));
+				Assert.True(Game.RunUntil(() => SpecialTile() != null, 300));
+				Assert.True(Press(SpecialTile().gameObject, "tk2dEvent_BuyItem"));
+				Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
+				Assert.True(Game.RunUntil(() => Top == result, 900));
+				PlayerInfo.Shared.AddStatItemMaxCount = 3;
+				Assert.True(Press(PopupUIManager.Shared.PopupPool[result], "tk2dEvent_buyAgain"));
+				Assert.Equal("Stat Items Full", Field<tk2dTextMesh>(Popup<ConseqMaxLimitUI>(), "_txtTitle").text);
+			}
 		}
 		finally
 		{
