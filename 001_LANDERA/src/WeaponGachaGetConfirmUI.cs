@@ -564,7 +564,7 @@ public class WeaponGachaGetConfirmUI : Popup
                 if (PlayerInfo.Shared.AddStatItemMaxCount < GlobalSettingData.Shared.AddStatItemInvenMax)
                 {
                     ConseqMaxLimitUI popup = PopupUIManager.Shared.CreatePopup(PopupType.ConseqMaxLimitUI, IsFront).GetComponent<ConseqMaxLimitUI>();
-                    popup.InvenType = ConseqMaxLimitUI.ETYPE.BREAD;
+                    popup.InvenType = ConseqMaxLimitUI.ETYPE.ADDSTAT_ITEM;
                 }
                 else
                 {

@@ -204,15 +204,15 @@ public class OfferTests
 			Assert.Equal(PopupType.Shop, Top);
 
 			// The stat item bag full but able to grow: buying the box offers to expand that bag, and so does buying it
-			// again from the gold that came out of it, bought with room in the bag.
+			// again from what came out of it (gold, a sword), bought with room in the bag.
 			PlayerInfo.Shared.AddStatItemMaxCount = 3;
 			Assert.True(Press(SpecialTile().gameObject, "tk2dEvent_BuyItem"));
 			Assert.Equal("Stat Items Full", Field<tk2dTextMesh>(Popup<ConseqMaxLimitUI>(), "_txtTitle").text);
-			foreach (PopupType result in new[] { PopupType.ItemGachaGetConfirmUI })
+			foreach (PopupType result in new[] { PopupType.ItemGachaGetConfirmUI, PopupType.WeaponGachaGetConfirmUI })
 			{
 				CloseAll();
 				PlayerInfo.Shared.AddStatItemMaxCount = 50;
-				File.WriteAllText(files[2], "{\"buy_special\": {\"item_list\": [{\"reward_type\": \"ITEM_GOLD\", \"item_list\": [5000]}], \"token\": \"special-token\"}}");
+				File.WriteAllText(files[2], "{\"buy_special\": {\"item_list\": [{\"reward_type\": " + (result == PopupType.ItemGachaGetConfirmUI ? "\"ITEM_GOLD\", \"item_list\": [5000]" : "\"ITEM_WEAPON\", \"item_list\": [\"w_1\"]") + "}], \"token\": \"special-token\"}}");
 				Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Shop"));
 				Assert.True(Game.RunUntil(() => SpecialTile() != null, 300));
 				Assert.True(Press(SpecialTile().gameObject, "tk2dEvent_BuyItem"));
