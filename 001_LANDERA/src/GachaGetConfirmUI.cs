@@ -737,7 +737,7 @@ public class GachaGetConfirmUI : Popup
 				if(PlayerInfo.Shared.AddStatItemMaxCount < GlobalSettingData.Shared.AddStatItemInvenMax)
 				{
 					ConseqMaxLimitUI ui = PopupUIManager.Shared.CreatePopup(PopupType.ConseqMaxLimitUI, IsFront).GetComponent<ConseqMaxLimitUI>();
-					ui.InvenType = ConseqMaxLimitUI.ETYPE.BREAD;
+					ui.InvenType = ConseqMaxLimitUI.ETYPE.ADDSTAT_ITEM;
 				}
 				else {
 					ServerError.CreateErrorPopup(TextLocaleDefinition.GetCurrentLocaleText("TEXT_ERROR_UNABLE_TO_START_MAX_ADDSTAT_ITEM_TITLE"),

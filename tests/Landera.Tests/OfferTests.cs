@@ -204,19 +204,28 @@ public class OfferTests
 			Assert.Equal(PopupType.Shop, Top);
 
 			// The stat item bag full but able to grow: buying the box offers to expand that bag, and so does buying it
-			// again from what came out of it (gold, a sword), bought with room in the bag.
+			// again from what came out of it (gold, a sword, a hero), bought with room in the bag.
 			PlayerInfo.Shared.AddStatItemMaxCount = 3;
 			Assert.True(Press(SpecialTile().gameObject, "tk2dEvent_BuyItem"));
 			Assert.Equal("Stat Items Full", Field<tk2dTextMesh>(Popup<ConseqMaxLimitUI>(), "_txtTitle").text);
-			foreach (PopupType result in new[] { PopupType.ItemGachaGetConfirmUI, PopupType.WeaponGachaGetConfirmUI })
+			foreach (PopupType result in new[] { PopupType.ItemGachaGetConfirmUI, PopupType.WeaponGachaGetConfirmUI, PopupType.UnitGachaConfirmUI })
 			{
 				CloseAll();
 				PlayerInfo.Shared.AddStatItemMaxCount = 50;
-				File.WriteAllText(files[2], "{\"buy_special\": {\"item_list\": [{\"reward_type\": " + (result == PopupType.ItemGachaGetConfirmUI ? "\"ITEM_GOLD\", \"item_list\": [5000]" : "\"ITEM_WEAPON\", \"item_list\": [\"w_1\"]") + "}], \"token\": \"special-token\"}}");
+				File.WriteAllText(files[2], "{\"buy_special\": {\"item_list\": [{\"reward_type\": " + (result == PopupType.ItemGachaGetConfirmUI ? "\"ITEM_GOLD\", \"item_list\": [5000]"
+					: result == PopupType.WeaponGachaGetConfirmUI ? "\"ITEM_WEAPON\", \"item_list\": [\"w_1\"]" : "\"ITEM_HERO\", \"item_list\": [\"u_1\"]") + "}], \"token\": \"special-token\"}}");
 				Assert.True(Press(LobbyUIManager.Shared.gameObject, "tk2dEvent_Shop"));
 				Assert.True(Game.RunUntil(() => SpecialTile() != null, 300));
 				Assert.True(Press(SpecialTile().gameObject, "tk2dEvent_BuyItem"));
 				Assert.True(Press(Popup<ShopConfirmUI>().gameObject, "btn_ok_OnClickHandler"));
+				if (result == PopupType.UnitGachaConfirmUI)
+				{
+					// The hero's scene stops at the arrow; the player pulls it.
+					Assert.True(Game.RunUntil(() => Field<TweenPosition>(LobbyUIManager.Shared, "gachaArrowAnim").gameObject.activeInHierarchy, 600));
+					EngineHost.Mouse(Vector2.zero, true);
+					EngineHost.Frame();
+					EngineHost.Mouse(Vector2.zero, false);
+				}
 				Assert.True(Game.RunUntil(() => Top == result, 900));
 				PlayerInfo.Shared.AddStatItemMaxCount = 3;
 				Assert.True(Press(PopupUIManager.Shared.PopupPool[result], "tk2dEvent_buyAgain"));
